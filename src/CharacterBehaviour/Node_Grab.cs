@@ -1,0 +1,14 @@
+using UnityEngine;
+using XNode;
+using NodeGraph = ProjectSchoolNs.CharacterNs.BehaviourNs.CharacterBehaviourGraph;
+
+using Zennerix.CharacterSystem;
+using ProjectSchoolNs;
+using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.CharacterNs.BehaviourNs;
+using ProjectSchoolNs.WorldNs;
+using Sirenix.Utilities;
+
+namespace CharacterBehaviour
+{
+}

@@ -1,0 +1,40 @@
+using System;
+using FrameworkNs;
+using UnityEngine;
+
+namespace ProjectSchoolNs.CameraNs
+{
+    [Serializable]
+    public struct CameraControlOptions
+    {
+        /// <summary>
+        /// 摄影机位置
+        /// </summary>
+        public Optional<Vector3> Pos;
+
+        /// <summary>
+        /// 摄影机偏移值→[x:-360~360] , [y:-45~45]
+        /// </summary>
+        public Optional<Vector2Int> Rot;
+
+        /// <summary>
+        /// 相机缩放尺度
+        /// </summary>
+        public Optional<int> Zoom;
+
+        /// <summary>
+        /// 允许操作缩放
+        /// </summary>
+        public Optional<bool> AllowZoom;
+
+        /// <summary>
+        /// 允许旋转视角
+        /// </summary>
+        public Optional<bool> AllowRot;
+
+        /// <summary>
+        /// 允许拖拽
+        /// </summary>
+        public Optional<bool> AllowDrag;
+    }
+}

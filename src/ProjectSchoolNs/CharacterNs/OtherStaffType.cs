@@ -1,0 +1,11 @@
+namespace ProjectSchoolNs.CharacterNs
+{
+    public enum OtherStaffType
+    {
+        security,
+        chef,
+        salesman,
+        doctor,
+        manager,
+    }
+}

@@ -1,0 +1,14 @@
+namespace ProjectSchoolNs.CharacterNs
+{
+    public enum StaffAbilityType
+    {
+        TeachingAbility,
+        ResearchingAbility,
+        CultivatingAbility,
+        ManagingAbility,
+        MedicalAbility,
+        CookingAbility,
+        SaleAbility,
+        SecurityAbility,
+    }
+}

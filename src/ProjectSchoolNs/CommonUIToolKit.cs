@@ -1,0 +1,74 @@
+using FrameworkNs;
+using Zennerix;
+using OpenCCNET;
+using ProjectSchoolNs.AssetNs;
+using ProjectSchoolNs.FocusNs;
+using ProjectSchoolNs.HighlightFrameNs;
+using ProjectSchoolNs.UINs;
+using TMPro;
+using UnityEngine;
+
+namespace ProjectSchoolNs
+{
+    public class CommonUIToolKit
+    {
+        /// <summary>
+        /// 给指定控件添加提示框
+        /// </summary>
+        /// <param name="AliasEntities"></param>
+        public static void AddPromptBox(string AliasEntities)
+        {
+            if (string.IsNullOrEmpty(AliasEntities))
+                return;
+            // Each alias may match several objects, and every object that is still live gets its
+            // own prompt box.
+            if (SceneObjectLibrary.ChackHaveAliasEntities(AliasEntities))
+            {
+                var objs = SceneObjectLibrary.GetAliasEntities(AliasEntities);
+                GameObject temp = null;
+                foreach (var obj in objs)
+                {
+                    if (obj != null)
+                    {
+                        var promptBox = ObjectTable.GetUIDataInstance("PromptBox", UILayer.MiddleUI);
+                        promptBox.transform.SetParent(obj.transform);
+                        // Zero offsets stretch the box over the target, assuming the prefab's
+                        // anchors span the whole parent.
+                        promptBox.GetComponent<RectTransform>().offsetMin = Vector2.zero;
+                        promptBox.GetComponent<RectTransform>().offsetMax = Vector2.zero;
+                        temp = obj;
+                    }
+                }
+                // Only the last matched object is focused, and only while focus mode is on.
+                if (temp && Singleton<FocusManager>.Instance.IsFocusMode)
+                {
+                    FocusUtil.TryFocusTarget(temp);
+                }
+            }
+        }
+
+        public class GameEvent_AddPromptBox : GameEvent
+        {
+            public string AliasEntities;
+
+            public override void Invoke()
+            {
+                AddPromptBox(AliasEntities);
+            }
+        }
+
+        [I18nText]
+        public class GameEvent_AddHeightLightFrame : GameEvent
+        {
+            public string AliasEntities;
+
+            public I18nText text;
+            public Sprite icon;
+
+            public override void Invoke()
+            {
+                Module<HighlightFrameModule>.Instance.AddHightlightFrame(AliasEntities, text, icon);
+            }
+        }
+    }
+}

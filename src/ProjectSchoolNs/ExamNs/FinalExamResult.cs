@@ -1,0 +1,16 @@
+using Zennerix.AI;
+using Zennerix.CharacterSystem;
+using Pathea.Maths;
+using ProjectSchoolNs.CourseNs;
+using ProjectSchoolNs.OrganizationalNs;
+using UnityEngine;
+
+namespace ProjectSchoolNs.ExamNs
+{
+    /// <summary>
+    /// 最终考试结果
+    /// </summary>
+    public class FinalExamResult
+    {
+    }
+}

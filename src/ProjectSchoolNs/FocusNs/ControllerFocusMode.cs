@@ -1,0 +1,14 @@
+namespace ProjectSchoolNs.FocusNs
+{
+    /// <summary>
+    /// Chooses which element takes focus when a container is entered.
+    /// </summary>
+    public enum ControllerFocusMode
+    {
+        KeepOrFirst,
+        KeepLast,
+        First,
+        Last,
+        None,
+    }
+}

@@ -1,0 +1,48 @@
+using Sirenix.OdinInspector;
+using System;
+using ProjectSchoolNs.InputNs;
+using ProjectSchoolNs.InputNs.ActionBindNs;
+using ProjectSchoolNs.InputNs.PresetNs;
+using UnityEngine;
+
+namespace ProjectSchoolNs.FocusNs
+{
+    [Serializable]
+    public class PopVirtualFocusSubContainerVFC : VirtualFocusController
+    {
+        [SerializeField]
+        protected KeyConfigRef<ButtonKeyConfig> keyConfig = new ()
+        {
+            KeyConfig = new (ButtonKeyType.Back, new I18nText("返回"))
+        };
+
+        private IActionBindHandle<ButtonAB> actionBindHandle;
+
+        public KeyConfigRef<ButtonKeyConfig> KeyConfig
+        {
+            get => keyConfig;
+            set => keyConfig = value;
+        }
+
+        /// <summary>
+        /// 仅当虚拟焦点容器激活时有效
+        /// </summary>
+        public IActionBindHandle<ButtonAB> ActionBindHandle => actionBindHandle;
+
+        protected override void OnInitController()
+        {
+            actionBindHandle = ReqActionBind<ButtonAB>();
+            actionBindHandle.ActionBind.Init(keyConfig);
+            actionBindHandle.ActionBind.SetCallback(OnTrigger);
+        }
+
+        /// <summary>
+        /// Pops this controller's own sub-container; nothing happens if Init never set a container.
+        /// </summary>
+        private void OnTrigger()
+        {
+            focusContainer?.PopFocusSubContainer(focusSubContainer);
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace ProjectSchoolNs
+{
+    public struct GameLoadingEventArgs
+    {
+        public bool IsLoading;
+        public float Progress;
+    }
+}

@@ -1,0 +1,12 @@
+using ProjectSchoolNs;
+
+
+namespace ProjectSchoolNs
+{
+    public enum GameLoopSpeed
+    {
+        fast,
+        Normal,
+        slow
+    }
+}

@@ -1,0 +1,11 @@
+using UnityExtensions;
+
+namespace ProjectSchoolNs
+{
+    public enum GameStateV2
+    {
+        Unknown,
+        MainMenu,
+        Gaming,
+    }
+}

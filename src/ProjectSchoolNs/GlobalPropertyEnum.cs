@@ -1,0 +1,9 @@
+namespace ProjectSchoolNs
+{
+    public enum GlobalPropertyEnum
+    {
+        None = 0,
+        DispatchSpeed = 1,
+        StatueAttraction = 2,
+    }
+}

@@ -1,0 +1,7 @@
+namespace ProjectSchoolNs
+{
+    public interface ICanControlTime
+    {
+        bool CanControl { get; }
+    }
+}

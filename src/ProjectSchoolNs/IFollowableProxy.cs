@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace ProjectSchoolNs
+{
+    public interface IFollowableProxy
+    {
+        Vector3 GetPosition();
+        bool Visible { get; }
+    }
+}

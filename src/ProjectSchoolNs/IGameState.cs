@@ -1,0 +1,9 @@
+using UnityExtensions;
+
+namespace ProjectSchoolNs
+{
+    public interface IGameState : IState
+    {
+        string StateName { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ProjectSchoolNs
+{
+    public interface IHasFollowableProxy
+    {
+        IFollowableProxy Proxy { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Zennerix.Framework;
+
+namespace ProjectSchoolNs
+{
+    public interface ISwitchableScene
+    {
+        void OnLoadScene(SwitchSceneArgs switchSceneArgs);
+        void OnUnloadScene(SwitchSceneArgs switchSceneArgs);
+    }
+}

@@ -1,0 +1,7 @@
+namespace ProjectSchoolNs
+{
+    public interface IVisible
+    {
+        bool IsVisible { get; }
+    }
+}

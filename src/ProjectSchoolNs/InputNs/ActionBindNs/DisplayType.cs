@@ -1,0 +1,13 @@
+namespace ProjectSchoolNs.InputNs.ActionBindNs
+{
+    /// <summary>
+    /// Controls whether the key, the text, both, or neither are shown.
+    /// </summary>
+    public enum DisplayType
+    {
+        ShowDetails,
+        Hide,
+        OnlyKey,
+        OnlyText,
+    }
+}

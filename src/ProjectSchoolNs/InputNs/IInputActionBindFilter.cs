@@ -1,0 +1,13 @@
+using FrameworkNs;
+using FrameworkNs.Debugging;
+
+namespace ProjectSchoolNs.InputNs
+{
+    /// <summary>
+    /// Writes the validity of an input path into the Result passed in.
+    /// </summary>
+    public interface IInputActionBindFilter
+    {
+        void CheckIsValid(string path, Result result);
+    }
+}

@@ -1,0 +1,12 @@
+namespace ProjectSchoolNs
+{
+    public enum MoveQuestState
+    {
+        moving,
+        rotating,
+        succeed,
+        failed,
+        timeout,
+        characterNotFound,
+    }
+}

@@ -1,0 +1,4 @@
+namespace ProjectSchoolNs
+{
+    public delegate void SceneChangedDel();
+}

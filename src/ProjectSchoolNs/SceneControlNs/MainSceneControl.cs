@@ -1,0 +1,20 @@
+using FrameworkNs;
+using FrameworkNs.UINs;
+using ProjectSchoolNs.MapNs;
+using ProjectSchoolNs.SaveNs;
+using ProjectSchoolNs.Savings;
+using UnityEngine;
+
+namespace ProjectSchoolNs.SceneControlNs
+{
+    /// <summary>
+    /// Awake only forwards to the base hook.
+    /// </summary>
+    public class MainSceneControl : SceneControl
+    {
+        protected override void Awake()
+        {
+            base.Awake();
+        }
+    }
+}

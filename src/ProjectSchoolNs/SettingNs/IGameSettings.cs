@@ -1,0 +1,13 @@
+using FrameworkNs.SettingNs;
+using UI.Prefrence;
+
+namespace ProjectSchoolNs.SettingNs
+{
+    /// <summary>
+    /// isNewSetting tells Init whether the settings are being created rather than loaded.
+    /// </summary>
+    public interface IGameSettings : ISettingProperty
+    {
+        void Init(bool isNewSetting);
+    }
+}

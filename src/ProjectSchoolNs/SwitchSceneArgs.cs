@@ -1,0 +1,8 @@
+namespace ProjectSchoolNs
+{
+    public struct SwitchSceneArgs
+    {
+        public string PreScene;
+        public string NewScene;
+    }
+}

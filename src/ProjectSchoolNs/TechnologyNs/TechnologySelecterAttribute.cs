@@ -1,0 +1,9 @@
+using System;
+
+namespace ProjectSchoolNs.TechnologyNs
+{
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
+    public class TechnologySelecterAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace ProjectSchoolNs.TimeNs
+{
+
+    /// <summary>
+    /// Handler that receives a day number.
+    /// </summary>
+    public delegate void GameDayEvent(int day);
+}

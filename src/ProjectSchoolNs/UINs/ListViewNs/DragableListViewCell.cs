@@ -1,0 +1,9 @@
+namespace ProjectSchoolNs.UINs.ListViewNs
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class DragableListViewCell
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Zennerix.ObjectsNs;
+using Zennerix.People.CharacterController;
+
+namespace ProjectSchoolNs.UINs
+{
+    /// <summary>
+    /// Adds no members and behaves exactly as CommonButton.
+    /// </summary>
+    public class SocialSelection : CommonButton
+    {
+    }
+}

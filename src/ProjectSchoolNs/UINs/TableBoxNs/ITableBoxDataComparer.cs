@@ -1,0 +1,10 @@
+namespace ProjectSchoolNs.UINs.TableBoxNs
+{
+    public interface ITableBoxDataComparer
+    {
+        /// <summary>
+        /// Takes the narrow IComparableTableBox, so only UpdateFilter is reachable.
+        /// </summary>
+        void SetTableBox(IComparableTableBox tableBox);
+    }
+}

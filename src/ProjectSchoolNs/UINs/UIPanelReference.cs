@@ -1,0 +1,14 @@
+using Zennerix;
+
+namespace ProjectSchoolNs.UINs
+{
+    [System.Serializable]
+    public struct UIPanelReference
+    {
+        /// <summary>
+        /// Held as a string marked by UIPrefabAsset, not as an object reference.
+        /// </summary>
+        [UIPrefabAsset]
+        public string Panel;
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using DG.Tweening;
+using HightlightPlus;
+using Sirenix.OdinInspector;
+using UnityEngine;
+using Random = System.Random;
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
+
+[CreateAssetMenu(fileName = "SceneIconGroup", menuName = "DataTable/GamePlay/OtherForces/SceneIconGroup")]
+public class SceneIconGroup : SerializedScriptableObject
+{
+    public List<SceneIconConfig.SceneIconElement> SceneIconElementList;
+}

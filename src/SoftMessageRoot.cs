@@ -1,0 +1,9 @@
+using ProjectSchoolNs.UINs;
+using UnityEngine;
+
+/// <summary>
+/// Panel type with no behaviour of its own beyond the base panel.
+/// </summary>
+public class SoftMessageRoot : UIPanelBase
+{
+}

@@ -1,0 +1,41 @@
+using FrameworkNs;
+using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.WorldNs.WallNs;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class WallDetialTips : UIPanelBase
+{
+    private static readonly int Offset = Shader.PropertyToID("_index");
+    public RawImage icon;
+    public TextMeshProUGUI nameText;
+    public TextMeshProUGUI descText;
+    public Transform sourcesRoot;
+    public void SetData(Wall data)
+    {
+        // ID -1 is the "restore default" entry: only a name, with no icon and no description.
+        if (data.ID == -1)
+        {
+            nameText.text = Framework.I18nMgr.GetText("恢复默认");
+            descText.gameObject.SetActive(false);
+            icon.gameObject.SetActive(false);
+            return;
+        }
+
+        descText.gameObject.SetActive(true);
+        icon.gameObject.SetActive(true);
+        // The material is copied so setting _index on it does not change other images that share
+        // the original. A new copy is made on every call.
+        icon.material = new Material(icon.material);
+        icon.material.SetInt(Offset, data.textureOffset);
+        nameText.text = data.WallName.GetText();
+        descText.text = data.WallDes.GetText();
+        if (data.sources != null)
+        {
+            // The sources block is added under sourcesRoot each time; nothing here removes earlier
+            // blocks.
+            data.sources.GetSourcesUIBlock().transform.SetParent(sourcesRoot);
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using UnityEngine;
+using Zennerix.CharacterSystem;
+using ProjectSchoolNs.ClubNs;
+using ProjectSchoolNs;
+using MissionGraph;
+using XNode;
+
+namespace Zennerix.MissionSystem
+{
+    /// <summary>
+    /// Branches on whether the map has a furniture slot type, or a furniture type when
+    /// useInteactiveSlot is off.
+    /// </summary>
+    [XNode.Node.NodeWidth(600)] // based on value size
+    public class CheckFurnitureNode : MissionActionNode
+    {
+
+        public InteractiveSlotSelector Furniture;
+        [SerializeField] private bool useInteactiveSlot=true;
+        public FurnitureTypeSelector furnitureType;
+        public MissionActionLink haveThisFurniture;
+        public MissionActionLink dontHaveThisFurniture;
+
+        
+
+        protected override void OnAction(string portName, ref NodeStateType state)
+        {
+            if (useInteactiveSlot)
+                {
+                // When the key exists but its list is null or empty, no port is activated at all.
+                if (ProjectSchoolNs.Framework.Module<ProjectSchoolNs.WorldNs.MapModule>().MapFurnitureSubModule.SlotDic.ContainsKey(Furniture.InteractiveSlotTypeID))
+                {
+                    if (ProjectSchoolNs.Framework.Module<ProjectSchoolNs.WorldNs.MapModule>().MapFurnitureSubModule.SlotDic.GetValueOrDefault(Furniture.InteractiveSlotTypeID) != null)
+                    {
+                        if (ProjectSchoolNs.Framework.Module<ProjectSchoolNs.WorldNs.MapModule>().MapFurnitureSubModule.SlotDic.GetValueOrDefault(Furniture.InteractiveSlotTypeID)?.Count > 0)
+                        {
+                            TryActionConnectNode("haveThisFurniture");
+                            return;
+                        }
+                    }
+                }
+                else
+                {
+                    TryActionConnectNode("dontHaveThisFurniture");
+                    return;
+                }
+                }
+            else
+            {
+                // A missing type counts as no furniture here.
+                if (ProjectSchoolNs.Framework.Module<ProjectSchoolNs.WorldNs.MapModule>().MapFurnitureSubModule.TypeDic.GetValueOrDefault(furnitureType.FurnitureTypeID)?.Count > 0)
+                {
+                    TryActionConnectNode("haveThisFurniture");
+                    return;
+                }
+                else
+                {
+                    TryActionConnectNode("dontHaveThisFurniture");
+                    return;
+                }
+            }
+        }
+
+        
+    }
+
+}

@@ -1,0 +1,40 @@
+using UnityEngine;
+using Zennerix.CharacterSystem;
+using ProjectSchoolNs.ClubNs;
+using ProjectSchoolNs;
+using MissionGraph;
+using ProjectSchoolNs.WorldNs;
+using XNode;
+
+namespace Zennerix.MissionSystem
+{
+    /// <summary>
+    /// Takes HaveFacility only when both the men's and the women's toilet types are on the map.
+    /// </summary>
+    [XNode.Node.NodeWidth(600)] // based on value size
+    //检查场所内是否有某种设施
+    public class CheckToiletsNode : MissionActionNode
+    {
+        public FacilityTypeSelector 男洗手间;
+        public FacilityTypeSelector 女洗手间;
+        public MissionActionLink HaveFacility;
+        public MissionActionLink NotHaveFacility;
+
+
+        protected override void OnAction(string portName, ref NodeStateType state)
+        {
+
+            //如果检测到了设施
+            if (Framework.Module<MapModule>().FacilitySubModule.HasMapFacilityType(男洗手间) && Framework.Module<MapModule>().FacilitySubModule.HasMapFacilityType(女洗手间))
+            {
+                TryActionConnectNode("HaveFacility");
+            }
+            else
+            {
+                TryActionConnectNode("NotHaveFacility");
+            }
+
+        }
+    }
+
+}

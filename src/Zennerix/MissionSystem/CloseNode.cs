@@ -1,0 +1,20 @@
+using Zennerix.CharacterSystem;
+using MissionGraph;
+using ProjectSchoolNs;
+using ProjectSchoolNs.MissionNs;
+using Sirenix.OdinInspector;
+using UnityEngine;
+
+namespace Zennerix.MissionSystem
+{
+    /// <summary>
+    /// Closes the mission that owns this node.
+    /// </summary>
+    public class CloseNode : MissionActionNode
+    {
+        protected override void OnAction(string portName, ref NodeStateType state)
+        {
+            Framework.Module<MissionModule>().CloseMission(CurrentMission);
+        }
+    }
+}

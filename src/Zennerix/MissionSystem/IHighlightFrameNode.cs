@@ -1,0 +1,9 @@
+namespace Zennerix.MissionSystem
+{
+    public interface IHighlightFrameNode
+    {
+        void Clean();
+    }
+
+    
+}

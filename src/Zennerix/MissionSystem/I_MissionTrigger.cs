@@ -1,0 +1,7 @@
+namespace  Zennerix.MissionSystem
+{
+    public interface I_MissionTrigger
+    {
+        void Invok();
+    }
+}

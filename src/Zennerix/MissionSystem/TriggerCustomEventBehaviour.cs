@@ -1,0 +1,21 @@
+using Zennerix.CharacterSystem;
+using MissionGraph;
+using ProjectSchoolNs.GameControlNs;
+using ProjectSchoolNs;
+using UnityEngine;
+using XNode;
+
+namespace Zennerix.MissionSystem
+{
+    /// <summary>
+    /// Raises a game-wide custom event by name; the character is not used.
+    /// </summary>
+    public class TriggerCustomEventBehaviour : CharacterEventEffect
+    {
+        public string eventName;
+        public override void Invoke(CharacterEntity character)
+        {
+            Framework.Module<GameControlModule>().TriggerCustomEvent(eventName);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Zennerix.pixCamera
+{
+    public delegate void OnCameraZoonChange(int zoon);
+}
