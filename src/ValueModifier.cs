@@ -7,12 +7,6 @@ using CydaLin;
 using Debug = UnityEngine.Debug;
 
 
-public interface IValueModifierHistoryHandler
-{
-    void AddHistory(string text, string icon);
-}
-
-
 /// <summary>
 /// The result is (base + addition - difficulty) * efficiency * deltaTime. It is clamped at 0 unless
 /// softplus is used, and a negative deltaTime or efficiency yields 0.

@@ -1,7 +1,7 @@
 using Zennerix.Common;
-using ProjectSchool.Focus;
+using ProjectSchoolNs.FocusNs;
 
-namespace ProjectSchool.Input
+namespace ProjectSchoolNs.InputNs
 {
     /// <summary>
     /// Emoji（输入按键）文本解析器

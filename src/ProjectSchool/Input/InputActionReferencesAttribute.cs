@@ -1,6 +1,6 @@
 using System;
 
-namespace ProjectSchool.Input
+namespace ProjectSchoolNs.InputNs
 {
     /// <summary>
     /// Prefix is a plain setting carried by the attribute.

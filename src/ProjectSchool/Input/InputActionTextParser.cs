@@ -1,7 +1,7 @@
 using Zennerix.Common;
-using ProjectSchool.UI.Input;
+using ProjectSchoolNs.UINs.InputNs;
 
-namespace ProjectSchool.Input
+namespace ProjectSchoolNs.InputNs
 {
     /// <summary>
     /// 输入动作文本解析器

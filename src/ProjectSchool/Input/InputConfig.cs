@@ -1,9 +1,9 @@
 using System;
-using Framework;
-using Framework.Config;
+using FrameworkNs;
+using FrameworkNs.ConfigNs;
 using UnityEngine;
 
-namespace ProjectSchool.Input
+namespace ProjectSchoolNs.InputNs
 {
     /// <summary>
     /// 输入配置

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace ProjectSchool.Input
+namespace ProjectSchoolNs.InputNs
 {
     /// <summary>
     /// 输入控件路径Attribute

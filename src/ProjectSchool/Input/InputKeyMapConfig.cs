@@ -1,8 +1,8 @@
 using System;
-using Framework.Config;
+using FrameworkNs.ConfigNs;
 using UnityEngine;
 
-namespace ProjectSchool.Input
+namespace ProjectSchoolNs.InputNs
 {
     /// <summary>
     /// 输入按键配置

@@ -1,6 +1,6 @@
 using System;
 
-namespace ProjectSchool.Input
+namespace ProjectSchoolNs.InputNs
 {
     /// <summary>
     /// 指定该属性是一个输入按键选择器，通常用来标记 <see cref="string"/> 或者 <see cref="string"/> 数组

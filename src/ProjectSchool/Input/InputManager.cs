@@ -1,15 +1,15 @@
 using System;
 using System.Collections;
-using Framework;
-using Framework.Manager;
-using Framework.SequencedTask;
-using Framework.Utilities;
-using ProjectSchool.Setting;
-using ProjectSchool.TaskSequence;
+using FrameworkNs;
+using FrameworkNs.ManagerNs;
+using FrameworkNs.SequencedTaskNs;
+using FrameworkNs.UtilitiesNs;
+using ProjectSchoolNs.SettingNs;
+using ProjectSchoolNs.TaskSequenceNs;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
-namespace ProjectSchool.Input
+namespace ProjectSchoolNs.InputNs
 {
     public partial class InputManager : Singleton<InputManager>, IManager
     {

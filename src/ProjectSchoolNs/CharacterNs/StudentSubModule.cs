@@ -945,8 +945,8 @@ namespace ProjectSchoolNs.CharacterNs
                 GraduateAppearanceList.AddRange(archiveData.GraduateAppearanceList);
             }
             
-            // The major-completion counts are stored as a flat int array, which this converts back
-            // into a dictionary.
+            // The major-completion counts are stored as an array of (major, count) pairs, which this
+            // converts back into a dictionary.
             majorCompleteDict.FromSerializable(archiveData.majorCompleteData);
         }
 
@@ -972,13 +972,5 @@ namespace ProjectSchoolNs.CharacterNs
             }
             dropOutStudentChanged = true;
         }
-    }
-    
-    [Serializable]
-    public class StudentSubModuleArchiveData : CharacterSubModuleArchiveData
-    {
-        public List<Appearance> GraduateAppearanceList = new List<Appearance>();
-        public Student_PO Student;
-        public int[] majorCompleteData;
     }
 }

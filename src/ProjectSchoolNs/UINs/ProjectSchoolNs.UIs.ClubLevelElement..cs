@@ -97,12 +97,4 @@ namespace ProjectSchoolNs.UINs
 
         }
     }
-
-    public struct ClubLevelElementContext
-    {
-        public int Level;
-        public bool Unlock;
-        public ClubBase Club;
-        public List<GameEvent> Rewards;
-    }
 }

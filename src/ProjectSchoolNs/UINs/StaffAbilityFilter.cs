@@ -7,26 +7,6 @@ using UnityEngine.UI;
 
 namespace ProjectSchoolNs.UINs
 {
-    /// <summary>
-    /// Implemented by a parent panel that owns one StaffAbilityFilter and tells cards which ability
-    /// to show.
-    /// </summary>
-    public interface IStaffAbilityFilterManager
-    {
-        public StaffAbilityFilter filter { get; set; }
-
-        public System.Action<StaffAbilityFilter> onFilterRegistered { get; set; }
-
-        public float? abilityRequirement { get; }
-
-        /// <summary>
-        /// 如果manager只展示一种职员能力，返回true
-        /// 展示职员的主要能力，返回false
-        /// </summary>
-        /// <returns></returns>
-        public bool TryGetAbilityType(out StaffAbilityType abilityType);
-    }
-
     internal static class StaffAbilityFilterManagerExtensions
     {
         /// <summary>

@@ -2,12 +2,6 @@ using UnityEngine;
 using UnityExtensions;
 
 namespace ProjectSchoolNs.UINs {
-    /// <summary>
-    /// Contravariant, so a handler for IUIPanel can be added to an event typed for a concrete
-    /// panel.
-    /// </summary>
-    public delegate void UIPanelDelegate<in TUIPanel>(TUIPanel uIPanel) where TUIPanel : class, IUIPanel;
-
     public class UIPanelContext<TUIPanel> : IUIPanelContext<TUIPanel> where TUIPanel : class, IUIPanel {
         public string PanelPath { get; set; }
         public UILayer Layer { get; set; }

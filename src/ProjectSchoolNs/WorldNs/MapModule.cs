@@ -1568,11 +1568,4 @@ namespace ProjectSchoolNs.WorldNs
         }
         #endregion
     }
-    #region Config
-    [Serializable]
-    public class MapModuleConfig : ModuleConfig
-    {
-        public MapRoot MapRootPrefab;
-    }
-    #endregion
 }

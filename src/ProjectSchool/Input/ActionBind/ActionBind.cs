@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Framework.Pool;
+using FrameworkNs.PoolNs;
 using UnityEngine.InputSystem;
 
-namespace ProjectSchool.Input.ActionBind
+namespace ProjectSchoolNs.InputNs.ActionBindNs
 {
     /// <summary>
     /// 动作绑定接口

@@ -1,7 +1,7 @@
-using ProjectSchool.Input.ActionBind;
+using ProjectSchoolNs.InputNs.ActionBindNs;
 using UnityEngine;
 
-namespace ProjectSchool.Input.Preset
+namespace ProjectSchoolNs.InputNs.PresetNs
 {
     /// <summary>
     /// 轴按键的配置的预设

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace ProjectSchool.Input.Preset
+namespace ProjectSchoolNs.InputNs.PresetNs
 {
     /// <summary>
     /// 按键配置的预设

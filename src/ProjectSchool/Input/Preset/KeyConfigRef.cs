@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace ProjectSchool.Input.Preset
+namespace ProjectSchoolNs.InputNs.PresetNs
 {
     /// <summary>
     /// 按键配置引用

@@ -1,0 +1,14 @@
+using System;
+
+namespace FrameworkNs.ArchiveNs
+{
+    /// <summary>
+    /// Archive data stored as JSON of its serialized fields. Version is the data format version
+    /// that the owning module writes and checks on load.
+    /// </summary>
+    [Serializable]
+    public abstract class ArchiveData : IArchiveData
+    {
+        public ulong Version;
+    }
+}

@@ -1,0 +1,10 @@
+namespace FrameworkNs.ArchiveNs
+{
+    /// <summary>
+    /// Called before any module saves its archive data.
+    /// </summary>
+    public interface IArchiveBeforeSaveProcessModule
+    {
+        void OnBeforeSaveArchive(ArchiveContext archiveContext);
+    }
+}

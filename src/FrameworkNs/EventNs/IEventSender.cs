@@ -1,0 +1,9 @@
+namespace FrameworkNs.EventNs
+{
+    /// <summary>
+    /// Something that dispatches events through EventHelper.Dispatch.
+    /// </summary>
+    public interface IEventSender
+    {
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace FrameworkNs
+{
+    /// <summary>
+    /// A serializable value with a switch telling whether it is used.
+    /// </summary>
+    [Serializable]
+    public struct Optional<T>
+    {
+        public bool Enable;
+        public T Value;
+
+        public Optional(T value)
+            : this(true, value)
+        {
+        }
+
+        public Optional(bool enable, T value)
+        {
+            Enable = enable;
+            Value = value;
+        }
+    }
+}

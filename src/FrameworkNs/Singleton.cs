@@ -1,0 +1,32 @@
+using System;
+
+namespace FrameworkNs
+{
+    /// <summary>
+    /// One lazily built instance per type, made with its parameterless constructor on the first
+    /// access to Instance.
+    /// </summary>
+    public class Singleton<T> where T : class
+    {
+        private static T instance;
+
+        public static bool HasInstance => instance != null;
+
+        public static T Instance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    instance = (T)Activator.CreateInstance(typeof(T), true);
+                    (instance as Singleton<T>)?.OnCreateInstance();
+                }
+                return instance;
+            }
+        }
+
+        protected virtual void OnCreateInstance()
+        {
+        }
+    }
+}

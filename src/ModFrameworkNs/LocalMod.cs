@@ -1,0 +1,78 @@
+using System.IO;
+using ModFrameworkNs.Publish;
+using UnityEngine;
+
+namespace ModFrameworkNs
+{
+    /// <summary>
+    /// 存在本地文件夹中的模组：metadata.json、可选的 Icon.png 和 Assets 文件夹
+    /// </summary>
+    public class LocalMod : IMod
+    {
+        public const string MetadataFileName = "metadata.json";
+        public const string IconFileName = "Icon.png";
+
+        /// <summary>
+        /// 本地编辑的模组都在渠道 1
+        /// </summary>
+        public const byte LocalChannelId = 1;
+
+        private Sprite icon;
+
+        public string Folder { get; private set; }
+
+        public LocalModMetadata GenericMetadata { get; private set; }
+
+        public IModMetadata Metadata => GenericMetadata;
+
+        public ModLocation Location => new ModLocation(LocalChannelId, GenericMetadata?.UID ?? 0);
+
+        public LocalModAssetHolder LocalAssetHolder { get; private set; }
+
+        public IModAssetHolder AssetHolder => LocalAssetHolder;
+
+        public Sprite Icon => icon;
+
+        /// <summary>
+        /// 从文件夹读取；没有 metadata.json 时 GenericMetadata 为 null
+        /// </summary>
+        public void Load(string folder)
+        {
+            Folder = folder;
+            Reload();
+        }
+
+        public void Reload()
+        {
+            GenericMetadata = ModJson.Read<LocalModMetadata>(Path.Combine(Folder, MetadataFileName));
+            icon = LoadIcon();
+            LocalAssetHolder = new LocalModAssetHolder(Location, Folder);
+        }
+
+        public void NewMod(ulong uid, string folder)
+        {
+            Folder = folder;
+            GenericMetadata = new LocalModMetadata { UID = uid };
+            LocalAssetHolder = new LocalModAssetHolder(Location, Folder);
+        }
+
+        public void Save()
+        {
+            Directory.CreateDirectory(Folder);
+            ModJson.Write(Path.Combine(Folder, MetadataFileName), GenericMetadata);
+        }
+
+        private Sprite LoadIcon()
+        {
+            var path = Path.Combine(Folder, IconFileName);
+            if (!File.Exists(path))
+            {
+                return null;
+            }
+
+            var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
+            texture.LoadImage(File.ReadAllBytes(path));
+            return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+        }
+    }
+}

@@ -1,0 +1,96 @@
+// Stand-in for the AcFunDanmu client library: no AcFun server is reachable here, so a session closes at once; signals come only from Client.Receive (a test's own call).
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+
+namespace AcFunDanmu
+{
+    public class GiftInfo
+    {
+        public string Name;
+        public Uri Pic;
+    }
+
+    public class Client
+    {
+        // The gift catalogue, filled from the server on Initialize; none is reachable here, so it stays empty.
+        public static Dictionary<long, GiftInfo> Gifts { get; } = new Dictionary<long, GiftInfo>();
+
+        public event Action<string, byte[]> Handler;
+
+        public string Code { get; private set; }
+
+        public Task Initialize(string code)
+        {
+            Code = code;
+            return Task.CompletedTask;
+        }
+
+        // Runs one live session and reports whether it ended normally: with no server, it ends at once, not normally.
+        public Task<bool> Start() => Task.FromResult(false);
+
+        public void Stop() { }
+
+        // Hands one signal (type name and payload) to the handlers, as the server connection would.
+        public void Receive(string messageType, byte[] payload) => Handler?.Invoke(messageType, payload);
+    }
+
+    // Signal payloads are the messages' JSON bytes here (the stand-in has no protobuf schema).
+    public class MessageParser<T>
+    {
+        public T ParseFrom(byte[] data) => JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(data));
+    }
+
+    public abstract class Message<T> where T : Message<T>
+    {
+        public static MessageParser<T> Parser { get; } = new MessageParser<T>();
+
+        public byte[] ToByteArray() => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(this));
+    }
+
+    public class ZtLiveScActionSignal : Message<ZtLiveScActionSignal>
+    {
+        public class Types
+        {
+            public class Item
+            {
+                public string SingalType;
+                public List<byte[]> Payload = new List<byte[]>();
+            }
+        }
+
+        public List<Types.Item> Item = new List<Types.Item>();
+    }
+
+    public class ImageCdnNode
+    {
+        public string Url;
+    }
+
+    public class ZtLiveUserInfo
+    {
+        public long UserId;
+        public string Nickname;
+        public List<ImageCdnNode> Avatar = new List<ImageCdnNode>();
+    }
+
+    public class CommonActionSignalComment : Message<CommonActionSignalComment>
+    {
+        public string Content;
+        public ZtLiveUserInfo UserInfo;
+    }
+}
+
+namespace AcFunDanmu.Models.Client
+{
+    public class CommonActionSignalGift : Message<CommonActionSignalGift>
+    {
+        public long GiftId;
+        public int Count;
+        public int Combo;
+        public int Value;
+        public AcFunDanmu.ZtLiveUserInfo User;
+    }
+}

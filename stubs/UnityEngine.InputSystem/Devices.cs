@@ -1,0 +1,146 @@
+// Stand-in for the Unity Input System: controls and devices. A keyboard and a mouse are present with nothing pressed; no gamepad is connected.
+using System;
+using System.Collections.Generic;
+using UnityEngine.InputSystem.Controls;
+
+namespace UnityEngine.InputSystem
+{
+    public abstract class InputControl
+    {
+        internal InputDevice m_Device;
+        public string name { get; internal set; }
+        public string displayName => name;
+        public string layout { get; internal set; }
+        public InputDevice device => m_Device;
+        public string path => m_Device == null || m_Device == this ? "/" + name : $"/{m_Device.name}/{name}";
+        public abstract object ReadValueAsObject();
+        public override string ToString() => $"{layout}:{path}";
+    }
+
+    public abstract class InputControl<TValue> : InputControl where TValue : struct
+    {
+        internal TValue m_Value;
+        public TValue ReadValue() => m_Value;
+        public override object ReadValueAsObject() => m_Value;
+    }
+
+    public class InputDevice : InputControl
+    {
+        private static int s_NextId = 1;
+        public int deviceId { get; } = s_NextId++;
+        public bool added => true;
+        public InputDevice(string layout) { name = layout; this.layout = layout; m_Device = this; }
+        public override object ReadValueAsObject() => null;
+
+        /// <summary>True for "&lt;Layout&gt;" paths naming this device's layout or one it derives from.</summary>
+        internal bool MatchesPath(string devicePath)
+        {
+            if (string.IsNullOrEmpty(devicePath)) return false;
+            var want = devicePath.Trim().TrimStart('<').Split('>')[0];
+            for (var t = GetType(); t != typeof(InputControl) && t != null; t = t.BaseType)
+                if (string.Equals(t.Name, want, StringComparison.OrdinalIgnoreCase)) return true;
+            return false;
+        }
+    }
+
+    public enum Key
+    {
+        None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash, LeftBracket, RightBracket, Minus, Equals,
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
+        LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, LeftMeta, RightMeta, ContextMenu, Escape,
+        LeftArrow, RightArrow, UpArrow, DownArrow, Backspace, PageDown, PageUp, Home, End, Insert, Delete, CapsLock, NumLock, PrintScreen, ScrollLock, Pause,
+        NumpadEnter, NumpadDivide, NumpadMultiply, NumpadPlus, NumpadMinus, NumpadPeriod, NumpadEquals,
+        Numpad0, Numpad1, Numpad2, Numpad3, Numpad4, Numpad5, Numpad6, Numpad7, Numpad8, Numpad9,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+    }
+
+    public class Keyboard : InputDevice
+    {
+        private readonly Dictionary<Key, KeyControl> m_Keys = new Dictionary<Key, KeyControl>();
+        public static Keyboard current { get; } = new Keyboard();
+        public Keyboard() : base("Keyboard") { }
+        public KeyControl this[Key key]
+        {
+            get
+            {
+                if (!m_Keys.TryGetValue(key, out var k)) m_Keys[key] = k = new KeyControl { keyCode = key, name = key.ToString().ToLowerInvariant(), layout = "Key", m_Device = this };
+                return k;
+            }
+        }
+        public KeyControl escapeKey => this[Key.Escape];
+        public KeyControl spaceKey => this[Key.Space];
+        public KeyControl enterKey => this[Key.Enter];
+        public KeyControl ctrlKey => this[Key.LeftCtrl];
+        public KeyControl shiftKey => this[Key.LeftShift];
+        public KeyControl altKey => this[Key.LeftAlt];
+    }
+
+    public class Pointer : InputDevice
+    {
+        public Vector2Control position { get; }
+        public Vector2Control delta { get; }
+        public Pointer(string layout) : base(layout)
+        {
+            position = new Vector2Control { name = "position", layout = "Vector2", m_Device = this };
+            delta = new Vector2Control { name = "delta", layout = "Vector2", m_Device = this };
+        }
+    }
+
+    public class Mouse : Pointer
+    {
+        public static Mouse current { get; } = new Mouse();
+        public ButtonControl leftButton { get; }
+        public ButtonControl rightButton { get; }
+        public ButtonControl middleButton { get; }
+        public Vector2Control scroll { get; }
+        public Mouse() : base("Mouse")
+        {
+            leftButton = new ButtonControl { name = "leftButton", layout = "Button", m_Device = this };
+            rightButton = new ButtonControl { name = "rightButton", layout = "Button", m_Device = this };
+            middleButton = new ButtonControl { name = "middleButton", layout = "Button", m_Device = this };
+            scroll = new Vector2Control { name = "scroll", layout = "Vector2", m_Device = this };
+        }
+    }
+
+    public class Gamepad : InputDevice
+    {
+        public static Gamepad current => null;
+        public Gamepad() : base("Gamepad") { }
+    }
+
+    public static class InputSystem
+    {
+        public static IReadOnlyList<InputDevice> devices { get; } = new InputDevice[] { Keyboard.current, Mouse.current };
+    }
+}
+
+namespace UnityEngine.InputSystem.Controls
+{
+    public class ButtonControl : InputControl<float>
+    {
+        public bool isPressed => m_Value >= 0.5f;
+        public bool wasPressedThisFrame => false;
+        public bool wasReleasedThisFrame => false;
+    }
+
+    public class KeyControl : ButtonControl
+    {
+        public Key keyCode { get; internal set; }
+    }
+
+    public class Vector2Control : InputControl<Vector2> { }
+}
+
+namespace UnityEngine.InputSystem.UI
+{
+    internal static class InputSystemUIModule { }
+}
+
+namespace UnityEngine.InputSystem.LowLevel
+{
+    public struct InputEventPtr
+    {
+        public bool valid => false;
+    }
+}

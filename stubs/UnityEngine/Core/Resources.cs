@@ -1,0 +1,218 @@
+// Stand-in for the Unity engine: UnityEngine.Resources and TextAsset, reading plain JSON assets from the Resources/ folder next to the running assembly.
+//
+// The asset format (files under src/Resources/, copied to <output>/Resources/; a path is given without extension):
+//  * A ScriptableObject (or other Object) asset: <path>.json =
+//      { "type": "Namespace.TypeName", "name": "optional name", "fields": { "<field>": <value>, ... } }
+//  * A prefab: <path>.json = one object node:
+//      { "name": "Root", "active": true, "tag": "Untagged", "layer": 0,
+//        "components": [ { "type": "Namespace.TypeName", "enabled": true, "fields": { ... } }, ... ],
+//        "children": [ <node>, ... ] }
+//    A component of type "UnityEngine.RectTransform" turns the node's transform into a RectTransform; "UnityEngine.Transform" or
+//    "UnityEngine.RectTransform" entries set the transform through property names (localPosition, localEulerAngles, localScale,
+//    anchorMin, anchorMax, anchoredPosition, sizeDelta, pivot).
+//  * "fields" name serialized fields (public or [SerializeField]); a name that is no such field but a writable public property
+//    sets the property. Values are read by Newtonsoft.Json into the member's type: Vector3 = {"x":1,"y":2,"z":3},
+//    Color = {"r":1,"g":1,"b":1,"a":1}, enums as numbers or names, lists as arrays, [Serializable] classes as objects.
+//  * A member that holds a UnityEngine.Object: null; {"ref": "Child/Grandchild"} = the object at that path in the same prefab
+//    ("" = its root), or its component of the member's type; {"asset": "Folder/Name"} or "Folder/Name" = another asset
+//    loaded by Resources.Load; {"type": "...", "fields": {...}} = an asset written inline (a sub-asset).
+//  * Any other file (.txt, .bytes, .csv, .json...) loads as a TextAsset when a TextAsset is asked for.
+//  * Missing art (a Sprite or Texture asked for and absent) gives a blank placeholder; any other missing asset gives null.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        readonly byte[] m_Bytes;
+        string m_Text;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { m_Text = text ?? ""; m_Bytes = Encoding.UTF8.GetBytes(m_Text); }
+        internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
+        public string text => m_Text ??= DecodeText(m_Bytes);
+        public byte[] bytes => m_Bytes;
+        public long dataSize => m_Bytes.Length;
+        public override string ToString() => text;
+        static string DecodeText(byte[] b)
+        {
+            if (b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF) return Encoding.UTF8.GetString(b, 3, b.Length - 3);
+            return Encoding.UTF8.GetString(b);
+        }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        internal Object m_Asset;
+        public Object asset => m_Asset;
+        internal ResourceRequest(Object asset) : base(op => true) { m_Asset = asset; }
+    }
+
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, TextAsset> s_Texts = new Dictionary<string, TextAsset>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The Resources folder: next to the running assembly.</summary>
+        public static string RootFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (path == null) return null;
+            path = path.Replace('\\', '/').Trim('/');
+            var type = systemTypeInstance ?? typeof(Object);
+            var file = FindFile(path, type);
+            Object result = null;
+            if (file != null)
+            {
+                try { result = LoadFile(path, file, type); }
+                catch (Exception e) { Debug.LogError($"Resources.Load(\"{path}\"): {e.Message}"); }
+            }
+            if (result == null && (type == typeof(Sprite) || type == typeof(Texture) || type == typeof(Texture2D))) result = Placeholder(path, type);
+            return result;
+        }
+
+        static string FindFile(string path, Type type)
+        {
+            string dir = Path.Combine(RootFolder, Path.GetDirectoryName(path) ?? "");
+            if (!Directory.Exists(dir)) return null;
+            string name = Path.GetFileName(path);
+            var files = Directory.GetFiles(dir).Where(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase) && !f.EndsWith(".meta")).ToArray();
+            if (files.Length == 0) return null;
+            if (type == typeof(TextAsset)) return files.FirstOrDefault(f => !f.EndsWith(".json")) ?? files[0];
+            return files.FirstOrDefault(f => f.EndsWith(".json")) ?? files[0];
+        }
+
+        static Object LoadFile(string path, string file, Type type)
+        {
+            if (!file.EndsWith(".json", StringComparison.OrdinalIgnoreCase) || type == typeof(TextAsset))
+            {
+                if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
+                if (!s_Texts.TryGetValue(path, out var ta)) s_Texts[path] = ta = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+                return ta;
+            }
+            if (!s_Cache.TryGetValue(path, out var asset))
+            {
+                var jo = JObject.Parse(File.ReadAllText(file));
+                asset = jo["type"] != null && jo["components"] == null ? LoadObject(jo, path) : LoadPrefab(jo, path);
+                if (asset == null) return null;
+            }
+            if (type.IsInstanceOfType(asset)) return asset;
+            if (asset is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
+            if (type == typeof(Object) || type.IsAssignableFrom(typeof(TextAsset))) return null;
+            return null;
+        }
+
+        // an asset of its own type; path null for one written inline in another asset's fields
+        internal static Object LoadObject(JObject jo, string path)
+        {
+            var t = TypeFinder.Find((string)jo["type"]);
+            if (t == null || !typeof(Object).IsAssignableFrom(t)) { Debug.LogError($"Resources: unknown asset type {(string)jo["type"]}"); return null; }
+            var o = (Object)Activator.CreateInstance(t, true);
+            o.name = (string)jo["name"] ?? Path.GetFileName(path ?? t.Name);
+            if (path != null) s_Cache[path] = o;
+            if (jo["fields"] is JObject f) UnityJson.Populate(o, f, UnityJson.Lenient);
+            if (o is ScriptableObject so) ScriptableObject.Created(so);
+            return o;
+        }
+
+        /// <summary>Builds a prefab asset (not in any scene, no messages) from its JSON node.</summary>
+        internal static GameObject LoadPrefab(JObject node, string path)
+        {
+            var nodes = new List<(JObject, GameObject)>();
+            var root = BuildNode(node, null, nodes);
+            if (path != null) s_Cache[path] = root;
+            var old = UnityJson.s_PrefabRoot;
+            UnityJson.s_PrefabRoot = root;
+            try
+            {
+                foreach (var (n, go) in nodes)
+                {
+                    if (!(n["components"] is JArray comps)) continue;
+                    int i = 1;
+                    foreach (JObject c in comps)
+                    {
+                        var t = TypeFinder.Find((string)c["type"]);
+                        if (t == null) continue;
+                        Component comp = t == typeof(Transform) || t == typeof(RectTransform) ? go.transform : go.m_Components[i++];
+                        if (c["fields"] is JObject f) UnityJson.Populate(comp, f, UnityJson.Lenient);
+                    }
+                }
+            }
+            finally { UnityJson.s_PrefabRoot = old; }
+            return root;
+        }
+
+        static GameObject BuildNode(JObject n, Transform parent, List<(JObject, GameObject)> nodes)
+        {
+            var go = new GameObject((string)n["name"] ?? "GameObject", false);
+            go.m_ActiveSelf = (bool?)n["active"] ?? true;
+            if (n["tag"] != null) go.tag = (string)n["tag"];
+            if (n["layer"] != null) go.layer = (int)n["layer"];
+            if (n["components"] is JArray comps)
+                foreach (JObject c in comps)
+                {
+                    var t = TypeFinder.Find((string)c["type"]);
+                    if (t == null) { Debug.LogWarning($"Resources: unknown component type {(string)c["type"]}"); continue; }
+                    if (t == typeof(RectTransform)) { go.ToRectTransform(); continue; }
+                    if (t == typeof(Transform)) continue;
+                    var comp = go.AddComponentInternal(t, false);
+                    if (comp is Behaviour b && c["enabled"] != null) b.m_Enabled = (bool)c["enabled"];
+                }
+            if (parent != null) { go.transform.m_Parent = parent; parent.m_Children.Add(go.transform); }
+            nodes.Add((n, go));
+            if (n["children"] is JArray ch) foreach (JObject c in ch) BuildNode(c, go.transform, nodes);
+            return go;
+        }
+
+        static Object Placeholder(string path, Type type)
+        {
+            string key = type.Name + ":" + path;
+            if (s_Cache.TryGetValue(key, out var o)) return o;
+            var tex = new Texture2D(4, 4);
+            o = type == typeof(Sprite) ? Sprite.Create(tex, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)) : tex;
+            o.name = Path.GetFileName(path);
+            return s_Cache[key] = o;
+        }
+
+        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            path = (path ?? "").Replace('\\', '/').Trim('/');
+            string dir = Path.Combine(RootFolder, path);
+            var result = new List<Object>();
+            if (Directory.Exists(dir))
+            {
+                foreach (var f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".meta")).OrderBy(f => f, StringComparer.Ordinal))
+                {
+                    var rel = Path.GetRelativePath(RootFolder, f).Replace('\\', '/');
+                    rel = rel.Substring(0, rel.Length - Path.GetExtension(rel).Length);
+                    var o = Load(rel, systemTypeInstance);
+                    if (o != null && !result.Contains(o)) result.Add(o);
+                }
+            }
+            else { var o = Load(path, systemTypeInstance); if (o != null) result.Add(o); }
+            return result.ToArray();
+        }
+
+        public static ResourceRequest LoadAsync(string path) => new ResourceRequest(Load(path));
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest(Load(path, typeof(T)));
+        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(Load(path, type));
+
+        public static void UnloadAsset(Object assetToUnload)
+        {
+            foreach (var k in s_Cache.Where(p => p.Value == (object)assetToUnload).Select(p => p.Key).ToList()) s_Cache.Remove(k);
+            foreach (var k in s_Texts.Where(p => p.Value == (object)assetToUnload).Select(p => p.Key).ToList()) s_Texts.Remove(k);
+        }
+        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(op => true);
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
+        public static Object[] FindObjectsOfTypeAll(Type type) => Object.AllLive(true).Concat(s_Cache.Values).Where(type.IsInstanceOfType).Distinct().ToArray();
+    }
+}
