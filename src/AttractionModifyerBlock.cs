@@ -1,11 +1,8 @@
 using FrameworkNs;
 using Helpers2;
-using Zennerix.AudioSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs.SatisfactionNs;
-using ProjectSchoolNs.QualityNs;
 using ProjectSchoolNs.UINs;
-using ProjectSchoolNs.WeatherNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,4 +1,3 @@
-using Framework;
 using Zennerix;
 using ProjectSchoolNs;
 using ProjectSchoolNs.WorldNs;

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using Framework;
 using FrameworkNs.PoolNs;
 using JetBrains.Annotations;
 using Zennerix;
 using Zennerix.Map;
-using Zennerix.Map.Block;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using UnityEngine.Rendering;

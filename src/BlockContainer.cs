@@ -5,7 +5,6 @@ using Zennerix.CharacterSystem;
 using Zennerix.CommonUI;
 using Newtonsoft.Json;
 using ProjectSchoolNs;
-using ProjectSchoolNs.UINs.AchievementNs;
 using ProjectSchoolNs.UINs.CharacterNs;
 using ProjectSchoolNs.UINs.ListViewNs;
 using System;

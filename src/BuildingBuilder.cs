@@ -9,7 +9,7 @@ using FrameworkNs.UtilitiesNs;
 using Helpers2;
 using Zennerix;
 using Zennerix.Map;
-using Zennerix.Map.Block;
+using ProjectSchoolNs;
 using Zennerix.Map.Object;
 using Zennerix.Procedural;
 using ProjectSchoolNs.NPCNs;
@@ -19,7 +19,6 @@ using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using Zennerix.Rule.Map;
 using UnityEngine;
-using ProceduralUtility = Zennerix.Procedural.ProceduralUtility;
 using Random = UnityEngine.Random;
 using UnityExtensions;
 
@@ -33,7 +32,7 @@ public class BuildingBuilder : AreaBuilder
 
     public Transform GUILayout;
 
-    private readonly Dictionary<Vector3Int, ProceduralUtility.GridData> previewData = new();
+    private readonly Dictionary<Vector3Int, Zennerix.Procedural.ProceduralUtility.GridData> previewData = new();
     
     public override GlobalToolsModule.BuilderType type => GlobalToolsModule.BuilderType.BuildingBuilder;
     
@@ -645,7 +644,7 @@ public class BuildingBuilder : AreaBuilder
             foreach (var point in bs.Occupy.Concat(bs.pointsToReplace))
             {
                 var id = bs.style.ID;
-                previewData.Add(point, new ProceduralUtility.GridData(id));
+                previewData.Add(point, new Zennerix.Procedural.ProceduralUtility.GridData(id));
             }
         }
         

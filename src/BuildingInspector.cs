@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FrameworkNs.FocusNs;
 using Zennerix;
 using Zennerix.Map.Object;
 using ProjectSchoolNs.FocusNs;
-using ProjectSchoolNs.GoalNs;
 using FrameworkNs;
 
 using ProjectSchoolNs.UINs;
-using ProjectSchoolNs.UsageNs;
 using ProjectSchoolNs.WorldNs;
 using TMPro;
 using UnityEngine;

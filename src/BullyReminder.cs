@@ -10,8 +10,6 @@ using FrameworkNs.UtilitiesNs;
 using EventCircle;
 using ProjectSchoolNs.EventCircleNs;
 using CydaLin;
-using ProjectSchoolNs.WorldNs.MapSelecterNs;
-using ProjectSchoolNs.WorldNs.MapSelecterNs.MapTarget;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine.UI;
 

@@ -5,7 +5,6 @@ using FrameworkNs.UINs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.TutorNs;
 using ProjectSchoolNs.CertificateNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.AssetNs;

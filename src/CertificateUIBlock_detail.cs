@@ -7,6 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using ProjectSchoolNs;
 
 /// <summary>
 /// Full certificate row for one staff member: progress bar, unlocked marker and tooltip. It redraws

@@ -1,14 +1,12 @@
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.Call;
 using Sirenix.OdinInspector;
 using TMPro;
 using UnityEngine;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.UINs;
 using UnityExtensions.Tween;
-using TriLibCore.Geometry;
 using CydaLin;
 
 /// <summary>

@@ -2,7 +2,6 @@ using Zennerix;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.GamePlay;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 

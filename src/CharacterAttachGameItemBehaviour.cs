@@ -9,6 +9,7 @@ using UnityEngine.Playables;
 using UnityEngine.Scripting;
 using TimelineEditorExtend;
 using Object = UnityEngine.Object;
+using ProjectSchoolNs;
 
 [System.Serializable]
 [ExecuteInEditMode]

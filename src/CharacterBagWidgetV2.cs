@@ -1,10 +1,8 @@
-using Framework.CommandMode;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.GameItemNs;
 using Zennerix.GameItemSystem;
 using System.Collections.Generic;
-using ProjectSchoolNs.GamePlay;
 using UnityEngine;
 using UnityEngine.UI;
 using ProjectSchoolNs.AssetNs;
@@ -18,7 +16,6 @@ using Zennerix;
 using Zennerix.CharacterSystem;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
-using Behaviour = ProjectSchoolNs.CharacterNs.Behaviour;
 
 /// <summary>
 /// Shows a character's family, commute, pocket money and bag. Right-clicking an item confiscates

@@ -1,5 +1,3 @@
-using Framework.Common.IO;
-using ProjectSchoolNs.Jsons;
 using FrameworkNs.UtilitiesNs;
 using LDJson;
 using TMPro;

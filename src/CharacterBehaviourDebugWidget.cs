@@ -1,10 +1,6 @@
-using FrameworkNps.FlyTextNs;
 using FrameworkNs;
 using FrameworkNs.UINs;
 using HospitalNs.UI;
-using ProjectSchoolNs.UINs.UIFrames.UI_Terrain;
-using Zennerix.Diary;
-using Zennerix.Diary.DiaryElements;
 using LDJson;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;

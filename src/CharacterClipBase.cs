@@ -1,6 +1,4 @@
 using System;
-using ProjectSchoolNs.Cutscene;
-using TND.SaveSystem;
 using UnityEngine.Playables;
 using UnityEngine.Scripting;
 

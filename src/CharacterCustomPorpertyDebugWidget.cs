@@ -1,10 +1,6 @@
-using FrameworkNps.FlyTextNs;
 using FrameworkNs;
 using FrameworkNs.UINs;
 using HospitalNs.UI;
-using ProjectSchoolNs.UINs.UIFrames.UI_Terrain;
-using Zennerix.Diary;
-using Zennerix.Diary.DiaryElements;
 using LDJson;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;
@@ -18,6 +14,7 @@ using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using Zennerix;
 using ToolsNs;
+using FrameworkNs.PoolNs;
 
 /// <summary>
 /// Debug list of every custom property, shown through a pool of blocks.

@@ -1,7 +1,4 @@
-using FrameworkNs.LoggerNs;
-using ProjectSchoolNs.Jsons;
 using UnityEngine;
-using FrameworkNs.I18N;
 using FrameworkNs.UtilitiesNs;
 using TMPro;
 using UnityEngine.UI;

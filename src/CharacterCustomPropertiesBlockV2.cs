@@ -1,13 +1,10 @@
-using FrameworkNs.LoggerNs;
-using ProjectSchoolNs.Jsons;
+using ProjectSchoolNs;
 using UnityEngine;
-using FrameworkNs.I18N;
 using FrameworkNs.UtilitiesNs;
 using TMPro;
 using UnityEngine.UI;
 using ProjectSchoolNs.CharacterNs;
 using Zennerix.CharacterSystem;
-using FrameworkNs.ToolsNs;
 
 
 

@@ -1,5 +1,4 @@
 using ProjectSchoolNs;
-using ProjectSchoolNs.Cutscene;
 using ProjectSchoolNs.DialogueNs;
 using UnityEngine;
 using UnityEngine.Playables;

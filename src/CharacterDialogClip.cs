@@ -1,4 +1,3 @@
-using ProjectSchoolNs.Cutscene;
 using UnityEngine.Playables;
 using ProjectSchoolNs.DialogueNs;
 using UnityEngine.Scripting;

@@ -6,7 +6,6 @@ using Zennerix.CharacterSystem;
 using Zennerix.CommonUI;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.PresentationLayerSystem.CameraControllNs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.UINs;
 using Sirenix.OdinInspector;

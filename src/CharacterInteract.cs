@@ -1,4 +1,4 @@
-using ProjectSchoolNs.Cutscene;
+using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Scripting;

@@ -3,7 +3,6 @@ using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.WorldNs;
 using FrameworkNs;
 using Zennerix;
-using Zennerix.AI;
 using Zennerix.CharacterSystem;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using UnityEngine.Playables;
+using ProjectSchoolNs;
 
 
 [Serializable]

@@ -5,7 +5,6 @@ using UnityEngine;
 using ProjectSchoolNs;
 using ProjectSchoolNs.GPUInstanceNs;
 using Zennerix.CharacterSystem;
-using ProjectSchoolNs.PlayerNs;
 
 [CreateAssetMenu(fileName = "new CharacterPartConfig",
           menuName = "DataTable/Character/CharacterPartConfig")]

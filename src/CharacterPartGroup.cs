@@ -132,7 +132,7 @@ public class CharacterPartGroup : GameItem
                     minMaxString = subpart.GeoPartSelecter.Start;
                 }
             }
-            if ((subpart.partMask & PartMask.head) > 0)
+            if ((subpart.partMask & PartMask.Head) > 0)
             {
                 ProfileGO = subpart.ProfileGO;
             }

@@ -1,9 +1,6 @@
-using FrameworkNps.FlyTextNs;
+using static ProjectSchoolNs.RelationshipNs.Relationship;
 using FrameworkNs;
 using FrameworkNs.UINs;
-using ProjectSchoolNs.UINs.UIFrames.UI_Terrain;
-using Zennerix.Diary;
-using Zennerix.Diary.DiaryElements;
 using LDJson;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;

@@ -3,7 +3,6 @@ using Zennerix;
 using FrameworkNs;
 using FrameworkNs.UINs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.DebugBehaviourNs;
 using ProjectSchoolNs.RelationshipNs;
 using Zennerix.CharacterSystem;
 using ToolsNs;

@@ -4,7 +4,7 @@ using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.RoomNs;
+using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;
 using Helpers2;
 using UnityEngine.EventSystems;
@@ -148,15 +148,15 @@ public class CharacterSatisfactionWidgetV2 : UIInfoWidget<Character>
 
         // Modifiers are shown from the largest value1 down. Entries with a non-positive value2, no
         // config, or an effect of about zero are not shown.
-        foreach (var modifyer in data.satisfactionModifyer.OrderByDescending(t => t.Value.value1))
+        foreach (var modifyer in data.satisfactionModifyer.OrderByDescending(t => t.Value.value))
         {
-            if(modifyer.Value.value2 > 0 && Module<CharacterModule>.Instance.SatisfactionSubModule.TryGetSatisfactionModifyerConfig(modifyer.Key, out var modifyerCfg))
+            if(modifyer.Value.duration > 0 && Module<CharacterModule>.Instance.SatisfactionSubModule.TryGetSatisfactionModifyerConfig(modifyer.Key, out var modifyerCfg))
             {
-                if (!Mathf.Approximately(modifyerCfg.GetmModifyValue(modifyer.Value.value1), 0f))
+                if (!Mathf.Approximately(modifyerCfg.GetmModifyValue(modifyer.Value.value), 0f))
                 {
                     var block = initScope.TakeOne();
                     block.gameObject.SetActive(true);
-                    block.SetData(modifyerCfg, modifyer.Value.value1);
+                    block.SetData(modifyerCfg, modifyer.Value.value);
                     block.transform.SetParent(modifyerRoot);
                 }
             }

@@ -8,8 +8,6 @@ using ProjectSchoolNs.MajorNs;
 using TMPro;
 using FrameworkNs;
 using FrameworkNs.UINs;
-using ProjectSchoolNs.RoomNs;
-using ProjectSchoolNs.GameNs;
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.UINs;
 using Helpers2;

@@ -4,6 +4,7 @@ using ProjectSchoolNs.UINs;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using ProjectSchoolNs;
 
 /// <summary>
 /// One course progress row; it shows a percentage until the course is complete, then a completed

@@ -5,7 +5,6 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.UINs;
 using FrameworkNs.UINs;
-using ProjectSchoolNs.RoomNs;
 using Zennerix;
 
 /// <summary>

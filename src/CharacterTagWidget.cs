@@ -4,7 +4,6 @@ using FrameworkNs.UINs;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
-using ProjectSchoolNs.Buff;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs;
 using Zennerix;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Timeline;
-using ProjectSchoolNs.Cutscene;
 
 /// <summary>
 /// Only CharacterClipBase clips and their subclasses can be placed on this track.

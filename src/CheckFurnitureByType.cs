@@ -1,6 +1,5 @@
 using ProjectSchoolNs.WorldNs;
 using Zennerix.Map.Object;
-using SchoolZennerix.Scripts.Pattern;
 
 public class CheckFurnitureByType : FurnitureCondition
 {

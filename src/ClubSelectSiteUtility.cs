@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using FrameworkNs;
 using UnityEngine;
+using ProjectSchoolNs;
 
 /// <summary>
 /// Static helper that opens the court-selection box for one club widget and writes the player's

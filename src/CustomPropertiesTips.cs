@@ -3,6 +3,7 @@ using UnityEngine;
 
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs;
 
 /// <summary>
 /// Buff提示

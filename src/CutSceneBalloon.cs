@@ -9,8 +9,6 @@ using static UnityEngine.UI.GridLayoutGroup;
 using FunctionalNs.Dialog;
 using System;
 using Zennerix.CharacterSystem;
-using Zennerix.Core;
-using Zennerix.Dialog;
 using ProjectSchoolNs.UINs.CharacterNs;
 using UnityEngine.EventSystems;
 using ProjectSchoolNs.AudioNs;

@@ -9,6 +9,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
+using ProjectSchoolNs;
+using FrameworkNs.PoolNs;
 
 /// <summary>
 /// Draws today's schedule as colored blocks laid out along RootRect by time of day, reusing pooled

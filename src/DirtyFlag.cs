@@ -1,11 +1,8 @@
 using System.Runtime.CompilerServices;
 using FrameworkNs;
 using Zennerix;
-using ProjectSchoolNs.FurnitureSystem;
 using Zennerix.Map.Object;
-using Zennerix.NavigationSystem;
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.ObjectPoolSystem;
 using ProjectSchoolNs.WorldNs;
 using Unity.Mathematics;
 using ProjectSchoolNs;

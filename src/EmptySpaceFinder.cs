@@ -4,7 +4,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using FrameworkNs;
 using ProjectSchoolNs.WorldNs;
-using Zennerix.Map.Block;
+using static Zennerix.Map.Block;
 
 public static class EmptySpaceFinder
 {

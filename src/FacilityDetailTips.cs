@@ -5,7 +5,6 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UtilitiesNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.OrganizationalNs.OrganizationPorperty;
 using ProjectSchoolNs.SchoolNs;
 using TMPro;
 using UnityEngine;

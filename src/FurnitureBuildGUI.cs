@@ -3,7 +3,6 @@ using FrameworkNs.PoolNs;
 using Zennerix.Map;
 using ProjectSchoolNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.OrganizationModuleNs;
 using UnityEngine;
 
 /// <summary>

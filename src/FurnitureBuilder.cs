@@ -4,7 +4,6 @@ using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using FMODUnity;
 using ProjectSchoolNs.BuildNs;
-using ProjectSchoolNs.PopUpDialogNs;
 using ProjectSchoolNs.AudioNs;
 using System.Text;
 using ProjectSchoolNs.WorldNs;
@@ -14,7 +13,7 @@ using FrameworkNs;
 using UnityEngine.Rendering;
 using Sirenix.Utilities;
 using UnityExtensions;
-using I18nMgr = FrameworkNs.Framework.I18nMgr;
+using static FrameworkNs.Framework;
 
 public class FurnitureBuilder :BaseBuilder,IBuilderRotateObject,IBuilderPlaceObject
 {

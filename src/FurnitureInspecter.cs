@@ -1,10 +1,9 @@
 using FrameworkNs;
-using FrameworkNs.Framework;
+using static FrameworkNs.Framework;
 using Zennerix;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.CommandNs;
 using ProjectSchoolNs.FocusNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.UINs;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using FMODUnity;
-using Framework.UI;
+using UINs = ProjectSchoolNs.UINs;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
 using Helpers2;
@@ -11,7 +11,6 @@ using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.BuildNs;
 using ProjectSchoolNs.CursorNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.OrganizationModuleNs;
 using System;
 using System.Text;
 using UnityEngine;

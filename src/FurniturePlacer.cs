@@ -1,5 +1,4 @@
-using Framework;
-using Zennerix.Map.Block;
+using static Zennerix.Map.Block;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 

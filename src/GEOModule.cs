@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Framework.I18N;
 using FrameworkNs;
 using Zennerix;
 using QuaveLin;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Framework;
+using ProjectSchoolNs;
 using Zennerix;
 using Zennerix.CommonUI;
 using Zennerix.GameItemSystem;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Framework;
+using Zennerix.CommonUI;
 using FrameworkNs;
 using Zennerix;
 using Zennerix.GameItemSystem;
@@ -9,8 +9,6 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.UINs;
-using ProjectSchoolNs.Systems;
-using ProjectSchoolNs.UINs.FloatTipsNs;
 using TMPro;
 using UnityEngine;
 

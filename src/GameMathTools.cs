@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using I2.Loc;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using Framework.I18N;
 using FrameworkNs.ConfigNs;
 using Zennerix;
 using ProjectSchoolNs.AssetNs;

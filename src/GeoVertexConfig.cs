@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Framework.I18N;
 using FrameworkNs;
 using FrameworkNs.ConfigNs;
 using HTTool;

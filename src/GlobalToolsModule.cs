@@ -4,6 +4,7 @@ using Zennerix;
 using Zennerix.GameItemSystem;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
+using ProjectSchoolNs;
 
 /// <summary>
 /// Owns every map-editing tool in the scene and records which one is active; only one builder type

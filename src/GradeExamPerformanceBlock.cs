@@ -1,4 +1,3 @@
-using ProjectSchool;
 using ProjectSchoolNs.ExamNs;
 using TMPro;
 using UnityEngine;

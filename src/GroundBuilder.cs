@@ -9,7 +9,6 @@ using ProjectSchoolNs.BuildNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.Door;
 using UnityEngine;
 using Helpers2;
 

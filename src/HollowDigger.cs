@@ -10,7 +10,6 @@ using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.Door;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using FrameworkNs;
 using FrameworkUtility;
-using Log;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using UnityEngine;

@@ -10,6 +10,7 @@ using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.WorldNs;
 using Unity.Mathematics;
 using UnityEngine;
+using ProjectSchoolNs;
 
 /// <summary>
 /// Keeps selectable map objects in a bounds octree and answers ray picks against them. Simple

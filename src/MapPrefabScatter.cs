@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using ProjectSchoolNs;
 
 public class MapPrefabScatter : MonoBehaviour
 {

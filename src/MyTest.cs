@@ -1,8 +1,6 @@
 using FrameworkNs;
 using ProjectSchoolNs;
-using ProjectSchoolNs.AnimationNs;
 using ProjectSchoolNs.CharacterNs;
-using QFramework;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Debug = UnityEngine.Debug;

@@ -1,3 +1,4 @@
+using ProjectSchoolNs.WorldNs.FacilityNs;
 /// <summary>
 /// Inspector widget that colours and fills the light, temperature, noise, cleanliness and beauty
 /// cells of an organization's facility, then resizes the grid cells to the number of visible cells.

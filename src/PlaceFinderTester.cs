@@ -3,6 +3,7 @@ using FrameworkNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using static PlaceFinderTools;
+using PlaceFinderTools;
 
 /// <summary>
 /// Shows the place found at this object's grid position every frame, for inspection.

@@ -4,7 +4,7 @@ using Zennerix.GameItemSystem;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
-using TextTable;
+using ProjectSchoolNs;
 using TMPro;
 using UnityEngine;
 /// <summary>

@@ -4,7 +4,6 @@ using Zennerix;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.SatisfactionNs;
-using TextTable;
 using ProjectSchoolNs.InfluenceNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using HightlightPlus;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using Random = System.Random;

@@ -7,7 +7,6 @@ using Zennerix;
 using Zennerix.Common;
 using Zennerix.MissionSystem;
 using Zennerix.OrganizationSystem;
-using Zennerix.Sound;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs;

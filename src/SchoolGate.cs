@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using ProjectSchoolNs.SchoolNs;
-using ProjectSchoolNs.AI;
 using UnityExtensions.Tween;
 using FrameworkNs;
 using ProjectSchoolNs.TimeNs;

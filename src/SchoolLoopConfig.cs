@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Framework.I18N;
 using FrameworkNs;
 using FrameworkNs.ConfigNs;
 using Zennerix;

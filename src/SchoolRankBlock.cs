@@ -4,10 +4,7 @@ using UnityEngine.UI;
 using TMPro;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.UINs;
-using Zennerix.Utilities;
 using ProjectSchoolNs.GameItemNs;
-using Zennerix.GameProcessCtrl;
-using ProjectSchoolNs.YieldNs;
 
 public class SchoolRankBlock : CommonUIElement
 {

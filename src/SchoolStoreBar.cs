@@ -6,6 +6,7 @@ using Zennerix.OrganizationSystem;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
+using ProjectSchoolNs;
 
 /// <summary>
 /// Shows one slot per entry of the store's slot list and rebuilds them all whenever the store
@@ -88,7 +89,7 @@ public class SchoolStoreBar : MonoBehaviour
                 if (gameItem
                 && gameItem.saleable)
                 {
-                    if(type == GameItemSaleType.none || gameItem.saleType == type)
+                    if(type == GameItemSaleType.None || gameItem.saleType == type)
                     {
                         // Items with a facility list are kept only if it contains the store's
                         // facility type; with no facility, the ID falls back to zero.

@@ -5,6 +5,7 @@ using System;
 using TMPro;
 using UnityEngine.UI;
 using Zennerix;
+using ProjectSchoolNs;
 
 /// <summary>
 /// Settings row around a horizontal switch that forwards the selected index through onValueChanged.

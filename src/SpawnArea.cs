@@ -7,8 +7,7 @@ using CydaLin;
 using System;
 using FrameworkNs;
 using FMODUnity;
-using CharacterBehaviour.SpawnNode;
-using ProjectSchoolNs.SaveLoadNs;
+using static CharacterBehaviour.SpawnNode;
 
 /// <summary>
 /// Queues spawn requests while the object is inactive, then spawns them staggered on activation, on

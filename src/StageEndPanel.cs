@@ -7,8 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using UnityExtensions.Tween;
-using Zennerix.Utilities;
-using FrameworkNs.Pose;
 
 /// <summary>
 /// Counts the stage money reward up from zero, then shows the level mark and the confirm button;

@@ -1,7 +1,6 @@
 using FrameworkNs;
 using FrameworkNs.EventNs;
 using FrameworkNs.UINs;
-using FrameworkNs.UINs.T1;
 using Zennerix;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.UINs;

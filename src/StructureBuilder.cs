@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using FrameworkNs.PoolNs;
 using Zennerix;
-using Zennerix.Building;
 using Zennerix.Map;
 using Zennerix.Map.Object;
 using ProjectSchoolNs.SchoolNs;

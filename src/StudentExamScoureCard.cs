@@ -1,6 +1,5 @@
 using FrameworkNs.UINs;
 using Zennerix.CharacterSystem;
-using Zennerix.GameProcessCtrl;
 using UnityEngine;
 using TMPro;
 using ProjectSchoolNs.UINs.ListViewNs;

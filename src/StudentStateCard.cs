@@ -9,6 +9,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Zennerix.CharacterSystem;
+using ProjectSchoolNs;
 
 /// <summary>
 /// Card for one student's state: management difficulty, satisfaction, discipline stage, praise and

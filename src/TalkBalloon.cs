@@ -2,7 +2,6 @@ using FMODUnity;
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AudioNs;
-using Zennerix.General;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using TMPro;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
-using Zennerix.Utilities;
 
 /// <summary>
 /// Hover tip shows the furniture name if one was set, else the style name.

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
-using Zennerix.Utilities;
 using ProjectSchoolNs.CharacterNs;
 using FrameworkNs;
 using Zennerix.SemesterSystem;

@@ -1,9 +1,6 @@
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CourseNs;
-using Zennerix.StoryLanguage;
-using Zennerix.Utilities;
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.FacilityTypeNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -12,8 +9,6 @@ using TMPro;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.WorldNs;
 using FrameworkNs;
-using Zennerix.Utilities.AssetManagement;
-using ProjectSchoolNs.YieldNs;
 
 public class TechnologyFurnitureBlock : MonoBehaviour, I_Tipsable
 {

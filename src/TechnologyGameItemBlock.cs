@@ -1,9 +1,6 @@
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CourseNs;
-using Zennerix.StoryLanguage;
-using Zennerix.Utilities;
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.FacilityTypeNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -12,7 +9,6 @@ using TMPro;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.WorldNs;
 using FrameworkNs;
-using ProjectSchoolNs.YieldNs;
 
 public class TechnologyGameItemBlock : MonoBehaviour, I_Tipsable
 {

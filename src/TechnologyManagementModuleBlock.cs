@@ -6,7 +6,6 @@ using GameItem = ProjectSchoolNs.GameItemNs.GameItem;
 using TMPro;
 using Organization = ProjectSchoolNs.OrganizationalNs.Organization;
 using ProjectSchoolNs;
-using ColorPlatteUtil = ProjectSchoolNs.ColorPlatteUtil;
 
 /// <summary>
 /// Tooltip block for a management-module game item; the tooltip shows the name of the item last

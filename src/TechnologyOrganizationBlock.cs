@@ -5,7 +5,6 @@ using Helpers = ProjectSchoolNs.Helpers;
 using GameItem = ProjectSchoolNs.GameItemNs.GameItem;
 using TMPro;
 using Organization = ProjectSchoolNs.OrganizationalNs.Organization;
-using ColorPlatteUtil = ProjectSchoolNs.ColorPlatteUtil;
 
 /// <summary>
 /// Tooltip block for an organisation; the tooltip text is the organisation's template name.

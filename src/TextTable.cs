@@ -1,14 +1,11 @@
 using Cysharp.Threading.Tasks;
 using FrameworkNs;
-using Fenbemex.ResTable;
 using MathfGraph;
 using ProjectSchoolNs.ModNs;
 using Newtonsoft.Json;
 using ProjectSchoolNs;
-using ProjectSchoolNs.ChapterNs;
 using ProjectSchoolNs.OtherForcesNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.PartyNs;
 using ProjectSchoolNs.RelationshipNs;
 using ProjectSchoolNs.UtilitiesNs;
 using ProjectSchoolNs.WorldNs.FacilityNs;
@@ -29,7 +26,6 @@ using ProjectSchoolNs.CharacterNs;
 using System;
 using ProjectSchoolNs.CourseNs;
 using Fenbemex;
-using ProjectSchoolNs.DesignNs;
 using ProjectSchoolNs.SchoolNs;
 using Zennerix.GameItemSystem;
 

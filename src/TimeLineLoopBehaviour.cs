@@ -4,6 +4,7 @@ using UnityEngine.Playables;
 using Zennerix;
 using EventCircle;
 using ProjectSchoolNs;
+using FrameworkNs;
 [System.Serializable]
 public class TimeLineLoopBehaviour : CustomBehaviour
 {

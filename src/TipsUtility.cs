@@ -38,7 +38,7 @@ public interface I_Tipsable : UnityEngine.EventSystems.IEventSystemHandler
 }
 public static class TipsUtility
 {
-    public static GameObject GetTextTips(string data)
+    public static GameObject GetTextTips(this string data)
     {
         // The instance is created with no parent transform and needs a TextTips component.
         var obj = ObjectTable.GetUIDataInstance("TextTips", UILayer.MiddleUI,null);

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
-using FrameworkNs.VisualNs;
+using ProjectSchoolNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs;

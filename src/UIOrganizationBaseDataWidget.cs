@@ -12,7 +12,6 @@ using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.FocusNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.TechnologyNs;
-using ProjectSchoolNs.TimerNs.Tasks.RoomCleaningNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.FacilityNs;

@@ -7,7 +7,6 @@ using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.ChannelNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.GameNs;
 using ProjectSchoolNs.SettingNs;
 using ProjectSchoolNs.UINs;
 using TMPro;

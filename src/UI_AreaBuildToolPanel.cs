@@ -1,6 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs;
-using ProjectSchoolNs.BuildingNs;
 using ProjectSchoolNs.RedPointNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
@@ -356,7 +355,7 @@ public class UI_AreaBuildToolPanel : BaseBuildToolPanel
     void SaveTemplate()
     {
         if (!curMapfacility?.organization) return;
-        ProjectSchoolNs.UINs.BlueprintSavePanel.Show(curMapfacility);
+        ProjectSchoolNs.WorldNs.BlueprintSavePanel.Show(curMapfacility);
     }
 
     void Update()

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Helpers2;
-using ProjectSchool.Building;
+using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.BuildNs;
 using ProjectSchoolNs.WorldNs;
@@ -9,6 +9,7 @@ using Sirenix.Utilities;
 using UnityEngine;
 using UnityExtensions;
 using static ProjectSchoolNs.BuildNs.MapBuildModule;
+using static FrameworkNs.Framework;
 
 /// <summary>
 /// Editing panel for one building's structure and floor/wall styles; it records enough state on
@@ -106,7 +107,7 @@ public class UI_BuildMode_BuildingModePanel : UI_BuildMode_BasePanel
 
         // The builder is re-targeted only when it reports Finished, so an active build is not
         // reset by another tool switch.
-        if (GlobalToolsModule.buildingBuilder.state == GlobalToolsModule.BuildingBuilder.State.Finished)
+        if (GlobalToolsModule.buildingBuilder.state == BuildingBuilder.State.Finished)
         {
             GlobalToolsModule.buildingBuilder.SetData(currentBuilding, currentBuildingStyle);
             GlobalToolsModule.buildingBuilder.StartBuild();
@@ -147,7 +148,7 @@ public class UI_BuildMode_BuildingModePanel : UI_BuildMode_BasePanel
         var buildingPage = UI_Main.Instance.BuildPanel.buildingTabPage;
         buildingPage.hollowTab.gameObject.SetActive(true);
         UI_Main.Instance.BuildPanel.TabControl.TabTitles[4].gameObject.SetActive(false);
-        if (Singleton<FocusNs.FocusManager>.Instance.IsFocusMode)
+        if (Singleton<ProjectSchoolNs.FocusNs.FocusManager>.Instance.IsFocusMode)
             Module<MapModule>.Instance.MapSelecterSubModule.DeSelect();
     }
 

@@ -1,12 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
-using ProjectSchool.Building;
+using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.BuildNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using UnityExtensions;
 using static ProjectSchoolNs.BuildNs.MapBuildModule;
+using static FrameworkNs.Framework;
 
 /// <summary>
 /// Panel for cutting holes through buildings; a revert restores every building's manual holes to
@@ -60,7 +61,7 @@ public class UI_BuildMode_HollowPanel : UI_BuildMode_BasePanel
 
         Module<MapBuildModule>.Instance.UnregisterDeleteLocker(this);
 
-        if (Singleton<FocusNs.FocusManager>.Instance.IsFocusMode)
+        if (Singleton<ProjectSchoolNs.FocusNs.FocusManager>.Instance.IsFocusMode)
             Module<MapModule>.Instance.MapSelecterSubModule.DeSelect();
     }
 

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Reflection;
-using System.ComponentModel;
 using ProjectSchoolNs.UINs;
 using FrameworkNs;
 using Zennerix.CommonUI;
@@ -16,7 +15,7 @@ using ProjectSchoolNs.CourseNs;
 using Cysharp.Text;
 using ProjectSchoolNs.AssetNs;
 using Gameplay;
-using ProjectSchoolNs.ActivityNs;
+using ProjectSchoolNs;
 
 /// <summary>
 /// Slot that shows one assigned character and accepts a single character by drag and drop. Tooltip

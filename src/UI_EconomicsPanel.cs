@@ -3,7 +3,6 @@ using FrameworkNs;
 using FMODUnity;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AudioNs;
-using ProjectSchoolNs.ColorPlatteNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using Zennerix;

@@ -9,6 +9,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using ProjectSchoolNs;
 
 /// <summary>
 /// Slot that shows one chosen facility and opens a FacilitySelectBox for picking another.

@@ -5,7 +5,6 @@ using Zennerix;
 using Zennerix.CommonUI;
 using Zennerix.GameItemSystem;
 using Zennerix.OrganizationSystem;
-using ProjectSchool;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.AudioNs;
@@ -13,7 +12,6 @@ using ProjectSchoolNs.UINs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Zennerix.Player;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 

@@ -9,7 +9,6 @@ using Zennerix.School.CertificateSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.AudioNs;
-using ProjectSchoolNs.BroadcastNs;
 using ProjectSchoolNs.CertificateNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs;

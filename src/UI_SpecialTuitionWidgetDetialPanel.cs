@@ -3,15 +3,12 @@ using System;
 using System.Collections.Generic;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchoolNs.InventoryNs;
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;
-using ProjectSchoolNs.InputActionNs;
 using ProjectSchoolNs.TimeNs;
 using UnityEngine;
 using UnityEngine.UI;
-using I2.Loc;
 
 
 /// <summary>

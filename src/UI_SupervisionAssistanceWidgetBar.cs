@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
-using I2.Loc;
 using Zennerix.OrganizationSystem;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.UINs;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
-using I2.Loc;
 using UnityEngine;
 using CydaLin;
 using Debug = UnityEngine.Debug;

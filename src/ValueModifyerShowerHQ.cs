@@ -1,4 +1,3 @@
-using I2.Loc;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.UINs;

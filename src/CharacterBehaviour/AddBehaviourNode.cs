@@ -5,14 +5,11 @@ using XNode;
 
 using Zennerix.CharacterSystem;
 using System.Collections.Generic;
-using Zennerix.AsceticSystem;
 using ProjectSchoolNs;
 using Zennerix.Map;
 using FrameworkNs.UtilitiesNs;
-using Zennerix.Data;
 using ProjectSchoolNs.GameItemNs;
 using Zennerix.GameItemSystem;
-using Zennerix.Common.PorpertyObject;
 
 namespace CharacterBehaviour
 {

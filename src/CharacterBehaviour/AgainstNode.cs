@@ -3,7 +3,6 @@ using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using UnityEngine;
 using XNode;
 
-using Zennerix.AsceticSystem;
 using Zennerix.CharacterSystem;
 
 namespace CharacterBehaviour

@@ -1,25 +1,13 @@
 using System;
-using BansheeGz.BGDatabase;
-using Framework;
-using Framework.MissionSystem;
-using Framework.Module;
 using FrameworkNs.UtilitiesNs;
 using Zennerix;
 using Zennerix.MissionSystem;
-using Zennerix.SubMissionSystem;
 using Zennerix.Common;
 using Zennerix.GameItemSystem;
 using ProjectSchoolNs;
-using ProjectSchoolNs.Dialog;
-using ProjectSchoolNs.MissionSystem;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
-using ProjectSchoolNs.Interaction_old;
-using Framework.FSMSystem;
 using ProjectSchoolNs.CharacterNs;
-using Framework.Mono;
-using Framework.ConditionSystem;
-using Moonflow;
 
 namespace CharacterBehaviour
 {

@@ -12,7 +12,6 @@ using Zennerix.GameItemSystem;
 using ProjectSchoolNs.GameItemNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.Map;
-using Framework;
 using UnityEngine.Serialization;
 
 namespace CharacterBehaviour

@@ -7,6 +7,7 @@ using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using Zennerix.GameItemSystem;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.GameItemNs;
+using ProjectSchoolNs;
 
 namespace CharacterBehaviour
 {

@@ -9,7 +9,6 @@ using FrameworkNs.UtilitiesNs;
 using System;
 using System.Collections.Generic;
 using XNode;
-using Framework;
 using UnityEngine.Serialization;
 
 namespace CharacterBehaviour

@@ -1,11 +1,10 @@
 using FrameworkNs;
-using FrameworkNs.FrameInspectorNs;
+using ProjectSchoolNs;
 using FrameworkNs.UtilitiesNs;
 using XNode;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
-using Zennerix.TimeSystem;
 using UnityEngine;
 using Zennerix;
 

@@ -17,7 +17,7 @@ namespace CharacterBehaviour
     /// </summary>
     public class CheckAndUseBagItem : AbstractCharacterBehaviourNode
     {
-        static List<Zennerix.GameItemSystem.GameItemInstance> tempItemPool = new List<Zennerix.GameItemSystem.GameItemInstance>();
+        static List<ProjectSchoolNs.GameItemInstance> tempItemPool = new List<ProjectSchoolNs.GameItemInstance>();
         public Empty inNode;
         public Category category;
          private bool isSpecificType => category == Category.SpecificType;
@@ -55,11 +55,11 @@ namespace CharacterBehaviour
                 // before use.
                 if (tempItemPool == null)
                 {//停止播放时会释放池，这里要处理
-                    tempItemPool = new List<Zennerix.GameItemSystem.GameItemInstance>();//有垃圾
+                    tempItemPool = new List<ProjectSchoolNs.GameItemInstance>();//有垃圾
                 }
                 tempItemPool.Clear();
 
-                Zennerix.GameItemSystem.GameItemInstance selectedItem = null;
+                ProjectSchoolNs.GameItemInstance selectedItem = null;
 
                 switch (Node.category)
                 {

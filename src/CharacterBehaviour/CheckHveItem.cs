@@ -28,7 +28,7 @@ namespace CharacterBehaviour
         {
             protected override void OnStart()
             {
-                Zennerix.GameItemSystem.GameItemInstance gameItemInstance = null;
+                ProjectSchoolNs.GameItemInstance gameItemInstance = null;
                 // An exception while scanning is logged and the node goes on to report
                 // notHaveItem, unless a match was already found.
                 try

@@ -4,10 +4,8 @@ using UnityEngine;
 using FrameworkNs;
 using XNode;
 using Zennerix.CharacterSystem;
-using FrameworkNs.DataNodeTree;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.YUCategoryNs;
 
 namespace CharacterBehaviour
 {

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.FrameInspectorNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.UINs;
 using XNode;
@@ -8,11 +7,9 @@ using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using Zennerix;
 using UnityEngine;
 using Zennerix.CharacterSystem;
-using Zennerix.TimeSystem;
 using ProjectSchoolNs.CharacterNs;
 using PlaceFinderTools;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.UINs.Character;
 namespace CharacterBehaviour
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using Zennerix;
-using Zennerix.TimeSystem;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using PlaceFinderTools;
 using UnityEngine;

@@ -3,7 +3,7 @@ using Zennerix.CharacterSystem;
 using Zennerix.GameItemSystem;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.GameItemNs;
-using ProjectSchoolNs.RuntimeDebugNs;
+using ProjectSchoolNs;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using FrameworkNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.GameItemNs;
-using ProjectSchoolNs.RuntimeDebugNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 

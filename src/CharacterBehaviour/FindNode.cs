@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FrameworkNs;
-using FrameworkNs.FileManagerNs;
 using FrameworkNs.PoolNs;
 using Zennerix.CharacterSystem;
 using Zennerix.GameItemSystem;

@@ -6,7 +6,6 @@ using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.CharacterNs;
 using Zennerix.Map;
 using ProjectSchoolNs.InteractiveNs;
-using ProjectSchoolNs.StoryEventNs;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using UnityEngine;

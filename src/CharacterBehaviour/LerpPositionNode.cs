@@ -2,11 +2,9 @@ using Cinemachine.Utility;
 using UnityEngine;
 using ProjectSchoolNs;
 using FrameworkNs;
-using Zennerix.EffectSystem;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
-using ProjectSchoolNs.StoryEventNs;
 using XNode;
 using ProjectSchoolNs.AudioNs;
 

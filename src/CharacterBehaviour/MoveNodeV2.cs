@@ -1,3 +1,4 @@
+using WorldNs = ProjectSchoolNs.WorldNs;
 using FrameworkNs;
 using FrameworkNs.DataTemplateNs;
 using Zennerix.Map;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using XNode;
-using NodeGraph = ProjectSchoolNs.CharacterNs.BehaviourNs.CharacterBehaviourGraph;
 
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs;

@@ -6,7 +6,6 @@ using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.DisasterNs;
 using ProjectSchoolNs.DisasterNs.FireNs;
 using ProjectSchoolNs.GameItemNs;
-using ProjectSchoolNs.SceneNs.EnvironmentNs;
 using UnityEngine;
 using UnityEngine.Serialization;
 using XNode;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
-using ProjectSchoolNs.MathMod;
 using XNode;
 
 namespace CharacterBehaviour

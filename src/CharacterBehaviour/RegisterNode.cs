@@ -2,9 +2,6 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using XNode;
 using ProjectSchoolNs;
-using ProjectSchoolNs.SceneNs;
-using ProjectSchoolNs.SceneNs.EnvironmentNs;
-using Zennerix.EduSystem;
 using Zennerix.CharacterSystem;
 using UnityEngine;
 

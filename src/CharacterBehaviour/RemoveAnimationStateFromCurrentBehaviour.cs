@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
-using ProjectSchoolNs.SceneNs;
-using ProjectSchoolNs.SceneNs.EnvironmentNs;
 using XNode;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
-using ProjectSchoolNs.SaveNs;
 using XNode;
 
 namespace CharacterBehaviour

@@ -1,8 +1,6 @@
 using BehaviourNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
-using ProjectSchoolNs.SceneNs;
-using ProjectSchoolNs.SceneNs.EnvironmentNs;
 using ProjectSchoolNs.TimeNs;
 using XNode;
 

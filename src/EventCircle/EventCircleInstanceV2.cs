@@ -1,3 +1,4 @@
+using ProjectSchoolNs.MissionNs;
 using System;
 using System.Linq;
 using UnityEngine;
@@ -20,7 +21,7 @@ using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.DataNs;
 using ProjectSchoolNs.DisasterNs;
 using ProjectSchoolNs.EventCircleNs;
-using ProjectSchoolNs.MapNs;
+using ProjectSchoolNs.LogNs;
 using LogNs;
 using Sirenix.OdinInspector;
 using ProjectSchoolNs.TimeNs;
@@ -230,10 +231,10 @@ namespace EventCircle {
         
         public I18nText descriptionI18n = new I18nText("有事发生", "有事发生");
 
-        [AssetNs.SpriteAsset(30, 30)]
+        [ProjectSchoolNs.AssetNs.SpriteAsset(30, 30)]
         public string BalloonIcon = "I_icon_reminderMark_00";
         public float BalloonHeight = 2;
-        [AssetNs.SpriteAsset(30, 30)]
+        [ProjectSchoolNs.AssetNs.SpriteAsset(30, 30)]
         public string InspectorIcon = "Eventpic_Balin";
 
         #region 使用

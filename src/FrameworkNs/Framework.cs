@@ -68,21 +68,5 @@ namespace FrameworkNs
         {
             return ServiceContainer.GetDependency();
         }
-
-        /// <summary>
-        /// The framework's singleton of type T, as FrameworkNs.Singleton gives it.
-        /// </summary>
-        public static class Singleton<T> where T : class
-        {
-            public static T Instance => FrameworkNs.Singleton<T>.Instance;
-        }
-
-        /// <summary>
-        /// The loaded module of type T, or null.
-        /// </summary>
-        public static T Module<T>() where T : Module<T>
-        {
-            return FrameworkNs.Module<T>.Instance;
-        }
     }
 }

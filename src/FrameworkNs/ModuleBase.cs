@@ -29,7 +29,7 @@ namespace FrameworkNs
             }
         }
 
-        protected T GetConfig<T>()
+        public T GetConfig<T>()
         {
             return Framework.ConfigMgr.GetConfig<T>();
         }

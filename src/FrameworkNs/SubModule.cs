@@ -12,7 +12,7 @@ namespace FrameworkNs
             Owner = owner;
         }
 
-        protected T GetConfig<T>()
+        public T GetConfig<T>()
         {
             return Framework.ConfigMgr.GetConfig<T>();
         }

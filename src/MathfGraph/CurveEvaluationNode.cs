@@ -1,5 +1,4 @@
 using UnityEngine;
-using FrameworkNs.URP;
 using ProjectSchoolNs.CharacterNs;
 using XNode;
 

@@ -5,7 +5,6 @@ using UnityEngine;
 namespace MathfGraph
 {
     using BehaviourNs;
-    using MapNs;
     using ProjectSchoolNs.WorldNs;
     using XNode;
     using ProjectSchoolNs.CharacterNs;

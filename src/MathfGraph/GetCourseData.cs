@@ -6,7 +6,6 @@ using XNode;
 namespace MathfGraph
 {
     using FrameworkNs;
-    using FrameworkNs.I18nNs;
     using ProjectSchoolNs.CharacterNs;
     using ProjectSchoolNs.CharacterNs.BehaviourNs;
     using ProjectSchoolNs.CourseNs;

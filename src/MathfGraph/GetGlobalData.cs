@@ -3,7 +3,6 @@ using FrameworkNs;
 using General.Graph;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.ConditionNs;
 using ProjectSchoolNs.EventCircleNs;
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.InfluenceNs;
@@ -13,7 +12,6 @@ using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using XNode;
 using ProjectSchoolNs.DisasterNs;
-using ProjectSchoolNs.DisasterNs.DisasterModuleNs;
 
 namespace MathfGraph
 {

@@ -1,6 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs;
-using ProjectSchoolNs.GlobalVariableNs;
 using FrameworkNs.Serializtion.SVCNs;
 using XNode;
 

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using ProjectSchoolNs.ArchitectureNs.ArchitectureModuleNs;
 using XNode;
 
 namespace MathfGraph

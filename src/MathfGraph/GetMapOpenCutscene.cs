@@ -1,6 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs;
-using ProjectSchoolNs.GameModeNs.GameModeModules.MapNs;
 using XNode;
 
 namespace MathfGraph

@@ -1,7 +1,6 @@
 using BehaviourNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
-using ProjectSchoolNs.CharacterNs.ScriptNs;
 using System.Collections.Generic;
 using UnityEngine;
 using XNode;

@@ -2,8 +2,6 @@ using FrameworkNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchoolNs.GameModeNs.GameModeModules;
-using ProjectSchoolNs.GameModeNs.GameModeModules.CoursesNs.OnlineNs;
 using ProjectSchoolNs.TimeNs;
 using XNode;
 

@@ -1,5 +1,4 @@
 using System;
-using AhoCorasick;
 using BehaviourNs;
 using CharacterBehaviour;
 using ProjectSchoolNs.CharacterNs;

@@ -61,11 +61,11 @@ namespace MissionSystem
             switch (conditionNode.stageReward.type)
             {
                 case StageRewardConfig.RewardType.money:
-                    rewardTypeIcon.sprite = AssetNs.SpriteTable.GetSprite("Icon_SmallMoney");
+                    rewardTypeIcon.sprite = ProjectSchoolNs.AssetNs.SpriteTable.GetSprite("Icon_SmallMoney");
                     rewardText.text = GetText(result.money, result.baseMoney);
                     break;
                 case StageRewardConfig.RewardType.reputation:
-                    rewardTypeIcon.sprite = AssetNs.SpriteTable.GetSprite("Icon_SmallReputation");
+                    rewardTypeIcon.sprite = ProjectSchoolNs.AssetNs.SpriteTable.GetSprite("Icon_SmallReputation");
                     rewardText.text = GetText(result.reputation, result.baseReputation);
                     break;
             }

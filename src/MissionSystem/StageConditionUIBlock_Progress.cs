@@ -73,7 +73,7 @@ namespace MissionSystem
             {
                 case StageRewardConfig.RewardType.money:
                     minValue.text = conditionNode.stageReward.DefaultStageRewardMilestone_money.money.ToString();
-                    rewardTypeIcon.sprite = AssetNs.SpriteTable.GetSprite("Icon_SmallMoney");
+                    rewardTypeIcon.sprite = ProjectSchoolNs.AssetNs.SpriteTable.GetSprite("Icon_SmallMoney");
                     foreach (var stageReward in conditionNode.stageReward.stageRewardMilestone_money)
                     {
                         // Strictly greater: a milestone exactly at the current progress is not
@@ -89,7 +89,7 @@ namespace MissionSystem
                     break;
                 case StageRewardConfig.RewardType.reputation:
                     minValue.text = conditionNode.stageReward.DefaultStageRewardMilestone_reputation.reputation.ToString();
-                    rewardTypeIcon.sprite = AssetNs.SpriteTable.GetSprite("Icon_SmallReputation");
+                    rewardTypeIcon.sprite = ProjectSchoolNs.AssetNs.SpriteTable.GetSprite("Icon_SmallReputation");
                     foreach (var stageReward in conditionNode.stageReward.stageRewardMilestone_reputation)
                     {
                         bool isgone = conditionNode.GetProgress() > stageReward.progress;

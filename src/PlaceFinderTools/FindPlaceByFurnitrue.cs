@@ -9,6 +9,8 @@ using ProjectSchoolNs.WorldNs.FacilityNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using StrFormatterIns = FormatterService.FormatterService;
+using ProjectSchoolNs;
+using FrameworkNs;
 
 namespace PlaceFinderTools
 {

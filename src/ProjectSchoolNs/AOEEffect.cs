@@ -1,5 +1,4 @@
 using System;
-using Framework.I2LocalizationNs;
 using Zennerix.GameItemSystem;
 using Zennerix.MissionSystem;
 using ProjectSchoolNs.GameItemNs;

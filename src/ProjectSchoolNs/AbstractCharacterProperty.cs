@@ -5,7 +5,7 @@ using Zennerix.CharacterSystem;
 using Sirenix.OdinInspector;
 using UnityEngine;
 
-namespace ProjectSchoolNs
+namespace ProjectSchoolNs.CharacterNs
 {
     /// <summary>
     /// Base for per-character numeric properties; the factory supplies config and the global rate,

@@ -3,7 +3,7 @@ using FrameworkNs;
 using ProjectSchoolNs.CharacterNs.SatisfactionNs;
 using UnityEngine;
 
-namespace ProjectSchoolNs
+namespace ProjectSchoolNs.CharacterNs
 {
     [Serializable]
     public class AccessibilityProperty : CommonCharacterConfigProperty_Float

@@ -1,6 +1,5 @@
 using System;
 using FrameworkNs;
-using Zennerix.Data.Table;
 using ProjectSchoolNs;
 using ProjectSchoolNs.OutsideBlock;
 using TMPro;

@@ -9,6 +9,7 @@ using SelfierAttribute;
 using UnityEngine;
 using Zennerix.GameItemSystem;
 using Zennerix.Map;
+using ProjectSchoolNs.GameItemNs;
 
 
 

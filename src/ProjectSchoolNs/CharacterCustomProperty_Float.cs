@@ -4,7 +4,7 @@ using FrameworkNs;
 using Zennerix.CharacterSystem;
 using UnityEngine;
 
-namespace ProjectSchoolNs
+namespace ProjectSchoolNs.CharacterNs
 {
     /// <summary>
     /// Compares enum values directly, so dictionaries keyed by property type do not box keys
@@ -32,7 +32,7 @@ namespace ProjectSchoolNs
     }
 }
 
-namespace ProjectSchoolNs
+namespace ProjectSchoolNs.CharacterNs
 {
     [Serializable]
     public abstract class CharacterCustomProperty_Float : AbstractCharacterProperty<float>

@@ -1,6 +1,6 @@
 using System;
 
-namespace ProjectSchoolNs
+namespace ProjectSchoolNs.CharacterNs
 {
 
     [Serializable]

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace ProjectSchoolNs
+namespace ProjectSchoolNs.CharacterNs
 {
     [Serializable]
     public abstract class CharacterCustomProperty_Vector : AbstractCharacterProperty<Vector4>

@@ -1,5 +1,5 @@
 using CharacterBehaviour;
-using CharacterBehaviour.InteractiveNode;
+using static CharacterBehaviour.InteractiveNode;
 using Zennerix.CharacterSystem;
 using Zennerix.Map;
 using UnityEngine;

@@ -4,7 +4,7 @@ using System.Linq;
 using FrameworkNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.PoolNs;
+using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.TagBuffNs;
 using UnityEngine;
 

@@ -5,7 +5,7 @@ using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using CharacterModule = ProjectSchoolNs.CharacterNs.CharacterModule;
-using Zennerix.Data.Table;
+using ProjectSchoolNs.CharacterNs;
 
 
 namespace ProjectSchoolNs

@@ -3,7 +3,6 @@ using FrameworkNs;
 using Zennerix;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.StatusSystem.Character;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 

@@ -7,12 +7,6 @@ using ProjectSchoolNs.UINs;
 using Zennerix;
 using Zennerix.CharacterSystem;
 using UnityEngine.Serialization;
-using ProjectSchoolNs.CharacterNs.StrangePartNs;
-using ProjectSchoolNs.StrangePartNs;
-using ProjectSchoolNs.CharacterNs.RadarNs;
-using ProjectSchoolNs.CharacterNs.EnvironmentAssetNs;
-using ProjectSchoolNs.AbilityNs;
-using ProjectSchoolNs.CharacterNs.GarbageNs;
 using ProjectSchoolNs.CharacterNs.SatisfactionNs;
 using DG.Tweening;
 namespace ProjectSchoolNs

@@ -4,7 +4,6 @@ using Zennerix;
 using Zennerix.Common;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.StatusSystem.ClassStatus;
 using ProjectSchoolNs.UINs;
 using TMPro;
 using UnityEngine;

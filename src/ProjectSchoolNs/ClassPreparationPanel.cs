@@ -1,7 +1,6 @@
 using FrameworkNs;
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.StatusSystem.ClassStatus;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;
 using UnityEngine;
 

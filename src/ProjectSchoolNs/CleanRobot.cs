@@ -54,7 +54,7 @@ namespace ProjectSchoolNs
         public float inltTime = 3;
         float tempinltTime;
 
-        public override void Init(Zennerix.GameItemSystem.GameItemInstance item)
+        public override void Init(ProjectSchoolNs.GameItemInstance item)
         {
             this.item = item;
             // Base Init is not called; item is set here directly. Power starts full.

@@ -1,10 +1,6 @@
 using Cinemachine;
 using FrameworkNs;
 using Zennerix;
-using Zennerix.Player;
-using ProjectSchoolNs.ControlPlayer;
-using ProjectSchoolNs.FunctionNs.God;
-using ProjectSchoolNs.FunctionNs.UINavigationNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;

@@ -1,13 +1,10 @@
 using System;
 using FrameworkNs;
-using Zennerix.FacilityService;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.CharacterNs.SatisfactionNs;
-using ProjectSchoolNs.Config.CharacterEffectConfigNs;
-using ProjectSchoolNs.Core.FacilityServiceSystem;
 using UnityEngine;
 
-namespace ProjectSchoolNs
+namespace ProjectSchoolNs.CharacterNs
 {
     /// <summary>
     /// Float property driven by a CustomPropertyConfigBlock: value bands set the rate, and the

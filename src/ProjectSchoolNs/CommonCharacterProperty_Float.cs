@@ -1,6 +1,6 @@
 using System;
 
-namespace ProjectSchoolNs
+namespace ProjectSchoolNs.CharacterNs
 {
     [Serializable]
     public abstract class CommonCharacterProperty_Float : CharacterCustomProperty_Float

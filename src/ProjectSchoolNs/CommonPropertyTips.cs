@@ -2,6 +2,7 @@ using FrameworkNs;
 using TMPro;
 using UnityEngine;
 using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.UINs;
 
 namespace ProjectSchoolNs
 {

@@ -1,5 +1,4 @@
 using FrameworkNs.UINs;
-using FrameworkNs.UINs.UI;
 using Newtonsoft.Json.Serialization;
 using TMPro;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Framework.I2LocalizationNs;
 
 using Zennerix.GameItemSystem;
 

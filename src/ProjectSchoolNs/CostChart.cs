@@ -1,4 +1,3 @@
-using XCharts.Runtime;
 using Zennerix.GameItemSystem;
 using ProjectSchoolNs.WorldNs;
 using System;

@@ -196,7 +196,7 @@ namespace ProjectSchoolNs
         private void RefreshTeacherRequest(ProjectSchoolNs.CourseNs.Course course, bool showCourseAppraise, ProjectSchoolNs.OrganizationalNs.Class curClass)
         {
             if (curClass != null && course.courseTeacherType ==
-                ProjectSchoolNs.CourseNs.CourseTeacherType.Teacher && course.courseType ==  ProjectSchoolNs.CourseNs.CourseType.Normal)
+                ProjectSchoolNs.CourseNs.CourseTeacherType.teacher && course.courseType ==  ProjectSchoolNs.CourseNs.CourseType.Normal)
             {
                 progressObject.SetActive(true);
                 this.courseValueModifyerShower.gameObject.SetActive(showCourseAppraise);

@@ -2,7 +2,7 @@ using System;
 using FrameworkNs;
 using FrameworkNs.ConfigNs;
 using ProjectSchoolNs.CharacterNs.SatisfactionNs;
-using ProjectSchoolNs.Core.FacilityServiceSystem;
+using ProjectSchoolNs.CharacterNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Serialization;

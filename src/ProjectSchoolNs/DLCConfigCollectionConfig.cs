@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.ConfigNs;
-using FrameworkNs.Excel;
-using FrameworkNs.Localization;
 using ProjectSchoolNs.ExcelUtilities;
 using UnityEngine;
 namespace ProjectSchoolNs

@@ -7,7 +7,6 @@ using FrameworkNs.UINs;
 using Zennerix;
 using ProjectSchoolNs.InfluenceNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.GameSaveNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;

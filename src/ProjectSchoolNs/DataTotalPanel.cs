@@ -10,7 +10,6 @@ namespace ProjectSchoolNs
     using FrameworkNs;
     using ProjectSchoolNs.TimeNs;
     using ProjectSchoolNs.CharacterNs;
-    using ProjectSchoolNs.GameSaveNs;
     using ProjectSchoolNs.InfluenceNs;
     using ProjectSchoolNs.OtherForcesNs;
     using ProjectSchoolNs.SchoolNs;

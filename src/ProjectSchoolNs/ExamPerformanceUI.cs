@@ -1,12 +1,9 @@
 using FrameworkNs;
-using FrameworkNs.SaveNs;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix;
-using Zennerix.MotionNs;
 using Zennerix.OrganizationSystem;
 using Newtonsoft.Json;
-using ProjectSchoolNs.StudentOrganizationSystem;
 using ProjectSchoolNs.UINs;
 using System;
 using TMPro;

@@ -1,17 +1,15 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using FrameworkNs.TooltipNs;
 using FrameworkNs.UINs;
 using Zennerix;
 using Fisschool;
 using ProjectSchoolNs;
-using ProjectSchoolNs.SceneNs.MainSceneNs;
 using UnityEngine.Serialization;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.HumanNs;
 using UnityExtensions.Tween;
 using ProjectSchoolNs.HighlightFrameNs;
+using ProjectSchoolNs.UINs;
 
 
 namespace ProjectSchoolNs

@@ -1,12 +1,7 @@
 using UnityEngine;
 using FrameworkNs;
-using FrameworkNs.UI;
-using ProjectSchoolNs.BillboardNs;
-using ProjectSchoolNs.CardNs;
-using ProjectSchoolNs.RoleNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.TweenNs;
 using ProjectSchoolNs.DataNs;
 
 namespace ProjectSchoolNs

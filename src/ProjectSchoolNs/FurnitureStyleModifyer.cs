@@ -1,6 +1,5 @@
 using FrameworkNs;
 using Zennerix;
-using ProjectSchoolNs.DataInfo;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;

@@ -1,6 +1,4 @@
-using Zennerix.Framework;
 using Zennerix.MissionSystem;
-using ModFrameworkNs.Core;
 using MissionSystem;
 using UnityEngine;
 

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace ProjectSchoolNs
 {
     [CreateAssetMenu(menuName = "Create GameItemAnimationConfig", fileName = "GameItemAnimationConfig", order = 0)]
-    public class GameItemAnimationConfig : SerializedScriptableObject, ConfigNs.IConfig
+    public class GameItemAnimationConfig : SerializedScriptableObject, FrameworkNs.ConfigNs.IConfig
     {
         public List<AnimationClip> ClipList;
         public List<AnimationData> dataList;

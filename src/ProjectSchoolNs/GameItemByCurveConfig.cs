@@ -2,7 +2,6 @@ using Sirenix.OdinInspector;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using static ProjectSchoolNs.GameItemNs.GameItemComponent;
 
 namespace ProjectSchoolNs
 {

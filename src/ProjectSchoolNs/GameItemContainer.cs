@@ -8,6 +8,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Zennerix.GameItemSystem;
 
 namespace ProjectSchoolNs
 {

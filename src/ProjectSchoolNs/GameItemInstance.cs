@@ -16,7 +16,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
-using Framework.I2LocalizationNs;
 
 using UnityEngine;
 using ActorFinder;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FrameworkNs;
 using Zennerix.GameItemSystem;
-using ProjectSchoolNs.DataInfo;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;

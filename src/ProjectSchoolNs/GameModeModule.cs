@@ -6,7 +6,6 @@ using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.DLCNs;
 using ProjectSchoolNs.EventNs;
 using ProjectSchoolNs.ModNs;
-using ProjectSchoolNs.SaveNs;
 using ProjectSchoolNs.WorldNs;
 using System;
 using Zennerix.Map.Object;

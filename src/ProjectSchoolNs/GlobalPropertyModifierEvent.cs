@@ -1,6 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs.DispatchNs;
-using ProjectSchoolNs.RecruitmentNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 

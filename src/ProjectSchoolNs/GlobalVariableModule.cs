@@ -1,7 +1,6 @@
 using FrameworkNs;
 using FrameworkNs.ArchiveNs;
 using FrameworkNs.Serializtion.SVCNs;
-using ProjectSchoolNs.SaveNs;
 using System;
 
 namespace ProjectSchoolNs {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Framework;
 using FrameworkNs;
 using FrameworkNs.ConfigNs;
 using Zennerix.CharacterSystem;

@@ -10,6 +10,7 @@ using UnityEngine;
 using Zennerix.GameItemSystem;
 using Zennerix.Map;
 using UnityEngine.Jobs;
+using Zennerix.CharacterSystem;
 
 
 namespace ProjectSchoolNs

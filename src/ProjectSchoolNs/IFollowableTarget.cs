@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using FrameworkNs;
-using FrameworkNs.UI;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.WorldNs;
 

@@ -1,4 +1,3 @@
-using Zennerix.Framework;
 
 namespace ProjectSchoolNs
 {

@@ -1,8 +1,6 @@
 using System;
 using Cinemachine;
 using FrameworkNs;
-using ProjectSchoolNs.GameSettingsNs;
-using ProjectSchoolNs.GameSettingsNs.CursorBehaviorNs;
 using ProjectSchoolNs.InputNs;
 using System.Collections.Generic;
 using UnityEngine.InputSystem;

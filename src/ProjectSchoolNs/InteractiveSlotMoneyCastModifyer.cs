@@ -3,7 +3,7 @@ using Zennerix.CharacterSystem;
 using Zennerix.Map;
 using Zennerix.MissionSystem;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.SoloNs;
+using ProjectSchoolNs.WorldNs;
 using UnityEngine.Serialization;
 
 namespace ProjectSchoolNs

@@ -8,8 +8,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Death;
-using Framework.UI;
-using I2.Loc;
 using Zennerix;
 using UnityExtensions.Tween;
 using Object = UnityEngine.Object;

@@ -5,7 +5,6 @@ using ProjectSchoolNs.OtherForcesNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using TMPro;
-using Framework.UI;
 using UnityEngine.UI;
 using UnityExtensions.Tween;
 

@@ -1,6 +1,5 @@
 using System;
 
-using Framework.I2LocalizationNs;
 
 using Zennerix.GameItemSystem;
 using Zennerix.MissionSystem;

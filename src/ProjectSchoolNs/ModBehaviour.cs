@@ -10,9 +10,9 @@ namespace ProjectSchoolNs
     public abstract class GameItemBehaviour
     {
         [NonSerialized]
-        public Zennerix.GameItemSystem.GameItemInstance item;
+        public ProjectSchoolNs.GameItemInstance item;
 
-        public virtual void Init(Zennerix.GameItemSystem.GameItemInstance item)
+        public virtual void Init(ProjectSchoolNs.GameItemInstance item)
         {
             this.item = item;
         }

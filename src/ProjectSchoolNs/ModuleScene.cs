@@ -1,4 +1,3 @@
-using Zennerix.Framework;
 using ModFrameworkNs.Publish;
 using JetBrains.Annotations;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Zennerix.ObjectData.Behaviour;
 using Zennerix.OrganizationSystem;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UINs;

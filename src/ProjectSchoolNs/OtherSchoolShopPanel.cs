@@ -4,7 +4,6 @@ using FrameworkNs.UINs;
 using Zennerix;
 using Zennerix.CharacterSystem;
 using Zennerix.GameItemSystem;
-using Zennerix.UI;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.GameItemNs;

@@ -7,6 +7,7 @@ using TweenNs;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using ProjectSchoolNs.SettingNs;
 
 namespace ProjectSchoolNs
 {

@@ -1,7 +1,5 @@
 using Zennerix;
-using Zennerix.Event;
 using Zennerix.Map;
-using ProjectSchoolNs.Event;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using FrameworkNs;

@@ -3,9 +3,7 @@ using CharacterBehaviour;
 using Sirenix.OdinInspector;
 using BehaviourNs;
 using FrameworkNs;
-using Zennerix.Cutscene;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.Facility;
 namespace ProjectSchoolNs
 {
     /// <summary>

@@ -2,7 +2,6 @@ using FrameworkNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.CharacterNs.Controller;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityExtensions;

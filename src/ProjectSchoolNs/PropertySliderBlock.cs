@@ -1,5 +1,4 @@
 using ProjectSchoolNs.CharacterNs;
-using FrameworkNs.SerializeNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CourseNs;
 using System;

@@ -11,7 +11,7 @@ namespace ProjectSchoolNs
     {
         public List<(float, GEOPartSelecter)> OffsetProbility;
 
-        public override void Init(Zennerix.GameItemSystem.GameItemInstance item)
+        public override void Init(ProjectSchoolNs.GameItemInstance item)
         {
             base.Init(item);
 

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using ProjectSchoolNs.HumanNs;
 using ProjectSchoolNs.SchoolNs;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;

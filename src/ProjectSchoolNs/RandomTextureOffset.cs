@@ -9,7 +9,7 @@ namespace ProjectSchoolNs
     {
         public List<(float,int)> OffsetProbility;
 
-        public override void Init(Zennerix.GameItemSystem.GameItemInstance item)
+        public override void Init(ProjectSchoolNs.GameItemInstance item)
         {
             base.Init(item);
 

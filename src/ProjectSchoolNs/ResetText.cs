@@ -7,6 +7,7 @@ using ProjectSchoolNs.OrganizationalNs;
 using Zennerix.OrganizationSystem;
 using RoomNamingSystem;
 using Zennerix.CharacterSystem;
+using ProjectSchoolNs.WorldNs;
 namespace ProjectSchoolNs
 {
     /// <summary>

@@ -1,6 +1,4 @@
 using FrameworkNs;
-using ProjectSchoolNs.Creative;
-using ProjectSchoolNs.Map;
 using ProjectSchoolNs.WorldNs;
 using Unity.Mathematics;
 using UnityEngine;

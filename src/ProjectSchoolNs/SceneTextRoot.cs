@@ -1,5 +1,4 @@
 using FrameworkNs;
-using ProjectSchoolNs.MapDataNs;
 using ProjectSchoolNs.WorldNs;
 using TMPro;
 using UnityEngine;

@@ -6,6 +6,7 @@ using ProjectSchoolNs.CourseNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using ProjectSchoolNs.TimeNs;
 
 namespace ProjectSchoolNs
 {

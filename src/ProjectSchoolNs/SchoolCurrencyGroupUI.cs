@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zennerix;
 using ProjectSchoolNs.UINs;
-using ProjectSchool.UINs;
 using FrameworkNs;
 using TMPro;
 using ProjectSchoolNs.AssetNs;

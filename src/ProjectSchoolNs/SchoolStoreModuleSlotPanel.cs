@@ -1,6 +1,5 @@
 using FrameworkNs;
 using Zennerix.OrganizationSystem;
-using ProjectSchoolNs.CreativeTemp;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using UnityEngine.UI;

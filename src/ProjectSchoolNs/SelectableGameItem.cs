@@ -1,7 +1,7 @@
 using FrameworkNs;
 using Zennerix;
 using Zennerix.GameItemSystem;
-using ProjectSchoolNs.Data;
+using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using Zennerix.CharacterSystem;
-using Zennerix.ConversationSystem;
-using Zennerix.GameEventSystem;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;

@@ -1,8 +1,5 @@
 using Zennerix.CharacterSystem;
-using Zennerix.ConversationSystem;
 using Zennerix.DispatchSystem;
-using Zennerix.GameEventSystem;
-using Zennerix.GameEventSystem.Conditions;
 using Zennerix.MissionSystem;
 using UnityEngine;
 using FrameworkNs;

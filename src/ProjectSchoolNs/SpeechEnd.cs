@@ -1,4 +1,3 @@
-using Framework;
 using Helpers2;
 using ProjectSchoolNs.MiniGameNs.SpeechGameNs;
 using UnityEngine;

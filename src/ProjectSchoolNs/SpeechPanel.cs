@@ -1,7 +1,5 @@
 using Cinemachine;
 using FrameworkNs.UINs;
-using Framework;
-using Framework.EventCircle.UI_Layer_StoryPage;
 using Helpers2;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.Lifes;
@@ -21,7 +19,6 @@ using Zennerix.School.Speech;
 using EventCircle;
 using FrameworkNs.UtilitiesNs;
 using TMPro;
-using NodeCanvas.Framework;
 using UnityExtensions.Tween;
 
 namespace ProjectSchoolNs

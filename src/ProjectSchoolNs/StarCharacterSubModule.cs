@@ -6,16 +6,10 @@ using Cinemachine;
 using FrameworkNs;
 using FrameworkNs.ArchiveNs;
 using Zennerix.Common;
-using Zennerix.DataBase;
-using Zennerix.FileZennerix;
 using Zennerix.MissionSystem;
 using ProjectSchoolNs.ClubNs;
 using ProjectSchoolNs.ExamNs;
-using Zennerix.SettingSingles;
-using Zennerix.TextZennerix;
 using FrameworkNs.UtilitiesNs;
-using FrameworkNs.AdvancedToolsNs;
-using MyBox;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Events;
@@ -34,7 +28,6 @@ using ProjectSchoolNs.MajorNs;
 
 
 using ProjectSchoolNs.UINs;
-using ProjectSchoolNs.UINs.Panel;
 using Zennerix.CharacterSystem;
 
 

@@ -5,8 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Zennerix;
 using Zennerix.CharacterSystem;
-using Zennerix.CourseTable;
-using Zennerix.EventSystem;
 using FrameworkNs;
 using TMPro;
 using ProjectSchoolNs.CharacterNs;

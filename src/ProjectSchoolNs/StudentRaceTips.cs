@@ -14,6 +14,7 @@ using FrameworkNs.PoolNs;
 using ProjectSchoolNs.CharacterNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CourseNs;
+using static FrameworkNs.Framework;
 namespace ProjectSchoolNs
 {
     /// <summary>

@@ -12,7 +12,6 @@ using FrameworkNs.PoolNs;
 using ProjectSchoolNs.CharacterNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchool.UINs;
 
 namespace ProjectSchoolNs
 {

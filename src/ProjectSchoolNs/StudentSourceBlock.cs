@@ -11,6 +11,7 @@ using UnityEngine.EventSystems;
 using ProjectSchoolNs;
 using ProjectSchoolNs.SchoolNs;
 using XCharts;
+using static FrameworkNs.Framework;
 namespace ProjectSchoolNs
 { 
     /// <summary>

@@ -1,3 +1,5 @@
+using static ProjectSchoolNs.TagBuffNs.Tag;
+using static FrameworkNs.Framework;
 using System;
 using System.Collections.Generic;
 using System.Linq;

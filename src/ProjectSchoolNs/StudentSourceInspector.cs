@@ -9,7 +9,7 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.FocusNs;
 using ProjectSchoolNs.SchoolNs;
-using ProjectSchoolNs.SoundNs;
+using static FrameworkNs.Framework;
 using ProjectSchoolNs.TagBuffNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UtilitiesNs;

@@ -2,6 +2,7 @@ using FrameworkNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs
 {

@@ -7,8 +7,6 @@ using ProjectSchoolNs.UINs;
 using TMPro;
 using System.Linq;
 using Historis.ResourceManagement;
-using ProjectSchoolNs.MapNs;
-using Scoz.Func;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,23 +1,16 @@
 using System;
 using FrameworkNs;
 using Historis.ResourceManagement;
-using ProjectSchoolNs.ActionNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
-using Zennerix.MessagingSystem;
-using Scoz.Func;
 using System.Linq;
 using FrameworkNs.UtilitiesNs;
-using Zennerix.ReplaySystem;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using ProjectSchoolNs.GuideNs;
-using ProjectSchoolNs.StatisticNs;
-using ProjectSchoolNs.StepNs;
 
 namespace ProjectSchoolNs
 {

@@ -1,12 +1,8 @@
 using FrameworkNs;
 using FrameworkNs.UINs;
-using Zennerix.MessagingSystem;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchoolNs.GuideNs;
-using ProjectSchoolNs.StatisticNs;
 using System;
-using ProjectSchoolNs.MapNs;
 using ProjectSchoolNs.UINs;
 using TMPro;
 using UnityEngine;

@@ -1,16 +1,9 @@
 using FrameworkNs;
-using FrameworkNs.Localization;
 using FrameworkNs.UINs;
-using Zennerix.UI.Block;
-using Zennerix.UI.Block.Data;
-using Zennerix.UI.Window;
 using Zennerix;
-using ProjectSchoolNs.CustomerNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
-using Zennerix.UI.Window.Data;
-using ProjectSchoolNs.UINs.BlockNs;
 namespace ProjectSchoolNs
 {
     /// <summary>

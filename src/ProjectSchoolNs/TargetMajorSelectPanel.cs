@@ -4,7 +4,6 @@ using FrameworkNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchoolNs.InfomationCenterNs;
 using ProjectSchoolNs.MajorNs;
 using ProjectSchoolNs.UINs;
 using TMPro;

@@ -2,12 +2,10 @@ using UnityEngine;
 using TMPro;
 using FrameworkNs;
 using FrameworkNs.UINs;
-using ProjectSchoolNs.Tip;
 using ProjectSchoolNs.WorldNs;
 using Zennerix.School.Subject;
 using ProjectSchoolNs.TechnologyNs;
 using UnityEngine.UI;
-using static Zennerix.TimeNs.GameTime;
 using static FrameworkNs.Framework;
 using System.Linq;
 

@@ -1,4 +1,3 @@
-using Brackeys.ColorPickerInternal;
 using FrameworkNs.ConfigNs;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;

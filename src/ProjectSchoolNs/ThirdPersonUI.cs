@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Zennerix;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.CameraNs;
-using I2.Loc;
 using UnityEngine.EventSystems;
 using ProjectSchoolAchievementMap;
 

@@ -3,15 +3,12 @@ using FrameworkNs.UINs;
 using UnityEngine.UI;
 using Zennerix.GameItemSystem;
 using System.Collections.Generic;
-using Framework;
 using System.Linq;
 using Newtonsoft.Json;
 using Sirenix.Utilities;
 using ProjectSchoolNs.ModNs;
 using Zennerix;
-using ProjectSchoolNs.NpcNs;
 using FrameworkNs;
-using ProjectSchoolNs.TipsNs;
 
 namespace ProjectSchoolNs
 {

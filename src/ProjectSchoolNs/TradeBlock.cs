@@ -11,10 +11,7 @@ using UnityEngine.Serialization;
 using UnityEngine.UI;
 using FrameworkNs;
 using TMPro;
-using ProjectSchoolNs.TipsNs;
-using ProjectSchoolNs.ValueNs;
 using ProjectSchoolNs.WorldNs;
-using UIPointableRect = ProjectSchoolNs.UINs.UIPointableRect;
 
 namespace ProjectSchoolNs
 {

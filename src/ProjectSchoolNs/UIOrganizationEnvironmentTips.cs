@@ -1,4 +1,4 @@
-using CommonMiscTable;
+using static CommonMiscTable;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UINs;

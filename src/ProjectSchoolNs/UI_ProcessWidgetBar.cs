@@ -1,6 +1,4 @@
 using Zennerix.OrganizationSystem;
-using ProjectSchoolNs.MapNs;
-using ProjectSchoolNs.TaskNs;
 using ProjectSchoolNs.UINs;
 using TMPro;
 using UnityEngine;

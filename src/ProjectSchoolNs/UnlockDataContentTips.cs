@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs;
 using Zennerix;
-using ProjectSchoolNs.DataTablesNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.GameItemNs;

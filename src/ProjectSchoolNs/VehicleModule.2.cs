@@ -9,8 +9,6 @@ using I18NNs;
 using Zennerix.CharacterSystem;
 using Zennerix.OrganizationSystem;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.DormitoryNs;
-using ProjectSchoolNs.GameNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;

@@ -1,5 +1,4 @@
 using Cinemachine;
-using Framework;
 using Zennerix.Common;
 using ProjectSchoolNs.CameraNs;
 using System;

@@ -1,5 +1,4 @@
 using Cinemachine;
-using Framework;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CameraNs;
 using System;

@@ -79,7 +79,7 @@ namespace Zennerix
             return (FourDirIndex)(((int)dir + n) % 4);
         }
 
-        public static int FourDirAxistoEulerY(FourDirAxis dir)
+        public static int FourDirAxistoEulerY(this FourDirAxis dir)
         {
             switch (dir)
             {
@@ -95,7 +95,7 @@ namespace Zennerix
                     return 0;
             }
         }
-        public static Vector3 FourDirAxis2Euler(FourDirAxis dir)
+        public static Vector3 FourDirAxis2Euler(this FourDirAxis dir)
         {
             return new Vector3(0,FourDirAxistoEulerY(dir), 0);
         }
@@ -137,7 +137,7 @@ namespace Zennerix
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static int FourDirToIndex3(FourDirAxis axis)
+        public static int FourDirToIndex3(this FourDirAxis axis)
         {
             switch (axis)
             {

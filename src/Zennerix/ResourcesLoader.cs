@@ -1,12 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
-using Framework;
 using FrameworkNs.ConfigNs;
 using Zennerix.CharacterSystem;
-using Zennerix.CharacterSystem.ScheduleSystemNs;
 using Zennerix.Map.Object;
 using ProjectSchoolNs;
-using ProjectSchoolNs.Tools;
 using UnityEngine;
 
 namespace Zennerix

@@ -20,7 +20,6 @@ namespace DG.Tweening
         internal LoopType loopType;
         internal Ease ease = Ease.OutQuad;
         internal bool unscaled, playing = true, active = true;
-        internal object target;
         public TweenCallback onComplete, onUpdate, onKill;
 
         public bool IsActive() => active;
@@ -92,20 +91,6 @@ namespace DG.Tweening
             return Add(new Tweener { apply = t => setter(start + (endValue - start) * t), duration = duration });
         }
 
-        public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
-        {
-            Vector3 start = getter();
-            return Add(new Tweener { apply = t => setter(Vector3.LerpUnclamped(start, endValue, t)), duration = duration });
-        }
-
-        /// <summary>Kills the tweens of target; returns how many.</summary>
-        public static int Kill(object target, bool complete = false)
-        {
-            int n = 0;
-            foreach (var t in tweens.ToArray()) if (t.active && Equals(t.target, target)) { t.Kill(complete); n++; }
-            return n;
-        }
-
         public static int KillAll(bool complete = false)
         {
             int n = 0;
@@ -131,7 +116,6 @@ namespace DG.Tweening
             {
                 foreach (var t in tweens.ToArray())
                 {
-                    if (t.target is UnityEngine.Object o && o == null) t.active = false;
                     if (t.active) t.Step(t.unscaled ? Time.unscaledDeltaTime : Time.deltaTime);
                     if (!t.active) tweens.Remove(t);
                 }
@@ -145,16 +129,8 @@ namespace DG.Tweening
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween { t.loops = loops; t.loopType = loopType; return t; }
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.unscaled = isIndependentUpdate; return t; }
-        public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
-    }
-
-    public static class ShortcutExtensions
-    {
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration) => DOTween.To(() => target.position, v => target.position = v, endValue, duration).SetTarget(target);
-        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration) => DOTween.To(() => target.localPosition, v => target.localPosition = v, endValue, duration).SetTarget(target);
-        public static Tweener DOScale(this Transform target, float endValue, float duration) => DOTween.To(() => target.localScale, v => target.localScale = v, Vector3.one * endValue, duration).SetTarget(target);
     }
 }

@@ -27,7 +27,7 @@ namespace FancyScrollView
 
         public Scrollbar Scrollbar => scrollbar;
 
-        public float ViewportSize
+        internal float ViewportSize
         {
             get
             {
@@ -42,7 +42,7 @@ namespace FancyScrollView
         public void SetTotalCount(int totalCount) => SetMaxPosition(Mathf.Max(0, totalCount - 1));
 
         // The furthest position the content allows (item units).
-        public void SetMaxPosition(float max)
+        internal void SetMaxPosition(float max)
         {
             maxPosition = Mathf.Max(0f, max);
             if (scrollbar)

@@ -37,8 +37,7 @@ namespace OpenBLive.Runtime.Data
     public class SendGift
     {
         public string openId, userName, userFace, giftName;
-        public int giftId;
-        public long giftNum, price;
+        public long giftId, giftNum, price;
     }
 
     public class Guard

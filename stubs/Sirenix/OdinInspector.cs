@@ -9,7 +9,6 @@ namespace Sirenix.OdinInspector
     public abstract class PropertyGroupAttribute : Attribute
     {
         public string GroupID;
-        public string GroupName;
         public float Order;
 
         public PropertyGroupAttribute(string groupId) : this(groupId, 0f) { }
@@ -18,16 +17,9 @@ namespace Sirenix.OdinInspector
         {
             GroupID = groupId;
             Order = order;
-            int i = groupId == null ? -1 : groupId.LastIndexOf('/');
-            GroupName = i < 0 ? groupId : groupId.Substring(i + 1);
         }
 
-        public PropertyGroupAttribute Combine(PropertyGroupAttribute other)
-        {
-            if (other != null && other != this) CombineValuesWith(other);
-            return this;
-        }
-
+        /// <summary>Merges the settings of another use of the same group into this one.</summary>
         protected virtual void CombineValuesWith(PropertyGroupAttribute other) { }
     }
 

@@ -16,10 +16,6 @@ namespace Sirenix.Serialization
 {
     public enum DataFormat { Binary = 0, JSON = 1, Nodes = 2 }
 
-    /// <summary>Makes Odin serialize a member that Unity would not.</summary>
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-    public class OdinSerializeAttribute : Attribute { }
-
     public class SerializationContext { }
 
     public class DeserializationContext { }
@@ -36,26 +32,17 @@ namespace Sirenix.Serialization
     public static class SerializationUtility
     {
         public static byte[] SerializeValue<T>(T value, DataFormat format, SerializationContext context = null)
-            => OdinJson.Write(value, typeof(T), new List<UnityEngine.Object>(), false);
-
-        public static byte[] SerializeValue<T>(T value, DataFormat format, out List<UnityEngine.Object> unityObjects, SerializationContext context = null)
-        {
-            unityObjects = new List<UnityEngine.Object>();
-            return OdinJson.Write(value, typeof(T), unityObjects, true);
-        }
+            => OdinJson.Write(value, typeof(T), new List<UnityEngine.Object>());
 
         public static void SerializeValueWeak(object value, Stream stream, DataFormat format, out List<UnityEngine.Object> unityObjects, SerializationContext context = null)
         {
             unityObjects = new List<UnityEngine.Object>();
-            var bytes = OdinJson.Write(value, typeof(object), unityObjects, true);
+            var bytes = OdinJson.Write(value, typeof(object), unityObjects);
             stream.Write(bytes, 0, bytes.Length);
         }
 
         public static T DeserializeValue<T>(byte[] bytes, DataFormat format, DeserializationContext context = null)
             => (T)OdinJson.Read(bytes, typeof(T), null);
-
-        public static T DeserializeValue<T>(byte[] bytes, DataFormat format, List<UnityEngine.Object> referencedUnityObjects, DeserializationContext context = null)
-            => (T)OdinJson.Read(bytes, typeof(T), referencedUnityObjects);
 
         public static object DeserializeValueWeak(Stream stream, DataFormat format, List<UnityEngine.Object> referencedUnityObjects, DeserializationContext context = null)
         {
@@ -69,22 +56,23 @@ namespace Sirenix.Serialization
         {
             if (source == null || source is string || source is UnityEngine.Object || source.GetType().IsPrimitive || source.GetType().IsEnum) return source;
             var objects = new List<UnityEngine.Object>();
-            return OdinJson.Read(OdinJson.Write(source, typeof(object), objects, true), typeof(object), objects);
+            return OdinJson.Read(OdinJson.Write(source, typeof(object), objects), typeof(object), objects);
         }
     }
 
     public static class UnitySerializationUtility
     {
         /// <summary>Stores in data the members of unityObject that Unity does not serialize itself.</summary>
-        public static void SerializeUnityObject(UnityEngine.Object unityObject, ref SerializationData data, bool serializeUnityFields = false, SerializationContext context = null)
+        public static void SerializeUnityObject(UnityEngine.Object unityObject, ref SerializationData data, SerializationContext context = null)
         {
             var objects = new List<UnityEngine.Object>();
             var root = new JObject();
-            var serializer = OdinJson.Serializer(objects, true);
-            foreach (var f in OdinJson.OdinOnlyFields(unityObject.GetType(), serializeUnityFields))
+            var serializer = OdinJson.Serializer(objects);
+            foreach (var f in OdinJson.OdinOnlyFields(unityObject.GetType(), false))
             {
                 var w = new JTokenWriter();
-                serializer.Serialize(w, f.GetValue(unityObject), typeof(object));
+                try { serializer.Serialize(w, f.GetValue(unityObject), typeof(object)); }
+                catch (Exception e) { Debug.LogWarning($"Odin: can't serialize {f.DeclaringType.Name}.{f.Name}: {e.Message}"); continue; }
                 root[f.Name] = w.Token ?? JValue.CreateNull();
             }
             data.SerializedFormat = DataFormat.JSON;
@@ -96,11 +84,12 @@ namespace Sirenix.Serialization
         {
             if (data.SerializedBytes == null || data.SerializedBytes.Length == 0) return;
             var root = JObject.Parse(Encoding.UTF8.GetString(data.SerializedBytes));
-            var serializer = OdinJson.Serializer(data.ReferencedUnityObjects ?? new List<UnityEngine.Object>(), false);
+            var serializer = OdinJson.Serializer(data.ReferencedUnityObjects ?? new List<UnityEngine.Object>());
             foreach (var f in OdinJson.OdinOnlyFields(unityObject.GetType(), true))
             {
                 if (!root.TryGetValue(f.Name, out var token)) continue;
-                f.SetValue(unityObject, token.ToObject(f.FieldType, serializer));
+                try { f.SetValue(unityObject, token.ToObject(f.FieldType, serializer)); }
+                catch (Exception e) { Debug.LogWarning($"Odin: can't deserialize {f.DeclaringType.Name}.{f.Name}: {e.Message}"); }
             }
         }
     }
@@ -108,9 +97,9 @@ namespace Sirenix.Serialization
     /// <summary>The rules Odin follows, in Newtonsoft.Json terms: fields, not properties; Unity objects by reference.</summary>
     static class OdinJson
     {
-        public static byte[] Write(object value, Type declared, List<UnityEngine.Object> objects, bool keepUnityObjects)
+        public static byte[] Write(object value, Type declared, List<UnityEngine.Object> objects)
         {
-            var s = Serializer(objects, true);
+            var s = Serializer(objects);
             var sb = new StringBuilder();
             using (var w = new StringWriter(sb)) s.Serialize(w, value, declared);
             return Encoding.UTF8.GetBytes(sb.ToString());
@@ -118,12 +107,12 @@ namespace Sirenix.Serialization
 
         public static object Read(byte[] bytes, Type type, List<UnityEngine.Object> objects)
         {
-            var s = Serializer(objects ?? new List<UnityEngine.Object>(), false);
+            var s = Serializer(objects ?? new List<UnityEngine.Object>());
             using var r = new JsonTextReader(new StringReader(Encoding.UTF8.GetString(bytes)));
             return s.Deserialize(r, type);
         }
 
-        public static JsonSerializer Serializer(List<UnityEngine.Object> objects, bool writing)
+        public static JsonSerializer Serializer(List<UnityEngine.Object> objects)
         {
             var s = new JsonSerializer
             {
@@ -149,7 +138,8 @@ namespace Sirenix.Serialization
             if (f.IsStatic || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
             if (Has(f, "OdinSerialize")) return true;
             if (f.IsNotSerialized) return false;
-            return f.IsPublic || Has(f, "SerializeField") || Has(f, "SerializeReference");
+            bool engine = f.DeclaringType.Assembly == typeof(UnityEngine.Object).Assembly && f.DeclaringType.Namespace != null && f.DeclaringType.Namespace.StartsWith("UnityEngine");
+            return engine || f.IsPublic || Has(f, "SerializeField") || Has(f, "SerializeReference");
         }
 
         public static IEnumerable<FieldInfo> AllFields(Type type)

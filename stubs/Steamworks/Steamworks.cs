@@ -11,8 +11,7 @@ namespace Steamworks
     public enum EOverlayToStoreFlag
     {
         k_EOverlayToStoreFlag_None,
-        k_EOverlayToStoreFlag_AddToCart,
-        k_EOverlayToStoreFlag_AddToCartAndShow,
+        k_EOverlayToStoreFlag_AddToCartAndShow = 2,
     }
 
     public static class SteamUtils

@@ -41,14 +41,14 @@ namespace Cysharp.Threading.Tasks
             public Awaiter(Func<bool> done) { this.done = done; }
             public bool IsCompleted => done == null || done();
             public void GetResult() { }
-            public void OnCompleted(Action continuation) => Runner.Add(done, continuation);
+            public void OnCompleted(Action continuation) => UniTaskRunner.Add(done, continuation);
         }
     }
 
     /// <summary>Checks the pending awaits once a frame and runs the continuations of those that are done.</summary>
-    internal class Runner : MonoBehaviour
+    internal class UniTaskRunner : MonoBehaviour
     {
-        static Runner instance;
+        static UniTaskRunner instance;
         static readonly List<(Func<bool> done, Action next)> pending = new List<(Func<bool>, Action)>();
 
         internal static void Add(Func<bool> done, Action next)
@@ -57,7 +57,7 @@ namespace Cysharp.Threading.Tasks
             {
                 var go = new GameObject("[UniTask]");
                 DontDestroyOnLoad(go);
-                instance = go.AddComponent<Runner>();
+                instance = go.AddComponent<UniTaskRunner>();
             }
             pending.Add((done, next));
         }

@@ -287,7 +287,7 @@ namespace UnityEngine.InputSystem
             var list = new List<Dictionary<string, string>>();
             foreach (var a in actions)
                 foreach (var b in a.m_Bindings)
-                    if (b.overridePath != null) list.Add(new Dictionary<string, string> { ["action"] = a.ToString(), ["id"] = b.id, ["path"] = b.overridePath });
+                    if (b.overridePath != null) list.Add(new Dictionary<string, string> { ["action"] = a.ToString(), ["id"] = b.id, ["binding"] = b.path, ["path"] = b.overridePath });
             return Newtonsoft.Json.JsonConvert.SerializeObject(new Dictionary<string, object> { ["bindings"] = list });
         }
 
@@ -298,12 +298,13 @@ namespace UnityEngine.InputSystem
             var root = Newtonsoft.Json.Linq.JObject.Parse(json);
             foreach (var o in root["bindings"] ?? new Newtonsoft.Json.Linq.JArray())
             {
-                string id = (string)o["id"], act = (string)o["action"], path = (string)o["path"];
+                string id = (string)o["id"], act = (string)o["action"], path = (string)o["path"], original = (string)o["binding"];
                 foreach (var a in actions)
                 {
                     if (act != null && a.ToString() != act && a.name != act) continue;
+                    // By binding id; bindings without one are told apart by their own path.
                     for (int i = 0; i < a.m_Bindings.Count; i++)
-                        if (a.m_Bindings[i].id == id) a.ApplyBindingOverride(i, path);
+                        if (id != null ? a.m_Bindings[i].id == id : a.m_Bindings[i].path == original) a.ApplyBindingOverride(i, path);
                 }
             }
         }

@@ -47,8 +47,6 @@ namespace UnityExtensions
                 _current?.OnEnter();
             }
         }
-
-        public void OnUpdate(float deltaTime) => _current?.OnUpdate(deltaTime);
     }
 
     // Push: the old top exits, the new state is pushed then entered. Pop: the top exits and is popped, the one under it enters.

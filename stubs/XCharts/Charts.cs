@@ -16,13 +16,13 @@ namespace XCharts
         public bool show = true;
         public readonly List<SerieData> data = new List<SerieData>();
 
-        public double yMax
+        public float yMax
         {
             get
             {
                 double max = 0;
                 foreach (var d in data) if (d.value > max) max = d.value;
-                return max;
+                return (float)max;
             }
         }
 

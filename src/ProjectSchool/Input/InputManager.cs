@@ -72,7 +72,7 @@ namespace ProjectSchoolNs.InputNs
         /// </summary>
         private void InitInputConfig()
         {
-            inputConfig = Framework.Framework.ConfigMgr.GetConfig<InputConfig>();
+            inputConfig = FrameworkNs.Framework.ConfigMgr.GetConfig<InputConfig>();
 
             inputActionConfigDict.Clear();
 
@@ -98,7 +98,7 @@ namespace ProjectSchoolNs.InputNs
             inputKeyConfigDict.Clear();
 
             {
-                this.inputKeyMapConfig = Framework.Framework.ConfigMgr.GetConfig<InputKeyMapConfig>();
+                this.inputKeyMapConfig = FrameworkNs.Framework.ConfigMgr.GetConfig<InputKeyMapConfig>();
                 foreach (var config in this.inputKeyMapConfig.InputKeyConfigs)
                 {
                     // Entries with no key path are skipped, since they could never be looked up.

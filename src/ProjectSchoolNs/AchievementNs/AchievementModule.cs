@@ -3,10 +3,8 @@ using FrameworkNs;
 using FrameworkNs.ArchiveNs;
 using FrameworkNs.ChannelNs.AchievementNs;
 using FrameworkNs.ChannelNs.StatisticsNs;
-using FrameworkNs.UIElementProvideNs;
 using FrameworkNs.UtilitiesNs;
 using FrameworkNs.VersionNs;
-using ProjectSchoolNs.LocalizationNs;
 using ProjectSchoolNs.StatisticsNs;
 
 namespace ProjectSchoolNs.AchievementNs

@@ -18,7 +18,8 @@ using ProjectSchoolNs.CharacterNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CursorNs;
 using EventCircle;
-using static GraduationPhotoConfig;
+using static ProjectSchoolNs.GraduationPhotoConfig;
+using ProjectSchoolNs;
 
 namespace ProjectSchoolNs.AlbumNs
 {

@@ -1,21 +1,16 @@
-using GreatClock.Common.UI;
 using Newtonsoft.Json;
-using ProjectSchool;
 using ProjectSchoolNs.AnalyticsNs;
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.OtherForcesNs;
-using ProjectSchoolNs.ResearchNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TechnologyNs;
-using ProjectSchoolNs.TeleInviteNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static ProjectSchoolNs.WorldNs.MapPath;
 
 namespace ProjectSchoolNs.AnalyticsNs
 {

@@ -6,7 +6,6 @@ using FrameworkNs.Serializtion;
 using FrameworkNs.UtilitiesNs;
 using Helpers2;
 using Zennerix;
-using Zennerix.Attributes;
 using Zennerix.CharacterSystem;
 using Zennerix.GameItemSystem;
 using Zennerix.OrganizationSystem;

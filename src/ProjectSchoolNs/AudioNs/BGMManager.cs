@@ -7,7 +7,6 @@ using FMODUnity;
 
 using UnityEngine;
 
-using FrameworkNs.LoggerNs;
 using ProjectSchoolNs.InfluenceNs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.SeasonNs;

@@ -3,8 +3,6 @@ using UnityEngine;
 using DG.Tweening;
 using FrameworkNs;
 using Zennerix.CharacterSystem;
-using Zennerix.VisualElements;
-using ProjectSchoolNs.TimeSequenceNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using Sirenix.OdinInspector;

@@ -2,7 +2,6 @@ using FrameworkNs;
 using FrameworkNs.EventNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.GameOptionNs;
 using ProjectSchoolNs.SettingNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;

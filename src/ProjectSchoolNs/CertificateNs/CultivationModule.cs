@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
-using Zennerix.Data;
 using Zennerix.OrganizationSystem;
 using Zennerix.School.CertificateSystem;
 using Newtonsoft.Json;

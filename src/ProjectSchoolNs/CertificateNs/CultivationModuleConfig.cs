@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs.AssetNs;
 using FrameworkNs.ConfigNs;
-using FrameworkNs.ConfigNs.PropertyDrawerNs;
 using Zennerix.School.CertificateSystem;
 using UnityEngine;
 

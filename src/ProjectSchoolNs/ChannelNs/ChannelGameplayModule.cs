@@ -1,6 +1,5 @@
 using FrameworkNs;
 using FrameworkNs.ArchiveNs;
-using FrameworkNs.ModNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.CharacterSystem;
 using Zennerix.MissionSystem;

@@ -1,5 +1,4 @@
 using FrameworkNs.ConfigNs;
-using FrameworkNs.ModNs;
 using ProjectSchoolNs.MissionNs;
 using UnityEngine;
 

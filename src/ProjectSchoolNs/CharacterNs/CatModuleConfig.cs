@@ -4,8 +4,6 @@ using FrameworkNs.ConfigNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.ScheduleNs;
-using ProjectSchoolNs.ToolsNs;
-using ProjectSchoolNs.ToolsNs.ProbabilitySystem;
 using Sirenix.OdinInspector;
 #if UNITY_EDITOR
 using UnityEditor;

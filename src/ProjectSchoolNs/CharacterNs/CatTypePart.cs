@@ -1,5 +1,6 @@
 using Sirenix.OdinInspector;
 using UnityEngine;
+using ProjectSchoolNs.GPUInstanceNs;
 
 namespace ProjectSchoolNs.CharacterNs
 {

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using Zennerix;
 using Zennerix.CharacterSystem;
-using Zennerix.StatSystem;
-using Zennerix.TaskRunner;
+using static Zennerix.TaskRunner;
 using ProjectSchoolNs.Core.CharacterSystem;
 using ProjectSchoolNs.TagBuffNs;
 using UnityEngine;

@@ -8,8 +8,6 @@ using UnityEngine.AI;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.PlayerDataNs;
-using ProjectSchoolNs.AvgNs;
 using ProjectSchoolNs.UtilitiesNs;
 using Unity.Mathematics;
 using UnityEngine.Serialization;

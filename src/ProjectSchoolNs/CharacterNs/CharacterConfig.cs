@@ -3,18 +3,13 @@ using Zennerix;
 using Zennerix.CharacterSystem;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
-using ProjectSchoolNs.GameSkillNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.NormalGamePlayNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.NormalGamePlayNs.RelationshipNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.PlayerDataNs;
 using ProjectSchoolNs.CharacterNs.PropertyNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using ProjectSchoolNs.AchivementNs;
 
 namespace ProjectSchoolNs.CharacterNs
 {

@@ -1,6 +1,6 @@
 using FrameworkNs;
 using Zennerix.CharacterSystem;
-using Zennerix.ResourcesLoader.Configs;
+using Zennerix;
 using ProjectSchoolNs;
 using Sirenix.Utilities;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using Zennerix.CharacterSystem;
 using FrameworkNs.Serializtion;
 using FrameworkNs.UtilitiesNs;
 using ModFrameworkNs.Publish;
-using ModFrameworkNs.Runtime;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.TagBuffNs;
 using ProjectSchoolNs.UtilitiesNs;
@@ -14,9 +13,7 @@ using System.Reflection;
 using FrameworkNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs.PropertyNs;
-using ProjectSchoolNs.GameSkillNs;
 using ProjectSchoolNs.MissionNs;
-using ProjectSchoolNs.NormalGamePlayNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
 
@@ -38,7 +35,7 @@ namespace ProjectSchoolNs.CharacterNs
                 UniqueId = serializeData.CharacterId,
                 IsModCharacter = true,
                 CharacterNameI18n = serializeData.Name,
-                Sex = Enum.TryParse(serializeData.Sex, true, out Sex sex) ? sex : Sex.Male,
+                Sex = Enum.TryParse(serializeData.Sex, true, out Sex sex) ? sex : Sex.male,
                 Appearance = serializeData.Appearance,
                 BaseProperty = serializeData.BaseProperty,
                 ExtendedProperties = serializeData.ExtendedProperties,

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TriLibCore.Mappers;
 using UnityEngine;
 using UnityEngine.AI;
 using Object = UnityEngine.Object;

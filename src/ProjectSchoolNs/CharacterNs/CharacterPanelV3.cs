@@ -12,7 +12,6 @@ using UnityEngine.UI;
 using CydaLin;
 using Zennerix;
 using Zennerix.School.CertificateSystem;
-using ProjectSchoolNs.PlayerNs.CharacterNs;
 using CommonUI = Zennerix.CommonUI;
 
 namespace ProjectSchoolNs.CharacterNs

@@ -4,7 +4,7 @@ using Zennerix.CharacterSystem;
 using ProjectSchoolNs.Core.CharacterSystem;
 using ProjectSchoolNs.TagBuffNs;
 
-using Zennerix.TaskRunner;
+using static Zennerix.TaskRunner;
 using UnityEngine;
 
 namespace ProjectSchoolNs.CharacterNs

@@ -3,27 +3,16 @@ using FrameworkNs;
 using FrameworkNs.ArchiveNs;
 using FrameworkNs.Serializtion;
 using Zennerix.CharacterSystem;
-using Zennerix.CharacterSystem.TagSystem;
-using Zennerix.Dtat.Service;
 using Zennerix.OrganizationSystem;
 using ProjectSchoolNs.CertificateNs;
 using ProjectSchoolNs.CharacterNs.PropertyNs;
-using ProjectSchoolNs.CharacterNs.RelationshipSystem;
 using ProjectSchoolNs.ClubNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.MajorNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.OrganizationalNs.Services;
 using ProjectSchoolNs.ScheduleNs;
-using ProjectSchoolNs.SchoolLifeEvent;
-using ProjectSchoolNs.TeachNs;
-using ProjectSchoolNs.TestNs;
-using ProjectSchoolNs.ToolsNs;
-using ProjectSchoolNs.ToolsNs.ProbabilitySystem;
-using ProjectSchoolNs.WealthNs;
 using UnityEngine;
 
-using Character = Zennerix.CharacterSystem.Character;
 using Object = UnityEngine.Object;
 
 namespace ProjectSchoolNs.CharacterNs

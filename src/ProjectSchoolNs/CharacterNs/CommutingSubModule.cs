@@ -8,7 +8,6 @@ using ProjectSchoolNs.UtilitiesNs;
 using FrameworkNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs.PropertyNs;
-using ProjectSchoolNs.NormalGamePlayNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using UnityEngine.AI;

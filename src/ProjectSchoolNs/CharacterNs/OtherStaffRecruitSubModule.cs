@@ -1,5 +1,4 @@
 using ProjectSchoolNs.CertificateNs;
-using ProjectSchoolNs.LogNs.Log;
 using ProjectSchoolNs.SchoolNs;
 using UnityEngine;
 

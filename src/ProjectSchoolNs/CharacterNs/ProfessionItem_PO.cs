@@ -46,7 +46,7 @@ namespace ProjectSchoolNs.CharacterNs
         /// <param name="professionItemPO"></param>
         /// <param name="characterEntity"></param>
         /// <param name="characterProfession"></param>
-        public static void WriteJob(ProfessionItem_PO professionItemPO,
+        public static void WriteJob(this ProfessionItem_PO professionItemPO,
             CharacterEntity characterEntity,
             CharacterProfession characterProfession)
         {
@@ -71,7 +71,7 @@ namespace ProjectSchoolNs.CharacterNs
         /// </summary>
         /// <param name="professionItemPO"></param>
         /// <param name="characterProfession"></param>
-        public static void ReadJob(ProfessionItem_PO professionItemPO,
+        public static void ReadJob(this ProfessionItem_PO professionItemPO,
             CharacterProfession characterProfession)
         {
             // Legacy saves kept one id per slot field; each nonzero one is turned into a slot

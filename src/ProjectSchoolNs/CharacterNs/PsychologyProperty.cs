@@ -1,6 +1,5 @@
 using FrameworkNs;
 using Helpers;
-using ProjectSchoolNs.SaveNs;
 using ProjectSchoolNs.WorldNs;
 using System;
 using UnityEngine;

@@ -1,10 +1,8 @@
 using System;
 using FrameworkNs;
 using ProjectSchoolNs.CertificateNs;
-using ProjectSchoolNs.LogNs.Log;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TimeNs;
-using ProjectSchoolNs.Utilities;
 using UnityEngine;
 using UnityEngine.U2D;
 

@@ -1,14 +1,10 @@
 using Categories;
 using FrameworkNs;
-using MPUIKIT;
-using Zennerix.ModdingSystem;
-using Zennerix.SaveSystem;
 using ModFramework;
 using Zennerix.School.CertificateSystem;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CertificateNs;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchoolNs.I18N;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;
@@ -21,15 +17,11 @@ using Helpers2;
 using Zennerix;
 using Zennerix.School;
 using Newtonsoft.Json;
-using ProjectSchoolNs.CertificateNs.Zennerix.School;
-using ProjectSchoolNs.SchoolNs.Zennerix.School;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityExtensions;
 using Extensions = FrameworkNs.Extensions;
-using FrameworkNs.AssetSystem;
-using ProjectSchoolNs.BehemothNs;
 
 namespace ProjectSchoolNs.CharacterNs
 {

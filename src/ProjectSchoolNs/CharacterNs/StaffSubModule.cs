@@ -8,7 +8,7 @@ using ProjectSchoolNs.ScheduleNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
-using TextTable;
+using ProjectSchoolNs.CharacterNs.GenerateNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.CharacterNs

@@ -1,6 +1,6 @@
 #nullable enable
 using FrameworkNs;
-using FrameworkNs.Framework;
+using static FrameworkNs.Framework;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UINs;
 using Helpers2;
@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.GenerateNs;
-using ProjectSchoolNs.LogNs.Log;
+using static ProjectSchoolNs.LogNs.Log;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.RedPointNs;
 using ProjectSchoolNs.SchoolNs;

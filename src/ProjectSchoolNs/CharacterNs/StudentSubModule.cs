@@ -16,7 +16,7 @@ using ProjectSchoolNs.ClubNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.GameItemNs;
-using ProjectSchoolNs.LogNs.Log;
+using static ProjectSchoolNs.LogNs.Log;
 using ProjectSchoolNs.MiniGameNs.SpeechGameNs;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.OrganizationalNs;

@@ -6,8 +6,6 @@ using FrameworkNs.ArchiveNs;
 using FrameworkNs.Serializtion;
 using Zennerix;
 using Zennerix.CharacterSystem;
-using Zennerix.SceneUI;
-using Zennerix.TimeNs;
 using ProjectSchoolNs.TimeNs;
 using Sirenix.OdinInspector;
 using UnityEngine;

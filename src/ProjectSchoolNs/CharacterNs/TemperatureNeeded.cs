@@ -87,7 +87,7 @@ namespace ProjectSchoolNs.CharacterNs
                             {
                                 // Adding influenza is deferred by a tiny game-time delay instead
                                 // of happening during this update.
-                                FrameworkNs.Singleton<FrameworkNs.TimerManager>.Instance.AddDelayCall(0.0001f, FrameworkNs.TimeMode.gameTime, () =>
+                                FrameworkNs.Singleton<FrameworkNs.TimerManager>.Instance.AddDelayCall(0.0001f, FrameworkNs.TimeMode.GameTime, () =>
                                 {
                                     this.characterEntity.GetCharacterCustomProperty<InfluenzaProperty>(CharacterCustomPropertyType.Influenza, true);
                                 });
@@ -98,7 +98,7 @@ namespace ProjectSchoolNs.CharacterNs
                             // Non-students have a flat 1% influenza chance per cold check.
                             if (UnityEngine.Random.Range(0, 1f) > 0.99f)
                             {
-                                FrameworkNs.Singleton<FrameworkNs.TimerManager>.Instance.AddDelayCall(0.0001f, FrameworkNs.TimeMode.gameTime, () =>
+                                FrameworkNs.Singleton<FrameworkNs.TimerManager>.Instance.AddDelayCall(0.0001f, FrameworkNs.TimeMode.GameTime, () =>
                                 {
                                     this.characterEntity.GetCharacterCustomProperty<InfluenzaProperty>(CharacterCustomPropertyType.Influenza, true);
                                 });

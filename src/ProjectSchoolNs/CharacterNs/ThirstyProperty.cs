@@ -58,7 +58,7 @@ namespace ProjectSchoolNs.CharacterNs
                 thirstySpeed = deltaTime * this.FinalValueRate * this.serviceCoefficient;
             }
 
-            if (this.mainService && this.characterEntity.Job.JobType == Zennerix.OrganizationSystem.CharacterJobType.teacher)
+            if (this.mainService && this.characterEntity.Job.JobType == CharacterJobType.teacher)
             {
                 // Teachers drain at a rate scaled by the service's attenuation coefficient.
                 thirstySpeed *= this.mainService.TeacherAttenuationCoefficient;

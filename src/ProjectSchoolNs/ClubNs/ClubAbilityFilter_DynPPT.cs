@@ -4,23 +4,12 @@ using FrameworkNs;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.CharacterNs.InteractKindNs;
-using ProjectSchoolNs.SelectionContextNs;
-using ProjectSchoolNs.STSNs;
-using ProjectSchoolNs.UINs.Data;
-using ProjectSchoolNs.UINs.Tips;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using ProjectSchoolNs.UnlockNs.Reference;
 using DynamicProperty;
 using Zennerix.Common;
-using FrameworkNs.VariableNs;
-using Zennerix.Click;
-using ProjectSchoolNs.Adventure;
-using ProjectSchoolNs.DevelopmentNs;
-using ProjectSchoolNs.DevelopmentNs.CharacterFavor;
 using Dalvofen;
 
 namespace ProjectSchoolNs.ClubNs

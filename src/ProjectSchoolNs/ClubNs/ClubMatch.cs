@@ -12,8 +12,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zennerix.DispatchSystem;
-using SanAndreasUnity.Utilities;
 using UnityEngine;
+using ProjectSchoolNs.GameItemNs;
 
 namespace ProjectSchoolNs.ClubNs
 {

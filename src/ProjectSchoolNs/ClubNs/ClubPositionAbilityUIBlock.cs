@@ -1,6 +1,5 @@
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.ClimateNs;
 using ProjectSchoolNs.UINs;
 using Sirenix.OdinInspector;
 using TMPro;

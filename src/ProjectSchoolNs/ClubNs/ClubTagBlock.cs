@@ -1,10 +1,5 @@
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.ClimateNs;
-using ProjectSchoolNs.DevelopmentNs;
-using ProjectSchoolNs.MindMapSystem;
-using ProjectSchoolNs.SelectionContextNs;
-using ProjectSchoolNs.STSNs;
 using Sirenix.OdinInspector;
 using TMPro;
 using UnityEngine;

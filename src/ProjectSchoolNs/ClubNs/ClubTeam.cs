@@ -1,6 +1,5 @@
 using System;
 using FrameworkNs;
-using FrameworkNs.StoryLineNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs.CharacterNs;
 using ProjectSchoolNs.UINs.ClubNs;

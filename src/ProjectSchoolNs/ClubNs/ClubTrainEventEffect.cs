@@ -1,22 +1,14 @@
 using FrameworkNs;
 using Zennerix;
-using Zennerix.Core;
 using Zennerix.Map;
 using Zennerix.MissionSystem;
 using Zennerix.OrganizationSystem;
-using Zennerix.ProgressSystem2;
-using Zennerix.TimeSystem;
 using ProjectSchoolNs.AudioNs;
-using ProjectSchoolNs.CalendarNs;
-using ProjectSchoolNs.CardNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.ScenarioNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UINs.ClubNs;
-using ProjectSchoolNs.UINs.GameingNs;
-using ProjectSchoolNs.UINs._3D;
 using UnityEngine;
 
 namespace ProjectSchoolNs.ClubNs

@@ -7,13 +7,11 @@ using FrameworkNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.PNodeNs;
 using ProjectSchoolNs.TimeNs;
 using Unity;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Object = UnityEngine.Object;
-using Screen = ProjectSchoolNs.ScreenNs.Screen;
 
 namespace ProjectSchoolNs.ClubNs
 {

@@ -4,13 +4,9 @@ using System.Linq;
 using FrameworkNs;
 using Zennerix.Map;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.ConfigNs.GlobalNs;
 using ProjectSchoolNs.DialogueNs;
-using ProjectSchoolNs.ScreenNs;
 using ProjectSchoolNs.TimeNs;
-using ProjectSchoolNs.Tutorial;
 using ProjectSchoolNs.UINs;
-using ProjectSchoolNs.UINs.Messager;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

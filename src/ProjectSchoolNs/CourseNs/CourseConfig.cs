@@ -6,12 +6,10 @@ using FrameworkNs.PoolNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.CommonNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
-using CategoryType = ProjectSchoolNs.SchoolNs.CategoryType;
 
 namespace ProjectSchoolNs.CourseNs
 {

@@ -1,6 +1,6 @@
 using FrameworkNs;
 using FrameworkNs.PoolNs;
-using FrameworkNs.Standard;
+using ProjectSchoolNs.ClubNs;
 using FrameworkNs.TempNs.Helper;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.CharacterSystem;

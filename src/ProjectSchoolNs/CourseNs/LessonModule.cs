@@ -25,6 +25,7 @@ using UnityEngine.AI;
 using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
 using UnityEngine.Timeline;
+using ProjectSchoolNs.WorldNs.FacilityNs;
 
 #nullable enable
 namespace ProjectSchoolNs.CourseNs

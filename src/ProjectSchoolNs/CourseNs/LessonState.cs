@@ -1,4 +1,3 @@
-using Zennerix.GameClockSystem;
 
 namespace ProjectSchoolNs.CourseNs
 {

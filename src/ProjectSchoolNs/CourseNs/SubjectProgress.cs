@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using FrameworkNs;
-using ProjectSchoolNs.TeachingRoomNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.CourseNs

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CharacterBehaviour;
-using Framework;
 using FrameworkNs;
 using FrameworkNs.MiniGameNs.Dispatch;
 using Zennerix;

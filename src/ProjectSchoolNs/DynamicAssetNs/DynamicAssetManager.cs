@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using FrameworkNs.PoolNs;
-using LeTai.Asset.TranslucentImage;
 using UnityEngine;
 
 namespace ProjectSchoolNs.DynamicAssetNs

@@ -6,7 +6,6 @@ using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.SchoolNs;
-using ProjectSchoolNs.TagNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.ExamNs

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs;
 using Zennerix.CharacterSystem;
-using Zennerix.PoeticLanguages;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.SchoolNs;

@@ -360,7 +360,7 @@ namespace ProjectSchoolNs.ExamNs
 
                 Module<TimeModule>.Instance.JumpTimeByDay((int)skipDateTimeSpan.TotalDays + 1);
 
-                Singleton<TimerManager>.Instance.AddDelayCall(1.0f, TimeMode.Scaled, () =>
+                Singleton<TimerManager>.Instance.AddDelayCall(1.0f, TimeMode.Scale, () =>
                 {
                     Singleton<BGMManager>.Instance.RemoveStateChangeLocker(this);
 

@@ -1,4 +1,3 @@
-using Zennerix.AI;
 using Zennerix.CharacterSystem;
 using Pathea.Maths;
 using ProjectSchoolNs.CourseNs;

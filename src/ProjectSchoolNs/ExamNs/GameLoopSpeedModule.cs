@@ -1,5 +1,4 @@
 using FrameworkNs;
-using ProjectSchoolNs.GlobalDataNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TimeNs;
 using UnityEngine;

@@ -2,6 +2,7 @@ using ProjectSchoolNs.InputNs;
 using ProjectSchoolNs.InputNs.ActionBindNs;
 using ProjectSchoolNs.InputNs.PresetNs;
 using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.UINs.ClubNs;
 
 namespace ProjectSchoolNs.FocusNs
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using AhoCorasick;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.UiNs.FontLocalize;
 using UnityEngine;

@@ -103,7 +103,7 @@ namespace ProjectSchoolNs.FocusNs
         /// <summary>
         /// 获取焦点容器
         /// </summary>
-        public static IFocusElementContainer GetFocusElementContainer(Transform transform)
+        public static IFocusElementContainer GetFocusElementContainer(this Transform transform)
         {
             // Inactive parents are searched as well; if the nearest container element is not
             // itself an element container, a sibling component on the same object is tried.

@@ -7,6 +7,7 @@ using Zennerix.GameItemSystem;
 using ProjectSchoolNs.InputNs;
 using ProjectSchoolNs.InputNs.PresetNs;
 using ProjectSchoolNs.InputNs.ActionBindNs;
+using ProjectSchoolNs.GameItemNs;
 
 namespace ProjectSchoolNs.FocusNs
 {

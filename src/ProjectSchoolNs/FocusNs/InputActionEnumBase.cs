@@ -1,20 +1,12 @@
 using System;
 using Cysharp.Threading.Tasks;
-using FrameworkNs.DataSaveNs;
-using FrameworkNs.Debugging;
-using FrameworkNs.Manage;
 using ProjectSchoolNs.InputNs.ActionBindNs;
 using UnityEngine.InputSystem;
-using VContainer.Unity;
 using FrameworkNs;
 using JetBrains.Annotations;
 using ProjectSchoolNs.ArchiveNs;
-using ProjectSchoolNs.GameSystemNs;
-using ProjectSchoolNs.I18nNs;
-using ProjectSchoolNs.UIManageNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
-using VContainer;
 
 namespace ProjectSchoolNs.FocusNs
 {

@@ -9,6 +9,7 @@ using ProjectSchoolNs.InputNs.ActionBindNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using ProjectSchoolNs.InputNs;
 
 namespace ProjectSchoolNs.FocusNs
 {

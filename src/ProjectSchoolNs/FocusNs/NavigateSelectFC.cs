@@ -1,9 +1,7 @@
 using FrameworkNs;
-using ProjectSchoolNs.FixKeysNs;
 using ProjectSchoolNs.InputNs;
 using ProjectSchoolNs.InputNs.ActionBindNs;
 using ProjectSchoolNs.InputNs.PresetNs;
-using ProjectSchoolNs.InputNs.UINs;
 using ProjectSchoolNs.UtilitiesNs;
 using UnityEngine;
 

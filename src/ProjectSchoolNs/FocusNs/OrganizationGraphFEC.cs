@@ -1,5 +1,4 @@
 using Zennerix.OrganizationSystem;
-using ProjectSchoolNs.FocusablesNs;
 
 namespace ProjectSchoolNs.FocusNs
 {

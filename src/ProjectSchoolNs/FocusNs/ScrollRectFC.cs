@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.FocusNs;
 using ProjectSchoolNs.InputNs;
 using ProjectSchoolNs.InputNs.ActionBindNs;
 using ProjectSchoolNs.InputNs.PresetNs;

@@ -1,6 +1,5 @@
 using FancyScrollView;
 using FrameworkNs;
-using FrameworkNs.FocusNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.InputNs;
 using ProjectSchoolNs.InputNs.ActionBindNs;

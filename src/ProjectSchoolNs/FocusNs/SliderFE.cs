@@ -1,4 +1,3 @@
-using FrameworkNs.FocusNs;
 using ProjectSchoolNs.InputNs;
 using ProjectSchoolNs.InputNs.ActionBindNs;
 using ProjectSchoolNs.InputNs.PresetNs;

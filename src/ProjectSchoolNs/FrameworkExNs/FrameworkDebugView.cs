@@ -1,5 +1,4 @@
 using FrameworkNs;
-using ProjectSchoolNs.CommonNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.FrameworkExNs

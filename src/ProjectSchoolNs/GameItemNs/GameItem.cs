@@ -8,8 +8,6 @@ using Sirenix.OdinInspector;
 using UnityEngine.EventSystems;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.CharacterNs;
-using static Zennerix.GameItemSystem.FillAbilityReducer;
-using ZenneRix.LKConditionSelect.Conditions;
 using ProjectSchoolNs.Management;
 using Zennerix;
 using Zennerix.GameItemSystem;
@@ -23,7 +21,7 @@ namespace ProjectSchoolNs.GameItemNs
     /// Data asset for an item: display, holding, shop, service, trade and use settings.
     /// </summary>
     [CreateAssetMenu(fileName = "new GameItem", menuName = "DataTable/GameItem/GameItem")]
-    public class GameItem : SerializedScriptableObject, I_Effect, I_DisplayableItem, I_Tipsable
+    public class GameItem : SerializedScriptableObject, I_Effect, global::I_DisplayableItem, I_Tipsable
     {
         [UniqueId]
         public long Id;

@@ -290,7 +290,7 @@ namespace ProjectSchoolNs.HighlightFrameNs
             highlightFrameView.Release(true);
         }
 
-        public static void CleanHighlightFrame(HighlightFrame highlightFrameView)
+        public static void CleanHighlightFrame(this HighlightFrame highlightFrameView)
         {
             if (highlightFrameView == null) return;
 

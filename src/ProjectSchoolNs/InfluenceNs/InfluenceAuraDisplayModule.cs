@@ -5,6 +5,7 @@ using UnityEngine;
 using static ArchiveLoadContext.LoadContext.LoadEntry;
 using ProjectSchoolNs.AssetNs;
 using TMPro;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.InfluenceNs
 {

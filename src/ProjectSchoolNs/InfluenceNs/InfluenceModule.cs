@@ -3,7 +3,7 @@ using FrameworkNs;
 using System.Collections.Generic;
 using UnityEngine;
 using FrameworkNs.ArchiveNs;
-using ZenneRix.LKConditionSelect.Conditions;
+using static FrameworkNs.Framework;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.LessonNs;
 using Sirenix.Utilities;

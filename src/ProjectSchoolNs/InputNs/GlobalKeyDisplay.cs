@@ -3,6 +3,7 @@ using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.InputNs.ActionBindNs;
 using UnityEngine;
+using ProjectSchoolNs.FocusNs;
 
 namespace ProjectSchoolNs.InputNs
 {

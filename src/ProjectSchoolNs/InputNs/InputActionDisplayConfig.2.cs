@@ -1,5 +1,5 @@
 using FrameworkNs.ConfigNs;
-using FrameworkNs.Json;
+using ProjectSchoolNs.FocusNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.InputNs

@@ -1,7 +1,7 @@
 using System;
 using FrameworkNs;
 using FrameworkNs.ConfigNs;
-using FrameworkNs.Json;
+using ProjectSchoolNs.FocusNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.InputNs.ActionBindNs;
 using UnityEngine;

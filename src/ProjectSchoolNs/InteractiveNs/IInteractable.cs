@@ -1,5 +1,5 @@
 using System.Text;
-using CharacterBehaviour.InteractiveNode;
+using static CharacterBehaviour.InteractiveNode;
 using UnityEngine;
 
 namespace ProjectSchoolNs.InteractiveNs

@@ -8,7 +8,6 @@ using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using Unity.Collections;
-using Unity.Jobs;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,10 +1,8 @@
 using FrameworkNs;
-using FrameworkNs.ProcedureNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.RedPointNs;
 using ProjectSchoolNs.SettingNs;
-using ProjectSchoolNs.StoryNs.ConditionNs;
 using ProjectSchoolNs.UINs;
 using System;
 using System.Collections.Generic;

@@ -1,12 +1,8 @@
 using FrameworkNs;
-using FrameworkNs.ProcedureNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.SettingNs;
-using ProjectSchoolNs.SkinNs;
-using ProjectSchoolNs.StoryNs.ConditionNs;
-using ProjectSchoolNs.StoryNs.NodeNs;
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;

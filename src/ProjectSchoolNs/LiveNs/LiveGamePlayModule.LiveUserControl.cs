@@ -1,10 +1,7 @@
 using FrameworkNs;
-using FrameworkNs.ProcedureNs;
-using FrameworkNs.ProcessUtilitiesNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.InkNs;
 using ProjectSchoolNs.RedPointNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;

@@ -1,12 +1,9 @@
 using FrameworkNs;
-using FrameworkNs.ProcedureNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.ExamNs;
-using ProjectSchoolNs.InkNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.SchoolNs;
-using ProjectSchoolNs.StoryNs.ConditionNs;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.ProcedureNs;
 using System;
 
 namespace ProjectSchoolNs.LiveNs

@@ -1,8 +1,6 @@
 using FrameworkNs;
 using FrameworkNs.ConfigNs;
-using FrameworkNs.CorutinerNs;
 using FrameworkNs.ManagerNs;
-using FrameworkNs.TableNs;
 using FrameworkNs.UtilitiesNs;
 using Pathea.Live;
 using System;

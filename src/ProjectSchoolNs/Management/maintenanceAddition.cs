@@ -6,7 +6,6 @@ using Zennerix.CharacterSystem;
 using Zennerix.OrganizationSystem;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.ItemNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.ScheduleNs;
 using ProjectSchoolNs.TagBuffNs;

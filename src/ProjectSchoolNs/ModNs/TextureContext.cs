@@ -4,7 +4,6 @@ using ModFrameworkNs;
 using ModFrameworkNs.Publish;
 using ProjectSchoolModNs.Publish;
 using ProjectSchoolNs.DynamicAssetNs;
-using ProjectSchoolNs.GalleryNs;
 using ProjectSchoolNs.UtilitiesNs;
 
 namespace ProjectSchoolNs.ModNs

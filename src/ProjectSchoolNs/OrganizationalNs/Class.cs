@@ -13,7 +13,6 @@ using Zennerix.ScheduleSystem;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.ExamNs;
-using ProjectSchoolNs.ReflectionNs.NodeNs;
 using ProjectSchoolNs.ReflectionNs.PropertyNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.DispatchNs;
@@ -50,7 +49,7 @@ namespace ProjectSchoolNs.OrganizationalNs
         /// <summary>
         /// Indexed by grade level, so the icon table needs an entry for every grade in use.
         /// </summary>
-        public Sprite gradeIcon => Framework.Singleton<GameAssetManager>.Instance.SpriteTable.gradeIcons[this.gridLevel];
+        public Sprite gradeIcon => FrameworkNs.Singleton<GameAssetManager>.Instance.SpriteTable.gradeIcons[this.gridLevel];
 
         /// <summary>
         /// With ignoreCustomIcon the raw icon is returned, whereas GetBigIcon returns the grade
@@ -228,13 +227,13 @@ namespace ProjectSchoolNs.OrganizationalNs
             {
                 if (item.Value.Capacity <= 0 || item.Value.MemberCount > 0)
                 {
-                    Framework.Singleton<RedPointManager>.Instance.ClearAllRedPoint(
+                    FrameworkNs.Singleton<RedPointManager>.Instance.ClearAllRedPoint(
                         "Organization.State.{0}.1.NoMember.{1}",
                         this.Id, item.Value.Id);
                 }
                 else
                 {
-                    Framework.Singleton<RedPointManager>.Instance.AddUnqiueRedPointWarning(
+                    FrameworkNs.Singleton<RedPointManager>.Instance.AddUnqiueRedPointWarning(
                         "Organization.State.{0}.1.NoMember.{1}", this.Id, item.Value.Id);
                 }
             }
@@ -252,7 +251,7 @@ namespace ProjectSchoolNs.OrganizationalNs
         {
             base.OnStart();
             this.SetSlotCondition();
-            if (Framework.Singleton<GameLoadingManager>.Instance.IsProcessArchive)
+            if (FrameworkNs.Singleton<GameLoadingManager>.Instance.IsProcessArchive)
             {
                 Module<TimeModule>.Instance.OnTimeInited += this.DelayInitSchedule;
             }

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.DateTimeNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs;
 

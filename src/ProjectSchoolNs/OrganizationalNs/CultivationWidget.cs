@@ -8,7 +8,6 @@ using ProjectSchoolNs.CertificateNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs;
 using Zennerix.CharacterSystem;
-using ProjectSchoolNs.FacilityNs;
 using ProjectSchoolNs.TimeNs;
 using UnityEngine;
 

@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.AssetNs;
 using FrameworkNs.UtilitiesNs;
-using Framework;
 using Zennerix.OrganizationSystem;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.FacilityNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.AudioNs;
-using ProjectSchoolNs.Building;
-using ProjectSchoolNs.RegistrationNs;
 using ProjectSchoolNs.TimeNs;
-using ProjectSchoolNs.CommonNs;
 using UnityEngine;
 using ProjectSchoolNs.UINs;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Framework;
-using FrameworkNs.DataArchitectureNs;
 using Zennerix.OrganizationSystem;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.GameItemNs;

@@ -24,6 +24,7 @@ using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.FacilityNs;
 using TextUtility;
+using ProjectSchoolNs;
 
 namespace ProjectSchoolNs.OrganizationalNs
 {

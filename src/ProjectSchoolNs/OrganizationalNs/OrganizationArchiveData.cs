@@ -1,7 +1,5 @@
 using System;
 using FrameworkNs.ArchiveNs;
-using Framework;
-using ProjectSchoolNs.OrganizationNs;
 using ProjectSchoolNs.WorldNs;
 
 namespace ProjectSchoolNs.OrganizationalNs

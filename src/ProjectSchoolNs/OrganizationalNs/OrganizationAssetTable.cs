@@ -1,4 +1,5 @@
 using FrameworkNs.AssetNs;
+using FrameworkNs;
 
 
 namespace ProjectSchoolNs.OrganizationalNs

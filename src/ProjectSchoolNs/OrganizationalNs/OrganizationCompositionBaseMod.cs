@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using FrameworkNs.ModNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.OrganizationSystem;
 using ModFrameworkNs.Publish;

@@ -8,8 +8,6 @@ using ProjectSchoolNs.SchoolNs;
 using Zennerix.OrganizationSystem;
 using ProjectSchoolNs.LogNs;
 using ProjectSchoolNs.RedPointNs;
-using ProjectSchoolNs.SystemHintNs;
-using ProjectSchoolNs.TableItemNs;
 using UnityEngine;
 using XNode;
 using ProjectSchoolNs.ModNs;
@@ -19,9 +17,7 @@ using FrameworkNs.LocalizationNs;
 using ProjectSchoolNs.ScheduleNs;
 using ProjectSchoolNs.WorldNs;
 using Zennerix.CharacterSystem;
-using FrameworkNs.KeywordNs;
 using FrameworkNs.PoolNs;
-using ProjectSchoolNs.PropNs;
 using FrameworkNs.EventNs;
 using ProjectSchoolNs.CharacterNs;
 

@@ -1,14 +1,10 @@
 using System;
 using FrameworkNs.AssetNs;
-using AhoCorasick;
 using FrameworkNs;
 using FrameworkNs.ArchiveNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.CharacterSystem;
-using ProjectSchoolNs.OrganizationNs;
 using Zennerix.OrganizationSystem;
-using Zennerix.ResourceSystem;
-using ProjectSchoolNs.ResourceNs;
 using Zennerix.School;
 using Zennerix.School.Subject;
 using Sirenix.OdinInspector;
@@ -21,16 +17,9 @@ using ProjectSchoolNs.CharacterNs;
 using System.Linq;
 using NavMeshTrigger;
 using ProjectSchoolNs.AudioNs;
-using ProjectSchoolNs.CommonNs;
-using ProjectSchoolNs.FacilityNs;
 using ProjectSchoolNs.InputNs;
-using ProjectSchoolNs.NotificationNs;
-using Zennerix.DateTimeSystem;
 using ProjectSchoolNs.TimeNs;
 using Tile.Consumption;
-using ProjectSchoolNs.TriggerNs;
-using FrameworkNs.VariableNs;
-using FrameworkNs.BinaryData;
 using ProjectSchoolNs.WorldNs;
 
 

@@ -5,8 +5,6 @@ using Zennerix.OrganizationSystem;
 using System.Collections.Generic;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.FacilityNs;
-using Zennerix.DateTimeSystem;
 using UnityEngine;
 
 namespace ProjectSchoolNs.OrganizationalNs

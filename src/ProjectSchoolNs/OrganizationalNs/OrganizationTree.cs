@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text;
-using ProjectSchoolNs.OrganizationNs;
 
 namespace ProjectSchoolNs.OrganizationalNs
 {

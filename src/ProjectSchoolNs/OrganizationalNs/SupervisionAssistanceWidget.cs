@@ -2,7 +2,6 @@ namespace ProjectSchoolNs.OrganizationalNs
 {
 	using System;
 	using System.Collections.Generic;
-	using Zennerix.School.CouncilSystem;
 	using ProjectSchoolNs.UINs;
 	using ProjectSchoolNs.WorldNs;
 	using UnityEngine;

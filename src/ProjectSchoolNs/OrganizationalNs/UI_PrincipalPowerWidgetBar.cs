@@ -1,4 +1,3 @@
-using ProjectSchoolNs.MapNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using TMPro;

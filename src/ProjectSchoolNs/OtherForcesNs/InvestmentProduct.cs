@@ -3,7 +3,7 @@ using ProjectSchoolNs.SchoolNs;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using I18nMgr = FrameworkNs.Framework.I18nMgr;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.OtherForcesNs
 {

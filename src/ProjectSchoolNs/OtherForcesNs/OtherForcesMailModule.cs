@@ -7,7 +7,7 @@ using Zennerix.Common;
 using ProjectSchoolNs.DialogueNs;
 using ProjectSchoolNs.SchoolScoreNs;
 using UnityEngine;
-using I18nMgr = FrameworkNs.Framework.I18nMgr;
+using static FrameworkNs.Framework;
 
 // 友校信件模块：监听友校状态变化并自动发信
 // 同时负责信件的播放、发送和格式化

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ExamResultCalculate;
-using Framework;
 using FrameworkNs;
 using FrameworkNs.ArchiveNs;
 using FrameworkNs.PoolNs;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.ConfigNs;
-using ProjectSchoolNs.CharacterNs.FamilyNs;
 using ProjectSchoolNs.OtherForcesNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;

@@ -6,7 +6,6 @@ using FrameworkNs.UtilitiesNs;
 using Zennerix.Common;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.GameItemNs;
-using ProjectSchoolNs.GlobalValueNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TimeNs;
 using UnityEngine;

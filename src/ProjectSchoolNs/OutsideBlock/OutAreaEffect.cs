@@ -13,6 +13,7 @@ using Sirenix.Serialization;
 using UnityEngine;
 using EventCircleNs = ProjectSchoolNs.EventCircleNs;
 using ActorFinder;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.OutsideBlock
 {

@@ -109,7 +109,7 @@ namespace ProjectSchoolNs.OutsideBlock
         public bool canSelect => isUnlock;
 
         public bool canOver => isUnlock;
-        public WorldNs.MapLayer SelectedType => WorldNs.MapLayer.Land;
+        public MapLayer SelectedType => MapLayer.Land;
 
         public Vector3 Wpos;
         public Vector3 Wsize;

@@ -9,6 +9,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using ProjectSchoolNs.MissionNs;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.OutsideBlock
 {

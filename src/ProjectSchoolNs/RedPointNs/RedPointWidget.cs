@@ -2,7 +2,6 @@ using System;
 using FrameworkNs;
 using FrameworkNs.LocalizationNs;
 using FrameworkNs.RedPointNs;
-using FrameworkNs.UINs.ExNs;
 using TMPro;
 using UnityEngine;
 

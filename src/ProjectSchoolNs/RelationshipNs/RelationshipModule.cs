@@ -120,7 +120,7 @@ namespace ProjectSchoolNs.RelationshipNs
                 if (tc != null)
                 {
                     // Only ranks above NORMAL count toward the friend-count threshold.
-                    if (i.GetRank() > RelationRank.NORMAL)
+                    if (i.GetRank() > RelationRank.normal)
                     {
                         ++count;
                     }

@@ -1,8 +1,5 @@
 using FrameworkNs;
 using FrameworkNs.UINs;
-using ProjectSchoolNs.MapNs;
-using ProjectSchoolNs.SaveNs;
-using ProjectSchoolNs.Savings;
 using UnityEngine;
 
 namespace ProjectSchoolNs.SceneControlNs

@@ -8,7 +8,6 @@ using FrameworkNs.PoolNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.DispatchSystem;
 using Zennerix.GameItemSystem;
-using Zennerix.SkillSystem;
 using ProjectSchoolNs.DispatchNs;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.MissionNs;

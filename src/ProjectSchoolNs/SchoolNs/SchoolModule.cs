@@ -28,11 +28,12 @@ using FMOD.Studio;
 using Zennerix.GameItemSystem;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.AudioNs;
-using static CommonButton;
+using static ProjectSchoolNs.CommonButton;
 using ProjectSchoolNs.DLCNs;
 using ProjectSchoolNs.OtherForcesNs;
 using ProjectSchoolNs.UtilitiesNs;
 using ProjectSchoolNs.DataNs;
+using ProjectSchoolNs;
 
 namespace ProjectSchoolNs.SchoolNs
 {

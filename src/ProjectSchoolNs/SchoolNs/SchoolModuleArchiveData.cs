@@ -3,7 +3,6 @@ using UnityEngine;
 using ProjectSchoolNs.SchoolNs;
 using UnityEngine.Serialization;
 using FrameworkNs;
-using ProjectSchoolNs.UINs.SchoolLv;
 using System;
 using ModFrameworkNs.Publish;
 using static UnityEngine.UI.Image;

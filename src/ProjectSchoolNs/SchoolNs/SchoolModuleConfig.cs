@@ -1,9 +1,6 @@
 using FrameworkNs.ConfigNs;
-using FrameworkNs.DateNs;
 using Zennerix.GameItemSystem;
-using Zennerix.ObjectDescriptions;
 using Newtonsoft.Json;
-using ProjectSchoolNs.SchoolNs.CourseNs;
 using ProjectSchoolNs.WorldNs;
 using Sirenix.OdinInspector;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using FrameworkNs;
 using FrameworkNs.SettingNs;
 using ProjectSchoolNs.DialogueNs;
-using ProjectSchoolNs.InteractiveObjectNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using FrameworkNs.DataSaveNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.StatisticsNs

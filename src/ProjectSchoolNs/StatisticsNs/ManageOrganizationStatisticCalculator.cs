@@ -1,6 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.WatchItems;
 using UnityEngine.Serialization;
 using FormerlySerializedAs = UnityEngine.Serialization.FormerlySerializedAsAttribute;
 using UnityEngine;

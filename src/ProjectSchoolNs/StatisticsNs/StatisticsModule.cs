@@ -5,7 +5,6 @@ using FrameworkNs.ConfigNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.DispatchNs;
-using ProjectSchoolNs.PersonNs;
 using ProjectSchoolNs.WorldNs;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.SenseSystemNs;
 using ProjectSchoolNs.WorldNs;
-using XCharts.Runtime;
 
 namespace ProjectSchoolNs.Subgraph
 {

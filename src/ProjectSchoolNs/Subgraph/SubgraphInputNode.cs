@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Helpers2;
-using ProjectSchoolNs.BehaviourNs;
+using BehaviourNs;
 using Sirenix.OdinInspector;
 using XNode;
 using XNodeEditor;

@@ -1,4 +1,4 @@
-using ProjectSchoolNs.BehaviourNs;
+using BehaviourNs;
 using Sirenix.OdinInspector;
 using System;
 using System.Collections.Generic;

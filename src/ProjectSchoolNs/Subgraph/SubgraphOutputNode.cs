@@ -1,4 +1,4 @@
-using ProjectSchoolNs.BehaviourNs;
+using BehaviourNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using XNode;

@@ -6,7 +6,6 @@ using Zennerix.GameItemSystem;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.Core.CharacterSystem;
 using ProjectSchoolNs.ExcelUtilities;
-using ProjectSchoolNs.Settings;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;

@@ -2,8 +2,6 @@ using FrameworkNs;
 using FrameworkNs.ConfigNs;
 using FrameworkNs.UtilitiesNs;
 using Fenbemex;
-using ProjectSchoolNs.HomeNs;
-using ProjectSchoolNs.WorkNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 

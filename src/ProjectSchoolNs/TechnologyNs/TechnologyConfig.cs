@@ -1,11 +1,9 @@
 using System;
 using FrameworkNs;
 using Zennerix.School.Subject;
-using ProjectSchoolNs.HomeNs;
 using ProjectSchoolNs.ScheduleNs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.FacilityNs;
-using ProjectSchoolNs.WorldNs.RoomNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.TechnologyNs

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs;
 using Zennerix.School.Subject;
-using ProjectSchoolNs.HomeNs;
 using ProjectSchoolNs.WorldNs;
 
 namespace ProjectSchoolNs.TechnologyNs

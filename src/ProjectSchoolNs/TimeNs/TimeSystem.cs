@@ -1,5 +1,4 @@
 using System;
-using ProjectSchoolNs.EventRule;
 using UnityEngine;
 using UnityEngine.Events;
 

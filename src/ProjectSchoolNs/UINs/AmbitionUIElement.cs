@@ -1,7 +1,6 @@
 using System;
 using FrameworkNs;
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.TipsNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

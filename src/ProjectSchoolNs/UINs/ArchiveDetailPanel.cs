@@ -1,10 +1,9 @@
 using System;
 using FrameworkNs;
 using FrameworkNs.ArchiveNs;
-using Fenbemex.Utils;
 using Zennerix;
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.SchoolNs.SchoolModule;
+using static ProjectSchoolNs.SchoolNs.SchoolModule;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using FrameworkNs;
-using ProjectSchoolNs.AudioNs.BGMManager;
+using static ProjectSchoolNs.AudioNs.BGMManager;
 using UnityEngine.UI;
 
 namespace ProjectSchoolNs.UINs

@@ -32,12 +32,12 @@ namespace ProjectSchoolNs.UINs
         {
             base.OnEnable();
             // Money changes re-check affordability live, without waiting for the row to rebind.
-            Framework.Module<SchoolModule>().onMoneyChange += OnMoneyChanged;
+            FrameworkNs.Module<SchoolModule>.Instance.onMoneyChange += OnMoneyChanged;
         }
 
         protected override void OnDisable()
         {
-            Framework.Module<SchoolModule>().onMoneyChange -= OnMoneyChanged;
+            FrameworkNs.Module<SchoolModule>.Instance.onMoneyChange -= OnMoneyChanged;
             base.OnDisable();
         }
 
@@ -54,7 +54,7 @@ namespace ProjectSchoolNs.UINs
 
         private void OnMoneyChanged(int count, MoneyUseType type)
         {
-            var haveMoney = Framework.Module<SchoolModule>().money;
+            var haveMoney = FrameworkNs.Module<SchoolModule>.Instance.money;
             var needMoney = GenericData.NeedMoney;
             repairBtn.interactable = haveMoney >= needMoney;
             return;
@@ -62,7 +62,7 @@ namespace ProjectSchoolNs.UINs
 
         protected override void RefreshUI(BrokenElement data)
         {
-            var haveMoney = Framework.Module<SchoolModule>().money;
+            var haveMoney = FrameworkNs.Module<SchoolModule>.Instance.money;
             var needMoney = data.NeedMoney;
             repairBtn.interactable = haveMoney >= needMoney;
             icon.sprite = data.Icon;

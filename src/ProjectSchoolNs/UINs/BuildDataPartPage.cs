@@ -1,5 +1,7 @@
 namespace ProjectSchoolNs.UINs;
 using ListViewNs.GridViewNs;
+using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// Part page backed by a data list; subclasses fill it in CollectDatas, and the grid filters it

@@ -2,7 +2,6 @@ using FrameworkNs;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.BuildableNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

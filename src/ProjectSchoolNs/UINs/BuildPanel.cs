@@ -5,6 +5,9 @@ using ProjectSchoolNs.WorldNs;
 using Zennerix.Map.Object;
 using TMPro;
 using UnityExtensions.Tween;
+using FrameworkNs;
+using UnityEngine;
+using UnityEngine.UI;
 
 namespace ProjectSchoolNs.UINs;
 

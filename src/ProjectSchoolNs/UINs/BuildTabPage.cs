@@ -1,4 +1,5 @@
 using FrameworkNs.UINs;
+using UnityEngine;
 
 namespace ProjectSchoolNs.UINs;
 

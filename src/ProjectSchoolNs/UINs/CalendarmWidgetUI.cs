@@ -5,7 +5,6 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using ProjectSchoolNs.I18nNs;
 using FrameworkNs.LocalizationNs;
 
 namespace ProjectSchoolNs.UINs

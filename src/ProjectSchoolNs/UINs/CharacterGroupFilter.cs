@@ -9,7 +9,6 @@ using Zennerix.CharacterSystem;
 using ProjectSchoolNs.UINs.CharacterNs;
 using ProjectSchoolNs.UINs.ListViewNs;
 using ProjectSchoolNs.UINs.TableBoxNs;
-using ProjectSchoolNs.UINs.TextNs;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Serialization;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Framework.Event;
-using Framework.EventSystem;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix;

@@ -11,8 +11,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using FrameworkNs;
-using ProjectSchoolNs.CaptureNs;
-using ProjectSchoolNs.DataGenerateNs;
 using UnityEngine.EventSystems;
 
 //家具选择框。比如选进讲课的家具是什么之类的

@@ -4,7 +4,6 @@ using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix;
 using Zennerix.CharacterSystem;
-using Zennerix.CourseScheduleSystem.Interface;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;

@@ -1,7 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchoolNs.EnumNs;
-using ProjectSchoolNs.GameplayNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.TimeNs;
 using System;

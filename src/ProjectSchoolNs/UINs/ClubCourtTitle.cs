@@ -6,7 +6,6 @@ using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.ClubNs;
 using ProjectSchoolNs.EventNs;
 using ProjectSchoolNs.UtilitiesNs;
-using ProjectSchoolNs.UtilitiesNs.Extensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

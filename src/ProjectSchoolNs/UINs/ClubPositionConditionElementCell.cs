@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.ResourcesNs;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.ClubNs;
@@ -25,7 +24,7 @@ namespace ProjectSchoolNs.UINs
 
         public PowerAddtionCondition data;
         public float @add;
-        public void SetData(PowerAddtionCondition variable, CharacterNs.Character member)
+        public void SetData(PowerAddtionCondition variable, ProjectSchoolNs.CharacterNs.Character member)
         {
             // A null condition shows the no-bonus text and clears the bar, leaving data and add
             // unchanged.

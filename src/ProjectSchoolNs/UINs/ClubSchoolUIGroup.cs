@@ -8,9 +8,7 @@ using FrameworkNs;
 using Zennerix;
 using Zennerix.CharacterSystem;
 using Zennerix.DispatchSystem;
-using Zennerix.UISystem;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.RogueSchool;
 using ProjectSchoolNs.UINs.ClubNs;
 
 namespace ProjectSchoolNs.UINs

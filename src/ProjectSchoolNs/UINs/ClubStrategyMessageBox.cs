@@ -3,7 +3,6 @@ using FrameworkNs;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.CommandCenter;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

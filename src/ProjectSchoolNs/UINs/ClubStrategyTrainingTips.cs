@@ -72,13 +72,13 @@ namespace ProjectSchoolNs.UINs
         /// totalTrainEffectValue; when court.IsMatch is true only position conditions and the power
         /// line are filled.
         /// </summary>
-        public void SetData(ClubNs.ClubWidget clubWidget, ClubNs.MemberJobDefinition jobDefinition, ClubNs.ClubMember member, ClubNs.IClubCourt court)
+        public void SetData(ProjectSchoolNs.ClubNs.ClubWidget clubWidget, ProjectSchoolNs.ClubNs.MemberJobDefinition jobDefinition, ProjectSchoolNs.ClubNs.ClubMember member, ProjectSchoolNs.ClubNs.IClubCourt court)
         {
             var matchRate = court.Config.AbilityTrainEffect;
             
             memberJobDefinitionWidget.SetData(jobDefinition);
             
-            var trainingRating = Module<ClubNs.ClubModule>.Instance.config.TrainingRating;
+            var trainingRating = Module<ProjectSchoolNs.ClubNs.ClubModule>.Instance.config.TrainingRating;
 
             // Rates value v against the given thresholds and colours cell c with the key and
             // background colour of the level found.
@@ -213,10 +213,10 @@ namespace ProjectSchoolNs.UINs
 
                     // Example: a total of 0.5 with trainpowerRate 20 gives 10 power per unit;
                     // addValue minus currentValue returns that same 10.
-                    var tempValue = totalTrainEffectValue * Module<ClubNs.ClubModule>.Instance.config.trainpowerRate;
+                    var tempValue = totalTrainEffectValue * Module<ProjectSchoolNs.ClubNs.ClubModule>.Instance.config.trainpowerRate;
                     var addValue = currentValue + tempValue;
 
-                    var config = Module<ClubNs.ClubModule>.Instance.config;
+                    var config = Module<ProjectSchoolNs.ClubNs.ClubModule>.Instance.config;
                     var trainPowerAdded = addValue - currentValue;
                     
                     #region 能力项

@@ -1,4 +1,3 @@
-using Framework.Manager;
 using FrameworkNs;
 using FrameworkNs.UINs;
 using ProjectSchoolNs.CameraNs;

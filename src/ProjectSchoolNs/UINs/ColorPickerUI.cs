@@ -1,6 +1,5 @@
 using FrameworkNs;
 using FrameworkNs.UINs;
-using ProjectSchoolNs.CharacterNs.CharacterGeneraterNs;
 using System;
 using System.Collections.Generic;
 using TMPro;

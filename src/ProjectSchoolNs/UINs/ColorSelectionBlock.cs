@@ -1,5 +1,4 @@
 using FrameworkNs;
-using ProjectSchoolNs.CharacterNs.CharacterGeneraterNs;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.ServicesNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix;
 using ProjectSchoolNs.AssetNs;

@@ -1,10 +1,7 @@
 using FrameworkNs;
-using FrameworkNs.GameEventSystem;
 using FrameworkNs.UINs;
-using LocalizationNs;
 using ProjectSchoolNs.OrganizationalNs;
 using System.Linq;
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,7 +6,6 @@ using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityExtensions.Methods;
 using UnityExtensions.Tween;
 
 namespace ProjectSchoolNs.UINs

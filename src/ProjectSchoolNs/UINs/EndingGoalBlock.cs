@@ -1,6 +1,5 @@
 using System;
 using FrameworkNs;
-using FrameworkNs.Utilitiess;
 using ProjectSchoolNs.AudioNs;
 using UnityEngine;
 using UnityEngine.UI;

@@ -7,9 +7,8 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using FrameworkNs.I18nNs;
+using static FrameworkNs.Framework;
 using ProjectSchoolNs.LiveNs;
-using ProjectSchoolNs.I18nNs;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;
 using ProjectSchoolNs.OrganizationalNs;
 

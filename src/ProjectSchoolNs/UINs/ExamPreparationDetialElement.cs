@@ -1,4 +1,4 @@
-using FrameworkNs.I18nNs;
+using static FrameworkNs.Framework;
 using ProjectSchoolNs.CourseNs;
 using UnityEngine;
 
@@ -7,7 +7,6 @@ using TMPro;
 using FrameworkNs;
 using Zennerix;
 using ProjectSchoolNs.ExamNs;
-using ProjectSchoolNs.I18nNs;
 
 namespace ProjectSchoolNs.UINs
 {

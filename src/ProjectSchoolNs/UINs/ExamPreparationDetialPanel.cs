@@ -2,7 +2,7 @@ using FrameworkNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.ExamNs;
-using ProjectSchoolNs.I18nNs;
+using static FrameworkNs.Framework;
 using ProjectSchoolNs.OrganizationalNs;
 using TMPro;
 using UnityEngine;

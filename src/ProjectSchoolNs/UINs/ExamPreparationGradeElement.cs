@@ -1,12 +1,9 @@
-using FrameworkNs.I18nNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.ExamNs;
-using ProjectSchoolNs.I18nNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using ProjectSchoolNs.CharacterNs.ViewNs;
 using FrameworkNs;
 using Zennerix;
 using UnityExtensions.Tween;

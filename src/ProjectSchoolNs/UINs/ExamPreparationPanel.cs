@@ -8,7 +8,6 @@ using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.NpcRoleNs;
 using UnityEngine;
 using FrameworkNs;
 

@@ -14,6 +14,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UIElements;
 using UnityExtensions;
+using Tween = UnityExtensions.Tween;
 
 namespace ProjectSchoolNs.UINs
 {

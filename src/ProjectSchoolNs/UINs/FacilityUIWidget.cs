@@ -3,7 +3,6 @@ using FrameworkNs;
 using Zennerix;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.SchoolNs;
-using ProjectSchoolNs.UINs.Tip;
 using ProjectSchoolNs.WorldNs;
 using TMPro;
 using UnityEngine;
@@ -256,7 +255,7 @@ namespace ProjectSchoolNs.UINs
             CheckInteractvable();
             if (outdoorIcon)
             {
-                outdoorIcon.SetActive(data.templeteFacility.roomType == Map.roomType.outside);
+                outdoorIcon.SetActive(data.templeteFacility.roomType == Zennerix.Map.roomType.outside);
             }
             if (blueprintInfoUI)
             {

@@ -41,7 +41,7 @@ namespace ProjectSchoolNs.UINs
             // at least as many entries as there are rows or this throws.
             for (int i = 0; i < weekHistory.Length; i++)
             {
-                var history = Framework.Module<DataModule>().weekHistory[i];
+                var history = FrameworkNs.Module<DataModule>.Instance.weekHistory[i];
                 var row = weekHistory[i];
                 row.SetData(history);
                 // The lambda captures this iteration's history object, so each detail button opens
@@ -59,19 +59,19 @@ namespace ProjectSchoolNs.UINs
             Refresh();
             // Removing before adding keeps exactly one subscription when the panel is enabled more
             // than once.
-            Framework.Module<TimeModule>().OnDayChanged.RemoveListener(OnDayChange);
-            Framework.Module<TimeModule>().OnDayChanged.AddListener(OnDayChange);
+            FrameworkNs.Module<TimeModule>.Instance.OnDayChanged.RemoveListener(OnDayChange);
+            FrameworkNs.Module<TimeModule>.Instance.OnDayChanged.AddListener(OnDayChange);
 
             // Same remove-then-add pattern as above, so one money change never triggers two
             // refreshes.
-            Framework.Module<SchoolModule>().onMoneyChange -= OnMoneyChange;
-            Framework.Module<SchoolModule>().onMoneyChange += OnMoneyChange;
+            FrameworkNs.Module<SchoolModule>.Instance.onMoneyChange -= OnMoneyChange;
+            FrameworkNs.Module<SchoolModule>.Instance.onMoneyChange += OnMoneyChange;
         }
 
         private void OnDisable()
         {
-            Framework.Module<TimeModule>().OnDayChanged.RemoveListener(OnDayChange);
-            Framework.Module<SchoolModule>().onMoneyChange -= OnMoneyChange;
+            FrameworkNs.Module<TimeModule>.Instance.OnDayChanged.RemoveListener(OnDayChange);
+            FrameworkNs.Module<SchoolModule>.Instance.onMoneyChange -= OnMoneyChange;
             // 关闭窗口会自动收回详情窗口
             dailyDetailPage.SetActive(false);
         }
@@ -97,17 +97,17 @@ namespace ProjectSchoolNs.UINs
         private void Refresh()
         {
             // 刷新标题
-            var year = Framework.Module<TimeModule>().Year + 1;
+            var year = FrameworkNs.Module<TimeModule>.Instance.Year + 1;
             // Month is zero-based, so the +1 turns it into the one-based season number that
             // GetSeasonText takes; the year gets the same +1 for display.
-            var month = TextTable.GetSeasonText(Framework.Module<TimeModule>().Month + 1);
+            var month = TextTable.GetSeasonText(FrameworkNs.Module<TimeModule>.Instance.Month + 1);
             timeTMP.text = Framework.I18nMgr.GetFormartText("x年y季收支概览", "<color=#148278>第{0}年 {1}</color> 收支概览", year,
                 month);
 
             // 刷新现金流
             RefreshCashFlow();
             // 刷新近一周财务
-            var dataModule = Framework.Module<DataModule>();
+            var dataModule = FrameworkNs.Module<DataModule>.Instance;
             // Today's history entry has to be rebuilt before the rows read it, or today's row
             // would show stale figures.
             dataModule.RefreshToday();
@@ -196,7 +196,7 @@ namespace ProjectSchoolNs.UINs
             cashFlowVerticalView.SetCellComponentPrefab(financialDataListViewCellPrefab);
             using (var scope = financialDatas.NewRefreshScope(cashFlowVerticalView))
             {
-                foreach (var itemType in Framework.Module<DataModule>().config.cashFlowGroup.itemTypes)
+                foreach (var itemType in FrameworkNs.Module<DataModule>.Instance.config.cashFlowGroup.itemTypes)
                 {
                     var groupContext = financialDatas.TakeViewDataGroupContext(itemType.type.ToString());
 
@@ -209,7 +209,7 @@ namespace ProjectSchoolNs.UINs
                     {
                         case MoneyUseType.Tuition:
                         {
-                            foreach (var st in Framework.Module<CharacterModule>().StudentSubModule.studentList)
+                            foreach (var st in FrameworkNs.Module<CharacterModule>.Instance.StudentSubModule.studentList)
                             {
                                 var student = st.Job as Student;
                                 // Fees are summed per studentSource, so several students from one
@@ -221,19 +221,19 @@ namespace ProjectSchoolNs.UINs
                         }
                         case MoneyUseType.Salary:
                         {
-                            foreach (var st in Framework.Module<CharacterModule>().StaffSubModule.allStaffList)
+                            foreach (var st in FrameworkNs.Module<CharacterModule>.Instance.StaffSubModule.allStaffList)
                             {
                                 var staff = st.Job as Staff;
                                 // Salary and maintenance are stored negative so they add into
                                 // totalOut and the net works out without any sign flipping.
-                                tempDict.AddValue(staff, -Framework.Module<CharacterModule>().StaffSubModule.GetSalary(staff));
+                                tempDict.AddValue(staff, -FrameworkNs.Module<CharacterModule>.Instance.StaffSubModule.GetSalary(staff));
                             }
 
                             break;
                         }
                         case MoneyUseType.Maintenance:
                         {
-                            foreach (var mapFacility in Framework.Module<MapModule>().FacilitySubModule.MapFacilities
+                            foreach (var mapFacility in FrameworkNs.Module<MapModule>.Instance.FacilitySubModule.MapFacilities
                                          .Values)
                             {
                                 tempDict.AddValue(mapFacility.organization, -mapFacility.maintenanceCost);
@@ -243,7 +243,7 @@ namespace ProjectSchoolNs.UINs
                         }
                         case MoneyUseType.Sales:
                         {
-                            foreach (var o in Framework.Module<OrganizationModule>().OrganizationDict.Values)
+                            foreach (var o in FrameworkNs.Module<OrganizationModule>.Instance.OrganizationDict.Values)
                             {
                                 if (o is Organization organization)
                                 {

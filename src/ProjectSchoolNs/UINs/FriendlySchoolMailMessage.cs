@@ -43,7 +43,7 @@ namespace ProjectSchoolNs.UINs
                 schoolIcon.sprite = value.config.ForceIcon;
                 schoolForceIcon.sprite = value.config.ForceBG;
                 presidentIcon.sprite = value.config.ForceBossIcon;
-                Zennerix.CharacterSystem.CharacterEntity characterEntity = Module<CharacterNs.CharacterModule>.Instance.SpecifiedCharacterSubModule.GetCharacterEntity(value.config.president);
+                Zennerix.CharacterSystem.CharacterEntity characterEntity = Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance.SpecifiedCharacterSubModule.GetCharacterEntity(value.config.president);
                 // The president's name is left unchanged when no character entity is found.
                 if (characterEntity != null)
                 {

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.CommonTips;
 using FMODUnity;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.OtherForcesNs;

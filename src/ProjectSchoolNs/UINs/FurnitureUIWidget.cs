@@ -14,6 +14,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityExtensions;
+using Tween = UnityExtensions.Tween;
 
 namespace ProjectSchoolNs.UINs
 {

@@ -1,5 +1,7 @@
 using Zennerix.Map.Object;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;
+using UnityEngine;
+using UnityEngine.UI;
 
 namespace ProjectSchoolNs.UINs;
 

@@ -4,7 +4,6 @@ using FrameworkNs.UINs;
 using MissionSystem;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.BuildingNs;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityExtensions.Tween;

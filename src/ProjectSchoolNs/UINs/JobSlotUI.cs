@@ -19,7 +19,6 @@ using ProjectSchoolNs.AliasNs;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.HighlightFrameNs;
-using ProjectSchoolNs.PuppetNs;
 using ProjectSchoolNs.RedPointNs;
 using ProjectSchoolNs.UINs.ListViewNs;
 using ProjectSchoolNs.WorldNs;

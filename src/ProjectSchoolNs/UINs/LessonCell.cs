@@ -1,12 +1,11 @@
 using System.Collections.Generic;
-using Framework;
+using static FrameworkNs.Framework;
 using Zennerix.CharacterSystem;
 using Zennerix.OrganizationSystem;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.ClubNs;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchoolNs.DataBaseNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.RedPointNs;
 using ProjectSchoolNs.UINs.CharacterNs;

@@ -3,7 +3,6 @@ using FrameworkNs.UINs;
 using Zennerix;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.SaveNs;
 using ProjectSchoolNs.UtilitiesNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;

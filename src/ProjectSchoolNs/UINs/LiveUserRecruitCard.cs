@@ -1,8 +1,6 @@
 using UnityEngine;
 using ProjectSchoolNs.LiveNs;
 using FrameworkNs;
-using FrameworkNs.UI;
-using FrameworkNs.Framework;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine.UI;
 using TMPro;

@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.LiveNs;
-using FrameworkNs.UI;
 using UnityEngine.UI;
 
 namespace ProjectSchoolNs.UINs {

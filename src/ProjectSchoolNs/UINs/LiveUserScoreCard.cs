@@ -8,7 +8,6 @@ using ProjectSchoolNs.WorldNs;
 using UnityEngine.UI;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.DataNs;
-using ProjectSchoolNs.GameNs;
 using TMPro;
 
 namespace ProjectSchoolNs.UINs

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -1,9 +1,7 @@
-using Framework.Mod;
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.OtherForcesNs;
-using FrameworkNs.LegacyGame.Data;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;

@@ -1,4 +1,3 @@
-using CatLib;
 using FrameworkNs;
 using TMPro;
 using UnityEngine;

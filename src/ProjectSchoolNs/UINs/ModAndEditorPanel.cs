@@ -20,7 +20,7 @@ namespace ProjectSchoolNs.UINs
         {
             // Opens the workshop only when the Steam channel exists and supports uploading.
             // Otherwise it does nothing.
-            if (Singleton<ModManager>.Instance.TryGetChannel((byte)ModNs.ModManager.RunChannel.Steam, out var channel))
+            if (Singleton<ModManager>.Instance.TryGetChannel((byte)ProjectSchoolNs.ModNs.ModManager.RunChannel.Steam, out var channel))
             {
                 if (channel is ICanUploadChannel canUploadChannel)
                 {

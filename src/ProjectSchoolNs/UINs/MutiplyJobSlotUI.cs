@@ -13,7 +13,6 @@ using Zennerix.CommonUI;
 using Zennerix.OrganizationSystem;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.PuppetNs;
 using ProjectSchoolNs.RedPointNs;
 using ProjectSchoolNs.UINs.CharacterNs;
 using ProjectSchoolNs.UINs.ListViewNs;

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using ProjectSchoolNs.CourseNs;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
-using FrameworkNs.Framework;
+using static FrameworkNs.Framework;
 using FrameworkNs.UINs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.WorldNs;

@@ -7,13 +7,12 @@ using ProjectSchoolNs.ClubNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Yarn.Unity;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
 using LiveNs;
-using ProjectSchoolNs.CharacterViewNs;
+using ProjectSchoolNs.UINs.ClubNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.WorldNs;
 

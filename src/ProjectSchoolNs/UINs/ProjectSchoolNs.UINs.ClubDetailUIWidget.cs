@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Framework;
 using FrameworkNs;
-using FrameworkNs.UnitDataNs;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix;
@@ -14,10 +12,7 @@ using ProjectSchoolNs.WorldNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using YooAsset;
-using Yarn.Unity;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.WorldNs.Jsons;
 using LiveNs;
 
 namespace ProjectSchoolNs.UINs
@@ -169,7 +164,7 @@ namespace ProjectSchoolNs.UINs
             
             // Waits one frame so the new elements exist, then rebuilds the layout and scrolls to
             // the element before focusing it.
-            Framework.Singleton<TimerManager>.Instance.AddDelayFrameCall(1, () =>
+            FrameworkNs.Singleton<TimerManager>.Instance.AddDelayFrameCall(1, () =>
             {
                 if (!self)
                 {
@@ -190,7 +185,7 @@ namespace ProjectSchoolNs.UINs
             clubIconBg.color = ColorPlatteUtil.GetColorByBasePropertyType(basicPropertyType).ReplateA(0.4f);
             clubIconBgLine.color = ColorPlatteUtil.GetColorByBasePropertyType(basicPropertyType);
             string categoryText =
-                ProjectSchoolNs.TextTable.CategoryTypeText(CurrencyExtensions.BasePropertyToCagegory(basicPropertyType));
+                TextTable.CategoryTypeText(CurrencyExtensions.BasePropertyToCagegory(basicPropertyType));
             string action = Framework.I18nMgr.GetText("社团");
 
         }

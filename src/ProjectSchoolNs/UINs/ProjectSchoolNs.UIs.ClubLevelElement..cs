@@ -1,6 +1,4 @@
-using Framework;
 using FrameworkNs;
-using FrameworkNs.UnitDataNs;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix;
@@ -87,7 +85,7 @@ namespace ProjectSchoolNs.UINs
             // unlocked, because club level is at least 0, so data.Level - 1 is never negative
             // here.
             var matchSpotNameInfo =  matchedConfig[data.Level - 1].nameI18n.GetText() +
-                ProjectSchoolNs.TextTable.GetRankText(1);
+                TextTable.GetRankText(1);
             // The match spot name and rank are tinted through TextMeshPro rich text.
             matchSpotNameInfo = "<color=#C85AB4>" + matchSpotNameInfo + "</color>";
             var lockLText = Framework.I18nMgr.GetFormartText("社团等级升级条件",

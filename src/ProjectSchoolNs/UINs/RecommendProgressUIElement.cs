@@ -60,7 +60,7 @@ namespace ProjectSchoolNs.UINs
 				return null;
 			}
 			TargetSchoolMajorTips tips = Zennerix.ObjectTable.GetUIDataInstanceComponment<TargetSchoolMajorTips>("",
-				FrameworkNs.UINs.UILayer.MiddleUI);
+				ProjectSchoolNs.UINs.UILayer.MiddleUI);
 			tips.SetData(this.school, currentPoint);
 			return tips.gameObject;
 		}

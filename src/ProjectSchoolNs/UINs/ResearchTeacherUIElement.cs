@@ -127,8 +127,8 @@ namespace ProjectSchoolNs.UINs
                     {
                         if (cultivationPlan.State == CertificateNs.CultivationPlanState.notStart || cultivationPlan.State == CertificateNs.CultivationPlanState.finish)
                         {
-                            UI_CultivationPlanBlock.ShowStartPanel(cultivationPlan, (CharacterNs.Staff)(GenericData.CharacterEntity
-                                   .Job as CharacterNs.Teacher), CharacterNs.StaffAbilityType.ResearchingAbility);
+                            UI_CultivationPlanBlock.ShowStartPanel(cultivationPlan, (ProjectSchoolNs.CharacterNs.Staff)(GenericData.CharacterEntity
+                                   .Job as ProjectSchoolNs.CharacterNs.Teacher), ProjectSchoolNs.CharacterNs.StaffAbilityType.ResearchingAbility);
                             return;
                         }
                     }
@@ -185,7 +185,7 @@ namespace ProjectSchoolNs.UINs
 
             iconImg.sprite = data.CharacterEntity.CharacterInfo.Icon;
             nameTxt.text = data.CharacterEntity.Name;
-            var teacher = data.CharacterEntity.CharacterInfo.Job as CharacterNs.Teacher;
+            var teacher = data.CharacterEntity.CharacterInfo.Job as ProjectSchoolNs.CharacterNs.Teacher;
             // Research ability is rounded down for display, e.g. 7.9 shows "7".
             researchPointTxt.text = Mathf.FloorToInt(teacher.ResearchingAbility.Value).ToString("0");
             // The status shows researching or idle from the module's shared work-time flag, so

@@ -11,6 +11,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityExtensions.Tween;
+using ProjectSchoolNs.WorldNs;
 
 namespace ProjectSchoolNs.UINs
 {

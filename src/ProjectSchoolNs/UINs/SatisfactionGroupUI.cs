@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.Utilitiess;
 using FrameworkNs.UINs;
 using UnityEngine;
 using UnityEngine.UI;

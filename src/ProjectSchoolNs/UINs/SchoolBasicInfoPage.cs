@@ -51,7 +51,7 @@ namespace ProjectSchoolNs.UINs
             if (modifySchoolInfoButton)
             {
                 // Editing is blocked during a disaster, with a tooltip that gives the reason.
-                if(Framework.Module<DisasterModule>().isInDisaster)
+                if(FrameworkNs.Module<DisasterModule>.Instance.isInDisaster)
                 {
                     // 灾情不可编辑
                     modifySchoolInfoButton.interactable = false;
@@ -75,7 +75,7 @@ namespace ProjectSchoolNs.UINs
 
             if (audioButton)
             {
-                if (Framework.Module<ClubModule>().TryGetClub<MusicClub>(out var musicClub))
+                if (FrameworkNs.Module<ClubModule>.Instance.TryGetClub<MusicClub>(out var musicClub))
                 {
                     // The button is shown only once the club is unlocked, and it is clickable only
                     // once the club is built.
@@ -88,7 +88,7 @@ namespace ProjectSchoolNs.UINs
                         string facilityName = "";
                         // If the template is not found the name stays empty, and the tip shows
                         // "需要:" with no name after it.
-                        if (Framework.Module<OrganizationModule>().TryGetOrganizationTemplete(musicClub.ClubConfig.OrgTemplateId,out var o))
+                        if (FrameworkNs.Module<OrganizationModule>.Instance.TryGetOrganizationTemplete(musicClub.ClubConfig.OrgTemplateId,out var o))
                         {
                             facilityName = o.GetOrganizationTemplateName();
                         }

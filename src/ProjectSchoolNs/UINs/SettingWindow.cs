@@ -4,7 +4,6 @@ using FrameworkNs;
 using FrameworkNs.LocalizationNs;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
-using ProjectSchoolNs.MyModNs;
 using ProjectSchoolNs.SettingNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UserAgreementNs;

@@ -1,5 +1,3 @@
-using Zennerix.ObjectsNs;
-using Zennerix.People.CharacterController;
 
 namespace ProjectSchoolNs.UINs
 {

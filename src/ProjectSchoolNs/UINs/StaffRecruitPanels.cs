@@ -12,7 +12,6 @@ using ProjectSchoolNs.UtilitiesNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Extensions = FrameworkNs.Extensions;
 
 namespace ProjectSchoolNs.UINs
 {

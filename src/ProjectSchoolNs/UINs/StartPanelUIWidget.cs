@@ -1,5 +1,4 @@
 using ProjectSchoolNs;
-using ProjectSchoolNs.ArchiveModuleNs;
 using UnityEngine;
 using UnityEngine.UI;
 

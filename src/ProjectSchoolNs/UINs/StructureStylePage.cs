@@ -6,6 +6,9 @@ using Zennerix.Map.Object;
 using System;
 using TMPro;
 using UnityEngine.EventSystems;
+using FrameworkNs;
+using UnityEngine;
+using UnityEngine.UI;
 
 namespace ProjectSchoolNs.UINs;
 

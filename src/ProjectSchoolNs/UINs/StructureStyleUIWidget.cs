@@ -1,5 +1,7 @@
 using Zennerix;
 using Zennerix.Map.Object;
+using UnityEngine;
+using UnityEngine.UI;
 
 namespace ProjectSchoolNs.UINs;
 /// <summary>

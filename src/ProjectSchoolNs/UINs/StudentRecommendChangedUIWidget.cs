@@ -1,4 +1,3 @@
-using CatLib;
 using FrameworkNs.UINs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs;

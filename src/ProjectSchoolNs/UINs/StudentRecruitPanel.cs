@@ -111,7 +111,7 @@ namespace ProjectSchoolNs.UINs
 			foreach (var RecruitableCharacter in array)
 				Module<SchoolModule>.Instance.ModifyCurrency(RecruitableCharacter.price.Negative(), MoneyUseType.other);
 			Module<CharacterModule>.Instance.StudentRecruitSubModule.RecruitAllStudent(array);
-			Framework.Singleton<UIManager>.Instance.ShowTips(Framework.I18nMgr.GetText("全部录取完毕", "已录取全部可录取的学生"));
+			FrameworkNs.Singleton<UIManager>.Instance.ShowTips(Framework.I18nMgr.GetText("全部录取完毕", "已录取全部可录取的学生"));
 		}
 
 		private void Update()

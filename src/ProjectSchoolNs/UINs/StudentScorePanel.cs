@@ -4,11 +4,9 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.LiveNs;
 using ProjectSchoolNs.UINs.ListViewNs;
-using ProjectSchoolNs.LanguageNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using ProjectSchoolNs.I18nNs;
 using ProjectSchoolNs.OrganizationalNs;
 using Zennerix.CharacterSystem;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FrameworkNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchoolNs.GameNs;
 using ProjectSchoolNs.UINs.CharacterNs;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -5,7 +5,6 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.MajorNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.YearSeasonModuleNs;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine;

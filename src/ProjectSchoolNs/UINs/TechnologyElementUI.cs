@@ -17,6 +17,7 @@ using ProjectSchoolNs.TechnologyNs;
 using TMPro;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.UINs
 {

@@ -1,4 +1,3 @@
-using Zennerix.CommonUI.InputSystem;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.UINs.ListViewNs;
 using UnityEngine;

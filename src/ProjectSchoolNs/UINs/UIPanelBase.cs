@@ -3,7 +3,6 @@ using FrameworkNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.FocusNs;
-using ProjectSchoolNs.GameNs;
 using ProjectSchoolNs.HighlightFrameNs;
 using System;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ProjectSchoolNs.TipsNs;
 using UnityEngine;
 using UnityExtensions;
 using UnityExtensions.Tween;

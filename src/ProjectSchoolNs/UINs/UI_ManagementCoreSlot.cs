@@ -8,7 +8,6 @@ using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.Management;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.ShoppingNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,10 +1,11 @@
-using ProjectSchoolNs.AreaBuildTools;
+using FrameworkNs;
 using ProjectSchoolNs.WorldNs.WallNs;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;
 using ProjectSchoolNs.SchoolNs;
 using Zennerix.Map.Object;
 using ProjectSchoolNs.WorldNs;
 using TMPro;
+using UnityEngine;
 
 namespace ProjectSchoolNs.UINs;
 

@@ -1,7 +1,6 @@
 using ProjectSchoolNs.DataNs;
 using ProjectSchoolNs.TimeNs;
 using UnityEngine;
-using XCharts.Runtime;
 using FrameworkNs;
 
 namespace ProjectSchoolNs.UINs
@@ -30,11 +29,11 @@ namespace ProjectSchoolNs.UINs
                 lineChart.xAxis0.AddData(day);
 
 
-                if (i <= Framework.Module<TimeModule>().Day)
+                if (i <= FrameworkNs.Module<TimeModule>.Instance.Day)
                 {
                     // Values are shown in thousands; the integer division truncates, so 2500
                     // becomes 2 and -999 becomes 0.
-                    var data = i<=Framework.Module<TimeModule>().Day?Framework.Module<DataModule>().weekHistory[i].netChange:0;
+                    var data = i<=FrameworkNs.Module<TimeModule>.Instance.Day?FrameworkNs.Module<DataModule>.Instance.weekHistory[i].netChange:0;
                     data /= 1000;
                     lineChart.series.GetSerie(0).AddYData(data, $"{i}天 {data}元");
                 }

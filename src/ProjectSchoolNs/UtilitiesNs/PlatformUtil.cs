@@ -4,7 +4,7 @@ namespace ProjectSchoolNs.UtilitiesNs
 
     public static class PlatformUtil
     {
-        public static bool IsPlatform(RuntimePlatform runtimePlatform)
+        public static bool IsPlatform(this RuntimePlatform runtimePlatform)
         {
             return Application.platform == runtimePlatform;
         }

@@ -2,10 +2,8 @@ using System.IO;
 using FrameworkNs;
 using ModFrameworkNs;
 using ModFrameworkNs.Publish;
-using ModFrameworkNs.Publish.HandleNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.DynamicAssetNs;
-using ProjectSchoolNs.SchoolModNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.UtilitiesNs
@@ -42,7 +40,7 @@ namespace ProjectSchoolNs.UtilitiesNs
             return tex2d;
         }
 
-        public static string ToSpritePathString(Sprite sprite)
+        public static string ToSpritePathString(this Sprite sprite)
         {
             if (!sprite)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ProjectSchoolNs.Map.Data;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.Map;

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.ModuleGroupNs;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UtilitiesNs;
 using Helpers2;

@@ -7,7 +7,6 @@ using FrameworkNs.PoolNs;
 using FrameworkNs.UtilitiesNs;
 using Helpers2;
 using Zennerix;
-using Zennerix.Audio;
 using Zennerix.Map;
 using Zennerix.Map.Object;
 using Zennerix.Procedural;
@@ -80,7 +79,7 @@ namespace ProjectSchoolNs.WorldNs {
         /// <summary>
         /// 没做完的地建
         /// </summary>
-        private Dictionary<Vector3Int, ProceduralUtility.GridData> hollowBounds = new();
+        private Dictionary<Vector3Int, Zennerix.Procedural.ProceduralUtility.GridData> hollowBounds = new();
 
         /// <summary>
         /// 地建镂空表现

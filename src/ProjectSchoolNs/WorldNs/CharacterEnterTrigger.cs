@@ -1,7 +1,6 @@
 using System;
 using Zennerix;
 using Zennerix.CharacterSystem;
-using Framework.Map;
 using FrameworkNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.TimeNs;

@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityExtensions;
+using ProjectSchoolNs.UINs;
 
 namespace  ProjectSchoolNs.WorldNs
 {

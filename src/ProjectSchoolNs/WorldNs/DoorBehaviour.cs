@@ -5,7 +5,6 @@ using Sirenix.OdinInspector;
 using FMODUnity;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
-using FrameworkNs.Localization;
 using FrameworkNs.UtilitiesNs;
 using Zennerix;
 using Zennerix.Map;

@@ -12,7 +12,6 @@ using UnityEngine.Serialization;
 using Zennerix.Map.Object;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
-using Yarn.Unity;
 using BuildingStyleSelecter = Zennerix.Map.Object.BuildingStyleSelecter;
 
 namespace ProjectSchoolNs.WorldNs
@@ -59,7 +58,7 @@ namespace ProjectSchoolNs.WorldNs
                 //和别的设施的链接规则
                 //稍微粗糙一点的分类,用来做连通性的校验.当有部分分类当连通时,可以认为整体连通
                 //值得注意的是,连通性的遍历是通过inOutSide为Both的出口连接到Outside点进行的.如果一个设施的出口都不是该类型,那么这个区域虽然可能不连通,但是校验不出来.
-                public Map.roomType roomType;
+                public Zennerix.Map.roomType roomType;
                 public bool groundOnly;
                 public int BuyPrice;
                 public bool removeNotNeedAllow;
@@ -83,7 +82,7 @@ namespace ProjectSchoolNs.WorldNs
                 public bool buildFromTemplete; // true if this facility need to be build at once,without build process
                 public EditorFacilityBlueprint Templete;
 
-                private bool isOutside => roomType == Map.roomType.outside;
+                private bool isOutside => roomType == Zennerix.Map.roomType.outside;
 
                 //是否需要特定的建筑风格才能修建
                 public bool requireSpecialBuilding;

@@ -3,7 +3,6 @@ using FrameworkNs;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.UINs;
 using Zennerix;
-using Zennerix.Tools;
 using UnityEngine;
 
 namespace ProjectSchoolNs.WorldNs

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using ProjectSchool;
 using ProjectSchoolNs.CharacterNs;
 using UnityEngine;
 

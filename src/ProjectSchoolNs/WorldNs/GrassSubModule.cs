@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using FrameworkNs;
 using Zennerix.Map;
 using ProjectSchoolNs.SettingNs;
-using ProjectSchoolNs.SettingNs.GraphicSettings;
+using static ProjectSchoolNs.SettingNs.GraphicSettings;
 using UnityEngine;
 
 namespace ProjectSchoolNs.WorldNs

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using ProjectSchoolNs.WorldNs;
-using FrameworkNs.Editor;
 using ProjectSchoolNs.WorldNs;
 using Zennerix.Map.Object;
 using Sirenix.OdinInspector;

@@ -11,6 +11,7 @@ using ProjectSchoolNs.WorldNs.SeasonNs;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using FrameworkNs;
+using Zennerix.Map;
 
 namespace ProjectSchoolNs.WorldNs
 {

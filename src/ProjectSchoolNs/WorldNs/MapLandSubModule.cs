@@ -6,7 +6,6 @@ using Zennerix.Map;
 using Zennerix.Procedural;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CameraNs;
-using ProjectSchoolNs.GUIDAssetNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs.PersistentNs;

@@ -1,7 +1,6 @@
 using NPOI.SS.Formula.Functions;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.TimeNs;
-using ProjectSchoolNs.WorldNs.MapObjectNs;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

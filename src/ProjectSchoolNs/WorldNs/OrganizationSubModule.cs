@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using FrameworkNs;
-using FrameworkNs.IdGeneratorNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.WorldNs.PersistentNs;
 using UnityEngine;
 using ProjectSchoolNs.WorldNs.FacilityNs;
-using ProjectSchoolNs.WorldNs.PersistentNs.ProgressingAdapter;
 
 namespace ProjectSchoolNs.WorldNs
 {

@@ -8,7 +8,6 @@ using Zennerix;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Serialization;
-using static ProjectSchoolNs.WorldNs.PersistenceModuleNs;
 
 namespace ProjectSchoolNs.WorldNs
 {

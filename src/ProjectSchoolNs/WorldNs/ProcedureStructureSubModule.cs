@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using FrameworkNs.JsonExtensionNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.Map.Object;
-using Unity.AI.Navigation;
 using UnityEngine;
 using UnityEngine.AI;
 using FrameworkNs;

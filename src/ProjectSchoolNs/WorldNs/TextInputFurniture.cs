@@ -1,6 +1,5 @@
 using System;
 using ProjectSchoolNs.UINs;
-using Zennerix.ProtoObject;
 using TMPro;
 using UnityEngine;
 

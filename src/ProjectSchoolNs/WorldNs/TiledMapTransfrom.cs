@@ -58,7 +58,7 @@ public static class TiledMapTransfrom
         return worldTolocal.MultiplyPoint(pos);
     }
 
-    public static Vector3 GridPosToworldPos(Vector3 pos)
+    public static Vector3 GridPosToworldPos(this Vector3 pos)
     {
         return gridToWorld.MultiplyPoint(pos);
     }
@@ -68,7 +68,7 @@ public static class TiledMapTransfrom
         return gridToWorld.MultiplyPoint(new Vector3(pos.x, 0, pos.y));
     }
     
-    public static Vector3 GridPosToworldPos(Vector3Int pos)
+    public static Vector3 GridPosToworldPos(this Vector3Int pos)
     {
         return gridToWorld.MultiplyPoint(new Vector3(pos.x, pos.y, pos.z));
     }
@@ -112,7 +112,7 @@ public static class TiledMapTransfrom
             Mathf.RoundToInt(result.z));
     }
     
-    public static Vector3Int WorldPosToGridPosToVector3Int(Vector3 pos)
+    public static Vector3Int WorldPosToGridPosToVector3Int(this Vector3 pos)
     {
         Vector3 result = worldToGrid.MultiplyPoint(pos);
         return new Vector3Int(Mathf.RoundToInt(result.x),
@@ -120,7 +120,7 @@ public static class TiledMapTransfrom
             Mathf.RoundToInt(result.z));
     }
     
-    public static int3 WorldPosToGridPosToInt3(Vector3 pos)
+    public static int3 WorldPosToGridPosToInt3(this Vector3 pos)
     {
         Vector3 result = worldToGrid.MultiplyPoint(pos);
         return new int3(Mathf.RoundToInt(result.x),

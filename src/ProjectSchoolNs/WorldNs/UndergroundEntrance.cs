@@ -1,7 +1,6 @@
 using FrameworkNs;
 using FrameworkNs.ConfigNs;
 using ProjectSchoolNs.WorldNs.MapNs;
-using ProjectSchoolNs.ConfigNs;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FrameworkNs.SerializtionNs.JsonNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.SchoolNs;

@@ -1,6 +1,5 @@
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
-using ProjectSchool.EventNs;
 using ProjectSchoolNs.TimeNs;
 using UnityEngine;
 using UnityEngine.AI;

@@ -1,6 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs.DisasterNs;
-using ProjectSchoolNs.SeasonNs;
 using ProjectSchoolNs.TimeNs;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using FrameworkNs;
-using FrameworkNs.CSVConfigNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.ClubNs;

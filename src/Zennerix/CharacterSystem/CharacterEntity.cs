@@ -7,7 +7,7 @@ using EventCircle;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
 using Zennerix;
-using Zennerix.Action;
+using ProjectSchoolNs.DisasterNs.FireNs;
 using Zennerix.CharacterSystem.BehaviourNs.ANS;
 using Zennerix.CharacterSystem.EffectNs;
 using Zennerix.DisasterNs;

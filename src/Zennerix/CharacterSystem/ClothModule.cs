@@ -4,7 +4,6 @@ using FrameworkNs.ArchiveNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.TimeDirectionNs;
 using UnityEngine;
 
 namespace Zennerix.CharacterSystem

@@ -3,6 +3,7 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.TimeNs;
 using UnityEngine;
 using UnityEngine.UI;
+using ProjectSchoolNs.UINs;
 
 namespace Zennerix.CharacterSystem
 {

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using ProjectSchoolNs.StudentNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,8 +9,6 @@ using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.DispatchNs;
 using ProjectSchoolNs.OtherForcesNs;
-using ProjectSchoolNs.ReopositoryNs;
-using ProjectSchoolNs.RuntimeDataNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;

@@ -16,7 +16,6 @@ using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.AudioNs;
 using Zennerix.CharacterSystem;
-using ProjectSchoolNs.UI.Helper;
 using Random = UnityEngine.Random;
 using FMODUnity;
 using ProjectSchoolNs.ClubNs;

@@ -3,6 +3,7 @@ using ProjectSchoolNs.UINs;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
+using ProjectSchoolNs;
 
 namespace Zennerix.DispatchSystem
 {

@@ -6,7 +6,6 @@ using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.DispatchNs;
 using ProjectSchoolNs.RedPointNs;
-using ProjectSchoolNs.ReopositoryNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UtilitiesNs;

@@ -3,6 +3,7 @@ using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.WorldNs;
 using FrameworkNs;
 using Zennerix.CharacterSystem;
+using ProjectSchoolNs;
 
 namespace Zennerix.GameItemSystem
 {

@@ -7,6 +7,7 @@ using OdinSerializer;
 using ProjectSchoolNs.CharacterNs.PropertyNs;
 using UnityEngine;
 using ProjectSchoolNs.GameItemNs;
+using ProjectSchoolNs;
 
 namespace Zennerix.GameItemSystem
 {

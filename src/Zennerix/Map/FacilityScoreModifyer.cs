@@ -5,7 +5,6 @@ using FrameworkNs;
 using PlaceFinderTools;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
-using Utilities;
 
 namespace Zennerix.Map
 {

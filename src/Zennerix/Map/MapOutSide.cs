@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.Extension;
 using ProjectSchoolNs;
-using ProjectSchoolNs.BGMDirectory;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.OutsideBlock;
 using ProjectSchoolNs.WorldNs;

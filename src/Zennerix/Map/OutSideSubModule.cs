@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs;
 using ProjectSchoolNs;
-using ProjectSchoolNs.Common;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.PersistentNs;
 using UnityEngine;

@@ -6,7 +6,6 @@ using FrameworkNs;
 using ProjectSchoolNs.UtilitiesNs;
 using Zennerix.Procedural;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.UnityEngine.Ex;
 using Zennerix.Map;
 using Newtonsoft.Json;
 using Zennerix.Map.Object;

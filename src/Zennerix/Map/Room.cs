@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Animancer;
 using FrameworkNs;
 using FrameworkNs.Extension;
 using FrameworkNs.PoolNs;
 using MonoProject;
-using ProjectSchoolNs.AmbientEnsembleNs;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.DynamicAssetNs;
-using ProjectSchoolNs.UI;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.FacilityNs;
 using ProjectSchoolNs.WorldNs.PersistentNs;

@@ -2,7 +2,6 @@ using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.GameItemNs;
-using ProjectSchoolNs.I18nNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 

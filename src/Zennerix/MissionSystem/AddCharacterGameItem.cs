@@ -8,6 +8,7 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.GameItemNs;
 using UnityEngine;
 using XNode;
+using FrameworkNs;
 
 namespace Zennerix.MissionSystem
 {
@@ -79,7 +80,7 @@ namespace Zennerix.MissionSystem
             }
 
             // The add notification fires even when no instance came back.
-            Framework.Module<GameItemModule>().onAddItemToCharacter?.Invoke(cur, character);
+            FrameworkNs.Module<GameItemModule>.Instance.onAddItemToCharacter?.Invoke(cur, character);
         }
     }
 }

@@ -1,6 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs;
-using ProjectSchoolNs.I18nNs;
 using UnityEngine;
 
 namespace Zennerix.MissionSystem

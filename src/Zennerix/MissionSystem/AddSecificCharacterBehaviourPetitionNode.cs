@@ -5,7 +5,6 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
-using ProjectSchoolNs.I18nNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using XNode;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ProjectSchoolNs;
-using ProjectSchoolNs.I18nNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using XNode;

@@ -6,6 +6,7 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using UnityEngine;
 using XNode;
+using ProjectSchoolNs.GameItemNs;
 
 namespace Zennerix.MissionSystem
 {
@@ -32,10 +33,10 @@ namespace Zennerix.MissionSystem
                 // dark food; a missing job slot counts as no failure.
                 bool staffFail = slot.store.jobSlot?.StaffFailDueToLowAbility(StaffAbilityType.CookingAbility) ??
                                  false;
-                var module = Framework.Module<GameItemModule>();
+                var module = FrameworkNs.Module<GameItemModule>.Instance;
                 // If the dark food id is not found, the original food is given.
                 if (staffFail && module.TryGetGameItemById(
-                    Framework.Module<CharacterModule>().OtherStaffSubModule.config.darkFood, out var t))
+                    FrameworkNs.Module<CharacterModule>.Instance.OtherStaffSubModule.config.darkFood, out var t))
                 {
                     item = t;
                 }

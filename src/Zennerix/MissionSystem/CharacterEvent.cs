@@ -12,6 +12,7 @@ using UnityEngine;
 using XNode;
 using JetBrains.Annotations;
 using static FrameworkNs.Framework;
+using ProjectSchoolNs;
 
 namespace Zennerix.MissionSystem
 {
@@ -715,7 +716,7 @@ namespace Zennerix.MissionSystem
             }
         }
 
-        public override void InvokeFromItem(Vector3 position, float range, GameItemSystem.GameItemInstance useItem)
+        public override void InvokeFromItem(Vector3 position, float range, ProjectSchoolNs.GameItemInstance useItem)
         {
             // The item is exposed to the behaviour under the memory key "CurrentGameItem". This
             // runs before dispatching so that Invoke picks it up.
@@ -726,7 +727,7 @@ namespace Zennerix.MissionSystem
             ((PositionEventEffect)this).Invoke(position, range);
         }
 
-        public override void InvokeFromItem(ProjectSchoolNs.I_FollowableTarget target, GameItemSystem.GameItemInstance useItem)
+        public override void InvokeFromItem(ProjectSchoolNs.I_FollowableTarget target, ProjectSchoolNs.GameItemInstance useItem)
         {
             this.appendMemoryLink = new CharacterBehaviour.MemoryLink[]
             {

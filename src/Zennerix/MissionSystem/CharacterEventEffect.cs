@@ -5,7 +5,6 @@ using Zennerix.GameItemSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.I18nNs;
 using UnityEngine;
 
 namespace Zennerix.MissionSystem

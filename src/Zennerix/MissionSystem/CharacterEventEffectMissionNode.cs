@@ -3,7 +3,6 @@ using UnityEngine;
 using Zennerix.CharacterSystem;
 using System.Linq;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.FSMs;
 using XNode;
 using TeacherDefense;
 

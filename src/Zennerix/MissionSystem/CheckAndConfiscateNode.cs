@@ -8,6 +8,7 @@ using Zennerix.GameItemSystem;
 using MissionGraph;
 using FrameworkNs.PoolNs;
 using Helpers2;
+using FrameworkNs;
 
 namespace Zennerix.MissionSystem
 {
@@ -76,10 +77,10 @@ namespace Zennerix.MissionSystem
                 }
 
                 //将物品全部添加到书包中
-                Framework.Module<SchoolBagModule>().AddItem(confiscatedItems);
+                FrameworkNs.Module<SchoolBagModule>.Instance.AddItem(confiscatedItems);
                 // The pooled list is handed on before the scope ends, so both calls must finish
                 // using it here.
-                Framework.Module<SchoolBagModule>().NotifyConfiscateItem(confiscatedItems);
+                FrameworkNs.Module<SchoolBagModule>.Instance.NotifyConfiscateItem(confiscatedItems);
             }
         }
 

@@ -24,7 +24,7 @@ namespace Zennerix.MissionSystem
         {
 
             //如果检测到了设施
-            if (Framework.Module<MapModule>().FacilitySubModule.HasMapFacilityType(facility))
+            if (FrameworkNs.Module<MapModule>.Instance.FacilitySubModule.HasMapFacilityType(facility))
             {
                 TryActionConnectNode("HaveFacility");
             }

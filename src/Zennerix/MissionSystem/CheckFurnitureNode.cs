@@ -28,11 +28,11 @@ namespace Zennerix.MissionSystem
             if (useInteactiveSlot)
                 {
                 // When the key exists but its list is null or empty, no port is activated at all.
-                if (ProjectSchoolNs.Framework.Module<ProjectSchoolNs.WorldNs.MapModule>().MapFurnitureSubModule.SlotDic.ContainsKey(Furniture.InteractiveSlotTypeID))
+                if (FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.SlotDic.ContainsKey(Furniture.InteractiveSlotTypeID))
                 {
-                    if (ProjectSchoolNs.Framework.Module<ProjectSchoolNs.WorldNs.MapModule>().MapFurnitureSubModule.SlotDic.GetValueOrDefault(Furniture.InteractiveSlotTypeID) != null)
+                    if (FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.SlotDic.GetValueOrDefault(Furniture.InteractiveSlotTypeID) != null)
                     {
-                        if (ProjectSchoolNs.Framework.Module<ProjectSchoolNs.WorldNs.MapModule>().MapFurnitureSubModule.SlotDic.GetValueOrDefault(Furniture.InteractiveSlotTypeID)?.Count > 0)
+                        if (FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.SlotDic.GetValueOrDefault(Furniture.InteractiveSlotTypeID)?.Count > 0)
                         {
                             TryActionConnectNode("haveThisFurniture");
                             return;
@@ -48,7 +48,7 @@ namespace Zennerix.MissionSystem
             else
             {
                 // A missing type counts as no furniture here.
-                if (ProjectSchoolNs.Framework.Module<ProjectSchoolNs.WorldNs.MapModule>().MapFurnitureSubModule.TypeDic.GetValueOrDefault(furnitureType.FurnitureTypeID)?.Count > 0)
+                if (FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.TypeDic.GetValueOrDefault(furnitureType.FurnitureTypeID)?.Count > 0)
                 {
                     TryActionConnectNode("haveThisFurniture");
                     return;

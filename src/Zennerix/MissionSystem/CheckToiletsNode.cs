@@ -25,7 +25,7 @@ namespace Zennerix.MissionSystem
         {
 
             //如果检测到了设施
-            if (Framework.Module<MapModule>().FacilitySubModule.HasMapFacilityType(男洗手间) && Framework.Module<MapModule>().FacilitySubModule.HasMapFacilityType(女洗手间))
+            if (FrameworkNs.Module<MapModule>.Instance.FacilitySubModule.HasMapFacilityType(男洗手间) && FrameworkNs.Module<MapModule>.Instance.FacilitySubModule.HasMapFacilityType(女洗手间))
             {
                 TryActionConnectNode("HaveFacility");
             }

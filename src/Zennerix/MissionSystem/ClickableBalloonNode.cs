@@ -33,7 +33,7 @@ namespace Zennerix.MissionSystem
             ec.onClickBalloon += OnClick;
             if (hasDuration)
             {
-                startTime = Framework.Module<TimeModule>().totalTime;
+                startTime = FrameworkNs.Module<TimeModule>.Instance.totalTime;
                 ec.OnUpdatePlaying += OnUpdate;
             }
         }
@@ -42,7 +42,7 @@ namespace Zennerix.MissionSystem
         {
             // progress runs 0 to 1 over duration; with duration 10 after 4 seconds it is 0.4 and
             // the rescue bar shows 0.6.
-            float progress= (Framework.Module<TimeModule>().totalTime - startTime) / duration;
+            float progress= (FrameworkNs.Module<TimeModule>.Instance.totalTime - startTime) / duration;
             if (ec.balloon is RescueBalloon rb)
             {
                 rb.SetProgress(1-progress);

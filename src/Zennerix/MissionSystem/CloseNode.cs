@@ -14,7 +14,7 @@ namespace Zennerix.MissionSystem
     {
         protected override void OnAction(string portName, ref NodeStateType state)
         {
-            Framework.Module<MissionModule>().CloseMission(CurrentMission);
+            FrameworkNs.Module<MissionModule>.Instance.CloseMission(CurrentMission);
         }
     }
 }

@@ -6,7 +6,6 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.GameItemNs;
 using FrameworkNs;
 using ProjectSchoolNs.UINs;
-using ProjectSchoolNs.UINs.UIKit;
 using XNode;
 
 namespace Zennerix.MissionSystem

@@ -22,7 +22,7 @@ namespace Zennerix.MissionSystem
         [SerializeField]
         private bool showInMissionWindow = true;
 
-        private bool notifyComplete;
+        private bool suppressNotify;
         private bool completed;
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace Zennerix.MissionSystem
         public void SetEnable(bool value, bool notify)
         {
             enable = value;
-            notifyComplete = notify;
+            suppressNotify = !notify;
             using (FrameworkNs.PoolNs.CollectionPool.GetCollectionScope<List<ConditionNode>>(out var conditions))
             {
                 GetConditions(conditions);
@@ -81,6 +81,7 @@ namespace Zennerix.MissionSystem
             }
 
             OnConditionChanged();
+            suppressNotify = false;
         }
 
         /// <summary>
@@ -136,7 +137,7 @@ namespace Zennerix.MissionSystem
             if (allTrue && !completed)
             {
                 completed = true;
-                if (notifyComplete)
+                if (!suppressNotify)
                 {
                     TryActionConnectNode(nameof(onComplete));
                 }
@@ -145,8 +146,6 @@ namespace Zennerix.MissionSystem
             {
                 completed = false;
             }
-
-            notifyComplete = true;
         }
 
         protected override void OnWriteToStateData()

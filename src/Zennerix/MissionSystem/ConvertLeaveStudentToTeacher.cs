@@ -1,8 +1,9 @@
+using FrameworkNs;
 using Zennerix.CharacterSystem;
 using MissionGraph;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.StarCharacterSubModule;
+using static ProjectSchoolNs.StarCharacterSubModule;
 using ProjectSchoolNs.UINs;
 using UnityEngine.UIElements;
 
@@ -22,16 +23,16 @@ namespace Zennerix.MissionSystem
                 // Above 90 gives 1, 60 to 90 gives 0, and 59 or less gives -1, for whole scores.
                 if (data.ExamScore>90)
                 {
-                    Framework.Module<CharacterModule>().StarCharacterSubModule.ConvertLeaveStudentToTeacher(data,1);
+                    FrameworkNs.Module<CharacterModule>.Instance.StarCharacterSubModule.ConvertLeaveStudentToTeacher(data,1);
                     
                 }
                 else if (data.ExamScore>59)
                 {
-                    Framework.Module<CharacterModule>().StarCharacterSubModule.ConvertLeaveStudentToTeacher(data,0);
+                    FrameworkNs.Module<CharacterModule>.Instance.StarCharacterSubModule.ConvertLeaveStudentToTeacher(data,0);
                 }
                 else
                 {
-                    Framework.Module<CharacterModule>().StarCharacterSubModule.ConvertLeaveStudentToTeacher(data,-1);
+                    FrameworkNs.Module<CharacterModule>.Instance.StarCharacterSubModule.ConvertLeaveStudentToTeacher(data,-1);
                 }
                
                 

@@ -1,6 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.UnityExtensions;
-using FrameworkNs.UnityExtensions.TransformExtensions;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs;
 using XNode;

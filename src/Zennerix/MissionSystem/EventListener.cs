@@ -3,7 +3,6 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.DormNs;
 using XNode;
 
 namespace Zennerix.MissionSystem

@@ -1,7 +1,6 @@
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.TimeNs;
 using FrameworkNs;
-using ProjectSchoolNs.NodeUtilitiesNs;
 using XNode;
 
 namespace Zennerix.MissionSystem

@@ -3,7 +3,6 @@ using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.LogNs;
-using ProjectSchoolNs.NodeUtilitiesNs;
 using ProjectSchoolNs.UINs;
 using XNode;
 

@@ -2,7 +2,6 @@ using FrameworkNs;
 using ProjectSchoolNs;
 using UnityEngine;
 using XNode;
-using I2.Loc;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.WorldNs;
 

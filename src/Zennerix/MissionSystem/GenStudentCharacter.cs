@@ -65,7 +65,7 @@ namespace Zennerix.MissionSystem
             //男生衣服
             if (maleSuit != null)
             {
-                if (character.Sex == Sex.Male)
+                if (character.Sex == Sex.male)
                 {
                     var appearance = character.Appearance;
                     AppearanceUtil.SetSuit(ref appearance, maleSuit);
@@ -76,7 +76,7 @@ namespace Zennerix.MissionSystem
             ////女生衣服
             if (FemaleSuit != null)
             {
-                if (character.Sex != Sex.Male)
+                if (character.Sex != Sex.male)
                 {
                     var appearance = character.Appearance;
                     AppearanceUtil.SetSuit(ref appearance, FemaleSuit);

@@ -58,7 +58,7 @@ namespace Zennerix.MissionSystem
             //男生衣服
             if (maleSuit != null)
             {
-                if (character.Sex == Sex.Male)
+                if (character.Sex == Sex.male)
                 {
                     var appearance = character.Appearance;
                     AppearanceUtil.SetSuit(ref appearance, maleSuit);
@@ -69,7 +69,7 @@ namespace Zennerix.MissionSystem
             ////女生衣服
             if (FemaleSuit != null)
             {
-                if (character.Sex != Sex.Male)
+                if (character.Sex != Sex.male)
                 {
                     var appearance = character.Appearance;
                     AppearanceUtil.SetSuit(ref appearance, FemaleSuit);
@@ -139,7 +139,7 @@ namespace Zennerix.MissionSystem
             //男生衣服
             if (maleSuit != null)
             {
-                if (character.Sex == Sex.Male)
+                if (character.Sex == Sex.male)
                 {
                     var appearance = character.Appearance;
                     AppearanceUtil.SetSuit(ref appearance, maleSuit);
@@ -150,7 +150,7 @@ namespace Zennerix.MissionSystem
             //女生衣服
             if (FemaleSuit != null)
             {
-                if (character.Sex != Sex.Male)
+                if (character.Sex != Sex.male)
                 {
                     var appearance = character.Appearance;
                     AppearanceUtil.SetSuit(ref appearance, FemaleSuit);

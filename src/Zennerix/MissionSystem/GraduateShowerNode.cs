@@ -2,7 +2,6 @@ using UnityEngine;
 using FrameworkNs;
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.LogNs;
-using ProjectSchoolNs.NodeUtilitiesNs;
 using XNode;
 
 namespace Zennerix.MissionSystem

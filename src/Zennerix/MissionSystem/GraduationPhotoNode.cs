@@ -12,13 +12,8 @@ using TeacherDefense;
 using LitJson;
 using FrameworkNs;
 using DataTableNs;
-using ProjectSchoolNs.BuildingNs;
 using Newtonsoft.Json;
 using ProjectSchoolNs.AlbumNs;
-using ProjectSchoolNs.LivestreamNs;
-using ProjectSchoolNs.AbilityNs;
-using ProjectSchoolNs.CorridorBehaviour;
-using ProjectSchoolNs.FSMs;
 using ProjectSchoolNs.MissionNs;
 
 namespace Zennerix.MissionSystem

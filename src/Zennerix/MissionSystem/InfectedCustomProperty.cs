@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Zennerix.CharacterSystem;
-using ProjectSchoolNs.FSMs;
 using XNode;
 using ProjectSchoolNs.CharacterNs;
  

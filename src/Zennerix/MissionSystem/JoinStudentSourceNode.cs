@@ -1,7 +1,6 @@
 using FrameworkNs;
 using XNode;
 using ProjectSchoolNs;
-using ProjectSchoolNs.EventCalendarNs;
 
 namespace Zennerix.MissionSystem
 {

@@ -21,7 +21,7 @@ namespace Zennerix.MissionSystem
 
         public override void Invoke(CharacterEntity character)
         {
-            var facility = Framework.Module<MapModule>().GetRoom(character.GridPositionInt3)?.facility;
+            var facility = FrameworkNs.Module<MapModule>.Instance.GetRoom(character.GridPositionInt3)?.facility;
             Organization organization = facility?.organization;
             // With no room, facility, organization or matching staff slot, the result stays a
             // success.

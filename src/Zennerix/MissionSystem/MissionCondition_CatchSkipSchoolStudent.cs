@@ -1,6 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs;
-using ProjectSchoolNs.CountdownCtrlNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using XNode;

@@ -6,6 +6,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using XNode;
+using ProjectSchoolNs.WorldNs;
 
 namespace Zennerix.MissionSystem
 {

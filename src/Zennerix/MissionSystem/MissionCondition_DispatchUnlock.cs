@@ -1,7 +1,6 @@
 namespace Zennerix.MissionSystem
 {
     using FrameworkNs;
-    using Zennerix.AchievementSystem;
     using Zennerix.DispatchSystem;
     using ProjectSchoolNs;
     using ProjectSchoolNs.DispatchNs;

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using Zennerix.AchievementSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.EventCircleNs;
 using UnityEngine;

@@ -4,6 +4,7 @@ using Zennerix.GameItemSystem;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
+using ProjectSchoolNs;
 
 namespace Zennerix.MissionSystem
 {

@@ -5,7 +5,6 @@ using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using XNode;
-using static PathologicalGames.PoolManager;
 
 namespace Zennerix.MissionSystem
 {

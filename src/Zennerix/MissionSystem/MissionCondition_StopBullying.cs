@@ -1,9 +1,7 @@
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.CharacterNs.CharacterService;
 using ProjectSchoolNs.EventNs;
-using ProjectSchoolNs.ResourceNs;
 using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.TimeNs;
 

@@ -1,5 +1,4 @@
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.TeachingPipelineNs;
 using System.Linq;
 
 namespace Zennerix.MissionSystem

@@ -1,4 +1,3 @@
-using ProjectSchoolNs.ResourceNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 

@@ -1,7 +1,4 @@
 using FrameworkNs.EventNs;
-using FrameworkNs.UINs.UIControlNs;
-using FrameworkNs.UnityExtensions;
-using FrameworkNs.UnityExtensions.TransformExtensions;
 using ProjectSchoolNs.TimeNs;
 using System.Collections.Generic;
 using UnityEngine.UI;

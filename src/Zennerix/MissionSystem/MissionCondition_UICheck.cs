@@ -2,7 +2,6 @@ using FrameworkNs;
 using ProjectSchoolNs.UINs;
 using System;
 using XNode;
-using FrameworkNs.UnityExtensions.TransformExtensions;
 using UnityEngine.Events;
 
 namespace Zennerix.MissionSystem

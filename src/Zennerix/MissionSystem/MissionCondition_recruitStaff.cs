@@ -7,7 +7,6 @@ using ProjectSchoolNs.UINs;
 using FrameworkNs.UINs;
 using UnityEngine.SceneManagement;
 using ProjectSchoolNs.WorldNs;
-using static PathologicalGames.PoolManager;
 using static UnityEngine.GraphicsBuffer;
 using ProjectSchoolNs.CharacterNs;
 using static UnityEngine.VFX.VFXTypes;

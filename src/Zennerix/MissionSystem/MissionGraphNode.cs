@@ -1,7 +1,5 @@
 using System;
 using FrameworkNs;
-using FrameworkNs.UnityExtensions;
-using FrameworkNs.UnityExtensions.TransformExtensions;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs;

@@ -10,7 +10,6 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.MissionNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using Status = ProjectSchoolNs.StatusSystem.Status;
 
 
 namespace Zennerix.MissionSystem

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Zennerix.CharacterSystem;
-using ProjectSchoolNs.FSMs;
 using FrameworkNs;
 using ProjectSchoolNs.RelationshipNs;
 using XNode;

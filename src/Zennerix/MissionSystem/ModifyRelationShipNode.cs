@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zennerix.CharacterSystem;
-using ProjectSchoolNs.FSMs;
 using FrameworkNs;
 using ProjectSchoolNs.RelationshipNs;
 using XNode;

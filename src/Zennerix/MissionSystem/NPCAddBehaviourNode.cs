@@ -3,7 +3,7 @@ using FrameworkNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.CutsceneAndMissionPoint;
+using static ProjectSchoolNs.CutsceneAndMissionPoint;
 using System.Collections.Generic;
 using UnityEngine;
 using XNode;

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using NPBehave;
 using ProjectSchoolNs.AudioNs;
 using UnityEngine;
 using UnityEngine.Events;

@@ -36,7 +36,7 @@ namespace Zennerix.MissionSystem
         /// <summary>
         /// By default the used item is ignored and only the position effect runs.
         /// </summary>
-        public virtual void InvokeFromItem(Vector3 position, float range, GameItemSystem.GameItemInstance useItem)
+        public virtual void InvokeFromItem(Vector3 position, float range, ProjectSchoolNs.GameItemInstance useItem)
         {
             Invoke(position, range);
         }

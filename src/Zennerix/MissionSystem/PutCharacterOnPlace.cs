@@ -2,7 +2,6 @@ using Zennerix.CharacterSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.Settlement;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using FrameworkNs;

@@ -23,7 +23,7 @@ namespace Zennerix.MissionSystem
         {
         }
 
-        public override void InvokeFromItem(Vector3 position, float range, GameItemSystem.GameItemInstance useItem)
+        public override void InvokeFromItem(Vector3 position, float range, ProjectSchoolNs.GameItemInstance useItem)
         {
             // The item leaves the school bag before it is placed on the map.
             Module<SchoolBagModule>.Instance.RemoveItem(useItem);

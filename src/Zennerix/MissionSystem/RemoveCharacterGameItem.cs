@@ -5,6 +5,7 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.GameItemNs;
 using UnityEngine;
 using XNode;
+using FrameworkNs;
 
 namespace Zennerix.MissionSystem
 {

@@ -4,6 +4,7 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.OrganizationalNs;
 using UnityEngine;
+using FrameworkNs;
 
 namespace Zennerix.MissionSystem
 {

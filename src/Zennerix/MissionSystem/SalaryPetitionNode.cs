@@ -2,6 +2,7 @@ using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs;
 using FrameworkNs;
+using ProjectSchoolNs;
 
 namespace Zennerix.MissionSystem
 {

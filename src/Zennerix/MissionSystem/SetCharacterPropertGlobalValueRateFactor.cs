@@ -1,5 +1,6 @@
 using FrameworkNs;
 using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs;
 
 namespace Zennerix.MissionSystem
 {

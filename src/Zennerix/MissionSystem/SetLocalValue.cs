@@ -1,13 +1,7 @@
 using UnityEngine;
-using Zennerix.VariableSystem;
-using Zennerix.UISystem;
-using Zennerix.AudioSystem;
+using static MathfGraph.GetLocalValue;
 using UnityEngine.Events;
-using Zennerix.GlobalUISystem;
-using Zennerix.UISystem.ChatSystem;
-using QFramework;
 using LitJson;
-using Zennerix.ModSystem;
 using XNode;
 using static Zennerix.MissionSystem.MathfGraph.GetLocalValue;
 

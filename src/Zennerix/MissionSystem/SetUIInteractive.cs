@@ -1,4 +1,3 @@
-using Zennerix.Timeline;
 using ProjectSchoolNs.MissionNs;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using Zennerix.CharacterSystem;
 using MissionGraph;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;
-using ProjectSchoolNs.UINs.SceneIconNs;
 using UnityEngine;
 using UnityEngine.UIElements;
 using XNode;

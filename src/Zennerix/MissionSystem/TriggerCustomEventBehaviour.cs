@@ -1,6 +1,6 @@
 using Zennerix.CharacterSystem;
 using MissionGraph;
-using ProjectSchoolNs.GameControlNs;
+using FrameworkNs;
 using ProjectSchoolNs;
 using UnityEngine;
 using XNode;
@@ -15,7 +15,7 @@ namespace Zennerix.MissionSystem
         public string eventName;
         public override void Invoke(CharacterEntity character)
         {
-            Framework.Module<GameControlModule>().TriggerCustomEvent(eventName);
+            FrameworkNs.Module<GameControlModule>.Instance.TriggerCustomEvent(eventName);
         }
     }
 }

@@ -1,6 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs;
-using ProjectSchoolNs.GameModeNs;
 using ProjectSchoolNs.MissionNs;
 using UnityEngine;
 using XNode;

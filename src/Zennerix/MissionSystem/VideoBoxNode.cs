@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Video;
 using XNode;
-using MyBox;
-using ProjectSchoolNs;
 using DG.Tweening;
+using ProjectSchoolNs;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using ProjectSchoolNs.AchievementSystem;
+using static ProjectSchoolNs.CommonButton;
 using Sirenix.OdinInspector;
-using CommonButton;
 #if UNITY_EDITOR
 using UnityEditor;
 #endif

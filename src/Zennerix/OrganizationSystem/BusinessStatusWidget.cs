@@ -6,7 +6,7 @@ using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.Map;
 using Newtonsoft.Json;
-using ProjectSchool;
+using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.TimeNs;

@@ -1,6 +1,5 @@
 using _GreyScaleCoreRuntime;
 using FrameworkNs;
-using Zennerix.LevelEditor.Setting;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;

@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityExtensions;
-using LocalizationLanguage = FrameworkNs.Framework.I18nMgr;
 
 // ReSharper disable once CheckNamespace
 namespace Zennerix.OrganizationSystem;
@@ -55,7 +54,7 @@ public class ClubDispatchPanel : MonoBehaviour
         // The label reads as opening the panel if the target is already being dispatched, and as
         // joining it otherwise.
         buttonTextTMP.text = target.isInDispatch
-                ? LocalizationLanguage.GetText("打开派遣面板", null)
-                : LocalizationLanguage.GetText("前往参与", null);
+                ? Framework.I18nMgr.GetText("打开派遣面板", null)
+                : Framework.I18nMgr.GetText("前往参与", null);
     }
 }

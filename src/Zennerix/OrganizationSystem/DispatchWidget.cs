@@ -1,10 +1,10 @@
+using ProjectSchoolNs;
 using FrameworkNs;
 using ProjectSchoolNs.UINs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityExtensions;
-using LocalizationLanguage = FrameworkNs.Framework.I18nMgr;
 
 // ReSharper disable once CheckNamespace
 namespace Zennerix.OrganizationSystem;
@@ -18,7 +18,7 @@ class DispatchWidget : ProjectSchoolNs.OrganizationalNs.OrganizationWidget
         // inspector widgets.
         inspectorWidgetProviders.Add(new InspectorWidgetProvider<GameObject>(() =>
             {
-                var open = CommonButton.NewButton(new CommonButton.CommonButtonConfig(LocalizationLanguage.GetText("打开派遣地图", null)), null);
+                var open = CommonButton.NewButton(new CommonButton.CommonButtonConfig(Framework.I18nMgr.GetText("打开派遣地图", null)), null);
                 open.button.onClick.AddListener(OpenDispatchPanel);
                 return open.gameObject;
             }, 0

@@ -11,6 +11,7 @@ using Sirenix.OdinInspector;
 using ProjectSchoolNs.RedPointNs;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using ProjectSchoolNs.UINs;
 
 namespace Zennerix.OrganizationSystem
 {

@@ -11,6 +11,7 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.WorldNs;
 using Zennerix.Common;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
+using ProjectSchoolNs.UINs;
 
 namespace Zennerix.OrganizationSystem
 {

@@ -1,9 +1,9 @@
-using Framework;
+using FrameworkNs;
 using FrameworkNs.PoolNs;
 using Zennerix;
 using Zennerix.CharacterSystem;
 using Zennerix.Common;
-using Zennerix.ItemSystem;
+using OrganizationalNs = ProjectSchoolNs.OrganizationalNs;
 using Zennerix.SaveLoadSystem;
 using Newtonsoft.Json;
 using ProjectSchoolNs;
@@ -558,7 +558,7 @@ namespace Zennerix.OrganizationSystem
     /// Job slot that holds at most one staff member.
     /// </summary>
     [System.Serializable]
-    public class SingleJobSlot : ProjectSchoolNs.OrganizationalNs.JobSlot
+    public class SingleJobSlot : JobSlot
     {
         CharacterEntity character;
 

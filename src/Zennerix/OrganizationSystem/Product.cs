@@ -1,10 +1,7 @@
-using FrameworkNs.DataNs;
 using FrameworkNs.EventNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.UINs.PrefabsNs;
-using ProjectSchoolNs.UINs.PropertyInfoNs;
 using UnityEngine.Events;
 using UnityEngine;
 using UnityEngine.AI;

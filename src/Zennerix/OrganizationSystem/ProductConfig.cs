@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using FrameworkNs.DataNs;
 using ProjectSchoolNs;
-using ProjectSchoolNs.DialogueSystemNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.UINs.PrefabsNs;
 using UnityEngine;
 using Sirenix.OdinInspector;
 using UnityEngine.UI;

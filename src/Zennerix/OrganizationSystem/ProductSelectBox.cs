@@ -2,7 +2,6 @@ using FrameworkNs;
 using Helpers2;
 using Zennerix.OrganizationSystem;
 using ProjectSchoolNs;
-using ProjectSchoolNs.InventoryNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.UINs;
 using TMPro;

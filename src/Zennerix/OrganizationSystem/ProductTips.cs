@@ -1,9 +1,7 @@
 using System.Linq;
 using FrameworkNs;
 using ProjectSchoolNs;
-using ProjectSchoolNs.DialogueSystemNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.UINs.PrefabsNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -4,7 +4,6 @@ using System.Linq;
 using FrameworkNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs;
-using ProjectSchoolNs.FurnitureNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.UINs;

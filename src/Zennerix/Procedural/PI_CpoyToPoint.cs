@@ -1,8 +1,7 @@
+using ProjectSchoolNs.GPUInstanceNs;
 using System.Collections.Generic;
 using XNode;
 using UnityEngine;
-using GPUInstancer;
-using GPUInstancerPro;
 using static Zennerix.Utility.GPUInstancingUtility;
 using static ProceduralUtility;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using XNode;
+using ProjectSchoolNs.GPUInstanceNs;
 
 namespace Zennerix.Procedural
 {

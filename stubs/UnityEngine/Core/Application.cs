@@ -5,12 +5,12 @@ using System.IO;
 namespace UnityEngine
 {
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, PS4 = 25, XboxOne = 27, Switch = 32, PS5 = 44 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
     public enum SystemLanguage
     {
         Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew,
-        Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
-        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18
+        Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
+        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
     }
 
     public static class Application
@@ -28,34 +28,17 @@ namespace UnityEngine
         }
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath { get { var p = Path.Combine(Path.GetTempPath(), "ProjectSchoolCache"); Directory.CreateDirectory(p); return p; } }
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isBatchMode => true;
-        public static bool isFocused => true;
         public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
-        public static bool runInBackground { get; set; } = true;
         public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static string version { get; set; } = "1.0.0";
-        public static string unityVersion => "2022.3.0f1";
-        public static string productName { get; set; } = "ProjectSchool";
-        public static string companyName { get; set; } = "";
-        public static string identifier { get; set; } = "com.company.projectschool";
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
         public static int targetFrameRate { get; set; } = -1;
 
         /// <summary>Ends the host's loop: EngineLoop.QuitRequested turns true.</summary>
-        public static void Quit() => Quit(0);
-        public static void Quit(int exitCode)
-        {
-            ExitCode = exitCode;
-            EngineLoop.QuitRequested = true;
-        }
-        public static int ExitCode { get; private set; }
+        public static void Quit() => EngineLoop.QuitRequested = true;
+        public static void Quit(int exitCode) => EngineLoop.QuitRequested = true;
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
     }
-
 }

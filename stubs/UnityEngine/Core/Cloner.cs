@@ -129,7 +129,7 @@ namespace UnityEngine
 
         static GameObject CopyStructure(GameObject src, Dictionary<object, object> map, List<(Component, Component)> pairs)
         {
-            var dst = new GameObject(src.name, false) { m_ActiveSelf = src.m_ActiveSelf, layer = src.layer, tag = src.tag, isStatic = src.isStatic };
+            var dst = new GameObject(src.name, false) { m_ActiveSelf = src.m_ActiveSelf, layer = src.layer, tag = src.tag };
             map[src] = dst;
             var st = src.transform;
             var dt = st is RectTransform ? dst.ToRectTransform() : dst.transform;
@@ -190,14 +190,15 @@ namespace UnityEngine
             {
                 var args = t.GetGenericArguments();
                 if (args.Any(a => typeof(Delegate).IsAssignableFrom(a))) return false;
-                var n = Activator.CreateInstance(t);
+                object n;
+                try { n = Activator.CreateInstance(t); } catch (Exception) { return false; }
                 map[v] = n;
                 if (v is IList list) foreach (var e in list) { TryCopy(e, map, byReference, out var ce); ((IList)n).Add(ce); }
                 else foreach (DictionaryEntry e in (IDictionary)v) { TryCopy(e.Key, map, byReference, out var k); TryCopy(e.Value, map, byReference, out var ev); if (k != null) ((IDictionary)n)[k] = ev; }
                 result = n; return true;
             }
             if (!t.IsSerializable && !byReference && t.Assembly != typeof(Object).Assembly) return false;
-            if (t.IsGenericType && t.Namespace != null && t.Namespace.StartsWith("System")) return false;
+            if (t.Namespace != null && t.Namespace.StartsWith("System")) return false;
             object copy;
             try { copy = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t); }
             catch (Exception) { return false; }

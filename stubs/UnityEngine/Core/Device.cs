@@ -3,17 +3,13 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-
-    public struct RefreshRate { public uint numerator; public uint denominator; public double value => denominator == 0 ? 0 : (double)numerator / denominator; }
 
     public struct Resolution
     {
         public int width { get; set; }
         public int height { get; set; }
         public int refreshRate { get; set; }
-        public RefreshRate refreshRateRatio { get; set; }
         public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
 
@@ -22,34 +18,22 @@ namespace UnityEngine
         static int s_Width = 1920, s_Height = 1080;
         public static int width => s_Width;
         public static int height => s_Height;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-        public static bool autorotateToLandscapeRight { get; set; } = true;
-        public static int sleepTimeout { get; set; }
         public static Rect safeArea => new Rect(0, 0, s_Width, s_Height);
-        public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRate = 60, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
+        public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRate = 60 };
         public static Resolution[] resolutions => new[]
         {
-            new Resolution { width = 1280, height = 720, refreshRate = 60, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } },
-            new Resolution { width = 1920, height = 1080, refreshRate = 60, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } },
+            new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
         };
         public static void SetResolution(int width, int height, bool fullscreen) { s_Width = width; s_Height = height; fullScreen = fullscreen; }
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { s_Width = width; s_Height = height; fullScreenMode = fullscreenMode; }
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, RefreshRate preferredRefreshRate) => SetResolution(width, height, fullscreenMode);
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
     }
 
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
-    public enum OperatingSystemFamily { Other, MacOSX, Windows, Linux }
-
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         public static string deviceUniqueIdentifier
         {
             get
@@ -59,58 +43,15 @@ namespace UnityEngine
                 return BitConverter.ToString(h).Replace("-", "").ToLowerInvariant();
             }
         }
-        public static string deviceName => Environment.MachineName;
-        public static string deviceModel => "PC";
-        public static DeviceType deviceType => DeviceType.Desktop;
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static OperatingSystemFamily operatingSystemFamily => OperatingSystem.IsWindows() ? OperatingSystemFamily.Windows : OperatingSystem.IsMacOS() ? OperatingSystemFamily.MacOSX : OperatingSystem.IsLinux() ? OperatingSystemFamily.Linux : OperatingSystemFamily.Other;
         public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
-        public static int processorCount => Environment.ProcessorCount;
-        public static int processorFrequency => 0;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
         public static string graphicsDeviceName => "Null Device";
-        public static string graphicsDeviceVendor => "";
-        public static string graphicsDeviceVersion => "";
         public static int graphicsMemorySize => 0;
-        public static int graphicsShaderLevel => 0;
-        public static bool supportsInstancing => false;
-        public static bool supportsComputeShaders => false;
-        public static int maxTextureSize => 16384;
-        public static bool supportsAccelerometer => false;
-        public static bool supportsGyroscope => false;
-        public static bool supportsVibration => false;
-        public static float batteryLevel => -1f;
     }
 
     public static class QualitySettings
     {
         public static int vSyncCount { get; set; }
-        public static int antiAliasing { get; set; }
-        public static string[] names => new[] { "Low", "Medium", "High" };
-        static int s_Level = 2;
-        public static int GetQualityLevel() => s_Level;
-        public static void SetQualityLevel(int index) { s_Level = index; }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_Level = index; }
-        public static float lodBias { get; set; } = 1f;
-        public static int pixelLightCount { get; set; } = 4;
-        public static float shadowDistance { get; set; } = 150f;
-    }
-
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum TouchType { Direct, Indirect, Stylus }
-    public enum IMECompositionMode { Auto, On, Off }
-
-    public struct Touch
-    {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
-        public TouchPhase phase { get; set; }
-        public TouchType type { get; set; }
-        public float pressure { get; set; }
     }
 
     /// <summary>The old input manager with no device attached: nothing is ever pressed.</summary>
@@ -122,16 +63,6 @@ namespace UnityEngine
         public static bool anyKey => false;
         public static bool anyKeyDown => false;
         public static string inputString => "";
-        public static int touchCount => 0;
-        public static Touch[] touches => new Touch[0];
-        public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
-        public static bool simulateMouseWithTouches { get; set; }
-        public static Vector3 acceleration => Vector3.zero;
-        public static string compositionString => "";
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static Vector2 compositionCursorPos { get; set; }
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKey(string name) => false;
         public static bool GetKeyDown(KeyCode key) => false;

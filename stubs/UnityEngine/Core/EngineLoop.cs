@@ -8,7 +8,12 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    /// <summary>The host's handle on the engine: one call of Step runs one frame.</summary>
+    /// <summary>
+    /// The host's handle on the engine: one call of Step runs one frame, in the engine's order: Time advances; Start for behaviours
+    /// not started yet; FixedUpdate (and WaitForFixedUpdate) as many fixed steps as fit; Update; Invoke timers; coroutines
+    /// (null, WaitForSeconds, WaitUntil...); scene loads and other AsyncOperations; LateUpdate; WaitForEndOfFrame; then the
+    /// objects given to Destroy. Awake/OnEnable/OnDisable/OnDestroy are sent when they happen (AddComponent, SetActive...).
+    /// </summary>
     public static class EngineLoop
     {
         static readonly List<Behaviour> s_Live = new List<Behaviour>();
@@ -277,7 +282,6 @@ namespace UnityEngine
             foreach (var e in s_Entries) if (e.mb == (object)mb && (name == null || e.name == name)) e.dead = true;
             s_Entries.RemoveAll(e => e.dead);
         }
-        internal static bool IsInvoking(MonoBehaviour mb, string name) => s_Entries.Any(e => !e.dead && e.mb == (object)mb && (name == null || e.name == name));
         internal static void Run()
         {
             foreach (var e in s_Entries.ToArray())

@@ -7,7 +7,6 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public sealed class GameObject : Object
     {
@@ -39,17 +38,14 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public Transform transform => (Transform)m_Components[0];
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public string tag { get => m_Tag; set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         public bool CompareTag(string tag) => m_Tag == tag;
         public Scene scene => new Scene(m_Scene);
-        public ulong sceneCullingMask => ulong.MaxValue;
 
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveSelf && m_Scene != null && !m_Destroyed && (transform.m_Parent == null || transform.m_Parent.gameObject.activeInHierarchy);
         // active along its own chain of parents, scene or asset alike (used by the *InChildren/*InParent queries)
         internal bool ActiveChain => m_ActiveSelf && (transform.m_Parent == null || transform.m_Parent.gameObject.ActiveChain);
-        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
 
         public void SetActive(bool value)
         {
@@ -66,9 +62,13 @@ namespace UnityEngine
         {
             if (type == typeof(Transform)) return transform;
             if (type == typeof(RectTransform)) return ToRectTransform();
-            foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && req != type && GetComponent(req) == null && !req.IsAbstract) AddComponentInternal(req, messages);
+            // AddComponent from code adds what the type requires; a copy or a loaded prefab lists all its components itself
+            if (messages)
+            {
+                foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
+                    foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                        if (req != null && req != type && GetComponent(req) == null && !req.IsAbstract) AddComponentInternal(req, true);
+            }
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             m_Components.Add(c);
@@ -80,13 +80,14 @@ namespace UnityEngine
             if (transform is RectTransform rt) return rt;
             var old = transform;
             rt = new RectTransform { m_GameObject = this };
-            rt.m_LocalPosition = old.m_LocalPosition; rt.m_LocalRotation = old.m_LocalRotation; rt.m_LocalScale = old.m_LocalScale;
+            rt.m_LocalRotation = old.m_LocalRotation; rt.m_LocalScale = old.m_LocalScale;
             rt.m_Parent = old.m_Parent; rt.m_Children.AddRange(old.m_Children);
             foreach (var ch in rt.m_Children) ch.m_Parent = rt;
             var list = old.m_Parent != null ? old.m_Parent.m_Children : m_Scene?.roots;
             if (list != null) { int i = list.IndexOf(old); if (i >= 0) list[i] = rt; }
             old.m_Destroyed = true;
             m_Components[0] = rt;
+            rt.SetLocalPosition(old.m_LocalPosition);
             return rt;
         }
 
@@ -99,9 +100,6 @@ namespace UnityEngine
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type) => m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
         public void GetComponents(Type type, List<Component> results) { results.Clear(); results.AddRange(GetComponents(type)); }
-        public int GetComponentCount() => m_Components.Count;
-        public Component GetComponentAtIndex(int index) => m_Components[index];
-        public int GetComponentIndex(Component c) => m_Components.IndexOf(c);
 
         internal IEnumerable<GameObject> Descendants(bool includeInactive)
         {
@@ -149,10 +147,6 @@ namespace UnityEngine
                 if (c is MonoBehaviour mb && !mb.m_Destroyed) any |= Messages.Send(mb, methodName, value);
             if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var g in Ancestors(true).ToArray()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
         public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
         public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
@@ -194,9 +188,6 @@ namespace UnityEngine
             }
             return EngineLoop.AllSceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => EngineLoop.AllSceneObjects().FirstOrDefault(g => g.m_Tag == tag && g.activeInHierarchy);
         public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.AllSceneObjects().Where(g => g.m_Tag == tag && g.activeInHierarchy).ToArray();
-        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
     }
 }

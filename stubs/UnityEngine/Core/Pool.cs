@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.Pool (ObjectPool, CollectionPool, ListPool, HashSetPool, DictionaryPool, GenericPool: real pools).
+// Stand-in for the Unity engine: UnityEngine.Pool (ObjectPool, CollectionPool, ListPool, HashSetPool, DictionaryPool, GenericPool: real pools) and UnityEngine.Assertions.Assert.
 using System;
 using System.Collections.Generic;
 
@@ -70,13 +70,6 @@ namespace UnityEngine.Pool
     public static class GenericPool<T> where T : class, new()
     {
         internal static readonly ObjectPool<T> s_Pool = new ObjectPool<T>(() => new T());
-        public static T Get() => s_Pool.Get();
-        public static PooledObject<T> Get(out T value) => s_Pool.Get(out value);
-        public static void Release(T toRelease) => s_Pool.Release(toRelease);
-    }
-    public static class UnsafeGenericPool<T> where T : class, new()
-    {
-        internal static readonly ObjectPool<T> s_Pool = new ObjectPool<T>(() => new T(), null, null, null, false);
         public static T Get() => s_Pool.Get();
         public static PooledObject<T> Get(out T value) => s_Pool.Get(out value);
         public static void Release(T toRelease) => s_Pool.Release(toRelease);

@@ -41,7 +41,6 @@ namespace UnityEngine
         public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; Resized(); } }
         public Vector2 anchorMax { get => m_AnchorMax; set { m_AnchorMax = value; Resized(); } }
         public Vector2 anchoredPosition { get => m_AnchoredPosition; set { m_AnchoredPosition = value; Changed(); } }
-        public Vector3 anchoredPosition3D { get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_PosZ); set { m_AnchoredPosition = value; m_PosZ = value.z; Changed(); } }
         public Vector2 sizeDelta { get => m_SizeDelta; set { if (m_SizeDelta == value) return; m_SizeDelta = value; Resized(); } }
         public Vector2 pivot { get => m_Pivot; set { m_Pivot = value; Changed(); } }
         public Vector2 offsetMin
@@ -62,7 +61,6 @@ namespace UnityEngine
                 return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
             }
         }
-        public Object drivenByObject { get; set; }
 
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
@@ -93,9 +91,6 @@ namespace UnityEngine
             var m = localToWorldMatrix;
             for (int i = 0; i < 4; i++) corners[i] = m.MultiplyPoint3x4(corners[i]);
         }
-        public void ForceUpdateRectTransforms() { }
 
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
     }
 }

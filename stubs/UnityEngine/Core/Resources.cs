@@ -3,7 +3,7 @@
 // The asset format (files under src/Resources/, copied to <output>/Resources/; a path is given without extension):
 //  * A ScriptableObject (or other Object) asset: <path>.json =
 //      { "type": "Namespace.TypeName", "name": "optional name", "fields": { "<field>": <value>, ... } }
-//  * A prefab: <path>.json = one object node:
+//  * A prefab: <path>.json = one object node (it holds "components" or "children"):
 //      { "name": "Root", "active": true, "tag": "Untagged", "layer": 0,
 //        "components": [ { "type": "Namespace.TypeName", "enabled": true, "fields": { ... } }, ... ],
 //        "children": [ <node>, ... ] }
@@ -12,11 +12,13 @@
 //    anchorMin, anchorMax, anchoredPosition, sizeDelta, pivot).
 //  * "fields" name serialized fields (public or [SerializeField]); a name that is no such field but a writable public property
 //    sets the property. Values are read by Newtonsoft.Json into the member's type: Vector3 = {"x":1,"y":2,"z":3},
-//    Color = {"r":1,"g":1,"b":1,"a":1}, enums as numbers or names, lists as arrays, [Serializable] classes as objects.
+//    Color = {"r":1,"g":1,"b":1,"a":1}, enums as numbers or names, lists as arrays, [Serializable] classes as objects;
+//    a [SerializeReference] or abstract member names its concrete class first: {"$type": "Namespace.Type", ...}.
 //  * A member that holds a UnityEngine.Object: null; {"ref": "Child/Grandchild"} = the object at that path in the same prefab
 //    ("" = its root), or its component of the member's type; {"asset": "Folder/Name"} or "Folder/Name" = another asset
 //    loaded by Resources.Load; {"type": "...", "fields": {...}} = an asset written inline (a sub-asset).
-//  * Any other file (.txt, .bytes, .csv, .json...) loads as a TextAsset when a TextAsset is asked for.
+//  * Any other file (.txt, .bytes, .csv, or .json holding neither "type" nor "components"/"children") is a TextAsset,
+//    and any file loads as a TextAsset when a TextAsset is asked for.
 //  * Missing art (a Sprite or Texture asked for and absent) gives a blank placeholder; any other missing asset gives null.
 using System;
 using System.Collections.Generic;
@@ -80,8 +82,8 @@ namespace UnityEngine
 
         static string FindFile(string path, Type type)
         {
-            string dir = Path.Combine(RootFolder, Path.GetDirectoryName(path) ?? "");
-            if (!Directory.Exists(dir)) return null;
+            string dir = FindFolder(Path.GetDirectoryName(path));
+            if (dir == null) return null;
             string name = Path.GetFileName(path);
             var files = Directory.GetFiles(dir).Where(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase) && !f.EndsWith(".meta")).ToArray();
             if (files.Length == 0) return null;
@@ -89,23 +91,36 @@ namespace UnityEngine
             return files.FirstOrDefault(f => f.EndsWith(".json")) ?? files[0];
         }
 
+        // a folder under RootFolder, its names matched without regard to case (as on the engine's desktop platforms)
+        static string FindFolder(string rel)
+        {
+            string dir = RootFolder;
+            if (!Directory.Exists(dir)) return null;
+            foreach (var part in (rel ?? "").Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                dir = Directory.GetDirectories(dir).FirstOrDefault(d => string.Equals(Path.GetFileName(d), part, StringComparison.OrdinalIgnoreCase));
+                if (dir == null) return null;
+            }
+            return dir;
+        }
+
         static Object LoadFile(string path, string file, Type type)
         {
-            if (!file.EndsWith(".json", StringComparison.OrdinalIgnoreCase) || type == typeof(TextAsset))
+            if (!s_Cache.TryGetValue(path, out var asset) && type != typeof(TextAsset) && file.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
             {
+                var jo = JToken.Parse(File.ReadAllText(file)) as JObject;
+                if (jo != null && jo["type"] != null && jo["components"] == null) asset = LoadObject(jo, path);
+                else if (jo != null && (jo["components"] != null || jo["children"] != null)) asset = LoadPrefab(jo, path);
+            }
+            if (asset == null)
+            {
+                // any other file, plain JSON data included, is a TextAsset
                 if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
                 if (!s_Texts.TryGetValue(path, out var ta)) s_Texts[path] = ta = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
                 return ta;
             }
-            if (!s_Cache.TryGetValue(path, out var asset))
-            {
-                var jo = JObject.Parse(File.ReadAllText(file));
-                asset = jo["type"] != null && jo["components"] == null ? LoadObject(jo, path) : LoadPrefab(jo, path);
-                if (asset == null) return null;
-            }
             if (type.IsInstanceOfType(asset)) return asset;
             if (asset is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
-            if (type == typeof(Object) || type.IsAssignableFrom(typeof(TextAsset))) return null;
             return null;
         }
 
@@ -163,6 +178,7 @@ namespace UnityEngine
                     if (t == typeof(RectTransform)) { go.ToRectTransform(); continue; }
                     if (t == typeof(Transform)) continue;
                     var comp = go.AddComponentInternal(t, false);
+                    if (t.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>().Any(r => r.m_Type0 == typeof(RectTransform) || r.m_Type1 == typeof(RectTransform))) go.ToRectTransform();
                     if (comp is Behaviour b && c["enabled"] != null) b.m_Enabled = (bool)c["enabled"];
                 }
             if (parent != null) { go.transform.m_Parent = parent; parent.m_Children.Add(go.transform); }
@@ -186,9 +202,9 @@ namespace UnityEngine
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             path = (path ?? "").Replace('\\', '/').Trim('/');
-            string dir = Path.Combine(RootFolder, path);
+            string dir = FindFolder(path);
             var result = new List<Object>();
-            if (Directory.Exists(dir))
+            if (dir != null)
             {
                 foreach (var f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".meta")).OrderBy(f => f, StringComparer.Ordinal))
                 {

@@ -7,20 +7,6 @@ using UnityEngine.Events;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum LocalPhysicsMode { None, Physics2D, Physics3D }
-    [Flags] public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
-
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
-        public LocalPhysicsMode localPhysicsMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
-    }
-    public struct CreateSceneParameters
-    {
-        public LocalPhysicsMode localPhysicsMode;
-        public CreateSceneParameters(LocalPhysicsMode physicsMode) { localPhysicsMode = physicsMode; }
-    }
 
     internal sealed class SceneData
     {
@@ -94,8 +80,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => ActiveSceneData != null ? s_Loaded.Count : 0;
-        public static int loadedSceneCount => s_Loaded.Count(s => s.isLoaded);
-        public static int sceneCountInBuildSettings => EngineLoop.BuildScenes.Count;
         public static Scene GetActiveScene() => new Scene(ActiveSceneData);
         public static bool SetActiveScene(Scene scene)
         {
@@ -105,18 +89,8 @@ namespace UnityEngine.SceneManagement
             activeSceneChanged?.Invoke(old, scene);
             return true;
         }
-        public static Scene GetSceneAt(int index) { var a = ActiveSceneData; return new Scene(s_Loaded[index]); }
         public static Scene GetSceneByName(string name) { var a = ActiveSceneData; return new Scene(s_Loaded.FirstOrDefault(s => s.name == name || s.name == System.IO.Path.GetFileNameWithoutExtension(name ?? ""))); }
-        public static Scene GetSceneByPath(string scenePath) => GetSceneByName(System.IO.Path.GetFileNameWithoutExtension(scenePath ?? ""));
         public static Scene GetSceneByBuildIndex(int buildIndex) { var a = ActiveSceneData; return new Scene(s_Loaded.FirstOrDefault(s => s.buildIndex == buildIndex)); }
-        public static Scene CreateScene(string sceneName) => CreateScene(sceneName, new CreateSceneParameters());
-        public static Scene CreateScene(string sceneName, CreateSceneParameters parameters)
-        {
-            var a = ActiveSceneData;
-            var d = new SceneData { name = sceneName, buildIndex = -1, isLoaded = true };
-            s_Loaded.Add(d);
-            return new Scene(d);
-        }
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
             if (go == null || scene.m_Data == null || go.transform.m_Parent != null || go.m_Scene == scene.m_Data) return;
@@ -132,13 +106,10 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
         public static void LoadScene(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(sceneBuildIndex, mode);
-        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) { LoadSceneAsync(sceneName, parameters.loadSceneMode); return default; }
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => Load(NameOf(sceneBuildIndex), sceneBuildIndex, mode);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Load(System.IO.Path.GetFileNameWithoutExtension(sceneName ?? ""), IndexOf(sceneName), mode);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => LoadSceneAsync(sceneName, parameters.loadSceneMode);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneParameters parameters) => LoadSceneAsync(sceneBuildIndex, parameters.loadSceneMode);
 
         static AsyncOperation Load(string name, int index, LoadSceneMode mode)
         {
@@ -149,10 +120,12 @@ namespace UnityEngine.SceneManagement
                 var d = new SceneData { name = name, buildIndex = index, isLoaded = true };
                 if (mode == LoadSceneMode.Single)
                 {
+                    var previous = s_Active;
                     foreach (var old in s_Loaded.ToArray()) Unload(old);
                     s_Loaded.Add(d);
                     s_Active = d;
                     Time.LevelLoaded();
+                    activeSceneChanged?.Invoke(new Scene(previous), new Scene(d));
                 }
                 else s_Loaded.Add(d);
                 sceneLoaded?.Invoke(new Scene(d), mode);
@@ -171,20 +144,11 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene, UnloadSceneOptions.None);
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var d = scene.m_Data;
             if (d == null || !d.isLoaded || s_Loaded.Count <= 1) return null;
             return new AsyncOperation(op => { if (d.isLoaded) Unload(d); return true; });
         }
-        [Obsolete] public static bool UnloadScene(string sceneName) { var s = GetSceneByName(sceneName); if (!s.IsValid()) return false; Unload(s.m_Data); return true; }
-        [Obsolete] public static bool UnloadScene(int index) { var s = GetSceneByBuildIndex(index); if (!s.IsValid()) return false; Unload(s.m_Data); return true; }
-    }
-
-    public static class SceneUtility
-    {
-        public static string GetScenePathByBuildIndex(int buildIndex) => buildIndex >= 0 && buildIndex < EngineLoop.BuildScenes.Count ? "Assets/Scenes/" + EngineLoop.BuildScenes[buildIndex] + ".unity" : "";
-        public static int GetBuildIndexByScenePath(string scenePath) => EngineLoop.BuildScenes.IndexOf(System.IO.Path.GetFileNameWithoutExtension(scenePath ?? ""));
     }
 }

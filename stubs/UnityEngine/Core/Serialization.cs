@@ -21,6 +21,9 @@ namespace UnityEngine
         static JsonSerializer Make(bool strict) => JsonSerializer.Create(new JsonSerializerSettings
         {
             ContractResolver = new Resolver(strict),
+            // assets may give a [SerializeReference] (or other abstract) member's concrete class: {"$type": "Namespace.Type", ...}
+            TypeNameHandling = strict ? TypeNameHandling.None : TypeNameHandling.Auto,
+            SerializationBinder = new TypeBinder(),
             ObjectCreationHandling = ObjectCreationHandling.Replace,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             MissingMemberHandling = MissingMemberHandling.Ignore,
@@ -40,6 +43,12 @@ namespace UnityEngine
             return t.IsSerializable || t.Assembly == typeof(Object).Assembly && t.IsValueType;
         }
         static bool CanSerializeElement(Type e) => !(e.IsArray || e.IsGenericType && e.GetGenericTypeDefinition() == typeof(List<>)) && CanSerialize(e, true);
+
+        sealed class TypeBinder : ISerializationBinder
+        {
+            public Type BindToType(string assemblyName, string typeName) => TypeFinder.Find(typeName) ?? throw new JsonSerializationException("Unknown type " + typeName);
+            public void BindToName(Type t, out string assemblyName, out string typeName) { assemblyName = null; typeName = t.FullName; }
+        }
 
         sealed class Resolver : DefaultContractResolver
         {

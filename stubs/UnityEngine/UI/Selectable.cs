@@ -52,11 +52,10 @@ namespace UnityEngine.UI
         [SerializeField] Graphic m_TargetGraphic;
         [NonSerialized] bool m_PointerInside, m_PointerDown, m_HasSelection;
 
-        public Transition transition { get => m_Transition; set { m_Transition = value; OnSetProperty(); } }
         public ColorBlock colors { get => m_Colors; set { m_Colors = value; OnSetProperty(); } }
         public SpriteState spriteState { get => m_SpriteState; set { m_SpriteState = value; OnSetProperty(); } }
         public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; OnSetProperty(); } }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
+        Image image => m_TargetGraphic as Image;
 
         public bool interactable
         {

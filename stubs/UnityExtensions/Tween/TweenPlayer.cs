@@ -7,13 +7,19 @@ using UnityEngine.Events;
 namespace UnityExtensions
 {
     public enum TimeMode { Scale, Unscale, ScaleTime = Scale, UnscaleTime = Unscale }
+
+    public static class TimeModeExtensions
+    {
+        // This frame's time step on the mode's clock.
+        public static float GetUnitedDeltaTime(this TimeMode mode) => mode == TimeMode.Unscale ? Time.unscaledDeltaTime : Time.deltaTime;
+    }
 }
 
 namespace UnityExtensions.Tween
 {
     public enum PlayDirection { Forward, Back }
 
-    public enum WrapMode { Clamp, Loop, PingPong }
+    public enum WrapMode { Clamp, Loop }
 
     public enum ArrivedAction { AlwaysStopOnArrived, KeepEnabled }
 
@@ -98,9 +104,11 @@ namespace UnityExtensions.Tween
 
         void Update()
         {
-            float dt = timeMode == TimeMode.Unscale ? Time.unscaledDeltaTime : Time.deltaTime;
+            float dt = timeMode.GetUnitedDeltaTime();
             float step = duration > 0f ? dt / duration : 1f;
             bool forward = direction == PlayDirection.Forward;
+            // Kept enabled at its end, a clamped tween has arrived already and waits.
+            if (wrapMode == WrapMode.Clamp && arrivedAction == ArrivedAction.KeepEnabled && _normalizedTime == (forward ? 1f : 0f)) return;
             float t = _normalizedTime + (forward ? step : -step);
             if (t < 1f && t > 0f)
             {
@@ -111,11 +119,6 @@ namespace UnityExtensions.Tween
             {
                 Sample(forward ? t - 1f : t + 1f);
             }
-            else if (wrapMode == WrapMode.PingPong)
-            {
-                Sample(forward ? 2f - t : -t);
-                direction = forward ? PlayDirection.Back : PlayDirection.Forward;
-            }
             else
             {
                 Sample(forward ? 1f : 0f);
@@ -123,12 +126,12 @@ namespace UnityExtensions.Tween
             }
             if (forward)
             {
-                _onForwardArrived.Invoke();
+                _onForwardArrived?.Invoke();
                 onForwardArrived?.Invoke();
             }
             else
             {
-                _onBackArrived.Invoke();
+                _onBackArrived?.Invoke();
                 onBackArrived?.Invoke();
             }
         }

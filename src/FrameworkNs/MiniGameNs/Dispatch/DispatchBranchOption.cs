@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Framework;
+using static FrameworkNs.Framework;
 using FrameworkNs.UtilitiesNs;
 using Helpers2;
 using Zennerix.MissionSystem;
@@ -11,7 +11,7 @@ using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UtilitiesNs;
 using UnityEngine;
 using XNode;
-using static CommonButton;
+using static ProjectSchoolNs.CommonButton;
 using Environment = System.Environment;
 using MemberInfo = System.Reflection.MemberInfo;
 

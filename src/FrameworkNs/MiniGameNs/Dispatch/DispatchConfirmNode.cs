@@ -1,4 +1,3 @@
-using Framework;
 using Zennerix.MissionSystem;
 using ModFramework;
 using ProjectSchoolNs;
@@ -7,7 +6,7 @@ using ProjectSchoolNs.UINs;
 using Mission = Zennerix.MissionSystem.Mission;
 using UnityEngine;
 using XNode;
-using static CommonButton;
+using static ProjectSchoolNs.CommonButton;
 
 namespace FrameworkNs.MiniGameNs.Dispatch
 {

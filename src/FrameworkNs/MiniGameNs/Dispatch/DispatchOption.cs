@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Framework;
+using static FrameworkNs.Framework;
 using Helpers2;
 using Zennerix.MissionSystem;
 using ProjectSchoolNs;
@@ -9,7 +9,7 @@ using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UtilitiesNs;
 using UnityEngine;
 using XNode;
-using static CommonButton;
+using static ProjectSchoolNs.CommonButton;
 
 namespace FrameworkNs.MiniGameNs.Dispatch
 {

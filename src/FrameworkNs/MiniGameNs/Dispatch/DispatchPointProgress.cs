@@ -1,5 +1,4 @@
 using System.Numerics;
-using Framework;
 using Zennerix.MissionSystem;
 using MathfGraph;
 using XNode;

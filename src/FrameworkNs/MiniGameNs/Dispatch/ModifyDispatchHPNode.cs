@@ -1,5 +1,5 @@
 using System;
-using Framework;
+using static FrameworkNs.Framework;
 using Zennerix.Common;
 using Zennerix.MissionSystem;
 using ProjectSchoolNs;

@@ -1,4 +1,4 @@
-using Framework;
+using static FrameworkNs.Framework;
 using Zennerix.MissionSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.DispatchNs;

@@ -5,7 +5,6 @@ using Zennerix.CharacterSystem;
 using Zennerix.Common;
 using Zennerix.GameItemSystem;
 using MissionSystem;
-using ProjectSchoolNs.MapNs;
 
 namespace ProjectSchoolNs.CharacterNs.BehaviourNs
 {

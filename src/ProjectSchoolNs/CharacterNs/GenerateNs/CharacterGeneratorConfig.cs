@@ -17,7 +17,7 @@ using ProjectSchoolNs.CourseNs.Logics;
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.MajorNs;
 using ProjectSchoolNs.RelationshipNs;
-using ProjectSchoolNs.RelationshipNs.Relationship;
+using static ProjectSchoolNs.RelationshipNs.Relationship;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TagBuffNs;
 using UnityEngine;

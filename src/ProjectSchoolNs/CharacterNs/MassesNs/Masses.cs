@@ -1,6 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs.ScheduleNs;
-using ProjectSchoolNs.SceneIconNs;
 
 using System.Runtime.CompilerServices;
 

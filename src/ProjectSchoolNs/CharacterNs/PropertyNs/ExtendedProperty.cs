@@ -2,7 +2,6 @@ using FrameworkNs;
 using System.Collections.Generic;
 using System.Linq;
 using FrameworkNs.ArchiveNs;
-using FrameworkNs.GameDataTableNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.CharacterNs.PropertyNs

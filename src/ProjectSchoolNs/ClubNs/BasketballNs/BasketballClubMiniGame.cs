@@ -9,11 +9,10 @@ using Zennerix.GameItemSystem;
 using Zennerix.Map;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.MassesNs;
-using ProjectSchoolNs.CharacterNs.Spawn;
+using FrameworkNs;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.SmartPoseNs;
 using UnityEngine;
 using Random = UnityEngine.Random;
 namespace ProjectSchoolNs.ClubNs.BasketballNs

@@ -1,15 +1,11 @@
 using System.Linq;
 using UnityEngine;
 using Zennerix.CharacterSystem;
-using Zennerix.Database;
 using Zennerix.GameItemSystem;
-using Zennerix.Serialization;
-using Zennerix.Setting;
 using ProjectSchoolNs.CharacterNs.MassesNs;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.WorldNs;
 using ActorFinder;
-using ProjectSchoolNs.WorldNs.SmartPoseNs;
 using FrameworkNs;
 
 namespace ProjectSchoolNs.ClubNs.BasketballNs

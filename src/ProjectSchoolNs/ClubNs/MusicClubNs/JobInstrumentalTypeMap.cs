@@ -1,5 +1,4 @@
 using System;
-using Zennerix.MusicEditor;
 using ProjectSchoolNs.MusicEditorNs;
 
 namespace ProjectSchoolNs.ClubNs.MusicClubNs

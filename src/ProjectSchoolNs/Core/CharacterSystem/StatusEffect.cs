@@ -1,5 +1,5 @@
 using FrameworkNs;
-using FrameworkNs.Framework;
+using static FrameworkNs.Framework;
 using Zennerix.CharacterSystem;
 using Zennerix.MissionSystem;
 using ProjectSchoolNs.AssetNs;

@@ -1,8 +1,6 @@
-using Zennerix.GameClockSystem;
 using ProjectSchoolNs.EventNs;
 using UnityEngine;
 using FrameworkNs;
-using FrameworkNs.Debugging;
 using ProjectSchoolNs.TimeNs;
 using UnityEngine.InputSystem;
 

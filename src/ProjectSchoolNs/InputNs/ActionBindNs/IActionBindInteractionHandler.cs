@@ -1,4 +1,3 @@
-using FrameworkNs.Manage;
 
 namespace ProjectSchoolNs.InputNs.ActionBindNs
 {
@@ -14,5 +13,12 @@ namespace ProjectSchoolNs.InputNs.ActionBindNs
         void Setup();
         void Update(float deltaTime);
         void Shutdown();
+    }
+
+    /// <summary>
+    /// The handler of one kind of bind; TActionBind is the bind type itself.
+    /// </summary>
+    public interface IActionBindInteractionHandler<TActionBind> : IActionBindInteractionHandler
+    {
     }
 }

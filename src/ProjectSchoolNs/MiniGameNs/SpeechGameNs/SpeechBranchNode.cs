@@ -3,7 +3,6 @@ using System.Linq;
 using FrameworkNs;
 using Zennerix.GameItemSystem;
 using Zennerix.MissionSystem;
-using ProjectSchoolNs.MiniGameNs.StudyNs;
 using ProjectSchoolNs.MissionNs;
 using UnityEngine;
 using XNode;

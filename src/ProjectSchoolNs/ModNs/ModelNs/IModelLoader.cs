@@ -2,11 +2,9 @@ using System;
 using Cysharp.Threading.Tasks;
 using ModFramework.Publish;
 using ProjectSchoolNs.ModNs;
-using ProjectSchoolNs.ModNs.CharacterModifierAssetNs;
 using ProjectSchoolNs.WorldNs;
 using TriLibCore;
 using TriLibCore.General;
-using TriLibCore.Mappers;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -3,7 +3,6 @@ using FrameworkNs.UINs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.ChallengeNs;
-using ProjectSchoolNs.GameNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.SchoolScoreNs;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Zennerix.CharacterSystem;
 using Zennerix.CommonUI;
-using Zennerix.ModFramework;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs.SelectBoxNs;
 using ProjectSchoolNs.UINs.TableBoxNs;

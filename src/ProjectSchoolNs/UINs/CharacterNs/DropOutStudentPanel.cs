@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.EventNs;
-using ProjectSchoolNs.EventNs.EventBaseParamNs;
-using ProjectSchoolNs.EventNs.EventOptionBaseParamNs;
-using ProjectSchoolNs.ViewNs;
 using UnityEngine.UI;
 
     using FrameworkNs;

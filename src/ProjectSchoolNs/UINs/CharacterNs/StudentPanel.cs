@@ -1,6 +1,5 @@
 #region
 
-using ProjectSchoolNs.UINs.ClassifyCharacterListPanelNs;
 using ProjectSchoolNs.UINs.ListViewNs;
 using ProjectSchoolNs.UtilitiesNs;
 using UnityEngine;

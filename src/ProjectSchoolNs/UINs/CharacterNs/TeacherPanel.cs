@@ -1,4 +1,3 @@
-using FluffyUnderware.Curvy;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;

@@ -1,22 +1,16 @@
-using Framework;
-using Framework.Event;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix;
 using Zennerix.CharacterSystem;
 using Zennerix.CommonUI;
-using Zennerix.LL;
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.CaptureNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.DataGenerateNs;
 using ProjectSchoolNs.UtilitiesNs;
 using TMPro;
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.UI;
-using EventHelper = Framework.EventSystem.EventHelper;
+using EventHelper = FrameworkNs.EventNs.EventHelper;
 
 
 namespace ProjectSchoolNs.UINs.ClubNs

@@ -7,7 +7,6 @@ using Zennerix.DispatchSystem;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.SaveLoadSystem;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;

@@ -1,6 +1,5 @@
 using System;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.DatabaseNs;
 
 namespace ProjectSchoolNs.UINs.ClubNs
 {

@@ -1,5 +1,5 @@
 using FrameworkNs;
-using FrameworkNs.Framework;
+using static FrameworkNs.Framework;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs.InputNs;
 using TMPro;

@@ -1,7 +1,6 @@
 using System;
 using Zennerix;
 using Zennerix.CommonUI;
-using Zennerix.ConfigNs;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FrameworkNs;
 using FrameworkNs.AssetNs;
 using FrameworkNs.Serializtion;
 using FrameworkNs.UtilitiesNs;
@@ -10,7 +9,7 @@ using Zennerix.School.CertificateSystem;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CertificateNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.CharacterNs.CommandNs;
+using FrameworkNs;
 using ProjectSchoolNs.CharacterNs.PropertyNs;
 using ProjectSchoolNs.ClubNs;
 using ProjectSchoolNs.CourseNs;
@@ -18,7 +17,7 @@ using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.TagBuffNs;
 using ProjectSchoolNs.UINs.DataEditNs;
 using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
-using ProjectSchoolNs.UINs.GridElementNs;
+using static FrameworkNs.Framework;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -60,9 +59,9 @@ namespace ProjectSchoolNs.UINs.ModNs
 
                 widget.SetDataByValue(data.SerializeData.Job, new List<ElementOptionData<string>>()
                 {
-                    new("Student", ProjectSchoolNs.Framework.I18nMgr.GetText("学生")),
-                    new("Teacher", ProjectSchoolNs.Framework.I18nMgr.GetText("教师")),
-                    new("Staff", ProjectSchoolNs.Framework.I18nMgr.GetText("职员")),
+                    new("Student", FrameworkNs.Framework.I18nMgr.GetText("学生")),
+                    new("Teacher", FrameworkNs.Framework.I18nMgr.GetText("教师")),
+                    new("Staff", FrameworkNs.Framework.I18nMgr.GetText("职员")),
                 });
             }).HandleWidget(w =>
             {
@@ -96,7 +95,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                 // its label and icon. Two configs with the same type would make this constructor
                 // throw.
                 var commutingTypeConfigs = new Dictionary<CommutingType, CommutingTypeConfig>(
-                    ProjectSchoolNs.Framework.ConfigMgr.GetConfig<VehicleModuleConfig>().commutingTypeConfigs.Select(t => new KeyValuePair<CommutingType, CommutingTypeConfig>(t.type, t))
+                    FrameworkNs.Framework.ConfigMgr.GetConfig<VehicleModuleConfig>().commutingTypeConfigs.Select(t => new KeyValuePair<CommutingType, CommutingTypeConfig>(t.type, t))
                 );
                 // Offers every CommutingType value, except that Stay is dropped unless the job
                 // dropdown currently reads "Student". This reads the job widget rather than the
@@ -143,8 +142,8 @@ namespace ProjectSchoolNs.UINs.ModNs
                 // no matching option.
                 widget.SetDataByValue(data.SerializeData.UnlockConfig.Type, new List<ElementOptionData<CharacterUnlockConfig.UnlockType>>()
                 {
-                    new(CharacterUnlockConfig.UnlockType.Start, ProjectSchoolNs.Framework.I18nMgr.GetText("新游戏")),
-                    new(CharacterUnlockConfig.UnlockType.Recruit, ProjectSchoolNs.Framework.I18nMgr.GetText("招募")),
+                    new(CharacterUnlockConfig.UnlockType.Start, FrameworkNs.Framework.I18nMgr.GetText("新游戏")),
+                    new(CharacterUnlockConfig.UnlockType.Recruit, FrameworkNs.Framework.I18nMgr.GetText("招募")),
                 });
             }).HandleWidget(w =>
             {
@@ -167,10 +166,10 @@ namespace ProjectSchoolNs.UINs.ModNs
             }).AddCompletedCheck();
 
             //人物标签
-            var tagConfig = ProjectSchoolNs.Framework.ConfigMgr.GetConfig<TagAndBuffConfig>();
+            var tagConfig = FrameworkNs.Framework.ConfigMgr.GetConfig<TagAndBuffConfig>();
             // Tag assets are resolved by id through this container, which is shared by every reset
             // of the tag widget.
-            var tagDict = new AssetContainer<long, string, Tag, TagAndBuffConfig.AssetReference>(tagConfig.TagAssets, ProjectSchoolNs.Framework.AssetMgr.AssetLoader);
+            var tagDict = new AssetContainer<long, string, Tag, TagAndBuffConfig.AssetReference>(tagConfig.TagAssets, FrameworkNs.Framework.AssetMgr.AssetLoader);
             TakeDataHandle(tagWidget)?.ResetEdit((data, widget) =>
             {
                 // The style index is the tag's type as an int; an id the container cannot resolve
@@ -227,14 +226,14 @@ namespace ProjectSchoolNs.UINs.ModNs
         private void InitStaffBaseWidgets()
         {
             //职员资质
-            var cultivationConfig = ProjectSchoolNs.Framework.ConfigMgr.GetConfig<CultivationModuleConfig>();
+            var cultivationConfig = FrameworkNs.Framework.ConfigMgr.GetConfig<CultivationModuleConfig>();
             // Maps certificate id to its node across every configured certificate graph. A later
             // graph overwrites an earlier one on a repeated id, and graphs that fail to load are
             // skipped.
             var certificateDict = new Dictionary<long, CertificateData>();
             foreach (var certificateGraphPath in cultivationConfig.CertificateGraphPaths)
             {
-                var certificateGraph = ProjectSchoolNs.Framework.AssetMgr.LoadAsset<CertificateGraph>(certificateGraphPath.Path);
+                var certificateGraph = FrameworkNs.Framework.AssetMgr.LoadAsset<CertificateGraph>(certificateGraphPath.Path);
                 if (certificateGraph)
                 {
                     foreach (var node in certificateGraph.nodes)
@@ -328,7 +327,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                 //可扩展属性带上下限
                 widget.SetCanAdd<SerializableValueTuple<StaffAbilityType, float>>(datas =>
                 {
-                    using var t = ProjectSchoolNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
+                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
                     targetDatas.AddRange(datas.Select((t) => t.Item1));
                     return targetDatas.Count != ((StaffAbilityType[])Enum.GetValues(typeof(StaffAbilityType))).Length;
                 });
@@ -336,7 +335,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                 // at most once. A newly added ability starts at 5.
                 widget.SetData<SliderWidget, SerializableValueTuple<StaffAbilityType, float>>(profession.Abilities, (datas, add) =>
                 {
-                    using var t = ProjectSchoolNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
+                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
                     targetDatas.AddRange(datas.Select((t) => t.Item1));
                     //新建菜单
                     var menuElements = new List<CommonUIMenu.CommonUIMenuElement>();
@@ -412,7 +411,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                 {
                     return;
                 }
-                var otherStaffSubModuleConfig = ProjectSchoolNs.Framework.ConfigMgr.GetConfig<OtherStaffSubModuleConfig>();
+                var otherStaffSubModuleConfig = FrameworkNs.Framework.ConfigMgr.GetConfig<OtherStaffSubModuleConfig>();
                 // Each staff definition becomes an option whose value is the race config id with
                 // the same type. Find returns null when no race config matches, and reading .id
                 // from it then throws, so every definition type needs a race config.
@@ -445,9 +444,9 @@ namespace ProjectSchoolNs.UINs.ModNs
                 // The grade is stored as 1, 2 or 3; any other saved value has no matching option.
                 scope.Record(widget).SetDataByValue(profession.Grade, new List<ElementOptionData<int>>()
                 {
-                    new(1, ProjectSchoolNs.Framework.I18nMgr.GetText("一年级")),
-                    new(2, ProjectSchoolNs.Framework.I18nMgr.GetText("二年级")),
-                    new(3, ProjectSchoolNs.Framework.I18nMgr.GetText("三年级")),
+                    new(1, FrameworkNs.Framework.I18nMgr.GetText("一年级")),
+                    new(2, FrameworkNs.Framework.I18nMgr.GetText("二年级")),
+                    new(3, FrameworkNs.Framework.I18nMgr.GetText("三年级")),
                 });
             }, "job").HandleWidget(w =>
             {
@@ -611,7 +610,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                 //可扩展属性带上下限
                 widget.SetCanAdd<ExtendedPropertyItem_PO>(datas =>
                 {
-                    using var t = ProjectSchoolNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
+                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
                     targetDatas.AddRange(datas.Select((t) => t.Id));
                     // Adding is allowed only while fewer distinct ids are present than definitions
                     // exist.
@@ -619,7 +618,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                 });
                 widget.SetData<SliderWidget, ExtendedPropertyItem_PO>(data.SerializeData.ExtendedProperties, (datas, add) =>
                 {
-                    using var t = ProjectSchoolNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
+                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
                     targetDatas.AddRange(datas.Select((t) => t.Id));
                     //新建菜单
                     var menuElements = new List<CommonUIMenu.CommonUIMenuElement>();

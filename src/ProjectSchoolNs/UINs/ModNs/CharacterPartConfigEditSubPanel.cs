@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FrameworkNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.CharacterNs.CharacterPartModData;
+using static ProjectSchoolNs.CharacterNs.CharacterPartModData;
 using ProjectSchoolNs.UINs.DataEditNs;
 using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Framework;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using System;
 using FrameworkNs;
 using FrameworkNs.UINs;
-using ProjectSchoolNs.OrganizationalNs.ClubModData;
+using static ProjectSchoolNs.OrganizationalNs.ClubModData;
 using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
 using ProjectSchoolNs.WorldNs.FurnitureNs;
 using UnityEngine;

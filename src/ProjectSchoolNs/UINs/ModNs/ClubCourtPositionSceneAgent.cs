@@ -1,4 +1,4 @@
-using ProjectSchoolNs.OrganizationalNs.ClubModData;
+using static ProjectSchoolNs.OrganizationalNs.ClubModData;
 using ProjectSchoolNs.CharacterNs.DrawNs;
 using ProjectSchoolNs.ClubNs;
 using UnityEngine;

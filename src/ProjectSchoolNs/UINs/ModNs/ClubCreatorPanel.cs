@@ -1,5 +1,5 @@
 using FrameworkNs;
-using ProjectSchoolNs.OrganizationalNs.ClubModAsset;
+using static ProjectSchoolNs.OrganizationalNs.ClubModAsset;
 using ProjectSchoolNs.UINs.DataEditNs;
 using ProjectSchoolNs.WorldNs.FurnitureNs;
 using UnityEngine;

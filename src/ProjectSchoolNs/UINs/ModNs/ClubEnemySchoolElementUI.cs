@@ -1,4 +1,4 @@
-using ProjectSchoolNs.OrganizationalNs.ClubModData;
+using static ProjectSchoolNs.OrganizationalNs.ClubModData;
 using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
 using System;
 using System.Linq;
@@ -73,7 +73,7 @@ namespace ProjectSchoolNs.UINs.ModNs
             powerWidget.SetData(clubEnemySchoolProxy.Power, 0, 999999);
             // Options are rebuilt from config on every call; each option's value is its position
             // in matchSpots, so reordering that list changes what stored Spot values mean.
-            spotWidget.SetDataByValue(clubEnemySchoolProxy.Spot, FrameworkNs.Framework.ConfigMgr.GetConfig<ClubNs.ClubModuleConfig>().matchSpots.Select((t, index) => new ElementOptionData<int>(index, t.nameI18n.GetText(), t.icon)).ToList());
+            spotWidget.SetDataByValue(clubEnemySchoolProxy.Spot, FrameworkNs.Framework.ConfigMgr.GetConfig<ProjectSchoolNs.ClubNs.ClubModuleConfig>().matchSpots.Select((t, index) => new ElementOptionData<int>(index, t.nameI18n.GetText(), t.icon)).ToList());
         }
 
         /// <summary>

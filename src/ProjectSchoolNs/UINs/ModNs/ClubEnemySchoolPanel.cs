@@ -1,7 +1,7 @@
 using FrameworkNs;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
-using ProjectSchoolNs.OrganizationalNs.ClubModData;
+using static ProjectSchoolNs.OrganizationalNs.ClubModData;
 using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
 using ProjectSchoolNs.UINs.TableBoxNs;
 using System;

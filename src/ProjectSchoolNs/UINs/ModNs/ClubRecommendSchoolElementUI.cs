@@ -1,5 +1,5 @@
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.OrganizationalNs.ClubModData;
+using static ProjectSchoolNs.OrganizationalNs.ClubModData;
 using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
 using TMPro;
 using UnityEngine;

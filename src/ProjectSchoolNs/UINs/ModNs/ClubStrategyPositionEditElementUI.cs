@@ -1,7 +1,7 @@
 using FrameworkNs;
 using FrameworkNs.UINs;
 using ProjectSchoolNs.ClubNs;
-using ProjectSchoolNs.OrganizationalNs.ClubModData;
+using static ProjectSchoolNs.OrganizationalNs.ClubModData;
 using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UtilitiesNs;
-using I2.Loc;
 using ProjectSchoolNs.UINs.ListViewNs;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.UINs.ModNs
 {

@@ -4,6 +4,7 @@ using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
 using ProjectSchoolNs.WorldNs.FurnitureNs;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using ProjectSchoolNs.WorldNs;
 
 namespace ProjectSchoolNs.UINs.ModNs
 {

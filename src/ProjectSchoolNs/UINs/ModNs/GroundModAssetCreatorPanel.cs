@@ -3,7 +3,6 @@ using FrameworkNs;
 using Zennerix;
 using Zennerix.Map.Object;
 using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
-using ProjectSchoolNs.UINs.DataEditNs.WidgetNs.Jsons;
 using ProjectSchoolNs.WorldNs.GroundNs;
 using UnityEngine;
 using UnityEngine.UI;

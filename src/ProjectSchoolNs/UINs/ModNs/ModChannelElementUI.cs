@@ -6,6 +6,7 @@ using ProjectSchoolNs.ModNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.UINs.ModNs
 {

@@ -3,11 +3,9 @@ using FrameworkNs;
 using FrameworkNs.UINs;
 using ModFrameworkNs;
 using ModFrameworkNs.Publish;
-using ProjectSchoolNs.GameNs;
 using ProjectSchoolNs.ModNs;
 using UnityEngine;
 using UnityEngine.UI;
-using AnimationPlaySettings = FrameworkNs.UINs.AnimationPlaySettings;
 
 namespace ProjectSchoolNs.UINs.ModNs
 {

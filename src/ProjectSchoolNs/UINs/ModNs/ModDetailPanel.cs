@@ -1,6 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.Framework;
-using FrameworkNs.ModNs;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UINs;
 using ModFrameworkNs;

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.Framework;
 using FrameworkNs.LocalizationNs;
 using FrameworkNs.UtilitiesNs;
 using ModFrameworkNs.Publish;

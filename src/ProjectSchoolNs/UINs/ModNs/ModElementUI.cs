@@ -1,10 +1,6 @@
 using FrameworkNs;
-using FrameworkNs.ModNs;
-using FrameworkNs.Pathea;
-using FrameworkNs.UINs.ListViewNs;
 using ModFrameworkNs;
 using ModFrameworkNs.Publish;
-using ModFrameworkNs.ScriptExecute;
 using ProjectSchoolNs.ModNs;
 using System;
 using TMPro;
@@ -17,7 +13,7 @@ namespace ProjectSchoolNs.UINs.ModNs
     /// One row in the mod list. It shows the icon, name, version and channel, plus an enable or
     /// disable toggle.
     /// </summary>
-    public class ModElementUI : Zennerix.CommonUI.DataUIWidgetBase<IMod>
+    public class ModElementUI : ProjectSchoolNs.UINs.DataUIWidgetBase<IMod>
     {
         [SerializeField] private Button baseButton;
         [SerializeField] private Image iconImage;

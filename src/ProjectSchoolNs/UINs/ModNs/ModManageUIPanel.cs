@@ -1,8 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.Diagnostics;
-using FrameworkNs.ModNs;
-using FrameworkNs.UINs.ListViewNs;
-using FrameworkNs.UINs.ListViewNs.GridViewNs;
 using ModFrameworkNs;
 using ModFrameworkNs.Publish;
 using ProjectSchoolNs.ModNs;

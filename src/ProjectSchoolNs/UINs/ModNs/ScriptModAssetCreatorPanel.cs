@@ -8,6 +8,7 @@ using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
 using TriLibCore.SFB;
 using UnityEngine;
 using UnityEngine.UI;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.UINs.ModNs
 {

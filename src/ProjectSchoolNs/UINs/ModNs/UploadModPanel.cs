@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.Framework;
 using FrameworkNs.UINs;
 using FrameworkNs.UINs.ListViewNs.RecycleListViewNs;
 using ModFrameworkNs;

@@ -1,5 +1,6 @@
 using Zennerix;
 using UnityEngine;
+using FrameworkNs.PoolNs;
 
 namespace ProjectSchoolNs.UINs.MusicEditorNs
 {

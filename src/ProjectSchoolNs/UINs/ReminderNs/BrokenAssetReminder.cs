@@ -5,6 +5,7 @@ using ProjectSchoolNs.DisasterNs;
 using ProjectSchoolNs.WorldNs;
 using TMPro;
 using UnityEngine;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.UINs.ReminderNs
 {

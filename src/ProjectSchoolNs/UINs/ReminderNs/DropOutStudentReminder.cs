@@ -4,6 +4,7 @@ using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.RedPointNs;
 using UnityEngine;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.UINs.ReminderNs
 {

@@ -10,6 +10,7 @@ using ProjectSchoolNs.WorldNs.FacilityNs;
 using TMPro;
 using UnityEngine;
 using Object = System.Object;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.UINs.ReminderNs
 {

@@ -5,6 +5,7 @@ using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.UINs.ReminderNs
 {

@@ -3,6 +3,7 @@ using Zennerix.CharacterSystem;
 using ProjectSchoolNs.WorldNs;
 using TMPro;
 using UnityEngine;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.UINs.ReminderNs
 {

@@ -5,6 +5,7 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.WorldNs;
 using TMPro;
 using UnityEngine;
+using static FrameworkNs.Framework;
 
 namespace ProjectSchoolNs.UINs.ReminderNs
 {

@@ -7,4 +7,8 @@ namespace ProjectSchoolNs.UINs.TableBoxNs
         /// </summary>
         void SetTableBox(IComparableTableBox tableBox);
     }
+
+    public interface ITableBoxDataComparer<TData> : ITableBoxDataComparer
+    {
+    }
 }

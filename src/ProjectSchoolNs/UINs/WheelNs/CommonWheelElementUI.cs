@@ -1,7 +1,5 @@
 using FrameworkNs;
-using FrameworkNs.I18NNs;
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.BuffNs;
 using ProjectSchoolNs.DispatchNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UtilitiesNs;

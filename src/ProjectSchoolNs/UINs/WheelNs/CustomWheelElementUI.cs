@@ -1,4 +1,3 @@
-using FrameworkNs.I18NNs;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

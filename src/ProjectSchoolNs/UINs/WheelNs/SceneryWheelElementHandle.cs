@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.I18NNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;

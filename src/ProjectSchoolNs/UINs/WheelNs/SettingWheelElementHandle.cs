@@ -1,6 +1,5 @@
 using UnityEngine;
 using FrameworkNs;
-using FrameworkNs.I18NNs;
 
 namespace ProjectSchoolNs.UINs.WheelNs
 {

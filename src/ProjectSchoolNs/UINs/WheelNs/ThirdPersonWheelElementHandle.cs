@@ -1,6 +1,5 @@
 using System;
 using FrameworkNs;
-using FrameworkNs.I18NNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.WorldNs;

@@ -1,6 +1,5 @@
 using ProjectSchoolNs.WorldNs;
 using FrameworkNs;
-using FrameworkNs.I18NNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.UINs.WheelNs

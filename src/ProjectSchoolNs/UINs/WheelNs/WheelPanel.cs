@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.UINs;
-using HighlightPlus;
 using ProjectSchoolNs.CursorNs;
 using ProjectSchoolNs.FocusNs;
 using ProjectSchoolNs.HighlightFrameNs;

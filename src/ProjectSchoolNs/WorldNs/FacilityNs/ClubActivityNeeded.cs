@@ -1,5 +1,4 @@
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.BuiltinObject;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.RedPointNs;

@@ -1,9 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Zennerix;
-using Zennerix.Map.Block;
-using ProjectSchoolNs.Api;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.GameplayCore.Database;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UINs.ListViewNs;
 using TriLibCore.Extensions;

@@ -7,8 +7,6 @@ using System.Linq;
 using FrameworkNs;
 using FrameworkNs.AssetNs;
 using FrameworkNs.ConfigNs;
-using FrameworkNs.Framework;
-using FrameworkNs.PersistentV1;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.Map;
 using Zennerix.MissionSystem;
@@ -19,7 +17,6 @@ using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.FacilityNs.LightFacility;
 using ProjectSchoolNs.WorldNs.PersistentNs;
 using UnityEngine;
 

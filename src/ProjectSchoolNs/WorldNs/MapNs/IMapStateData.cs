@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Zennerix;
 using Zennerix.Map;
-using Zennerix.Map.Block;
+using static Zennerix.Map.Block;
 using UnityEngine;
 
 namespace ProjectSchoolNs.WorldNs.MapNs

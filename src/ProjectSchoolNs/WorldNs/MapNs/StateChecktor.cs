@@ -8,7 +8,6 @@ using ProjectSchoolNs.WorldNs.MapNs.FurnitureNs;
 using ProjectSchoolNs.WorldNs.MapNs.Vehicle;
 using UnityEngine;
 using UnityExtensions;
-using Leopotam.Ecs;
 using Zennerix.Map;
 using Sirenix.OdinInspector;
 using Unity.Mathematics;
@@ -160,9 +159,9 @@ namespace ProjectSchoolNs.WorldNs.MapNs
                         CheckData.reason.resonEnum |= ReasonEnum.needWall;
                 }
 
-                if ((diff & BlockState.furniture) > 0)
+                if ((diff & BlockState.furnitrue) > 0)
                 {
-                    if ((requireData_temp & BlockState.furniture) == BlockState.furniture)
+                    if ((requireData_temp & BlockState.furnitrue) == BlockState.furnitrue)
                         CheckData.reason.resonEnum |= ReasonEnum.needFurniture;
                     else
                         CheckData.reason.resonEnum |= ReasonEnum.neednoFurniture;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using ProjectSchoolNs.OrganizationalNs;
 using ModFrameworkNs.Publish;
-using ProjectSchoolNs.WorldNs.MapNs.FurnitureNs;
 using UnityEngine;
 using ProjectSchoolNs.WorldNs.MapNs;
-using CydaLin.Serialize;
 
 namespace ProjectSchoolNs.WorldNs.PersistentNs
 {

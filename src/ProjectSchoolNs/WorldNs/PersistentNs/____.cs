@@ -4,7 +4,7 @@ using FrameworkNs;
 using ProjectSchoolNs.OrganizationalNs;
 using UnityEngine;
 
-namespace ProjectSchoolNs.WorldNs.PersistentNs
+namespace ProjectSchoolNs.WorldNs
 {
     [Serializable]
     public class Organization_PO

@@ -1,10 +1,8 @@
 using FrameworkNs;
-using Zennerix.UINs;
 using ModFrameworkNs.Publish;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ProjectSchoolNs.ModNs;
-using ProjectSchoolNs.WorldNs.Build;
 using ProjectSchoolNs.WorldNs.WallNs;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;

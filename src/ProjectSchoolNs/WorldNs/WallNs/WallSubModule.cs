@@ -10,7 +10,6 @@ using Zennerix.Common;
 using Zennerix.Map;
 using Zennerix.Procedural;
 using ModFrameworkNs.Publish;
-using Zennerix.TableComponents;
 using ProjectSchoolNs.DynamicAssetNs;
 using ProjectSchoolNs.ModNs;
 using ProjectSchoolNs.OrganizationalNs;
@@ -62,7 +61,7 @@ namespace ProjectSchoolNs.WorldNs.WallNs
         private ComputeBuffer buffer;
         private int[] Kernel;
 
-        private readonly Dictionary<Vector3Int, ProceduralUtility.GridData> tempBoundData = new Dictionary<Vector3Int, ProceduralUtility.GridData>();
+        private readonly Dictionary<Vector3Int, Zennerix.Procedural.ProceduralUtility.GridData> tempBoundData = new Dictionary<Vector3Int, Zennerix.Procedural.ProceduralUtility.GridData>();
         private Material scourcesMaterialWall;
         private Material scourcesMaterialCross;
 
@@ -432,7 +431,7 @@ namespace ProjectSchoolNs.WorldNs.WallNs
                         insideWallId = room.ParientBuilding.overwrideWallID;
                     }
 
-                    tempBoundData.Add(idx, new ProceduralUtility.GridData(insideWallId));
+                    tempBoundData.Add(idx, new Zennerix.Procedural.ProceduralUtility.GridData(insideWallId));
                 }
             }
             else
@@ -462,7 +461,7 @@ namespace ProjectSchoolNs.WorldNs.WallNs
                 foreach (var idx in room.Occupy)
                 {
                     // Add throws on a duplicate key, so Occupy and bridge cells must not overlap.
-                    tempBoundData.Add(idx, new ProceduralUtility.GridData(wallId));
+                    tempBoundData.Add(idx, new Zennerix.Procedural.ProceduralUtility.GridData(wallId));
                 }
             }
 
@@ -470,7 +469,7 @@ namespace ProjectSchoolNs.WorldNs.WallNs
             {
                 foreach (var idx in room.ParientBuilding.bridge)
                 {
-                    tempBoundData.Add(idx, new ProceduralUtility.GridData(200));
+                    tempBoundData.Add(idx, new Zennerix.Procedural.ProceduralUtility.GridData(200));
                 }
             }
 
@@ -524,13 +523,13 @@ namespace ProjectSchoolNs.WorldNs.WallNs
             foreach (var idx in building.Occupy)
             {
                 var id = building.styleDict[idx].ID;
-                tempBoundData.Add(idx, new ProceduralUtility.GridData(id));
+                tempBoundData.Add(idx, new Zennerix.Procedural.ProceduralUtility.GridData(id));
             }
 
             foreach (var idx in building.bridge)
             {
                 
-                tempBoundData.Add(idx, new ProceduralUtility.GridData(20));
+                tempBoundData.Add(idx, new Zennerix.Procedural.ProceduralUtility.GridData(20));
             }
             // Building walls are always drawn without the balcony variant here.
             buildingWallRenderer.porperty.SetPorperty(balconyWallKey, false);

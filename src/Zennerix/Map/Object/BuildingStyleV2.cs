@@ -1,10 +1,6 @@
 using System.Collections.Generic;
-using FrameworkNs.GameSystem;
-using FrameworkNs.GameSystem.Environment;
 using ProjectSchoolNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.Character;
-using ProjectSchoolNs.WorldNs.FurnitureSubSystemcs;
 using ProjectSchoolNs.DisasterNs;
 using ProjectSchoolNs.GPUInstanceNs;
 using UnityEngine;

@@ -7,7 +7,6 @@ using FrameworkNs.PoolNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
-using ProjectSchoolNs.HygieneSystemNs;
 using ProjectSchoolNs.LogNs;
 using ProjectSchoolNs.WorldNs;
 using Sirenix.OdinInspector;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs;
-using ProjectSchoolNs.WorldNs.Ground;
 using UnityEngine;
 
 namespace Zennerix.Map.Object

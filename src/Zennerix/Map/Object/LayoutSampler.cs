@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using ProjectSchoolNs.WorldNs;
 
 namespace Zennerix.Map.Object
 {

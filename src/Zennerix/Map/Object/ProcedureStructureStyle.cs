@@ -1,6 +1,5 @@
 using Sirenix.OdinInspector;
 using UnityEngine;
-using I2.Loc;
 using Zennerix.Procedural;
 using ProjectSchoolNs;
 using ProjectSchoolNs.WorldNs;

@@ -12,8 +12,6 @@ using ProjectSchoolNs.TechnologyNs;
 using CharacterBehaviour;
 using Newtonsoft.Json;
 using Zennerix.CharacterSystem;
-using ProjectSchoolNs.EvaluationNs;
-using ProjectSchoolNs.RewardNs;
 using TeacherDefense;
 
 namespace Zennerix.School.Subject

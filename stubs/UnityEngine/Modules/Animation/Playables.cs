@@ -300,7 +300,7 @@ namespace UnityEngine.Playables
         [SerializeField] private bool m_PlayOnAwake = true;
         [SerializeField] private DirectorWrapMode m_WrapMode = DirectorWrapMode.None;
         [SerializeField] private DirectorUpdateMode m_UpdateMode = DirectorUpdateMode.GameTime;
-        private readonly Dictionary<Object, Object> m_Bindings = new Dictionary<Object, Object>();
+        private Dictionary<Object, Object> m_Bindings = new Dictionary<Object, Object>();
         private readonly Dictionary<PropertyName, Object> m_References = new Dictionary<PropertyName, Object>();
         private readonly List<ClipRun> m_Clips = new List<ClipRun>();
         private readonly List<MarkerRun> m_Markers = new List<MarkerRun>();
@@ -308,9 +308,10 @@ namespace UnityEngine.Playables
         private Playable m_Root;
         private double m_Time, m_LastTime;
         private ulong m_Frame;
+        private int m_Gen;
         private bool m_Started;
 
-        public PlayableAsset playableAsset { get => m_PlayableAsset; set { if (m_PlayableAsset != value) { DestroyGraph(); m_PlayableAsset = value; } } }
+        public PlayableAsset playableAsset { get => m_PlayableAsset; set { if (m_PlayableAsset != value) { DestroyGraph(); state = PlayState.Paused; m_PlayableAsset = value; } } }
         public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
         public DirectorWrapMode extrapolationMode { get => m_WrapMode; set => m_WrapMode = value; }
         public DirectorUpdateMode timeUpdateMode { get => m_UpdateMode; set => m_UpdateMode = value; }
@@ -442,6 +443,7 @@ namespace UnityEngine.Playables
 
         private void DestroyGraph()
         {
+            m_Gen++;
             if (!m_Graph.IsValid()) { m_Clips.Clear(); m_Markers.Clear(); return; }
             foreach (var c in m_Clips) if (c.active) Leave(c, PlayState.Paused);
             m_Graph.Destroy();
@@ -460,16 +462,22 @@ namespace UnityEngine.Playables
             c.playable.m_Node?.behaviour?.OnBehaviourPause(c.playable, Frame(0, 0, ps));
         }
 
+        /// <summary>
+        /// Brings every clip to time t. A callback that moves the time, evaluates again or stops the director ends
+        /// this pass (the nested one has done the work).
+        /// </summary>
         private void Process(double t, float dt, PlayState ps)
         {
+            int gen = ++m_Gen;
             m_Frame++;
+            if (t < m_LastTime) foreach (var m in m_Markers) if (m.marker.time > t) m.fired = false;
             if (m_Root.IsValid()) m_Root.SetTime(t);
             foreach (var c in m_Clips.ToArray())
             {
                 bool inside = t >= c.clip.start && (t < c.clip.end || (t == c.clip.end && t >= duration));
                 if (!inside)
                 {
-                    if (c.active) Leave(c, PlayState.Paused);
+                    if (c.active) { Leave(c, PlayState.Paused); if (gen != m_Gen) return; }
                     continue;
                 }
                 var node = c.playable.m_Node;
@@ -479,13 +487,16 @@ namespace UnityEngine.Playables
                 {
                     c.active = true;
                     if (ps == PlayState.Playing) node?.behaviour?.OnBehaviourPlay(c.playable, info);
+                    if (gen != m_Gen) return;
                 }
                 node?.behaviour?.PrepareFrame(c.playable, info);
+                if (gen != m_Gen) return;
                 node?.behaviour?.ProcessFrame(c.playable, info, c.track != null ? GetGenericBinding(c.track) : null);
+                if (gen != m_Gen) return;
             }
             if (ps == PlayState.Playing)
             {
-                foreach (var m in m_Markers)
+                foreach (var m in m_Markers.ToArray())
                 {
                     if (m.fired || !(m.marker is INotification n)) continue;
                     var flags = m.marker is INotificationOptionProvider op ? op.flags : 0;
@@ -493,6 +504,7 @@ namespace UnityEngine.Playables
                     if (!crossed) continue;
                     m.fired = true;
                     Notify(m.track, n);
+                    if (gen != m_Gen) return;
                 }
             }
             m_LastTime = t;

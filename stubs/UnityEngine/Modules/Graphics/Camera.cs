@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Camera (projection math from its transform), Light, Graphics, QualitySettings, RenderSettings, ParticleSystem.
+// Stand-in for the Unity engine: Camera (projection math from its transform), Light, Graphics (blits kept, draws no-op), RenderSettings, ParticleSystem.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -36,7 +36,10 @@ namespace UnityEngine
         public float aspect { get => m_Aspect ?? (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
         public void ResetAspect() => m_Aspect = null;
 
-        public static Camera[] allCameras => Array.FindAll(FindObjectsOfType<Camera>(), c => c.isActiveAndEnabled);
+        private static readonly List<Camera> s_Enabled = new List<Camera>();
+        private void OnEnable() { if (!s_Enabled.Contains(this)) s_Enabled.Add(this); }
+        private void OnDisable() => s_Enabled.Remove(this);
+        public static Camera[] allCameras => s_Enabled.FindAll(c => c && c.isActiveAndEnabled).ToArray();
         public static int allCamerasCount => allCameras.Length;
         /// <summary>The first enabled camera tagged MainCamera.</summary>
         public static Camera main => Array.Find(allCameras, c => c.CompareTag("MainCamera"));

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: textures, sprites and their formats (pixels kept in memory, nothing drawn).
+// Stand-in for the Unity engine: textures, sprites and their formats (pixels kept in memory, PNG read and written, nothing drawn).
 using System;
+using System.Linq;
 using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
 
@@ -98,26 +99,18 @@ namespace UnityEngine
                 SetPixel(destX + i, destY + j, rt != null ? rt.GetPixel((int)source.x + i, (int)source.y + j) : default);
         }
 
-        /// <summary>No image decoder here: true only for the stand-in's own raw encoding (see EncodeToPNG).</summary>
+        /// <summary>Decodes a PNG (8-bit grey, grey+alpha, RGB, RGBA or palette, not interlaced); false for anything else, the texture unchanged.</summary>
         public bool LoadImage(byte[] data, bool markNonReadable = false)
         {
-            if (data == null || data.Length < 12 || data[0] != (byte)'R' || data[1] != (byte)'A' || data[2] != (byte)'W' || data[3] != (byte)'T') return false;
-            int w = BitConverter.ToInt32(data, 4), h = BitConverter.ToInt32(data, 8);
-            if (w < 0 || h < 0 || data.Length < 12 + w * h * 4) return false;
-            Reinitialize(w, h);
-            for (int i = 0; i < w * h; i++) m_Pixels[i] = new Color32(data[12 + i * 4], data[13 + i * 4], data[14 + i * 4], data[15 + i * 4]);
+            var img = Png.Decode(data);
+            if (img == null) return false;
+            Reinitialize(img.Value.w, img.Value.h);
+            Array.Copy(img.Value.pixels, m_Pixels, m_Pixels.Length);
             return true;
         }
 
-        /// <summary>No PNG encoder here: the pixels are written in a plain raw form that LoadImage reads back.</summary>
-        public byte[] EncodeToPNG()
-        {
-            var r = new byte[12 + m_Pixels.Length * 4];
-            r[0] = (byte)'R'; r[1] = (byte)'A'; r[2] = (byte)'W'; r[3] = (byte)'T';
-            BitConverter.GetBytes(m_Width).CopyTo(r, 4); BitConverter.GetBytes(m_Height).CopyTo(r, 8);
-            for (int i = 0; i < m_Pixels.Length; i++) { Color32 c = m_Pixels[i]; r[12 + i * 4] = c.r; r[13 + i * 4] = c.g; r[14 + i * 4] = c.b; r[15 + i * 4] = c.a; }
-            return r;
-        }
+        /// <summary>The pixels as an RGBA PNG.</summary>
+        public byte[] EncodeToPNG() => Png.Encode(m_Width, m_Height, m_Pixels);
         public byte[] EncodeToJPG(int quality = 75) => EncodeToPNG();
 
         /// <summary>Packs the textures into this one on shelves, left to right then upwards; gives each one's rect in 0..1 of the atlas.</summary>
@@ -147,6 +140,97 @@ namespace UnityEngine
             return rects;
         }
         private static double Sum(Texture2D[] ts, int pad) { double a = 0; foreach (var t in ts) a += (t.width + pad) * (double)(t.height + pad); return a; }
+    }
+
+    /// <summary>A small PNG reader and writer for the textures (zlib streams from the runtime).</summary>
+    internal static class Png
+    {
+        private static readonly byte[] s_Sig = { 137, 80, 78, 71, 13, 10, 26, 10 };
+
+        internal static (int w, int h, Color[] pixels)? Decode(byte[] data)
+        {
+            if (data == null || data.Length < 33 || !data.AsSpan(0, 8).SequenceEqual(s_Sig)) return null;
+            int w = 0, h = 0, depth = 0, type = 0, pos = 8;
+            byte[] palette = null, alpha = null;
+            var idat = new System.IO.MemoryStream();
+            while (pos + 8 <= data.Length)
+            {
+                int len = BE(data, pos); string kind = System.Text.Encoding.ASCII.GetString(data, pos + 4, 4); int at = pos + 8;
+                if (len < 0 || at + len > data.Length) return null;
+                if (kind == "IHDR") { w = BE(data, at); h = BE(data, at + 4); depth = data[at + 8]; type = data[at + 9]; if (data[at + 12] != 0) return null; }
+                else if (kind == "PLTE") palette = data.AsSpan(at, len).ToArray();
+                else if (kind == "tRNS") alpha = data.AsSpan(at, len).ToArray();
+                else if (kind == "IDAT") idat.Write(data, at, len);
+                else if (kind == "IEND") break;
+                pos = at + len + 4;
+            }
+            int channels = type switch { 0 => 1, 2 => 3, 3 => 1, 4 => 2, 6 => 4, _ => 0 };
+            if (depth != 8 || channels == 0 || w <= 0 || h <= 0 || (type == 3 && palette == null)) return null;
+            byte[] raw;
+            try
+            {
+                idat.Position = 0;
+                using var z = new System.IO.Compression.ZLibStream(idat, System.IO.Compression.CompressionMode.Decompress);
+                var o = new System.IO.MemoryStream(); z.CopyTo(o); raw = o.ToArray();
+            }
+            catch (Exception) { return null; }
+            int stride = w * channels;
+            if (raw.Length < h * (stride + 1)) return null;
+            var prev = new byte[stride]; var cur = new byte[stride];
+            var px = new Color[w * h];
+            for (int y = 0; y < h; y++)
+            {
+                int f = raw[y * (stride + 1)];
+                for (int i = 0; i < stride; i++)
+                {
+                    int x = raw[y * (stride + 1) + 1 + i], a = i >= channels ? cur[i - channels] : 0, b = prev[i], c = i >= channels ? prev[i - channels] : 0;
+                    int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c);
+                    cur[i] = (byte)(x + f switch { 1 => a, 2 => b, 3 => (a + b) / 2, 4 => pa <= pb && pa <= pc ? a : pb <= pc ? b : c, _ => 0 });
+                }
+                for (int x = 0; x < w; x++)
+                {
+                    int o = x * channels; byte r, g, bl, al = 255;
+                    switch (type)
+                    {
+                        case 0: r = g = bl = cur[o]; break;
+                        case 4: r = g = bl = cur[o]; al = cur[o + 1]; break;
+                        case 3: int k = cur[o]; if (k * 3 + 2 >= palette.Length) return null; r = palette[k * 3]; g = palette[k * 3 + 1]; bl = palette[k * 3 + 2]; if (alpha != null && k < alpha.Length) al = alpha[k]; break;
+                        default: r = cur[o]; g = cur[o + 1]; bl = cur[o + 2]; if (type == 6) al = cur[o + 3]; break;
+                    }
+                    px[(h - 1 - y) * w + x] = new Color32(r, g, bl, al);
+                }
+                (prev, cur) = (cur, prev);
+            }
+            return (w, h, px);
+        }
+
+        internal static byte[] Encode(int w, int h, Color[] pixels)
+        {
+            var raw = new byte[h * (w * 4 + 1)];
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                {
+                    Color32 c = pixels[(h - 1 - y) * w + x]; int o = y * (w * 4 + 1) + 1 + x * 4;
+                    raw[o] = c.r; raw[o + 1] = c.g; raw[o + 2] = c.b; raw[o + 3] = c.a;
+                }
+            var z = new System.IO.MemoryStream();
+            using (var zs = new System.IO.Compression.ZLibStream(z, System.IO.Compression.CompressionLevel.Optimal, true)) zs.Write(raw, 0, raw.Length);
+            var o2 = new System.IO.MemoryStream(); o2.Write(s_Sig);
+            var hdr = new byte[13]; WriteBE(hdr, 0, w); WriteBE(hdr, 4, h); hdr[8] = 8; hdr[9] = 6;
+            Chunk(o2, "IHDR", hdr); Chunk(o2, "IDAT", z.ToArray()); Chunk(o2, "IEND", Array.Empty<byte>());
+            return o2.ToArray();
+        }
+
+        private static int BE(byte[] d, int i) => d[i] << 24 | d[i + 1] << 16 | d[i + 2] << 8 | d[i + 3];
+        private static void WriteBE(byte[] d, int i, int v) { d[i] = (byte)(v >> 24); d[i + 1] = (byte)(v >> 16); d[i + 2] = (byte)(v >> 8); d[i + 3] = (byte)v; }
+        private static void Chunk(System.IO.Stream s, string kind, byte[] body)
+        {
+            var head = new byte[8]; WriteBE(head, 0, body.Length); System.Text.Encoding.ASCII.GetBytes(kind, 0, 4, head, 4);
+            s.Write(head); s.Write(body);
+            uint crc = 0xFFFFFFFF;
+            foreach (var b in head.AsSpan(4).ToArray().Concat(body)) { crc ^= b; for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320 & (uint)-(int)(crc & 1)); }
+            var tail = new byte[4]; WriteBE(tail, 0, (int)~crc); s.Write(tail);
+        }
     }
 
     public static class ImageConversion

@@ -1,4 +1,3 @@
-using FrameworkNs.UINs.CommonItemNs;
 using ProjectSchoolNs.UINs.ListViewNs;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;
 using TMPro;

@@ -1,5 +1,4 @@
 using System;
-using FrameworkNs.UINs.CommonItemNs;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;
 
 namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs

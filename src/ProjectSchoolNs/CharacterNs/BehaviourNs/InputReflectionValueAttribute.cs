@@ -1,0 +1,13 @@
+using System;
+
+namespace ProjectSchoolNs.CharacterNs.BehaviourNs
+{
+    /// <summary>
+    /// 标记行为节点中可由端口输入反射赋值的字段；ExcludeFormReflection 为 true 时排除
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class InputReflectionValueAttribute : Attribute
+    {
+        public bool ExcludeFormReflection { get; set; }
+    }
+}

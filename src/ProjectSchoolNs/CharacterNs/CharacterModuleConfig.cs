@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using FrameworkNs.ConfigNs;
+using UnityEngine;
+using Zennerix.CharacterSystem;
+
+namespace ProjectSchoolNs.CharacterNs
+{
+    /// <summary>
+    /// 角色模块配置：新存档开局时锁定的角色属性类型，和角色被鼓励时随机说的话
+    /// </summary>
+    [I18nText]
+    public class CharacterModuleConfig : ScriptableObject, IConfig
+    {
+        /// <summary>
+        /// 新开存档时未解锁的属性类型
+        /// </summary>
+        public List<CharacterCustomPropertyType> LockPropertyType = new List<CharacterCustomPropertyType>();
+
+        /// <summary>
+        /// 没有特殊状态的角色被鼓励时说的话
+        /// </summary>
+        public List<I18nText> DefaultRespectsTexts = new List<I18nText>();
+
+        public string GetRandomDefaultRespectsText(CharacterEntity character)
+        {
+            if (DefaultRespectsTexts == null || DefaultRespectsTexts.Count == 0)
+            {
+                return string.Empty;
+            }
+
+            var text = DefaultRespectsTexts[Random.Range(0, DefaultRespectsTexts.Count)];
+            return text != null ? text.GetText() : string.Empty;
+        }
+    }
+}
