@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkUtility;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;
 using Zennerix.Map.Object;

@@ -7,7 +7,6 @@ using ProjectSchoolNs.GPUInstanceNs;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Scripting;
-using TimelineEditorExtend;
 using Object = UnityEngine.Object;
 using ProjectSchoolNs;
 

@@ -1,7 +1,5 @@
 using ProjectSchoolNs;
-using ProjectSchoolNs.Cutscene;
 using UnityEngine.Playables;
-using TimelineEditorExtend;
 using Zennerix.CharacterSystem;
 using UnityEngine;
 using System.Collections.Generic;

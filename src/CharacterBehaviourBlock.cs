@@ -1,5 +1,4 @@
 using FrameworkNs.UtilitiesNs;
-using LDJson;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,7 +1,5 @@
 using FrameworkNs;
 using FrameworkNs.UINs;
-using HospitalNs.UI;
-using LDJson;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.CharacterNs;
@@ -13,7 +11,6 @@ using static ProjectSchoolNs.AssetNs.SpriteTable;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using Zennerix;
-using ToolsNs;
 using FrameworkNs.PoolNs;
 
 /// <summary>

@@ -1,11 +1,5 @@
-using FrameworkNps.FlyTextNs;
 using FrameworkNs;
 using FrameworkNs.UINs;
-using HospitalNs.UI;
-using ProjectSchoolNs.UINs.UIFrames.UI_Terrain;
-using Zennerix.Diary;
-using Zennerix.Diary.DiaryElements;
-using LDJson;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using System;
@@ -18,7 +12,6 @@ using static ProjectSchoolNs.AssetNs.SpriteTable;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using Zennerix;
-using ToolsNs;
 
 /// <summary>
 /// Player-facing property bars: only float config properties that are not hidden, in ascending

@@ -1,7 +1,6 @@
 using static ProjectSchoolNs.RelationshipNs.Relationship;
 using FrameworkNs;
 using FrameworkNs.UINs;
-using LDJson;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using UnityEngine;

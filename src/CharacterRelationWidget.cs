@@ -5,7 +5,6 @@ using FrameworkNs.UINs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.RelationshipNs;
 using Zennerix.CharacterSystem;
-using ToolsNs;
 using CydaLin;
 using UnityEngine;
 

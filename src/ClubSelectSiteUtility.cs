@@ -47,7 +47,7 @@ public static class ClubSelectSiteUtility
         buttons[1].CanInteract = CheckCanBuildFurniture;
         var baseBox = ProjectSchoolNs.UINs.CommonMessageBox.NewBox(
             Framework.I18nMgr.GetText("选择场地")
-            , null, null
+            , null, (Sprite)null
             , buttons
             , true, null, "ChooseFurnitureMessageBox", true, true, 999);
         selectBox = baseBox.GetComponent<ProjectSchoolNs.UINs.ChooseFurnitureMessageBox>();

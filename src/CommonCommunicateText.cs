@@ -4,6 +4,7 @@ using UnityExtensions;
 using CydaLin;
 using Sirenix.OdinInspector;
 using Zennerix.CharacterSystem;
+using ProjectSchoolNs;
 public class CommonCommunicateText : SerializedMonoBehaviour
 {
     public TextMeshProUGUI text;

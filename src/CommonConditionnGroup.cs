@@ -3,7 +3,6 @@ using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs;
-using TimelineSystemNs;
 using UnityEngine;
 
 /// <summary>

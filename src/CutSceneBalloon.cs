@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using ProjectSchoolNs.CharacterNs;
 using FMODUnity;
 using static UnityEngine.UI.GridLayoutGroup;
-using FunctionalNs.Dialog;
 using System;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.UINs.CharacterNs;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ActorFinder;
 using EventCircle;
-using ExcelDataTable;
 using FrameworkNs;
 using Zennerix;
 using Zennerix.CharacterSystem;

@@ -13,7 +13,6 @@ using FrameworkNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.OrganizationalNs;
-using StereolabUI;
 
 /// <summary>
 /// Tip for a facility build config: price, stress, entries, facility courses, sources and why it

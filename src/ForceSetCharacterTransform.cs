@@ -10,6 +10,7 @@ using EventCircle;
 using FrameworkNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using Zennerix.CharacterSystem;
+using ActorFinder;
 [System.Serializable]
 public class ForceSetCharacterTransform : CharacterClipBase
 {

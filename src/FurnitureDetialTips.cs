@@ -1,4 +1,3 @@
-using ExcelDataTable;
 using FrameworkNs;
 using FrameworkNs.UINs;
 using Zennerix;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs;
 using Zennerix;
-using QuaveLin;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CharacterNs;

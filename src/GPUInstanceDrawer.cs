@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Linq;
 using FrameworkNs;
 using ProjectSchoolNs.DynamicAssetNs;
-using XftWl;
 using Sirenix.Utilities;
 using Sirenix.OdinInspector;
 using System.Diagnostics;

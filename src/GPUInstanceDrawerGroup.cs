@@ -6,7 +6,6 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.GPUInstanceNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using XftWl;
 using UnityEngine.SceneManagement;
 using System.Diagnostics.CodeAnalysis;
 using FrameworkNs.PoolNs;

@@ -1,4 +1,3 @@
-using XftWl;
 using UnityEngine;
 
 public class GPUInstanceTest : MonoBehaviour

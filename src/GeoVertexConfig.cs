@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.ConfigNs;
-using HTTool;
 using ProjectSchoolNs;
 using Sirenix.OdinInspector;
 using UnityEngine;

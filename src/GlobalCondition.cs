@@ -13,7 +13,7 @@ public abstract class GlobalCondition
     /// </summary>
     /// <param name="checkObject">检测的对象</param>
     /// <returns>是否符合条件</returns>
-    public bool IsPassed(object checkObject)
+    public bool IsPassed(object checkObject = null)
     {
         using (var context = ConditionContext.Pool.TakeScope())
         {
@@ -35,7 +35,7 @@ public abstract class GlobalCondition
     /// <summary>
     /// 获得原因
     /// </summary>
-    public string GetMessage(object checkObject)
+    public string GetMessage(object checkObject = null)
     {
         using (var context = ConditionContext.Pool.TakeScope())
         {

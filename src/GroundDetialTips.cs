@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using ExcelDataTable;
 using FrameworkNs;
 using Zennerix;
 using ProjectSchoolNs;

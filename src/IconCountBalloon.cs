@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkUtility;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using UnityEngine;

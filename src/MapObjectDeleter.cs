@@ -403,7 +403,7 @@ public class MapObjectDeleter : BaseBuilder, ProjectSchoolNs.BuildNs.IBuilderDel
         this.DeleteFurnitureUncheck(currentFurniture, true, keepDelect, playAudio);
     }
 
-    public void DeleteFurnitureUncheck(FurnitureInstance currentFurniture, bool costMoney, bool keepDelect, bool playAudio)
+    public void DeleteFurnitureUncheck(FurnitureInstance currentFurniture, bool costMoney, bool keepDelect, bool playAudio = true)
     {
         Vector3 position = currentFurniture.worldPos;
         UnityEngine.GameObject g;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FrameworkNs;
-using FrameworkUtility;
 using Zennerix;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;

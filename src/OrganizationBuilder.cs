@@ -7,9 +7,7 @@ using FrameworkNs;
 using Zennerix.Map;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CursorNs;
-using ProjectSchoolNs.ModdingNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.OrganizationalNs.FacilityEffect;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
@@ -436,7 +434,7 @@ public class OrganizationBuilder : AreaBuilder
 	}
 
 
-	public void ModifyAdd(List<Vector3Int> AddOccupy, bool isReverting)
+	public void ModifyAdd(List<Vector3Int> AddOccupy, bool isReverting = false)
 	{
 		
 		Module<MapModule>.Instance.AddRoomPoints(curRoom, AddOccupy);
@@ -538,7 +536,7 @@ public class OrganizationBuilder : AreaBuilder
 		CommonMessageBox.NewBox(BoxTitle, BoxContext, "removeIcon", buttonConfigs, false, null, "CommonMessageBox", false, false, 999);
 	}
 
-	public void RemoveOccupy(List<Vector3Int> removeOccupy, bool isReverting)
+	public void RemoveOccupy(List<Vector3Int> removeOccupy, bool isReverting = false)
 	{
 		// The furniture list is copied before the points are removed, so CheckFurnitures re-checks
 		// every piece that stood in the room before the shrink.

@@ -2,7 +2,7 @@ using ProjectSchoolNs.WorldNs;
 using FrameworkNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using static PlaceFinderTools;
+using PlaceFinderTools;
 using PlaceFinderTools;
 
 /// <summary>

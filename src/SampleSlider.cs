@@ -179,7 +179,7 @@ public class SampleSlider : UIBehaviour, I_Tipsable
 	/// With a change effect, animation moves toward the value; otherwise the effect is reset to it
 	/// at once.
 	/// </summary>
-	public void SetValue(float value, bool animation)
+	public void SetValue(float value, bool animation = false)
     {
 	    _value = value;
         if (fill != null)

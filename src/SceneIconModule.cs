@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DG.Tweening;
 using ProjectSchoolNs;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Cost;
 using ProjectSchoolNs.OtherForcesNs;
 using TMPro;
 using UnityEngine;

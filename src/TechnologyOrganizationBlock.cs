@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Helpers = ProjectSchoolNs.Helpers;
 using GameItem = ProjectSchoolNs.GameItemNs.GameItem;
 using TMPro;
 using Organization = ProjectSchoolNs.OrganizationalNs.Organization;

@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using FrameworkNs;
 using MathfGraph;
 using ProjectSchoolNs.ModNs;
@@ -9,7 +8,6 @@ using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.RelationshipNs;
 using ProjectSchoolNs.UtilitiesNs;
 using ProjectSchoolNs.WorldNs.FacilityNs;
-using ScriptNs;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using System.Collections.Generic;

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using ConsumerEvent;
 using FrameworkNs;
 using ProjectSchoolNs.AudioNs;
 using UnityEngine;
 using Zennerix;
-using Zennerix.Global;
 using Zennerix.Map;
 using ProjectSchoolNs.WorldNs;
 using Unity.Mathematics;

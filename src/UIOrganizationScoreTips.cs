@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Cost;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UINs;

@@ -328,7 +328,7 @@ public class UI_BuildMode_OrganizationModePanel : UI_BuildMode_BasePanel, IEvent
     /// Order matters: UI state and selection are set first, the room events are hooked, then the
     /// original area, furniture and ground/wall ids are recorded for RevertEdit.
     /// </summary>
-    public void SetData(Organization curOrganization, bool isCreate)
+    public void SetData(Organization curOrganization, bool isCreate = false)
     {
         this.curOrganization = curOrganization;
         lazyMode = true;

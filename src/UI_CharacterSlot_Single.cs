@@ -14,7 +14,6 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;
 using Cysharp.Text;
 using ProjectSchoolNs.AssetNs;
-using Gameplay;
 using ProjectSchoolNs;
 
 /// <summary>

@@ -22,7 +22,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Tooltip = ProjectSchoolNs.UINs.Tooltip;
 
 public class UI_JobSlotSingleV2 : CommonUIElement, ICommonUIElementSlot
 {
@@ -459,7 +458,7 @@ public class UI_JobSlotSingleV2 : CommonUIElement, ICommonUIElementSlot
     /// The checks run in order: this element must accept drops, exactly one item may be dropped,
     /// and it must carry a character; the reason text comes from the first check that fails.
     /// </summary>
-    public (bool isPutable, string reason) GetPutable(IReadOnlyList<IPutableComponent> contents)
+    public (bool, string) GetPutable(IReadOnlyList<IPutableComponent> contents)
     {
         if (isPutable == false)
         {

@@ -494,7 +494,7 @@ public class UI_Main : StackStateMachineComponent
     /// 禁用启用顶层UI根物体
     /// </summary>
     /// <param name="active"></param>
-    public void SetFacilityUIRootState(bool active)
+    public void SetFacilityUIRootState(bool active = true)
     {
         // While the organisation graph is being edited the root is never re-enabled, but it can
         // still be disabled.

@@ -2,6 +2,7 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using UnityExtensions;
+using Random = UnityEngine.Random;
 
 namespace ActorFinder
 {

@@ -45,6 +45,22 @@ namespace BehaviourNs
             return GetConnectedValue(port.Connection) is T t ? t : defaultValue;
         }
 
+        /// <summary>
+        /// 同 GetInputValue，但端口未连接或值类型不符时返回 false
+        /// </summary>
+        protected bool TryGetInputValue<T>(string portName, out T value)
+        {
+            var port = GetNode()?.GetInputPort(portName);
+            if (port != null && port.IsConnected && GetConnectedValue(port.Connection) is T t)
+            {
+                value = t;
+                return true;
+            }
+
+            value = default;
+            return false;
+        }
+
         public T[] GetInputValues<T>(string portName, params T[] fallback)
         {
             var port = GetNode()?.GetInputPort(portName);

@@ -29,7 +29,7 @@ namespace CharacterBehaviour{
         [I18nText]
         public string _textCmoounicateData;
         public float priority => _priority;
-        [I18nText(format: true)]
+        [I18nText(true)]
         public CharacterButtonConfig[] _ButtonsConfig;
 
         [NonSerialized]

@@ -231,7 +231,7 @@ namespace CharacterBehaviour
         public SubBehaviorPort subBehaviourPort;
         public bool BreakCondition = default;
 
-        [I18nText(format: true)]
+        [I18nText(true)]
         public CharacterCommonStatus currentState = default;
 
 

@@ -1,6 +1,5 @@
 using CharacterBehaviour;
 using FrameworkNs;
-using FtMap.Octree;
 using Zennerix.Map;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.WorldNs;

@@ -16,6 +16,7 @@ using UnityEngine.AI;
 using XNode;
 using MapModule = ProjectSchoolNs.WorldNs.MapModule;
 using Random = UnityEngine.Random;
+using BehaviourNs;
 
 namespace CharacterBehaviour{
     [Node.NodeWidth(300)]

@@ -11,6 +11,7 @@ using ProjectSchoolNs.OrganizationalNs;
 using Zennerix.Map;
 using ProjectSchoolNs.WorldNs;
 using FrameworkNs;
+using BehaviourNs;
 
 namespace CharacterBehaviour {
     [Node.NodeWidth(300)]

@@ -1,6 +1,5 @@
 using WorldNs = ProjectSchoolNs.WorldNs;
 using FrameworkNs;
-using FrameworkNs.DataTemplateNs;
 using Zennerix.Map;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;

@@ -1,3 +1,4 @@
+using XNode;
 using Zennerix.GameItemSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;

@@ -1,3 +1,4 @@
+using XNode;
 using System;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using XNode;
 using System.Collections.Generic;
 using FrameworkNs;
 using Zennerix.MissionSystem;

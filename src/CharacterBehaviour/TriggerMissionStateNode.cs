@@ -1,3 +1,4 @@
+using XNode;
 using FrameworkNs;
 using Zennerix.MissionSystem;
 using ProjectSchoolNs;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using XNode;
-using NodeGraph = ProjectSchoolNs.CharacterNs.BehaviourNs.CharacterBehaviourGraph;
 
 using FrameworkNs;
 using Zennerix.CharacterSystem;

@@ -8,7 +8,6 @@ using UnityEngine.Serialization;
 using ActorFinder;
 using ProjectSchoolNs;
 using PlaceFinderTools;
-using ExtendedExtensions;
 using ActorFinder;
 using System.Collections.Generic;
 using FrameworkNs;
@@ -22,11 +21,9 @@ using ProjectSchoolNs.DataNs;
 using ProjectSchoolNs.DisasterNs;
 using ProjectSchoolNs.EventCircleNs;
 using ProjectSchoolNs.LogNs;
-using LogNs;
 using Sirenix.OdinInspector;
 using ProjectSchoolNs.TimeNs;
 using Zennerix.MissionSystem;
-using MissionNs;
 using ProjectSchoolNs.WorldNs;
 using Zennerix;
 using CharacterBehaviour;
@@ -265,7 +262,7 @@ namespace EventCircle {
         /// <summary>
         /// 一定要在Start之前调用
         /// </summary>
-        public void SetData(Place place, Dictionary<string, List<CharacterEntity>> ActorConfig, MemoryLink[] porpertyAdded) {
+        public void SetData(Place place, Dictionary<string, List<CharacterEntity>> ActorConfig, MemoryLink[] porpertyAdded = null) {
             // The dictionary is built here if Awake has not run yet, so actor names resolve when
             // bindings arrive early.
             if (ActorsDic == null) {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using FrameworkNs.ArchiveNs;
 using FrameworkNs.AssetNs;
 using FrameworkNs.ChannelNs;
@@ -6,6 +7,7 @@ using FrameworkNs.ConfigNs;
 using FrameworkNs.FileSystemNs;
 using FrameworkNs.IoC;
 using FrameworkNs.ModuleNs;
+using FrameworkNs.PoolNs;
 using FrameworkNs.SettingNs;
 
 namespace FrameworkNs
@@ -37,6 +39,8 @@ namespace FrameworkNs
         public static AssetManager AssetMgr => assetMgr ??= new AssetManager();
         private static SettingManager settingMgr;
         public static SettingManager SettingMgr => settingMgr ??= new SettingManager();
+        private static CollectionPoolManager poolMgr;
+        public static CollectionPoolManager PoolMgr => poolMgr ??= new CollectionPoolManager();
 
         public static void InitServiceContainer(Action<ServiceContainerBuilder> build)
         {
@@ -67,6 +71,34 @@ namespace FrameworkNs
         public static string GetDependency()
         {
             return ServiceContainer.GetDependency();
+        }
+
+        /// <summary>
+        /// Gives a pooled collection back to CollectionPool.
+        /// </summary>
+        public static void Recycle<T>(this T collection) where T : class, new()
+        {
+            CollectionPool.Recycle(collection);
+        }
+
+        /// <summary>
+        /// A pooled set holding the items; give it back with Recycle.
+        /// </summary>
+        public static HashSet<T> ToPoolHashSet<T>(this IEnumerable<T> source)
+        {
+            var set = CollectionPool.GetHashSet<T>();
+            set.UnionWith(source);
+            return set;
+        }
+
+        /// <summary>
+        /// A pooled set holding the items, given back when the scope is disposed.
+        /// </summary>
+        public static CollectionPool.HashSetScope<T> ToPoolHashSet<T>(this IEnumerable<T> source, out HashSet<T> set)
+        {
+            var scope = CollectionPool.GetHashSetScope(out set);
+            set.UnionWith(source);
+            return scope;
         }
     }
 }

@@ -17,6 +17,15 @@ namespace FrameworkNs
     }
 
     /// <summary>
+    /// The module is loaded after every module that does not carry this attribute, and unloaded
+    /// before them.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class AfterAllAttribute : Attribute
+    {
+    }
+
+    /// <summary>
     /// The module is loaded before the given modules and unloaded after them.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

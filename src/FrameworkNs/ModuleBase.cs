@@ -36,6 +36,14 @@ namespace FrameworkNs
 
         internal abstract void SetInstance(bool set);
 
+        /// <summary>
+        /// Destroys an engine object at once (a module is no behaviour of its own).
+        /// </summary>
+        protected static void DestroyImmediate(UnityEngine.Object obj, bool allowDestroyingAssets = false)
+        {
+            UnityEngine.Object.DestroyImmediate(obj, allowDestroyingAssets);
+        }
+
         internal void Create()
         {
             OnCreate();

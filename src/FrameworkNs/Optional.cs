@@ -21,5 +21,13 @@ namespace FrameworkNs
             Enable = enable;
             Value = value;
         }
+
+        /// <summary>
+        /// A bare value is a used one.
+        /// </summary>
+        public static implicit operator Optional<T>(T value)
+        {
+            return new Optional<T>(value);
+        }
     }
 }

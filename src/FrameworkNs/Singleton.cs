@@ -28,5 +28,21 @@ namespace FrameworkNs
         protected virtual void OnCreateInstance()
         {
         }
+
+        // The engine object calls a singleton makes, as a behaviour would make them.
+        protected static TObject Instantiate<TObject>(TObject original) where TObject : UnityEngine.Object
+        {
+            return UnityEngine.Object.Instantiate(original);
+        }
+
+        protected static void DestroyImmediate(UnityEngine.Object obj, bool allowDestroyingAssets = false)
+        {
+            UnityEngine.Object.DestroyImmediate(obj, allowDestroyingAssets);
+        }
+
+        protected static void DontDestroyOnLoad(UnityEngine.Object target)
+        {
+            UnityEngine.Object.DontDestroyOnLoad(target);
+        }
     }
 }

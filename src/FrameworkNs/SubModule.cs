@@ -17,6 +17,14 @@ namespace FrameworkNs
             return Framework.ConfigMgr.GetConfig<T>();
         }
 
+        /// <summary>
+        /// Destroys an engine object at once (a sub-module is no behaviour of its own).
+        /// </summary>
+        protected static void DestroyImmediate(UnityEngine.Object obj, bool allowDestroyingAssets = false)
+        {
+            UnityEngine.Object.DestroyImmediate(obj, allowDestroyingAssets);
+        }
+
         void ISubModule.Create() => OnCreate();
         void ISubModule.Load() => OnLoad();
         void ISubModule.Start() => OnStart();

@@ -71,9 +71,10 @@ namespace FrameworkNs
             });
         }
 
-        public int AddDelayCall(float delay, TimeMode timeMode = TimeMode.Scale, Action callback = null)
+        public int AddDelayCall(float delay, TimeMode timeMode = TimeMode.Scale, Action callback = null,
+            TimerScope scope = TimerScope.Global)
         {
-            return Add(new Timer { Interval = delay, RepeatLeft = 1, TimeMode = timeMode, Callback = callback });
+            return Add(new Timer { Interval = delay, RepeatLeft = 1, TimeMode = timeMode, Callback = callback, Scope = scope });
         }
 
         public int AddDelayFrameCall(int frameCount, Action callback, TimerScope scope = TimerScope.Global)
@@ -109,13 +110,13 @@ namespace FrameworkNs
         }
 
         /// <summary>
-        /// Drops the frame calls of the scope.
+        /// Drops the frame and delay calls of the scope.
         /// </summary>
         public void ClearScope(TimerScope scope)
         {
             foreach (var timer in new List<Timer>(timers.Values))
             {
-                if (timer.ByFrame && timer.Scope == scope)
+                if (timer.Scope == scope)
                 {
                     timers.Remove(timer.Id);
                 }

@@ -295,7 +295,7 @@ public static class ConnectednessTools
     /// <summary>
     /// 检查点阵与指定pivot相连接的点
     /// </summary>
-    public static void GetIslandByPivot(this System.Collections.Generic.HashSet<UnityEngine.Vector3Int> points, UnityEngine.Vector3Int pivot, bool useHeight)
+    public static void GetIslandByPivot(this System.Collections.Generic.HashSet<UnityEngine.Vector3Int> points, UnityEngine.Vector3Int pivot, bool useHeight = false)
     {
         // The set is modified in place: if the pivot is absent it ends empty, otherwise it ends
         // holding only the pivot's island.

@@ -1,7 +1,6 @@
 using BehaviourNs;
 using FrameworkNs;
 using Zennerix.CharacterSystem;
-using PathNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.OrganizationalNs;

@@ -1,6 +1,5 @@
 using Zennerix.CharacterSystem;
 using FrameworkNs;
-using General.Graph;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.EventCircleNs;

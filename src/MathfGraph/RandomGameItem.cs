@@ -1,5 +1,4 @@
 using FrameworkNs;
-using MOD_SOU2;
 using ProjectSchoolNs;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.SchoolNs;

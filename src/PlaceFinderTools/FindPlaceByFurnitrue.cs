@@ -8,7 +8,6 @@ using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.FacilityNs;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using StrFormatterIns = FormatterService.FormatterService;
 using ProjectSchoolNs;
 using FrameworkNs;
 

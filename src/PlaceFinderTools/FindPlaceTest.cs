@@ -8,7 +8,6 @@ using ProjectSchoolNs.WorldNs;
 using FrameworkNs;
 using CydaLin;
 using PlaceFinderTools;
-using TetrisMapNs;
 using ProjectSchoolNs.UtilitiesNs;
 using Zennerix;
 using Zennerix.Map;

@@ -5,7 +5,6 @@ using Zennerix.CharacterSystem;
 using Zennerix.MissionSystem;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.WorldNs;
-using SelfierAttribute;
 using UnityEngine;
 using Zennerix.GameItemSystem;
 using Zennerix.Map;

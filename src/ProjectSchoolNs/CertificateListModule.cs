@@ -6,7 +6,6 @@ using FrameworkNs;
 using UnityEngine;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs;
-using Logger = Neko.Debugging.Logger;
 
 namespace ProjectSchoolNs
 {
@@ -66,7 +65,7 @@ namespace ProjectSchoolNs
             // Ordered by State so that certificates in the same state appear together.
             foreach (var certificateItem in staff.Certificates.Values.OrderBy(c => c.State))
             {
-                if (certificateItem.State == CertificateState.Locked)
+                if (certificateItem.State == CertificateState.NotUnlock)
                 {
                     continue;
                 }

@@ -8,7 +8,6 @@ using Zennerix;
 using Zennerix.CharacterSystem;
 using UnityEngine.Serialization;
 using ProjectSchoolNs.CharacterNs.SatisfactionNs;
-using DG.Tweening;
 namespace ProjectSchoolNs
 {
     /// <summary>

@@ -47,7 +47,7 @@ namespace ProjectSchoolNs
             Helpers.DestroyAllChild(classRoot);
             foreach (var item in Module<OrganizationModule>.Instance.ClassSubModule.ClassList)
             {
-                var d = Zennerix.ObjectTable.GetUIDataInstanceComponment<ClassSelectCandidateUI>(UILayer.MiddleUI, parent: classRoot);
+                var d = Zennerix.ObjectTable.GetUIDataInstanceComponment<ClassSelectCandidateUI>(layer: UILayer.MiddleUI, parent: classRoot);
                 d.SetData(item);
                 // Each entry captures its own class and forwards the choice to the slot that
                 // opened the box.

@@ -3,7 +3,6 @@ using ProjectSchoolNs.FocusNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.UINs;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -91,7 +90,7 @@ namespace ProjectSchoolNs
             {
                 return;
             }
-            box = Zennerix.ObjectTable.GetUIDataInstanceComponment<ClassSelectBox>(UILayer.TopUI);
+            box = Zennerix.ObjectTable.GetUIDataInstanceComponment<ClassSelectBox>(layer: UILayer.TopUI);
             box.transform.position = selectBoxPivot.position;
             box.SetData(this);
 

@@ -28,7 +28,7 @@ namespace ProjectSchoolNs
             Init("测试", Color.red, new List<Color>() { Color.red, Color.cyan, Color.blue, Color.magenta }, c => Debug.Log(c));
         }
 
-        public void Init(string title,Color currentColor, List<Color> TempleteColor, System.Action<Color> OnColorChanged)
+        public void Init(string title,Color currentColor, List<Color> TempleteColor = null, System.Action<Color> OnColorChanged = null)
         {
             // Passing a null palette keeps the colours already in templeteColor, for example those
             // set in the Inspector.

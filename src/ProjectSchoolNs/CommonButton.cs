@@ -185,7 +185,7 @@ namespace ProjectSchoolNs
             return new CommonButtonConfig(text, icon, callback);
         }
 
-        public static CommonButtonConfig NewConfig(string text, Action callback)
+        public static CommonButtonConfig NewConfig(string text, Action callback = null)
         {
             return new CommonButtonConfig(text, callback);
         }
@@ -200,7 +200,7 @@ namespace ProjectSchoolNs
             var config = new CommonButtonConfig(Framework.I18nMgr.GetText("确定"), "", null);
             return config;
         }
-        public static CommonButtonConfig NewConfirmConfigPositive(Action callback)
+        public static CommonButtonConfig NewConfirmConfigPositive(Action callback = null)
         {
             var config = new CommonButtonConfig(Framework.I18nMgr.GetText("确定"), "", callback);
             config.templete = "CommonButtonPositive";
@@ -213,7 +213,7 @@ namespace ProjectSchoolNs
             return config;
         }
 
-        public static CommonButtonConfig NewConfigPositive(string text, Action callback)
+        public static CommonButtonConfig NewConfigPositive(string text, Action callback = null)
         {
             var config = new CommonButtonConfig(text, "", callback);
             config.templete = "CommonButtonPositive";

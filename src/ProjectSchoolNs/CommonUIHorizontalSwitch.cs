@@ -42,7 +42,7 @@ namespace ProjectSchoolNs
             SetSelection(CurrentSelection, false);
         }
 
-        public void SetData(string[] Selections, int defauleSelection, int selectMinIndex = 0, int selectMaxIndex = -1)
+        public void SetData(string[] Selections, int defauleSelection = 0, int selectMinIndex = 0, int selectMaxIndex = -1)
         {
             this.Selections = Selections;
             CurrentSelection = defauleSelection;

@@ -1,6 +1,5 @@
 using FrameworkNs;
 using Zennerix;
-using OpenCCNET;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.FocusNs;
 using ProjectSchoolNs.HighlightFrameNs;

@@ -3,15 +3,11 @@ using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.CertificateNs;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchoolNs.ItemNs;
 using ProjectSchoolNs.MajorNs;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.RedDotSystemNs;
-using ProjectSchoolNs.SocializeNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.WorldNs.MultiStagesMap2D;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,12 +15,9 @@ using Graphic = UnityEngine.UI.Graphic;
 using Image = UnityEngine.UI.Image;
 using RectTransform = UnityEngine.RectTransform;
 using Zennerix;
-using EquipmentNs;
 using Zennerix.CharacterSystem;
 using Zennerix.MissionSystem;
 using Zennerix.School.CertificateSystem;
-using ProjectSchoolNs.StatusNs;
-using ProjectSchoolNs.StudentNs;
 using UnityEngine.Serialization;
 
 namespace ProjectSchoolNs

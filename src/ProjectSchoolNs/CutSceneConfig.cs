@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using FrameworkNs;
 using Zennerix.CharacterSystem;
-using Zennerix.Cutscene;
 using Newtonsoft.Json.Linq;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.CharacterNs;

@@ -1,7 +1,6 @@
 using FrameworkNs;
 using Zennerix;
 using Zennerix.CharacterSystem;
-using Map;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.EnvironmentNs;

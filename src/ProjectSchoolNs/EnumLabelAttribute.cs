@@ -5,7 +5,7 @@ namespace ProjectSchoolNs
     /// <summary>
     /// 枚举值的显示名（编辑器与界面显示用）
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Enum)]
     public class EnumLabelAttribute : Attribute
     {
         /// <summary>

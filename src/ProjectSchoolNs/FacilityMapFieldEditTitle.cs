@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using TMPro;
 using FrameworkNs.UINs;
 using Zennerix;
-using Fisschool;
 using ProjectSchoolNs;
 using UnityEngine.Serialization;
 using ProjectSchoolNs.WorldNs;

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cysharp.Threading.Tasks;
 using FrameworkNs;
 using FrameworkNs.ConfigNs;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UtilitiesNs;
-using I18NNs;
 using Zennerix.CharacterSystem;
 using Newtonsoft.Json;
 using ProjectSchoolNs.CharacterNs;

@@ -79,7 +79,7 @@ namespace ProjectSchoolNs {
 			StartFestival(festivalDict[id], false);
 		}
 		
-		public void StartFestival(FestivalConfig festival, bool isLoad) {
+		public void StartFestival(FestivalConfig festival, bool isLoad = false) {
 			// Ends any running festival first, so its rewards are settled and its reversible
 			// events undone before the new one applies.
 			EndFestival();

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FrameworkNs;
 using ProjectSchoolNs.CameraNs;
-using ProjectSchoolNs.PropertyNs;
 using ProjectSchoolNs.SettingNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;

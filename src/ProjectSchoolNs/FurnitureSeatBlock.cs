@@ -19,7 +19,7 @@ namespace ProjectSchoolNs
         /// Shows how many seats of the organization's needed slot type this furniture has, or hides
         /// itself when there are none.
         /// </summary>
-        public void SetData(Furniture furniture, Organization org, FurnitureInstance furnitureInstance)
+        public void SetData(Furniture furniture, Organization org, FurnitureInstance furnitureInstance = null)
         {
             if (org && org.TryGetModule(out SeatProviderWidget seatWidget) && seatWidget.slotNeeded != null)
             {

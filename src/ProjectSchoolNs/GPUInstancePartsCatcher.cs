@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using static FrameworkNs.GPUInstanceNs.GPUInstanceDrawerGroup;
 using static GPUInstanceDrawer;
 
 namespace ProjectSchoolNs

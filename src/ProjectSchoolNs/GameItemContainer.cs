@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Zennerix.GameItemSystem;
+using Zennerix;
 
 namespace ProjectSchoolNs
 {

@@ -132,7 +132,7 @@ namespace ProjectSchoolNs
         /// Each template behaviour is deep-copied so instances never share behaviour state; a
         /// behaviour whose copy or Init throws is logged and skipped, and the rest are still added.
         /// </summary>
-        public GameItemInstance(long instanceId, GameItem template, Vector3 position, float rotation)
+        public GameItemInstance(long instanceId, GameItem template, Vector3 position = default, float rotation = 0f)
         {
             InstanceId = instanceId;
             this.template = template;

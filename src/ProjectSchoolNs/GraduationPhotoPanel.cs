@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Cysharp.Threading.Tasks;
 using FrameworkNs;
 using Zennerix;
 using ProjectSchoolNs.AlbumNs;

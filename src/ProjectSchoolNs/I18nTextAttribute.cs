@@ -2,7 +2,7 @@ using System;
 
 namespace ProjectSchoolNs
 {
-	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Parameter)]
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Enum | AttributeTargets.Field | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Parameter)]
 	public class I18nTextAttribute : Attribute
 	{
 		/// <summary>

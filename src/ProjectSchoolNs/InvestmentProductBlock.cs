@@ -7,7 +7,6 @@ using Sirenix.OdinInspector;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Death;
 using Zennerix;
 using UnityExtensions.Tween;
 using Object = UnityEngine.Object;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zennerix.CharacterSystem;
-using Localization;
 
 namespace ProjectSchoolNs
 {

@@ -3,7 +3,6 @@ using FrameworkNs.UINs;
 using ProjectSchoolNs.LiveNs;
 using ProjectSchoolNs.UINs;
 using TMPro;
-using TweenNs;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

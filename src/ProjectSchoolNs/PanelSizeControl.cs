@@ -1,4 +1,3 @@
-using EditorExtensions;
 using FrameworkNs.UtilitiesNs;
 using UnityEngine;
 using UnityExtensions;

@@ -1,9 +1,7 @@
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
-using FrameworkNs.WorldNs;
 using ProjectSchoolNs.OrganizationalNs;
 using Zennerix.CharacterSystem;
-using Zennerix.CharacterSystem.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.OrganizationalNs;
 using Zennerix.OrganizationSystem;
-using RoomNamingSystem;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.WorldNs;
 namespace ProjectSchoolNs

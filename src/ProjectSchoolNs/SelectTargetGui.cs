@@ -3,6 +3,7 @@ using Zennerix.Map;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;
+using Zennerix;
 
 namespace ProjectSchoolNs
 {

@@ -2,7 +2,6 @@ using Cinemachine;
 using FrameworkNs.UINs;
 using Helpers2;
 using ProjectSchoolNs.AudioNs;
-using ProjectSchoolNs.Lifes;
 using ProjectSchoolNs.MiniGameNs.SpeechGameNs;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.UINs;

@@ -17,7 +17,6 @@ using FrameworkNs.PoolNs;
 using ProjectSchoolNs.CharacterNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CourseNs;
-using static ProjectSchool.UINs.StudentRecruitPanel;
 using ProjectSchoolNs.SchoolNs;
 
 namespace ProjectSchoolNs

@@ -1069,7 +1069,7 @@ namespace ProjectSchoolNs
             }
         }
 
-        public Character GenerateOneStudent(Sex? sex, int grade, bool recruitable)
+        public Character GenerateOneStudent(Sex? sex, int grade, bool recruitable = true)
         {
             var character = CharacterModule.Instance.CharacterGeneratorConfig.GenerateStudentV2(sex, grade, this, true);
 

@@ -6,7 +6,6 @@ using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.UINs;
 using TMPro;
 using System.Linq;
-using Historis.ResourceManagement;
 using UnityEngine;
 using UnityEngine.UI;
 

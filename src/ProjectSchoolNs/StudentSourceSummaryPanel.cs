@@ -1,6 +1,5 @@
 using System;
 using FrameworkNs;
-using Historis.ResourceManagement;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.ExamNs;

@@ -25,6 +25,7 @@ using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using XNode;
+using Zennerix.ScheduleSystem;
 
 namespace ProjectSchoolNs
 {

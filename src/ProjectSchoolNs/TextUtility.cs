@@ -84,6 +84,10 @@ namespace ProjectSchoolNs
                 Debug.LogError(TextProcess(raw, d));
         }
 
+        public interface ICustomTextParser : ICustomParser
+        {
+        }
+
         protected interface ITextParser : IFixedParser
         {
             string Repeat(string rawText, ParseParmElement parseParmElement, 

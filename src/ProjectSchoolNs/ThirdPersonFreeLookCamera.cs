@@ -98,7 +98,7 @@ namespace ProjectSchoolNs
             Module<MapModule>.Instance.WallSubModule.SetWallDisplayMode(tempType);
             Module<MapModule>.Instance.FloorViewSubModule.SetMapViewMode(tempFloorMode);
 
-            Module<MapModule>.Instance.FloorViewSubModule.SetCurrentFloor(tempViewFloor, immediatly: true);
+            Module<MapModule>.Instance.FloorViewSubModule.SetCurrentFloor(tempViewFloor, immediate: true);
 
             // OnEnd leaves mouse look locked.
             LockScreen = true;

@@ -6,7 +6,6 @@ using Zennerix;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.CameraNs;
 using UnityEngine.EventSystems;
-using ProjectSchoolAchievementMap;
 
 
 namespace ProjectSchoolNs

@@ -1,7 +1,6 @@
 using FrameworkNs;
 using Zennerix.GameItemSystem;
 using ProjectSchoolNs.WorldNs;
-using SelfierAttribute;
 using UnityEngine;
 using UnityEngine.Jobs;
 

@@ -50,7 +50,7 @@ namespace ProjectSchoolNs
         /// Ids that are not found are skipped quietly, except for courses, organisations, property
         /// types, styles, walls and grounds, which go straight to their modules.
         /// </summary>
-        public void UnlockContent(bool redPoint , I_GameContentSources sources)
+        public void UnlockContent(bool redPoint , I_GameContentSources sources = null)
         {
             if (UnlockSubject != null)
             {

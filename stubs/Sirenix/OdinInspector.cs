@@ -77,7 +77,6 @@ namespace Sirenix.OdinInspector
     [AttributeUsage(AttributeTargets.All)] public class HideLabelAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.All)] public class HideInEditorModeAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.All)] public class DisplayAsStringAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.All)] public class ShowDrawerChainAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public class DontApplyToListElementsAttribute : Attribute { }
 
     public struct ValueDropdownItem<T>

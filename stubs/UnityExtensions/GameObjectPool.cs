@@ -1,4 +1,4 @@
-// Stand-in for the UnityExtensions add-on: UnityExtensions.GameObjectPool (named prefabs; Spawn reuses an inactive copy or makes a new one).
+// Stand-in for the UnityExtensions add-on: UnityExtensions.GameObjectPool (named prefabs; Spawn reuses an inactive copy or makes a new one, Despawn puts one back).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -40,6 +40,13 @@ namespace UnityExtensions
             go.SetActive(true);
             list.Add(go);
             return go;
+        }
+
+        public void Despawn(GameObject go)
+        {
+            if (!go) return;
+            go.SetActive(false);
+            go.transform.SetParent(root, false);
         }
     }
 }

@@ -94,11 +94,11 @@ namespace UnityExtensions
         public virtual void OnPop() { }
     }
 
-    // A component state whose inspector events run on push and pop.
+    // A component state whose events run on push and pop.
     public class StackStateComponent : BaseStackStateComponent
     {
-        public UnityEvent onPush = new UnityEvent();
-        public UnityEvent onPop = new UnityEvent();
+        public event Action onPush;
+        public event Action onPop;
 
         public override void OnPush() => onPush?.Invoke();
         public override void OnPop() => onPop?.Invoke();

@@ -29,9 +29,9 @@ namespace FrameworkNs.ArchiveNs
             if (!datas.TryGetValue(typeof(T), out var data))
             {
                 data = new T();
-                if (!IsNewArchive)
+                if (!IsNewArchive && ArchiveUtility.TryRead(Info.DataBlockGroup, data) && data is ArchiveData archiveData)
                 {
-                    ArchiveUtility.TryRead(Info.DataBlockGroup, data);
+                    archiveData.IsEmpty = false;
                 }
                 datas[typeof(T)] = data;
             }

@@ -10,5 +10,10 @@ namespace FrameworkNs.ArchiveNs
     public abstract class ArchiveData : IArchiveData
     {
         public ulong Version;
+
+        /// <summary>
+        /// True until the data is read from a save: a new archive, or a save that holds none of it.
+        /// </summary>
+        public bool IsEmpty { get; internal set; } = true;
     }
 }

@@ -17,6 +17,11 @@ namespace FrameworkNs.AssetNs
         public interface IAssetTableIndex<TKey>
         {
             bool TryGet(TKey key, out TAsset asset);
+
+            /// <summary>
+            /// The asset of the key, or null.
+            /// </summary>
+            TAsset Get(TKey key);
         }
 
         private class AssetTableIndex<TKey> : IAssetTableIndex<TKey>
@@ -47,6 +52,12 @@ namespace FrameworkNs.AssetNs
                 asset = null;
                 return false;
             }
+
+            public TAsset Get(TKey key)
+            {
+                TryGet(key, out var asset);
+                return asset;
+            }
         }
 
         private readonly List<TReference> references = new List<TReference>();
@@ -54,7 +65,7 @@ namespace FrameworkNs.AssetNs
         private readonly List<bool> loaded = new List<bool>();
         private bool isAwake;
 
-        protected IAssetLoader AssetLoader => Framework.AssetMgr.AssetLoader;
+        private static IAssetLoader Loader => Framework.AssetMgr.AssetLoader;
 
         private void Wakeup()
         {
@@ -99,7 +110,7 @@ namespace FrameworkNs.AssetNs
         {
             if (!loaded[index])
             {
-                assets[index] = AssetLoader.LoadAsset<TAsset>(references[index].VirtualPath);
+                assets[index] = Loader.LoadAsset<TAsset>(references[index].VirtualPath);
                 loaded[index] = true;
             }
             return assets[index];

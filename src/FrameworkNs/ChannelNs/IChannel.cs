@@ -32,7 +32,7 @@ namespace FrameworkNs.ChannelNs
         /// <summary>
         /// Shows the platform's gamepad keyboard; onSubmitted gets the text typed.
         /// </summary>
-        void ShowGamepadTextInput(string text, bool isPassword, bool isMultiLine, string description, int maxLength,
+        void ShowGamepadTextInput(string text, bool isPassword, bool isMultiLine, string description, uint maxLength,
             Action<string> onSubmitted);
 
         void HideGamepadTextInput();

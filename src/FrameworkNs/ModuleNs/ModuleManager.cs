@@ -64,8 +64,13 @@ namespace FrameworkNs.ModuleNs
         {
             var typeSet = new HashSet<Type>(types);
             var afterDict = types.ToDictionary(t => t, t => new HashSet<Type>());
+            var afterAll = new HashSet<Type>(types.Where(t => t.IsDefined(typeof(AfterAllAttribute), true)));
             foreach (var type in types)
             {
+                if (afterAll.Contains(type))
+                {
+                    afterDict[type].UnionWith(types.Where(t => !afterAll.Contains(t)));
+                }
                 foreach (var after in type.GetCustomAttributes<AfterAttribute>(true))
                 {
                     foreach (var t in after.Types)

@@ -110,21 +110,6 @@ namespace FrameworkNs.PoolNs
         }
 
         /// <summary>
-        /// A pooled list holding the items, recycled when the scope is disposed.
-        /// </summary>
-        public static Scope<List<T>> ToPoolListScope<T>(this IEnumerable<T> source, out List<T> list)
-        {
-            var scope = GetCollectionScope(out list);
-            list.AddRange(source);
-            return scope;
-        }
-
-        public static Scope<List<T>> ToPoolListScope<T>(this IEnumerable<T> source)
-        {
-            return ToPoolListScope(source, out _);
-        }
-
-        /// <summary>
         /// Drops every pooled collection.
         /// </summary>
         public static void ClearAllPool()

@@ -16,5 +16,11 @@ namespace FrameworkNs.Serializtion
             Item1 = item1;
             Item2 = item2;
         }
+
+        public void Deconstruct(out T1 item1, out T2 item2)
+        {
+            item1 = Item1;
+            item2 = Item2;
+        }
     }
 }

@@ -24,7 +24,42 @@ namespace FrameworkNs.UINs
         internal void SetOpen(bool isOn)
         {
             gameObject.SetActive(isOn);
+            if (isOn)
+            {
+                OnOpen();
+            }
+            else
+            {
+                OnClose();
+            }
             events.Notify(isOn);
+        }
+
+        /// <summary>
+        /// Shows the page by itself, outside a TabControl.
+        /// </summary>
+        public void Open()
+        {
+            SetOpen(true);
+        }
+
+        public void Close()
+        {
+            SetOpen(false);
+        }
+
+        /// <summary>
+        /// Runs when the page opens, after it is shown.
+        /// </summary>
+        protected virtual void OnOpen()
+        {
+        }
+
+        /// <summary>
+        /// Runs when the page closes, after it is hidden.
+        /// </summary>
+        protected virtual void OnClose()
+        {
         }
     }
 }

@@ -357,5 +357,14 @@ namespace FrameworkNs.UtilitiesNs
             }
             return result;
         }
+
+        /// <summary>
+        /// Adds value (1 by default) to the count kept under key (a missing key counts from 0).
+        /// </summary>
+        public static void AddValue<TKey>(this Dictionary<TKey, int> dict, TKey key, int value = 1)
+        {
+            dict.TryGetValue(key, out var current);
+            dict[key] = current + value;
+        }
     }
 }

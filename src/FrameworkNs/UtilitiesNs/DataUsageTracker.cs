@@ -42,9 +42,13 @@ namespace FrameworkNs.UtilitiesNs
                 this.tracker = tracker;
             }
 
-            public void Record(T item)
+            /// <summary>
+            /// Marks the item used in this pass and hands it back, for chained calls.
+            /// </summary>
+            public TItem Record<TItem>(TItem item) where TItem : T
             {
                 used.Add(item);
+                return item;
             }
 
             public void Dispose()

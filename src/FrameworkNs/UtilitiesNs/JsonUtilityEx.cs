@@ -33,5 +33,17 @@ namespace FrameworkNs.UtilitiesNs
         {
             JsonConvert.PopulateObject(json, target, settings);
         }
+
+        /// <summary>
+        /// Overwrites the fields of target with those of source, keeping target's identity.
+        /// </summary>
+        public static void ApplyData<T>(T target, T source) where T : class
+        {
+            if (target == null || source == null)
+            {
+                return;
+            }
+            JsonConvert.PopulateObject(JsonConvert.SerializeObject(source, settings), target, settings);
+        }
     }
 }

@@ -26,5 +26,13 @@ namespace FrameworkNs.UtilitiesNs
         {
             return GetOrAddComponent<T>(component.gameObject);
         }
+
+        /// <summary>
+        /// Adds a component to the object that holds this one.
+        /// </summary>
+        public static T AddComponent<T>(this Component component) where T : Component
+        {
+            return component.gameObject.AddComponent<T>();
+        }
     }
 }

@@ -6,29 +6,34 @@ namespace FrameworkNs.UtilitiesNs
     public static class TimerUtility
     {
         private static MonoProxy proxy;
-        private static readonly List<Action> nextFrame = new List<Action>();
-        private static readonly List<Action> running = new List<Action>();
+        private static readonly List<KeyValuePair<Action, int>> nextFrame = new List<KeyValuePair<Action, int>>();
+        private static readonly List<KeyValuePair<Action, int>> running = new List<KeyValuePair<Action, int>>();
 
         /// <summary>
-        /// Calls action once, at the next frame's update.
+        /// Calls action once, at the update frameCount frames later (the next frame by default).
         /// </summary>
-        public static void NextFrameCall(Action action)
+        public static void NextFrameCall(Action action, int frameCount = 1)
         {
             if (proxy == null)
             {
                 MonoProxyUtil.Create(typeof(TimerUtility), out proxy);
                 proxy.OnUpdate += RunCalls;
             }
-            nextFrame.Add(action);
+            nextFrame.Add(new KeyValuePair<Action, int>(action, Math.Max(1, frameCount)));
         }
 
         private static void RunCalls()
         {
             running.AddRange(nextFrame);
             nextFrame.Clear();
-            foreach (var action in running)
+            foreach (var call in running)
             {
-                action?.Invoke();
+                if (call.Value > 1)
+                {
+                    nextFrame.Add(new KeyValuePair<Action, int>(call.Key, call.Value - 1));
+                    continue;
+                }
+                call.Key?.Invoke();
             }
             running.Clear();
         }

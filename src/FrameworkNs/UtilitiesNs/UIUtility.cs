@@ -42,6 +42,15 @@ namespace FrameworkNs.UtilitiesNs
         /// </summary>
         public static void Focus(this ScrollRect scrollRect, Component target, Vector2 padding = default)
         {
+            Focus(scrollRect, target, true, true, padding);
+        }
+
+        /// <summary>
+        /// Same, scrolling only along the axes asked for (and that the scroll rect moves on).
+        /// </summary>
+        public static void Focus(this ScrollRect scrollRect, Component target, bool horizontal, bool vertical,
+            Vector2 padding = default)
+        {
             if (!scrollRect || !target || !scrollRect.viewport || !scrollRect.content)
             {
                 return;
@@ -51,13 +60,13 @@ namespace FrameworkNs.UtilitiesNs
             {
                 return;
             }
-            if (scrollRect.horizontal)
+            if (horizontal && scrollRect.horizontal)
             {
                 Vector2 range = GetNormalizeValue(scrollRect.viewport, scrollRect.content, rectTransform, 0, padding.x);
                 scrollRect.horizontalNormalizedPosition = Mathf.Clamp(scrollRect.horizontalNormalizedPosition,
                     Mathf.Min(range.x, range.y), Mathf.Max(range.x, range.y));
             }
-            if (scrollRect.vertical)
+            if (vertical && scrollRect.vertical)
             {
                 Vector2 range = GetNormalizeValue(scrollRect.viewport, scrollRect.content, rectTransform, 1, padding.y);
                 scrollRect.verticalNormalizedPosition = Mathf.Clamp(scrollRect.verticalNormalizedPosition,

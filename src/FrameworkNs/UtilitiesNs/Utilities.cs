@@ -27,5 +27,13 @@ namespace FrameworkNs.UtilitiesNs
         {
             return BitConverter.ToInt64(guid.ToByteArray(), 0);
         }
+
+        /// <summary>
+        /// The long id of a Guid written as text (as the assets store it); 0 for no Guid.
+        /// </summary>
+        public static long ConvertGuid2Int64(this string guid)
+        {
+            return string.IsNullOrEmpty(guid) ? 0 : ConvertGuid2Int64(Guid.Parse(guid));
+        }
     }
 }

@@ -12,7 +12,6 @@ using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.SeasonNs;
 using ProjectSchoolNs.TimeNs;
 using System.Collections;
-using ProjectSchoolNs.ActorNs;
 
 namespace ProjectSchoolNs.AudioNs
 {

@@ -23,14 +23,14 @@ namespace ProjectSchoolNs.CameraNs
         /// <summary>
         /// lerpTime only matters when lerp is true.
         /// </summary>
-        void MoveTo(Vector3 targetPos, bool lerp, float lerpTime = 0.1f);
+        void MoveTo(Vector3 targetPos, bool lerp = true, float lerpTime = 0.1f);
 
         /// <summary>
         /// lerpSpeed only matters when useLerp is true.
         /// </summary>
         void RotateHorizontal(bool isLeft, bool useLerp, float lerpSpeed = 5.0F);
 
-        void SetCameraRotate(Vector2Int state, bool useLerp, float lerpSpeed = 5f);
+        void SetCameraRotate(Vector2Int state, bool useLerp = false, float lerpSpeed = 5f);
 
         void Follow(I_FollowableTarget target);
 

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using Helpers;
 using System;
 using UnityEngine;
 

@@ -14,7 +14,6 @@ using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs.RelationshipNs;
 using ProjectSchoolNs.TagBuffNs;
-using RoomEditor;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -5,7 +5,6 @@ using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.TimeNs;
 using Zennerix.CharacterSystem;
-using Zennerix.WorldSystem;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using CharacterBehaviour;

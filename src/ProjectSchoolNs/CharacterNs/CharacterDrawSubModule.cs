@@ -5,7 +5,6 @@ using Zennerix;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.VFX;
 using UnityEngine;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;

@@ -5,7 +5,6 @@ using ProjectSchoolNs;
 using Sirenix.Utilities;
 using System.Collections.Generic;
 using UnityEngine;
-using static Zennerix.ResourcesLoader.Configs.CharacterPartConfigV2;
 namespace ProjectSchoolNs.CharacterNs
 {
     /// <summary>

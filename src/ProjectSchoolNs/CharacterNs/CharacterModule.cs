@@ -13,7 +13,6 @@ using ProjectSchoolNs.CharacterNs.PropertyNs;
 using ProjectSchoolNs.CharacterNs.SatisfactionNs;
 using ProjectSchoolNs.DynamicAssetNs;
 using ProjectSchoolNs.GameItemNs;
-using ProjectSchoolNs.ItemNs.ClothNs.Data;
 using ProjectSchoolNs.LogNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.TagBuffNs;

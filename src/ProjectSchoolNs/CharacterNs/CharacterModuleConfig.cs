@@ -6,7 +6,7 @@ using Zennerix.CharacterSystem;
 namespace ProjectSchoolNs.CharacterNs
 {
     /// <summary>
-    /// 角色模块配置：新存档开局时锁定的角色属性类型，和角色被鼓励时随机说的话
+    /// 角色模块配置：行为表、各职业的基础行为、新存档开局时锁定的角色属性类型，和角色被鼓励时随机说的话
     /// </summary>
     [I18nText]
     public class CharacterModuleConfig : ScriptableObject, IConfig
@@ -20,6 +20,13 @@ namespace ProjectSchoolNs.CharacterNs
         /// 没有特殊状态的角色被鼓励时说的话
         /// </summary>
         public List<I18nText> DefaultRespectsTexts = new List<I18nText>();
+
+        /// <summary>
+        /// 全部行为组，按 id 和名字查找
+        /// </summary>
+        public List<CharacterBehaviourReference> CharacterBehaviourItemConfigs = new List<CharacterBehaviourReference>();
+
+        public List<JobBasicBehaviourConfig> JobBasicBehaviourConfigs = new List<JobBasicBehaviourConfig>();
 
         public string GetRandomDefaultRespectsText(CharacterEntity character)
         {

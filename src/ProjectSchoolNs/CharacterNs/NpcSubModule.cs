@@ -105,12 +105,12 @@ namespace ProjectSchoolNs.CharacterNs
                     //补充时间过了但是动画没过的的日程
                     //当时间变化或者Npc正在移动导致日程动画没过时才进行Evaluate，优化无效Evaluate
                     bool _checkStartTick = checkStartTick || characterEntity.characterBehaviourGroup.Count > 0;
-                    npcSchedule.EvaluateEvent(tickCount, checkStartTick: _checkStartTick);
+                    npcSchedule.EvaluateEvent(tickCount, checkStartTicks: _checkStartTick);
                     // The shared buffer is overwritten per NPC, so the evaluate call must not keep
                     // the array past the call.
                     tmpCharacterEntity[0] = characterEntity;
                     npcSchedule.EvaluateScheduleFromOrganization(tickCount, tmpCharacterEntity,
-                        checkStartTick: _checkStartTick);
+                        checkStartTicks: _checkStartTick);
                 }
             }
         }

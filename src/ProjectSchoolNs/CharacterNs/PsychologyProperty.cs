@@ -1,5 +1,4 @@
 using FrameworkNs;
-using Helpers;
 using ProjectSchoolNs.WorldNs;
 using System;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using FrameworkNs;
-using Helpers;
 using Helpers2;
 using Zennerix.OrganizationSystem;
 using ProjectSchoolNs.ExamNs;

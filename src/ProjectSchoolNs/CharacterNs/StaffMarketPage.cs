@@ -1,6 +1,4 @@
-using Categories;
 using FrameworkNs;
-using ModFramework;
 using Zennerix.School.CertificateSystem;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CertificateNs;

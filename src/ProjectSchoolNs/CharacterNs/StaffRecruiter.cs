@@ -548,11 +548,11 @@ namespace ProjectSchoolNs.CharacterNs
                     Character character;
                     if (pickRace is TeacherRaceConfig tac)
                     {
-                        character = Owner.CharacterGeneratorConfig.GenerateTeacherV2(raceConfig: tac);
+                        character = Owner.CharacterGeneratorConfig.GenerateTeacherV2(race: tac);
                     }
                     else
                     {
-                        character = Owner.CharacterGeneratorConfig.GenerateOtherStaff(raceConfig: pickRace as OtherStaffRaceConfig);
+                        character = Owner.CharacterGeneratorConfig.GenerateOtherStaff(race: pickRace as OtherStaffRaceConfig);
                     }
 
                     AddStaffCharacter(character);
@@ -625,11 +625,11 @@ namespace ProjectSchoolNs.CharacterNs
                 {
                     currentCharacter =
                             Module<CharacterModule>.Instance.CharacterGeneratorConfig.GenerateTeacherV2(
-                                categoryType: category, raceConfig: tac);
+                                categoryType: category, race: tac);
                 }
                 else
                 {
-                    currentCharacter = Module<CharacterModule>.Instance.CharacterGeneratorConfig.GenerateOtherStaff(raceConfig: pickRace as OtherStaffRaceConfig);
+                    currentCharacter = Module<CharacterModule>.Instance.CharacterGeneratorConfig.GenerateOtherStaff(race: pickRace as OtherStaffRaceConfig);
                 }
 
                 var currentStaff = currentCharacter.Job as Staff;

@@ -146,7 +146,7 @@ namespace ProjectSchoolNs.CharacterNs
                 StudenttempBox = CommonMessageBox.NewSoftMessageBoxV2(I18nMgr.GetText("招生办"),
                     I18nMgr.GetFormartText("人数：入学申请", "新的入学申请已送达（{0}人）。", totalCount),
                     SpriteTable.GetSprite("Icon_入学申请"), OnClickStudentPanel,
-                    duration: 5f);
+                    lifeTime: 5f);
             }
 
             RedPointHelper.AddRedPointPrompt(Singleton<RedPointManager>.Instance, "RecruitPanel.NewStudentPanel.{0}",
@@ -442,7 +442,7 @@ namespace ProjectSchoolNs.CharacterNs
 
             // When the elite has a mission graph and it opens, the mission takes over and no
             // applicant is added here.
-            if (Module<MissionModule>.Instance.OpenGraphMission(config.greatPersonMission, null))
+            if (Module<MissionModule>.Instance.OpenGraphMission(config.greatPersonMission))
             {
                 UI_Main.Instance.PopAllStates();
                 return;

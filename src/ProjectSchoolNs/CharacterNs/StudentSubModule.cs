@@ -125,8 +125,7 @@ namespace ProjectSchoolNs.CharacterNs
         {
             if (GraduateAppearanceList.Count != 0)
             {
-                Module<MissionModule>.Instance.OpenGraphMission(long.Parse("5047798412848549956"), 
-                    null);
+                Module<MissionModule>.Instance.OpenGraphMission(long.Parse("5047798412848549956"));
             }
         }
         

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using ActionGame;
-using DNA;
 using FrameworkNs;
 using FrameworkNs.ArchiveNs;
 using FrameworkNs.Serializtion;

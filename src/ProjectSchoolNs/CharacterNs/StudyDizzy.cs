@@ -1,5 +1,4 @@
 using FrameworkNs;
-using ProjectSchoolNs.CharacterEmotionNs;
 using System;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using TMPro;
-using DG.Tweening;
 using FrameworkNs;
 using ProjectSchoolNs.CharacterNs;
 using UnityEngine;
@@ -12,10 +11,8 @@ using FrameworkNs.UtilitiesNs;
 using Zennerix;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UtilitiesNs;
-using DynamicProperty;
 using Zennerix.CharacterSystem;
 using UnityEngine.Events;
-using Dalvofen;
 
 namespace ProjectSchoolNs.ClubNs
 {

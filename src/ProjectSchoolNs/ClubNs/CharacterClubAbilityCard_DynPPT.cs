@@ -1,6 +1,5 @@
 using System;
 using TMPro;
-using DG.Tweening;
 using FrameworkNs;
 using ProjectSchoolNs.CharacterNs;
 using UnityEngine;
@@ -11,10 +10,8 @@ using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix;
 using ProjectSchoolNs.UINs;
-using DynamicProperty;
 using Zennerix.CharacterSystem;
 using UnityEngine.Events;
-using Dalvofen;
 
 namespace ProjectSchoolNs.ClubNs
 {

@@ -8,9 +8,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using DynamicProperty;
 using Zennerix.Common;
-using Dalvofen;
 
 namespace ProjectSchoolNs.ClubNs
 {

@@ -1,4 +1,3 @@
-using BehaviorTree;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.Map;

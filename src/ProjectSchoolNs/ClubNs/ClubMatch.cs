@@ -349,7 +349,7 @@ namespace ProjectSchoolNs.ClubNs
 
         protected virtual void ShowRewardPanel(ClubTeam courtTeam, ClubMatchReward reward, List<long> unlockItem, List<long> AddItem)
         {
-            var panel =  Zennerix.ObjectTable.GetUIDataInstanceComponment<ClubMatchRewardPanel>(panelName: "");
+            var panel =  Zennerix.ObjectTable.GetUIDataInstanceComponment<ClubMatchRewardPanel>(KeyName: "");
             panel.SetData(club, club.MiniGameConfig, courtTeam, player, rival, scores, reward, unlockItem, AddItem);
             panel.OnApply += OnCloseRewardPanel;
             UI_Main.Instance.PopAllStates();

@@ -17,7 +17,6 @@ using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UINs.ClubNs;
 using ProjectSchoolNs.WorldNs;
 using Sirenix.OdinInspector;
-using UIFrame;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -608,7 +607,7 @@ namespace ProjectSchoolNs.ClubNs
             {
                 this.memberAddText = member.CharacterInfo.CharacterName;
                 this.memberAddTempBox = CommonMessageBox.NewSoftMessageBoxV2(this.organization.GetName(),
-                    icon: this.organization.GetIcon(false));
+                    Icon: this.organization.GetIcon(false));
             }
 
             string text = Framework.I18nMgr.GetFormartText("key人加入社团", "{0}加入了{1}。", this.memberAddText,

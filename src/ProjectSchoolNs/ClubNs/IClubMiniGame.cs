@@ -69,7 +69,7 @@ namespace ProjectSchoolNs.ClubNs
         public void StartGame();
         public bool InGame(CharacterEntity characterEntity);
         public void EndGame();
-        public void Prepare(GameType match, MiniGameTeamInfo[] miniGameTeamConfigs, bool shouldWin);
+        public void Prepare(GameType match, MiniGameTeamInfo[] miniGameTeamConfigs, bool shouldWin = false);
 
         /// <summary>
         /// Splits maxScore between the two sides, and the winner always gets at least 51. For

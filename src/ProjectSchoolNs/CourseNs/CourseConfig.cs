@@ -129,7 +129,7 @@ namespace ProjectSchoolNs.CourseNs
             }
         }
 
-        public void Add(CategoryType categoryType, int value)
+        public void Add(CategoryType categoryType, int value = 1)
         {
             switch (categoryType)
             {

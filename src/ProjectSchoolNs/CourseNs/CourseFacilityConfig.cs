@@ -26,13 +26,13 @@ namespace ProjectSchoolNs.CourseNs {
     public class CourseDisplayConfig {
         public CourseDisplayType DisplayType;
         [CharacterBehaviourSelecter]
-        [ShowIf("DisplayType", CourseDisplayType.Custom)]
+        [ShowIf("DisplayType", CourseDisplayType.UseBehaviour)]
         public long TeacherSubjectBeaviourId;
         [CharacterBehaviourSelecter]
-        [ShowIf("DisplayType", CourseDisplayType.Custom)]
+        [ShowIf("DisplayType", CourseDisplayType.UseBehaviour)]
         public long StudentSubjectBeaviourId;
         [EventCircleSelector]
-        [ShowIf("DisplayType", CourseDisplayType.Custom)]
+        [ShowIf("DisplayType", CourseDisplayType.UseEventCircle)]
         public long CourseEventCircleId;
     }
 }

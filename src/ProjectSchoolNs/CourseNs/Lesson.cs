@@ -4,7 +4,6 @@ using ProjectSchoolNs.ClubNs;
 using FrameworkNs.TempNs.Helper;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.CharacterSystem;
-using ProjectSchoolNs.Sound;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.EventCircleNs;
 using ProjectSchoolNs.SchoolNs;
@@ -16,7 +15,6 @@ using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.FacilityNs;
 using System;
 using System.Collections.Generic;
-using ProjectSchoolNs.CommonNs;
 using ProjectSchoolNs.Core.CharacterSystem;
 
 namespace ProjectSchoolNs.CourseNs
@@ -186,7 +184,7 @@ namespace ProjectSchoolNs.CourseNs
         /// Collects every failing reason rather than stopping at the first; reason may be null when
         /// only the result is needed.
         /// </summary>
-        public bool CheckCanSart(HashSet<string> reason)
+        public bool CheckCanSart(HashSet<string> reason = null)
         {
             bool pass = true;
             switch (course.courseTeacherType)

@@ -1555,7 +1555,7 @@ namespace ProjectSchoolNs.CourseNs
             StartLesson(curClass, lessonSlot, true);
         }
 
-        public void StartLesson(OrganizationalNs.Class curClass, LessonSlot lessonSlot, bool lastLessonIsNormalEnd)
+        public void StartLesson(OrganizationalNs.Class curClass, LessonSlot lessonSlot, bool lastLessonIsNormalEnd = false)
         {
             if (lessonStateContextDict.TryGetValue(curClass, out var lessonStateContext))
             {
@@ -1685,7 +1685,7 @@ namespace ProjectSchoolNs.CourseNs
             }
         }
 
-        public void StopLessonByLessonSlot(LessonSlot lessonSlot, bool isNormalEnd)
+        public void StopLessonByLessonSlot(LessonSlot lessonSlot, bool isNormalEnd = false)
         {
             if (!TryGetLessonStataContextByLessonSlot(lessonSlot, out var lessonStateContext))
             {
@@ -1694,7 +1694,7 @@ namespace ProjectSchoolNs.CourseNs
 
             StopLesson(lessonStateContext,isNormalEnd);
         }
-        public void StopLesson(LessonStateContext lessonStateContext, bool isNormalEnd)
+        public void StopLesson(LessonStateContext lessonStateContext, bool isNormalEnd = false)
         {
             // The context is removed first, so nested calls during cleanup do not find it again.
             if (lessonStateContext.CurClass != null)

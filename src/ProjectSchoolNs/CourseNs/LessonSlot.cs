@@ -440,7 +440,7 @@ namespace ProjectSchoolNs.CourseNs
             /// Restores a snapshot. A snapshot of an unset layer resets this layer to its default
             /// first, which may stop the current lesson.
             /// </summary>
-            public void FromSimpleLessonSlot(SimpleLessonSlot simpleLessonSlot, bool checkToStartLesson)
+            public void FromSimpleLessonSlot(SimpleLessonSlot simpleLessonSlot, bool checkToStartLesson = true)
             {
                 if (!this.isSet && !simpleLessonSlot.IsSet)
                 {

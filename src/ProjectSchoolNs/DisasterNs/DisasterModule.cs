@@ -74,7 +74,7 @@ namespace ProjectSchoolNs.DisasterNs
             rescueBalloonPool =
                 new ObjectPool<RescueBalloon>(() =>
                     Module<UIBalloonSystem>.Instance.CreateUIBalloon(new BalloonParameter(target: null,
-                        duraion: float.MaxValue ,
+                        duration: float.MaxValue ,
                         name: "RescueBalloon")) as RescueBalloon);
         }
 

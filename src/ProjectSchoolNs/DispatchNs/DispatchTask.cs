@@ -446,7 +446,7 @@ namespace ProjectSchoolNs.DispatchNs
             var title = Framework.I18nMgr.GetText("派遣失败");
             var content = Framework.I18nMgr.GetText("派遣队耗尽了精力, 失败而归。");
             // The dispatch is broken only when the box is closed, not when it opens.
-            CommonMessageBox.NewBox(title, content, null, new List<CommonButton.CommonButtonConfig>()
+            CommonMessageBox.NewBox(title, content, (Sprite)null, new List<CommonButton.CommonButtonConfig>()
             {
                 new CommonButton.CommonButtonConfig("确定"),
             }, false

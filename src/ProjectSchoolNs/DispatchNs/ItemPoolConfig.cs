@@ -1,4 +1,3 @@
-using CLog;
 using ProjectSchoolNs.GameItemNs;
 using UnityEngine;
 

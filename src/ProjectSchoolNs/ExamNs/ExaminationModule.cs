@@ -9,11 +9,9 @@ using Fenbemex;
 using Zennerix;
 using Zennerix.CharacterSystem;
 using Zennerix.MissionSystem;
-using Zennerix.ProjectScript;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchoolNs.FantasyMode.UILogic;
 using ProjectSchoolNs.InfluenceNs;
 using ProjectSchoolNs.MajorNs;
 using ProjectSchoolNs.MiniGameNs.SpeechGameNs;
@@ -289,7 +287,7 @@ namespace ProjectSchoolNs.ExamNs
             CalcSchoolExamReward(SchoolExamResult);
             Module<OtherForcesModule>.Instance.ExamCompleted();
             var record = CreateExamResultRecord(SchoolExamResult);
-            if (record.ExamAssess == ExamAssessType.Greate)
+            if (record.ExamAssess == ExamAssess.great)
             {
                 Module<StatisticsModule>.Instance.examGoodCount++;
             }

@@ -1,5 +1,4 @@
 using System;
-using DialogueExtensions;
 using FrameworkNs.ConfigNs;
 using ProjectSchoolNs.DialogueNs;
 using ProjectSchoolNs.MissionNs;

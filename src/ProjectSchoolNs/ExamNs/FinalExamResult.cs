@@ -1,5 +1,4 @@
 using Zennerix.CharacterSystem;
-using Pathea.Maths;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.OrganizationalNs;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
-using I18NNs;
 using ProjectSchoolNs.InputNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;

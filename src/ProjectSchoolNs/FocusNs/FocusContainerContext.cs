@@ -106,7 +106,7 @@ namespace ProjectSchoolNs.FocusNs
         /// IsRoot is true only for the context the FocusContainerContext builds for itself; Root
         /// stays null until an owner assigns it.
         /// </summary>
-        public FocusSubContainerContext(bool isRoot, IFocusSubContainer focusSubContainer, GameObject go)
+        public FocusSubContainerContext(bool isRoot, IFocusSubContainer focusSubContainer, GameObject go = null)
         {
             IsRoot = isRoot;
             FocusSubContainer = focusSubContainer;

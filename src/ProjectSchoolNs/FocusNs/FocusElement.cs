@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using FrameworkNs.UtilitiesNs;
-using ProjectSchoolNs.UiNs.FontLocalize;
 using UnityEngine;
 using ProjectSchoolNs;
-using ProjectSchoolNs.CoreNs;
 using ProjectSchoolNs.FocusNs;
 using UnityEngine.UI;
 

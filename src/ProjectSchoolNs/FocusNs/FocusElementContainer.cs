@@ -129,7 +129,7 @@ namespace ProjectSchoolNs.FocusNs
         /// <summary>
         /// 导航选中
         /// </summary>
-        public bool NavigateTo(Vector2 dir, bool allowCrossLevel)
+        public bool NavigateTo(Vector2 dir, bool allowCrossLevel = false)
         {
             // A cross-level move holds this lock until SelectCrossLevelTarget runs, up to four
             // frames later. Refusing input meanwhile stops a second move from starting

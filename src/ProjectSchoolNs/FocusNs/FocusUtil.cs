@@ -188,7 +188,7 @@ namespace ProjectSchoolNs.FocusNs
         /// </summary>
         /// <param name="focusSubContainer"></param>
         /// <param name="activateWhenFocused"></param>
-        public static void GetFocusControllersInChilden(IFocusSubContainer focusSubContainer, Component component, ICollection<IFocusController> focusControllers, bool activateWhenFocused)
+        public static void GetFocusControllersInChilden(IFocusSubContainer focusSubContainer, Component component, ICollection<IFocusController> focusControllers, bool activateWhenFocused = false)
         {
             if(component == null) return;
             

@@ -1,5 +1,4 @@
 using System;
-using Cysharp.Threading.Tasks;
 using ProjectSchoolNs.InputNs.ActionBindNs;
 using UnityEngine.InputSystem;
 using FrameworkNs;

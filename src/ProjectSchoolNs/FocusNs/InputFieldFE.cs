@@ -5,7 +5,6 @@ using ProjectSchoolNs.InputNs.PresetNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UtilitiesNs;
 using FrameworkNs;
-using I18NNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -10,6 +10,7 @@ using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using ProjectSchoolNs.InputNs;
+using UnityExtensions;
 
 namespace ProjectSchoolNs.FocusNs
 {

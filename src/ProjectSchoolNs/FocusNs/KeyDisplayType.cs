@@ -29,7 +29,7 @@ namespace ProjectSchoolNs.FocusNs
             }
         }
 
-        public KeyDisplayType(string prefabName, int displayType)
+        public KeyDisplayType(string prefabName, int displayType = 0)
         {
             PrefabName = prefabName;
             DisplayType = displayType;

@@ -10,7 +10,7 @@ namespace ProjectSchoolNs.FocusNs
 	/// <summary>
 	/// 可选择的焦点元素
 	/// </summary>
-	public abstract class SelectableFE : FocusElement, IFocusController
+	public abstract class SelectableFE : FocusElement, IFocusController, IActionBindHolder
 	{
 		public FocusSubContainerContext FocusSubContainerContext => focusSubContainer?.FocusSubContainerContext;
 

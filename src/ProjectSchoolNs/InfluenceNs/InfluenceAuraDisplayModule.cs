@@ -2,7 +2,6 @@ using ProjectSchoolNs.CharacterNs;
 using FrameworkNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
-using static ArchiveLoadContext.LoadContext.LoadEntry;
 using ProjectSchoolNs.AssetNs;
 using TMPro;
 using static FrameworkNs.Framework;

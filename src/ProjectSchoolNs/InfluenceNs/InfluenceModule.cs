@@ -5,7 +5,6 @@ using UnityEngine;
 using FrameworkNs.ArchiveNs;
 using static FrameworkNs.Framework;
 using ProjectSchoolNs.WorldNs;
-using ProjectSchoolNs.LessonNs;
 using Sirenix.Utilities;
 using ProjectSchoolNs.CharacterNs;
 using System;

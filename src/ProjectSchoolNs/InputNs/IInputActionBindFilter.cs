@@ -1,5 +1,4 @@
 using FrameworkNs;
-using FrameworkNs.Debugging;
 
 namespace ProjectSchoolNs.InputNs
 {

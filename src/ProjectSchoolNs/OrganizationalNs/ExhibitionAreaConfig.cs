@@ -10,14 +10,12 @@ using Sirenix.Utilities;
 using UnityEngine;
 using FrameworkNs.LogNs;
 using UnityEngine.Assertions;
-using GameEventSystemNs.Event;
 using System;
 using Cinemachine;
 using Zennerix.Common;
 using Zennerix.Map;
 using ProjectSchoolNs.WorldNs;
 using FrameworkNs;
-using Cyrivan.TutorialNs;
 using ProjectSchoolNs.LogNs;
 
 namespace ProjectSchoolNs.OrganizationalNs

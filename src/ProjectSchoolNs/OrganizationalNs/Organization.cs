@@ -4,7 +4,6 @@ using System.Linq;
 using CharacterBehaviour;
 using UnityEngine;
 using UnityEngine.Serialization;
-using DSTEXT;
 using FrameworkNs;
 using FrameworkNs.EventNs;
 using FrameworkNs.UtilitiesNs;
@@ -23,7 +22,7 @@ using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.FacilityNs;
-using TextUtility;
+using static ProjectSchoolNs.TextUtility;
 using ProjectSchoolNs;
 
 namespace ProjectSchoolNs.OrganizationalNs
@@ -339,7 +338,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             }
         }
 
-        public virtual void CalculateGiveStress(ValueModifier giveStress, bool appendChildDebuff)
+        public virtual void CalculateGiveStress(ValueModifier giveStress, bool appendChildDebuff = true)
         {
             giveStress.ResetAndInit(0, -1)?.AddHistory("", null);
             if (mapFacility == null)

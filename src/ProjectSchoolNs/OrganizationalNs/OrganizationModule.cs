@@ -636,7 +636,7 @@ namespace ProjectSchoolNs.OrganizationalNs
 
         void InitOrganizationGraph()
         {
-            foreach (var node in graph.nodes)
+            foreach (OrganizationBase node in graph.nodes)
             {
                 if (node)
                 {
@@ -694,7 +694,7 @@ namespace ProjectSchoolNs.OrganizationalNs
 
         public void Init()
         {
-            foreach (var organizationBase in graph.nodes)
+            foreach (OrganizationBase organizationBase in graph.nodes)
             {
                 if (organizationBase)
                 {

@@ -15,11 +15,9 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using ProjectSchoolNs.CharacterNs;
 using System.Linq;
-using NavMeshTrigger;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.InputNs;
 using ProjectSchoolNs.TimeNs;
-using Tile.Consumption;
 using ProjectSchoolNs.WorldNs;
 
 

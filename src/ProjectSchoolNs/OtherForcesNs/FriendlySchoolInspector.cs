@@ -10,6 +10,7 @@ using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
 using static FrameworkNs.Framework;
 using static Zennerix.ObjectTable;
+using FrameworkNs;
 
 namespace ProjectSchoolNs.OtherForcesNs
 {

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityExtensions.Tween;
 using static FrameworkNs.Framework;
+using FrameworkNs;
 
 namespace ProjectSchoolNs.OtherForcesNs
 {

@@ -43,7 +43,7 @@ namespace ProjectSchoolNs.OtherForcesNs
         /// </summary>
         public void ShowFriendlySchoolMail()
         {
-            var temp = CommonMessageBox.NewBox(null, null, null, null, true, () =>
+            var temp = CommonMessageBox.NewBox(null, null, (Sprite)null, null, true, () =>
             {
                 onAfterRead?.Invoke();
             }, "OtherSchoolMessageBox",true,true,10f) as FriendlySchoolMailMessage;

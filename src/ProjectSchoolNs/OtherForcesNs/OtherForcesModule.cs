@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ExamResultCalculate;
 using FrameworkNs;
 using FrameworkNs.ArchiveNs;
 using FrameworkNs.PoolNs;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FrameworkNs;
-using Helpers;
 using Helpers2;
 using Zennerix;
 using Zennerix.MissionSystem;
@@ -195,14 +194,14 @@ namespace ProjectSchoolNs.OutsideBlock
     {
         public I18nText describe1Text;
         public I18nText describe2Text;
-        public EventCircleNs.EventCircle.EventCircleInstanceV2 createTemplate;
+        public EventCircle.EventCircleInstanceV2 createTemplate;
         public int OverwridePriority = -1;
 
         public string PointName;
 
         public Dictionary<string,I_ActorFindConfig> ActorFindConfigs;
 
-        EventCircleNs.EventCircle.EventCircleInstanceV2 currentInstance;
+        EventCircle.EventCircleInstanceV2 currentInstance;
 
         /// <summary>
         /// In-game hour window in which the event circle may start; both ends count.

@@ -25,7 +25,6 @@ using ProjectSchoolNs.MissionNs;
 using CharacterBehaviour;
 using ProjectSchoolNs.TimeNs;
 using ActorFinder;
-using BehaviorTree;
 using ProjectSchoolNs;
 using Color = UnityEngine.Color;
 using System.Diagnostics;
@@ -243,7 +242,7 @@ namespace ProjectSchoolNs.OutsideBlock
         /// Replaces the content. A duration of 0 falls back to the content's own duration; with
         /// needBuild the display stays hidden and effects start only when the build finishes.
         /// </summary>
-        public void SetContent(OutsideBlockContent content, int duration, bool needBuild)
+        public void SetContent(OutsideBlockContent content, int duration, bool needBuild = false)
         {
             CloseCurrentContent();
 

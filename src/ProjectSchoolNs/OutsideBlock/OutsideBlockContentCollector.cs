@@ -5,7 +5,6 @@ using Zennerix;
 using Sirenix.Serialization;
 using TMPro;
 using UnityEngine.UI;
-using Helpers;
 using Helpers2;
 using FrameworkNs;
 using FrameworkNs.ConfigNs;

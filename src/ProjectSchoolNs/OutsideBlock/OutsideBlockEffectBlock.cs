@@ -1,4 +1,3 @@
-using Helpers;
 using Zennerix;
 using Sirenix.Serialization;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Helpers;
 using Helpers2;
 using Zennerix;
 using ProjectSchoolNs.CameraNs;

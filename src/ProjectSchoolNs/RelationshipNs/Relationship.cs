@@ -1,7 +1,5 @@
-using Cysharp.Threading.Tasks;
 using FrameworkNs;
 using Zennerix;
-using Zennerix.AnimationSystem;
 using Zennerix.CharacterSystem;
 using Newtonsoft.Json;
 using ProjectSchoolNs.AudioNs;

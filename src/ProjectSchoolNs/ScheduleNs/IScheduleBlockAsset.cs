@@ -1,4 +1,3 @@
-using UI.State;
 
 namespace ProjectSchoolNs.ScheduleNs
 {

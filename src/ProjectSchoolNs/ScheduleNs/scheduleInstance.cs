@@ -8,7 +8,6 @@ using Zennerix.OrganizationSystem;
 using Zennerix.ScheduleSystem;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.PathFindingNs;
 using ProjectSchoolNs.TimeNs;
 using UnityEngine;
 using UnityEngine.Timeline;
@@ -83,7 +82,7 @@ namespace ProjectSchoolNs.ScheduleNs
         /// time is in ticks and is compared unrounded against clip seconds, with both ends
         /// excluded.
         /// </summary>
-        public void GetCurrentBlock(List<(CharacterBehaviourGroupV2, float)> resualt, float time, JobSlot job)
+        public void GetCurrentBlock(List<(CharacterBehaviourGroupV2, float)> resualt, float time, JobSlot job = null)
         {
             var day = Module<TimeModule>.Instance.Day;
             // Stays null when there is no job or organization. Tracks with UseNameToJobSlot set

@@ -52,7 +52,7 @@ namespace ProjectSchoolNs.SchoolNs
         /// With clamp0 a negative value is stored as 0, e.g. Set(Gold, -5, true) stores 0.
         /// Unhandled types are ignored silently.
         /// </summary>
-        public void Set(CurrencyType currencyType, int value, bool clamp0)
+        public void Set(CurrencyType currencyType, int value, bool clamp0 = false)
         {
             switch (currencyType)
             {

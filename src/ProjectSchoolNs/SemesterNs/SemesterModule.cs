@@ -157,7 +157,7 @@ namespace ProjectSchoolNs.SemesterNs
 
             // The stage is tracked only when the opened mission really is a SemesterStage;
             // otherwise currentStage stays null while the clip stays set.
-            if (MissionModule.Instance.OpenGraphMission(newStage.MissionId, null) is SemesterStage stage)
+            if (MissionModule.Instance.OpenGraphMission(newStage.MissionId) is SemesterStage stage)
             {
                 currentStage = stage;
                 currentStage.stageStartTime = startDay;

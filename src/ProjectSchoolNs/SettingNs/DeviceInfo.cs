@@ -1,5 +1,4 @@
 using System;
-using UI.Prefrence;
 
 namespace ProjectSchoolNs.SettingNs
 {

@@ -1,5 +1,4 @@
 using FrameworkNs.SettingNs;
-using UI.Prefrence;
 
 namespace ProjectSchoolNs.SettingNs
 {

@@ -1,9 +1,7 @@
 using Zennerix.Common;
 using Zennerix.CharacterSystem;
-using ProjectSchoolNs.BehaviourNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
-using ProjectSchoolNs.SenseSystemNs;
 using ProjectSchoolNs.WorldNs;
 
 namespace ProjectSchoolNs.Subgraph

@@ -21,7 +21,7 @@ namespace ProjectSchoolNs.TalkNs
         public bool IsDynamicWeight;
         public float Weight;
 
-        public TalkInstance(string keyName, TalkModule.TalkBlock block, I_FollowableTarget target)
+        public TalkInstance(string keyName, TalkModule.TalkBlock block, I_FollowableTarget target = null)
         {
             this.KeyName = keyName;
             this.Block = block;

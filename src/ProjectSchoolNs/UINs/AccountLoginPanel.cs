@@ -1,6 +1,5 @@
 using FrameworkNs;
 using ProjectSchoolNs.AntiAddictNs;
-using ProjectSchoolNs.SerializableData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

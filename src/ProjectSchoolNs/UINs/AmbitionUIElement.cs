@@ -20,7 +20,7 @@ namespace ProjectSchoolNs.UINs {
 
         [NonSerialized]
         public ClassLessonPlanSettingsUIV2 parent;
-        public void SetTargetMajor(TargetMajorItem targetMajorItem, int count,bool isTarget) {
+        public void SetTargetMajor(TargetMajorItem targetMajorItem, int count,bool isTarget = false) {
             this.targetMajorItem = targetMajorItem;
 
             majorIcon.sprite = targetMajorItem.icon;

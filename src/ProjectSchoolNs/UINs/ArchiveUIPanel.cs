@@ -101,7 +101,7 @@ namespace ProjectSchoolNs.UINs
             {
                 var title = Framework.I18nMgr.GetText("警告");
                 var content = Framework.I18nMgr.GetText("该存档版本高于当前游戏版本，无法读取！");
-                CommonMessageBox.NewBox(title, content, null,
+                CommonMessageBox.NewBox(title, content, (Sprite)null,
                     new System.Collections.Generic.List<CommonButton.CommonButtonConfig>
                     {
                         CommonButton.NewConfirmConfig(() => { }),

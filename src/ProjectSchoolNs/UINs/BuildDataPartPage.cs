@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 namespace ProjectSchoolNs.UINs;
 using ListViewNs.GridViewNs;
 using UnityEngine;
@@ -113,7 +114,7 @@ public abstract class BuildDataPartPage<TData> : BuildPartPage
 
     protected abstract bool IsMatchSearch(TData data, string searchString);
 
-    public override void SetSearchString(string searchString, bool notifyUpdate)
+    public override void SetSearchString(string searchString, bool notifyUpdate = true)
     {
         GridView.SetSearchString(searchString, notifyUpdate);
     }

@@ -12,7 +12,7 @@ public class BuildPartPage : CommonTabPage, ISearchable, IHelpable
     {
         return false;
     }
-    public virtual void SetSearchString(string searchString, bool notifyUpdate)
+    public virtual void SetSearchString(string searchString, bool notifyUpdate = true)
     {
     }
 

@@ -186,10 +186,10 @@ namespace ProjectSchoolNs.UINs
 
         #region ITableBoxStyle
 
-        [UIPrefabAsset(typeof(Button), prefabName:"CharacterFilterButton")]
+        [UIPrefabAsset(typeof(Button), KeyWord:"CharacterFilterButton")]
         public string FilterButton;
 
-        [UIPrefabAsset(typeof(Button), prefabName:"CharacterFilterButton")]
+        [UIPrefabAsset(typeof(Button), KeyWord:"CharacterFilterButton")]
         public string FilterButton_Big;
 
         [UIPrefabAsset(typeof(BlockContainer))]

@@ -8,6 +8,7 @@ using ProjectSchoolNs.CourseNs;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Zennerix;
 
 namespace ProjectSchoolNs.UINs {
     public class ClassCategoryTeacherView : MonoBehaviour {

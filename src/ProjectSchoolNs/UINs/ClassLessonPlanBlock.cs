@@ -5,7 +5,6 @@ using FrameworkNs;
 using Zennerix.CommonUI;
 using UnityEngine.UI;
 using Zennerix;
-using ProjectSchoolNs.CharacterCreateNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.WorldNs;
@@ -149,7 +148,7 @@ namespace ProjectSchoolNs.UINs {
         /// Only the first plan block in the contents is checked; dropping on itself is rejected
         /// without a broadcast.
         /// </summary>
-        public (bool canPut, string reason) GetPutable(IReadOnlyList<IPutableComponent> contents) {
+        public (bool, string) GetPutable(IReadOnlyList<IPutableComponent> contents) {
             foreach (IPutableComponent content in contents) {
                 if (content.GetDataObject() is ClassLessonPlanBlock block) {
                     if (block == this) {

@@ -225,7 +225,7 @@ namespace ProjectSchoolNs.UINs
             var messageBox = CommonMessageBox.NewBox(
                 Framework.I18nMgr.GetText("选择战术"),
                 null,
-                null,
+                (Sprite)null,
                 new []
                 {
                     CommonButton.NewConfirmConfigPositive(() =>

@@ -166,7 +166,7 @@ namespace ProjectSchoolNs.UINs
 
                 // cmdmb is captured by the confirm lambda and assigned just below, before the
                 // button can be clicked.
-                var box = CommonMessageBox.NewBox(null, null, null, new[]
+                var box = CommonMessageBox.NewBox(null, null, (Sprite)null, new[]
                 {
                     CommonButton.NewConfirmConfigPositive(() => cmdmb.Confirm()),
                     CommonButton.NewCancelConfig(),

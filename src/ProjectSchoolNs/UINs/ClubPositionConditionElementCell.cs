@@ -24,7 +24,7 @@ namespace ProjectSchoolNs.UINs
 
         public PowerAddtionCondition data;
         public float @add;
-        public void SetData(PowerAddtionCondition variable, ProjectSchoolNs.CharacterNs.Character member)
+        public void SetData(PowerAddtionCondition variable, ProjectSchoolNs.CharacterNs.Character member = null)
         {
             // A null condition shows the no-bonus text and clears the bar, leaving data and add
             // unchanged.

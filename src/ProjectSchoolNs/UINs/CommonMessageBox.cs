@@ -183,7 +183,7 @@ namespace ProjectSchoolNs.UINs
 			return curComponent;
 		}
 
-		public static CommonSoftMessageBoxV2 NewSoftMessageBoxV2(string Name, string InfoMessage, Sprite Icon, Action onClickCall, string templateKey = "CommonSoftMessageBoxV2", float lifeTime = -1f, bool useUnScaleTime = false)
+		public static CommonSoftMessageBoxV2 NewSoftMessageBoxV2(string Name, string InfoMessage, Sprite Icon = null, Action onClickCall = null, string templateKey = "CommonSoftMessageBoxV2", float lifeTime = -1f, bool useUnScaleTime = false)
 		{
 			CommonSoftMessageBoxV2 curComponent = Zennerix.ObjectTable.GetUIDataInstanceComponment<CommonSoftMessageBoxV2>(templateKey, UILayer.SoftmessageUIV2, Singleton<UIManager>.Instance.GetLayerTransform(UILayer.SoftmessageUIV2));
 			curComponent.SetData(Name, InfoMessage, Icon, onClickCall);

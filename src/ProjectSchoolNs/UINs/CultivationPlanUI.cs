@@ -1,4 +1,3 @@
-using AT.Extensions;
 using FrameworkNs;
 using Zennerix;
 using ProjectSchoolNs.AssetNs;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FrameworkNs;
-using FrameworkTools;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.UINs.ReminderNs;
 using ProjectSchoolNs.UtilitiesNs;

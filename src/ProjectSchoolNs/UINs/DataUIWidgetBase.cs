@@ -13,7 +13,7 @@ namespace ProjectSchoolNs.UINs
     /// dirtiness.
     /// </summary>
     public abstract class DataUIWidgetBase<TData> : ListViewCell<TData>, I_Tipsable, IHighlightFrameTarget,
-        IPointerEnterHandler
+        IPointerEnterHandler, IDataWidget<TData>
     {
         /// <summary>
         /// 旧数据

@@ -15,7 +15,6 @@ using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs.ListViewNs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.FacilityNs;
-using Service;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -14,7 +14,7 @@ namespace ProjectSchoolNs.UINs
         /// Plays the highlight tween from the start; with reset, the tween is sampled at 0 right
         /// away.
         /// </summary>
-        public void HighLight(Behaviour user, bool reset = true)
+        public void HighLight(Behaviour user = null, bool reset = true)
         {
             TweenUtil.PlayForwardFromStart(hightLightTween);
             if (reset)

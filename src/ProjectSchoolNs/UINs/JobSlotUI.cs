@@ -1,7 +1,6 @@
 using FrameworkNs;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UtilitiesNs;
-using Helpers;
 using Zennerix;
 using System;
 using System.Collections.Generic;

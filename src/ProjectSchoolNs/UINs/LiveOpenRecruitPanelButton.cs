@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DG.Tweening;
 using FrameworkNs;
 using Zennerix;
 using ProjectSchoolNs.LiveNs;

@@ -12,7 +12,6 @@ using ProjectSchoolNs.MajorNs;
 using ProjectSchoolNs.SettingNs;
 using ProjectSchoolNs.UINs.CharacterNs;
 using ProjectSchoolNs.WorldNs;
-using Servers;
 using UnityEngine;
 using UnityEngine.TextCore;
 using UnityEngine.UI;

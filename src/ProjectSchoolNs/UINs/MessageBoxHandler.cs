@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using FrameworkNs;
-using AudioManagerNs;
 
 namespace ProjectSchoolNs.UINs
 {

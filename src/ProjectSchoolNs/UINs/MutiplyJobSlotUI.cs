@@ -3,7 +3,6 @@ using System.Linq;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UtilitiesNs;
-using Helpers;
 using Helpers2;
 using Zennerix;
 using UnityEngine;

@@ -11,7 +11,6 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
-using LiveNs;
 using ProjectSchoolNs.UINs.ClubNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.WorldNs;

@@ -13,7 +13,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using ProjectSchoolNs.CharacterNs;
-using LiveNs;
 
 namespace ProjectSchoolNs.UINs
 {

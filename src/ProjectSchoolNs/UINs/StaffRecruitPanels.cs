@@ -5,7 +5,6 @@ using FrameworkNs;
 using FrameworkNs.Serializtion;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
-using Helpers;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UtilitiesNs;

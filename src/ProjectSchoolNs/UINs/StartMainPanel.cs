@@ -1,7 +1,6 @@
 using FMODUnity;
 using FrameworkNs;
 using ProjectSchoolNs.AudioNs;
-using ProjectSchoolNs.SerializableData;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

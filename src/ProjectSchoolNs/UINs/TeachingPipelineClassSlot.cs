@@ -93,7 +93,7 @@ namespace ProjectSchoolNs.UINs
 			};
 			var msgUI = CommonMessageBox.NewBox(Framework.I18nMgr.GetText("选择班级"), 
 				null, 
-				null,
+				(Sprite)null,
 				buttonConfigs,
 				true,
 				null,

@@ -230,7 +230,7 @@ namespace ProjectSchoolNs.UINs
 			};
 			var msgUI = CommonMessageBox.NewBox(Framework.I18nMgr.GetText("选择生源点"), 
 				null, 
-				null,
+				(Sprite)null,
 				buttonConfigs,
 				true,
 				null,
@@ -288,7 +288,7 @@ namespace ProjectSchoolNs.UINs
 				};
 				CommonMessageBox.NewBox(Framework.I18nMgr.GetText("删除计划"), 
 					Framework.I18nMgr.GetText("确定要删除该教学计划吗？"), 
-					null,
+					(Sprite)null,
 					buttonConfigs,
 					false,
 					null);

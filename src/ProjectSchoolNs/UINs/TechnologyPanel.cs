@@ -1,12 +1,9 @@
 using FrameworkNs;
-using FrameworkNs.I18nNs;
 using FrameworkNs.LocalizationNs;
 using FrameworkNs.UINs;
 using Zennerix.OrganizationSystem;
 using Zennerix.School.Subject;
 using ProjectSchoolNs.AssetNs;
-using ProjectSchoolNs.I18nNs;
-using ProjectSchoolNs.StaffPropertyNs;
 using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.TimeNs;
 using System;

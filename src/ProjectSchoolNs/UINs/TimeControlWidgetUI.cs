@@ -4,8 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AudioNs;
-using ProjectSchoolNs.BuffNs;
-using ProjectSchoolNs.CutsceneNs;
 using ProjectSchoolNs.EnvironmentNs;
 using ProjectSchoolNs.TimeNs;
 using UnityExtensions;

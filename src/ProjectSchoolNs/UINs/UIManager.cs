@@ -9,7 +9,6 @@ using Sirenix.Utilities;
 using Zennerix;
 using UnityEngine;
 using ProjectSchoolNs.CameraNs;
-using ProjectSchoolNs.Messages;
 using ProjectSchoolNs.TimeNs;
 
 namespace ProjectSchoolNs.UINs
@@ -430,7 +429,7 @@ namespace ProjectSchoolNs.UINs
             return staticUIRoot && staticUIRoot.MessageBoxHandler && staticUIRoot.MessageBoxHandler.IsDisplayingMessageBox();
         }
 
-        public void CloseMessageBox(bool force)
+        public void CloseMessageBox(bool force = false)
         {
             if (dynamicUIRoot && dynamicUIRoot.MessageBoxHandler)
             {
@@ -480,7 +479,7 @@ namespace ProjectSchoolNs.UINs
             }
         }
 
-        public TMessageBox AddMessageBox<TMessageBox>(TMessageBox messageBox, float priority) where TMessageBox : CommonMessageBox
+        public TMessageBox AddMessageBox<TMessageBox>(TMessageBox messageBox, float priority = 0f) where TMessageBox : CommonMessageBox
         {
             if (dynamicUIRoot && dynamicUIRoot.MessageBoxHandler)
             {

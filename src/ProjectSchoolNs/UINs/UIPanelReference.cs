@@ -8,7 +8,7 @@ namespace ProjectSchoolNs.UINs
         /// <summary>
         /// Held as a string marked by UIPrefabAsset, not as an object reference.
         /// </summary>
-        [UIPrefabAsset]
+        [UIPrefabAsset(typeof(UIPanelBase))]
         public string Panel;
     }
 }

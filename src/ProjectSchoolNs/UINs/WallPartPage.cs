@@ -1,3 +1,4 @@
+using System;
 using FrameworkNs;
 using ProjectSchoolNs.WorldNs.WallNs;
 using ProjectSchoolNs.UINs.ListViewNs.GridViewNs;

@@ -4,6 +4,7 @@ using ProjectSchoolNs.OrganizationalNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using ProjectSchoolNs.UINs;
 
 namespace ProjectSchoolNs.WorldNs
 {

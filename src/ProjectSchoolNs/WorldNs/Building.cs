@@ -664,7 +664,7 @@ namespace ProjectSchoolNs.WorldNs
             var pointsBelow = pointsAbove.Convert(p => p.Below()).ToArray();
             SetHoles(pointsBelow, null, add);
         }
-        public void SetHoles(ICollection<Vector3Int> pointsBelow, OtherFloorPart source, bool add)
+        public void SetHoles(ICollection<Vector3Int> pointsBelow, OtherFloorPart source, bool add = true)
         {
             // The static sets below are shared by every building and cleared on each call. Calls
             // must not overlap, and the delayed NavMesh task reads floorsToRebakeNavmesh only

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FrameworkNs;
-using FrameworkNs.Yarn;
 using FrameworkNs.UtilitiesNs;
-using LikeNs.MODLike.para;
 using ProjectSchoolNs.WorldNs.FacilityNs;
 using ProjectSchoolNs.WorldNs.PersistentNs;
 using Unity.Mathematics;

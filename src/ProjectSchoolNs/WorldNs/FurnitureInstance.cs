@@ -1,11 +1,8 @@
-using BuffAndSkillClass;
 using CharacterBehaviour;
 using Cinemachine;
-using DG.Tweening;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UtilitiesNs;
-using Helpers;
 using Helpers2;
 using Zennerix;
 using Zennerix.CharacterSystem;
@@ -14,7 +11,6 @@ using Zennerix.GameItemSystem;
 using Zennerix.Map;
 using Zennerix.MissionSystem;
 using Zennerix.OrganizationSystem;
-using MapFieldSystem;
 using Newtonsoft.Json;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.CharacterNs;
@@ -40,9 +36,6 @@ using UnityEngine.Events;
 using UnityEngine.TextCore;
 using UnityEngine.UI;
 using UnityEngine.Video;
-using static DoorNode;
-using static MapController;
-using static ProjectSchoolNs.SchoolNs.LocalDataStorageUtility;
 using Debug = UnityEngine.Debug;
 using TaskEvent = ProjectSchoolNs.TimeNs.TaskEvent;
 using Random = UnityEngine.Random;
@@ -1231,7 +1224,7 @@ namespace ProjectSchoolNs.WorldNs
 
         /// <summary>获取一个当前空余的交互槽 确定能否交互</summary>
         public bool CheckCanInteractive(CharacterBehaviour.InteractiveNode.InteractiveNodeBehaviour entity,
-            string ToDoEnter, StringBuilder sb)
+            string ToDoEnter, StringBuilder sb = null)
         {
             bool slot = false;
             foreach (var usageSlot in interactiveSlot)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FrameworkNs;
-using FrameworkNs.ItemNs;
 using Zennerix;
 using ProjectSchoolNs.RemindNs;
 using ProjectSchoolNs.SchoolNs;

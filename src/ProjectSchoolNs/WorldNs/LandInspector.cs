@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using static FrameworkNs.Framework;
+using FrameworkNs;
 
 namespace ProjectSchoolNs.WorldNs
 {

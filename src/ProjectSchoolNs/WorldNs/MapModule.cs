@@ -1,4 +1,3 @@
-using Fantasy;
 using FrameworkNs;
 using FrameworkNs.ArchiveNs;
 using FrameworkNs.PoolNs;
@@ -1265,7 +1264,7 @@ namespace ProjectSchoolNs.WorldNs
         /// <param name="style">建筑风格</param>
         /// <param name="cleanlinessModify">是否修改卫生</param>
         /// <param name="curFloor">当前楼层，用于更新寻路图</param>
-        public void AddBuildingPoints(Building building, ICollection<Vector3Int> points, BuildingStyleV2 style, bool cleanlinessModify, int curFloor = -1)
+        public void AddBuildingPoints(Building building, ICollection<Vector3Int> points, BuildingStyleV2 style, bool cleanlinessModify = true, int curFloor = -1)
         {
             // The area points are always added. The display refresh and navigation work happen
             // only when the collection is not empty.

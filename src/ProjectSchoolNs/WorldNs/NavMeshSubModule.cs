@@ -460,8 +460,8 @@ namespace ProjectSchoolNs.WorldNs
         /// Both ends are snapped within distance. The strategies then run in order: forward,
         /// reverse and relay points. wayPoints may be null when only reachability is needed.
         /// </summary>
-        public bool FindPath(Vector3 startPosition, Vector3 targetPosition, List<Vector3> wayPoints,
-            float distance, int areaMask = NavMesh.AllAreas, FindPathStrategyMask findPathStrategyMask = FindPathStrategyMask.Normal)
+        public bool FindPath(Vector3 startPosition, Vector3 targetPosition, List<Vector3> wayPoints = null,
+            float distance = 2f, int areaMask = NavMesh.AllAreas, FindPathStrategyMask findPathStrategyMask = FindPathStrategyMask.Normal)
         {
             if (!NavMesh.SamplePosition(startPosition, out var startHit, distance, areaMask))
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FrameworkNs;
 using ProjectSchoolNs.UINs.SelectBoxNs;
 using ProjectSchoolNs.WorldNs.SeasonNs;
-using OpenCCNET.Extensions;
 using Zennerix;
 using Unity.Mathematics;
 using UnityEngine;

@@ -138,7 +138,7 @@ namespace ProjectSchoolNs.WorldNs
             return CommentsI18n.GetText();
         }
 
-        public GameObject TakePrefabInstance(Area owner)
+        public GameObject TakePrefabInstance(Area owner = null)
         {
             GameObject prefab = TakePrefab(owner);
 

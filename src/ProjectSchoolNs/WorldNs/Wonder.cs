@@ -5,9 +5,7 @@ using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using Helpers2;
-using Zennerix.Utils;
 using FrameworkNs;
-using Ixrolia;
 using CharacterBehaviour;
 using TimerScope = FrameworkNs.TimerScope;
 

@@ -3,7 +3,6 @@ using Zennerix.MissionSystem;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
-using Ixrolia;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

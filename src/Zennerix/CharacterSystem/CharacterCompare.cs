@@ -17,7 +17,7 @@ namespace Zennerix.CharacterSystem
     /// Reverse negates the result after the subclass compares.
     /// </summary>
     [System.Serializable]
-    public abstract class CharacterCompare : ITableBoxDataComparer<CharacterEntity>
+    public abstract class CharacterCompare : ITableBoxDataComparer<CharacterEntity>, System.Collections.Generic.IComparer<CharacterEntity>, System.Collections.Generic.IComparer<object>
     {
         public bool Reverse = false;
         private IComparableTableBox tableBox = default;

@@ -8,14 +8,9 @@ using FrameworkNs;
 using FrameworkNs.PoolNs;
 using Zennerix;
 using ProjectSchoolNs.DisasterNs.FireNs;
-using Zennerix.CharacterSystem.BehaviourNs.ANS;
-using Zennerix.CharacterSystem.EffectNs;
-using Zennerix.DisasterNs;
-using Zennerix.DisasterNs.FireNs;
 using Zennerix.GameItemSystem;
 using Zennerix.Map;
 using ProjectSchoolNs;
-using ProjectSchoolNs.AssistantNs;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.CharacterNs;
@@ -23,9 +18,6 @@ using ProjectSchoolNs.CharacterNs.BehaviourNs;
 using ProjectSchoolNs.CharacterNs.SatisfactionNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.GameItemNs;
-using ProjectSchoolNs.GameItemNs.InteractiveGameItem;
-using ProjectSchoolNs.GameModeNs;
-using ProjectSchoolNs.HLog;
 using ProjectSchoolNs.InteractiveNs;
 using ProjectSchoolNs.LogNs;
 using ProjectSchoolNs.OrganizationalNs;
@@ -316,7 +308,7 @@ namespace Zennerix.CharacterSystem
             }
         }
 
-        public void RemoveBagItem(GameItemInstance item, bool putOnGrond)
+        public void RemoveBagItem(GameItemInstance item, bool putOnGrond = false)
         {
             if (item == null)
                 return;

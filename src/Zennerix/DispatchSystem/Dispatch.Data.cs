@@ -19,8 +19,6 @@ using Zennerix.CharacterSystem;
 using Random = UnityEngine.Random;
 using FMODUnity;
 using ProjectSchoolNs.ClubNs;
-using static ProjectSchoolNs.ModuleNs.CurseAllTroops;
-using static ProjectSchoolNs.ModuleNs.CurseTheme;
 
 namespace Zennerix.DispatchSystem
 {

@@ -1,4 +1,3 @@
-using CalendarNs;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UINs;

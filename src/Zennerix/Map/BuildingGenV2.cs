@@ -3,11 +3,9 @@ using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using CydaLin;
-using Utilities;
 using System.Collections.Generic;
 using Zennerix.Map.Object;
 using System;
-using AKNs.ToolKit;
 
 namespace Zennerix.Map
 {

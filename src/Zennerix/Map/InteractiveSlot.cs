@@ -8,7 +8,6 @@ using FrameworkNs.UtilitiesNs;
 using Zennerix.CharacterSystem;
 using Zennerix.MissionSystem;
 using Zennerix.OrganizationSystem;
-using MonoScriptGraphLink;
 using ProjectSchoolNs;
 using CharacterBehaviour;
 using static CharacterBehaviour.InteractiveNode;

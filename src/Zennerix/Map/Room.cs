@@ -4,7 +4,6 @@ using System.Linq;
 using FrameworkNs;
 using FrameworkNs.Extension;
 using FrameworkNs.PoolNs;
-using MonoProject;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.DynamicAssetNs;
 using ProjectSchoolNs.WorldNs;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using FrameworkNs.PoolNs;
 using Zennerix.CharacterSystem;
 using Zennerix.GameItemSystem;
-using MissionGraph;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.GameItemNs;

@@ -1,5 +1,4 @@
 using Zennerix.CharacterSystem;
-using MissionGraph;
 using XNode;
 
 namespace Zennerix.MissionSystem

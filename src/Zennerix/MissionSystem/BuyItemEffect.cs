@@ -1,7 +1,6 @@
 using Zennerix.CharacterSystem;
 using Zennerix.GameItemSystem;
 using Zennerix.OrganizationSystem;
-using MissionGraph;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using UnityEngine;

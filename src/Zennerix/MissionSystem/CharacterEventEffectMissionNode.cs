@@ -4,7 +4,6 @@ using Zennerix.CharacterSystem;
 using System.Linq;
 using ProjectSchoolNs.CharacterNs;
 using XNode;
-using TeacherDefense;
 
 namespace Zennerix.MissionSystem
 {

@@ -5,7 +5,6 @@ using ProjectSchoolNs.GameItemNs;
 using UnityEngine;
 using Zennerix.CharacterSystem;
 using Zennerix.GameItemSystem;
-using MissionGraph;
 using FrameworkNs.PoolNs;
 using Helpers2;
 using FrameworkNs;

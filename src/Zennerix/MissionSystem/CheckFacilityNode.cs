@@ -2,7 +2,6 @@ using UnityEngine;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.ClubNs;
 using ProjectSchoolNs;
-using MissionGraph;
 using ProjectSchoolNs.WorldNs;
 using XNode;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zennerix.CharacterSystem;
-using MissionGraph;
 using ProjectSchoolNs;
 using XNode;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MissionGraph;
 using UnityEngine;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs;

@@ -191,6 +191,15 @@ namespace Zennerix.MissionSystem
             }
         }
 
+        /// <summary>
+        /// 计数加一，再判断是否满足（计数类条件每发生一次调用一次）
+        /// </summary>
+        protected void IncrementAndCheck()
+        {
+            CurrentValue++;
+            CheckIsCompleted();
+        }
+
         public virtual bool CheckIsTrue()
         {
             return CurrentValue >= TargetValue;

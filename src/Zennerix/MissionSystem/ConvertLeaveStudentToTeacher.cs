@@ -1,6 +1,5 @@
 using FrameworkNs;
 using Zennerix.CharacterSystem;
-using MissionGraph;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using static ProjectSchoolNs.StarCharacterSubModule;

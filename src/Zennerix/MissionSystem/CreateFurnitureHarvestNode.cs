@@ -1,6 +1,5 @@
 using UnityEngine;
 using XNode;
-using MissionGraph;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine.TextCore;
 using ProjectSchoolNs;

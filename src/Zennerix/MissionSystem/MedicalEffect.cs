@@ -1,6 +1,5 @@
 using Zennerix.CharacterSystem;
 using Zennerix.OrganizationSystem;
-using MissionGraph;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.OrganizationalNs;

@@ -5,6 +5,7 @@ using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.WorldNs;
 using UnityExtensions;
+using ProjectSchoolNs;
 
 namespace Zennerix.MissionSystem
 {

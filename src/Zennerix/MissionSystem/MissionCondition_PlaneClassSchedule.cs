@@ -3,6 +3,7 @@ using FrameworkNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.OrganizationalNs;
 using UnityEngine;
+using ProjectSchoolNs;
 
 namespace Zennerix.MissionSystem
 {

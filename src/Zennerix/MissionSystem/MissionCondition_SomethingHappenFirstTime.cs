@@ -18,6 +18,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using XNode;
+using ProjectSchoolNs.WorldNs.FacilityNs;
 
 namespace Zennerix.MissionSystem
 {

@@ -1,6 +1,4 @@
-using FrameworkNs.UnityExtensions;
 using ProjectSchoolNs;
-using ProjectSchoolNs.PopUINs;
 using ProjectSchoolNs.TechnologyNs;
 
 namespace Zennerix.MissionSystem

@@ -11,7 +11,6 @@ using static UnityEngine.GraphicsBuffer;
 using ProjectSchoolNs.CharacterNs;
 using static UnityEngine.VFX.VFXTypes;
 using UnityEngine.UI;
-using DG.Tweening;
 
 namespace Zennerix.MissionSystem
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Zennerix.CharacterSystem;
-using MissionGraph;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs.PropertyNs;
 using UnityEngine;

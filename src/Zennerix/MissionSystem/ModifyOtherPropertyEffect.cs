@@ -1,5 +1,4 @@
 using Zennerix.CharacterSystem;
-using MissionGraph;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs.PropertyNs;
 using UnityEngine;

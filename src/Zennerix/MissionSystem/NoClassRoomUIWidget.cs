@@ -1,4 +1,3 @@
-using EntryNs;
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CourseNs;

@@ -1,6 +1,5 @@
 using Zennerix.CharacterSystem;
 using Zennerix.GameItemSystem;
-using MissionGraph;
 using ProjectSchoolNs;
 using ProjectSchoolNs.GameItemNs;
 using UnityEngine;

@@ -3,7 +3,6 @@ using static MathfGraph.GetLocalValue;
 using UnityEngine.Events;
 using LitJson;
 using XNode;
-using static Zennerix.MissionSystem.MathfGraph.GetLocalValue;
 
 namespace Zennerix.MissionSystem
 {

@@ -3,7 +3,6 @@ using ProjectSchoolNs.GameItemNs;
 using ProjectSchoolNs;
 using UnityEngine;
 using Zennerix.CharacterSystem;
-using MissionGraph;
 using XNode;
 using Zennerix.GameItemSystem;
 

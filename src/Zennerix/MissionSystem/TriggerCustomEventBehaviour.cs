@@ -1,5 +1,4 @@
 using Zennerix.CharacterSystem;
-using MissionGraph;
 using FrameworkNs;
 using ProjectSchoolNs;
 using UnityEngine;

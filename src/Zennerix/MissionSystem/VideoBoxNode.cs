@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Video;
 using XNode;
-using DG.Tweening;
 using ProjectSchoolNs;
 using UnityEngine.Events;
 using UnityEngine.UI;

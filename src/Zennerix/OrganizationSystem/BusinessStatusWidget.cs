@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using _GreyScaleCoreRuntime;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.Map;
@@ -10,7 +9,6 @@ using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.TimeNs;
-using ProjectSchoolNs.TutorialNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs.FacilityNs;
 using TMPro;

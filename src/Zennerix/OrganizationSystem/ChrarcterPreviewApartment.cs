@@ -1,4 +1,3 @@
-using _GreyScaleCoreRuntime;
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;

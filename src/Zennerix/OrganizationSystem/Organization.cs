@@ -4,13 +4,10 @@ using Zennerix;
 using Zennerix.CharacterSystem;
 using Zennerix.Common;
 using OrganizationalNs = ProjectSchoolNs.OrganizationalNs;
-using Zennerix.SaveLoadSystem;
 using Newtonsoft.Json;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.BehaviourNs;
-using ProjectSchoolNs.CharacterNs.ConferenceNs;
-using ProjectSchoolNs.ItemNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
@@ -23,7 +20,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static ItemConfig;
 using Object = UnityEngine.Object;
 
 //UI====================================================================================================

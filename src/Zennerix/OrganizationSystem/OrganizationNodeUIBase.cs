@@ -13,10 +13,8 @@ using ProjectSchoolNs.WorldNs;
 using UnityEngine.EventSystems;
 using UnityExtensions.Tween;
 using Sirenix.OdinInspector;
-using Zennerix.GameEventSystem;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
-using ProjectSchoolNs.TagNs.Seacher;
 using TMPro;
 using UnityEngine.Events;
 

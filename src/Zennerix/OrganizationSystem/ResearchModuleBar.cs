@@ -3,17 +3,12 @@ using FrameworkNs;
 using FrameworkNs.EventNs;
 using Zennerix;
 using Zennerix.CommonUI;
-using Zennerix.CustomTestTools;
 using Zennerix.School.Subject;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.CourseNs;
 using ProjectSchoolNs.EventNs;
-using ProjectSchoolNs.FurnitureNs;
-using ProjectSchoolNs.HistoryNs;
-using ProjectSchoolNs.LlamaResearchNs;
 using ProjectSchoolNs.OrganizationalNs;
-using ProjectSchoolNs.OrganizationalNs.TaskNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.WorldNs;
@@ -166,7 +161,7 @@ namespace Zennerix.OrganizationSystem
             }
 
 
-            UnlockContent unlockContent = technologyNode.unlockContent;
+            UnlockDataContent unlockContent = technologyNode.unlockContent;
             // 如果存在可解锁的组织，则返回首个组织的图标
             if (unlockContent.UnlockOrganizationIds != null && unlockContent.UnlockOrganizationIds.Length > 0)
             {

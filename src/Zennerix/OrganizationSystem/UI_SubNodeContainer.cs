@@ -47,7 +47,7 @@ namespace Zennerix.OrganizationSystem
         /// Non-organisation payloads are always rejected. Organisation payloads defer to the
         /// model's own rule for accepting a child.
         /// </summary>
-        public (bool ableToPut, string description) GetPutable(IPutableComponent contents)
+        public (bool, string) GetPutable(IPutableComponent contents)
         {
             if (contents.GetDataObject() is OrganizationNodeUIBase node)
             {

@@ -2,7 +2,6 @@ using ProjectSchoolNs.GPUInstanceNs;
 using System.Collections.Generic;
 using XNode;
 using UnityEngine;
-using static Zennerix.Utility.GPUInstancingUtility;
 using static ProceduralUtility;
 
 namespace Zennerix.Procedural

@@ -1,9 +1,7 @@
 using Zennerix.MissionSystem;
-using ModFramework;
 using ProjectSchoolNs;
 using ProjectSchoolNs.DispatchNs;
 using ProjectSchoolNs.UINs;
-using Mission = Zennerix.MissionSystem.Mission;
 using UnityEngine;
 using XNode;
 using static ProjectSchoolNs.CommonButton;

@@ -13,9 +13,7 @@ using FMODUnity;
 using ProjectSchoolNs.TimeNs;
 using CharacterBehaviour;
 using ProjectSchoolNs.UINs;
-using Hell;
 using ProjectSchoolNs.UtilitiesNs;
-using Dalvofen;
 using Object = UnityEngine.Object;
 
 namespace ProjectSchoolNs.CharacterNs.BehaviourNs

@@ -10,10 +10,8 @@ using Zennerix.CharacterSystem;
 using Zennerix.School.CertificateSystem;
 using ProjectSchoolNs.CertificateNs;
 using ProjectSchoolNs.CharacterNs.PropertyNs;
-using ProjectSchoolNs.ConfigNs;
 using ProjectSchoolNs.Core.GameLoop;
 using ProjectSchoolNs.CourseNs;
-using ProjectSchoolNs.CourseNs.Logics;
 using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.MajorNs;
 using ProjectSchoolNs.RelationshipNs;
@@ -914,7 +912,7 @@ namespace ProjectSchoolNs.CharacterNs.GenerateNs
             otherStaff.CultivatingAbility.RawValue = TVBSL_CultivatingAbilityRange.Evaluate(rank) * race.RollCultivatingAbility;
             otherStaff.GetOrCreateAbility(race.typeDefinition.abilityType).RawValue = TVBSL_StaffMainAbilityRange.Evaluate(rank) * race.RollMainAbility;
             // Only administration staff get a managing ability as well.
-            if(race.type == StaffType.Administration)
+            if(race.type == OtherStaffType.manager)
                 otherStaff.GetOrCreateAbility(StaffAbilityType.ManagingAbility).RawValue = TVBSL_ManagingAbilityRange.Evaluate(rank) * race.RollManagingAbility;
         }
 

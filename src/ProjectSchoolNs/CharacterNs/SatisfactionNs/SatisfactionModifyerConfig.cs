@@ -61,7 +61,7 @@ namespace ProjectSchoolNs.CharacterNs.SatisfactionNs
 			return -1;
 		}
 		[PostI18nText]
-		public string GetReason(float value)
+		public string GetReason(float value = -1)
 		{
 			if (value < 0 || stepArr == null || stepArr.Length == 0)
 				return reasonI18n.GetText();
@@ -69,7 +69,7 @@ namespace ProjectSchoolNs.CharacterNs.SatisfactionNs
 			return stepArr.ClampIndexGetValue(sampleRange(value)).ReasonI18n.GetText();
 		}
 		[PostI18nText]
-		public string GetInfo(float value)
+		public string GetInfo(float value = -1)
 		{
 			if (value < 0 || stepArr == null || stepArr.Length == 0)
 				return infoI18n.GetText();
@@ -81,7 +81,7 @@ namespace ProjectSchoolNs.CharacterNs.SatisfactionNs
 		/// Range2 (0, 10) and (10, 20) give value 10 the second step, because the search runs from
 		/// last to first.
 		/// </summary>
-		public int GetmModifyValue(float value)
+		public int GetmModifyValue(float value = -1)
 		{
 			if (value < 0 || stepArr == null || stepArr.Length == 0)
 				return modifyValue;

@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using FrameworkNs;
 using Zennerix.CharacterSystem;
 using Zennerix.Map;

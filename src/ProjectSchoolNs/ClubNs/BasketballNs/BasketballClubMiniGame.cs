@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ActorFinder;
-using DG.Tweening;
 using Zennerix;
 using Zennerix.CharacterSystem;
 using Zennerix.GameItemSystem;

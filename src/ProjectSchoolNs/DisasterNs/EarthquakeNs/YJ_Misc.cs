@@ -114,7 +114,7 @@ namespace ProjectSchoolNs.DialogueNs
         [FrameworkNs.UniqueId]
         public long Id;
         
-        [I18nText(extractAll: true)]
+        [I18nText(true)]
         public List<DialogueChapter> DialogueChapters;
         public TextAsset LinkTextFile;
 
@@ -221,7 +221,7 @@ namespace ProjectSchoolNs.DialogueNs
     {
         public string ChapterName;
 
-        [I18nText(extractAll: true)]
+        [I18nText(true)]
         public List<DialogueBlock> DialogueBlocks;
 
         public DialogueChapter()

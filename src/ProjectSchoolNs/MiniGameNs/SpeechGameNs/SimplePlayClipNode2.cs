@@ -4,6 +4,7 @@ using Zennerix.MissionSystem;
 using ProjectSchoolNs.MissionNs;
 using UnityEngine;
 using XNode;
+using UnityEngine.Playables;
 
 namespace ProjectSchoolNs.MiniGameNs.SpeechGameNs
 {

@@ -1,6 +1,4 @@
 using System;
-using Cysharp.Threading.Tasks;
-using ModFramework.Publish;
 using ProjectSchoolNs.ModNs;
 using ProjectSchoolNs.WorldNs;
 using TriLibCore;

@@ -8,6 +8,6 @@ namespace ProjectSchoolNs.ModNs.ModelNs
     /// </summary>
     public interface IModelLoaderGroup
     {
-        void LoadModel(string modelType, string modelPath, Action<GameObject> onloadCompleted, Action onloadFaild);
+        void LoadModel(string modelType, string modelPath, Action<GameObject> onloadCompleted, Action onloadFaild = null);
     }
 }

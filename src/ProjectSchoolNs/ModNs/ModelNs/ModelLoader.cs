@@ -1,5 +1,4 @@
 using System;
-using FrameworkDesign;
 using TriLibCore;
 using TriLibCore.Extensions;
 using UnityEngine;

@@ -4,7 +4,6 @@ using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CharacterNs.SatisfactionNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.UtilitiesNs;
-using Settings.CharacterNs;
 using TMPro;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix;
-using Zennerix.AudioSystem;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.AudioNs;
 using ProjectSchoolNs.CharacterNs;

@@ -159,7 +159,7 @@ namespace ProjectSchoolNs.UINs.ListViewNs
             /// <summary>
             /// 这里默认为ViewGroup是所有ViewDataGroup中作为顶部被显示的数据，
             /// </summary>
-            public IViewDataGroup<TData, TViewDataGroupContext> AddGroup(IEnumerable<TData> datas, TViewDataGroupContext context, IComparer<TData> comparer)
+            public IViewDataGroup<TData, TViewDataGroupContext> AddGroup(IEnumerable<TData> datas, TViewDataGroupContext context, IComparer<TData> comparer = null)
             {
                 // Pooled groups are reused, so the item list is cleared before filling.
                 var group = dataGroupPool.TakeOne();

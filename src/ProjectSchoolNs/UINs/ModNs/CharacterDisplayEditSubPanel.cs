@@ -351,7 +351,7 @@ namespace ProjectSchoolNs.UINs.ModNs
         /// Stores the new sex even when the filter is ignored, so the next rebuild uses it. Calling
         /// again with the same sex does nothing.
         /// </summary>
-        public void SetSex(bool isMale, bool updatePanel)
+        public void SetSex(bool isMale, bool updatePanel = false)
         {
             if (this.isMale == isMale)
             {

@@ -1,6 +1,5 @@
 using FrameworkNs;
 using FrameworkNs.UINs;
-using FrameworkNs.UINs.ListViewNs.RecycleListViewNs;
 using ModFrameworkNs;
 using ModFrameworkNs.Publish;
 using ProjectSchoolNs.ModNs;

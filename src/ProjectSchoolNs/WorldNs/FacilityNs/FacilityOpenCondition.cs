@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using Zennerix;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs;

@@ -10,7 +10,6 @@ using FrameworkNs.ConfigNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.Map;
 using Zennerix.MissionSystem;
-using ModFramework.Core.Utils;
 using ProjectSchoolNs.AssetNs;
 using ProjectSchoolNs.ModNs;
 using ProjectSchoolNs.OrganizationalNs;
@@ -382,7 +381,7 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
             OnRemoveFacility?.Invoke(facility);
         }
 
-        public MapFacility FindFacilityByGridPosition(Vector3 gridPosition, FacilityTypeSelector type, bool needOpen,int needlevel= -1)
+        public MapFacility FindFacilityByGridPosition(Vector3 gridPosition, FacilityTypeSelector type, bool needOpen = false,int needlevel= -1)
         {
             MapFacility result = null;
             var f = float.MaxValue;

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityExtensions;
+using TimeMode = FrameworkNs.TimeMode;
 
 namespace ProjectSchoolNs.WorldNs.FacilityNs
 {

@@ -4,7 +4,6 @@ using ProjectSchoolNs.WorldNs.MapNs;
 using UnityEngine;
 using UnityExtensions;
 using CydaLin;
-using Helpers = CydaLin.Helpers;
 
 namespace ProjectSchoolNs.WorldNs.MapNs
 {
@@ -113,7 +112,7 @@ namespace ProjectSchoolNs.WorldNs.MapNs
             }
         }
 
-        public List<(Vector3Int pos, MapStateBlockV2 blockV2)> GetData()
+        public List<(Vector3Int, MapStateBlockV2)> GetData()
         {
             var res = new List<(Vector3Int pos, MapStateBlockV2 blockV2)>();
             for (int i = 0; i < data.Length; i++)
@@ -146,7 +145,7 @@ namespace ProjectSchoolNs.WorldNs.MapNs
             }
         }
 
-        public (Vector3Int pos, MapStateBlockV2 blockV2) getCpmplicatedData()
+        public (Vector3Int, MapStateBlockV2) getCpmplicatedData()
         {
             return (complicatedPos, complicatedData);
         }

@@ -4,8 +4,6 @@ using FrameworkNs;
 using FrameworkNs.PoolNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.WorldNs.MapNs;
-using ProjectSchoolNs.WorldNs.MapNs.FurnitureNs;
-using ProjectSchoolNs.WorldNs.MapNs.Vehicle;
 using UnityEngine;
 using UnityExtensions;
 using Zennerix.Map;

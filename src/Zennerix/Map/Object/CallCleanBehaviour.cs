@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EveryoneOfSchool;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
 using Zennerix.CharacterSystem;

@@ -2,7 +2,6 @@ using System;
 using FrameworkNs;
 using ProjectSchoolNs;
 using EventCircle;
-using EveryoneOfSchool;
 using ProjectSchoolNs.EventCircleNs;
 using ProjectSchoolNs.TimeNs;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EveryoneOfSchool;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
 using FrameworkNs.UtilitiesNs;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using EveryoneOfSchool;
 using FrameworkNs;
 using FrameworkNs.PoolNs;
 using Zennerix.CharacterSystem;

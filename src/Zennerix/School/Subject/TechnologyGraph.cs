@@ -12,7 +12,6 @@ using ProjectSchoolNs.TechnologyNs;
 using CharacterBehaviour;
 using Newtonsoft.Json;
 using Zennerix.CharacterSystem;
-using TeacherDefense;
 
 namespace Zennerix.School.Subject
 {
