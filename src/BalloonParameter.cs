@@ -47,7 +47,7 @@ public struct BalloonParameter
     /// <summary>
     /// Data1 is stored as given, without localization.
     /// </summary>
-    public BalloonParameter(I_FollowableTarget target, float duration, string messageballoon, string data1, Color bgColor) : this(target, duration, messageballoon)
+    public BalloonParameter(I_FollowableTarget target, float duration, string messageballoon, string data1, Color bgColor = default) : this(target, duration, messageballoon)
     {
         Data1 = data1;
         BgColor = bgColor;

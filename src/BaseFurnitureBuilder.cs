@@ -44,7 +44,7 @@ public abstract class BaseFurnitureBuilder : BaseBuilder
         if (!buildFurniture)
             return;
 
-        if(buildFurniture.buildingWallShowType!=Furniture.BuildingWallShowType.Original)
+        if(buildFurniture.buildingWallShowType!=Furniture.BuildingWallShowType.None)
         {
             // Only the first override records the current mode, so switching between items
             // mid-build still restores the mode seen before building began.
@@ -54,7 +54,7 @@ public abstract class BaseFurnitureBuilder : BaseBuilder
             FrameworkNs.Module<MapModule>.Instance.WallSubModule.SetWallDisplayMode(
                 (buildFurniture.buildingWallShowType == Furniture.BuildingWallShowType.Full)
                     ? WallShowType.full
-                    : WallShowType.simple);
+                    : WallShowType.hide);
         }
 
         // The map selecter is disabled for the whole placement and enabled again in
@@ -86,7 +86,7 @@ public abstract class BaseFurnitureBuilder : BaseBuilder
 
         // Restores only when this item changed the mode and an original was recorded; resetting to
         // none lets the next build record afresh.
-        if(buildFurniture.buildingWallShowType!=Furniture.BuildingWallShowType.Original && originalWallShowType!=WallShowType.none)
+        if(buildFurniture.buildingWallShowType!=Furniture.BuildingWallShowType.None && originalWallShowType!=WallShowType.none)
         {
             FrameworkNs.Module<MapModule>.Instance.WallSubModule.SetWallDisplayMode(originalWallShowType);
             originalWallShowType = WallShowType.none;

@@ -240,7 +240,7 @@ public class BuildingBuilder : AreaBuilder
 
     protected override void Remove()
     {
-        using (CollectionPool.GetHashSetScope(out var points))
+        using (CollectionPool.GetHashSetScope<Vector3Int>(out var points))
         {
             currentBuilding.GetTotalOccupy(points);
             points.RemoveRange(pointsToModify);
@@ -676,7 +676,7 @@ public class BuildingBuilder : AreaBuilder
         int totalReturn = 0;
         // Refund is the per-cell sell price for cells removed from the building, plus each site's
         // sell price per point removed from it.
-        int removeCount = Module<MapModule>.Instance.RemoveBuildingPoints(currentBuilding, innerBound.posY, pointsToModify, removedPoints);
+        int removeCount = Module<MapModule>.Instance.RemoveBuildingPoints(currentBuilding, innerBound.pos.y, pointsToModify, removedPoints);
         totalReturn += Mathf.RoundToInt(sellPrice * removeCount);
         foreach (var buildingSite in currentBuilding.buildingSites)
         {

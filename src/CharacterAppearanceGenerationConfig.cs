@@ -1,3 +1,4 @@
+using FrameworkNs;
 using Sirenix.OdinInspector;
 using System.Collections.Generic;
 using UnityEngine;

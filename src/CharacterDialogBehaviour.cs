@@ -163,7 +163,7 @@ public class CharacterDialogBehaviour : CustomBehaviour
 
             dalogueBlocks[i] = curDBlock;
 
-            BalloonItemConfig balonConfi = config.Balloon;
+            var balonConfi = config.Balloon;
 
             // A block's own balloon config replaces the dialogue's default.
             if (curDBlock.OverrideBalloon != null)

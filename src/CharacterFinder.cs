@@ -388,7 +388,7 @@ public class CharacterFinder
 				{
 					if (!groups.TryGetValue(teacher.CategoryType, out var teacherGroup))
 					{
-						teacherGroup = new CharacterGroup(teacher.CategoryType.CategoryTypeText(),
+						teacherGroup = new CharacterGroup(TextTable.CategoryTypeText(teacher.CategoryType),
 							SpriteTable.GetCatgoryIcon(teacher.CategoryType, SpriteTable.Size.small));
 						groups.Add(teacher.CategoryType, teacherGroup);
 					}

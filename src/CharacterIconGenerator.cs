@@ -1,3 +1,4 @@
+using FrameworkNs;
 using System.Collections.Generic;
 using ProjectSchoolNs.CharacterNs;
 using Sirenix.OdinInspector;

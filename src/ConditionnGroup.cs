@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// 条件级.用于表示条件和条件组的关系
 /// </summary>
-public abstract class ConditionnGroup
+public abstract class ConditionnGroup : I_Condition
 {
     /// <summary>
     /// 条件组之间的检测关系

@@ -87,8 +87,8 @@ public class FacilityServiceWidget : DataUIBase<Organization>
 			}
 
 			block.sources.TryGetValue(name, out var info);
-			info.cap = capacity;
-			info.count++;
+			info.denominator = capacity;
+			info.numerator++;
 			block.sources[name]=info;
 		}
 		try

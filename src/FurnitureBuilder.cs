@@ -129,7 +129,7 @@ public class FurnitureBuilder :BaseBuilder,IBuilderRotateObject,IBuilderPlaceObj
             // Casts the mouse ray up to 200 units against furniture only. A hit counts as an
             // upgrade target only when it has the same furniture type and a lower level than the
             // template being placed.
-            FurnitureInstance hitinstance = MapModule.Instance.MapCollider.RaycastOctree(MapModule.Instance.MapInputSubModule.mouseRay, 200, MapLayer.Furniture, (pos) => { return CheckAirPoint(pos); }, out Vector3 p, out var dir) as FurnitureInstance;
+            FurnitureInstance hitinstance = MapModule.Instance.MapCollider.RaycastOctree(MapModule.Instance.MapInputSubModule.mouseRay, 200, MapLayer.Furniture, CheckAirPoint, out Vector3 p, out var dir) as FurnitureInstance;
             if (hitinstance != null && hitinstance.PlaceableBase.FurnitureType==currentFurniture.FurnitureType && hitinstance.PlaceableBase.Level<currentFurniture.Level)
             {
                 // Control passes to the replacer: placing stops first, then the replacer gets the

@@ -19,6 +19,7 @@ using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.MapNs;
 using UnityEngine;
+using Extensions = FrameworkNs.Extensions;
 
 public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilderPlaceObject
 {

@@ -251,7 +251,7 @@ public class FurnitureInspecter : UIPanelBase, IObjectInspector
         {
             var section = scope.TakeOne(true);
             // Brightness is stored as a fraction and shown as a percentage: 0.15 shows as "+15".
-            section.SetData($"+{(int)(Furnitureinstance.furniture.AugmentBright * 100f)}","I_Common_icon_EnviroLight_00".GetSprite());
+            section.SetData($"+{(int)(Furnitureinstance.furniture.AugmentBright * 100f)}",SpriteTable.GetSprite("I_Common_icon_EnviroLight_00"));
             section.gameObject.SetActive(true);
             showMoodBlock = true;
         }
@@ -279,7 +279,7 @@ public class FurnitureInspecter : UIPanelBase, IObjectInspector
                     // behaviour of that type sets what it shows.
                     if (!furnitureWidgetTemp.ContainsKey(uiType))
                     {
-                        var widget = uiType.Name.GetUIDataInstanceComponment<FurnitureBehaviourUI>(UILayer.MiddleUI);
+                        var widget = ObjectTable.GetUIDataInstanceComponment<FurnitureBehaviourUI>(uiType.Name, UILayer.MiddleUI);
                         widget.transform.SetParent(widgetRoot);
                         widget.transform.localScale = Vector3.one;
                         furnitureWidgetTemp[uiType] = widget;
@@ -307,7 +307,7 @@ public class FurnitureInspecter : UIPanelBase, IObjectInspector
                         continue;
                     
                     var orgName = org.GetOrganizationTemplateName();
-                    var item = "FurniturEffectBlock".GetUIDataInstanceComponment<SimpleContentUI>(UILayer.MiddleUI, ClubEffectRoot);
+                    var item = ObjectTable.GetUIDataInstanceComponment<SimpleContentUI>("FurniturEffectBlock", UILayer.MiddleUI, ClubEffectRoot);
                     item.SetData(
                         I18nMgr.GetFormartText("{0} 训练效果 +{1}",
                         "{0} 训练效果 +{1}",
@@ -324,7 +324,7 @@ public class FurnitureInspecter : UIPanelBase, IObjectInspector
         {
             foreach (var court in courts)
             {
-                var item = "ClubCourtWidgetUI".GetUIDataInstanceComponment<ClubCourtWidgetUI>(UILayer.MiddleUI, ClubEffectRoot);
+                var item = ObjectTable.GetUIDataInstanceComponment<ClubCourtWidgetUI>("ClubCourtWidgetUI", UILayer.MiddleUI, ClubEffectRoot);
                 item.gameObject.SetActive(true);
                 item.SetData(court);
             }

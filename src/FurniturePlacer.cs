@@ -21,7 +21,7 @@ public abstract class FurniturePlacer : BaseFurnitureBuilder
     /// Only windows and doors snap to walls, and only when the raycast reported a wall direction
     /// other than down.
     /// </summary>
-    protected bool canSnapToWall => (buildFurniture != null && (buildFurniture.FurnitureType.isWindow || buildFurniture.FurnitureType.isDoor)) && wallDir != Zennerix.FourDirAxis.down;
+    protected bool canSnapToWall => (buildFurniture != null && (buildFurniture.FurnitureType.isWindow || buildFurniture.FurnitureType.isDoor)) && wallDir != Zennerix.FourDirAxis.None;
 
     protected Vector3Int GridSnapPos
     {

@@ -20,6 +20,7 @@ public class GlobalToolsModule : MonoBehaviour
     public enum BuilderType
     {
         empty,
+        None = empty,
         furnitureBuilder,
         OrganizationBuilder,
         BuildingBuilder,

@@ -472,7 +472,7 @@ public class MapCollider : MonoBehaviour
                             tempBounds.size = new Vector3(0.15f, height, 1);
                             break;
                     }
-                    dataOctree.Add(currentRoom.wallAgents[DirToolKit.ToDirIndex(fourDir)], tempBounds);
+                    dataOctree.Add(currentRoom.wallAgents[(int)DirToolKit.ToDirIndex(fourDir)], tempBounds);
                 }
             }
         }
@@ -505,7 +505,7 @@ public class MapCollider : MonoBehaviour
                         tempBounds.size = new Vector3(0.2f, 1.5f, 1);
                         break;
                 }
-                dataOctree.Add(currentBuilding.wallAgents[DirToolKit.ToDirIndex(fourDir)], tempBounds);
+                dataOctree.Add(currentBuilding.wallAgents[(int)DirToolKit.ToDirIndex(fourDir)], tempBounds);
             }
         }
     }
@@ -534,7 +534,7 @@ public class MapCollider : MonoBehaviour
                         tempBounds.size = new Vector3(0.2f, 1.5f, 1f);
                         break;
                 }
-                dataOctree.Add(currentBridge.wallAgents[DirToolKit.ToDirIndex(fourDir)], tempBounds);
+                dataOctree.Add(currentBridge.wallAgents[(int)DirToolKit.ToDirIndex(fourDir)], tempBounds);
             }
         }
     }

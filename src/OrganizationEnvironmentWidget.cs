@@ -1,3 +1,4 @@
+using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs.WorldNs.FacilityNs;
 /// <summary>
 /// Inspector widget that colours and fills the light, temperature, noise, cleanliness and beauty

@@ -148,7 +148,7 @@ public class ParticleEffectElementGroup : SceneIconElementGroupBase {
                     data = sceneIconElement.data,
                     color = Helpers.MulColorV4(content.color, ColorMuliple),
                     time = new(content.timeOffset, 0, 0),
-                    layer = config.layer
+                    layer = (SceneIconLayer)config.layer
                 });
             }
         }

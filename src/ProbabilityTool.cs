@@ -52,7 +52,7 @@ public static class ProbabilityTool
     /// <summary>
     /// 按 getP 给出的权重抽一个下标
     /// </summary>
-    public static int GetCurOneIndex<T>(IEnumerable<T> items, Func<T, float> getP)
+    public static int GetCurOneIndex<T>(this IEnumerable<T> items, Func<T, float> getP)
     {
         if (items == null)
         {
@@ -71,7 +71,7 @@ public static class ProbabilityTool
     /// <summary>
     /// 按 getP 给出的权重抽一个元素
     /// </summary>
-    public static T GetCurOne<T>(IEnumerable<T> items, Func<T, float> getP)
+    public static T GetCurOne<T>(this IEnumerable<T> items, Func<T, float> getP)
     {
         if (items == null)
         {

@@ -101,7 +101,7 @@ public class SatisfactionPanelTips : UIPanelBase
                             {
                                 // The modifier value is looked up from the character's middle
                                 // value for that modifier.
-                                float rank = data.middleValue;
+                                float rank = data.value;
                                 var t = config.GetmModifyValue(rank);
                                 sum += t;
                                 // Characters whose modifier resolves to 0 add nothing and are not

@@ -80,7 +80,7 @@ public class SatisfactionPanelTips_Staff : UIPanelBase
                     if (entity.CharacterInfo.satisfactionModifyer.
                             TryGetValue(id, out var satisfactionInfluence))
                     {
-                        int modifyValue = config.GetmModifyValue(satisfactionInfluence.influence);
+                        int modifyValue = config.GetmModifyValue(satisfactionInfluence.value);
                         totalModifyValue += modifyValue;
                         // Only people whose modify value is nonzero are counted, so a cause whose
                         // members all map to zero shows no row; the total still adds every value.

@@ -80,7 +80,7 @@ public class SatisfactionPanelTips_Student : UIPanelBase
                         entity.CharacterInfo.satisfactionModifyer.
                             TryGetValue(id, out var satisfactionInfluence))
                     {
-                        float influence = satisfactionInfluence.influence;
+                        float influence = satisfactionInfluence.value;
                         int modifyValue = config.GetmModifyValue(influence);
                         totalModifyValue += modifyValue;
                         // Only students with a nonzero modify value are counted; the total still

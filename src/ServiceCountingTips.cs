@@ -102,7 +102,7 @@ public class ServiceCountingTips : MonoBehaviour
             RecommendTxt.text += Environment.NewLine +("<color=#A8661C>" + FrameworkNs.Framework.I18nMgr.GetText("或放置更多相关家具") + "</color>");
 
         }
-        else if (service.recommondedFurniture != FurnitureFeature.Unknown)
+        else if (service.recommondedFurniture != 0)
         {
 
             RecommendTxt.text += ("<color=#A8661C>" + FrameworkNs.Framework.I18nMgr.GetText("建造以下家具：") + "</color>");

@@ -46,6 +46,11 @@ public class SlotNeeded : FacilityOpenConditions,
         currentFacility.OnFacilityLvChanged -= NextFremeCheck;
     }
 
+    private void NextFremeCheck()
+    {
+        FrameworkNs.UtilitiesNs.TimerUtility.NextFrameCall(Check);
+    }
+
     protected override CheckConditionResult CheckCondition()
     {
         // The displayed target is maxCount when a limit applies and maxCount is above 0; otherwise

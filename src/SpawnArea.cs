@@ -28,7 +28,8 @@ public class SpawnArea : MonoBehaviour, I_FollowableTarget, IUpdatable {
         Bus,//校车
         Subway,//地铁
         PrivateCar,//自驾
-        airplan//飞机
+        airplan,//飞机
+        None = -1,//不限类型
     }
 
     public void setOpen(bool isOpen) {

@@ -209,7 +209,7 @@ public class TeacherCommandWidget : UIInfoWidget<Character>
                 foreach (var cultivationPlan in widget.CultivationPlans)
                 {
                     var state = cultivationPlan.State;
-                    if (state == CultivationPlanState.unStarted || state ==  CultivationPlanState.finish)
+                    if (state == CultivationPlanState.idle || state ==  CultivationPlanState.finish)
                     {
                         hasFreeSlot = true;
                         continue;
@@ -299,10 +299,10 @@ public class TeacherCommandWidget : UIInfoWidget<Character>
                 }
                 foreach (var cultivationPlan in widget.CultivationPlans)
                 {
-                    if (cultivationPlan.State == CultivationPlanState.unStarted || cultivationPlan.State ==  CultivationPlanState.finish)
+                    if (cultivationPlan.State == CultivationPlanState.idle || cultivationPlan.State ==  CultivationPlanState.finish)
                     {
                         // 默认选择职员专长
-                        var selectType = data.Job is OtherStaff otherStaff ? otherStaff.mainAbilityType : StaffAbilityType.Management;
+                        var selectType = data.Job is OtherStaff otherStaff ? otherStaff.mainAbilityType : StaffAbilityType.ManagingAbility;
                         UI_CultivationPlanBlock.ShowStartPanel(cultivationPlan, data.Job as Staff, selectType);
                         OnCultivationStateChanged(null);
                         return;

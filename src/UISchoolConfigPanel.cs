@@ -683,7 +683,7 @@ public class UISchoolConfigPanel : UIPanelBase
             return;
         }
 
-        TimeModule.Instance.SetTimeSpeed(TimeSpeed.Zero);
+        TimeModule.Instance.SetTimeSpeed(0);
         GlobalToolsModule.instance.StopActiveBuilder();
         MapModule.Instance.mapFieldModule.Hide();
         UI_Main.Instance.PopAllStates();

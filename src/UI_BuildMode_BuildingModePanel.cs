@@ -107,7 +107,7 @@ public class UI_BuildMode_BuildingModePanel : UI_BuildMode_BasePanel
 
         // The builder is re-targeted only when it reports Finished, so an active build is not
         // reset by another tool switch.
-        if (GlobalToolsModule.buildingBuilder.state == BuildingBuilder.State.Finished)
+        if (GlobalToolsModule.buildingBuilder.state == BuildingBuilder.BuildState.Idle)
         {
             GlobalToolsModule.buildingBuilder.SetData(currentBuilding, currentBuildingStyle);
             GlobalToolsModule.buildingBuilder.StartBuild();

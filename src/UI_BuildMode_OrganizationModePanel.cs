@@ -715,7 +715,7 @@ public class UI_BuildMode_OrganizationModePanel : UI_BuildMode_BasePanel, IEvent
     {
         // Escape first stops a secondary tool such as a furniture builder and keeps the panel
         // open; only with no tool or the area tool does it cancel.
-        if (GlobalToolsModule.instance.currentBuilderType != GlobalToolsModule.BuilderType.None && GlobalToolsModule.instance.currentBuilderType != GlobalToolsModule.BuilderType.OrganizationBuilder)
+        if (GlobalToolsModule.instance.currentBuilderType != GlobalToolsModule.BuilderType.empty && GlobalToolsModule.instance.currentBuilderType != GlobalToolsModule.BuilderType.OrganizationBuilder)
         {
             GlobalToolsModule.instance.StopActiveBuilder();
             return false;

@@ -1,3 +1,4 @@
+using FrameworkNs.UtilitiesNs;
 using FMODUnity;
 using FrameworkNs;
 using FrameworkNs.UINs;
@@ -320,7 +321,7 @@ public class UI_JobSlotSingleV2 : CommonUIElement, ICommonUIElementSlot
             // The offer condition is read again for every character, so a condition that changes
             // during the loop applies to the rest of the candidates.
             var cond = currentJobSlot.GetOfferCondition();
-            if (cond != null && !cond.CheckCondition(i).result) continue;
+            if (cond != null && !cond.CheckCondition(i).Item1) continue;
             if (excepted.Contains(i)) continue;
             result.Add(i);
         }

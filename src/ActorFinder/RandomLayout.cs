@@ -1,3 +1,4 @@
+using System.Linq;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using System.Linq;
 using FrameworkNs.PoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.WorldNs;

@@ -73,7 +73,7 @@ namespace CharacterBehaviour
                             currentInstance.AddActor(dict);
                             // The circle is restarted only from none, fail or ended; in any other
                             // state the actors are added and it keeps running.
-                            if (currentInstance.state is EventCircle.EventCircleState.none 
+                            if (currentInstance.state is EventCircle.EventCircleState.sleep 
                                 or EventCircle.EventCircleState.fail
                                 or EventCircle.EventCircleState.ended)
                             {
@@ -171,7 +171,7 @@ namespace CharacterBehaviour
                             }
                             CharacterBehaviourGraphBehaviour.Priority = 0;
                             currentInstance.AddActor(dict);
-                            if (currentInstance.state is EventCircle.EventCircleState.none 
+                            if (currentInstance.state is EventCircle.EventCircleState.sleep 
                                 or EventCircle.EventCircleState.fail
                                 or EventCircle.EventCircleState.ended)
                             {

@@ -36,7 +36,7 @@ namespace CharacterBehaviour
                 // Cleared so OnReach can use null to tell that no success output was set.
                 OutPutNodeName = null;
                 
-                if (Node.destType == VehiclePathNodeUsage.None)
+                if (Node.destType == VehiclePathNodeUsage.Default)
                 {
                     // Logs the graph name, with the graph as context, to locate graphs left with
                     // no destination type.

@@ -39,6 +39,28 @@ namespace CydaLin
         public static float GenGaussianDistribution(float sigma, float mean = 0f) => RandomGaussian(mean, sigma);
 
         /// <summary>
+        /// 各轴独立、标准差 sigma、均值 0 的二维正态分布随机点
+        /// </summary>
+        public static Vector2 GenGaussianDistribution2D(float sigma) => new Vector2(RandomGaussian(0f, sigma), RandomGaussian(0f, sigma));
+
+        /// <summary>
+        /// 尺寸 size 的三维数组按 x、y、z 展平后 pos 的下标：x·Y·Z + y·Z + z（与地图方块数据同序）
+        /// </summary>
+        public static int Get3DArrayIndex(Vector3Int size, Vector3Int pos) => (pos.x * size.y + pos.y) * size.z + pos.z;
+
+        public static int Get3DArrayIndex(Unity.Mathematics.int3 size, Unity.Mathematics.int3 pos) => (pos.x * size.y + pos.y) * size.z + pos.z;
+
+        /// <summary>
+        /// Get3DArrayIndex 的逆运算：下标 index 在尺寸 size 的三维数组中的位置
+        /// </summary>
+        public static Vector3Int Get3DArrayPos(Vector3Int size, int index)
+        {
+            int z = index % size.z;
+            int rest = index / size.z;
+            return new Vector3Int(rest / size.y, rest % size.y, z);
+        }
+
+        /// <summary>
         /// 射线 origin + dir·t 与过 planePoint、法线 planeNormal 的平面交点的 t；平行时为 0
         /// </summary>
         public static float RayIntersectPlane(Vector3 origin, Vector3 dir, Vector3 planePoint, Vector3 planeNormal)

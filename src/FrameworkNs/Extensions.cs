@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
 
@@ -59,6 +60,78 @@ namespace FrameworkNs
         public static int IndexOf<T>(this T[] array, T item)
         {
             return Array.IndexOf(array, item);
+        }
+
+        /// <summary>
+        /// The first element that matches, or the default value.
+        /// </summary>
+        public static T Find<T>(this T[] array, Predicate<T> match)
+        {
+            return Array.Find(array, match);
+        }
+
+        /// <summary>
+        /// The first descendant (depth first, at any depth) named name, or null.
+        /// </summary>
+        public static Transform DeepFindChild(this Transform transform, string name)
+        {
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                var child = transform.GetChild(i);
+                if (child.name == name)
+                {
+                    return child;
+                }
+                var found = child.DeepFindChild(name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Adds item unless the list already holds it.
+        /// </summary>
+        public static void CheckAndAdd<T>(this List<T> list, T item)
+        {
+            if (!list.Contains(item))
+            {
+                list.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// The element at index, the index clamped into the list.
+        /// </summary>
+        public static T ClampIndexGetValue<T>(this IList<T> list, int index)
+        {
+            return list[Mathf.Clamp(index, 0, list.Count - 1)];
+        }
+
+        /// <summary>
+        /// The translated text of the key.
+        /// </summary>
+        public static string GetText(this string key)
+        {
+            return Framework.I18nMgr.GetText(key);
+        }
+
+        /// <summary>
+        /// The translated text of the key, formatted with args.
+        /// </summary>
+        public static string GetFormartText(this string key, params object[] args)
+        {
+            return Framework.I18nMgr.GetFormartText(key, key, args);
+        }
+
+        /// <summary>
+        /// The part of the vector along direction.
+        /// </summary>
+        public static Vector3 ProjectTo(this Vector3 vector, Vector3 direction)
+        {
+            return Vector3.Project(vector, direction);
         }
 
         /// <summary>

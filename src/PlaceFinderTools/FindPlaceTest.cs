@@ -210,7 +210,7 @@ namespace PlaceFinderTools
             // wall and window sets in NESW order.
             return new TileInfo
             {
-                floorType=mapState.GetBit(0)? FloorType.indoor:FloorType.missing,
+                floorType=mapState.GetBit(0)? FloorType.indoor:FloorType.outdoor,
                 wall={directionValue=mapState.GetBitRange(2,6)},
                 window={directionValue=mapState.GetBitRange(6,10) }
             };

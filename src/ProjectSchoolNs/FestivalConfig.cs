@@ -9,7 +9,7 @@ namespace ProjectSchoolNs
     /// 一个节日：期间解锁的家具、商品和服装，开始时发放的物品和执行的事件，节日任务与完成奖励
     /// </summary>
     [I18nText]
-    public class FestivalConfig : ScriptableObject
+    public class FestivalConfig : ScriptableObject, I_GameContentSources
     {
         [UniqueId]
         public long id;
@@ -21,8 +21,18 @@ namespace ProjectSchoolNs
 
         public I18nText titleI18n;
         public I18nText descI18n;
+        /// <summary>
+        /// 节日结束时的总结文字和海报
+        /// </summary>
+        public I18nText conclusionI18n;
         public Sprite icon;
         public Sprite initialPost;
+        public Sprite finalPost;
+
+        /// <summary>
+        /// 可选的季节；为空时每个季节都可选
+        /// </summary>
+        public WorldNs.SeasonNs.Season[] seasons = new WorldNs.SeasonNs.Season[0];
         public Color mainColor = Color.white;
 
         /// <summary>
@@ -76,5 +86,10 @@ namespace ProjectSchoolNs
         {
             return currencyRewards ?? new List<ModifyCurrency>();
         }
+
+        public Sprite GetIcon => icon;
+        public string GetTypeName => Framework.I18nMgr.GetText("节日");
+        public string GetName => titleI18n.GetText();
+        public Color GetBoardColor => mainColor;
     }
 }

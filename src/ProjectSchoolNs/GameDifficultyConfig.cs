@@ -84,6 +84,13 @@ namespace ProjectSchoolNs {
 		private GameDifficultyConfig config;
 
 		/// <summary>
+		/// A copy to edit without changing the shared preset.
+		/// </summary>
+		public GameDifficultyPreset Clone() {
+			return (GameDifficultyPreset)MemberwiseClone();
+		}
+
+		/// <summary>
 		/// Cached lazily; outside play mode it stays null, so every derived property below would
 		/// throw in the editor.
 		/// </summary>

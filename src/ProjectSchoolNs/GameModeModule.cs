@@ -49,6 +49,7 @@ namespace ProjectSchoolNs {
 		public GameDifficultyType GameDifficulty => gameStartParameter.Preset.GameDifficulty;
 
 		public const int InfinityMoney = 9999999;
+		public const int yearGradeCount = 3;
 		/// <summary>
 		/// Sandbox modes count as infinite money; InfinityMoney is the amount used for that.
 		/// </summary>

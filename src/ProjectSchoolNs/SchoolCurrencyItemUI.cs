@@ -31,7 +31,7 @@ namespace ProjectSchoolNs
             // Keeps the prefab's colour so it can be restored after a red warning.
             normalColor = countTMP.color;
         }
-        public void SetData(CurrencyType type, int value,bool sign,bool hideZero)
+        public void SetData(CurrencyType type, int value,bool sign = false,bool hideZero = false)
         {
             // When hidden, type and value keep their old contents, so LateUpdate may still compare
             // against stale numbers.

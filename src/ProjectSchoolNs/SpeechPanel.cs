@@ -14,6 +14,7 @@ using UnityEngine.Serialization;
 using UnityEngine.UI;
 using FrameworkNs;
 using Zennerix.MissionSystem;
+using Extensions = FrameworkNs.Extensions;
 using Zennerix.School.Speech;
 using EventCircle;
 using FrameworkNs.UtilitiesNs;
@@ -393,7 +394,7 @@ namespace ProjectSchoolNs
                 {
                     foreach (var transition in this.pickedOption.stateTransitions)
                     {
-                        if (transition.source == SpeechStateID.无)
+                        if (transition.source == SpeechStateID.None)
                         {
                             valueOrNullable = transition;
                             break;

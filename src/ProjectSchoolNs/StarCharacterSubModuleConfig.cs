@@ -32,6 +32,7 @@ namespace ProjectSchoolNs
             public long Mission_StudentBack;
             public I18nText BackText;
             public List<GameitemReward> gameitemReward = new List<GameitemReward>();
+            public List<GameEvent> effect = new List<GameEvent>();
         }
 
         public long CreateStudentCouncilPetitionMission;
@@ -73,7 +74,7 @@ namespace ProjectSchoolNs
         public string GetLeaveReason(StarCharacterSubModule.LeaveReason leaveReason, CharacterJobType job)
         {
             var texts = job == CharacterJobType.student ? StudentLeaveReasons : StaffLeaveReasons;
-            if (texts != null && texts.TryGetValue(leaveReason, out var text) && text != null)
+            if (texts != null && texts.TryGetValue(leaveReason, out var text))
             {
                 return text.GetText();
             }

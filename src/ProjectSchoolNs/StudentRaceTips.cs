@@ -50,7 +50,7 @@ namespace ProjectSchoolNs
                     if (item == null|| (!item.display)) { continue; }
                     if (!Module<TagAndBuffModule>.Instance.TryGetTag(item.tag, out var tag)) { continue; }
                     
-                    if (tag.tagType != TagType.Good) { continue; }
+                    if (tag.tagType != Tag.TagType.Positive) { continue; }
                     goodTagList.Add(tag);
                 }
                 foreach (var item in goodTagList)
@@ -65,7 +65,7 @@ namespace ProjectSchoolNs
                     if (item == null||(!item.display)) { continue;}
                     if (!Module<TagAndBuffModule>.Instance.TryGetTag(item.tag, out var tag)) { continue; }
                     
-                    if (tag.tagType == TagType.Good) { continue; }
+                    if (tag.tagType == Tag.TagType.Positive) { continue; }
                     
                     goodTagList.Add(tag);
                 }

@@ -66,7 +66,7 @@ namespace ProjectSchoolNs
                 {
                     if (item == null || (!item.display)) { continue; }
                     if (!Module<TagAndBuffModule>.Instance.TryGetTag(item.tag, out var tag)) { continue; }
-                    if (tag.tagType != TagType.Good) { continue; }
+                    if (tag.tagType != TagType.Positive) { continue; }
                     goodTagList.Add(tag);
                 }
                 foreach (var item in goodTagList)
@@ -80,7 +80,7 @@ namespace ProjectSchoolNs
                 {
                     if (item == null || (!item.display)) { continue; }
                     if (!Module<TagAndBuffModule>.Instance.TryGetTag(item.tag, out var tag)) { continue; }
-                    if (tag.tagType == TagType.Good) { continue; }
+                    if (tag.tagType == TagType.Positive) { continue; }
 
                     goodTagList.Add(tag);
                 }

@@ -1081,7 +1081,7 @@ namespace ProjectSchoolNs
             return character;
         }
 
-        public (int, int) NextTime()
+        public (int day, int hour) NextTime()
         {
             float minute = (StudentSourceGlobalConfig.instance.batchInterval - currentTime) /
                            SchoolModule.Instance.curStudentSatisfactionLevel.speedFactor / 60f;

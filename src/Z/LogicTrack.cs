@@ -178,7 +178,7 @@ namespace Z
                         }
                         // The chosen RegionPoint picks the mark's start or its end as the landing
                         // time.
-                        double time = _logicAsset.markRegionPoint == RegionPoint.Begin ? markClip.start : markClip.end;
+                        double time = _logicAsset.markRegionPoint == RegionPoint.Start ? markClip.start : markClip.end;
                         _logicAsset.controller.SetTime(time);
                     }
                 }

@@ -338,5 +338,13 @@ namespace Zennerix
             }
             return obj;
         }
+
+        /// <summary>
+        /// UI 预制体的 Key 名
+        /// </summary>
+        public static class UIDataSerialNumberTable
+        {
+            public const string ServiceCounting_Tipes = "ServiceCountingTips";
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the UnityExtensions add-on: UnityExtensions.GameObjectPool (named prefabs; Spawn reuses an inactive copy or makes a new one, Despawn puts one back).
+// Stand-in for the UnityExtensions add-on: UnityExtensions.GameObjectPool (named prefabs, or one prefab; Spawn/TakeOne reuses an inactive copy or makes a new one, Despawn/Recycle puts one back).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,6 +19,21 @@ namespace UnityExtensions
         public Transform root;
 
         [NonSerialized] Dictionary<string, List<GameObject>> spawned;
+
+        public GameObjectPool()
+        {
+        }
+
+        // A pool of one prefab under root, for TakeOne and Recycle.
+        public GameObjectPool(GameObject prefab, Transform root)
+        {
+            prefabs.Add(new Entry { name = string.Empty, prefab = prefab });
+            this.root = root;
+        }
+
+        public GameObject TakeOne() => Spawn(string.Empty);
+
+        public void Recycle(GameObject go) => Despawn(go);
 
         // A spawned object goes back to the pool by being deactivated.
         public GameObject Spawn(string name)

@@ -82,6 +82,8 @@ namespace UnityExtensions
             while (stack.Count > 0) PopState();
         }
 
+        public bool Contains(T state) => stack.Contains(state);
+
         public void OnUpdate(float deltaTime) => currentState?.OnUpdate(deltaTime);
     }
 
@@ -122,6 +124,12 @@ namespace UnityExtensions
         public void PopState()
         {
             if (machine.PopState() != null) OnPop();
+        }
+
+        // Pops down to the given state, that state included; nothing if it is not on the stack.
+        public void PopState(BaseStackStateComponent state)
+        {
+            while (machine.Contains(state)) PopState();
         }
 
         public void PopAllStates()

@@ -6,7 +6,7 @@ namespace UnityExtensions
 {
     public static class Extensions
     {
-        public static bool GetBit(int value, int bit) => (value & (1 << bit)) != 0;
+        public static bool GetBit(this int value, int bit) => (value & (1 << bit)) != 0;
 
         public static void SetBit(ref int value, int bit, bool set)
         {
@@ -19,7 +19,7 @@ namespace UnityExtensions
     {
         public static Color FromARGB32(uint argb) => new Color(((argb >> 16) & 0xFF) / 255f, ((argb >> 8) & 0xFF) / 255f, (argb & 0xFF) / 255f, (argb >> 24) / 255f);
 
-        public static uint ToARGB32(Color c)
+        public static uint ToARGB32(this Color c)
         {
             uint B(float v) => (uint)Mathf.RoundToInt(Mathf.Clamp01(v) * 255f);
             return (B(c.a) << 24) | (B(c.r) << 16) | (B(c.g) << 8) | B(c.b);

@@ -35,6 +35,14 @@ namespace FrameworkNs.UtilitiesNs
         }
 
         /// <summary>
+        /// Whether the collection is there and holds at least one item.
+        /// </summary>
+        public static bool HasItem<T>(this ICollection<T> source)
+        {
+            return source != null && source.Count > 0;
+        }
+
+        /// <summary>
         /// The first item of type T, or null.
         /// </summary>
         public static T FirstT<T>(this IEnumerable source) where T : class
@@ -150,6 +158,21 @@ namespace FrameworkNs.UtilitiesNs
                     return index;
                 }
                 index++;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The index of the last item that matches, or -1.
+        /// </summary>
+        public static int LastIndexOf<T>(this IList<T> list, Func<T, bool> predicate)
+        {
+            for (int i = list.Count - 1; i >= 0; i--)
+            {
+                if (predicate(list[i]))
+                {
+                    return i;
+                }
             }
             return -1;
         }

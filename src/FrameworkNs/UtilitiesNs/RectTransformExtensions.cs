@@ -7,6 +7,17 @@ namespace FrameworkNs.UtilitiesNs
         private static readonly Vector3[] corners = new Vector3[4];
 
         /// <summary>
+        /// Stretches the rect over its whole parent: anchors at the corners, no offsets.
+        /// </summary>
+        public static void FullPanel(this RectTransform rectTransform)
+        {
+            rectTransform.anchorMin = Vector2.zero;
+            rectTransform.anchorMax = Vector2.one;
+            rectTransform.offsetMin = Vector2.zero;
+            rectTransform.offsetMax = Vector2.zero;
+        }
+
+        /// <summary>
         /// The rect's bounds in the local space of target.
         /// </summary>
         public static Rect GetRectInTransform(this RectTransform rectTransform, Transform target)

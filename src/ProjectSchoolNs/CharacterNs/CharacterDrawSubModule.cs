@@ -327,7 +327,7 @@ namespace ProjectSchoolNs.CharacterNs
         /// suit then suppresses the head, hair and attachments.
         /// </summary>
         public static void DrawCharacterAppearance(Appearance item, Vector4 pos, Vector4 rotation, int animation, Emote emote,
-            bool detial)
+            bool detial = true)
         {
             bool hideHead = false;
 

@@ -28,6 +28,11 @@ namespace ProjectSchoolNs.CharacterNs
 
         public List<JobBasicBehaviourConfig> JobBasicBehaviourConfigs = new List<JobBasicBehaviourConfig>();
 
+        /// <summary>
+        /// 预设的特定角色，读档时由 SpecifiedCharacterSubModule 按名字登记
+        /// </summary>
+        public List<SecificCharacterAsset> SecificCharacterAssets = new List<SecificCharacterAsset>();
+
         public string GetRandomDefaultRespectsText(CharacterEntity character)
         {
             if (DefaultRespectsTexts == null || DefaultRespectsTexts.Count == 0)
@@ -35,8 +40,7 @@ namespace ProjectSchoolNs.CharacterNs
                 return string.Empty;
             }
 
-            var text = DefaultRespectsTexts[Random.Range(0, DefaultRespectsTexts.Count)];
-            return text != null ? text.GetText() : string.Empty;
+            return DefaultRespectsTexts[Random.Range(0, DefaultRespectsTexts.Count)].GetText();
         }
     }
 }

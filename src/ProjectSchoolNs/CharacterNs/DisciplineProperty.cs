@@ -193,7 +193,7 @@ namespace ProjectSchoolNs.CharacterNs
                 if (target == null)
                     return true;
 
-                return target.CharacterInfo.Job.MainJobSlot.Organization.organizationStressState >= CacheConfig.StateLevel.High;
+                return target.CharacterInfo.Job.MainJobSlot.Organization.organizationStressState >= OrganizationalNs.OrganizationStressState.管理压力超负荷;
             }
             else
             {
@@ -216,7 +216,7 @@ namespace ProjectSchoolNs.CharacterNs
                     return true;
 
                 //判断组织状态!!!
-                return target.CharacterInfo.Job.MainJobSlot.Organization.organizationStressState >= CacheConfig.StateLevel.High;
+                return target.CharacterInfo.Job.MainJobSlot.Organization.organizationStressState >= OrganizationalNs.OrganizationStressState.管理压力超负荷;
             }
         }
         #region Factory

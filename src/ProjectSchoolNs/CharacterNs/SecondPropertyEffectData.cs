@@ -17,7 +17,7 @@ namespace ProjectSchoolNs.CharacterNs
 
         public override string GetInfo()
         {
-            using var scope = StringUtility.NewStringBuilderScope();
+            var scope = StringUtility.NewStringBuilderScope();
             switch (type)
             {
                 case CourseNs.CategoryType.science:

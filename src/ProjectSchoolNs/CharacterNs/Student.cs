@@ -173,6 +173,11 @@ namespace ProjectSchoolNs.CharacterNs
             // full requirement and level 1.5 needs half.
             return TargetMajor.Finalrequirement * (level / 3f);
         }
+
+        public SecondPropertyStruct GetMajorRequirementStruct(float level)
+        {
+            return TargetMajor.FinalrequirementStruct * (level / 3f);
+        }
         #region 知识
         public Dictionary<long, SubjectProgress> Knowledge = new Dictionary<long, SubjectProgress>();
         /// <summary>

@@ -170,7 +170,7 @@ namespace ProjectSchoolNs.ClubNs
         /// </summary>
         public float MatchCoolDown =>
             config.MatchCoolDown[
-                Module<GameModeModule>.Instance.GameStartParameter.gameLoopSpeed];
+                (int)Module<GameModeModule>.Instance.GameStartParameter.gameLoopSpeed];
 
         /// <summary>
         /// matchFeeAddtion is a fractional bonus. Example: a fee of 100 with 0.25 gives (int)125 =
@@ -693,7 +693,7 @@ namespace ProjectSchoolNs.ClubNs
             foreach (var student in Module<CharacterModule>.Instance.StudentSubModule.studentList)
             {
                 // Students who already hold a club job slot are not recruited again.
-                if (student.Job.TryGetJobSlot(JobNumber.Club, out _))
+                if (student.Job.TryGetJobSlot(JobNumber.Club, out var _))
                 {
                     continue;
                 }

@@ -94,6 +94,11 @@ namespace ProjectSchoolNs.ClubNs
         public int money;
         public int contribution;
         public int recommendPoint;
+
+        public ClubMatchReward Clone()
+        {
+            return (ClubMatchReward)MemberwiseClone();
+        }
     }
 
     [Serializable]

@@ -548,7 +548,7 @@ namespace ProjectSchoolNs.ClubNs
             // A rank of -1 is the marker for "never played". Save writes the same marker when
             // HavePlayedMatch is false, so the flag round-trips through Rank alone.
             MatchRank playerRank = clubDataPO == null
-                ? new MatchRank(level: 0, Rank: -1)
+                ? new MatchRank(level: 0, rank: -1)
                 : clubDataPO.PlayerMatchRank;
 
             HavePlayedMatch = playerRank.Rank != -1;

@@ -428,7 +428,7 @@ namespace ProjectSchoolNs.CourseNs
             if (course.needTeacher)
             {
                 if (teacher != null && (course.OfferCondition.Condition == null ||
-                                        course.OfferCondition.Condition.CheckCondition(teacher).success))
+                                        course.OfferCondition.Condition.CheckCondition(teacher).Item1))
                 {
                     teacher.AddBehaviourGroupById(usedTeacherBehaviourId, parames, -1, -1);
                 }

@@ -71,7 +71,7 @@ namespace ProjectSchoolNs.CourseNs
             /// assigned, or LessonModule refuses TryConsumeCourse. Any refusal therefore leaves the
             /// old course, teacher and room in place.
             /// </summary>
-            public void SetCourse(Course course, bool checkToStartLesson)
+            public void SetCourse(Course course, bool checkToStartLesson = false)
             {
                 if (course == null)
                 {
@@ -346,7 +346,7 @@ namespace ProjectSchoolNs.CourseNs
                     var bestFacility = Module<LessonModule>.Instance.FindBestFacilityByLessonSlot(toLayer, course);
                     toLayer.SetFacility(bestFacility, false);
                 }
-                Module<LessonModule>.Instance.RefreshClassPlanImmediately(toLayer.LessonSlot.CurClass, slotSyncInGameTime: false);
+                Module<LessonModule>.Instance.RefreshClassPlanImmediately(toLayer.LessonSlot.CurClass, false);
                 if (this.IsCategory)
                 {
                     Module<LessonModule>.Instance.NotifyOnConfigCourse(this.CategoryType, toLayer.LessonSlot.SlotNumber);
@@ -830,7 +830,7 @@ namespace ProjectSchoolNs.CourseNs
                 }
                 toLayer.CheckToStartLesson();
             }
-            Module<LessonModule>.Instance.RefreshClassPlanImmediately(this.curClass, slotSyncInGameTime: true);
+            Module<LessonModule>.Instance.RefreshClassPlanImmediately(this.curClass, true);
         }
 
 
@@ -888,7 +888,7 @@ namespace ProjectSchoolNs.CourseNs
                 }
                 toLayer.CheckToStartLesson();
             }
-            Module<LessonModule>.Instance.RefreshClassPlanImmediately(this.curClass, slotSyncInGameTime: true);
+            Module<LessonModule>.Instance.RefreshClassPlanImmediately(this.curClass, true);
 
             //设置教室
             for (int i = 0; i < this.layers.Length; i++)

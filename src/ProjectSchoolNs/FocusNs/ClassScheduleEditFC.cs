@@ -467,6 +467,20 @@ namespace ProjectSchoolNs.FocusNs
         }
 
         /// <summary>
+        /// Goes back to select mode and shuts down every bind that UpdateController set up.
+        /// </summary>
+        private void ResetBoard()
+        {
+            editMode = EditMode.Select;
+            foreach (var handle in activeActionBindHandles)
+            {
+                handle.Shutdown();
+            }
+
+            activeActionBindHandles.Clear();
+        }
+
+        /// <summary>
         /// Push runs after ResetBoard, then focus returns to the given slot.
         /// </summary>
         public void EnterSelectMode(CourseSlotFE component)

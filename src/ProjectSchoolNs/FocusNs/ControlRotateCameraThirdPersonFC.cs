@@ -71,7 +71,7 @@ namespace ProjectSchoolNs.FocusNs
             // Reset on every event so that a released stick, or a near-zero component, reads as
             // exactly zero.
             dir = Vector2.zero;
-            if (eventargs.DirectionType == ActionBindNs.CheckDirectionType.None)
+            if (eventargs.DirectionType == ActionBindNs.DirectionType.None)
                 return;
             // Components near zero are skipped, so tiny stick noise leaves dir at zero.
             if (!Mathf.Approximately(eventargs.Value.x, 0))

@@ -8,5 +8,6 @@ namespace ProjectSchoolNs.FocusNs
         Free,
         Vertical,
         Horizontal,
+        None,
     }
 }

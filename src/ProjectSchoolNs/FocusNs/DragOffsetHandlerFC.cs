@@ -42,7 +42,7 @@ namespace ProjectSchoolNs.FocusNs
         void OnTrigger(AxisEventArgs eventargs)
         {
             // A None direction means the stick is inside the dead zone, so no offset is sent.
-            if (eventargs.DirectionType == CheckDirectionType.None)
+            if (eventargs.DirectionType == DirectionType.None)
             {
                 return;
             }

@@ -11,5 +11,7 @@ namespace ProjectSchoolNs.FocusNs
         Layer3 = 3,
         Layer4 = 4,
         MaxLayer,
+        LocalBase = Layer1,
+        Mask = Layer2,
     }
 }

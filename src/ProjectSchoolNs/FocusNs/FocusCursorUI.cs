@@ -179,7 +179,7 @@ namespace ProjectSchoolNs.FocusNs
 
         private void RefreshCursor()
         {
-            var tcc = cursorMode switch
+            FocusCursorModeUI tcc = cursorMode switch
             {
                 FocusCursorMode.Area => areaFocusCursorModeUI,
                 FocusCursorMode.Point => pointFocusCursorModeUI,

@@ -82,7 +82,7 @@ namespace ProjectSchoolNs.FocusNs
 
             if (base.CanNavTo(dir, selectable))
             {
-                switch (FocusElementContainer.GetDirection(dir))
+                switch (FocusNs.FocusElementContainer.GetDirection(dir))
                 {
                     case DirectionType.Up:
                         return other.OrganizationNodeUI.organization == this.Parent;

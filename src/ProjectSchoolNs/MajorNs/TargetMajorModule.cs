@@ -77,6 +77,26 @@ namespace ProjectSchoolNs.MajorNs
         }
 
         /// <summary>
+        /// Finalrequirement as a struct: scaled by exam difficulty and loop week, rounded up.
+        /// </summary>
+        public CharacterNs.SecondPropertyStruct FinalrequirementStruct
+        {
+            get
+            {
+                if (Module<GameModeModule>.Instance == null)
+                {
+                    return new CharacterNs.SecondPropertyStruct(requirement);
+                }
+
+                var result = new CharacterNs.SecondPropertyStruct(requirement,
+                    Module<GameModeModule>.Instance.GameStartParameter.Preset.ExamDifficulty *
+                    Module<ExamNs.GameLoopSpeedModule>.Instance.LoopWeek);
+                result.Ceil();
+                return result;
+            }
+        }
+
+        /// <summary>
         /// 绝对难度
         /// </summary>
         public CharacterNs.SecondPropertyStruct FinalrequirementStructNoLoopWeek

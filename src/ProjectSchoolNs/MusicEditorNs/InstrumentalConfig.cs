@@ -14,6 +14,7 @@ namespace ProjectSchoolNs.MusicEditorNs
         public long id;
 
         public I18nText Name;
+        public InstrumentalTypes type;
         public Sprite icon;
         public Color BlockColor = Color.white;
 

@@ -274,7 +274,7 @@ namespace ProjectSchoolNs.OrganizationalNs
                     cfg.freeTrainMaxValuePerDay = Array.Empty<float>();
                     // When lateInit is true the sprite is not marked as registered immediately
                     // (the second argument is false), since it is finished later.
-                    MatchImage = RegisterObject(TextureUtility.LoadSpriteWithFolder(club.MatchImageName, folder, out var lateInit), !lateInit);
+                    MatchImage = RegisterObject(TextureUtility.LoadSpriteWithFolder(club.MatchImageName, Folder, out var lateInit), !lateInit);
                     cfg.fakeSchoolRanks = club.ClubEnemySchoolProxies.Select(AboutFakeSchoolRank).ToArray();
                     cfg.jobDefinitions = club.MemberJobDefinitionProxies.Select(t => new MemberJobDefinition { color = t.Color, nameI18n = t.NameI18n, descriptionI18n = t.DescI18n, PAC = t.PAC?.Select(t => (PowerAddtionCondition)t).ToArray() ?? Array.Empty<PowerAddtionCondition>() }).ToArray();
                     // One empty level is created per match spot, so the level count always follows
@@ -288,7 +288,7 @@ namespace ProjectSchoolNs.OrganizationalNs
                     cfg.shortNameI18n = clubModData.NameI18n;
                     cfg.recommendSchools = club.ClubRecommendSchoolProxies.Select(t =>
                     {
-                        var tmpl = new ClubRecommendSchool { pointNeeded = t.PointNeeded, nameI18n = t.NameI18n, icon = RegisterObject(TextureUtility.LoadSpriteWithFolder(t.Icon, folder, 64, 64, out var lateInit1), !lateInit1), smallIcon = RegisterObject(TextureUtility.LoadSpriteWithFolder(t.SmallIcon, folder, 32, 32, out lateInit1), !lateInit1) };
+                        var tmpl = new ClubRecommendSchool { pointNeeded = t.PointNeeded, nameI18n = t.NameI18n, icon = RegisterObject(TextureUtility.LoadSpriteWithFolder(t.Icon, Folder, 64, 64, out var lateInit1), !lateInit1), smallIcon = RegisterObject(TextureUtility.LoadSpriteWithFolder(t.SmallIcon, Folder, 32, 32, out lateInit1), !lateInit1) };
                         foreach (var reward in t.Rewards)
                         {
                             tmpl.reward.Set(reward, false);
@@ -318,7 +318,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             {
                 if (tmpl is ExtendedPropertyDefinitionUsage extendedPropertyDefinitionUsage)
                 {
-                    if (extendedPropertyDefinitionUsage.Icon == null)extendedPropertyDefinitionUsage.Icon = RegisterObject(TextureUtility.LoadSpriteWithFolder(extendedPropertyDefinitionUsage.IconName, folder, 32, 32, out var lateInit), !lateInit);
+                    if (extendedPropertyDefinitionUsage.Icon == null)extendedPropertyDefinitionUsage.Icon = RegisterObject(TextureUtility.LoadSpriteWithFolder(extendedPropertyDefinitionUsage.IconName, Folder, 32, 32, out var lateInit), !lateInit);
                 }
             }
         }
@@ -330,7 +330,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             t.InitIcon = () =>
             {
                 var path = TextureUtility.GetExistSpritePathOrEmpty(this, t.IconName);
-                var icon = RegisterObject(TextureUtility.LoadSpriteWithFolder(path, folder, out var lateInit), !lateInit);
+                var icon = RegisterObject(TextureUtility.LoadSpriteWithFolder(path, Folder, out var lateInit), !lateInit);
                 return icon;
             };
             // Spot is cast directly to MatchSpotEnum, so stored values must match the enum's
@@ -340,7 +340,7 @@ namespace ProjectSchoolNs.OrganizationalNs
         
         ClubRecommendSchool AboutClubRecommendSchool(ClubModData.ClubRecommendSchoolProxy t)
         {
-            var tmpl = new ClubRecommendSchool { pointNeeded = t.PointNeeded, nameI18n = t.NameI18n, icon = RegisterObject(TextureUtility.LoadSpriteWithFolder(t.Icon, folder, 64, 64, out var lateInit), !lateInit), smallIcon = RegisterObject(TextureUtility.LoadSpriteWithFolder(t.SmallIcon, folder, 32, 32, out lateInit), !lateInit) };
+            var tmpl = new ClubRecommendSchool { pointNeeded = t.PointNeeded, nameI18n = t.NameI18n, icon = RegisterObject(TextureUtility.LoadSpriteWithFolder(t.Icon, Folder, 64, 64, out var lateInit), !lateInit), smallIcon = RegisterObject(TextureUtility.LoadSpriteWithFolder(t.SmallIcon, Folder, 32, 32, out lateInit), !lateInit) };
             foreach (var reward in t.Rewards)
             {
                 tmpl.reward.Set(reward, false);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using Zennerix.OrganizationSystem;
 using ModFrameworkNs.Publish;
@@ -131,7 +132,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             {
                 var facilityData = serializeData.Facility;
                 if (facilityData.TemplateId > 0
-                 && FacilityAssetTable.Instance.IdIndex.TryGet(facilityData.TemplateId, out var facilityTemplate))
+                 && Singleton<FacilityAssetTable>.Instance.IdIndex.TryGet(facilityData.TemplateId, out var facilityTemplate))
                 {
                     Facility = UnityEngine.Object.Instantiate(facilityTemplate);
                 }
@@ -158,7 +159,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             {
                 var organizationData = serializeData.Organization;
                 if (organizationData.TemplateId > 0
-                 && OrganizationAssetTable.Instance.IdIndex.TryGet(organizationData.TemplateId, out var organizationTemplate))
+                 && Singleton<OrganizationAssetTable>.Instance.IdIndex.TryGet(organizationData.TemplateId, out var organizationTemplate))
                 {
                     Organization = UnityEngine.Object.Instantiate(organizationTemplate);
                 }

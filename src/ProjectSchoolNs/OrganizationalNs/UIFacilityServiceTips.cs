@@ -26,7 +26,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             
             // Rows are sorted by total contribution, factor times count, largest first: 2 × 3 = 6
             // comes before 5 × 1.
-            foreach (var (reason, (factor,count)) in block.sources.OrderByDescending(pair=>pair.Value.factor*pair.Value.count))
+            foreach (var (reason, (factor,count)) in block.sources.OrderByDescending(pair=>pair.Value.Item1*pair.Value.Item2))
             {
                 var cell = ObjectTable.GetUIDataInstanceComponment<ValueElementCell_Tips>("", UILayer.MiddleUI, factorRoot);
                 var numberText = factor.ToString();

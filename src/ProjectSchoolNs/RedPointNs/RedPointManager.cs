@@ -218,6 +218,28 @@ namespace ProjectSchoolNs.RedPointNs
             redPointContainer = new RedPointContainer();
         }
 
+        /// <summary>
+        /// Reads the type configs, hooks the pool delegates and the sort, and starts an empty
+        /// container.
+        /// </summary>
+        private void Init()
+        {
+            redPointConfig = Framework.ConfigMgr.GetConfig<RedPointConfig>();
+            redPointTypeConfigs.Clear();
+            if (redPointConfig != null && redPointConfig.RedPointTypeConfigs != null)
+            {
+                foreach (var config in redPointConfig.RedPointTypeConfigs)
+                {
+                    redPointTypeConfigs[config.Type] = config;
+                }
+            }
+
+            createRedPointFunc = redPointPool.TakeOne;
+            recycleRedPointFunc = redPointPool.Recycle;
+            redPointSortMethod = RedPointComparison;
+            redPointContainer = new RedPointContainer();
+        }
+
         #region IManager
         /// <summary>
         /// Init runs synchronously; the coroutine finishes in the same step.

@@ -254,7 +254,7 @@ namespace ProjectSchoolNs.ScheduleNs
             }
         }
         //重载，直接对给定的角色组评估所有日程轨道
-        public void EvaluateScheduleFromOrganization(int tick, IReadOnlyList<CharacterEntity> group, Organization organization, bool checkStartTicks = true)
+        public void EvaluateScheduleFromOrganization(int tick, IReadOnlyList<CharacterEntity> group, Organization organization = null, bool checkStartTicks = true)
         {
             var day = Module<TimeModule>.Instance.Day; //获取当前天
             foreach (var track in TrackInstances)

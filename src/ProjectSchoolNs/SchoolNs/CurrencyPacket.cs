@@ -123,7 +123,7 @@ namespace ProjectSchoolNs.SchoolNs
         /// Adds a delta, which may be negative; with clamp0 the result cannot drop below 0, e.g. 3
         /// + (-10) gives 0.
         /// </summary>
-        public void Modify(CurrencyType currencyType, int value, bool clamp0)
+        public void Modify(CurrencyType currencyType, int value, bool clamp0 = false)
         {
             var oldValue = Get(currencyType);
             Set(currencyType, oldValue + value, clamp0);

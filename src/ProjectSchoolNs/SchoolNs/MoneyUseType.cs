@@ -38,6 +38,8 @@ namespace ProjectSchoolNs.SchoolNs
         Scholarship,//奖学金
 
         TradeWithOtherForce, // 和外部势力进行交易
+        SaleFurniture_Money,
+        RemoveFurniture,
 
     }
 }

@@ -163,7 +163,7 @@ namespace ProjectSchoolNs.UINs
                     {
                         sellBtn.interactable = true;
                     }
-                }, priority: 999f);
+                }, Priority: 999f);
         }
 
         /// <summary>

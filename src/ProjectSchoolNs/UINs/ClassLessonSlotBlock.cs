@@ -20,6 +20,14 @@ namespace ProjectSchoolNs.UINs
         [NonSerialized]
         public ClassLessonPlanBlock row;
 
+        /// <summary>
+        /// 鼠标悬停于此格的帧号与所悬停课程增益的类别（由 LessonBigCell 每帧写入）
+        /// </summary>
+        [NonSerialized]
+        public int lastHoveredTime;
+        [NonSerialized]
+        public CategoryType[] hoveredBenefitOtherCourse;
+
         private Class curClass;
         private LessonSlot lessonSlot;
 

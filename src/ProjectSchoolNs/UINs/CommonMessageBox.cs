@@ -129,7 +129,7 @@ namespace ProjectSchoolNs.UINs
 		/// <summary>
 		/// A null templateKey falls back to the default template.
 		/// </summary>
-		public static CommonMessageBox NewBox(string Title, string InfoMessage, Sprite sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall, string templateKey = "CommonMessageBox", bool uiPause = false, bool Mask = false, float Priority = 0f)
+		public static CommonMessageBox NewBox(string Title, string InfoMessage, Sprite sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall = null, string templateKey = "CommonMessageBox", bool uiPause = false, bool Mask = false, float Priority = 0f)
 		{
 			GameObject val = UnityEngine.Object.Instantiate<GameObject>(Zennerix.ObjectTable.GetUIData(templateKey ?? "CommonMessageBox"), Singleton<UIManager>.Instance.GetLayerTransform(UILayer.TopUI));
 			val.transform.SetAsLastSibling();
@@ -141,7 +141,7 @@ namespace ProjectSchoolNs.UINs
 			return component;
 		}
 
-		public static CommonMessageBox NewBox(string Title, string InfoMessage, string sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall, string templateKey = "CommonMessageBox", bool uiPause = false, bool Mask = false, float Priority = 0f)
+		public static CommonMessageBox NewBox(string Title, string InfoMessage, string sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall = null, string templateKey = "CommonMessageBox", bool uiPause = false, bool Mask = false, float Priority = 0f)
 		{
 			return NewBox(sprite: SpriteTable.GetSprite(sprite), Title: Title, InfoMessage: InfoMessage, ButtonConfig: ButtonConfig, canClose: canClose, onCloseCall: onCloseCall, templateKey: templateKey, uiPause: uiPause, Mask: Mask, Priority: Priority);
 		}

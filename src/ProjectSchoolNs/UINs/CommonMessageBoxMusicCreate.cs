@@ -55,7 +55,7 @@ namespace ProjectSchoolNs.UINs
                         Module<MusicEditorModule>.Instance.EditMusic(score);
                     }),
                     CommonButton.NewCancelConfig()
-                }, true, null, nameof(CommonMessageBox_Rename), false, showBackground: true, zorderOffset: 999);
+                }, true, null, nameof(CommonMessageBox_Rename), false, Mask: true, Priority: 999);
             var inputTip = Framework.I18nMgr.GetText("铃声名称");
             var tip = Framework.I18nMgr.GetText("输入内容...");
             // The input field is set up after NewBox returns, so its default name is in place
@@ -82,7 +82,7 @@ namespace ProjectSchoolNs.UINs
                         Module<MusicEditorModule>.Instance.EditMusic(score);
                     }),
                     CommonButton.NewCancelConfig()
-                }, true, null, nameof(CommonMessageBox_Rename), false, showBackground: true, zorderOffset: 999);
+                }, true, null, nameof(CommonMessageBox_Rename), false, Mask: true, Priority: 999);
             var inputTip = Framework.I18nMgr.GetText("歌曲名称");
             var tip = Framework.I18nMgr.GetText("输入内容...");
             box.InitInputField(inputTip, tip, Framework.I18nMgr.GetText("新歌曲"));
@@ -104,7 +104,7 @@ namespace ProjectSchoolNs.UINs
                         RefreshUI();
                     }),
                     CommonButton.NewCancelConfig()
-                }, true, null, nameof(CommonMessageBox), false, showBackground: true, zorderOffset: 999);
+                }, true, null, nameof(CommonMessageBox), false, Mask: true, Priority: 999);
         }
 
         protected override void OnEnable()

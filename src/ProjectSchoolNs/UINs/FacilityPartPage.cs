@@ -96,7 +96,7 @@ namespace ProjectSchoolNs.UINs
                 return;
             }
 
-            var bp = data.blueprint;
+            FacilityBlueprint bp = data.blueprint;
             // With no saved blueprint, a facility flagged buildFromTemplete uses its own template
             // as the blueprint.
             if (bp == null && data.templeteFacility.buildFromTemplete)

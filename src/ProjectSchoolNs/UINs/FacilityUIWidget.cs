@@ -292,7 +292,7 @@ namespace ProjectSchoolNs.UINs
             CommonMessageBox.NewBox(
                 FrameworkNs.Framework.I18nMgr.GetText("key删除蓝图title", "删除蓝图"),
                 FrameworkNs.Framework.I18nMgr.GetText("key删除蓝图message", "您确定要删除当前蓝图吗"),
-                messageButtonConfigs: new CommonButton.CommonButtonConfig[]
+                (Sprite)null, new CommonButton.CommonButtonConfig[]
                 {
                     CommonButton.NewConfirmConfigPositive (()=>
                     {
@@ -302,7 +302,7 @@ namespace ProjectSchoolNs.UINs
                     }),
                     CommonButton.NewCancelConfig()
                 },
-                closable: false);
+                false);
         }
     }
 }

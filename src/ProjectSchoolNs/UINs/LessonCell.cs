@@ -194,7 +194,7 @@ namespace ProjectSchoolNs.UINs{
                 }
                 string msg = I18nMgr.GetText("设施已被占用");
                 string title = I18nMgr.GetText("是否强制安排此设施？");
-                CommonMessageBox.NewBox(msg, title, null,
+                CommonMessageBox.NewBox(msg, title, (Sprite)null,
                     new []
                     {
                         CommonButton.NewConfirmConfig(() =>

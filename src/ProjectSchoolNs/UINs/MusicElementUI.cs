@@ -58,7 +58,7 @@ namespace ProjectSchoolNs.UINs
                     MusicEditorModule.Instance.SaveMusicScore(musicScore, true);
                     RefreshUI();
                 }),CommonButton.NewCancelConfig() },
-    true, null, "CommonMessageBox_Rename", needMask: false, isFreeze: true, 999);
+    true, null, "CommonMessageBox_Rename", Mask: false, uiPause: true, Priority: 999);
 
             // 给定默认名称
             string inputPlaceholderX;
@@ -108,7 +108,7 @@ namespace ProjectSchoolNs.UINs
                 // 提示模组已创建
                 CommonMessageBox.NewBox("", Framework.I18nMgr.GetText("模组已创建，请在回到主菜单进行上传模组"), "", new System.Collections.Generic.List<CommonButton.CommonButtonConfig>(new[] {
                     CommonButton.NewConfigPositive(Framework.I18nMgr.GetText("确定"), () => { })
-                }), true, null, "CommonMessageBox", needMask: false, isFreeze: true, 100f);
+                }), true, null, "CommonMessageBox", Mask: false, uiPause: true, Priority: 100f);
             };
 
             UI_Main.Instance.PushState(creator);

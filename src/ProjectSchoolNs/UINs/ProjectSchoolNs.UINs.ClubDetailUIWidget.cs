@@ -113,7 +113,7 @@ namespace ProjectSchoolNs.UINs
                     config.levels.TryGetValue(i - 1, out var levelConfig);
                     var rewards = levelConfig?.rewards;
                     // 社团解锁奖品 
-                    int OrgTemplateId = data.Club.ClubConfig.OrgTemplateId;
+                    long OrgTemplateId = data.Club.ClubConfig.OrgTemplateId;
                     // For the first element the rewards are a list of the furniture that the
                     // club's technology node unlocks. Placeables that are not Furniture are
                     // skipped.

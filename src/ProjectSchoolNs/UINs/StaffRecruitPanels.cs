@@ -5,6 +5,7 @@ using FrameworkNs;
 using FrameworkNs.Serializtion;
 using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
+using Helpers2;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UtilitiesNs;

@@ -3,7 +3,7 @@ using Zennerix;
 namespace ProjectSchoolNs.UINs
 {
     [System.Serializable]
-    public struct UIPanelReference
+    public class UIPanelReference
     {
         /// <summary>
         /// Held as a string marked by UIPrefabAsset, not as an object reference.

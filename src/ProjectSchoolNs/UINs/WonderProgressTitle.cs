@@ -48,6 +48,24 @@ namespace ProjectSchoolNs.UINs
             });
         }
 
+        /// <summary>
+        /// Follows the given wonder's stage progress and stage finishes; null detaches the header.
+        /// </summary>
+        public void SetData(Wonder wonder)
+        {
+            if (this.wonder != null)
+            {
+                this.wonder.onProgressChange -= SetSlider;
+                this.wonder.onStageFinish -= OnStageFinish;
+            }
+            this.wonder = wonder;
+            if (wonder == null) { return; }
+            wonder.onProgressChange += SetSlider;
+            wonder.onStageFinish += OnStageFinish;
+            SetSlider(wonder.isFinished ? 1f : wonder.currentStageProgress);
+            starGroupEffect.SetActive(wonder.isWaitingForCompletelyFinished);
+        }
+
         private void SetSlider(float value)
         {
             slider.fillAmount = value;

@@ -224,7 +224,7 @@ namespace ProjectSchoolNs.WorldNs
         public abstract InteractiveSlot FindInteractiveSlot(InteractiveSlotSelector SlotType, bool NeedNoFull);
         public abstract string GetName();
 
-        public abstract void AddFurniture(FurnitureInstance furniture, bool invokeAction);
+        public abstract void AddFurniture(FurnitureInstance furniture, bool invokeAction = true);
         public abstract void RemoveFurniture(FurnitureInstance furniture, bool invokeAction);
         public abstract void FindFurnitures(FurnitureTypeSelectorV2 type, List<FurnitureInstance> furnitureInstances);
 

@@ -102,7 +102,7 @@ namespace ProjectSchoolNs.WorldNs
         {
             ClearAreaPoints();
             ClearRoomGround(GroundList);
-            MapModule.Instance.RoomSubModule.RemoveRoom(padInsideArea);
+            MapModule.Instance.RoomSubModule.RemoveRoom(padInsideArea, false);
             padInsideArea = null;
             isRelease = true;
             MapModule.Instance.MapSelecterSubModule.DeSelect(this);
@@ -524,11 +524,11 @@ namespace ProjectSchoolNs.WorldNs
         }
         public void ShowMapFieldWall()
         {
-            MapModule.Instance.WallSubModule.UpdateBuilding(this, forceFilter: 6);
+            MapModule.Instance.WallSubModule.UpdateBuilding(this, 6);
         }
         public void HideMapFieldWall()
         {
-            MapModule.Instance.WallSubModule.UpdateBuilding(this, forceFilter: 0);
+            MapModule.Instance.WallSubModule.UpdateBuilding(this, 0);
         }
 
         public void RefreshSelectionFrame()
@@ -619,7 +619,7 @@ namespace ProjectSchoolNs.WorldNs
             {
                 foreach (var instance in padInsideArea.FurnitureInstances)
                 {
-                    brightness += instance.GetBrightness();
+                    brightness += (float)instance.GetBrightness();
                     brightness = Math.Clamp(brightness, 0, 3);
                     noisiness += instance.GetNoise();
                     noisiness = Mathf.Clamp01(noisiness);

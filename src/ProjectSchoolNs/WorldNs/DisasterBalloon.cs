@@ -50,7 +50,7 @@ namespace  ProjectSchoolNs.WorldNs
             {
                 SetUpfloor();
             }
-            else if (f < 0 && room != null && room.roomtype == Zennerix.Map.RoomType.室内) //下楼
+            else if (f < 0 && room != null && room.roomtype == Zennerix.Map.roomType.inside) //下楼
             {
                 SetdownFloor();
             }

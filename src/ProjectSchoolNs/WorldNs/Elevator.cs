@@ -94,6 +94,41 @@ namespace ProjectSchoolNs.WorldNs
             Connect(null, false, true);
         }
 
+        /// <summary>
+        /// Sets the neighbour above or below (null clears it). With mutual, the old neighbour is
+        /// released and the new one links back. The link of the lower elevator leads to the upper.
+        /// </summary>
+        private void Connect(Elevator other, bool above, bool mutual)
+        {
+            var old = above ? friendAbove : friendBelow;
+            if (above)
+            {
+                friendAbove = other;
+                link.startTransform = link.transform;
+                link.endTransform = other ? other.link.transform : null;
+                link.activated = other;
+            }
+            else
+            {
+                friendBelow = other;
+            }
+
+            if (mutual)
+            {
+                if (old && old != other)
+                {
+                    old.Connect(null, !above, false);
+                }
+
+                if (other)
+                {
+                    other.Connect(this, !above, false);
+                }
+            }
+
+            RefreshState();
+        }
+
         private void RefreshState()
         {
             var last = disabled;
@@ -115,7 +150,7 @@ namespace ProjectSchoolNs.WorldNs
             // Broken state is never overwritten here, so repair handling keeps control of it.
             if (CurrentFurniture.state != FurnitureState.Broken)
             {
-                CurrentFurniture.state = disabled ? FurnitureState.Disabled : FurnitureState.Ok;
+                CurrentFurniture.state = disabled ? FurnitureState.Disconnected : FurnitureState.Normal;
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using FrameworkNs;
 using Zennerix.Map;
 using UnityEngine;
@@ -55,7 +56,7 @@ namespace ProjectSchoolNs.WorldNs
             }
 
             // 柱子覆盖位置 若无地板 则生成一个虚空地板
-            Vector3Int[] points = CurrentFurniture.GetOccupy();
+            Vector3Int[] points = CurrentFurniture.GetOccupy().ToArray();
             foreach (var item in points)
             {
                 if (Module<MapModule>.Instance.TryGetBlock(item + Vector3Int.up, out var block))

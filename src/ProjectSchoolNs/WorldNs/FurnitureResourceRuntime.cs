@@ -46,6 +46,29 @@ namespace ProjectSchoolNs.WorldNs
 
 
         /// <summary>
+        /// Adds or removes a furniture as provider or consumer; capacity is the sum of the
+        /// providers' capacities and usage the number of consumers.
+        /// </summary>
+        public void SetFurniture(FurnitureInstance furniture, bool isProvider, bool add)
+        {
+            var list = isProvider ? providers : consumers;
+            list.Remove(furniture);
+            if (add)
+            {
+                list.Add(furniture);
+            }
+
+            capacity = 0;
+            foreach (var provider in providers)
+            {
+                capacity += provider.capacity;
+            }
+
+            usage = consumers.Count;
+            dirtyFlag.SetDirty();
+        }
+
+        /// <summary>
         /// Work is done only when the dirty flag is set, and the flag is washed before the pass so
         /// a change made during it marks the next frame.
         /// </summary>
@@ -74,7 +97,7 @@ namespace ProjectSchoolNs.WorldNs
                         sceneIcon.Show();
                     }
 
-                    consumer.state = satisfied ? FurnitureState.Valid : FurnitureState.Invalid;
+                    consumer.state = satisfied ? FurnitureState.Normal : FurnitureState.ProviderFullLoad;
                 }
             }
 

@@ -224,6 +224,26 @@ namespace ProjectSchoolNs.WorldNs
             }, TimerScope.Global);
         }
 
+        /// <summary>
+        /// Advances the current stage by dt; once its time is reached the stage is done, the next
+        /// one starts unbuilt and the player is asked to build it.
+        /// </summary>
+        public void UpdateBuilding(float dt)
+        {
+            if (isFinished || currentStage == null) return;
+            time += dt;
+            if (time < currentStage.time)
+            {
+                SetBuildingProgress(stage + currentStageProgress);
+                return;
+            }
+
+            isBuilding = false;
+            SetStage(stage + 1);
+            onStageFinish?.Invoke();
+            AskBuild();
+        }
+
         public void UpdateActivityCoolDown(float dt)
         {
             activityCoolDownProgress -= dt;
@@ -366,12 +386,12 @@ namespace ProjectSchoolNs.WorldNs
                 activityProgress = activityCoolDownProgress,
             };
 
-            widgetData.Json = JsonUtil.ToJson(data);
+            widgetData.Json = UnityEngine.JsonUtility.ToJson(data);
         }
 
         public override void OnReadWidgetData(WidgetData widgetData)
         {
-            var data = JsonUtil.FromJson<PO>(widgetData.Json);
+            var data = UnityEngine.JsonUtility.FromJson<PO>(widgetData.Json);
             if (data == null) return;
 
             // SetStage comes first because it zeroes time, which is then replaced by the saved

@@ -564,7 +564,7 @@ namespace Zennerix.DispatchSystem
                     // Takes the last point reached and the first point not yet passed, then
                     // interpolates between them. For example, at distance 5 between points at 3
                     // and 7, the progress is 0.5.
-                    currentPointIndex = runtimePath.LastIndexOf(p => p.distance <= traveledDistance);
+                    currentPointIndex = Array.FindLastIndex(runtimePath, p => p.distance <= traveledDistance);
                     if (currentPointIndex < 0)
                         currentPointIndex = 0;
                     var currentpoint = runtimePath[currentPointIndex];

@@ -73,7 +73,7 @@ namespace Zennerix.Map
             }
 
             var t = GetTemplateOutside();
-            outside = Object.Instantiate(t);
+            outside = UnityEngine.Object.Instantiate(t);
             outsideTrans = outside.transform;
             outside.transform.SetParent(Owner.MapRootTrans, false);
 

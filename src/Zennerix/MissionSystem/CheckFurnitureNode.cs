@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.ClubNs;

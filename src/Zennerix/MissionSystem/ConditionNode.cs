@@ -142,6 +142,14 @@ namespace Zennerix.MissionSystem
             OnEnd();
         }
 
+        /// <summary>
+        /// 子类主动结束条件（同 EndCondition）
+        /// </summary>
+        protected void End()
+        {
+            EndCondition();
+        }
+
         protected virtual void OnStart()
         {
         }

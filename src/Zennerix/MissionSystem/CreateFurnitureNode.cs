@@ -58,7 +58,7 @@ namespace Zennerix.MissionSystem
 							return;
 						}
 
-						var index = list.GetCurOneIndex(p => p.weight);
+						var index = ProbabilityTool.GetCurOneIndex(list, p => p.weight);
 						pos = list[index].pos;
 						list.RemoveAt(index);
 					}

@@ -15,7 +15,7 @@ namespace Zennerix.MissionSystem
         protected override string OnGetMissionText()
         {
 
-            return Framework.I18nMgr.GetText("在[FaN:茶水间,5143594183931469607]放置更多的[FuN:水壶桌,5089749445234050226]，解决服务供应不足问题。").TextProcess();
+            return ProjectSchoolNs.TextUtility.TextProcess(Framework.I18nMgr.GetText("在[FaN:茶水间,5143594183931469607]放置更多的[FuN:水壶桌,5089749445234050226]，解决服务供应不足问题。"));
         }
         protected override void OnStart()
         {

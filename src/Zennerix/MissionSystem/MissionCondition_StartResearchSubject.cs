@@ -24,7 +24,7 @@ namespace Zennerix.MissionSystem
             if(FrameworkNs.Module<ProjectSchoolNs.TechnologyModule>.Instance.TryGetTechnologyItemInfo(specifiedTechId, out var tech))
                 return FrameworkNs.Framework.I18nMgr.GetText("开始研究") + tech.Data.GetName();
             // Falls back to the node name when the id is not found in the technology module.
-            return FrameworkNs.Framework.I18nMgr.GetText("开始研究") + node.name;
+            return FrameworkNs.Framework.I18nMgr.GetText("开始研究") + name;
         }
 
         protected override void OnTrace()

@@ -462,12 +462,12 @@ namespace Zennerix.MissionSystem
         #endregion
         #region Interface
 
-        long IMission.Id => MissionId;
+        public long Id => MissionId;
         public long InstanceId { get; set; }
         string IMission.Name => GetMissionName();
         string IMission.Description => GetMissionComment();
         public MissionState State { get { return state; } set { state = value; } }
-        void IMission.Init()
+        public void Init()
         {
             InltMission();
         }

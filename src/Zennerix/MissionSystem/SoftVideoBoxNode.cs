@@ -125,7 +125,7 @@ namespace Zennerix.MissionSystem
                     newTitle,
                     newClip, "", icon,
                     Buttons, canClose,
-                    () => { TryActionConnectNode("OnBoxClose"); }, TempleteWindowKey, site, videoPlayer: VideoDalogues);
+                    () => { TryActionConnectNode("OnBoxClose"); }, TempleteWindowKey, site, VideoDalogues: VideoDalogues);
             }
 
             // The field is cleared before closing, so a repeated close cannot close the same box

@@ -291,7 +291,7 @@ namespace Zennerix.OrganizationSystem
 			{
 			case JobNumber.Main:
 			{
-				Organization mainOrganization = job.MainOrganization;
+				JobSlot mainOrganization = job.MainOrganization;
 				if (mainOrganization != null)
 				{
 					mainOrganization.RelieveCharacter(characterEntity);
@@ -300,7 +300,7 @@ namespace Zennerix.OrganizationSystem
 			}
 			case JobNumber.Club:
 			{
-				Organization clubOrganization = job.ClubOrganization;
+				JobSlot clubOrganization = job.ClubOrganization;
 				if (clubOrganization != null)
 				{
 					clubOrganization.RelieveCharacter(characterEntity);
@@ -309,7 +309,7 @@ namespace Zennerix.OrganizationSystem
 			}
 			case JobNumber.Dorm:
 			{
-				Organization subOrganization = job.SubOrganization;
+				JobSlot subOrganization = job.SubOrganization;
 				if (subOrganization != null)
 				{
 					subOrganization.RelieveCharacter(characterEntity);

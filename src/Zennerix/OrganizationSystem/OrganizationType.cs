@@ -59,6 +59,8 @@ namespace Zennerix.OrganizationSystem
         /// 奇迹
         /// </summary>
         Wonder,
+
+        其他,
     }
 
 /// <summary>

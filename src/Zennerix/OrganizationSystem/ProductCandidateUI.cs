@@ -96,8 +96,8 @@ namespace Zennerix.OrganizationSystem
                 ? Color.red
                 : new Color32(50, 140, 70, 255);
             
-            var isAcceptable = candidate.product.condition?.CheckCondition(module).IsAcceptable ?? true;
-            var conditionDescription = candidate.product.condition?.CheckCondition(module).Description;
+            var isAcceptable = candidate.product.condition?.CheckCondition(module).Item1 ?? true;
+            var conditionDescription = candidate.product.condition?.CheckCondition(module).Item2;
             var isConditionAcceptable = isAcceptable;
             tips.condictionTMP.text = conditionDescription;
             tips.condictionTMP.color = isAcceptable ? new Color32(50, 140, 70, 255) : Color.red;

@@ -73,8 +73,8 @@ namespace Zennerix.OrganizationSystem
                 ? Color.red
                 : new Color32(50, 140, 70, 255);
             
-            var isAcceptable = product.condition?.CheckCondition(module).IsAcceptable ?? true;
-            var conditionDescription = product.condition?.CheckCondition(module).Description;
+            var isAcceptable = product.condition?.CheckCondition(module).Item1 ?? true;
+            var conditionDescription = product.condition?.CheckCondition(module).Item2;
             condictionTMP.text = conditionDescription;
             condictionTMP.color = isAcceptable ? new Color32(50, 140, 70, 255) : Color.red;
         }

@@ -98,7 +98,7 @@ namespace Zennerix.OrganizationSystem
         {
             // Every node made here reports vehicle enter and exit back to this widget, which
             // drives onVehicleNearGate.
-            var pathNode = Instantiate(Module<VehicleModule>.Instance.config.nodePrefab);
+            var pathNode = UnityEngine.Object.Instantiate(Module<VehicleModule>.Instance.config.nodePrefab);
             pathNode.transform.parent = Module<VehicleModule>.Instance.dynamicNodeRoot;
             pathNode.isDynamic = true;
             pathNode.organization = organization;

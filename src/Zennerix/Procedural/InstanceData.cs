@@ -15,6 +15,6 @@ namespace Zennerix.Procedural
         /// Pairs of vectors; the renderer transforms only Item1 as a point into world space and
         /// leaves Item2 unchanged.
         /// </summary>
-        public readonly List<(Vector3, Vector3)> bounds = new List<(Vector3, Vector3)>();
+        public readonly List<(Vector3 min, Vector3 max)> bounds = new List<(Vector3 min, Vector3 max)>();
     }
 }

@@ -70,7 +70,7 @@ namespace Zennerix.Procedural
         /// Returns a shared static list that the next call clears and refills, so callers must copy
         /// it if they keep it past another call.
         /// </summary>
-        public static List<(Vector3Int, sbyte)> GenMarchingSquareTiled(List<Vector3Int> occupy)
+        public static List<(Vector3Int point, sbyte config)> GenMarchingSquareTiled(List<Vector3Int> occupy)
         {
             // Builds a 4-bit corner mask for the cell whose lower corner is pos: bit0 = pos, bit1
             // = +X, bit2 = +Z, bit3 = +X+Z. For example, only pos and +X occupied gives 0b0011 =
@@ -141,7 +141,8 @@ namespace Zennerix.Procedural
         public enum DifferentStyleMode
         {
             fuse,
-            cutOff
+            cutOff,
+            None
         }
 
         /// <summary>

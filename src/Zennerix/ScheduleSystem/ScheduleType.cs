@@ -12,6 +12,8 @@ namespace Zennerix.ScheduleSystem
         [EnumLabel("休息")]
         rest,
         [EnumLabel("其他类型")]
-        other
+        other,
+        [EnumLabel("研究")]
+        Research
     }
 }

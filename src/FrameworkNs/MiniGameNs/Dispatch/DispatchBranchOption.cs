@@ -236,7 +236,7 @@ namespace FrameworkNs.MiniGameNs.Dispatch
                             // types are passed over in the walk.
                             case InvokeGameEventNode invokeGameEventNode
                                 when invokeGameEventNode.Event is ModifyValue modifyValue
-                                     && modifyValue.modifyType == ModifyValue.Type.Add:
+                                     && modifyValue.modifyType == ModifyValue.ModifyType.EffectMoney:
                                 {
                                     float value = modifyValue.value;
                                     if (invokeGameEventNode.dynamicValue)

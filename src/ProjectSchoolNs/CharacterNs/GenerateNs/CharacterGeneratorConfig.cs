@@ -833,7 +833,7 @@ namespace ProjectSchoolNs.CharacterNs.GenerateNs
             cur.GenerateIcon();
         }
 
-        public Character GenerateOtherStaff(Sex? sex, OtherStaffRaceConfig race)
+        public Character GenerateOtherStaff(Sex? sex = null, OtherStaffRaceConfig race = null)
         {
             if (!race)
                 race = this.defaultOtherStaffRace;
@@ -851,7 +851,7 @@ namespace ProjectSchoolNs.CharacterNs.GenerateNs
             return character;
         }
 
-        public Character GenerateTeacherV2(Sex? sex, CategoryType? categoryType, TeacherRaceConfig race = null)
+        public Character GenerateTeacherV2(Sex? sex = null, CategoryType? categoryType = null, TeacherRaceConfig race = null)
         {
             if (!race)
                 race = this.defaultTeacherRace;

@@ -313,7 +313,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
                 awa = null;
             }
             
-            if (obj != JobNumber.Job1)
+            if (obj != JobNumber.Main)
             {
                 return;
             }

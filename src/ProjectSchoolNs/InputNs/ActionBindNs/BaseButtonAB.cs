@@ -18,7 +18,8 @@ namespace ProjectSchoolNs.InputNs.ActionBindNs
             DoubleClick,
             LongPress,
             Interval,
-            Combo1Click
+            Combo1Click,
+            None
         }
 
         /// <summary>

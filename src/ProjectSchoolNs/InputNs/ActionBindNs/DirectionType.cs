@@ -5,6 +5,6 @@ namespace ProjectSchoolNs.InputNs.ActionBindNs
     /// </summary>
     public enum DirectionType
     {
-        None, Up, Down, Left, Right,
+        None, Up, Down, Left, Right, LeftUp, DownLeft,
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using FrameworkNs;
 using Zennerix;
 using Zennerix.CharacterSystem;
 using Zennerix.DispatchSystem;
@@ -118,7 +119,7 @@ namespace ProjectSchoolNs.UINs.ClubNs
             planer.SetCourt(match.Court);
             match.Club.ClubWidget.RefreshCourtScores(match.Club.ClubWidget);
 
-            schoolGroup.SetData(match.Spot, true, this);
+            schoolGroup.SetData(match.Spot, true, (IClubMatchPlanPanel)this);
             if (schoolGroup.SchoolUIElement)
             {
                 // The toggle just before the given school's element is switched on; when the

@@ -69,7 +69,7 @@ namespace ProjectSchoolNs.UINs.InputNs
             {
                 colors.normalColor = ColorPlatteUtil.GlobalTable.KeyColorImage_bad;
                 btn.colors = colors;
-                btn.SetData(I18nMgr.GetText("<color=white>未配置</color>"), null);
+                btn.SetData(I18nMgr.GetText("<color=white>未配置</color>"), (Sprite)null);
             }
             else
             {

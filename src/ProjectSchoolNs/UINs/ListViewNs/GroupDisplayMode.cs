@@ -7,6 +7,10 @@ namespace ProjectSchoolNs.UINs.ListViewNs
         /// DataVisible sits between AllVisible and AllInvisible, keyed on the group's data.
         /// </summary>
         DataVisible,
-        AllInvisible
+        AllInvisible,
+        /// <summary>
+        /// The group's own row is listed; its data shows only while the group is open.
+        /// </summary>
+        Display_But_HideData
     }
 }

@@ -127,12 +127,12 @@ namespace ProjectSchoolNs.UINs.ModNs
                 // The menu opens only on a right click. A left click does nothing here.
                 CommonUIMenu.NewMenu("", new CommonUIMenu.CommonUIMenuElement[]
                 {
-                    CommonUIMenu.CommonUIMenuElement.NewCommonUIMenuElement(null, I18nMgr.GetText("打开文件夹"),
+                    CommonUIMenu.CommonUIMenuElement.NewCommonUIMenuElement((Sprite)null, I18nMgr.GetText("打开文件夹"),
                         ClickOpenFolder),
-                    CommonUIMenu.CommonUIMenuElement.NewCommonUIMenuElement(null, I18nMgr.GetText("编辑"), ClickEdit),
-                    CommonUIMenu.CommonUIMenuElement.NewCommonUIMenuElement(null, I18nMgr.GetText("克隆"), ClickClone,
+                    CommonUIMenu.CommonUIMenuElement.NewCommonUIMenuElement((Sprite)null, I18nMgr.GetText("编辑"), ClickEdit),
+                    CommonUIMenu.CommonUIMenuElement.NewCommonUIMenuElement((Sprite)null, I18nMgr.GetText("克隆"), ClickClone,
                         canClone),
-                    CommonUIMenu.CommonUIMenuElement.NewCommonUIMenuElement(null, I18nMgr.GetText("删除"), ClickDelete),
+                    CommonUIMenu.CommonUIMenuElement.NewCommonUIMenuElement((Sprite)null, I18nMgr.GetText("删除"), ClickDelete),
                 });
             }
         }

@@ -38,7 +38,7 @@ namespace ProjectSchoolNs.UINs.ModNs
             {
                 if (channel is ICanUploadChannel canUploadChannel)
                 {
-                    canUploadChannel.OpenModUrl(modChannelId);
+                    canUploadChannel.OpenModUrl(modChannelId.UID);
                 }
             }
         }

@@ -9,6 +9,7 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
         betterFor, 
         StaffNeeded,
         ActivityNeeded,
+        display,
     }
     
 }

@@ -122,7 +122,7 @@ namespace ProjectSchoolNs.WorldNs.FurnitureNs
         {
             // The model may finish loading after the data was destroyed; then the result is
             // ignored.
-            if (!data)
+            if (!Data)
             {
                 return;
             }

@@ -4,6 +4,7 @@ using FrameworkNs;
 using FrameworkNs.PoolNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.WorldNs.MapNs;
+using ProjectSchoolNs.WorldNs.FacilityNs;
 using UnityEngine;
 using UnityExtensions;
 using Zennerix.Map;

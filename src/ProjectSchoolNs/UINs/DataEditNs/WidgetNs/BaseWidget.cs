@@ -86,10 +86,10 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
         {
             bool isValid = IsValid(out bool hasBeenConfigured);
             if (IsOptional)
-                SetState(hasBeenConfigured ? (isValid ? ConfigState.Ready : ConfigState.Error) : ConfigState.Optional,
+                SetState(hasBeenConfigured ? (isValid ? ConfigState.Normal : ConfigState.Error) : ConfigState.Optional,
                     notify);
             else
-                SetState(isValid ? ConfigState.Ready : ConfigState.Error, notify);
+                SetState(isValid ? ConfigState.Normal : ConfigState.Error, notify);
         }
 
         bool IValidWidget.IsValid()

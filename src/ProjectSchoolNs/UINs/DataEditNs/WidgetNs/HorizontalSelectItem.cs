@@ -44,7 +44,7 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
             if (emptyGo)emptyGo.SetActive(isEmpty);
             if(contentGo)contentGo.SetActive(!isEmpty);
         }
-        public void SetData(string text,Sprite icon)
+        public void SetData(string text,Sprite icon = null)
         {
             if (labelTxt)labelTxt.text = text;
             if (iconImg)
