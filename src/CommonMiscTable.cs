@@ -98,3 +98,21 @@ public class CommonMiscTable : SerializedScriptableObject
         return GetConfig(GlobalTable.BeautifulConfig, value);
     }
 }
+
+/// <summary>
+/// Extension forms of CommonMiscTable's lookups, for a table or an environment value.
+/// </summary>
+public static class CommonMiscTableExtensions
+{
+    public static T2 GetConfig<T, T2>(this List<T> table, Func<T, float> getThresholdLevel, IList<T2> datas, float value) => CommonMiscTable.GetConfig(table, getThresholdLevel, datas, value);
+
+    public static CommonMiscTable.EnvironmentModuleElement GetLightConfig(this float value) => CommonMiscTable.GetLightConfig(value);
+
+    public static CommonMiscTable.EnvironmentModuleElement GetTemperatrueConfig(this float value) => CommonMiscTable.GetTemperatrueConfig(value);
+
+    public static CommonMiscTable.EnvironmentModuleElement GetNoiseConfig(this float value) => CommonMiscTable.GetNoiseConfig(value);
+
+    public static CommonMiscTable.EnvironmentModuleElement GetCleanConfig(this float value) => CommonMiscTable.GetCleanConfig(value);
+
+    public static CommonMiscTable.EnvironmentModuleElement GetBeautifulConfig(this float value) => CommonMiscTable.GetBeautifulConfig(value);
+}

@@ -187,4 +187,13 @@ public class ConditionResult
 {
     public bool IsPassed;
     public StringBuilder Sb;
+
+    /// <summary>
+    /// Splits into the pass flag and the collected text (null when nothing was written).
+    /// </summary>
+    public void Deconstruct(out bool isPassed, out string text)
+    {
+        isPassed = IsPassed;
+        text = Sb?.ToString();
+    }
 }

@@ -23,6 +23,15 @@ using Debug = UnityEngine.Debug;
 [ExecuteInEditMode]
 public class GPUInstanceDrawer : SerializedMonoBehaviour
 {
+	/// <summary>
+	/// Index into a geometry config's material list; Normal is the default materialID 0.
+	/// </summary>
+	public enum InstanceMaterialType
+	{
+		Normal,
+		OverWriteColor,
+	}
+
 	// 给外部的开关
 	public static bool disableDrawer = false;
 	private int lastPartCount = -1;

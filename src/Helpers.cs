@@ -89,6 +89,11 @@ public static class Helpers
     /// <summary>
     /// 拼成 Vector4 后再加上 offset
     /// </summary>
+    /// <summary>
+    /// 格子坐标拼成 Vector4，w 缺省为 1（实例缩放）
+    /// </summary>
+    public static Vector4 MergeV3AndFloat(this Vector3Int v, float w = 1) => new Vector4(v.x, v.y, v.z, w);
+
     public static Vector4 MergeV3AndFloat(this Vector3 v, float w, Vector4 offset) => new Vector4(v.x, v.y, v.z, w) + offset;
 
     /// <summary>

@@ -21,6 +21,23 @@ public class PlayerInputControl : IInputActionCollection2, IDisposable
         new[] { "StaticBind", "Back", "Button", "K|<Keyboard>/escape G|<Gamepad>/buttonEast" },
         new[] { "StaticBind", "Control", "Button", "K|<Keyboard>/ctrl" },
         new[] { "StaticBind", "Shift", "Button", "K|<Keyboard>/shift" },
+        // 以下动作的默认按键不在代码中，留空，由玩家改键（覆盖）给出
+        new[] { "StaticBind", "Move", "Value", "" },
+        new[] { "StaticBind", "SwitchTimeMode", "Button", "" },
+        new[] { "StaticBind", "TimeSpeed1", "Button", "" },
+        new[] { "StaticBind", "TimeSpeed2", "Button", "" },
+        new[] { "StaticBind", "TimeSpeed4", "Button", "" },
+        new[] { "StaticBind", "TimeSpeed5", "Button", "" },
+        new[] { "DynamicBind", "ChangeWall", "Button", "" },
+        new[] { "DynamicBind", "OpenBag", "Button", "" },
+        new[] { "DynamicBind", "Interact", "Button", "" },
+        new[] { "DynamicBind", "RemoveObject", "Button", "" },
+        new[] { "DynamicBind", "RotateViewLeft", "Button", "" },
+        new[] { "DynamicBind", "RotateViewRight", "Button", "" },
+        new[] { "DynamicBind", "RotateObjectLeft", "Button", "" },
+        new[] { "DynamicBind", "RotateObjectRight", "Button", "" },
+        new[] { "DynamicBind", "FloorDown", "Button", "" },
+        new[] { "DynamicBind", "FloorUp", "Button", "" },
         new[] { "StaticUIBind", "Confirm", "Button", "K|<Keyboard>/enter G|<Gamepad>/buttonSouth" },
         new[] { "StaticUIBind", "Cancel", "Button", "K|<Keyboard>/escape G|<Gamepad>/buttonEast" },
         new[] { "StaticUIBind", "Special1", "Button", "G|<Gamepad>/buttonWest" },
@@ -78,7 +95,7 @@ public class PlayerInputControl : IInputActionCollection2, IDisposable
             }
 
             ((JArray)map["actions"]).Add(new JObject { ["name"] = row[1], ["type"] = row[2] });
-            foreach (var binding in row[3].Split(' '))
+            foreach (var binding in row[3].Split(' ', StringSplitOptions.RemoveEmptyEntries))
             {
                 var parts = binding.Split('|');
                 ((JArray)map["bindings"]).Add(new JObject
@@ -152,8 +169,39 @@ public class PlayerInputControl : IInputActionCollection2, IDisposable
         public InputAction Back => wrapper.Get("StaticBind", "Back");
         public InputAction Control => wrapper.Get("StaticBind", "Control");
         public InputAction Shift => wrapper.Get("StaticBind", "Shift");
+        public InputAction Move => wrapper.Get("StaticBind", "Move");
+        public InputAction SwitchTimeMode => wrapper.Get("StaticBind", "SwitchTimeMode");
+        public InputAction TimeSpeed1 => wrapper.Get("StaticBind", "TimeSpeed1");
+        public InputAction TimeSpeed2 => wrapper.Get("StaticBind", "TimeSpeed2");
+        public InputAction TimeSpeed4 => wrapper.Get("StaticBind", "TimeSpeed4");
+        public InputAction TimeSpeed5 => wrapper.Get("StaticBind", "TimeSpeed5");
 
         public InputActionMap Get() => wrapper.asset.FindActionMap("StaticBind", true);
+    }
+
+    /// <summary>
+    /// 玩家可改键的操作
+    /// </summary>
+    public struct DynamicBindActions
+    {
+        private readonly PlayerInputControl wrapper;
+
+        public DynamicBindActions(PlayerInputControl wrapper) => this.wrapper = wrapper;
+
+        private InputAction A(string name) => wrapper.Get("DynamicBind", name);
+
+        public InputAction ChangeWall => A("ChangeWall");
+        public InputAction OpenBag => A("OpenBag");
+        public InputAction Interact => A("Interact");
+        public InputAction RemoveObject => A("RemoveObject");
+        public InputAction RotateViewLeft => A("RotateViewLeft");
+        public InputAction RotateViewRight => A("RotateViewRight");
+        public InputAction RotateObjectLeft => A("RotateObjectLeft");
+        public InputAction RotateObjectRight => A("RotateObjectRight");
+        public InputAction FloorDown => A("FloorDown");
+        public InputAction FloorUp => A("FloorUp");
+
+        public InputActionMap Get() => wrapper.asset.FindActionMap("DynamicBind", true);
     }
 
     /// <summary>
@@ -218,6 +266,8 @@ public class PlayerInputControl : IInputActionCollection2, IDisposable
     }
 
     public StaticBindActions StaticBind => new StaticBindActions(this);
+
+    public DynamicBindActions DynamicBind => new DynamicBindActions(this);
 
     public StaticUIBindActions StaticUIBind => new StaticUIBindActions(this);
 

@@ -50,6 +50,18 @@ using System.Collections.Generic;
 			maxTime = Mathf.Max(maxTime, time);
 		}
 
+		/// <summary>
+		/// Closes the current state at time and starts a new one there; past maxRecordCount the oldest is dropped.
+		/// </summary>
+		public void SetData(float time, T data)
+		{
+			KeepData(time);
+			if (dataList.Count > maxRecordCount)
+				dataList.RemoveAt(0);
+			dataList.Add(new RecourdableStateElement(time, data));
+			maxTime = Mathf.Max(maxTime, time);
+		}
+
 		public RecourdableStateElement EvaluateData(float time)
 		{
 			foreach (var item in dataList)

@@ -304,10 +304,13 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
 
 
     
-    public static SceneIconElementGroup CreateIconCount(string iconName, int Count, I_FollowableTarget target = null, string audioOverWride = null, Func<float, Color> getColor = null, Vector3 transformOffset = default, float keeptime = 1, bool inltAndShow = true, bool showSign = true)
+    public static SceneIconElementGroup CreateIconCount(string iconName, int Count, I_FollowableTarget target = null, string audioOverWride = null, Func<float, Color> getColor = null, Vector3 transformOffset = default, float keeptime = 1, bool inltAndShow = true, bool showSign = true, bool isInfiniteKeep = false)
     {
         if (string.IsNullOrWhiteSpace(iconName))
             return null;
+        // A negative keep time keeps the group until it is hidden from outside.
+        if (isInfiniteKeep)
+            keeptime = -1;
         // The format "+#;-#;" gives a sign before non-zero values and an empty string for zero.
         // Each character then becomes its own glyph element, looked up by its one-character name.
         var loca = showSign ? Count.ToString("+#;-#;") : Count.ToString("");

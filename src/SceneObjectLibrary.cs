@@ -41,6 +41,11 @@ public class SceneObjectLibrary : MonoBehaviour
 
     public readonly Dictionary<string, GameObject> NameObjectDict = new Dictionary<string, GameObject>();
 
+    /// <summary>
+    /// 登记物体到名字的反查
+    /// </summary>
+    public readonly Dictionary<GameObject, string> ObjectNameDict = new Dictionary<GameObject, string>();
+
     public event Action OnAliasEntitiesChanged;
 
     private void Awake()
@@ -54,6 +59,7 @@ public class SceneObjectLibrary : MonoBehaviour
             if (go)
             {
                 NameObjectDict[go.name] = go;
+                ObjectNameDict[go] = go.name;
             }
         }
     }
@@ -79,6 +85,7 @@ public class SceneObjectLibrary : MonoBehaviour
         if (go)
         {
             NameObjectDict[name] = go;
+            ObjectNameDict[go] = name;
         }
         return go;
     }

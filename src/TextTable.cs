@@ -421,7 +421,7 @@ public class TextTable : SerializedScriptableObject, FrameworkNs.ConfigNs.IConfi
     /// <param name="examAssess"></param>
     /// <returns></returns>
     [PostI18nText]
-    public static (string, Color) GetExamAssess(ExamAssess examAssess)
+    public static (string text, Color color) GetExamAssess(ExamAssess examAssess)
     {
         switch (examAssess)
         {
@@ -793,6 +793,11 @@ public class TextTable : SerializedScriptableObject, FrameworkNs.ConfigNs.IConfi
     //我真的只是把颜色表写上富文本格式便于简化逻辑。。。
     public const string infiniteSign = "<size=32>∞</size>";
     public const string infiniteSignSmall = "∞";
+
+    /// <summary>
+    /// 文本键，按 nameof 取用
+    /// </summary>
+    public const string 全部 = nameof(全部);
     public static string GetTwoColorNumber(float modifyValue)
     {
         string round = null;

@@ -387,7 +387,7 @@ public class UI_Main : StackStateMachineComponent
     /// Locks are counted per locker: only the first lock hides the UI, and later lockers just add
     /// to the lock. Each Register must be matched by an Unregister with the same locker.
     /// </summary>
-    public void RegisterAllUILocker(object locker, bool mainUI, bool messageUI, bool immediately = false)
+    public void RegisterAllUILocker(object locker, bool mainUI = true, bool messageUI = true, bool immediately = false)
     {
         if (mainUI)
         {
@@ -420,7 +420,7 @@ public class UI_Main : StackStateMachineComponent
     /// The UI is shown again only when the last locker releases. Unlocking with a locker that never
     /// locked may leave the UI hidden.
     /// </summary>
-    public void UnregisterAllUILocker(object locker, bool mainUI, bool messageUI)
+    public void UnregisterAllUILocker(object locker, bool mainUI = true, bool messageUI = true)
     {
         if (mainUI)
         {

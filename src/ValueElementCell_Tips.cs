@@ -39,6 +39,23 @@ public class ValueElementCell_Tips : MonoBehaviour
     }
 
     /// <summary>
+    /// 只设标题和图标（图标为 null 时隐藏）
+    /// </summary>
+    public void SetTitle(string title, Sprite sprite)
+    {
+        if (titleText)
+        {
+            titleText.text = title;
+        }
+
+        if (icon)
+        {
+            icon.sprite = sprite;
+            icon.gameObject.SetActive(sprite != null);
+        }
+    }
+
+    /// <summary>
     /// 只有一段文字，按评级着色并设置背景色
     /// </summary>
     public void SetData(string text, Color keyColor, Color bgColor)

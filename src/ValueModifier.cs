@@ -82,7 +82,7 @@ public class ValueModifier
     
     public bool isValid = true; // 默认有效
 
-    public ValueModifier(bool useHistory)
+    public ValueModifier(bool useHistory = false)
     {
         if (useHistory)
         {

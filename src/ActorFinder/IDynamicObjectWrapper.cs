@@ -139,6 +139,7 @@ namespace ActorFinder
         moving,
         /// <summary>允许进入等候</summary>
         waiting,
+        unknown,
     }
     public interface I_ActorFindConfig
     {
@@ -306,6 +307,7 @@ public enum ClassifyType
     OtherStaffType,
     Major,
     Dormitory,
+    CharacterList,
 }
 /// <summary>
 /// 逻辑运算类型
@@ -594,6 +596,7 @@ public enum SuitableGroupType
     Teachers,
     OtherStaff,
     AllStaff,
+    None,
 }
 [Flags]
 public enum GradeCondition
@@ -825,6 +828,8 @@ namespace Zennerix.CharacterSystem
         Stay = 6,
         //飞机
         Airplane,
+        MajorPublicInstitution,
+        Unset,
     }
     public enum Emote
     {

@@ -18,12 +18,12 @@ namespace CydaLin
         /// <summary>
         /// [x, y] 中的随机整数（含 y）
         /// </summary>
-        public static int RandomVector2IntEndInclusive(Vector2Int range) => Random.Range(range.x, range.y + 1);
+        public static int RandomVector2IntEndInclusive(this Vector2Int range) => Random.Range(range.x, range.y + 1);
 
         /// <summary>
         /// [x, y] 中的随机小数
         /// </summary>
-        public static float RandomVector2(Vector2 range) => Random.Range(range.x, range.y);
+        public static float RandomVector2(this Vector2 range) => Random.Range(range.x, range.y);
 
         /// <summary>
         /// 均值 mean、标准差 sigma 的正态分布随机数（Box-Muller）

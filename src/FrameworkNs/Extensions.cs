@@ -71,6 +71,22 @@ namespace FrameworkNs
         }
 
         /// <summary>
+        /// The index of the first element that matches, or -1.
+        /// </summary>
+        public static int FindIndex<T>(this T[] array, Predicate<T> match)
+        {
+            return Array.FindIndex(array, match);
+        }
+
+        /// <summary>
+        /// A new array holding the same elements.
+        /// </summary>
+        public static T[] Clone<T>(this T[] array)
+        {
+            return (T[])array.Clone();
+        }
+
+        /// <summary>
         /// The first descendant (depth first, at any depth) named name, or null.
         /// </summary>
         public static Transform DeepFindChild(this Transform transform, string name)

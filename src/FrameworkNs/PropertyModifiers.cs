@@ -91,20 +91,21 @@ namespace FrameworkNs
         }
 
         public MathType Type;
-        public int Value;
+        // A float, as callers set it from float effect values; results round toward zero.
+        public float Value;
 
         public int ApplyModify(int value)
         {
             switch (Type)
             {
                 case MathType.Add:
-                    return value + Value;
+                    return (int)(value + Value);
                 case MathType.Subtract:
-                    return value - Value;
+                    return (int)(value - Value);
                 case MathType.Multiply:
-                    return value * Value;
+                    return (int)(value * Value);
                 case MathType.Divide:
-                    return Value == 0 ? value : value / Value;
+                    return Value == 0 ? value : (int)(value / Value);
                 default:
                     return value;
             }

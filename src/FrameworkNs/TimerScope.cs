@@ -8,5 +8,19 @@ namespace FrameworkNs
         Global,
         Scene,
         Map,
+        // Scopes the callers name; each is its own label for ClearScope.
+        Level,
+        UI,
+        Page,
+        Game,
+        PlayMode,
+        Module,
+        SceneTimer,
+        CurrentScene,
+        ClearWhenSceneChanged,
+        OnGameDestroy,
+        BlockedWhenModalOpened,
+        Delay,
+        Proper,
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using ModFrameworkNs.Publish;
 using UnityEngine;
@@ -60,6 +61,39 @@ namespace ModFrameworkNs
         {
             Directory.CreateDirectory(Folder);
             ModJson.Write(Path.Combine(Folder, MetadataFileName), GenericMetadata);
+        }
+
+        public void GetTags(List<string> tags)
+        {
+            var infos = new List<ModAssetInfo>();
+            LocalAssetHolder?.GetAllAssetInfo(infos);
+            foreach (var info in infos)
+            {
+                if (info.AssetType != null && !tags.Contains(info.AssetType))
+                {
+                    tags.Add(info.AssetType);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 把选中的图片复制为模组的 Icon.png 并重新读取；路径为空时不变
+        /// </summary>
+        public void SetIcon(string path)
+        {
+            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            {
+                return;
+            }
+
+            var target = Path.Combine(Folder, IconFileName);
+            if (Path.GetFullPath(path) != Path.GetFullPath(target))
+            {
+                Directory.CreateDirectory(Folder);
+                File.Copy(path, target, true);
+            }
+
+            icon = LoadIcon();
         }
 
         private Sprite LoadIcon()

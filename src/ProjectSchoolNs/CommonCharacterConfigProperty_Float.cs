@@ -211,7 +211,7 @@ namespace ProjectSchoolNs.CharacterNs
                 {
                     // The behaviour is created only when priority is positive; creation may return
                     // null, and that case is tolerated.
-                    behaviour = characterEntity.AddBehaviourGroupById(config.BehaviourId, priority: behaviourPriority);
+                    behaviour = characterEntity.AddBehaviourGroupById(config.BehaviourId, setPriority: behaviourPriority);
 
                     if (behaviour != null)
                     {

@@ -126,17 +126,17 @@ namespace ProjectSchoolNs
         {
             if (student != null)
             {
-                transform.position = (student.Position +
-                                     UnityEngine.Vector3.up * 1.5f).WorldPosToRealScreenPos();
+                transform.position = PixelPerfactHelper.WorldPosToRealScreenPos(student.Position +
+                                     UnityEngine.Vector3.up * 1.5f);
             }
             if (harvestFurnitureBehaviour)
             {
-                transform.position = (harvestFurnitureBehaviour.transform.position +
-                     UnityEngine.Vector3.up * harvestFurnitureBehaviour.balloonHeight).WorldPosToRealScreenPos();
+                transform.position = PixelPerfactHelper.WorldPosToRealScreenPos(harvestFurnitureBehaviour.transform.position +
+                     UnityEngine.Vector3.up * harvestFurnitureBehaviour.balloonHeight);
             }
             if (securityDoor != null)
             {
-                transform.position = (securityDoor.mark.position + UnityEngine.Vector3.up * currentHeight).WorldPosToRealScreenPos();
+                transform.position = PixelPerfactHelper.WorldPosToRealScreenPos(securityDoor.mark.position + UnityEngine.Vector3.up * currentHeight);
                 // Hidden when the door has no occupants, when it is indoors on another floor than
                 // the one being viewed, when nothing is harvested, or when the map is hidden.
                 if (securityDoor.CurrentFurniture.Owner?.Occupy.Count == 0 ||

@@ -308,6 +308,12 @@ namespace ProjectSchoolNs
         /// </summary>
         public bool isNoAttach => !AttachedCharacter && !AttachedFurniture;
 
+        public void AttachAgent(ActorCharacterAgent agent)
+        {
+            this.agent = agent;
+            AttchCharacter(agent.Character);
+        }
+
         public void AttachAgent(ActorCharacterAgent agent, string holdStyle)
         {
             this.agent = agent;

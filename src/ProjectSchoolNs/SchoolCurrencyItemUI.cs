@@ -44,7 +44,7 @@ namespace ProjectSchoolNs
             this.value = value;
             this.gameObject.SetActive(true);
             icon.sprite = SpriteTable.GetCurrenyTypeIcon(type);
-            countTMP.text = type == CurrencyType.money ? TextTable.GetShortMoneyText(value,sign) : TextTable.GetShortCurrencyText(value,sign);
+            countTMP.text = type == CurrencyType.Gold ? TextTable.GetShortMoneyText(value,sign) : TextTable.GetShortCurrencyText(value,sign);
         }
         public void SetData(CurrencyType type, float floatValue, bool sign, bool hideZero)
         {
@@ -59,7 +59,7 @@ namespace ProjectSchoolNs
             this.type = type;
             this.gameObject.SetActive(true);
             icon.sprite = SpriteTable.GetCurrenyTypeIcon(type);
-            countTMP.text = type == CurrencyType.money ? TextTable.GetShortMoneyText(this.value, sign) : TextTable.GetShortCurrencyText(this.value, sign);
+            countTMP.text = type == CurrencyType.Gold ? TextTable.GetShortMoneyText(this.value, sign) : TextTable.GetShortCurrencyText(this.value, sign);
         }
             /// <summary>
             /// Runs every frame so the colour tracks the school's currency as it changes.

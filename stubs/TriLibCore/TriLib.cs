@@ -83,11 +83,25 @@ namespace TriLibCore
                 if (context.Options.CloseStreamAutomatically) context.Stream.Dispose();
                 context.RootGameObject = new GameObject(Path.GetFileNameWithoutExtension(path));
                 if (wrapperGameObject) context.RootGameObject.transform.SetParent(wrapperGameObject.transform, false);
+                if (context.Options.AddAssetUnloader) context.RootGameObject.AddComponent<AssetUnloader>();
                 onProgress?.Invoke(context, 1f);
                 onLoad?.Invoke(context);
                 onMaterialsLoad?.Invoke(context);
             });
             return context;
+        }
+    }
+
+    // Added to a loaded model's root: destroying it frees the assets the load allocated.
+    public class AssetUnloader : MonoBehaviour
+    {
+        public List<UnityEngine.Object> Allocations = new List<UnityEngine.Object>();
+
+        void OnDestroy()
+        {
+            if (Allocations == null) return;
+            foreach (var o in Allocations) if (o) Destroy(o);
+            Allocations.Clear();
         }
     }
 

@@ -17,5 +17,10 @@ namespace ModFrameworkNs.Publish
         Sprite Icon { get; }
 
         IModAssetHolder AssetHolder { get; }
+
+        /// <summary>
+        /// 模组含有的资产类型，每种一次
+        /// </summary>
+        void GetTags(System.Collections.Generic.List<string> tags);
     }
 }

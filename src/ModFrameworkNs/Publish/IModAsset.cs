@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace ModFrameworkNs.Publish
 {
     /// <summary>
@@ -15,5 +17,7 @@ namespace ModFrameworkNs.Publish
         string Folder { get; }
 
         ModAssetLocation AssetLocation { get; }
+
+        Sprite Icon { get; }
     }
 }

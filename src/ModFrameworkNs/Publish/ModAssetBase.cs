@@ -24,6 +24,15 @@ namespace ModFrameworkNs.Publish
 
         public string AssetType => Metadata?.Description?.Type;
 
+        public ModAssetLocation Location => AssetLocation;
+
+        private Sprite icon;
+
+        /// <summary>
+        /// 元数据里 IconName 指的图标，首次读取时载入
+        /// </summary>
+        public Sprite Icon => icon ??= LoadSprite(Metadata?.Description?.IconName);
+
         /// <summary>
         /// 绑定到文件夹并读取
         /// </summary>
@@ -71,6 +80,27 @@ namespace ModFrameworkNs.Publish
             }
 
             return obj;
+        }
+
+        /// <summary>
+        /// register 为 false 时（如游戏自带的图片）不登记，Dispose 时不销毁
+        /// </summary>
+        public T RegisterObject<T>(T obj, bool register)
+        {
+            return register ? RegisterObject(obj) : obj;
+        }
+
+        /// <summary>
+        /// 读资产文件夹中的 JSON 文件
+        /// </summary>
+        public T FromJsonFile<T>(string fileName)
+        {
+            return ModJson.Read<T>(GetFilePath(fileName));
+        }
+
+        public void ToJsonFile(string fileName, object value)
+        {
+            ModJson.Write(GetFilePath(fileName), value);
         }
 
         public Texture2D LoadImage(string fileName)
@@ -276,5 +306,18 @@ namespace ModFrameworkNs.Publish
         }
 
         protected abstract TData ReadFromSerializeData(TSerializeData serializeData);
+
+        /// <summary>
+        /// 销毁读出的游戏数据（引擎对象时）并清空
+        /// </summary>
+        public void DestroyData()
+        {
+            if (Data is Object unityObject)
+            {
+                Object.Destroy(unityObject);
+            }
+
+            Data = default;
+        }
     }
 }

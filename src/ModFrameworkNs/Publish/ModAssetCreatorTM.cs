@@ -101,6 +101,21 @@ namespace ModFrameworkNs.Publish
             modAsset.SaveMetadata();
         }
 
+        /// <summary>
+        /// 把生成的图标存为资产文件夹里的 Icon.png，并作为图标路径
+        /// </summary>
+        public void SaveIcon(UnityEngine.Texture2D texture)
+        {
+            if (texture == null || modAsset.Folder == null)
+            {
+                return;
+            }
+
+            Directory.CreateDirectory(modAsset.Folder);
+            IconPath = modAsset.GetFilePath(IconFileName);
+            File.WriteAllBytes(IconPath, texture.EncodeToPNG());
+        }
+
         protected virtual void OnReset()
         {
         }

@@ -60,5 +60,10 @@ namespace ModFrameworkNs.Publish
         {
             return assetDict.TryGetValue(location, out asset);
         }
+
+        public IEnumerator<TModAsset> GetEnumerator()
+        {
+            return assetDict.Values.GetEnumerator();
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.IO;
 using Newtonsoft.Json;
+using UnityEngine;
 
 namespace ModFrameworkNs.Publish
 {
@@ -17,6 +18,27 @@ namespace ModFrameworkNs.Publish
         public ModAssetLocation AssetLocation { get; }
 
         public string AssetType => Metadata?.Description?.Type;
+
+        private Sprite icon;
+
+        /// <summary>
+        /// 元数据里 IconName 指的图标，首次读取时载入，没有时为 null
+        /// </summary>
+        public Sprite Icon
+        {
+            get
+            {
+                var path = Path.Combine(Folder ?? string.Empty, Metadata?.Description?.IconName ?? string.Empty);
+                if (icon == null && !string.IsNullOrEmpty(Metadata?.Description?.IconName) && File.Exists(path))
+                {
+                    var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
+                    texture.LoadImage(File.ReadAllBytes(path));
+                    icon = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                }
+
+                return icon;
+            }
+        }
 
         public ModAssetInfo(ModLocation modLocation, string folder, ModAssetBasicMetadata metadata)
         {

@@ -52,6 +52,9 @@ namespace ProjectSchoolNs.AssetNs
         //大规模使用该Icon后判断是否要用NameToSprite
         public Sprite bigYes; 
         public Sprite bigNo;
+
+        // 图集中的Sprite名，用法同 TextTable 的键
+        public const string ToggleDefault = nameof(ToggleDefault);
         
         /// <summary>
         /// The category enum value is the array index; GetValueSafe is used instead of a plain

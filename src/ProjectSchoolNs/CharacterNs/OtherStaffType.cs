@@ -7,5 +7,7 @@ namespace ProjectSchoolNs.CharacterNs
         salesman,
         doctor,
         manager,
+        Music,
+        Performance,
     }
 }

@@ -10,5 +10,6 @@ namespace ProjectSchoolNs.CourseNs
         sports,
         arts,
         other,
+        max,
     }
 }

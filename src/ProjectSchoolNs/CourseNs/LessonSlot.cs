@@ -113,7 +113,7 @@ namespace ProjectSchoolNs.CourseNs
             /// class by GetCourse. Calling it again with the same category on a set layer does
             /// nothing.
             /// </summary>
-            public void SetCategory(CategoryType categoryType, bool checkToStartLesson)
+            public void SetCategory(CategoryType categoryType, bool checkToStartLesson = false)
             {
                 if (this.isSet && this.categoryType == categoryType)
                 {
@@ -192,7 +192,7 @@ namespace ProjectSchoolNs.CourseNs
                 Module<LessonModule>.Instance.StopLessonByLessonSlot(this.lessonSlot);
             }
 
-            public void SetTeacher(CharacterEntity characterEntity, bool checkToStartLesson)
+            public void SetTeacher(CharacterEntity characterEntity, bool checkToStartLesson = false)
             {
                 if (this.designatedTeacher == characterEntity)
                 {
@@ -215,7 +215,7 @@ namespace ProjectSchoolNs.CourseNs
                 Module<LessonModule>.Instance.SetClassLessonPlanDirty(this.lessonSlot.curClass);
             }
 
-            public void SetFacility(ProjectSchoolNs.WorldNs.MapFacility mapFacility, bool checkToStartLesson)
+            public void SetFacility(ProjectSchoolNs.WorldNs.MapFacility mapFacility, bool checkToStartLesson = false)
             {
                 if (this.designatedFacility == mapFacility)
                 {

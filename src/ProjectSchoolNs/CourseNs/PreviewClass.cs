@@ -168,7 +168,7 @@ namespace ProjectSchoolNs.CourseNs
             var courseTeacherType = course.courseTeacherType;
             // Normal and official courses need a teacher; other teacher types can start without
             // one.
-            if (courseTeacherType is CourseTeacherType.normal or CourseTeacherType.official &&
+            if (courseTeacherType is CourseTeacherType.teacher or CourseTeacherType.classDean &&
                 lessonSlotLayer.GetTeacher() == null)
             {
                 return false;

@@ -75,7 +75,7 @@ namespace ProjectSchoolNs.DisasterNs
                 new ObjectPool<RescueBalloon>(() =>
                     Module<UIBalloonSystem>.Instance.CreateUIBalloon(new BalloonParameter(target: null,
                         duration: float.MaxValue ,
-                        name: "RescueBalloon")) as RescueBalloon);
+                        messageballoon: "RescueBalloon")) as RescueBalloon);
         }
 
         /// <summary>

@@ -50,9 +50,9 @@ namespace ProjectSchoolNs.ExamNs
         {
             // The lookup key is the enum name from ToString, so the dialogue config needs an entry
             // named exactly like each ExamAssess value, or the indexer throws.
-            var block =
+            var block = ProbabilityTool.ProbabilityRandomGetElement(
                 schoolExamResultConfig.dataDic[
-                    examAssess.ToString()].ProbabilityRandomGetElement();
+                    examAssess.ToString()]);
             return block.GetDialogue();
         }
 

@@ -313,7 +313,7 @@ namespace ProjectSchoolNs.GameItemNs
 			return ItemList.TryGetValue(itemInstanceId, out item);
 		}
 
-		public GameItemInstance CreateGameItem(GameItem template, Vector3 position, float rotation, bool visable)
+		public GameItemInstance CreateGameItem(GameItem template, Vector3 position, float rotation = 0f, bool visable = false)
 		{
 			// The instance id is fresh and separate from the template id. ItemList.Add throws if
 			// the id already exists.
@@ -324,7 +324,7 @@ namespace ProjectSchoolNs.GameItemNs
 			return gameItemInstance;
 		}
 
-		public GameItemInstance CreateGameItem(long templateId, Vector3 position, float rotation, bool visable)
+		public GameItemInstance CreateGameItem(long templateId, Vector3 position, float rotation = 0f, bool visable = false)
 		{
 			if (!TryGetGameItemById(templateId, out var gameItem))
 			{

@@ -68,7 +68,7 @@ namespace ProjectSchoolNs.LiveNs
                 {
                     // Errors while adding the behaviour are logged, but the command still counts
                     // as done, so its score cost is still applied.
-                    liveUser.CharacterEntity.AddBehaviourGroupById(behaviourCommand.behaviour.Id, memoryLinks, stayTime: -1, priority: 200);
+                    liveUser.CharacterEntity.AddBehaviourGroupById(behaviourCommand.behaviour.Id, memoryLinks, staticDeadLine: -1, setPriority: 200);
                 }
                 catch (Exception e)
                 {

@@ -20,6 +20,14 @@ namespace ProjectSchoolNs.ModNs
     /// </summary>
     internal class ModManager : Singleton<ModManager>, IManager
     {
+        /// <summary>
+        /// 运行渠道，值为渠道 ID
+        /// </summary>
+        public enum RunChannel : byte
+        {
+            Steam = ChannelNs.SteamNs.ModNs.SteamWorkshopChannel.SteamChannelId,
+        }
+
         private ModManagerConfig modManagerConfig;
         private Dictionary<byte, ChannelConfig> channelConfigs = new Dictionary<byte, ChannelConfig>();
         private Dictionary<byte, IChannel> channelDict = new Dictionary<byte, IChannel>();
@@ -261,7 +269,7 @@ namespace ProjectSchoolNs.ModNs
             if (modAssetEditPanelConfig.NeedModEditMode)
             {
                 EnterModEditMode();
-                dataEditPanel = Singleton<UIManager>.Instance.PushPanel<UINs.DataEditNs.DataEditPanelBase>(new(modAssetEditPanelConfig.EditPanelName, modEditUIRoot.UIRoot));
+                dataEditPanel = Singleton<UIManager>.Instance.PushPanel(new UINs.UIPanelContext<UINs.DataEditNs.DataEditPanelBase>(modAssetEditPanelConfig.EditPanelName, modEditUIRoot.UIRoot));
             }
             else
             {
@@ -269,7 +277,7 @@ namespace ProjectSchoolNs.ModNs
                 // Without a start menu the panel is pushed with a null parent.
                 Transform parentTransform = startMainPanel != null && startMainPanel ? startMainPanel.transform.parent : null;
                 dataEditPanel = Singleton<UIManager>.Instance.
-                    PushPanel<UINs.DataEditNs.DataEditPanelBase>(new(modAssetEditPanelConfig.EditPanelName, parentTransform));
+                    PushPanel(new UINs.UIPanelContext<UINs.DataEditNs.DataEditPanelBase>(modAssetEditPanelConfig.EditPanelName, parentTransform));
             }
             // Closing such a panel also leaves edit mode, so the start menu canvas comes back with
             // it.

@@ -133,7 +133,7 @@ namespace ProjectSchoolNs.SchoolNs
             var oldValue = Get(currency.Type);
             Set(currency.Type, oldValue + currency.Amount, clamp0);
         }
-        public void Set(Currency currency, bool clamp0)
+        public void Set(Currency currency, bool clamp0 = false)
         {
             Set(currency.Type, currency.Amount, clamp0);
         }

@@ -64,7 +64,7 @@ namespace ProjectSchoolNs.UINs
         /// goes through OnSelectCompare with reverse set and so flips that comparer's direction
         /// once.
         /// </summary>
-        public virtual void InitCompare(bool sort)
+        public virtual void InitCompare(bool sort = false)
         {
             Button defaultSortButton = null;
             for (int i = 0; i < ComparePairs.Count; i++)

@@ -52,7 +52,7 @@ namespace ProjectSchoolNs.UINs
         /// Sorts by student count ascending. The list is later drawn from the end, so the largest
         /// group comes first.
         /// </summary>
-        static readonly Comparison<(TargetMajorItem field1, int)> targetMajorItemComparison = ComparerUtil.CreateComparison(t => t.Item2);
+        static readonly Comparison<(TargetMajorItem field1, int)> targetMajorItemComparison = ComparerUtil.CreateComparison<(TargetMajorItem field1, int), int>(t => t.Item2);
         protected override void OnEnable()
         {
             base.OnEnable();

@@ -1,3 +1,4 @@
+using System.Linq;
 using FrameworkNs;
 using FrameworkNs.UINs;
 using Zennerix.GameItemSystem;

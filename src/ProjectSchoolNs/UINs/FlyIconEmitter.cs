@@ -166,7 +166,7 @@ namespace ProjectSchoolNs.UINs
                     icon.isScattering = true;
                     // Distance is drawn from the x..y range; at speed 2000 a 150px scatter takes
                     // 0.075s.
-                    float distance = RandomVector2(scatterDistanceRange);
+                    float distance = scatterDistanceRange.RandomVector2();
                     icon.scatterTarget = fromPosition + (Vector3)(random.OnUnitCircle() * distance);
                     icon.scatterDuration = distance / scatterSpeed;
                     // Icons converge one after another: with interval 0.1, index 4 waits 0.4s

@@ -126,7 +126,7 @@ namespace ProjectSchoolNs.UINs
         {
             List<Sprite> sprites = new List<Sprite>();
             // Index 0 is always the default icon; choosing it clears the custom icon name.
-            sprites.Add(org.GetBigIcon(defaultIcon: true));
+            sprites.Add(org.GetBigIcon(ignoreCustomIcon: true));
             if (org is Class)
             {
                 sprites.AddRange(Module<OrganizationModule>.Instance.ClassSubModule.ClassIconSprites);
@@ -139,7 +139,7 @@ namespace ProjectSchoolNs.UINs
             }
 
             int selectIndex = 0;
-            Sprite orgSprite = org.GetBigIcon(defaultIcon: false);
+            Sprite orgSprite = org.GetBigIcon(ignoreCustomIcon: false);
             // Falls back to 0 when the current icon is not in the list.
             for (int i = 0; i < sprites.Count; i++)
             {

@@ -52,7 +52,10 @@ namespace ProjectSchoolNs.UINs
             this.redPointFullNames=redPointFullNames;
         }
 
-        public InspectorWidgetProvider(Func<T> createMethod, int page)
+        /// <summary>
+        /// Without a page the widget goes on the inspector's first (info) page.
+        /// </summary>
+        public InspectorWidgetProvider(Func<T> createMethod, int page = OrganizationInspector.InfoPageIndex)
         {
             this.createMethod = createMethod;
             this.page = page;

@@ -71,7 +71,7 @@ namespace ProjectSchoolNs.UINs
             public VideoClip GetVideo()
             {
                 if (FrameworkNs.LocalizationNs.LanguageUtility.ToDefineLanguage(Framework.I18nMgr.CurrentLanguage) ==
-                    SystemLanguage.ChineseSimplified)
+                    FrameworkNs.LocalizationNs.DefineLanguage.ChineseSimplified)
                 {
                     return cn;
                 }

@@ -56,7 +56,7 @@ namespace ProjectSchoolNs.UINs
                 return;
             }
             GenericData.Borrow();
-            CommonMessageBox.NewSoftMessageBoxV2(("借款".I18N()), ("key已成功借款" .I18NF(GenericData.Plan.Count.ToString())), SpriteTable.GetSprite("Icon_money"), null, "CommonSoftMessageBoxV2", Duration: 6f);
+            CommonMessageBox.NewSoftMessageBoxV2(("借款".I18N()), ("key已成功借款" .I18NF(GenericData.Plan.Count.ToString())), SpriteTable.GetSprite("Icon_money"), null, "CommonSoftMessageBoxV2", lifeTime: 6f);
             tween.SetForwardDirectionAndEnabled();
         }
 

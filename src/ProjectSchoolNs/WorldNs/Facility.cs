@@ -115,7 +115,7 @@ namespace ProjectSchoolNs.WorldNs
                 {
                         // Sorts in place by ascending priority; this throws if OperatingConditions
                         // is null.
-                        OperatingConditions.Sort((a, b) => a.priority.CompareTo(b.priority));
+                        System.Array.Sort(OperatingConditions, (a, b) => a.priority.CompareTo(b.priority));
                 }
 
                 [PostI18nText]

@@ -869,13 +869,13 @@ namespace ProjectSchoolNs.WorldNs
                         int mapDir = DirToolKit.FourDirToIndex3(DirToolKit.FourDirAdded(DirToolKit.ToDirAxis(fourDirIndex), dir));
                         // Each of the four sides has its own bit, found by shifting the base flag
                         // by the side index.
-                        if ((padMask & ((int)BlockState.wallPaperPN << (int)fourDirIndex)) != 0)
+                        if ((padMask & ((int)BlockState.wallPaper_N << (int)fourDirIndex)) != 0)
                         {
                             furnitureBlock.SetWallPaper(mapDir, instanceId, applyData);
                         }
 
                         //方向d 是否需要设置窗户
-                        if ((padMask & ((int)BlockState.windowPN << (int)fourDirIndex)) != 0)
+                        if ((padMask & ((int)BlockState.window_N << (int)fourDirIndex)) != 0)
                         {
                             // A window spans two cells: this cell and the neighbour across the
                             // window side, which gets the opposite side index.

@@ -973,7 +973,7 @@ namespace ProjectSchoolNs.WorldNs
         /// </summary>
         /// <param name="Pos">物品位置</param>
         /// <param name="Slot">物品占用插槽的类型,起始值对应Block里的FurnitureSlot</param>
-        public FurnitureInstance GetFurniture(Vector3Int Pos, Block.FurnitureSlot Slot)
+        public FurnitureInstance GetFurniture(Vector3Int Pos, Block.FurnitureSlot Slot = Block.FurnitureSlot.ground)
         {
             // Cells outside the map return null. Wallpaper and window indexes 0 to 3 map to north,
             // east, south and west, and any other slot reads the main furniture.

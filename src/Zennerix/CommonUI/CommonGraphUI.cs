@@ -79,7 +79,7 @@ namespace Zennerix.CommonUI
             }
 
             // A second line refresh after 0.2 s of scaled time picks up layout that settles late.
-            Singleton<TimerManager>.Instance.AddDelayCall(0.2f, TimeMode.scaledTime, RefreshLine);
+            Singleton<TimerManager>.Instance.AddDelayCall(0.2f, TimeMode.Scale, RefreshLine);
         }
 
         public bool AutoUpdateLine = true;

@@ -282,7 +282,7 @@ namespace Zennerix.DispatchSystem
 
             // UpgradeWin only counts when the player moved up and landed on rank 0, the top of the
             // new spot. Its enum value also indexes MatchStates and posts.
-            ClubMatchResultType realClubMatchResult = win ? rankChangeNumber > 0 && newRank == 0 ? ClubMatchResultType.UpgradeWin : ClubMatchResultType.Win : ClubMatchResultType.Lose;
+            ClubMatchResultType realClubMatchResult = win ? rankChangeNumber > 0 && newRank == 0 ? ClubMatchResultType.Promotion : ClubMatchResultType.Succeed : ClubMatchResultType.Failed;
 
             playerSchoolNameTxt.text = player.school.name;
             enemySchoolNameTxt.text = rival.school.name;

@@ -75,7 +75,7 @@ namespace Zennerix.MissionSystem
             switch(type)
             {
                 case TimeCheckEnum.Stop:
-                    if(SimulationSpeed.Type != SimulationSpeedType.Stop)
+                    if(SimulationSpeed.Type != SimulationSpeedType.NoSpeed)
                         return;
                     break;
                 case TimeCheckEnum.s1x:
@@ -96,7 +96,7 @@ namespace Zennerix.MissionSystem
                     break;
                 case TimeCheckEnum.NoStop:
                     // NoStop accepts any speed except Stop, including SlowDown.
-                    if(SimulationSpeed.Type == SimulationSpeedType.Stop)
+                    if(SimulationSpeed.Type == SimulationSpeedType.NoSpeed)
                         return;
                     break;
                 default:

@@ -40,7 +40,7 @@ namespace Zennerix.MissionSystem
                 int index = UnityEngine.Random.Range(0, listCount);
                 var furniture = list[index];
                 var resultItem = Module<GameItemModule>.Instance.CreateGameItem(item, furniture.GetPosition() + offset,
-                   UnityEngine.Random.Range(0, 360));
+                   UnityEngine.Random.Range(0, 360), true);
                 // The item is created at the furniture position plus offset with a random yaw,
                 // then attached using holdStyleID.
                 resultItem.AttchFurnitureByHoldStyleID(furniture, holdStyleID);

@@ -41,7 +41,7 @@ namespace Zennerix.MissionSystem
                     // The item is created at the origin because it goes straight into the
                     // student's bag.
                     var resultItem = Module<GameItemModule>.Instance.CreateGameItem(item, Vector3.zero,
-                       UnityEngine.Random.Range(0, 360));
+                       UnityEngine.Random.Range(0, 360), false);
                     // It is held in the left hand. Visable and holdStyle are passed through
                     // unchanged.
                     student.AddBagItem(resultItem, Visable, CharacterBonePart.LeftHand,holdStyle);
@@ -84,7 +84,7 @@ namespace Zennerix.MissionSystem
                     int index = UnityEngine.Random.Range(0, gridNum);
                     var worldPos = TiledMapTransfrom.GridPosToworldPos(grids[index]);
                     var resultItem = Module<GameItemModule>.Instance.CreateGameItem(item, worldPos + offset,
-                       UnityEngine.Random.Range(0, 360));
+                       UnityEngine.Random.Range(0, 360), true);
 
 
                     resultItem.NeedSave = SaveItem;

@@ -34,7 +34,7 @@ namespace Zennerix.MissionSystem
             if (ball == null) /*这里的规则是：如果节点为空才能创建，因为节点能保证只执行一次
             如果有创建逻辑在别的地方 我们要么先配置为空然后也在这里创建并赋值 要么就沿用外部创建的ball并赋值 两者都是可以的*/
             {
-                GameItemInstance ballInstance = FrameworkNs.Module<GameItemModule>.Instance.CreateGameItem(templete, character.Position, character.RotationY);
+                GameItemInstance ballInstance = FrameworkNs.Module<GameItemModule>.Instance.CreateGameItem(templete, character.Position, character.RotationY, true);
                 // The first behaviour of the new item is taken to be the ball behaviour.
                 ball = (BallItem)ballInstance.behaviourList[0];
             }

@@ -111,6 +111,20 @@ namespace ProjectSchoolNs.CharacterNs.BehaviourNs
 
         #region 获取行为节点的方法
 
+        /// <summary>
+        /// 输出端口连着的节点在同一图行为器中的行为器；未连接或类型不符时为 null
+        /// </summary>
+        public static T GetOutputNodeBehaviour<T>(this INodeBehaviour nodeBehaviour, string portName) where T : class
+        {
+            var connection = nodeBehaviour.Node?.GetOutputPort(portName)?.Connection;
+            if (connection == null)
+            {
+                return null;
+            }
+
+            return nodeBehaviour.GraphBehaviour?.GetNodeBehaviour(connection.node) as T;
+        }
+
         public static ICharacterBehaviorFlowNodeBehaviour GetNextNodeBehaviour(
             this ICharacterBehaviorFlowNodeBehaviour characterBehaviorNodeBehaviour)
         {

@@ -174,6 +174,15 @@ namespace ProjectSchoolNs.CharacterNs.BehaviourNs
 
         #region API
 
+        /// <summary>
+        /// 该名称的端口是否有连线
+        /// </summary>
+        protected bool IsConnected(string portName)
+        {
+            var port = Node.GetPort(portName);
+            return port != null && port.IsConnected;
+        }
+
         protected ICharacterSubBehaviour TryGetSubBehavior(string portName)
         {
             // This gives null when the port has no flow node behind it.

@@ -109,7 +109,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                     // TryGetValue leaves config null.
                     commutingTypeConfigs.TryGetValue(t, out var config);
                     return new ElementOptionData<CommutingType>(t, config?.text.GetText(), config?.icon);
-                }));
+                }).ToList());
             }, "job").HandleWidget(w =>
             {
                 w.OnValueChanged += (widget, _) =>
@@ -126,7 +126,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                 widget.SetDataByValue(data.SerializeData.FamilyCircumstancesType, ((FamilyCircumstancesType[])Enum.GetValues(typeof(FamilyCircumstancesType)) ?? throw new InvalidOperationException()).Select(t =>
                 {
                     return new ElementOptionData<FamilyCircumstancesType>(t, TextTable.GetFamilyText(t), SpriteTable.GetFamilySprite((int)t));
-                }));
+                }).ToList());
             }).HandleWidget(w =>
             {
                 w.OnValueChanged += (widget, _) =>
@@ -327,7 +327,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                 //可扩展属性带上下限
                 widget.SetCanAdd<SerializableValueTuple<StaffAbilityType, float>>(datas =>
                 {
-                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
+                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope<StaffAbilityType>(out var targetDatas);
                     targetDatas.AddRange(datas.Select((t) => t.Item1));
                     return targetDatas.Count != ((StaffAbilityType[])Enum.GetValues(typeof(StaffAbilityType))).Length;
                 });
@@ -335,7 +335,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                 // at most once. A newly added ability starts at 5.
                 widget.SetData<SliderWidget, SerializableValueTuple<StaffAbilityType, float>>(profession.Abilities, (datas, add) =>
                 {
-                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
+                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope<StaffAbilityType>(out var targetDatas);
                     targetDatas.AddRange(datas.Select((t) => t.Item1));
                     //新建菜单
                     var menuElements = new List<CommonUIMenu.CommonUIMenuElement>();
@@ -421,7 +421,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                         otherStaffSubModuleConfig.OtherStaffRaceConfigs.Find(r => r.type == t.type).id,
                         t.GetName(),
                         t.GetIcon(SpriteTable.Size.small));
-                }));
+                }).ToList());
             }, "job").HandleWidget(w =>
             {
                 w.OnValueChanged += (widget, _) =>
@@ -610,7 +610,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                 //可扩展属性带上下限
                 widget.SetCanAdd<ExtendedPropertyItem_PO>(datas =>
                 {
-                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
+                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope<long>(out var targetDatas);
                     targetDatas.AddRange(datas.Select((t) => t.Id));
                     // Adding is allowed only while fewer distinct ids are present than definitions
                     // exist.
@@ -618,7 +618,7 @@ namespace ProjectSchoolNs.UINs.ModNs
                 });
                 widget.SetData<SliderWidget, ExtendedPropertyItem_PO>(data.SerializeData.ExtendedProperties, (datas, add) =>
                 {
-                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope(out var targetDatas);
+                    using var t = FrameworkNs.Framework.PoolMgr.GetHashSetScope<long>(out var targetDatas);
                     targetDatas.AddRange(datas.Select((t) => t.Id));
                     //新建菜单
                     var menuElements = new List<CommonUIMenu.CommonUIMenuElement>();

@@ -87,7 +87,7 @@ namespace ProjectSchoolNs.UINs.ModNs
 				.AddCompletedCheck();
 
 			TakeDataHandle(sexWidget)?
-				.ResetEdit((data, widget) => { widget.SetDataByValue(data.SerializeData.Sex, new()
+				.ResetEdit((data, widget) => { widget.SetDataByValue(data.SerializeData.Sex, new List<ElementOptionData<string>>()
 				{
 					new("Male", Framework.I18nMgr.GetText("男")),
 					new("Female", Framework.I18nMgr.GetText("女")),

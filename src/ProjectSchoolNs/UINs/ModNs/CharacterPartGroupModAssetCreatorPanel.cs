@@ -101,7 +101,7 @@ namespace ProjectSchoolNs.UINs.ModNs
             // go straight into data.Appearance.
             characterDisplayEditSubPanel.SetData(new CharacterDisplayEditContext()
             {
-                AppearanceProp = new(() => data.Appearance, value => data.Appearance = value)
+                AppearanceProp = new PropertyAccessor<Appearance>(() => data.Appearance, value => data.Appearance = value)
             });
             drawer.UpdateAppearance(data.Appearance);
         }

@@ -120,67 +120,67 @@ namespace ProjectSchoolNs.WorldNs.MapNs
             {
                 //记录错误
                 int diff = requireData_temp ^ curVaule;
-                if(!IgnoreWall&&(diff & BlockState.wall) > 0)
+                if(!IgnoreWall&&(diff & (int)BlockState.AllWall) > 0)
                 {
-                    if ((requireData_temp & BlockState.wall) == BlockState.wall)
+                    if ((requireData_temp & (int)BlockState.AllWall) == (int)BlockState.AllWall)
                         CheckData.reason.resonEnum |= ReasonEnum.needWall;
-                    else if ((requireData_temp & BlockState.wall) == 0)
+                    else if ((requireData_temp & (int)BlockState.AllWall) == 0)
                         CheckData.reason.resonEnum |= ReasonEnum.neednoWall;
                     else
                         CheckData.reason.resonEnum |= ReasonEnum.needWall;  
                 }
-                if ((diff & BlockState.inside) > 0)
+                if ((diff & (int)BlockState.inout) > 0)
                 {
-                    if ((requireData_temp & BlockState.inside) == BlockState.inside)
+                    if ((requireData_temp & (int)BlockState.inout) == (int)BlockState.inout)
                         CheckData.reason.resonEnum |= ReasonEnum.inside;
                     else
                         CheckData.reason.resonEnum |= ReasonEnum.outside;
                 }
 
-                if ((diff & BlockState.windows) > 0)
+                if ((diff & (int)BlockState.AllWindow) > 0)
                 {
-                    if ((requireData_temp & BlockState.windows) == BlockState.windows)
+                    if ((requireData_temp & (int)BlockState.AllWindow) == (int)BlockState.AllWindow)
                         CheckData.reason.resonEnum |= ReasonEnum.needWindow;
-                    else if ((requireData_temp & BlockState.wall) == 0)
+                    else if ((requireData_temp & (int)BlockState.AllWall) == 0)
                         CheckData.reason.resonEnum |= ReasonEnum.neednoWindow;
                     else
                         CheckData.reason.resonEnum |= ReasonEnum.needWall;
                 }
 
 
-                if ((diff & BlockState.wallPaper) > 0)
+                if ((diff & (int)BlockState.AllwallPaper) > 0)
                 {
-                    if ((requireData_temp & BlockState.wallPaper) == BlockState.wallPaper)
+                    if ((requireData_temp & (int)BlockState.AllwallPaper) == (int)BlockState.AllwallPaper)
                         CheckData.reason.resonEnum |= ReasonEnum.needwallPaper;
-                    else if ((requireData_temp & BlockState.wallPaper) == 0)
+                    else if ((requireData_temp & (int)BlockState.AllwallPaper) == 0)
                         CheckData.reason.resonEnum |= ReasonEnum.neednowallPaper;
                     else
                         CheckData.reason.resonEnum |= ReasonEnum.needWall;
                 }
 
-                if ((diff & BlockState.furnitrue) > 0)
+                if ((diff & (int)BlockState.furnitrue) > 0)
                 {
-                    if ((requireData_temp & BlockState.furnitrue) == BlockState.furnitrue)
+                    if ((requireData_temp & (int)BlockState.furnitrue) == (int)BlockState.furnitrue)
                         CheckData.reason.resonEnum |= ReasonEnum.needFurniture;
                     else
                         CheckData.reason.resonEnum |= ReasonEnum.neednoFurniture;
                 }
 
-                if ((diff & BlockState.carpet) > 0)
+                if ((diff & (int)BlockState.carpet) > 0)
                 {
-                    if ((requireData_temp & BlockState.carpet) == BlockState.carpet)
+                    if ((requireData_temp & (int)BlockState.carpet) == (int)BlockState.carpet)
                         CheckData.reason.resonEnum |= ReasonEnum.needCarpet;
                     else
                         CheckData.reason.resonEnum |= ReasonEnum.needNoCarpet;
                 }
 
                 // Any ceiling difference is reported as needNoCeiling whatever side differs.
-                if ((diff & BlockState.ceiling) > 0)
+                if ((diff & (int)BlockState.ceiling) > 0)
                 {
                     CheckData.reason.resonEnum |= ReasonEnum.needNoCeiling;
                 }
 
-                if ((diff & BlockState.ground) > 0)
+                if ((diff & (int)BlockState.ground) > 0)
                 {
                     CheckData.reason.resonEnum |= ReasonEnum.needGround;
                 }

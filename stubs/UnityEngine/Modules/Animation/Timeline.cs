@@ -82,7 +82,7 @@ namespace UnityEngine.Timeline
     [Serializable]
     public abstract class TrackAsset : PlayableAsset
     {
-        [SerializeField] private List<TimelineClip> m_Clips = new List<TimelineClip>();
+        [SerializeField] protected internal List<TimelineClip> m_Clips = new List<TimelineClip>();
         [SerializeField] private List<ScriptableObject> m_Markers = new List<ScriptableObject>();
         [SerializeField] private List<TrackAsset> m_Children = new List<TrackAsset>();
         [SerializeField] private bool m_Muted;
