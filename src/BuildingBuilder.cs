@@ -136,7 +136,7 @@ public class BuildingBuilder : AreaBuilder
                             CommonButton.NewCancelConfig()
                         },
                         
-                        closeHandle: () =>
+                        true, onCloseCall: () =>
                         {
                             lockChecking = false;
                             RefreshNeedCheckState();
@@ -262,7 +262,7 @@ public class BuildingBuilder : AreaBuilder
                             }),
                             CommonButton.NewCancelConfig(RefreshNeedCheckState)
                         },
-                        closeHandle: () =>
+                        true, onCloseCall: () =>
                         {
                             lockChecking = false;
                         }).UIPriority = 999f;
@@ -289,7 +289,7 @@ public class BuildingBuilder : AreaBuilder
     {
         get
         {
-            if (modifyMode != AreaModifyMode.printLine)
+            if (modifyMode != ModifiMode.Add)
             {
                 return false;
             }

@@ -44,10 +44,10 @@ public class CharacterAbilityWidgetV2 : DataUIBase<Character>
         gameObject.SetActive(true);
         // The second value is Value minus RawValue, the modified part. For example, value 60 with
         // raw 50 shows +10. The bar range is 0 to 100.
-        perceptivity.SetValue(data.baseProperty.perceptivity.Value, data.baseProperty.perceptivity.Value - data.baseProperty.perceptivity.RawValue, min: 0, max: 100, showSpeed: true);
-        intelligence.SetValue(data.baseProperty.intelligence.Value, data.baseProperty.intelligence.Value - data.baseProperty.intelligence.RawValue, min: 0, max: 100, showSpeed: true);
-        memory.SetValue(data.baseProperty.memory.Value, data.baseProperty.memory.Value - data.baseProperty.memory.RawValue, min: 0, max: 100, showSpeed: true);
-        corporeity.SetValue(data.baseProperty.corporeity.Value, data.baseProperty.corporeity.Value - data.baseProperty.corporeity.RawValue, min: 0, max: 100, showSpeed: true);
+        perceptivity.SetValue(data.baseProperty.perceptivity.Value, data.baseProperty.perceptivity.Value - data.baseProperty.perceptivity.RawValue, minValue: 0, maxValue: 100, showMaxValue: true);
+        intelligence.SetValue(data.baseProperty.intelligence.Value, data.baseProperty.intelligence.Value - data.baseProperty.intelligence.RawValue, minValue: 0, maxValue: 100, showMaxValue: true);
+        memory.SetValue(data.baseProperty.memory.Value, data.baseProperty.memory.Value - data.baseProperty.memory.RawValue, minValue: 0, maxValue: 100, showMaxValue: true);
+        corporeity.SetValue(data.baseProperty.corporeity.Value, data.baseProperty.corporeity.Value - data.baseProperty.corporeity.RawValue, minValue: 0, maxValue: 100, showMaxValue: true);
 
 
         // The tip is built only when requested, and each request fetches a new instance.

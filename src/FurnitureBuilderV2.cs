@@ -468,7 +468,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
             }
             if (!string.IsNullOrEmpty(text))
             {
-                Singleton<UIManager>.Instance.ShowTips(text, -1f);
+                Singleton<UIManager>.Instance.ShowTips(text);
             }
             Singleton<AudioManager>.Instance.PlayOneShot(GlobalToolsModule.furnitureBuilder.Audio_WrongOperation, Module<MapModule>.Instance.MapInputSubModule.worldMousePosition);
         }

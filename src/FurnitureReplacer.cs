@@ -124,7 +124,7 @@ public class FurnitureReplacer : BaseFurnitureBuilder, IBuilderReplacerObject
             else
             {
                 StopBuild();
-                furnitureBuilderV2.SetData(NewFurniture, autoStop: true);
+                furnitureBuilderV2.SetData(NewFurniture);
                 furnitureBuilderV2.StartBuild();
                 return;
             }
@@ -133,7 +133,7 @@ public class FurnitureReplacer : BaseFurnitureBuilder, IBuilderReplacerObject
 
         {
             StopBuild();
-            furnitureBuilderV2.SetData(NewFurniture, autoStop: true);
+            furnitureBuilderV2.SetData(NewFurniture);
             furnitureBuilderV2.StartBuild();
             return;
         }
@@ -233,9 +233,9 @@ public class FurnitureReplacer : BaseFurnitureBuilder, IBuilderReplacerObject
                 }
 
                 CanReplace = (
-                    CheckCanReplace(originalDir.FourDirOffect(isClock: true))
+                    CheckCanReplace(originalDir.FourDirOffect(Negative: true))
                     ||
-                    CheckCanReplace(originalDir.FourDirOffect(isClock: false))
+                    CheckCanReplace(originalDir.FourDirOffect(Negative: false))
                 );
             }
 

@@ -190,7 +190,7 @@ public class UnlockFurnitureEvent : GameEvent
 {
     public override void Invoke()
     {
-        SchoolModule.Instance.UnlockFurniture(furniture);
+        SchoolModule.Instance.UnlockFurniture(furniture, true);
     }
     public override Sprite GetIcon()
     {
@@ -219,7 +219,7 @@ public class UnlockBuildingStyle : GameEvent
 {
     public override void Invoke()
     {
-        SchoolModule.Instance.UnlockBuildingStyle(BuildingId);
+        SchoolModule.Instance.UnlockBuildingStyle(BuildingId, true, true);
     }
     [BuildingStyleSelecter]
     public int BuildingId;
@@ -260,7 +260,7 @@ public class UnlockOrganizationEvent : GameEvent
 
     public override void Invoke()
     {
-        OrganizationModule.Instance.UnlockOrganization(OrgId);
+        OrganizationModule.Instance.UnlockOrganization(OrgId, true);
     }
 
     public override Sprite GetIcon()

@@ -389,7 +389,7 @@ public static class GameMathTools
 
         // 修改显示时间请在 SceneIconElementGroup.defaultDuration
         // 修改Alpha时间请在 SceneIconElementGroup.defaultStayTime
-        Singleton<TimerManager>.Instance.AddDelayCall(3f, TimeMode.Simulator, () =>
+        Singleton<TimerManager>.Instance.AddDelayCall(3f, TimeMode.GameTime, () =>
         {
             if (!character.IsVisible)
             {

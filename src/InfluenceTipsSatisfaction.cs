@@ -105,7 +105,7 @@ public class InfluenceTipsSatisfaction : MonoBehaviour, IPointerEnterHandler, IP
         {
             // Scheduled only when no timer is pending, so a steady value doesn't start a new timer
             // every frame.
-            timetaskId = Singleton<TimerManager>.Instance.AddDelayCall(5, TimeMode.REALTIME, () =>
+            timetaskId = Singleton<TimerManager>.Instance.AddDelayCall(5, TimeMode.Unscale, () =>
             {
                 timetaskId = 0;
                 arrowAddIcon.gameObject.SetActive(false);

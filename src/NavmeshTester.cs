@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
+using FrameworkNs;
 
 /// <summary>
 /// Debug component holding two paths, a corner list and a layer mask for testing navigation between

@@ -255,7 +255,7 @@ public class OrganizationBuilder : AreaBuilder
 				Singleton<CursorManager>.Instance.CursorState = CursorState.Crawling;
 				insideDragTime += Time.unscaledDeltaTime;
 				Slider = SceneIconElementGroup.UpdateSlider(Slider, null, new Vector2(insideDragTime, 0.5f),
-					ElementOccupySystem.GroupType.MouseElement);
+					10);
 				// Holding the button inside the room for more than 0.5 s hands the room to the
 				// organization mover. The slider shows progress toward that threshold.
 				if (insideDragTime > 0.5f)
@@ -277,7 +277,7 @@ public class OrganizationBuilder : AreaBuilder
 				Singleton<CursorManager>.Instance.CursorState = CursorState.Crawling;
 				furnitureDragTime += Time.unscaledDeltaTime;
 				Slider = SceneIconElementGroup.UpdateSlider(Slider, null, new Vector2(furnitureDragTime, 0.5f),
-					ElementOccupySystem.GroupType.MouseElement);
+					10);
 				// Holding on the same furniture that was pressed for more than 0.5 s hands it to
 				// the furniture mover.
 				if (furnitureDragTime > 0.5f)
@@ -347,7 +347,7 @@ public class OrganizationBuilder : AreaBuilder
 		{
 			insideDragTime = 0;
 			Slider = SceneIconElementGroup.CreateSlider(null, new Vector2(0, 0.5f),
-				ElementOccupySystem.GroupType.MouseElement, new Vector3Agent(Module<MapModule>.Instance.MapInputSubModule.worldMousePosition), null);
+				10, new Vector3Agent(Module<MapModule>.Instance.MapInputSubModule.worldMousePosition), null);
 		}
 		if (dropOnFurniture)
 		{
@@ -355,7 +355,7 @@ public class OrganizationBuilder : AreaBuilder
 			dragFurniture = curFurniture;
 			GlobalToolsModule.furnitureMover.InitMouseOffset(dragFurniture);
 			Slider = SceneIconElementGroup.CreateSlider(null, new Vector2(0, 0.5f),
-				ElementOccupySystem.GroupType.MouseElement, new Vector3Agent(Module<MapModule>.Instance.MapInputSubModule.worldMousePosition), null);
+				10, new Vector3Agent(Module<MapModule>.Instance.MapInputSubModule.worldMousePosition), null);
 		}
 	}
 	FurnitureInstance dragFurniture;

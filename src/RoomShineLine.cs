@@ -37,7 +37,7 @@ public class RoomShineLine:MonoBehaviour
         {
             // Only border segments contribute a point, each by its start point, forming the
             // outline.
-            if (t.state == WallState.border)
+            if (t.state == WallState.wall)
             {
                 points.Add(t.StartPoint);
             }

@@ -286,7 +286,7 @@ public class Event_DeleteFacility : GameEvent
             // is gone.
             int floor = room.floor;
             Module<MapModule>.Instance.FacilitySubModule.DeleteFacility(mapF);
-            Module<MapModule>.Instance.RoomSubModule.RemoveRoom(mapF.Room);
+            Module<MapModule>.Instance.RoomSubModule.RemoveRoom(mapF.Room, false);
             Module<MapModule>.Instance.NavMeshSubModule.UpdateNavMesh(floor);
         }
     }
@@ -325,7 +325,7 @@ public class Event_DeleteFacilityV2 : GameEvent
         {
             int floor = room.floor;
             Module<MapModule>.Instance.FacilitySubModule.DeleteFacility(mapF);
-            Module<MapModule>.Instance.RoomSubModule.RemoveRoom(mapF.Room);
+            Module<MapModule>.Instance.RoomSubModule.RemoveRoom(mapF.Room, false);
             Module<MapModule>.Instance.NavMeshSubModule.UpdateNavMesh(floor);
         }
     }

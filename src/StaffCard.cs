@@ -391,7 +391,7 @@ public class StaffStateCard : StaffCard
         {
             // Locked mode uses the current level as both the minimum and the maximum, which
             // freezes the control at that value.
-            SalarypointHandler.SetData(curStaff.SalaryChangeLevel, () => curStaff.SalaryChangeLevel, () => curStaff.SalaryChangeLevel);
+            SalarypointHandler.SetData(curStaff.SalaryChangeLevel, () => curStaff.SalaryChangeLevel, () => curStaff.SalaryChangeLevel, null);
             this.SalarypointHandler.valueSnap = 0;
         }
 

@@ -49,7 +49,7 @@ public class UIBalloonSystem : Module<UIBalloonSystem>, IUpdatable
         }
         
         Transform parent = null;
-        if (balloonParameter.UIlayer == UISortOrderType.DynamicSpeechBubbles)
+        if (balloonParameter.UIlayer == ProjectSchoolNs.UINs.UILayer.SceneUI)
         {
             // Speech bubbles use their own root; every other type goes under the layer transform
             // for its sort order.

@@ -251,7 +251,7 @@ public abstract class UI_BuildMode_BasePanel : UIPanelBase, ProjectSchoolNs.I_Gl
         UI_Main.Instance.BuildPanel.SetPage(buildingPanelPageID);
         UI_Main.Instance.BuildPanel.SetTypeSelectionState(buildingPanelPageID, false);
 
-        UIManager.Instance.RegisterPriorityReason(this.GetType().Name);
+        UIManager.Instance.RegisterPriorityReason(this.GetType().Name, 20);
         Module<GlobalStateModule>.Instance.EnterState(this);
 
         UI_Main.Instance.SetMissionAndSoftMessageUIVisible(false);
@@ -362,7 +362,7 @@ public abstract class UI_BuildMode_BasePanel : UIPanelBase, ProjectSchoolNs.I_Gl
 
         // Navmesh is rebuilt after the revert because restored or removed objects change walkable
         // areas.
-        Module<MapModule>.Instance.NavMeshSubModule.UpdateAllNavMesh();
+        Module<MapModule>.Instance.NavMeshSubModule.UpdateAllNavMesh(false);
 
         Disable();
     }

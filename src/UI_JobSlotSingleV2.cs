@@ -572,7 +572,7 @@ public class UI_JobSlotSingleV2 : CommonUIElement, ICommonUIElementSlot
                         }
                         else
                         {
-                            jobslot.SetData(abilityType, profession.GetAbilityValueFromType(abilityType));
+                            jobslot.SetData(abilityType, profession.GetAbilityValueFromType(abilityType), 0);
                         }
                     }
                 }

@@ -31,7 +31,7 @@ namespace ActorFinder
                         {
                             // The teacher gets the first non-null interactive slot found among
                             // furniture of this type type in the class facility.
-                            teacher.ownerClass.MapFacility.FindFurnitureWinthType((202,0), instances);
+                            teacher.ownerClass.MapFacility.FindFurnitureWinthType(new FurnitureTypeSelectorV2 { FurnitureTypeID = 202 }, instances);
 
                             foreach (var student in instances)
                             {

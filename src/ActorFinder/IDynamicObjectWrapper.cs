@@ -619,6 +619,7 @@ public enum CourseType
     Comprehensive,
     Matin,
     Activities,
+    other,
 }
 namespace CharacterBehaviour
 {

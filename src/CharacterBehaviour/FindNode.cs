@@ -141,7 +141,7 @@ namespace CharacterBehaviour {
                         if (Node.rule == SlotFindRule.specified) {
                             //固定房间
                             if (TryGetMemoryValue(Node.specifiedRoomKey, out MapFacility facility)) {
-                                target = facility.Room.FindInteractiveSlot(Node.slotType);
+                                target = facility.Room.FindInteractiveSlot(Node.slotType, false);
                             }
 
                             break;

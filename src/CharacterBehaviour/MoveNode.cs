@@ -330,7 +330,7 @@ namespace CharacterBehaviour
             /// </summary>
             void OnFaildedV2()
             {
-                if(Module<MapModule>.Instance.NavMeshSubModule.SamplePosition(targetPos,out var as1))
+                if(Module<MapModule>.Instance.NavMeshSubModule.SamplePosition(targetPos,out var as1, 2.4748738f))
                 {
                     if (CharacterEntity.IsAttendance)
                     {

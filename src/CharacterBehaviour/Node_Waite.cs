@@ -238,7 +238,7 @@ namespace CharacterBehaviour
             {
                 // Without an icon key no icon is made, and all later progress updates are ignored.
                 if (!string.IsNullOrEmpty(IconKey))
-                    sceneiconEffect = SceneIconElementGroup.CreateProgress(IconKey, 0, ProgressIconKey, character, locationNode: null, OnGetColorFromProgress, Vector3.up, showImmediately: true, IconLocation);
+                    sceneiconEffect = SceneIconElementGroup.CreateProgress(IconKey, 0, ProgressIconKey, character, audioOverWride: null, OnGetColorFromProgress, Vector3.up, inltAndShow: true, IconLocation);
             }
 
             if (sceneiconEffect != null)

@@ -883,7 +883,7 @@ namespace EventCircle {
             if (globalCondition.Condition == null) {
                 return true;
             }
-            return globalCondition.Condition.CheckCondition().condition;
+            return globalCondition.Condition.IsPassed();
         }
 
         /// <summary>
@@ -937,7 +937,7 @@ namespace EventCircle {
                     if (agent.Character == null) {
                         continue;
                     }
-                    CharacterDrawSubModule.DrawCharacterAppearanceV2(agent.Appearance, agent.position, new Vector4(0, agent.rotationY), agent.animationKey, agent.emote, isCloThing: true);
+                    CharacterDrawSubModule.DrawCharacterAppearanceV2(agent.Appearance, agent.position, new Vector4(0, agent.rotationY), agent.animationKey, agent.emote, detial: true);
                 }
             }
         }

@@ -13,8 +13,10 @@ namespace ModFrameworkNs
     /// </summary>
     public interface ICanUploadChannel
     {
-        void UpdateModData(LocalMod mod, string changeNote, System.Action onSucceed, System.Action<string> onFailed);
+        void UpdateModData(LocalMod mod, string changeNote, System.Action onSucceed, System.Action<ModUpdateErrorReason> onFailed);
 
         void OpenModUrl(string modId);
+
+        void OpenWorkshopUrl();
     }
 }

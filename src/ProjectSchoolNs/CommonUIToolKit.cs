@@ -46,6 +46,49 @@ namespace ProjectSchoolNs
             }
         }
 
+        /// <summary>
+        /// Puts a prompt box on the last live object under the alias and returns it; null when
+        /// the alias has none.
+        /// </summary>
+        public static GameObject GetPromptBox(string AliasEntities)
+        {
+            if (string.IsNullOrEmpty(AliasEntities) || !SceneObjectLibrary.ChackHaveAliasEntities(AliasEntities))
+                return null;
+            GameObject target = null;
+            foreach (var obj in SceneObjectLibrary.GetAliasEntities(AliasEntities))
+            {
+                if (obj != null)
+                    target = obj;
+            }
+            if (!target)
+                return null;
+            var promptBox = ObjectTable.GetUIDataInstance("PromptBox", UILayer.MiddleUI);
+            promptBox.transform.SetParent(target.transform);
+            return promptBox;
+        }
+
+        /// <summary>
+        /// Sets the prompt box beside its target: Right puts its left edge on the target's right
+        /// edge, MidLine centres it on the target's middle line. The target is focused as in
+        /// AddPromptBox.
+        /// </summary>
+        public static void AddPrompt(GameObject promptBox, PromptInfoTips.EViewAushHorizonalPos horizonalPos, PromptInfoTips.EViewAushVerticalPos verticalPos)
+        {
+            if (!promptBox)
+                return;
+            var anchor = new Vector2(horizonalPos == PromptInfoTips.EViewAushHorizonalPos.Right ? 1f : 0f,
+                verticalPos == PromptInfoTips.EViewAushVerticalPos.MidLine ? 0.5f : 0f);
+            var rect = promptBox.GetComponent<RectTransform>();
+            rect.anchorMin = anchor;
+            rect.anchorMax = anchor;
+            rect.pivot = new Vector2(1f - anchor.x, anchor.y);
+            rect.anchoredPosition = Vector2.zero;
+            if (Singleton<FocusManager>.Instance.IsFocusMode)
+            {
+                FocusUtil.TryFocusTarget(promptBox.transform.parent.gameObject);
+            }
+        }
+
         public class GameEvent_AddPromptBox : GameEvent
         {
             public string AliasEntities;

@@ -189,7 +189,7 @@ namespace ProjectSchoolNs
         private void RefreshTeacherRequest(ProjectSchoolNs.CourseNs.Course course, bool showCourseAppraise, ProjectSchoolNs.OrganizationalNs.Class curClass)
         {
             if (curClass != null && course.courseTeacherType ==
-                ProjectSchoolNs.CourseNs.CourseTeacherType.teacher && course.courseType ==  ProjectSchoolNs.CourseNs.CourseType.Normal)
+                ProjectSchoolNs.CourseNs.CourseTeacherType.teacher && course.courseType ==  CourseType.BaseCourse)
             {
                 progressObject.SetActive(true);
                 this.courseValueModifyerShower.gameObject.SetActive(showCourseAppraise);
@@ -236,7 +236,7 @@ namespace ProjectSchoolNs
         private void RefreshFacilityRequest(ProjectSchoolNs.CourseNs.Course course)
         {
             // Rally courses have no facility or furniture requirement to show.
-            if (course.placeType != ProjectSchoolNs.CourseNs.PlaceType.Rally)
+            if (course.placeType != ProjectSchoolNs.CourseNs.CoursePlaceType.Rally)
             {
                 if (course.FacilityConfigs == null || course.FacilityConfigs.Length <= 0)
                 {

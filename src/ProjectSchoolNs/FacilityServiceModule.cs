@@ -495,7 +495,7 @@ namespace ProjectSchoolNs
                 // Up to 2: one for the Flu property and one for influenza above its threshold.
                 if (enableInfluenza)
                 {
-                    if (characterInfo.HaveProperty(PropertyEnum.Flu))
+                    if (characterInfo.HaveProperty(CharacterCustomPropertyType.Influenza))
                     {
                         count += 1;
                     }

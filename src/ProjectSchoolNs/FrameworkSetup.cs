@@ -220,7 +220,7 @@ namespace ProjectSchoolNs
                 CommonMessageBox.NewBox(title, message, MenuEx.WARNING, new List<CommonButton.CommonButtonConfig>()
                 {
                     CommonButton.NewConfig(Framework.I18nMgr.GetText("确定"), next)
-                }, closeCb: next.Invoke);
+                }, true, next.Invoke);
                 
                 
             }

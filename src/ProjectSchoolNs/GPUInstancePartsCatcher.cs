@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using static GPUInstanceDrawerGroup;
 using static GPUInstanceDrawer;
 
 namespace ProjectSchoolNs

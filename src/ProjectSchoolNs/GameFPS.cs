@@ -64,7 +64,7 @@ namespace ProjectSchoolNs
         private void OnGUI()
         {
             GUI.DrawTexture(new Rect(Screen.width - 68, 0, 68, 20),
-                            RenderingKit.blackTexture);
+                            Texture2D.blackTexture);
             GUI.color = Color.white;
             GUI.Label(new Rect(Screen.width - 68, 0, 68, 20), _fps);
         }

@@ -15,12 +15,12 @@ namespace ProjectSchoolNs
 
         public string GetCharacter(CharacterNs.Sex sex)
         {
-            return character?.GenerateName(sex == CharacterNs.Sex.male ? RandomNameType.MalePersonName : RandomNameType.FemalePersonName);
+            return character?.GenerateName(sex == CharacterNs.Sex.male ? RandomNameType.maleName : RandomNameType.femaleName);
         }
 
         public string GetDefaultPresidentName(CharacterNs.Sex sex)
         {
-            return character?.formatDict.GetValueOrDefault(sex == CharacterNs.Sex.male ? RandomNameType.MalePersonName : RandomNameType.FemalePersonName).defaultName;
+            return character?.formatDict.GetValueOrDefault(sex == CharacterNs.Sex.male ? RandomNameType.maleName : RandomNameType.femaleName).defaultName;
         }
     }
 }

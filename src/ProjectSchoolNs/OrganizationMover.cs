@@ -867,7 +867,7 @@ namespace ProjectSchoolNs
 
         private static readonly List<WorldNs.MapNs.I_MapStateCheckable> staticCheckerList = new List<WorldNs.MapNs.I_MapStateCheckable> {
             WorldNs.MapNs.CheckPointInMap.Instance,
-            new WorldNs.MapNs.CheckMapStateData(enableViewStateCheck : true)
+            new WorldNs.MapNs.CheckMapStateData()
         };
 
         HashSet<string> log = new HashSet<string>();

@@ -84,7 +84,7 @@ namespace ProjectSchoolNs
             else
             {
                 //随机选择一个学生
-                var studentList = CharacterFinder.FindCharacter(findPower: 1, suitableGroupType: SuitableGroupType.Students);
+                var studentList = CharacterFinder.FindCharacter(count: 1, suitableGroupType: SuitableGroupType.Students);
                 if (studentList.Count > 0)
                     character = studentList[0];
             }
@@ -153,7 +153,7 @@ namespace ProjectSchoolNs
                 else
                 {
                     //随机选择一个学生
-                    var studentList = CharacterFinder.FindCharacter(findPower: 1, suitableGroupType: SuitableGroupType.Students);
+                    var studentList = CharacterFinder.FindCharacter(count: 1, suitableGroupType: SuitableGroupType.Students);
                     if (studentList.Count > 0)
                         character = studentList[0];
                 }
@@ -228,7 +228,7 @@ namespace ProjectSchoolNs
                 else
                 {
                     //随机选择一个学生
-                    var studentList = CharacterFinder.FindCharacter(findPower: 1, suitableGroupType: SuitableGroupType.Students);
+                    var studentList = CharacterFinder.FindCharacter(count: 1, suitableGroupType: SuitableGroupType.Students);
                     if (studentList.Count > 0)
                         character = studentList[0];
                 }
@@ -471,9 +471,9 @@ namespace ProjectSchoolNs
                 CommonMessageBox.NewBox(Framework.I18nMgr.GetText("无法关注我"),
                     Framework.I18nMgr.GetText("你关注的人太多，已经达到上限了"),
                     character.CharacterInfo.Icon,
-                    buttons: new CommonButton.CommonButtonConfig[] { CommonButton.NewConfirmConfigPositive(null) },
-                    useBG: false,
-                    boxName: "CommonMessageBox2");
+                    ButtonConfig: new CommonButton.CommonButtonConfig[] { CommonButton.NewConfirmConfigPositive(null) },
+                    canClose: true, Mask: false,
+                    templateKey: "CommonMessageBox2");
 
                 return false;
             }

@@ -46,7 +46,7 @@ namespace ProjectSchoolNs
             // Gov items are recommended by a configured threshold; other types are recommended
             // only when they tie the highest preference. For example, with preferences 0.3 and
             // 0.5, only the 0.5 item is marked.
-            if (item.Donatetype == SchoolNs.CurrencyType.Gov)
+            if (item.Donatetype == SchoolNs.CurrencyType.Gold)
             {
                 recommond = studentSource.investmentPreference.Get(item.Donatetype) >=
                             StudentSourceGlobalConfig.instance.recommondMoneyThreshold;

@@ -433,7 +433,7 @@ namespace ProjectSchoolNs
 
                 // Walks every category from science to art, relying on them being consecutive enum
                 // values.
-                for (CategoryType i = CategoryType.science; i <= CategoryType.art; i++)
+                for (CategoryType i = CategoryType.science; i <= CategoryType.arts; i++)
                 {
                     var point = targetMajorItem.CourseCategoryPoint[i];
                     // Categories the major doesn't weight, or doesn't require, get no row.
@@ -504,7 +504,7 @@ namespace ProjectSchoolNs
                     
                     if (Module<TagAndBuffModule>.Instance.TryGetTag(randomTag.tag, out var tag))
                     {
-                        if (tag.tagType == CharacterTagType.Unknown) posTags.Add(tag);
+                        if (tag.tagType == Tag.TagType.Positive) posTags.Add(tag);
                     }
                 }
 
@@ -526,7 +526,7 @@ namespace ProjectSchoolNs
                     
                     if (Module<TagAndBuffModule>.Instance.TryGetTag(randomTag.tag, out var tag))
                     {
-                        if (tag.tagType != CharacterTagType.Unknown) posTags.Add(tag);
+                        if (tag.tagType != Tag.TagType.Positive) posTags.Add(tag);
                     }
                 }
                 foreach (var tag in posTags.OrderByDescending(t => t.tagType))

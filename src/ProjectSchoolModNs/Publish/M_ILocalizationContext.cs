@@ -17,6 +17,8 @@ namespace ProjectSchoolModNs.Publish
         void UnregisterLocalization(M_ILocalization localization);
 
         string GetText(string key);
+
+        IModAssetDict LocalizationModAssets { get; }
     }
 
     /// <summary>

@@ -455,7 +455,7 @@ namespace ProjectSchoolNs.CertificateNs
                 List<CertificateData> certificateDatas = null;
                 // Only teach courses in the four mapped categories earn experience; every other
                 // course leaves the list null and is skipped below.
-                if (course.courseType == CourseType.teach)
+                if (course.courseType == CourseType.BaseCourse)
                 {
                     switch (course.categoryType)
                     {

@@ -137,7 +137,7 @@ namespace ProjectSchoolNs.ChannelNs
                     // Unknown furniture ids are skipped silently.
                     if (Module<MapModule>.Instance.MapFurnitureSubModule.TryGetFurnitureTemplate(id, out var template))
                     {
-                        Module<SchoolModule>.Instance.UnlockFurniture(template);
+                        Module<SchoolModule>.Instance.UnlockFurniture(template, true);
                     }
                 }
             }

@@ -363,7 +363,7 @@ namespace ProjectSchoolNs.CharacterNs
         protected override void OnLoad()
         {
             // The configs and lookup tables are filled before base.OnLoad runs.
-            characterIconDAP = Singleton<DynamicAssetManager>.Instance.TakeDynamicAssetProvider(ProviderKey.CharacterIcon);
+            characterIconDAP = Singleton<DynamicAssetManager>.Instance.TakeDynamicAssetProvider();
             characterFrameSpreadUpdater = new CharacterFrameSpreadUpdater(characterList);
             CharacterModuleConfig = GetConfig<CharacterModuleConfig>();
             CharacterGeneratorConfig = GetConfig<CharacterGeneratorConfig>();

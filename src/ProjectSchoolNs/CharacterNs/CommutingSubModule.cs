@@ -93,7 +93,7 @@ namespace ProjectSchoolNs.CharacterNs
                         "<color=#148278>" + widget.organization.GetName() + "</color>");
                     softBox = CommonMessageBox.NewSoftMessageBoxV2(Framework.I18nMgr.GetText("加入宿舍"),text,
                         SpriteTable.GetSprite("I_icon_reminderDropout_00"),
-                        isUnique: true,disable: 5);
+                        lifeTime: 5);
                     bufferedAutoCheckInStudents.Clear();
                     bufferedAutoCheckInStudents.Add(character);
                 }   

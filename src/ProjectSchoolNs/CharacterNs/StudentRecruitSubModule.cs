@@ -614,7 +614,7 @@ namespace ProjectSchoolNs.CharacterNs
                 // generation receives null.
                 var studentSource = Module<StudentSourcesModule>.Instance.studentSourceInstanceDict.GetValueOrDefault(studentSourceID);
                 Character character = Module<CharacterModule>.Instance.CharacterGeneratorConfig.GenerateStudentV2(sex, grade,
-                     studentSource);
+                     studentSource, false);
 
                 // Keys are copied to an array first because removing tags while enumerating the
                 // dictionary would invalidate the enumerator. All generated tags are stripped so

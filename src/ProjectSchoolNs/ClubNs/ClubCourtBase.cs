@@ -154,7 +154,7 @@ namespace ProjectSchoolNs.ClubNs
                     SceneIconElementGroup.UpdateIconCount(icon,
                         iconName,
                         displayedScore,
-                        _ => ColorPlatteUtil.GlobalTable.CourseColor_comprehensive, isChange:false);
+                        _ => ColorPlatteUtil.GlobalTable.CourseColor_comprehensive, showSign:false);
 
                     if (displayedScore < newScore)
                     {

@@ -323,7 +323,7 @@ namespace ProjectSchoolNs.ClubNs
             if (!club.IsBuild || club.ClubWidget.memberJobslot.MemberCount <= 0)
             {
                 CommonMessageBox.NewBox(Framework.I18nMgr.GetText("无法参加比赛"),
-                    Framework.I18nMgr.GetText("社团未创建或者没有可用队伍，无法继续参加本次比赛！"), null,
+                    Framework.I18nMgr.GetText("社团未创建或者没有可用队伍，无法继续参加本次比赛！"), (Sprite)null,
                     new List<CommonButton.CommonButtonConfig>()
                         { CommonButton.NewConfirmConfig() }, true);
                 return;

@@ -606,7 +606,7 @@ namespace ProjectSchoolNs.ClubNs
             else
             {
                 this.memberAddText = member.CharacterInfo.CharacterName;
-                this.memberAddTempBox = CommonMessageBox.NewSoftMessageBoxV2(this.organization.GetName(),
+                this.memberAddTempBox = CommonMessageBox.NewSoftMessageBoxV2(this.organization.GetName(), null,
                     Icon: this.organization.GetIcon(false));
             }
 

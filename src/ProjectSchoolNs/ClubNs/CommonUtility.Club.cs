@@ -389,7 +389,7 @@ namespace ProjectSchoolNs.ClubNs
             var content = Framework.I18nMgr.GetText("社团升级Formart", "等级{0} → 等级{1}");
             var currentLev = Level + 1;
             (CommonMessageBox.NewBox(this.clubWidget.organization.GetName(), string.Format(content, currentLev, currentLev + 1),
-                this.clubWidget.organization.GetIcon(false), messageCloseCallback: () => Module<ClubModule>.Instance.OnClubLevelUp(this), selfType: "ClubLevelUpMessageBox"
+                this.clubWidget.organization.GetIcon(false), null, true, onCloseCall: () => Module<ClubModule>.Instance.OnClubLevelUp(this), templateKey: "ClubLevelUpMessageBox"
                 ) as ClubLevelUpMessageBox).SetClubData(title, this.currentLevelConfig.rewards);
 
             // 高亮社团房间

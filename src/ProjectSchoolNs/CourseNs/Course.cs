@@ -93,7 +93,7 @@ namespace ProjectSchoolNs.CourseNs {
         /// </summary>
         public Color CourseColor {
             get {
-                if (courseType == CourseType.Knowledge) {
+                if (courseType == CourseType.BaseCourse) {
                     return ColorPlatteUtil.GetColorByCatgory(categoryType);
                 }
 

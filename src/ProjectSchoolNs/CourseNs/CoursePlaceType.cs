@@ -13,5 +13,6 @@ namespace ProjectSchoolNs.CourseNs
         outside,
         any,
         club,
+        Rally,
     }
 }

@@ -266,7 +266,7 @@ namespace ProjectSchoolNs.CourseNs
 
             // Only normal courses add knowledge, and only when at least one student is studying
             // this tick.
-            if (scope.HasItem && course.courseType == CourseType.Normal)
+            if (scope.HasItem && course.courseType == CourseType.BaseCourse)
             {
                 if (GameMathTools.ModifyLessonEffect(lessonSlotLayer, scope.Collection, teacher, deltaTime, classPlace))
                 {

@@ -294,7 +294,7 @@ namespace ProjectSchoolNs.CourseNs
                 {
                     // An unset saved layer is reset to default, keeping its facility and resetting
                     // the teacher.
-                    curLayer.SetDefault(true, isSetFacility: false, isSetTeacher: true);
+                    curLayer.SetDefault(true, false, false);
                     continue;
                 }
                 

@@ -3,6 +3,7 @@ using System.Linq;
 using FrameworkNs;
 using FrameworkNs.ArchiveNs;
 using FrameworkNs.LocalizationNs;
+using Helpers2;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CodeCommandNs;
 using ProjectSchoolNs.MissionNs;

@@ -257,7 +257,7 @@ namespace ProjectSchoolNs.EnvironmentNs
             LastWeater = Weater;
             Weater = currentConfig;
 
-            if (currentConfig.weather == TennkiConfig.Weather.bigRain || currentConfig.weather == TennkiConfig.Weather.typhoon || currentConfig.weather == TennkiConfig.Weather.littleRain)
+            if (currentConfig.weather == TennkiConfig.Weather.rinstorm || currentConfig.weather == TennkiConfig.Weather.typhoon || currentConfig.weather == TennkiConfig.Weather.sprinkle)
             {
                 Singleton<BGMManager>.Instance.SetRainyDay(true);
             }

@@ -583,7 +583,7 @@ namespace ProjectSchoolNs.FocusNs
 
             // The inspector is pushed before the node is highlighted.
             PushObjectInspectorFC.ForcePush();
-            currentSelect.OrganizationNodeUI.HighLightItem();
+            currentSelect.OrganizationNodeUI.HighLightItem(0);
         }
 
         private void OnClickFold()

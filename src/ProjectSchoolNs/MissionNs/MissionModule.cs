@@ -71,7 +71,7 @@ namespace ProjectSchoolNs.MissionNs
             base.OnLoad();
             // The provider is taken here and recycled in OnUnload; every graph copy is registered
             // with it.
-            dynamicAssetProvider = DynamicAssetManager.Instance.TakeDynamicAssetProvider(DynamicAssetPriority.Default);
+            dynamicAssetProvider = DynamicAssetManager.Instance.TakeDynamicAssetProvider();
 
             // Clearing first lets a repeated load rebuild the lookups from the current config
             // without leftovers.

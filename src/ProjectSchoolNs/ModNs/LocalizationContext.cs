@@ -151,5 +151,9 @@ namespace ProjectSchoolNs.ModNs
         {
             return Framework.I18nMgr.GetText(key);
         }
+
+        public readonly ModAssetDict<LocalizationModAsset> LocalizationModAssets = new();
+
+        IModAssetDict M_ILocalizationContext.LocalizationModAssets => LocalizationModAssets;
     }
 }

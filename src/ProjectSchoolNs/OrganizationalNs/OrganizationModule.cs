@@ -121,8 +121,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             base.OnLoad();
 
             dynamicAssetProvider =
-                Singleton<DynamicAssetManager>.Instance.TakeDynamicAssetProvider(
-                    DynamicAssetManager.OrganizationAssetGroupName);
+                Singleton<DynamicAssetManager>.Instance.TakeDynamicAssetProvider();
 
             // The updater is built over the same organizationBases list that is cleared and filled
             // later, so organizations added afterwards are still updated, spread over frames at a

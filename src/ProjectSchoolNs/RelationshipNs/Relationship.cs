@@ -205,7 +205,7 @@ namespace ProjectSchoolNs.RelationshipNs
                     {
                         var param = new CharacterBehaviour.MemoryLink[]
                         {
-                            new CharacterBehaviour.MemoryLink(targetEntity, CharacterBehaviour.MemoryLinkType.Target)
+                            new CharacterBehaviour.MemoryLink(targetEntity, "Target")
                         };
                         currentEntity.AddBehaviourGroupById(config.loveBreakBehaviour, param);
                     }
@@ -217,7 +217,7 @@ namespace ProjectSchoolNs.RelationshipNs
                     {
                         var param = new CharacterBehaviour.MemoryLink[]
                         {
-                            new CharacterBehaviour.MemoryLink(targetEntity, CharacterBehaviour.MemoryLinkType.Target)
+                            new CharacterBehaviour.MemoryLink(targetEntity, "Target")
                         };
                         currentEntity.AddBehaviourGroupById(config.confessBehaviour, param);
                     }

@@ -306,7 +306,7 @@ namespace ProjectSchoolNs.ScheduleNs
                             // An empty condition mask means every member qualifies.
                             if (string.IsNullOrEmpty(scheduleTrack.conditionMask) ||
                                 ResourcesLoader.conditionConfig.Check(scheduleTrack.conditionMask, m))
-                                m.AddBehaviourGroup(scheduleClip.ExitGroup, memoryLinks, overwriteTotalCostP: scheduleClip.overwrideExitP);
+                                m.AddBehaviourGroup(scheduleClip.ExitGroup, memoryLinks, setPriority: scheduleClip.overwrideExitP);
                         }
 
                     if (scheduleClip.RemoveBehaviourOnExit)
@@ -351,7 +351,7 @@ namespace ProjectSchoolNs.ScheduleNs
                         if (string.IsNullOrEmpty(scheduleTrack.conditionMask) ||
                             ResourcesLoader.conditionConfig.Check(scheduleTrack.conditionMask, m))
                         {
-                            var behaviour = m.AddBehaviourGroup(scheduleClip.EnterGroup, memoryLinks, overwriteTotalCostP: scheduleClip.overwrideEnterP);
+                            var behaviour = m.AddBehaviourGroup(scheduleClip.EnterGroup, memoryLinks, setPriority: scheduleClip.overwrideEnterP);
                             if (behaviour != null)
                             {
                                 // Records the owning organization in the behaviour's memory under

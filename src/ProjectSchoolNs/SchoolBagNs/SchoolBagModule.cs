@@ -351,7 +351,7 @@ namespace ProjectSchoolNs
                     {
                         if (Module<MapModule>.Instance.MapFurnitureSubModule.TryGetFurnitureTemplate(item.Id, out var placeable))
                         {
-                            Module<SchoolModule>.Instance.UnlockFurniture(placeable as Furniture);
+                            Module<SchoolModule>.Instance.UnlockFurniture(placeable as Furniture, false);
                         }
                         else if (CollectionUtility.IsNotNullOrEmpty(item.behaviour))
                         {

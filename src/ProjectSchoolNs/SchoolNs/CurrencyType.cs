@@ -11,5 +11,6 @@ namespace ProjectSchoolNs.SchoolNs
         CultureScore,
         SportsScore,
         PTAPoints,
+        None,
     }
 }

@@ -1018,7 +1018,7 @@ namespace ProjectSchoolNs.SchoolNs
             else
             {
                 schoolSongPlayer.Loop = false;
-                schoolSongPlayer.Play(useFadeIn: true);
+                schoolSongPlayer.Play(fromStart: true);
             }
         }
 

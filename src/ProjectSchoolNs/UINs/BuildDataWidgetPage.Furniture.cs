@@ -302,7 +302,7 @@ namespace ProjectSchoolNs.UINs
             var indexOf = list.FindIndex(tmp => tmp.furniture && tmp.furniture.Id == id);
             if (indexOf >= 0)
             {
-                GridView.ScrollTo(indexOf);
+                GridView.ScrollTo(indexOf, 0f, EasingCore.Ease.Linear);
             }
         }
     }

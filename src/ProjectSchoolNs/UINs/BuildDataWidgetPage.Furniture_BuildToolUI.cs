@@ -43,7 +43,7 @@ namespace ProjectSchoolNs.UINs
             }
 
             GlobalToolsModule.furnitureBuilderV2.StyleSelection = curFurniture.styleSelection;
-            GlobalToolsModule.furnitureBuilderV2.SetData(curFurniture.furniture, clone: true);
+            GlobalToolsModule.furnitureBuilderV2.SetData(curFurniture.furniture, true);
             GlobalToolsModule.furnitureBuilderV2.StyleSelection = curFurniture.styleSelection;
             GlobalToolsModule.furnitureBuilderV2.StartBuild();
             // The original facing is set after StartBuild, so starting the build does not override
@@ -66,7 +66,7 @@ namespace ProjectSchoolNs.UINs
         private void OnClickAddToBag()
         {
             curFurniture.AddToBag();
-            GlobalToolsModule.mapObjectDeleter.DeleteFurnitureUncheck(curFurniture, isRecoverItem: false, isShowParticle: false);
+            GlobalToolsModule.mapObjectDeleter.DeleteFurnitureUncheck(curFurniture, false, false);
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace ProjectSchoolNs.UINs
 
             if (curFurniture.isBroken)
             {
-                GlobalToolsModule.mapObjectDeleter.DeleteFurnitureUncheck(curFurniture, isRecoverItem: false, isShowParticle: false);
+                GlobalToolsModule.mapObjectDeleter.DeleteFurnitureUncheck(curFurniture, false, false);
                 return;
             }
 
@@ -117,8 +117,8 @@ namespace ProjectSchoolNs.UINs
                         CommonButton.NewConfig(FrameworkNs.Framework.I18nMgr.GetText("收回背包"), () =>
                         {
                             curFurniture.AddToBag();
-                            GlobalToolsModule.mapObjectDeleter.DeleteFurnitureUncheck(curFurniture, isRecoverItem: false,
-                                isShowParticle: false);
+                            GlobalToolsModule.mapObjectDeleter.DeleteFurnitureUncheck(curFurniture, false,
+                                false);
                             // The panel may have been destroyed while the dialog was open, so the
                             // button is checked before it is used.
                             if (sellBtn)
@@ -142,7 +142,7 @@ namespace ProjectSchoolNs.UINs
                         {
                             sellBtn.interactable = true;
                         }
-                    }, priority: 999f);
+                    }, Priority: 999f);
                 return;
             }
 

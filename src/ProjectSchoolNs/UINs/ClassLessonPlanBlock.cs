@@ -184,7 +184,7 @@ namespace ProjectSchoolNs.UINs {
                             if (curCourse != null) {
                                 // Copied lessons get a fresh teacher, and a class dean lesson has
                                 // its teacher removed from other classes' slots.
-                                if (curCourse.courseTeacherType == CourseTeacherType.normal) {
+                                if (curCourse.courseTeacherType == CourseTeacherType.teacher) {
                                     CharacterEntity teacher = Module<LessonModule>.Instance.FindBestTeacherByLessonSlot(layer);
                                     layer.SetTeacher(teacher);
                                 } else if (curCourse.courseTeacherType == CourseTeacherType.classDean) {

@@ -272,7 +272,7 @@ namespace ProjectSchoolNs.UINs
                 foreach (var plan in widget.CultivationPlans)
                 {
                     total++;
-                    if (plan.State == CertificateNs.CultivationPlanState.notStarted
+                    if (plan.State == CertificateNs.CultivationPlanState.idle
                         || plan.State == CertificateNs.CultivationPlanState.finish)
                     {
                         res = true;
@@ -311,7 +311,7 @@ namespace ProjectSchoolNs.UINs
                 foreach (var plan in widget.CultivationPlans)
                 {
 
-                    if (plan.State == CertificateNs.CultivationPlanState.notStarted
+                    if (plan.State == CertificateNs.CultivationPlanState.idle
                         || plan.State == CertificateNs.CultivationPlanState.finish)
                     {
                         UI_CultivationPlanBlock.ShowStartPanel(plan, curCharacter.Job as Teacher, StaffAbilityType.TeachingAbility);

@@ -69,9 +69,8 @@ namespace ProjectSchoolNs.UINs
             
             // Repositioned every frame so the label follows the camera; height lifts it above the
             // court's grid position, e.g. 2 grid units up by default.
-            transform.position = WorldNs.TiledMapTransfrom
-                .GridPosToworldPos(court.CurrentFurniture.pos + Vector3.up * height)
-                .WorldPosToRealScreenPos();
+            transform.position = PixelPerfactHelper.WorldPosToRealScreenPos(WorldNs.TiledMapTransfrom
+                .GridPosToworldPos(court.CurrentFurniture.pos + Vector3.up * height));
         }
         
         private void OnCameraZoomChanged(CameraZoomChangedEA args)

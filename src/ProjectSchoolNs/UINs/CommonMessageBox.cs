@@ -146,6 +146,15 @@ namespace ProjectSchoolNs.UINs
 			return NewBox(sprite: SpriteTable.GetSprite(sprite), Title: Title, InfoMessage: InfoMessage, ButtonConfig: ButtonConfig, canClose: canClose, onCloseCall: onCloseCall, templateKey: templateKey, uiPause: uiPause, Mask: Mask, Priority: Priority);
 		}
 
+		/// <summary>
+		/// The short form: the sprite is named, and the box can always be closed (a box without
+		/// buttons relies on it).
+		/// </summary>
+		public static CommonMessageBox NewBox(string title, string content, string titleSprite, IList<CommonButton.CommonButtonConfig> commonButtonConfigs = null)
+		{
+			return NewBox(title, content, titleSprite, commonButtonConfigs, true);
+		}
+
 		public static CommonMessageBox NewVideoBox(string Title, VideoClip clip, string InfoMessage, Sprite sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall, string templateKey = "CommonVideoBox", bool uiPause = false, bool Mask = false)
 		{
 			GameObject val = UnityEngine.Object.Instantiate<GameObject>(Zennerix.ObjectTable.GetUIData(templateKey), Singleton<UIManager>.Instance.GetLayerTransform(UILayer.TopUI));

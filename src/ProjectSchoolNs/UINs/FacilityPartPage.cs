@@ -270,7 +270,7 @@ namespace ProjectSchoolNs.UINs
             }
             // Scroll first so the target cell exists in the grid before it is looked up for
             // highlighting.
-            GridView.ScrollTo(index);
+            GridView.ScrollTo(index, 0f, EasingCore.Ease.Linear);
             if (!sortList.TryGetValue(index, out var target))
             {
                 return;

@@ -85,12 +85,12 @@ namespace ProjectSchoolNs.UINs
             // Any other state leaves both buttons as they were.
             switch (this.liveService.LiveServiceState)
             {
-                case LiveServiceState.None:
+                case LiveServiceState.Unknown:
                     connectBtn.interactable = true;
                     disconnectBtn.interactable = false;
                     break;
-                case LiveServiceState.Init:
-                case LiveServiceState.Runing:
+                case LiveServiceState.Connecting:
+                case LiveServiceState.Connected:
                     connectBtn.interactable = false;
                     disconnectBtn.interactable = true;
                     break;

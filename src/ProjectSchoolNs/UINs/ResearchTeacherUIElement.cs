@@ -92,7 +92,7 @@ namespace ProjectSchoolNs.UINs
                 foreach (var cultivationPlan in cultivationWidget.CultivationPlans)
                 {
                     total++;
-                    if (cultivationPlan.State == CertificateNs.CultivationPlanState.notStart || cultivationPlan.State == CertificateNs.CultivationPlanState.finish)
+                    if (cultivationPlan.State == CertificateNs.CultivationPlanState.idle || cultivationPlan.State == CertificateNs.CultivationPlanState.finish)
                     {
                         canCultivate = true;
                     }
@@ -125,7 +125,7 @@ namespace ProjectSchoolNs.UINs
                 {
                     foreach (var cultivationPlan in cultivationWidget.CultivationPlans)
                     {
-                        if (cultivationPlan.State == CertificateNs.CultivationPlanState.notStart || cultivationPlan.State == CertificateNs.CultivationPlanState.finish)
+                        if (cultivationPlan.State == CertificateNs.CultivationPlanState.idle || cultivationPlan.State == CertificateNs.CultivationPlanState.finish)
                         {
                             UI_CultivationPlanBlock.ShowStartPanel(cultivationPlan, (ProjectSchoolNs.CharacterNs.Staff)(GenericData.CharacterEntity
                                    .Job as ProjectSchoolNs.CharacterNs.Teacher), ProjectSchoolNs.CharacterNs.StaffAbilityType.ResearchingAbility);

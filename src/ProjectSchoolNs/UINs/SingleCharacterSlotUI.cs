@@ -325,7 +325,7 @@ namespace ProjectSchoolNs.UINs
         private void OnRucruitPanellClose()
         {
             RucruitPanel.OnClose.RemoveListener(OnRucruitPanellClose);
-            Singleton<TimerManager>.Instance.AddDelayCall(0.01f, TimeMode.DeltaTime, OpenSelectList);
+            Singleton<TimerManager>.Instance.AddDelayCall(0.01f, TimeMode.Scale, OpenSelectList);
         }
 
         public override GameObject GetUIPanel()

@@ -484,7 +484,7 @@ namespace ProjectSchoolNs.WorldNs
 
                     case WallState.exteriorCorner:
                         gameObject = Module<MapModule>.Instance.BuildingSubModule.WallPool.Spawn("WallFrameOutCorner");
-                        dir = Zennerix.DirToolKit.FourDirOffect(wallline.dir);
+                        dir = Zennerix.DirToolKit.FourDirOffect(wallline.dir, false);
 
                         switch (wallline.dir)
                         {
@@ -506,13 +506,13 @@ namespace ProjectSchoolNs.WorldNs
 
                         gameObject.transform.position += new Vector3(0, Yoffset, 0);
                         gameObject.transform.SetParent(selectionFrame.transform, false);
-                        gameObject.transform.localRotation = Quaternion.Euler(0, Zennerix.DirToolKit.FourDirAxistoEulerY(Zennerix.DirToolKit.FourDirOffect(wallline.dir)), 0);
+                        gameObject.transform.localRotation = Quaternion.Euler(0, Zennerix.DirToolKit.FourDirAxistoEulerY(Zennerix.DirToolKit.FourDirOffect(wallline.dir, false)), 0);
                         gameObject.transform.localScale = new Vector3(scale, YScale, scale);
 
                         break;
                     case WallState.interiorCorner:
                         gameObject = Module<MapModule>.Instance.BuildingSubModule.WallPool.Spawn("WallFrameInCorner");
-                        dir = Zennerix.DirToolKit.FourDirOffect(wallline.dir);
+                        dir = Zennerix.DirToolKit.FourDirOffect(wallline.dir, false);
 
                         switch (wallline.dir)
                         {
@@ -534,7 +534,7 @@ namespace ProjectSchoolNs.WorldNs
                         gameObject.transform.position += new Vector3(0, Yoffset, 0);
 
                         gameObject.transform.SetParent(selectionFrame.transform, false);
-                        gameObject.transform.localRotation = Quaternion.Euler(0, Zennerix.DirToolKit.FourDirAxistoEulerY(Zennerix.DirToolKit.FourDirOffect(wallline.dir)), 0);
+                        gameObject.transform.localRotation = Quaternion.Euler(0, Zennerix.DirToolKit.FourDirAxistoEulerY(Zennerix.DirToolKit.FourDirOffect(wallline.dir, false)), 0);
                         gameObject.transform.localScale = new Vector3(scale, YScale, scale);
 
                         break;

@@ -31,7 +31,7 @@ namespace ProjectSchoolNs.WorldNs
             {
                 CommonButton.NewConfirmConfigPositive(()=> { bsp?.OnClickSave(); }),
                 CommonButton.NewCancelConfig(()=> { bsp?.Cancel(); }),
-            }, messageBoxName: "BlueprintMessageBox", canvasSortingOrder: 999);
+            }, true, templateKey: "BlueprintMessageBox", Priority: 999);
             if (messageBox.TryGetComponent(out bsp))//打开保存蓝图
                 bsp.SetData(curMapfacility.organization, messageBox.ButtonRoot.GetComponentInChildren<CommonButton>());
             return bsp;
@@ -62,12 +62,12 @@ namespace ProjectSchoolNs.WorldNs
             // Revive use it after this box closes.
             if (dict.ContainsKey(bufferedName))
             {
-                CommonMessageBox.NewBox(Framework.I18nMgr.GetText("key同名覆盖title", "覆盖"), Framework.I18nMgr.GetText("key同名覆盖message", "您确定要覆盖当前蓝图吗"), null,
+                CommonMessageBox.NewBox(Framework.I18nMgr.GetText("key同名覆盖title", "覆盖"), Framework.I18nMgr.GetText("key同名覆盖message", "您确定要覆盖当前蓝图吗"), (Sprite)null,
                     new CommonButton.CommonButtonConfig[]
                     {
                         CommonButton.NewConfirmConfigPositive(Save),
                         CommonButton.NewCancelConfig(Revive)
-                    }, canvasSortingOrder: 999);
+                    }, true, Priority: 999);
                 return;
             }
             Save();

@@ -594,7 +594,7 @@ namespace ProjectSchoolNs.WorldNs
             if (list.Count > 0)
             {
                 Module<CameraModule>.Instance.MainControl
-                    .MoveTo(list.Average().SetY(0).GridPosToworldPos(), speed: speed);
+                    .MoveTo(list.Average().SetY(0).GridPosToworldPos(), lerpTime: speed);
             }
         }
 

@@ -102,7 +102,7 @@ namespace ProjectSchoolNs.WorldNs
         {
             base.OnLoad();
             
-            dynamicAssetProvider = Singleton<DynamicAssetManager>.Instance.TakeDynamicAssetProvider(DynamicAssetOwnerType.MapModule);
+            dynamicAssetProvider = Singleton<DynamicAssetManager>.Instance.TakeDynamicAssetProvider();
 
             // 初始化参数
             var gridSubModuleConfig = Owner.GetConfig<GridSubModuleConfig>();

@@ -1339,7 +1339,7 @@ namespace ProjectSchoolNs.WorldNs
             }
 
             // The camera always moves at 0.1 here; the speed argument is not used.
-            Module<CameraModule>.Instance.MainControl.MoveTo(GetFacilityWorldPosition(), immediately: true, speed: 0.1f);
+            Module<CameraModule>.Instance.MainControl.MoveTo(GetFacilityWorldPosition(), lerp: true, lerpTime: 0.1f);
         }
 
         /// <summary>
@@ -1350,7 +1350,7 @@ namespace ProjectSchoolNs.WorldNs
             // Unlike Focus, this reads the first occupy cell with no count check, so it needs a
             // room with at least one cell.
             Module<MapModule>.Instance.FloorViewSubModule.SetCurrentFloor(Room.Occupy[0].y, true);
-            Module<CameraModule>.Instance.MainControl.MoveTo(GetFacilityWorldPosition(), immediately: false, speed: 0.1f);
+            Module<CameraModule>.Instance.MainControl.MoveTo(GetFacilityWorldPosition(), lerp: false, lerpTime: 0.1f);
         }
 
         public void BeginDrag(Vector3 screenPos)

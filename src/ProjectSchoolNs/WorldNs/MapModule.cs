@@ -402,7 +402,7 @@ namespace ProjectSchoolNs.WorldNs
                     for (int y = 0; y < size.z; y++)
                     {
                         var block = this.GetBlockUnsafe(x, z, y);
-                        if (block.State != EditorBuildState.None)
+                        if (block.State != 0)
                         {
                             this.OnStructureStateChanged?.Invoke(block);
                         }
@@ -871,7 +871,7 @@ namespace ProjectSchoolNs.WorldNs
             if (haveGround && currentArea == null && posY != 0)
             {
                 var downArea = GetArea(posX, posY - 1, posZ);
-                haveGround = downArea is Building || (downArea is Room downRoom && (downRoom.isBuildingPad || downRoom.roomtype == RoomType.path));
+                haveGround = downArea is Building || (downArea is Room downRoom && (downRoom.isBuildingPad || downRoom.roomtype == roomType.path));
             }
             block.haveGround = haveGround;
         }
@@ -1418,7 +1418,7 @@ namespace ProjectSchoolNs.WorldNs
                 // An organization with lockDestroy set is kept and only unlinked from this
                 // facility. Any other owner is removed together with it.
                 if (!org.lockDestroy)
-                    OrganizationModule.Instance.RemoveOrganization(org, false);
+                    OrganizationModule.Instance.RemoveOrganization(org);
                 else
                     OrganizationModule.Instance.UnlinkMapFacility(mapFacility, org);
                 if (org.isWonder)
@@ -1479,7 +1479,7 @@ namespace ProjectSchoolNs.WorldNs
                 {
                     if (org is Organization insOrg)
                     {
-                        OrganizationModule.Instance.RemoveOrganization(insOrg, false);
+                        OrganizationModule.Instance.RemoveOrganization(insOrg);
                     }
                 }
             }

@@ -215,7 +215,7 @@ namespace ProjectSchoolNs.WorldNs
 
             // The delay is 0.5 s in a no-pause time mode, so the black-screen fade still runs
             // while the game is paused.
-            Singleton<TimerManager>.Instance.AddDelayCall(0.5f, TimeMode.NoPauseWithLor, () =>
+            Singleton<TimerManager>.Instance.AddDelayCall(0.5f, TimeMode.Unscale, () =>
             {
                 if(SingletonMonoBehaviour<BackGroundManager>.Instance != null)
                 {
@@ -304,7 +304,7 @@ namespace ProjectSchoolNs.WorldNs
             var title = firstStage ? Framework.I18nMgr.GetText("建设奇观") : Framework.I18nMgr.GetText("建造完成");
             var message = firstStage ? Framework.I18nMgr.GetFormartText("key确定开始建设奇观?", "您确定要开始{0}的{1}期建造吗？", organization.GetName(), stageToDisplay)
                 : Framework.I18nMgr.GetFormartText("key确定开始建设奇观2?", "{0}第{2}期建造完成！您确定要开始{0}的{1}期建造吗？", organization.GetName(), stageToDisplay, stageToDisplay - 1);
-            var box = CommonMessageBox.NewBox(title, message, "removeIcon", btns, false, name: "CommonMessageBox_cost");
+            var box = CommonMessageBox.NewBox(title, message, "removeIcon", btns, false, templateKey: "CommonMessageBox_cost");
             var account = box.GetComponentInChildren<SchoolCurrencyGroupUI>();
             if (account)
             {

@@ -103,7 +103,7 @@ namespace ProjectSchoolNs.WorldNs
 
             btns.Add(CommonButton.NewCancelConfig());
 
-            var box = CommonMessageBox.NewBox(title, msg, "", btns, true, name: "CommonMessageBox_cost");
+            var box = CommonMessageBox.NewBox(title, msg, "", btns, true, templateKey: "CommonMessageBox_cost");
             var account = box.GetComponentInChildren<SchoolCurrencyGroupUI>();
 
             if (account)

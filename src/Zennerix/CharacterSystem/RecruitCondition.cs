@@ -10,7 +10,9 @@ using UnityEngine;
 
 namespace Zennerix.CharacterSystem
 {
+    // .NET loads a class with explicit layout only when its base class has a layout too.
     [Serializable]
+    [StructLayout(LayoutKind.Sequential)]
     public abstract class RecruitCondition
     {
         public abstract bool Check();

@@ -38,7 +38,7 @@ namespace Zennerix.MissionSystem
         /// </summary>
         void OnCurrencyChanged(ProjectSchoolNs.SchoolNs.CurrencyType currencytype,int count,ProjectSchoolNs.SchoolNs.MoneyUseType usetype)
         {
-            if(currencytype == ProjectSchoolNs.SchoolNs.CurrencyType.Money)
+            if(currencytype == ProjectSchoolNs.SchoolNs.CurrencyType.Gold)
                 return;
             if(count <= 0)
                 return;
@@ -68,7 +68,7 @@ namespace Zennerix.MissionSystem
             base.OnStart();
             // Money and the other currencies arrive through different events. Start and end must
             // choose the same event by Currency.Type, or the handler stays attached.
-            if(Currency.Type == ProjectSchoolNs.SchoolNs.CurrencyType.Money)
+            if(Currency.Type == ProjectSchoolNs.SchoolNs.CurrencyType.Gold)
                 FrameworkNs.Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.onMoneyChange += OnMoneyChangedCall;
             else
             FrameworkNs.Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.OnCurrencyChanged += OnCurrencyChanged;
@@ -109,7 +109,7 @@ namespace Zennerix.MissionSystem
 
         protected override void OnEnd()
         {
-            if(Currency.Type == ProjectSchoolNs.SchoolNs.CurrencyType.Money)
+            if(Currency.Type == ProjectSchoolNs.SchoolNs.CurrencyType.Gold)
                 FrameworkNs.Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.onMoneyChange -= OnMoneyChangedCall;
             else
             FrameworkNs.Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.OnCurrencyChanged -= OnCurrencyChanged;
@@ -120,12 +120,12 @@ namespace Zennerix.MissionSystem
         {
             switch (Currency.Type)
             {
-                case ProjectSchoolNs.SchoolNs.CurrencyType.Money:
+                case ProjectSchoolNs.SchoolNs.CurrencyType.Gold:
                     return String.Format(FrameworkNs.Framework.I18nMgr.GetText("获取{0}金钱"),Currency.Amount);
-                case ProjectSchoolNs.SchoolNs.CurrencyType.SchoolCulture:
-                case ProjectSchoolNs.SchoolNs.CurrencyType.Research:
-                case ProjectSchoolNs.SchoolNs.CurrencyType.Industry:
-                case ProjectSchoolNs.SchoolNs.CurrencyType.Introspection:
+                case ProjectSchoolNs.SchoolNs.CurrencyType.CultureScore:
+                case ProjectSchoolNs.SchoolNs.CurrencyType.ScienceScore:
+                case ProjectSchoolNs.SchoolNs.CurrencyType.SportsScore:
+                case ProjectSchoolNs.SchoolNs.CurrencyType.ArtsScore:
                     return String.Format(FrameworkNs.Framework.I18nMgr.GetText("获取{0}{1}贡献度"), Currency.Amount, TextTable.CurrencyTypeText(Currency.Type));
             }
             // Currency types not listed above get an empty text.

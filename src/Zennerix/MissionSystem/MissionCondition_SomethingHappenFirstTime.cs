@@ -231,7 +231,7 @@ namespace Zennerix.MissionSystem
         /// </summary>
         private void CheckCurrencyChanged(CurrencyType currencyType, int Count, MoneyUseType useType)
         {
-            if (currencyType == CurrencyType.CNY) return;
+            if (currencyType == CurrencyType.Gold) return;
             if (Count == 0) return;
             Complete();
         }

@@ -29,7 +29,7 @@ namespace Zennerix.MissionSystem
             Module<SchoolBagModule>.Instance.RemoveItem(useItem);
             useItem.position = position;
             // If navmesh sampling fails, the raw position is kept.
-            if(PutOnNavMesh && Module<MapModule>.Instance.NavMeshSubModule.SamplePosition(useItem.position,out Vector3 result))
+            if(PutOnNavMesh && Module<MapModule>.Instance.NavMeshSubModule.SamplePosition(useItem.position,out Vector3 result, 10))
             {
                 useItem.position = result;
             }

@@ -22,7 +22,7 @@ namespace Zennerix.MissionSystem
             var tabPage = page.TabTitle.TabPage;
             // Waits 0.2 s of normal time so the page's slot UI exists before it is searched.
             // tabPage is captured before the wait.
-            Singleton<TimerManager>.Instance.AddDelayCall(0.2f, TimeMode.Normal, () =>
+            Singleton<TimerManager>.Instance.AddDelayCall(0.2f, TimeMode.Scale, () =>
             {
                 if (single)
                 {

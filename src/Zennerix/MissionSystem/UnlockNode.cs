@@ -35,7 +35,7 @@ namespace Zennerix.MissionSystem
             // loops throw.
             foreach (var b in unlockOrganization)
             {
-                Module<OrganizationModule>.Instance.UnlockOrganization(b.Id);
+                Module<OrganizationModule>.Instance.UnlockOrganization(b.Id, true);
             }
 
             // Forced unlocks apply whatever the state of the technology prerequisites.
@@ -51,14 +51,14 @@ namespace Zennerix.MissionSystem
 
             foreach (var b in unlockPlaceable)
             {
-                Module<SchoolModule>.Instance.UnlockFurniture(b);
+                Module<SchoolModule>.Instance.UnlockFurniture(b, true);
             }
 
             if (unlockBuidingStyle != null)
             {
                 foreach (var i in unlockBuidingStyle)
                 {
-                    Module<SchoolModule>.Instance.UnlockBuildingStyle(i);
+                    Module<SchoolModule>.Instance.UnlockBuildingStyle(i, true, true);
                 }
             }
         }

@@ -237,7 +237,7 @@ namespace Zennerix.OrganizationSystem
                     {
                         SetFoldState(false, false);
                     }
-                }, TimerScope.GAME);
+                }, TimerScope.Game);
             // Registers this card under an alias built from the template id so other systems can
             // look it up. OnEnable and OnDisable repeat this registration and removal.
             SceneObjectLibrary.AddAliasEntities("OrganizationNode_" + organization.TemplateId, gameObject);

@@ -132,7 +132,7 @@ namespace UnityEngine
             var o = (Object)Activator.CreateInstance(t, true);
             o.name = (string)jo["name"] ?? Path.GetFileName(path ?? t.Name);
             if (path != null) s_Cache[path] = o;
-            if (jo["fields"] is JObject f) UnityJson.Populate(o, f, UnityJson.Lenient);
+            UnityJson.Populate(o, jo["fields"] as JObject ?? new JObject(), UnityJson.Lenient);
             if (o is ScriptableObject so) ScriptableObject.Created(so);
             return o;
         }
@@ -156,7 +156,7 @@ namespace UnityEngine
                         var t = TypeFinder.Find((string)c["type"]);
                         if (t == null) continue;
                         Component comp = t == typeof(Transform) || t == typeof(RectTransform) ? go.transform : go.m_Components[i++];
-                        if (c["fields"] is JObject f) UnityJson.Populate(comp, f, UnityJson.Lenient);
+                        UnityJson.Populate(comp, c["fields"] as JObject ?? new JObject(), UnityJson.Lenient);
                     }
                 }
             }

@@ -146,7 +146,23 @@ namespace UnityEngine
                 }
                 catch (Exception e) { Debug.LogWarning($"JSON: can't set {target.GetType().Name}.{p.Name}: {e.Message}"); }
             }
+            if (s == Lenient && target.GetType().Assembly != typeof(Object).Assembly) FillDefaults(target, 0);
             if (target is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
+        }
+
+        /// <summary>As the engine loads an asset, no serialized string, array, list or [Serializable] class is left null: what the
+        /// data doesn't give is empty (nested classes to a depth of 10).</summary>
+        static void FillDefaults(object target, int depth)
+        {
+            foreach (var f in SerializedFields.Of(target.GetType()))
+            {
+                var t = f.FieldType;
+                if (depth > 10 || t.IsValueType || typeof(Object).IsAssignableFrom(t) || f.IsDefined(typeof(SerializeReference), true) || !CanSerialize(t, true) || f.GetValue(target) != null) continue;
+                var v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+                if (t.GetConstructor(Type.EmptyTypes) != null && !t.IsArray) v = Activator.CreateInstance(t);
+                if (!t.IsArray && !t.IsGenericType && t != typeof(string)) FillDefaults(v, depth + 1);
+                f.SetValue(target, v);
+            }
         }
         internal static object Read(JToken v, Type t, JsonSerializer s) => typeof(Object).IsAssignableFrom(t) ? Resolve(v, t) : v.ToObject(t, s);
 

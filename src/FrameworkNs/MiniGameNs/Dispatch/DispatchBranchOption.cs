@@ -98,8 +98,8 @@ namespace FrameworkNs.MiniGameNs.Dispatch
                 buttonBuffer.Add(button);
             }
 
-            var messageBox = CommonMessageBox.NewBox(title, desp, icon, buttonBuffer.ToArray(),
-                templete: "DispatchEventMessageBox");
+            var messageBox = CommonMessageBox.NewBox(title, desp, icon, buttonBuffer.ToArray(), true,
+                templateKey: "DispatchEventMessageBox");
             var dispatchMsgBox = messageBox.GetComponent<DispatchEventMessageBox>();
             if (dispatchMsgBox.character)
             {

@@ -30,7 +30,7 @@ namespace FrameworkNs.MiniGameNs.Dispatch
             var messageBox = CommonMessageBox.NewBox(title, desp, icon, new[]
             {
                 CommonButton.NewConfirmConfig()
-            }, onClose: () => { Activate("OnClose"); }, templete: "DispatchEventMessageBox");
+            }, true, onCloseCall: () => { Activate("OnClose"); }, templateKey: "DispatchEventMessageBox");
             var dispatchMsgBox = messageBox.GetComponent<DispatchEventMessageBox>();
             // The icon is read from the input port first, and the field keeps the result for later
             // activations.

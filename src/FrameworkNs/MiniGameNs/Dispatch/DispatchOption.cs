@@ -42,10 +42,10 @@ namespace FrameworkNs.MiniGameNs.Dispatch
                 var messageBox = CommonMessageBox.NewBox(title, exp, icon, new []
                 {
                     CommonButton.NewConfirmConfig()
-                }, onClose: ()=>
+                }, true, onCloseCall: ()=>
                 {
                     Activate(nameof(OnClose));
-                }, templete: "DispatchEventMessageBox");
+                }, templateKey: "DispatchEventMessageBox");
 
                 var dispatchMessageBox = messageBox.GetComponent<DispatchEventMessageBox>();
                 if (dispatchMessageBox.character != null)
@@ -75,8 +75,8 @@ namespace FrameworkNs.MiniGameNs.Dispatch
                 string portName = $"{nameof(output)} {i}";
                 buttons[i].OnClick += () => { Activate(portName); };
             }
-            var msgbox = CommonMessageBox.NewBox(title, exp, icon, buttons, 
-                templete: "DispatchEventMessageBox");
+            var msgbox = CommonMessageBox.NewBox(title, exp, icon, buttons, true,
+                templateKey: "DispatchEventMessageBox");
             
             var messageBoxV2 = msgbox.GetComponent<DispatchEventMessageBox>();
             if (messageBoxV2.character != null)

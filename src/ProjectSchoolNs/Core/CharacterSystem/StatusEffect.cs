@@ -108,7 +108,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
 
             string messageboxtitle = I18nMgr.GetText("猫猫艺术家");
             string messageboxText = I18nMgr.GetFormartText("key咕噜猫tag效果弹窗文本", "在{0}的教导下，{1}有{2}名学生获得{3}。", I18nMgr.GetText("Solnorix"), organization.GetName(), studentCount, tag.GetTagName());
-            CommonMessageBox.NewSoftMessageBoxV2(messageboxtitle, messageboxText, organization.GetIcon(), today: true, confirmTime: 5f);
+            CommonMessageBox.NewSoftMessageBoxV2(messageboxtitle, messageboxText, organization.GetIcon(), lifeTime: 5f);
         }
 
         public override string GetInfo()

@@ -144,7 +144,7 @@ namespace ProjectSchoolNs.DisasterNs.EarthquakeNs
 
             CommonMessageBox.NewSoftMessageBoxV2(FrameworkNs.Framework.I18nMgr.GetText("发生了地震", null),
                 FrameworkNs.Framework.I18nMgr.GetText("地震啦！", "快组织同学们避难！"), SpriteTable.GetSprite("UITiled_65"),
-                Focus, null, duration: 5, cameraFocus: true);
+                Focus, null, lifeTime: 5);
             Singleton<BGMManager>.Instance.StartEathquakeEmergency();
 
             // The next natural quake is counted from this start, using school level and a random
@@ -650,7 +650,7 @@ namespace ProjectSchoolNs.DisasterNs.EarthquakeNs
                 new CommonButton.CommonButtonConfig[]
                 {
                     CommonButton.NewConfirmConfigPositive()
-                }, save: false);
+                }, true);
         }
 
         private static Vector3Int AlignBuilding(Vector3Int position)

@@ -7,6 +7,7 @@ using UnityEngine.Events;
 using UnityEngine.Networking;
 using Debugger = UnityEngine.Debug;
 using UnityEngine.UI;
+using Helpers2;
 
 namespace ProjectSchoolNs.DisasterNs.EarthquakeNs
 {

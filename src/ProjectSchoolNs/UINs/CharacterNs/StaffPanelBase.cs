@@ -178,7 +178,7 @@ namespace ProjectSchoolNs.UINs.CharacterNs
                 foreach (CultivationPlan plan in widget.CultivationPlans)
                 {
                     fullCount++;
-                    if (plan.State != CultivationPlanState.withoutStudents && plan.State != CultivationPlanState.finish)
+                    if (plan.State != CultivationPlanState.idle && plan.State != CultivationPlanState.finish)
                     {
                         count++;
                     }
@@ -289,7 +289,7 @@ namespace ProjectSchoolNs.UINs.CharacterNs
                 
                 foreach (var (_, jobSlot) in o.JobSlotDict)
                 {
-                    if (jobSlot.SuitableGroupType != SuitableGroupType.AllPurpose && jobSlot.SuitableGroupType != SuitableGroupType.Teachers) continue;
+                    if (jobSlot.SuitableGroupType != SuitableGroupType.All && jobSlot.SuitableGroupType != SuitableGroupType.Teachers) continue;
                     // A slot needs an offer condition that passes for this character. A slot with
                     // no condition is always skipped.
                     if (jobSlot.GetOfferCondition() == null || !jobSlot.GetOfferCondition().CheckCondition(c).Item1) continue;

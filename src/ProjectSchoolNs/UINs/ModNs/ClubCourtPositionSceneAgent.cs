@@ -24,7 +24,7 @@ namespace ProjectSchoolNs.UINs.ModNs
             base.transform.position = position;
             // RotY is relative to the pivot, the inverse of SyncToPoint in the edit panel.
             base.transform.rotation = owner.ModelPivot.rotation * Quaternion.Euler(0f, data.RotY, 0f);
-            preview.Drawer.SetAnimation(memberJobDefinitionProxy.AnimationId);
+            preview.Drawer.SetAnimation(memberJobDefinitionProxy.AnimationId, 1);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace ProjectSchoolNs.UINs.ReminderNs
 
                 reminderFE.KeyConfig = new KeyConfigRef<ButtonKeyConfig>
                 {
-                    KeyConfig = new ButtonKeyConfig(ButtonKeyType.Confirm)
+                    KeyConfig = new ButtonKeyConfig { KeyType = ButtonKeyType.Confirm }
                 };
             }
         }

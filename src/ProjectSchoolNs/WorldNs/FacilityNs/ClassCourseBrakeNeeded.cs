@@ -44,7 +44,7 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
             {
                 return;
             }
-            if (lesson.Course != null && lesson.Course.courseType == CourseType.Common)
+            if (lesson.Course != null && lesson.Course.courseType == CourseType.BaseCourse)
             {
                 Check();
             }

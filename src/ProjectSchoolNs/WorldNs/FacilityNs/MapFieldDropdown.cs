@@ -100,7 +100,7 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
         {
             // Opening and closing once after a short delay creates the list canvas so its sorting
             // order can be set above other UI.
-            Singleton<TimerManager>.Instance.AddDelayCall(0.01f, TimeMode.Ignored, () =>
+            Singleton<TimerManager>.Instance.AddDelayCall(0.01f, TimeMode.Unscale, () =>
             {
                 if (!dropdown)
                 {

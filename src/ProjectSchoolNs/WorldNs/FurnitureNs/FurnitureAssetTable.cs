@@ -223,7 +223,7 @@ namespace ProjectSchoolNs.WorldNs.FurnitureNs
                 // ReloadFurnitureModAssets has to run first.
                 if (modAsset.SerializeData.UnlockOnStart)
                 {
-                    Module<SchoolModule>.Instance.UnlockFurniture(modAsset.Data);
+                    Module<SchoolModule>.Instance.UnlockFurniture(modAsset.Data, false);
                 }
             }
         }

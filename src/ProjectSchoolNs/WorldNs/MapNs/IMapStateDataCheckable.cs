@@ -29,6 +29,11 @@ namespace ProjectSchoolNs.WorldNs.MapNs
         needNoCarpet = 1 << 14,
         needNoCeiling = 1 << 15,
         outofRange =                1 << 30,
+        CheckPointInMap = 1 << 16,
+        NeetInStreetWall = 1 << 17,
+        CantPlaceInThisBlockOnMapState = 1 << 18,
+        CantPlaceFurnitureOnStair = 1 << 19,
+        CantPlaceFurnitureWithoutStair = 1 << 20,
     }
    
     public interface I_MapStateCheckable

@@ -473,48 +473,48 @@ namespace ProjectSchoolNs.WorldNs.MapNs
                 // Each set flag adds one localized reason; the log is a HashSet, so flags sharing
                 // the same text produce it once.
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.NeetOutSide) > 0)
+                     ReasonEnum.outside) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("需要放置在室外"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.NeetInStreet) > 0)
+                     ReasonEnum.inside) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("需要放置在室内"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.NeetBePlaceOnWall) > 0)
+                     ReasonEnum.needWall) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("需要倚靠墙壁"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.CheckPointInMap) > 0)
+                     ReasonEnum.CheckPointInMap) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("放置区域存在障碍物"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.NeetBeOnSomeThing) > 0)
+                     ReasonEnum.needFurniture) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("放置区域需要家具"));
                 }
 
-                if ((complicatedData.reason.resonEnum & CheckResonEnum.NeetInStreetWall) >
+                if ((complicatedData.reason.resonEnum & ReasonEnum.NeetInStreetWall) >
                     0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("放置区域存在障碍物"));
                 }
 
-                if ((complicatedData.reason.resonEnum & CheckResonEnum.NeetNextToWindow) >
+                if ((complicatedData.reason.resonEnum & ReasonEnum.needWindow) >
                     0)
                 {
                     complicatedData.reason.stringReason
@@ -522,63 +522,63 @@ namespace ProjectSchoolNs.WorldNs.MapNs
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.CantBePlacedInWall) > 0)
+                     ReasonEnum.neednoWall) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("放置区域存在障碍物"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.CantPlaceInThisBlockOnMapState) > 0)
+                     ReasonEnum.CantPlaceInThisBlockOnMapState) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("放置区域存在障碍物"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.CantPlaceInThisBlockOnThestStateData2) > 0)
+                     ReasonEnum.outofRange) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("放置区域超出范围"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.CheckFacilityData) > 0)
+                     ReasonEnum.outOfFacility) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("需要放置在当前设施内"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.CheckNeedGround) > 0)
+                     ReasonEnum.needGround) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("需要放置在地面上"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.CheckFurniturereChek) > 0)
+                     ReasonEnum.invalidArea) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("该区域无法放置家具"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.NeekOnPatch) > 0)
+                     ReasonEnum.needCarpet) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("需要放置在地毯上"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.CantPlaceFurnitureOnStair) > 0)
+                     ReasonEnum.CantPlaceFurnitureOnStair) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("放置区域存在障碍物"));
                 }
 
                 if ((complicatedData.reason.resonEnum &
-                     CheckResonEnum.CantPlaceFurnitureWithoutStair) > 0)
+                     ReasonEnum.CantPlaceFurnitureWithoutStair) > 0)
                 {
                     complicatedData.reason.stringReason
                         ?.Add(Framework.I18nMgr.GetText("放置区域存在障碍物"));

@@ -36,12 +36,16 @@ namespace ProjectSchoolNs.ChannelNs.SteamNs.ModNs
             }
         }
 
-        public void UpdateModData(LocalMod mod, string changeNote, Action onSucceed, Action<string> onFailed)
+        public void UpdateModData(LocalMod mod, string changeNote, Action onSucceed, Action<ModUpdateErrorReason> onFailed)
         {
-            onFailed?.Invoke("Steam is not available");
+            onFailed?.Invoke(new ModUpdateErrorReason(ModUpdateErrorReason.Type.Other, "Steam is not available"));
         }
 
         public void OpenModUrl(string modId)
+        {
+        }
+
+        public void OpenWorkshopUrl()
         {
         }
     }
