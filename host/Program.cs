@@ -14,7 +14,7 @@ namespace ProjectSchoolHost
 {
     public static class Program
     {
-        const float FrameTime = 1f / 60f;
+        internal const float FrameTime = 1f / 60f;
 
         public static int Main(string[] args)
         {
@@ -39,7 +39,7 @@ namespace ProjectSchoolHost
         }
 
         /// <summary>Builds the start scene: the event system, the framework set-up and the launcher.</summary>
-        static void Boot()
+        internal static void Boot()
         {
             EngineLoop.BuildScenes.AddRange(new[] { "Start", "NewWorld", "Main", "Empty" });
             SceneManager.sceneLoaded += OnSceneLoaded;
@@ -58,11 +58,11 @@ namespace ProjectSchoolHost
             EngineLoop.RaiseSceneLoaded();
         }
 
-        /// <summary>True once the main menu panel stands in a loaded scene and has become the game's state.</summary>
-        static bool MainMenuOpen()
+        /// <summary>True once the loading has ended with the main menu panel in the loaded scene as the game's state.</summary>
+        internal static bool MainMenuOpen()
         {
             var panel = UnityEngine.Object.FindObjectOfType<StartMainPanel>();
-            return panel && panel.isActiveAndEnabled && FrameworkNs.Module<GameStateModule>.Instance?.gameState.currentState == (IGameState)panel;
+            return panel && panel.isActiveAndEnabled && !GameLoadingManager.Instance.IsLoading && FrameworkNs.Module<GameStateModule>.Instance?.gameState.currentState == (IGameState)panel;
         }
 
         // The "Main" scene holds the main menu panel.

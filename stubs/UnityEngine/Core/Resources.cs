@@ -17,6 +17,8 @@
 //  * A member that holds a UnityEngine.Object: null; {"ref": "Child/Grandchild"} = the object at that path in the same prefab
 //    ("" = its root), or its component of the member's type; {"asset": "Folder/Name"} or "Folder/Name" = another asset
 //    loaded by Resources.Load; {"type": "...", "fields": {...}} = an asset written inline (a sub-asset).
+//  * As in the engine, a serialized string, array, list or [Serializable] class of the game's types that the data doesn't give
+//    loads empty, not null.
 //  * Any other file (.txt, .bytes, .csv, or .json holding neither "type" nor "components"/"children") is a TextAsset,
 //    and any file loads as a TextAsset when a TextAsset is asked for.
 //  * Missing art (a Sprite or Texture asked for and absent) gives a blank placeholder; any other missing asset gives null.

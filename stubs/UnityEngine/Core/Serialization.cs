@@ -150,17 +150,28 @@ namespace UnityEngine
             if (target is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
         }
 
-        /// <summary>As the engine loads an asset, no serialized string, array, list or [Serializable] class is left null: what the
-        /// data doesn't give is empty (nested classes to a depth of 10).</summary>
+        /// <summary>As the engine loads an asset, no serialized string, array, list or [Serializable] class is left null, in the
+        /// asset or in the classes, structs and list elements it holds: what the data doesn't give is empty (to a depth of 10).</summary>
         static void FillDefaults(object target, int depth)
         {
             foreach (var f in SerializedFields.Of(target.GetType()))
             {
                 var t = f.FieldType;
-                if (depth > 10 || t.IsValueType || typeof(Object).IsAssignableFrom(t) || f.IsDefined(typeof(SerializeReference), true) || !CanSerialize(t, true) || f.GetValue(target) != null) continue;
-                var v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
-                if (t.GetConstructor(Type.EmptyTypes) != null && !t.IsArray) v = Activator.CreateInstance(t);
-                if (!t.IsArray && !t.IsGenericType && t != typeof(string)) FillDefaults(v, depth + 1);
+                if (depth > 10 || t.IsPrimitive || t.IsEnum || typeof(Object).IsAssignableFrom(t) || f.IsDefined(typeof(SerializeReference), true) || !CanSerialize(t, true)) continue;
+                var v = f.GetValue(target);
+                if (v == null)
+                {
+                    v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+                        : t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : RuntimeHelpers.GetUninitializedObject(t);
+                }
+                if (v is IList list)
+                {
+                    foreach (var e in list) if (e != null && !(e is Object) && !(e is string) && !e.GetType().IsValueType) FillDefaults(e, depth + 1);
+                }
+                else if (!(v is string))
+                {
+                    FillDefaults(v, depth + 1);
+                }
                 f.SetValue(target, v);
             }
         }

@@ -117,6 +117,7 @@ namespace UnityEngine
         public Vector2 mainTextureOffset { get; set; }
         public Vector2 mainTextureScale { get; set; } = Vector2.one;
 
+        internal Material() { }
         public Material(Shader shader) { this.shader = shader; name = shader?.name; }
         public Material(Material source)
         {
