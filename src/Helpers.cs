@@ -24,16 +24,9 @@ public static class Helpers
     /// </summary>
     public static void DestroyAllChild(this Component root)
     {
-        if (!root)
+        if (root)
         {
-            return;
-        }
-        var transform = root.transform;
-        for (int i = transform.childCount - 1; i >= 0; i--)
-        {
-            var child = transform.GetChild(i).gameObject;
-            child.transform.SetParent(null, false);
-            Object.Destroy(child);
+            CydaLin.Kit.DestoryAllChild(root.transform);
         }
     }
 

@@ -79,6 +79,10 @@ public class PlayerInputControl : IInputActionCollection2, IDisposable
     {
         asset = InputActionAsset.FromJson(BuildJson());
         asset.name = nameof(PlayerInputControl);
+        StaticBind = new StaticBindActions(this);
+        DynamicBind = new DynamicBindActions(this);
+        StaticUIBind = new StaticUIBindActions(this);
+        UI = new UIActions(this);
     }
 
     private static string BuildJson()
@@ -155,28 +159,38 @@ public class PlayerInputControl : IInputActionCollection2, IDisposable
 
     public int FindBinding(InputBinding bindingMask, out InputAction action) => asset.FindBinding(bindingMask, out action);
 
-    private InputAction Get(string map, string action) => asset.FindActionMap(map, true).FindAction(action, true);
-
     /// <summary>
     /// 全局按键
     /// </summary>
     public struct StaticBindActions
     {
-        private readonly PlayerInputControl wrapper;
+        private readonly InputActionMap map;
 
-        public StaticBindActions(PlayerInputControl wrapper) => this.wrapper = wrapper;
+        public StaticBindActions(PlayerInputControl wrapper)
+        {
+            map = wrapper.asset.FindActionMap("StaticBind", true);
+            Back = map.FindAction("Back", true);
+            Control = map.FindAction("Control", true);
+            Shift = map.FindAction("Shift", true);
+            Move = map.FindAction("Move", true);
+            SwitchTimeMode = map.FindAction("SwitchTimeMode", true);
+            TimeSpeed1 = map.FindAction("TimeSpeed1", true);
+            TimeSpeed2 = map.FindAction("TimeSpeed2", true);
+            TimeSpeed4 = map.FindAction("TimeSpeed4", true);
+            TimeSpeed5 = map.FindAction("TimeSpeed5", true);
+        }
 
-        public InputAction Back => wrapper.Get("StaticBind", "Back");
-        public InputAction Control => wrapper.Get("StaticBind", "Control");
-        public InputAction Shift => wrapper.Get("StaticBind", "Shift");
-        public InputAction Move => wrapper.Get("StaticBind", "Move");
-        public InputAction SwitchTimeMode => wrapper.Get("StaticBind", "SwitchTimeMode");
-        public InputAction TimeSpeed1 => wrapper.Get("StaticBind", "TimeSpeed1");
-        public InputAction TimeSpeed2 => wrapper.Get("StaticBind", "TimeSpeed2");
-        public InputAction TimeSpeed4 => wrapper.Get("StaticBind", "TimeSpeed4");
-        public InputAction TimeSpeed5 => wrapper.Get("StaticBind", "TimeSpeed5");
+        public InputAction Back { get; }
+        public InputAction Control { get; }
+        public InputAction Shift { get; }
+        public InputAction Move { get; }
+        public InputAction SwitchTimeMode { get; }
+        public InputAction TimeSpeed1 { get; }
+        public InputAction TimeSpeed2 { get; }
+        public InputAction TimeSpeed4 { get; }
+        public InputAction TimeSpeed5 { get; }
 
-        public InputActionMap Get() => wrapper.asset.FindActionMap("StaticBind", true);
+        public InputActionMap Get() => map;
     }
 
     /// <summary>
@@ -184,24 +198,35 @@ public class PlayerInputControl : IInputActionCollection2, IDisposable
     /// </summary>
     public struct DynamicBindActions
     {
-        private readonly PlayerInputControl wrapper;
+        private readonly InputActionMap map;
 
-        public DynamicBindActions(PlayerInputControl wrapper) => this.wrapper = wrapper;
+        public DynamicBindActions(PlayerInputControl wrapper)
+        {
+            map = wrapper.asset.FindActionMap("DynamicBind", true);
+            ChangeWall = map.FindAction("ChangeWall", true);
+            OpenBag = map.FindAction("OpenBag", true);
+            Interact = map.FindAction("Interact", true);
+            RemoveObject = map.FindAction("RemoveObject", true);
+            RotateViewLeft = map.FindAction("RotateViewLeft", true);
+            RotateViewRight = map.FindAction("RotateViewRight", true);
+            RotateObjectLeft = map.FindAction("RotateObjectLeft", true);
+            RotateObjectRight = map.FindAction("RotateObjectRight", true);
+            FloorDown = map.FindAction("FloorDown", true);
+            FloorUp = map.FindAction("FloorUp", true);
+        }
 
-        private InputAction A(string name) => wrapper.Get("DynamicBind", name);
+        public InputAction ChangeWall { get; }
+        public InputAction OpenBag { get; }
+        public InputAction Interact { get; }
+        public InputAction RemoveObject { get; }
+        public InputAction RotateViewLeft { get; }
+        public InputAction RotateViewRight { get; }
+        public InputAction RotateObjectLeft { get; }
+        public InputAction RotateObjectRight { get; }
+        public InputAction FloorDown { get; }
+        public InputAction FloorUp { get; }
 
-        public InputAction ChangeWall => A("ChangeWall");
-        public InputAction OpenBag => A("OpenBag");
-        public InputAction Interact => A("Interact");
-        public InputAction RemoveObject => A("RemoveObject");
-        public InputAction RotateViewLeft => A("RotateViewLeft");
-        public InputAction RotateViewRight => A("RotateViewRight");
-        public InputAction RotateObjectLeft => A("RotateObjectLeft");
-        public InputAction RotateObjectRight => A("RotateObjectRight");
-        public InputAction FloorDown => A("FloorDown");
-        public InputAction FloorUp => A("FloorUp");
-
-        public InputActionMap Get() => wrapper.asset.FindActionMap("DynamicBind", true);
+        public InputActionMap Get() => map;
     }
 
     /// <summary>
@@ -209,42 +234,71 @@ public class PlayerInputControl : IInputActionCollection2, IDisposable
     /// </summary>
     public struct StaticUIBindActions
     {
-        private readonly PlayerInputControl wrapper;
+        private readonly InputActionMap map;
 
-        public StaticUIBindActions(PlayerInputControl wrapper) => this.wrapper = wrapper;
+        public StaticUIBindActions(PlayerInputControl wrapper)
+        {
+            map = wrapper.asset.FindActionMap("StaticUIBind", true);
+            Confirm = map.FindAction("Confirm", true);
+            Cancel = map.FindAction("Cancel", true);
+            Special1 = map.FindAction("Special1", true);
+            Special2 = map.FindAction("Special2", true);
+            Select = map.FindAction("Select", true);
+            Start = map.FindAction("Start", true);
+            LeftStickPress = map.FindAction("LeftStickPress", true);
+            RightStickPress = map.FindAction("RightStickPress", true);
+            LeftShoulder = map.FindAction("LeftShoulder", true);
+            RightShoulder = map.FindAction("RightShoulder", true);
+            LeftTrigger = map.FindAction("LeftTrigger", true);
+            RightTrigger = map.FindAction("RightTrigger", true);
+            D_Up = map.FindAction("D_Up", true);
+            D_Down = map.FindAction("D_Down", true);
+            D_Left = map.FindAction("D_Left", true);
+            D_Right = map.FindAction("D_Right", true);
+            LS_Up = map.FindAction("LS_Up", true);
+            LS_Down = map.FindAction("LS_Down", true);
+            LS_Left = map.FindAction("LS_Left", true);
+            LS_Right = map.FindAction("LS_Right", true);
+            RS_Up = map.FindAction("RS_Up", true);
+            RS_Down = map.FindAction("RS_Down", true);
+            RS_Left = map.FindAction("RS_Left", true);
+            RS_Right = map.FindAction("RS_Right", true);
+            LeftNavigate = map.FindAction("LeftNavigate", true);
+            DPadNavigate = map.FindAction("DPadNavigate", true);
+            LeftStickNavigate = map.FindAction("LeftStickNavigate", true);
+            RightStickNavigate = map.FindAction("RightStickNavigate", true);
+        }
 
-        private InputAction A(string name) => wrapper.Get("StaticUIBind", name);
+        public InputAction Confirm { get; }
+        public InputAction Cancel { get; }
+        public InputAction Special1 { get; }
+        public InputAction Special2 { get; }
+        public InputAction Select { get; }
+        public InputAction Start { get; }
+        public InputAction LeftStickPress { get; }
+        public InputAction RightStickPress { get; }
+        public InputAction LeftShoulder { get; }
+        public InputAction RightShoulder { get; }
+        public InputAction LeftTrigger { get; }
+        public InputAction RightTrigger { get; }
+        public InputAction D_Up { get; }
+        public InputAction D_Down { get; }
+        public InputAction D_Left { get; }
+        public InputAction D_Right { get; }
+        public InputAction LS_Up { get; }
+        public InputAction LS_Down { get; }
+        public InputAction LS_Left { get; }
+        public InputAction LS_Right { get; }
+        public InputAction RS_Up { get; }
+        public InputAction RS_Down { get; }
+        public InputAction RS_Left { get; }
+        public InputAction RS_Right { get; }
+        public InputAction LeftNavigate { get; }
+        public InputAction DPadNavigate { get; }
+        public InputAction LeftStickNavigate { get; }
+        public InputAction RightStickNavigate { get; }
 
-        public InputAction Confirm => A("Confirm");
-        public InputAction Cancel => A("Cancel");
-        public InputAction Special1 => A("Special1");
-        public InputAction Special2 => A("Special2");
-        public InputAction Select => A("Select");
-        public InputAction Start => A("Start");
-        public InputAction LeftStickPress => A("LeftStickPress");
-        public InputAction RightStickPress => A("RightStickPress");
-        public InputAction LeftShoulder => A("LeftShoulder");
-        public InputAction RightShoulder => A("RightShoulder");
-        public InputAction LeftTrigger => A("LeftTrigger");
-        public InputAction RightTrigger => A("RightTrigger");
-        public InputAction D_Up => A("D_Up");
-        public InputAction D_Down => A("D_Down");
-        public InputAction D_Left => A("D_Left");
-        public InputAction D_Right => A("D_Right");
-        public InputAction LS_Up => A("LS_Up");
-        public InputAction LS_Down => A("LS_Down");
-        public InputAction LS_Left => A("LS_Left");
-        public InputAction LS_Right => A("LS_Right");
-        public InputAction RS_Up => A("RS_Up");
-        public InputAction RS_Down => A("RS_Down");
-        public InputAction RS_Left => A("RS_Left");
-        public InputAction RS_Right => A("RS_Right");
-        public InputAction LeftNavigate => A("LeftNavigate");
-        public InputAction DPadNavigate => A("DPadNavigate");
-        public InputAction LeftStickNavigate => A("LeftStickNavigate");
-        public InputAction RightStickNavigate => A("RightStickNavigate");
-
-        public InputActionMap Get() => wrapper.asset.FindActionMap("StaticUIBind", true);
+        public InputActionMap Get() => map;
     }
 
     /// <summary>
@@ -252,24 +306,32 @@ public class PlayerInputControl : IInputActionCollection2, IDisposable
     /// </summary>
     public struct UIActions
     {
-        private readonly PlayerInputControl wrapper;
+        private readonly InputActionMap map;
 
-        public UIActions(PlayerInputControl wrapper) => this.wrapper = wrapper;
+        public UIActions(PlayerInputControl wrapper)
+        {
+            map = wrapper.asset.FindActionMap("UI", true);
+            Click = map.FindAction("Click", true);
+            RightClick = map.FindAction("RightClick", true);
+            MiddleClick = map.FindAction("MiddleClick", true);
+            Point = map.FindAction("Point", true);
+            ScrollWheel = map.FindAction("ScrollWheel", true);
+        }
 
-        public InputAction Click => wrapper.Get("UI", "Click");
-        public InputAction RightClick => wrapper.Get("UI", "RightClick");
-        public InputAction MiddleClick => wrapper.Get("UI", "MiddleClick");
-        public InputAction Point => wrapper.Get("UI", "Point");
-        public InputAction ScrollWheel => wrapper.Get("UI", "ScrollWheel");
+        public InputAction Click { get; }
+        public InputAction RightClick { get; }
+        public InputAction MiddleClick { get; }
+        public InputAction Point { get; }
+        public InputAction ScrollWheel { get; }
 
-        public InputActionMap Get() => wrapper.asset.FindActionMap("UI", true);
+        public InputActionMap Get() => map;
     }
 
-    public StaticBindActions StaticBind => new StaticBindActions(this);
+    public StaticBindActions StaticBind { get; }
 
-    public DynamicBindActions DynamicBind => new DynamicBindActions(this);
+    public DynamicBindActions DynamicBind { get; }
 
-    public StaticUIBindActions StaticUIBind => new StaticUIBindActions(this);
+    public StaticUIBindActions StaticUIBind { get; }
 
-    public UIActions UI => new UIActions(this);
+    public UIActions UI { get; }
 }

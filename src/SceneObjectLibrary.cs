@@ -139,7 +139,12 @@ public class SceneObjectLibrary : MonoBehaviour
 
     public static bool ChackHaveAliasEntities(string alias)
     {
-        return GetAliasEntities(alias).Count > 0;
+        if (string.IsNullOrEmpty(alias) || !aliasEntities.TryGetValue(alias, out var list))
+        {
+            return false;
+        }
+        list.RemoveAll(go => !go);
+        return list.Count > 0;
     }
 
     private static void NotifyChanged()

@@ -77,8 +77,6 @@ namespace Fenbemex
 
         public int Second => (int)(TicksOfDay / S.TicksPerSecond % S.SecondPerMinute);
 
-        public int Millisecond => (int)(TicksOfDay / S.TicksPerMillisecond % S.MillisPerSecond);
-
         /// <summary>
         /// 一周中的第几天，1 年 1 月 1 日为 1，周的最后一天为 DayPerWeek
         /// </summary>
@@ -90,8 +88,6 @@ namespace Fenbemex
         public int DayOfYear => DayIndexOfYear + 1;
 
         public GameTimeSpan TimeOfDay => new GameTimeSpan(TicksOfDay);
-
-        public GameDateTime Date => new GameDateTime(TotalDays * S.TicksPerDay);
 
         public GameDateTime Add(GameTimeSpan span) => new GameDateTime(Ticks + span.Ticks);
 
@@ -122,8 +118,6 @@ namespace Fenbemex
             int day = Math.Min(Day, daysInMonth);
             return new GameDateTime((int)y + 1, m, day).Add(TimeOfDay);
         }
-
-        public GameDateTime AddYears(int years) => AddMonths(years * S.MonthPerYear);
 
         /// <summary>
         /// 解析 "月/日" 或 "月/日/年"，如 "3/20/2008"

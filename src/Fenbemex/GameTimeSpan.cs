@@ -35,7 +35,6 @@ namespace Fenbemex
         public int Hours => (int)(Ticks / S.TicksPerHour % S.HourPerDay);
         public int Minutes => (int)(Ticks / S.TicksPerMinute % S.MinutePerHour);
         public int Seconds => (int)(Ticks / S.TicksPerSecond % S.SecondPerMinute);
-        public int Milliseconds => (int)(Ticks / S.TicksPerMillisecond % S.MillisPerSecond);
 
         public double TotalDays => (double)Ticks / S.TicksPerDay;
         public double TotalHours => (double)Ticks / S.TicksPerHour;

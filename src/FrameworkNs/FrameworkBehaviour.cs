@@ -7,24 +7,8 @@ namespace FrameworkNs
     /// and the started modules are updated, then the modules late-updated and the end-of-frame
     /// calls run. One hidden object holds it; it also runs the framework's coroutines.
     /// </summary>
-    public class FrameworkBehaviour : MonoBehaviour
+    public class FrameworkBehaviour : SingletonMonoBehaviour<FrameworkBehaviour>
     {
-        private static FrameworkBehaviour instance;
-
-        public static FrameworkBehaviour Instance
-        {
-            get
-            {
-                if (instance == null)
-                {
-                    var go = new GameObject(nameof(Framework));
-                    DontDestroyOnLoad(go);
-                    instance = go.AddComponent<FrameworkBehaviour>();
-                }
-                return instance;
-            }
-        }
-
         private void Update()
         {
             var dt = Time.deltaTime;

@@ -18,8 +18,7 @@ namespace FrameworkNs
         private readonly List<ITextPostProcess> textPostProcesses = new List<ITextPostProcess>();
         private readonly StringBuilder stringBuilder = new StringBuilder();
         private ILocalization localization;
-        private readonly List<I18nTextArray> textArrays = new List<I18nTextArray>();
-        private readonly List<Action> textDictRefreshes = new List<Action>();
+        private readonly List<Action> textRefreshes = new List<Action>();
 
         public ILocalizationFactory LocalizationFactory { get; private set; }
 
@@ -46,14 +45,9 @@ namespace FrameworkNs
             SetLanguage(language);
         }
 
-        private static bool IsSame(Language a, Language b)
-        {
-            return string.Equals(a.Name, b.Name, StringComparison.OrdinalIgnoreCase);
-        }
-
         public bool IsSupportedLanguage(Language language)
         {
-            return !string.IsNullOrEmpty(language.Name) && SupportedLanguageInfos.Any(i => IsSame(i.Language, language));
+            return !string.IsNullOrEmpty(language.Name) && SupportedLanguageInfos.Any(i => i.Language == language);
         }
 
         /// <summary>
@@ -78,7 +72,7 @@ namespace FrameworkNs
             var infos = SupportedLanguageInfos.ToList();
             foreach (var info in infos)
             {
-                if (IsSame(info.Language, language))
+                if (info.Language == language)
                 {
                     supportedLanguage = info.Language;
                     return true;
@@ -139,16 +133,12 @@ namespace FrameworkNs
 
         public void SetLanguage(Language language)
         {
-            var changed = !IsSame(CurrentLanguage, language) || localization == null;
+            var changed = CurrentLanguage != language || localization == null;
             CurrentLanguage = language;
             localization = LocalizationFactory?.CreateProduct(language);
             if (changed)
             {
-                foreach (var textArray in textArrays)
-                {
-                    textArray.Refresh();
-                }
-                foreach (var refresh in textDictRefreshes)
+                foreach (var refresh in textRefreshes)
                 {
                     refresh();
                 }
@@ -162,14 +152,14 @@ namespace FrameworkNs
         public II18nTextArray TakeTextArray(Func<string[]> factory)
         {
             var textArray = new I18nTextArray(factory);
-            textArrays.Add(textArray);
+            textRefreshes.Add(textArray.Refresh);
             return textArray;
         }
 
         public II18nTextDict<TKey> TakeTextDict<TKey>(Func<Dictionary<TKey, string>> factory)
         {
             var textDict = new I18nTextDict<TKey>(factory);
-            textDictRefreshes.Add(textDict.Refresh);
+            textRefreshes.Add(textDict.Refresh);
             return textDict;
         }
 

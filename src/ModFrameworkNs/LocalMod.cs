@@ -98,15 +98,7 @@ namespace ModFrameworkNs
 
         private Sprite LoadIcon()
         {
-            var path = Path.Combine(Folder, IconFileName);
-            if (!File.Exists(path))
-            {
-                return null;
-            }
-
-            var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-            texture.LoadImage(File.ReadAllBytes(path));
-            return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+            return ModImage.LoadSprite(Path.Combine(Folder, IconFileName));
         }
     }
 }

@@ -29,8 +29,7 @@ namespace ProjectSchoolNs
                 {
                     if (obj != null)
                     {
-                        var promptBox = ObjectTable.GetUIDataInstance("PromptBox", UILayer.MiddleUI);
-                        promptBox.transform.SetParent(obj.transform);
+                        var promptBox = NewPromptBox(obj);
                         // Zero offsets stretch the box over the target, assuming the prefab's
                         // anchors span the whole parent.
                         promptBox.GetComponent<RectTransform>().offsetMin = Vector2.zero;
@@ -39,10 +38,7 @@ namespace ProjectSchoolNs
                     }
                 }
                 // Only the last matched object is focused, and only while focus mode is on.
-                if (temp && Singleton<FocusManager>.Instance.IsFocusMode)
-                {
-                    FocusUtil.TryFocusTarget(temp);
-                }
+                FocusInFocusMode(temp);
             }
         }
 
@@ -62,9 +58,22 @@ namespace ProjectSchoolNs
             }
             if (!target)
                 return null;
+            return NewPromptBox(target);
+        }
+
+        private static GameObject NewPromptBox(GameObject target)
+        {
             var promptBox = ObjectTable.GetUIDataInstance("PromptBox", UILayer.MiddleUI);
             promptBox.transform.SetParent(target.transform);
             return promptBox;
+        }
+
+        private static void FocusInFocusMode(GameObject target)
+        {
+            if (target && Singleton<FocusManager>.Instance.IsFocusMode)
+            {
+                FocusUtil.TryFocusTarget(target);
+            }
         }
 
         /// <summary>
@@ -83,10 +92,7 @@ namespace ProjectSchoolNs
             rect.anchorMax = anchor;
             rect.pivot = new Vector2(1f - anchor.x, anchor.y);
             rect.anchoredPosition = Vector2.zero;
-            if (Singleton<FocusManager>.Instance.IsFocusMode)
-            {
-                FocusUtil.TryFocusTarget(promptBox.transform.parent.gameObject);
-            }
+            FocusInFocusMode(promptBox.transform.parent.gameObject);
         }
 
         public class GameEvent_AddPromptBox : GameEvent

@@ -1,12 +1,10 @@
-using System.Collections.Generic;
 using FrameworkNs;
-using ProjectSchoolNs.CameraNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs
 {
     /// <summary>
-    /// 场景图标的绘制数据：每帧由 SceneIconModule 交来可见的图标组，各组按相机朝向展开成绘制元素。
+    /// 场景图标的绘制数据：每帧由 SceneIconModule 交来可见的图标组。
     /// 有锁（如开场界面、考试演出）时本帧不收集，场景图标全部隐藏
     /// </summary>
     public class SceneIconDrawerModule : Module<SceneIconDrawerModule>
@@ -23,43 +21,35 @@ namespace ProjectSchoolNs
             public SceneIconLayer layer;
         }
 
-        private readonly HashSet<object> drawerLockers = new HashSet<object>();
-        private readonly List<SceneIconDrawElement> drawElements = new List<SceneIconDrawElement>();
+        private readonly LogicLock drawerLocker = new LogicLock();
 
         /// <summary>
-        /// 本帧要绘制的元素
+        /// 本帧要绘制的图标组，只有前 GroupCount 个有效；绘制时各组按相机朝向展开成绘制元素
         /// </summary>
-        public IReadOnlyList<SceneIconDrawElement> DrawElements => drawElements;
+        public SceneIconElementGroupBase[] Groups { get; private set; }
 
-        public bool IsLocked => drawerLockers.Count > 0;
+        public int GroupCount { get; private set; }
+
+        public bool IsLocked => drawerLocker.IsLocked;
 
         public void AddDrawerLocker(object locker)
         {
-            drawerLockers.Add(locker);
-            drawElements.Clear();
+            drawerLocker.Lock(locker);
+            GroupCount = 0;
         }
 
         public void RemoveDrawerLocker(object locker)
         {
-            drawerLockers.Remove(locker);
+            drawerLocker.Unlock(locker);
         }
 
         /// <summary>
-        /// groups 中只有前 count 个有效。图标偏移按相机旋转转到世界方向，使图标始终面向相机
+        /// groups 中只有前 count 个有效
         /// </summary>
         public void AddDrawElementGroup(SceneIconElementGroupBase[] groups, int count)
         {
-            drawElements.Clear();
-            if (IsLocked)
-            {
-                return;
-            }
-            var camera = Module<CameraModule>.Instance?.MainControl?.Camera;
-            Matrix4x4 localToWorld = camera ? Matrix4x4.Rotate(camera.transform.rotation) : Matrix4x4.identity;
-            for (int i = 0; i < count; i++)
-            {
-                groups[i].AddDrawData(localToWorld, 1f, drawElements);
-            }
+            Groups = groups;
+            GroupCount = IsLocked ? 0 : count;
         }
     }
 }

@@ -92,13 +92,16 @@ namespace FancyScrollView
 
         protected virtual void UpdatePosition(float position) => UpdatePosition(position, false);
 
+        private protected void EnsureInitialized()
+        {
+            if (initialized) return;
+            Initialize();
+            initialized = true;
+        }
+
         void UpdatePosition(float position, bool forceRefresh)
         {
-            if (!initialized)
-            {
-                Initialize();
-                initialized = true;
-            }
+            EnsureInitialized();
             currentPosition = position;
             float p = position - scrollOffset / cellInterval;
             int firstIndex = Mathf.CeilToInt(p);
@@ -185,7 +188,9 @@ namespace FancyScrollView
 
         float ScrollSize => ViewportSize + reuseCellMarginCount * Stride * 2f;
 
-        protected float MaxScrollPosition => Mathf.Max(0f, (paddingHead + ItemsSource.Count * Stride - spacing + paddingTail - ViewportSize) / Stride);
+        float ContentSize => paddingHead + ItemsSource.Count * Stride - spacing + paddingTail;
+
+        protected float MaxScrollPosition => Mathf.Max(0f, (ContentSize - ViewportSize) / Stride);
 
         protected override void Initialize()
         {
@@ -207,11 +212,7 @@ namespace FancyScrollView
         protected override void UpdateContents(IReadOnlyList<TItemData> items)
         {
             ItemsSource = items ?? Array.Empty<TItemData>();
-            if (!initialized)
-            {
-                Initialize();
-                initialized = true;
-            }
+            EnsureInitialized();
             Layout();
             RefreshScroller();
             base.UpdateContents(ItemsSource);
@@ -222,7 +223,7 @@ namespace FancyScrollView
             Scroller.SetMaxPosition(MaxScrollPosition);
             if (Scroller.Scrollbar)
             {
-                float content = paddingHead + ItemsSource.Count * Stride - spacing + paddingTail;
+                float content = ContentSize;
                 Scroller.Scrollbar.size = content > 0f ? Mathf.Clamp01(ViewportSize / content) : 1f;
             }
         }

@@ -1,6 +1,7 @@
 // Stand-in for the Odin Serializer add-on: Sirenix.Serialization (values to bytes and back, deep copies), done with Newtonsoft.Json.
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -131,15 +132,13 @@ namespace Sirenix.Serialization
             return s;
         }
 
-        static bool Has(MemberInfo m, string name) => m.GetCustomAttributes(true).Any(a => a.GetType().Name == name || a.GetType().Name == name + "Attribute");
-
         public static bool Serialized(FieldInfo f)
         {
             if (f.IsStatic || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
-            if (Has(f, "OdinSerialize")) return true;
+            if (f.IsDefined(typeof(OdinSerializer.OdinSerializeAttribute), true)) return true;
             if (f.IsNotSerialized) return false;
             bool engine = f.DeclaringType.Assembly == typeof(UnityEngine.Object).Assembly && f.DeclaringType.Namespace != null && f.DeclaringType.Namespace.StartsWith("UnityEngine");
-            return engine || f.IsPublic || Has(f, "SerializeField") || Has(f, "SerializeReference");
+            return engine || f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true);
         }
 
         public static IEnumerable<FieldInfo> AllFields(Type type)
@@ -150,8 +149,10 @@ namespace Sirenix.Serialization
         }
 
         /// <summary>The serialized fields of a Unity object that Unity itself can't keep (dictionaries, interfaces, abstract types...), or all with unityFields.</summary>
-        public static IEnumerable<FieldInfo> OdinOnlyFields(Type type, bool unityFields)
-            => AllFields(type).Where(f => unityFields || Has(f, "OdinSerialize") || !UnityCanSerialize(f.FieldType, true));
+        public static FieldInfo[] OdinOnlyFields(Type type, bool unityFields)
+            => s_OdinOnly.GetOrAdd((type, unityFields), k => AllFields(k.Item1).Where(f => k.Item2 || f.IsDefined(typeof(OdinSerializer.OdinSerializeAttribute), true) || !UnityCanSerialize(f.FieldType, true)).ToArray());
+
+        static readonly ConcurrentDictionary<(Type, bool), FieldInfo[]> s_OdinOnly = new ConcurrentDictionary<(Type, bool), FieldInfo[]>();
 
         static bool UnityCanSerialize(Type t, bool allowList)
         {

@@ -5,10 +5,7 @@ using System.Threading.Tasks;
 
 namespace Unity.Services.Core
 {
-    public class InitializationOptions
-    {
-        internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
-    }
+    public class InitializationOptions { }
 
     public class ServicesInitializationException : Exception
     {
@@ -25,11 +22,7 @@ namespace Unity.Services.Core.Environments
 {
     public static class EnvironmentsOptionsExtensions
     {
-        public static Core.InitializationOptions SetEnvironmentName(this Core.InitializationOptions options, string environmentName)
-        {
-            options.values["environment"] = environmentName;
-            return options;
-        }
+        public static Core.InitializationOptions SetEnvironmentName(this Core.InitializationOptions options, string environmentName) => options;
     }
 }
 
@@ -37,11 +30,7 @@ namespace Unity.Services.Core.Analytics
 {
     public static class AnalyticsOptionsExtensions
     {
-        public static Core.InitializationOptions SetAnalyticsUserId(this Core.InitializationOptions options, string id)
-        {
-            options.values["analytics-user-id"] = id;
-            return options;
-        }
+        public static Core.InitializationOptions SetAnalyticsUserId(this Core.InitializationOptions options, string id) => options;
     }
 }
 

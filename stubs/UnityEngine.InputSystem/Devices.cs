@@ -26,8 +26,6 @@ namespace UnityEngine.InputSystem
 
     public class InputDevice : InputControl
     {
-        private static int s_NextId = 1;
-        public int deviceId { get; } = s_NextId++;
         public bool added => true;
         public InputDevice(string layout) { name = layout; this.layout = layout; m_Device = this; }
         public override object ReadValueAsObject() => null;

@@ -98,7 +98,6 @@ namespace UnityEngine.InputSystem
             public InputControl control => null;
             public TValue ReadValue<TValue>() where TValue : struct => InputAction.Convert<TValue>(m_Value);
             public object ReadValueAsObject() => m_Value;
-            public bool ReadValueAsButton() => InputAction.Convert<float>(m_Value) >= 0.5f;
             public override string ToString() => $"{{ action={m_Action} phase={m_Phase} time={m_Time} value={m_Value} }}";
         }
 

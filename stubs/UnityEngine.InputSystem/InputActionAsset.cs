@@ -139,30 +139,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public string ToJson()
-        {
-            var maps = new JArray();
-            foreach (var m in m_Maps)
-            {
-                var acts = new JArray(); var binds = new JArray();
-                foreach (var a in m.m_Actions)
-                {
-                    acts.Add(new JObject { ["name"] = a.name, ["type"] = a.type.ToString(), ["id"] = a.id.ToString(), ["expectedControlType"] = a.expectedControlType, ["processors"] = a.processors, ["interactions"] = a.interactions });
-                    foreach (var b in a.m_Bindings)
-                        binds.Add(new JObject { ["name"] = b.name, ["id"] = b.id, ["path"] = b.path, ["interactions"] = b.interactions, ["processors"] = b.processors, ["groups"] = b.groups, ["action"] = a.name, ["isComposite"] = b.isComposite, ["isPartOfComposite"] = b.isPartOfComposite });
-                }
-                maps.Add(new JObject { ["name"] = m.name, ["id"] = m.id.ToString(), ["actions"] = acts, ["bindings"] = binds });
-            }
-            var schemes = new JArray();
-            foreach (var s in m_Schemes)
-            {
-                var devs = new JArray();
-                foreach (var r in s.deviceRequirements) devs.Add(new JObject { ["devicePath"] = r.controlPath, ["isOptional"] = r.isOptional, ["isOR"] = r.isOR });
-                schemes.Add(new JObject { ["name"] = s.name, ["bindingGroup"] = s.bindingGroup, ["devices"] = devs });
-            }
-            return new JObject { ["name"] = name, ["maps"] = maps, ["controlSchemes"] = schemes }.ToString();
-        }
-
         public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false)
         {
             var m = m_Maps.Find(x => string.Equals(x.name, nameOrId, StringComparison.OrdinalIgnoreCase) || x.id.ToString() == nameOrId.Trim('{', '}'));
@@ -189,8 +165,6 @@ namespace UnityEngine.InputSystem
             foreach (var s in m_Schemes) if (string.Equals(s.name, name, StringComparison.OrdinalIgnoreCase)) return s;
             return null;
         }
-
-        public int FindControlSchemeIndex(string name) => m_Schemes.FindIndex(s => string.Equals(s.name, name, StringComparison.OrdinalIgnoreCase));
 
         public int FindBinding(InputBinding mask, out InputAction action)
         {

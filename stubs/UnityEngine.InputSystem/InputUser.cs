@@ -107,12 +107,6 @@ namespace UnityEngine.InputSystem.Users
             foreach (var dev in old) onChange?.Invoke(this, InputUserChange.DeviceUnpaired, dev);
         }
 
-        public void UnpairDevicesAndRemoveUser()
-        {
-            UnpairDevices();
-            if (s_Users.Remove(m_Id)) onChange?.Invoke(this, InputUserChange.Removed, null);
-        }
-
         public struct ControlSchemeChangeSyntax
         {
             internal InputUser m_User;

@@ -39,17 +39,23 @@ namespace XNode
         {
             get
             {
-                if (table == null || !ReferenceEquals(portsOwner, this))
-                {
-                    table = new NodePortDictionary();
-                    portsOwner = this;
-                    foreach (var p in portList ?? new List<NodePort>())
-                        if (p != null && p.fieldName != null) table[p.fieldName] = ReferenceEquals(p.node, this) ? p : new NodePort(p, this);
-                    portList = table.Values.ToList();
-                    UpdatePorts();
-                }
+                if (table == null || !ReferenceEquals(portsOwner, this)) UpdatePorts();
                 return table;
             }
+        }
+
+        /// <summary>The table, rebuilt from portList when stale, without updating the ports.</summary>
+        private NodePortDictionary OwnTable()
+        {
+            if (table == null || !ReferenceEquals(portsOwner, this))
+            {
+                table = new NodePortDictionary();
+                portsOwner = this;
+                foreach (var p in portList ?? new List<NodePort>())
+                    if (p != null && p.fieldName != null) table[p.fieldName] = ReferenceEquals(p.node, this) ? p : new NodePort(p, this);
+                portList = table.Values.ToList();
+            }
+            return table;
         }
 
         /// <summary>The node's ports by field name.</summary>
@@ -88,7 +94,7 @@ namespace XNode
         /// <summary>Makes the static ports match the [Input]/[Output] fields, and a dynamic port for each element of a dynamicPortList field.</summary>
         public void UpdatePorts()
         {
-            var table = Table;
+            var table = OwnTable();
             var fields = FieldsOf(GetType());
             foreach (var key in table.Keys.ToList())
             {
@@ -164,12 +170,7 @@ namespace XNode
             return port;
         }
 
-        public void RemoveDynamicPort(string fieldName)
-        {
-            var port = GetPort(fieldName);
-            if (port == null || !port.IsDynamic) return;
-            RemoveDynamicPort(port);
-        }
+        public void RemoveDynamicPort(string fieldName) => RemoveDynamicPort(GetPort(fieldName));
 
         public void RemoveDynamicPort(NodePort port)
         {
@@ -195,11 +196,7 @@ namespace XNode
             return port != null && port.IsInput ? port : null;
         }
 
-        public NodePort GetPort(string fieldName)
-        {
-            if (fieldName == null) return null;
-            return Table.TryGetValue(fieldName, out var port) ? port : null;
-        }
+        public NodePort GetPort(string fieldName) => Table[fieldName];
 
         public bool HasPort(string fieldName) => fieldName != null && Table.ContainsKey(fieldName);
 

@@ -109,7 +109,7 @@ namespace FrameworkNs.ArchiveNs
         /// </summary>
         public Archive CreateNewArchive(string displayName)
         {
-            var info = new ArchiveInfo(new DataBlockGroup(NewUniqueName("")), readerWriter);
+            var info = new ArchiveInfo(new DataBlockGroup(NewUniqueName()), readerWriter);
             var infoData = info.InfoData;
             infoData.DisplayName = displayName;
             infoData.CreateTime = DateTime.Now.Ticks;
@@ -197,7 +197,7 @@ namespace FrameworkNs.ArchiveNs
                 return;
             }
             var match = archiveInfos.FirstOrDefault(i => i.FullName == archiveName);
-            var info = CopyTo(archive, match != null ? match.ArchiveUniqueName : NewUniqueName(""));
+            var info = CopyTo(archive, match != null ? match.ArchiveUniqueName : NewUniqueName());
             archive.Info = info;
             Write(archive, info, archiveName, false);
         }
@@ -303,9 +303,9 @@ namespace FrameworkNs.ArchiveNs
             }
         }
 
-        private string NewUniqueName(string prefix)
+        private string NewUniqueName()
         {
-            var baseName = prefix + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff");
+            var baseName = DateTime.Now.ToString("yyyyMMdd_HHmmss_fff");
             var name = baseName;
             for (int i = 1; archiveInfos.Any(a => a.ArchiveUniqueName == name) || (CurArchive != null && CurArchive.Info.ArchiveUniqueName == name); i++)
             {

@@ -20,6 +20,7 @@ namespace FrameworkNs.ModuleNs
         // Loaded modules, in load order.
         private readonly List<ModuleBase> modules = new List<ModuleBase>();
         private readonly HashSet<ModuleBase> startedModules = new HashSet<ModuleBase>();
+        private readonly List<ModuleBase> moduleBuffer = new List<ModuleBase>();
 
         /// <summary>
         /// Every concrete Module&lt;T&gt; type of the loaded assemblies, in dependency order.
@@ -256,29 +257,36 @@ namespace FrameworkNs.ModuleNs
 
         public void Update(float dt)
         {
-            foreach (var module in modules.ToArray())
-            {
-                if (!startedModules.Contains(module)) continue;
-                foreach (var item in module.SelfAndSubModules())
-                {
-                    if (item is IUpdatable updatable)
-                    {
-                        Try(() => updatable.OnUpdate(dt));
-                    }
-                }
-            }
+            UpdateStarted<IUpdatable>(dt, (updatable, d) => updatable.OnUpdate(d));
         }
 
         public void LateUpdate(float dt)
         {
-            foreach (var module in modules.ToArray())
+            UpdateStarted<ILateUpdatable>(dt, (updatable, d) => updatable.OnLateUpdate(d));
+        }
+
+        /// <summary>
+        /// Calls each started module and sub-module of type T; works on a copy, so modules may load or unload meanwhile.
+        /// </summary>
+        private void UpdateStarted<T>(float dt, Action<T, float> call)
+        {
+            moduleBuffer.Clear();
+            moduleBuffer.AddRange(modules);
+            foreach (var module in moduleBuffer)
             {
                 if (!startedModules.Contains(module)) continue;
                 foreach (var item in module.SelfAndSubModules())
                 {
-                    if (item is ILateUpdatable updatable)
+                    if (item is T t)
                     {
-                        Try(() => updatable.OnLateUpdate(dt));
+                        try
+                        {
+                            call(t, dt);
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogException(e);
+                        }
                     }
                 }
             }

@@ -279,14 +279,7 @@ namespace FrameworkNs.RedPointNs
         /// </summary>
         public bool ClearRedPoint<T>(string fullName, Action<T> recycle) where T : IRedPoint
         {
-            var node = GetNode(fullName);
-            var changed = new List<Node>();
-            Clear(node, p => p is T, p => recycle?.Invoke((T)p), changed);
-            foreach (var n in changed)
-            {
-                NotifyChanged(n);
-            }
-            return changed.Count > 0;
+            return Clear(fullName, p => p is T, p => recycle?.Invoke((T)p));
         }
 
         /// <summary>
@@ -294,9 +287,14 @@ namespace FrameworkNs.RedPointNs
         /// </summary>
         public bool ClearAllRedPoint(string fullName)
         {
+            return Clear(fullName, _ => true, null);
+        }
+
+        private bool Clear(string fullName, Predicate<IRedPoint> match, Action<IRedPoint> onRemoved)
+        {
             var node = GetNode(fullName);
             var changed = new List<Node>();
-            Clear(node, _ => true, null, changed);
+            Clear(node, match, onRemoved, changed);
             foreach (var n in changed)
             {
                 NotifyChanged(n);

@@ -115,34 +115,42 @@ namespace FrameworkNs.UtilitiesNs
 
         public static T MaxOneWithGC<T>(this IEnumerable<T> source, Func<T, float> selector)
         {
-            return Best(source, selector, 1);
+            return MaxOne(source, selector);
         }
 
         public static T MinOneWithGC<T>(this IEnumerable<T> source, Func<T, float> selector)
         {
-            return Best(source, selector, -1);
+            return MinOne(source, selector);
         }
 
         private static T Best<T>(IEnumerable<T> source, Func<T, float> selector, int sign)
         {
             T best = default;
-            if (source == null)
+            if (source != null)
             {
-                return best;
+                TryBest(source, selector, sign, ref best);
             }
+            return best;
+        }
+
+        /// <summary>
+        /// Sets best to the first item with the largest value times sign; false (best unchanged) when empty.
+        /// </summary>
+        private static bool TryBest<T>(IEnumerable<T> source, Func<T, float> selector, int sign, ref T best)
+        {
+            bool found = false;
             float bestValue = 0f;
-            bool first = true;
             foreach (var item in source)
             {
                 float value = selector(item) * sign;
-                if (first || value > bestValue)
+                if (!found || value > bestValue)
                 {
                     best = item;
                     bestValue = value;
-                    first = false;
+                    found = true;
                 }
             }
-            return best;
+            return found;
         }
 
         /// <summary>
@@ -348,19 +356,7 @@ namespace FrameworkNs.UtilitiesNs
         /// </summary>
         public static bool TryFindMaxOne<T>(this IEnumerable<T> source, Func<T, float> selector, ref T result)
         {
-            bool found = false;
-            float bestValue = 0f;
-            foreach (var item in source)
-            {
-                float value = selector(item);
-                if (!found || value > bestValue)
-                {
-                    result = item;
-                    bestValue = value;
-                    found = true;
-                }
-            }
-            return found;
+            return TryBest(source, selector, 1, ref result);
         }
 
         /// <summary>
@@ -386,8 +382,7 @@ namespace FrameworkNs.UtilitiesNs
         /// </summary>
         public static void AddValue<TKey>(this Dictionary<TKey, int> dict, TKey key, int value = 1)
         {
-            dict.TryGetValue(key, out var current);
-            dict[key] = current + value;
+            dict.AddValueUnsafe(key, value);
         }
     }
 }

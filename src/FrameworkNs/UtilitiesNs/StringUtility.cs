@@ -35,7 +35,7 @@ namespace FrameworkNs.UtilitiesNs
 
         public static Scope NewStringBuilderScope()
         {
-            return new Scope(TakeStringBuilder());
+            return TakeStringBuilderScope();
         }
 
         public static Scope TakeStringBuilderScope()

@@ -105,14 +105,12 @@ namespace ModFrameworkNs.Publish
 
         public Texture2D LoadImage(string fileName)
         {
-            var path = GetFilePath(fileName);
-            if (string.IsNullOrEmpty(fileName) || !File.Exists(path))
+            var texture = string.IsNullOrEmpty(fileName) ? null : ModImage.LoadTexture(GetFilePath(fileName));
+            if (texture == null)
             {
                 return null;
             }
 
-            var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-            texture.LoadImage(File.ReadAllBytes(path));
             texture.filterMode = FilterMode.Point;
             return RegisterObject(texture);
         }
@@ -196,7 +194,7 @@ namespace ModFrameworkNs.Publish
 
         private Sprite CreateSprite(Texture2D texture)
         {
-            return RegisterObject(Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)));
+            return RegisterObject(ModImage.CreateSprite(texture));
         }
 
         public void Dispose()
@@ -235,12 +233,12 @@ namespace ModFrameworkNs.Publish
 
         protected override void OnLoad()
         {
-            metadata = ModJson.Read<TMetadata>(GetFilePath(ModAssetInfo.MetadataFileName)) ?? new TMetadata();
+            metadata = ModJson.Read<TMetadata>(GetFilePath(LocalMod.MetadataFileName)) ?? new TMetadata();
         }
 
         internal override void SaveMetadata()
         {
-            ModJson.Write(GetFilePath(ModAssetInfo.MetadataFileName), metadata);
+            ModJson.Write(GetFilePath(LocalMod.MetadataFileName), metadata);
         }
     }
 

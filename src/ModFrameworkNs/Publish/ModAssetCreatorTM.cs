@@ -10,8 +10,6 @@ namespace ModFrameworkNs.Publish
     public abstract class ModAssetCreatorTM<TModAsset> : IModAssetCreator, IModAssetBasicEditor, IModAssetCreatorCloneSupport
         where TModAsset : ModAssetBase, new()
     {
-        public const string IconFileName = "Icon.png";
-
         protected IMod mod;
         protected TModAsset modAsset;
 
@@ -96,7 +94,7 @@ namespace ModFrameworkNs.Publish
             Directory.CreateDirectory(modAsset.Folder);
             modAsset.Metadata.Description.Type = AssetType;
             modAsset.Metadata.Description.Name = AssetName;
-            modAsset.Metadata.Description.IconName = string.IsNullOrEmpty(TryCopyFileToLocal(IconPath, IconFileName)) ? null : IconFileName;
+            modAsset.Metadata.Description.IconName = string.IsNullOrEmpty(TryCopyFileToLocal(IconPath, LocalMod.IconFileName)) ? null : LocalMod.IconFileName;
             OnSave();
             modAsset.SaveMetadata();
         }
@@ -112,7 +110,7 @@ namespace ModFrameworkNs.Publish
             }
 
             Directory.CreateDirectory(modAsset.Folder);
-            IconPath = modAsset.GetFilePath(IconFileName);
+            IconPath = modAsset.GetFilePath(LocalMod.IconFileName);
             File.WriteAllBytes(IconPath, texture.EncodeToPNG());
         }
 

@@ -1,5 +1,4 @@
 using System.IO;
-using Newtonsoft.Json;
 using UnityEngine;
 
 namespace ModFrameworkNs.Publish
@@ -9,8 +8,6 @@ namespace ModFrameworkNs.Publish
     /// </summary>
     public class ModAssetInfo : IModAsset
     {
-        public const string MetadataFileName = "metadata.json";
-
         public string Folder { get; }
 
         public ModAssetBasicMetadata Metadata { get; }
@@ -29,11 +26,9 @@ namespace ModFrameworkNs.Publish
             get
             {
                 var path = Path.Combine(Folder ?? string.Empty, Metadata?.Description?.IconName ?? string.Empty);
-                if (icon == null && !string.IsNullOrEmpty(Metadata?.Description?.IconName) && File.Exists(path))
+                if (icon == null && !string.IsNullOrEmpty(Metadata?.Description?.IconName))
                 {
-                    var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-                    texture.LoadImage(File.ReadAllBytes(path));
-                    icon = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                    icon = ModImage.LoadSprite(path);
                 }
 
                 return icon;
@@ -52,13 +47,7 @@ namespace ModFrameworkNs.Publish
         /// </summary>
         public static ModAssetInfo Read(ModLocation modLocation, string folder)
         {
-            var path = Path.Combine(folder, MetadataFileName);
-            if (!File.Exists(path))
-            {
-                return null;
-            }
-
-            var metadata = JsonConvert.DeserializeObject<ModAssetBasicMetadata>(File.ReadAllText(path));
+            var metadata = ModJson.Read<ModAssetBasicMetadata>(Path.Combine(folder, LocalMod.MetadataFileName));
             return metadata?.Description?.Type == null ? null : new ModAssetInfo(modLocation, folder, metadata);
         }
     }

@@ -17,6 +17,11 @@ namespace ProjectSchoolNs.FocusNs
         private float time;
 
         /// <summary>
+        /// Whether the handle's size also follows the focus rect; the point cursor only moves.
+        /// </summary>
+        protected virtual bool LerpSize => true;
+
+        /// <summary>
         /// The animation clock restarts only when the element changes, but the start rect is always
         /// captured from the current handle, so a container-only change restarts from where the
         /// cursor is now.
@@ -57,7 +62,10 @@ namespace ProjectSchoolNs.FocusNs
             // rect.
             var t = Mathf.Clamp01((Time.realtimeSinceStartup - time) / lerpTime);
             handle.anchoredPosition = Vector3.Lerp(lastPosition, rectInTransform.center, t);
-            handle.sizeDelta = Vector3.Lerp(lastSize, rectInTransform.size, t);
+            if (LerpSize)
+            {
+                handle.sizeDelta = Vector3.Lerp(lastSize, rectInTransform.size, t);
+            }
         }
     }
 }

@@ -79,43 +79,29 @@ namespace ProjectSchoolNs.MajorNs
         /// <summary>
         /// Finalrequirement as a struct: scaled by exam difficulty and loop week, rounded up.
         /// </summary>
-        public CharacterNs.SecondPropertyStruct FinalrequirementStruct
-        {
-            get
-            {
-                if (Module<GameModeModule>.Instance == null)
-                {
-                    return new CharacterNs.SecondPropertyStruct(requirement);
-                }
-
-                var result = new CharacterNs.SecondPropertyStruct(requirement,
-                    Module<GameModeModule>.Instance.GameStartParameter.Preset.ExamDifficulty *
-                    Module<ExamNs.GameLoopSpeedModule>.Instance.LoopWeek);
-                result.Ceil();
-                return result;
-            }
-        }
+        public CharacterNs.SecondPropertyStruct FinalrequirementStruct => GetFinalrequirementStruct(true);
 
         /// <summary>
         /// 绝对难度
         /// </summary>
-        public CharacterNs.SecondPropertyStruct FinalrequirementStructNoLoopWeek
-        {
-            get
-            {
-                if (Module<GameModeModule>.Instance == null)
-                {
-                    return new CharacterNs.SecondPropertyStruct(requirement);
-                }
+        public CharacterNs.SecondPropertyStruct FinalrequirementStructNoLoopWeek => GetFinalrequirementStruct(false);
 
-                // Like Finalrequirement but without the loop-week factor: the difficulty-only
-                // requirement.
-                var result =
-                    new CharacterNs.SecondPropertyStruct(requirement,
-                        Module<GameModeModule>.Instance.GameStartParameter.Preset.ExamDifficulty);
-                result.Ceil();
-                return result;
+        private CharacterNs.SecondPropertyStruct GetFinalrequirementStruct(bool byLoopWeek)
+        {
+            if (Module<GameModeModule>.Instance == null)
+            {
+                return new CharacterNs.SecondPropertyStruct(requirement);
             }
+
+            // Without the loop-week factor this is the difficulty-only requirement.
+            var scale = Module<GameModeModule>.Instance.GameStartParameter.Preset.ExamDifficulty;
+            if (byLoopWeek)
+            {
+                scale *= Module<ExamNs.GameLoopSpeedModule>.Instance.LoopWeek;
+            }
+            var result = new CharacterNs.SecondPropertyStruct(requirement, scale);
+            result.Ceil();
+            return result;
         }
 
         /// <summary>

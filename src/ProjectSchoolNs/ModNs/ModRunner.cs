@@ -147,13 +147,9 @@ namespace ProjectSchoolNs.ModNs
 
         public void RestartAll()
         {
-            foreach (var actuator in actuators.Values)
+            foreach (var location in actuators.Keys)
             {
-                if (actuator.IsSetup)
-                {
-                    actuator.Shutdown();
-                    actuator.Setup();
-                }
+                RestartIfSetup(location);
             }
         }
 
@@ -212,9 +208,11 @@ namespace ProjectSchoolNs.ModNs
             }
         }
 
+        /// <summary>
+        /// The caller shuts the mods down first (ModManager does).
+        /// </summary>
         public void Dispose()
         {
-            Shutdown();
             SaveSettings();
             actuators.Clear();
         }

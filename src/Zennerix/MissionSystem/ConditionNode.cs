@@ -69,8 +69,6 @@ namespace Zennerix.MissionSystem
         /// </summary>
         public bool UseProgress { get; set; }
 
-        public bool IsRunning => isRunning;
-
         /// <summary>
         /// 满足状态变化
         /// </summary>

@@ -351,10 +351,17 @@ namespace Zennerix.MissionSystem
             {
                 return;
             }
-            UIelement = MissionWindow.Instance.CreateMissionBlock(this);
+            UIelement = CreateUIBlock();
             IsActive = true;
             OnActive.Invok();
             OnMissionStart?.Invoke();
+        }
+        /// <summary>
+        /// The UI block StartMission creates; a semester stage uses its stage block.
+        /// </summary>
+        protected virtual MissionUIBlock CreateUIBlock()
+        {
+            return MissionWindow.Instance.CreateMissionBlock(this);
         }
         /// <summary>
         /// Calling this while inactive does nothing. Semester missions skip destroying the UI block

@@ -21,18 +21,10 @@ namespace Zennerix.SemesterSystem
         [NonSerialized]
         public int stageEndTime;
 
-        protected override void StartMission()
+        protected override MissionUIBlock CreateUIBlock()
         {
-            if (IsActive)
-            {
-                return;
-            }
-
             isSemesterMission = true;
-            UIelement = MissionWindow.Instance.CreateStageUIBlock(this);
-            IsActive = true;
-            OnActive.Invok();
-            OnMissionStart?.Invoke();
+            return MissionWindow.Instance.CreateStageUIBlock(this);
         }
 
         /// <summary>

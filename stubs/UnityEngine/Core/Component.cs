@@ -116,6 +116,6 @@ namespace UnityEngine
         public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
 
         // ---- Invoke ----
-        public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1f);
+        public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time);
     }
 }

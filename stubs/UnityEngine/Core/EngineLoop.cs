@@ -83,10 +83,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Sends OnApplicationPause(paused) / OnApplicationFocus(focus) to the live behaviours.</summary>
-        public static void SetPaused(bool paused) { foreach (var b in Snapshot()) { var mi = Messages.Of(b.GetType()).OnApplicationPause; if (mi != null) Messages.Call(b, mi, new object[] { paused }); } }
-        public static void SetFocus(bool focus) { foreach (var b in Snapshot()) { var mi = Messages.Of(b.GetType()).OnApplicationFocus; if (mi != null) Messages.Call(b, mi, new object[] { focus }); } }
-
         static Behaviour[] Snapshot()
         {
             if (!s_Sorted)
@@ -139,20 +135,15 @@ namespace UnityEngine
             }
             else
             {
-                foreach (var g in WasActive(go).ToArray())
+                var tree = new List<GameObject>();
+                go.Collect(tree, false);
+                foreach (var g in tree)
                     foreach (var c in g.m_Components.ToArray())
                     {
                         Deactivate(c);
                         if (c is MonoBehaviour mb) Coroutines.Stop(mb, co => true);
                     }
             }
-        }
-        static IEnumerable<GameObject> WasActive(GameObject go)
-        {
-            yield return go;
-            foreach (var ch in go.transform.m_Children.ToArray())
-                if (ch.gameObject.m_ActiveSelf)
-                    foreach (var g in WasActive(ch.gameObject)) yield return g;
         }
         static void WakeUp(Component c)
         {
@@ -184,7 +175,7 @@ namespace UnityEngine
         internal static void Destroyed(Component c)
         {
             if (!(c is Behaviour b)) return;
-            if (b is MonoBehaviour mb) { Coroutines.Stop(mb, co => true); Invokes.Cancel(mb, null); }
+            if (b is MonoBehaviour mb) { Coroutines.Stop(mb, co => true); Invokes.Cancel(mb); }
             if (!b.m_Awoken) return;
             var mi = Messages.Of(b.GetType()).OnDestroy;
             if (mi != null) Messages.Call(b, mi);
@@ -202,7 +193,7 @@ namespace UnityEngine
 
     internal sealed class MessageSet
     {
-        public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationPause, OnApplicationFocus;
+        public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit;
         public int Order;
     }
 
@@ -220,7 +211,6 @@ namespace UnityEngine
                 Awake = Find(t, "Awake", false), OnEnable = Find(t, "OnEnable", false), Start = Find(t, "Start", false),
                 Update = Find(t, "Update", false), LateUpdate = Find(t, "LateUpdate", false), FixedUpdate = Find(t, "FixedUpdate", false),
                 OnDisable = Find(t, "OnDisable", false), OnDestroy = Find(t, "OnDestroy", false), OnApplicationQuit = Find(t, "OnApplicationQuit", false),
-                OnApplicationPause = Find(t, "OnApplicationPause", true), OnApplicationFocus = Find(t, "OnApplicationFocus", true),
                 Order = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0,
             };
             s_Cache[t] = m;
@@ -267,19 +257,19 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Invoke / InvokeRepeating timers, run after Update.</summary>
+    /// <summary>Invoke timers, run after Update.</summary>
     internal static class Invokes
     {
-        sealed class Entry { public MonoBehaviour mb; public string name; public float time, rate; public bool dead; }
+        sealed class Entry { public MonoBehaviour mb; public string name; public float time; public bool dead; }
         static readonly List<Entry> s_Entries = new List<Entry>();
 
-        internal static void Add(MonoBehaviour mb, string name, float delay, float rate)
+        internal static void Add(MonoBehaviour mb, string name, float delay)
         {
-            s_Entries.Add(new Entry { mb = mb, name = name, time = Time.time + delay, rate = rate });
+            s_Entries.Add(new Entry { mb = mb, name = name, time = Time.time + delay });
         }
-        internal static void Cancel(MonoBehaviour mb, string name)
+        internal static void Cancel(MonoBehaviour mb)
         {
-            foreach (var e in s_Entries) if (e.mb == (object)mb && (name == null || e.name == name)) e.dead = true;
+            foreach (var e in s_Entries) if (e.mb == (object)mb) e.dead = true;
             s_Entries.RemoveAll(e => e.dead);
         }
         internal static void Run()
@@ -288,7 +278,7 @@ namespace UnityEngine
             {
                 if (e.dead || e.time > Time.time) continue;
                 if (e.mb.m_Destroyed) { e.dead = true; continue; }
-                if (e.rate > 0f) e.time += e.rate; else e.dead = true;
+                e.dead = true;
                 var mi = Messages.Find(e.mb.GetType(), e.name, false);
                 if (mi != null) Messages.Call(e.mb, mi);
                 else Debug.LogError($"Trying to Invoke method: {e.mb.GetType().Name}.{e.name} couldn't be called.");

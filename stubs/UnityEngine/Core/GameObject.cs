@@ -83,7 +83,7 @@ namespace UnityEngine
             rt.m_LocalRotation = old.m_LocalRotation; rt.m_LocalScale = old.m_LocalScale;
             rt.m_Parent = old.m_Parent; rt.m_Children.AddRange(old.m_Children);
             foreach (var ch in rt.m_Children) ch.m_Parent = rt;
-            var list = old.m_Parent != null ? old.m_Parent.m_Children : m_Scene?.roots;
+            var list = old.Siblings;
             if (list != null) { int i = list.IndexOf(old); if (i >= 0) list[i] = rt; }
             old.m_Destroyed = true;
             m_Components[0] = rt;
@@ -107,7 +107,7 @@ namespace UnityEngine
             if (includeInactive || ActiveChain) Collect(list, includeInactive);
             return list;
         }
-        void Collect(List<GameObject> list, bool includeInactive)
+        internal void Collect(List<GameObject> list, bool includeInactive)
         {
             list.Add(this);
             foreach (var ch in transform.m_Children)
@@ -164,8 +164,7 @@ namespace UnityEngine
             if (was) foreach (var c in m_Components.ToArray()) EngineLoop.Deactivate(c);
             foreach (var c in m_Components.ToArray()) EngineLoop.Destroyed(c);
             var t = transform;
-            if (t.m_Parent != null) { t.m_Parent.m_Children.Remove(t); t.m_Parent = null; }
-            else m_Scene?.roots.Remove(t);
+            t.Siblings?.Remove(t); t.m_Parent = null;
             foreach (var c in m_Components) c.m_Destroyed = true;
             m_Destroyed = true;
         }

@@ -17,36 +17,36 @@ namespace UnityEngine
         }
         static Store s_Store;
         static string s_LoadedFrom;
+        // read once per call: it reads an environment variable and creates the folder
         static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
-        static Store Data
+        static Store Data => Open(FilePath);
+        static Store Open(string path)
         {
-            get
-            {
-                if (s_Store != null && s_LoadedFrom == FilePath) return s_Store;
-                s_Store = null;
-                s_LoadedFrom = FilePath;
-                try { s_Store = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Store>(File.ReadAllText(FilePath)) : null; }
-                catch (Exception e) { Debug.LogWarning("PlayerPrefs: unreadable file, starting empty: " + e.Message); }
-                return s_Store ??= new Store();
-            }
+            if (s_Store != null && s_LoadedFrom == path) return s_Store;
+            s_Store = null;
+            s_LoadedFrom = path;
+            try { s_Store = File.Exists(path) ? JsonConvert.DeserializeObject<Store>(File.ReadAllText(path)) : null; }
+            catch (Exception e) { Debug.LogWarning("PlayerPrefs: unreadable file, starting empty: " + e.Message); }
+            return s_Store ??= new Store();
         }
-        static void Remove(string key) { Data.ints.Remove(key); Data.floats.Remove(key); Data.strings.Remove(key); }
+        static Store Remove(string path, string key) { var d = Open(path); d.ints.Remove(key); d.floats.Remove(key); d.strings.Remove(key); return d; }
 
-        public static void SetInt(string key, int value) { Remove(key); Data.ints[key] = value; Save(); }
-        public static void SetFloat(string key, float value) { Remove(key); Data.floats[key] = value; Save(); }
-        public static void SetString(string key, string value) { Remove(key); Data.strings[key] = value ?? ""; Save(); }
+        public static void SetInt(string key, int value) { var p = FilePath; Remove(p, key).ints[key] = value; Save(p); }
+        public static void SetFloat(string key, float value) { var p = FilePath; Remove(p, key).floats[key] = value; Save(p); }
+        public static void SetString(string key, string value) { var p = FilePath; Remove(p, key).strings[key] = value ?? ""; Save(p); }
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Data.ints.TryGetValue(key, out var v) ? v : defaultValue;
         public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) => Data.floats.TryGetValue(key, out var v) ? v : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Data.strings.TryGetValue(key, out var v) ? v : defaultValue;
-        public static bool HasKey(string key) => Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key);
-        public static void DeleteKey(string key) { Remove(key); Save(); }
-        public static void DeleteAll() { s_Store = new Store(); s_LoadedFrom = FilePath; Save(); }
-        public static void Save()
+        public static bool HasKey(string key) { var d = Data; return d.ints.ContainsKey(key) || d.floats.ContainsKey(key) || d.strings.ContainsKey(key); }
+        public static void DeleteKey(string key) { var p = FilePath; Remove(p, key); Save(p); }
+        public static void DeleteAll() { s_Store = new Store(); s_LoadedFrom = FilePath; Save(s_LoadedFrom); }
+        public static void Save() => Save(null);
+        static void Save(string path)
         {
-            try { File.WriteAllText(FilePath, JsonConvert.SerializeObject(Data, Formatting.Indented)); }
+            try { path ??= FilePath; File.WriteAllText(path, JsonConvert.SerializeObject(Open(path), Formatting.Indented)); }
             catch (Exception e) { Debug.LogWarning("PlayerPrefs: can't save: " + e.Message); }
         }
     }

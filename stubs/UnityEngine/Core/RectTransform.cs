@@ -34,8 +34,7 @@ namespace UnityEngine
         void Resized()
         {
             hasChanged = true;
-            if (m_GameObject == null || !m_GameObject.activeInHierarchy) return;
-            foreach (var g in m_GameObject.Descendants(false)) Messages.SendToObject(g, "OnRectTransformDimensionsChange");
+            if (m_GameObject != null) SendToTree("OnRectTransformDimensionsChange");
         }
 
         public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; Resized(); } }

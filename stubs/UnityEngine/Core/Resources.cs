@@ -71,7 +71,8 @@ namespace UnityEngine
             if (path == null) return null;
             path = path.Replace('\\', '/').Trim('/');
             var type = systemTypeInstance ?? typeof(Object);
-            var file = FindFile(path, type);
+            // an asset loaded before comes from the caches without searching the folders again ("" = no file needed)
+            var file = s_Cache.ContainsKey(path) || type == typeof(TextAsset) && s_Texts.ContainsKey(path) ? "" : FindFile(path, type);
             Object result = null;
             if (file != null)
             {

@@ -73,10 +73,7 @@ namespace UnityEngine.SceneManagement
         {
             if (root.m_Scene == null) return;
             s_DontDestroy ??= new SceneData { name = "DontDestroyOnLoad", buildIndex = -1, isLoaded = true };
-            if (root.m_Scene == s_DontDestroy) return;
-            root.m_Scene.roots.Remove(root.transform);
-            root.transform.SetSceneRecursive(s_DontDestroy);
-            s_DontDestroy.roots.Add(root.transform);
+            MoveGameObjectToScene(root, new Scene(s_DontDestroy));
         }
 
         public static int sceneCount => ActiveSceneData != null ? s_Loaded.Count : 0;

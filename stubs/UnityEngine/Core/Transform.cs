@@ -113,7 +113,7 @@ namespace UnityEngine
             Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation;
             SendToTree("OnBeforeTransformParentChanged");
             var oldParent = m_Parent;
-            if (m_Parent != null) m_Parent.m_Children.Remove(this); else go.m_Scene?.roots.Remove(this);
+            Siblings?.Remove(this);
             m_Parent = p;
             var scene = p != null ? p.m_GameObject.m_Scene : go.m_Scene;
             SetSceneRecursive(scene);
@@ -131,7 +131,7 @@ namespace UnityEngine
             if (p != null) Messages.SendToObject(p.m_GameObject, "OnTransformChildrenChanged");
             EngineLoop.ActiveChanged(go, was);
         }
-        void SendToTree(string message)
+        internal void SendToTree(string message)
         {
             if (!m_GameObject.activeInHierarchy) return;
             foreach (var g in m_GameObject.Descendants(false)) Messages.SendToObject(g, message);
@@ -157,7 +157,7 @@ namespace UnityEngine
             }
             return t;
         }
-        List<Transform> Siblings => m_Parent != null ? m_Parent.m_Children : m_GameObject.m_Scene?.roots;
+        internal List<Transform> Siblings => m_Parent != null ? m_Parent.m_Children : m_GameObject.m_Scene?.roots;
         public int GetSiblingIndex() => Siblings?.IndexOf(this) ?? 0;
         public void SetSiblingIndex(int index)
         {

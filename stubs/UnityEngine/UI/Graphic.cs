@@ -40,7 +40,7 @@ namespace UnityEngine.UI
         [SerializeField] protected Material m_Material;
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] bool m_RaycastTarget = true;
-        [System.NonSerialized] bool m_VertsDirty, m_MaterialDirty;
+        [System.NonSerialized] bool m_VertsDirty;
 
         public virtual Color color { get => m_Color; set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual Material material { get => m_Material; set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); } }
@@ -52,7 +52,7 @@ namespace UnityEngine.UI
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty() { if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
         public virtual void SetVerticesDirty() { if (IsActive()) m_VertsDirty = true; }
-        public virtual void SetMaterialDirty() { if (IsActive()) m_MaterialDirty = true; }
+        public virtual void SetMaterialDirty() { }
 
         /// <summary>At PreRender the mesh is rebuilt through OnPopulateMesh when the vertices changed.</summary>
         public virtual void Rebuild(CanvasUpdate update)
@@ -63,7 +63,6 @@ namespace UnityEngine.UI
                 using (var vh = new VertexHelper()) OnPopulateMesh(vh);
                 m_VertsDirty = false;
             }
-            m_MaterialDirty = false;
         }
 
         /// <summary>A quad over the rect in the graphic's colour.</summary>

@@ -38,14 +38,20 @@ namespace UnityExtensions.Paths
         float SegmentLength(int i)
         {
             float len = 0f;
+            foreach (float d in Steps(i)) len += d;
+            return len;
+        }
+
+        // The lengths of segment i's sampled steps, from its start.
+        IEnumerable<float> Steps(int i)
+        {
             var prev = GetPoint(new Location(i, 0f));
             for (int s = 1; s <= SamplesPerSegment; s++)
             {
                 var p = GetPoint(new Location(i, s / (float)SamplesPerSegment));
-                len += Vector3.Distance(prev, p);
+                yield return Vector3.Distance(prev, p);
                 prev = p;
             }
-            return len;
         }
 
         // Walks the sampled polyline to the given distance from the start (clamped to the ends).
@@ -54,18 +60,16 @@ namespace UnityExtensions.Paths
             if (segmentCount == 0) return default;
             for (int i = 0; i < segmentCount; i++)
             {
-                var prev = GetPoint(new Location(i, 0f));
-                for (int s = 1; s <= SamplesPerSegment; s++)
+                int s = 0;
+                foreach (float d in Steps(i))
                 {
-                    var p = GetPoint(new Location(i, s / (float)SamplesPerSegment));
-                    float d = Vector3.Distance(prev, p);
+                    s++;
                     if (distance <= d)
                     {
                         float t = d > 0f ? distance / d : 0f;
                         return new Location(i, (s - 1 + t) / SamplesPerSegment);
                     }
                     distance -= d;
-                    prev = p;
                 }
             }
             return new Location(segmentCount - 1, 1f);

@@ -29,8 +29,12 @@ namespace UnityExtensions.Tween
         {
             if (sprites == null || sprites.Length == 0) return;
             var sprite = sprites[Mathf.Clamp((int)(normalizedTime * sprites.Length), 0, sprites.Length - 1)];
-            if (TryGetComponent<Image>(out var image)) image.sprite = sprite;
-            else if (TryGetComponent<SpriteRenderer>(out var renderer)) renderer.sprite = sprite;
+            if (!image && !spriteRenderer && !TryGetComponent(out image)) TryGetComponent(out spriteRenderer);
+            if (image) image.sprite = sprite;
+            else if (spriteRenderer) spriteRenderer.sprite = sprite;
         }
+
+        Image image;
+        SpriteRenderer spriteRenderer;
     }
 }

@@ -43,7 +43,7 @@ namespace FrameworkNs.Serializtion.SVCNs
             throw new ArgumentException("SVC cannot hold " + type);
         }
 
-        private static object Parse(ValueType type, string text)
+        internal static object Parse(ValueType type, string text)
         {
             switch (type)
             {

@@ -7,17 +7,7 @@ namespace FrameworkNs.Serializtion.SVCNs
         /// </summary>
         public static object GetDefaultObjectValue(SVC.ValueType valueType)
         {
-            switch (valueType)
-            {
-                case SVC.ValueType.Bool:
-                    return false;
-                case SVC.ValueType.Int:
-                    return 0;
-                case SVC.ValueType.Float:
-                    return 0f;
-                default:
-                    return string.Empty;
-            }
+            return SVC.Parse(valueType, null);
         }
     }
 }

@@ -102,15 +102,19 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
         /// </summary>
         public LevelSliderData<int> GetLevelSliderData()
         {
-            var value = currentFacility.Beautiful;
+            return GetLevelSliderData(Levels, currentFacility.Beautiful);
+        }
+
+        internal static LevelSliderData<int> GetLevelSliderData(LevelElement[] levels, float value)
+        {
             LevelSliderData<int> result =
                 new LevelSliderData<int>(value);
 
             float last = 0;
 
-            for (int i = 0; i < Levels.Length; i++)
+            for (int i = 0; i < levels.Length; i++)
             {
-                var ele = Levels[i];
+                var ele = levels[i];
                 result.ItemDatas.Add(new LevelSliderItemData<int>()
                 {
                     UserData = ele.Score,

@@ -1,5 +1,4 @@
 using ProjectSchoolNs.UINs;
-using System;
 using UnityEngine;
 using static FrameworkNs.Framework;
 
@@ -11,19 +10,7 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
     /// </summary>
     public class BrightnessNeeded : FacilityOpenConditions
     {
-        [Serializable]
-        [I18nText]
-        public struct LevelElement
-        {
-            public float Value;
-            public I18nText Name;
-            public Color BackgroundColor;
-            public Color TextColor;
-            public Color KeyColor;
-            public int Score;
-        }
-
-        public LevelElement[] Levels;
+        public BeautifulNeeded.LevelElement[] Levels;
 
         public override FacilityOpenConditionType ConditionType => FacilityOpenConditionType.BrightnessNeeded;
 
@@ -45,36 +32,7 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
         /// </summary>
         public LevelSliderData<int> GetLevelSliderData()
         {
-            var value = Value;
-            var result = new LevelSliderData<int>(value);
-            float last = 0;
-            for (int i = 0; i < Levels.Length; i++)
-            {
-                var ele = Levels[i];
-                result.ItemDatas.Add(new LevelSliderItemData<int>()
-                {
-                    UserData = ele.Score,
-                    Content = ele.Name.GetText(),
-                    BgColor = ele.BackgroundColor,
-                    BlockColor = ele.KeyColor,
-                    ContentColor = ele.TextColor,
-                    Range = new Vector2(last, ele.Value),
-                });
-                last = ele.Value;
-                if (result.CurrentItemData == null && value < ele.Value)
-                {
-                    result.CurrentItemData = result.ItemDatas[^1];
-                    result.CurrentUserData = result.ItemDatas.Count > 1 ? result.ItemDatas[^2].UserData : 0;
-                }
-            }
-
-            if (result.CurrentItemData == null)
-            {
-                result.CurrentItemData = result.ItemDatas[^1];
-                result.CurrentUserData = result.ItemDatas.Count > 1 ? result.ItemDatas[^2].UserData : 0;
-            }
-
-            return result;
+            return BeautifulNeeded.GetLevelSliderData(Levels, Value);
         }
 
         /// <summary>

@@ -481,7 +481,7 @@ namespace UnityEngine.Playables
                     continue;
                 }
                 var node = c.playable.m_Node;
-                if (c.playable.IsValid()) c.playable.SetTime((t - c.clip.start) * c.clip.timeScale + c.clip.clipIn);
+                if (c.playable.IsValid()) c.playable.SetTime(c.clip.ToLocalTime(t));
                 var info = Frame(dt, 1, ps);
                 if (!c.active)
                 {
