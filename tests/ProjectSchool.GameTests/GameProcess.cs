@@ -1,0 +1,95 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using ProjectSchoolHost;
+using ProjectSchoolNs;
+using ProjectSchoolNs.UINs;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace ProjectSchool.GameTests
+{
+    // A game test's body runs in a process of its own, started as `dotnet ProjectSchool.GameTests.dll Type Method`:
+    // the engine stand-in and the game keep global state. Bodies that share a data folder see each other's saves and
+    // settings, as two runs of the program do.
+    public static class GameProcess
+    {
+        public static void Run(Type type, string body, string dataFolder = null)
+        {
+            var start = new ProcessStartInfo("dotnet", $"\"{typeof(GameProcess).Assembly.Location}\" {type.FullName} {body}")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                Environment = { ["PROJECTSCHOOL_DATA"] = dataFolder ?? NewDataFolder() },
+            };
+            using var game = Process.Start(start);
+            var error = game.StandardError.ReadToEndAsync();
+            var output = game.StandardOutput.ReadToEnd();
+            game.WaitForExit();
+            Assert.True(game.ExitCode == 0, $"{body} failed:\n{error.Result}\n{Tail(output)}");
+        }
+
+        public static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "ps-game-" + Guid.NewGuid().ToString("N"));
+
+        static string Tail(string text) => text.Length > 20000 ? text.Substring(text.Length - 20000) : text;
+
+        public static int Main(string[] args)
+        {
+            try
+            {
+                Type.GetType(args[0], true).GetMethod(args[1], BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
+                return 0;
+            }
+            catch (TargetInvocationException e)
+            {
+                Console.Error.WriteLine(e.InnerException);
+                return 1;
+            }
+        }
+    }
+
+    // What a player does in every job: start the program, play frames, start a new game from the main menu.
+    public static class Play
+    {
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.Step(Program.FrameTime);
+            }
+        }
+
+        public static bool Until(Func<bool> done, int maxFrames = 1200)
+        {
+            for (int i = 0; i < maxFrames && !done(); i++)
+            {
+                EngineLoop.Step(Program.FrameTime);
+            }
+            return done();
+        }
+
+        public static Transform StartToMainMenu()
+        {
+            Program.Boot();
+            Assert.True(Until(Program.MainMenuOpen));
+            return UnityEngine.Object.FindObjectOfType<StartMainPanel>().transform;
+        }
+
+        public static void Click(Transform root, string path) => root.Find(path).GetComponent<Button>().onClick.Invoke();
+
+        /// <summary>Main menu → New game → mode 1 → Confirm, then frames until the school has loaded.</summary>
+        public static void NewGame()
+        {
+            var menu = StartToMainMenu();
+            Click(menu, "MainMenu/NewGame");
+            Assert.True(menu.Find("ModeMenu").gameObject.activeSelf);
+            var loaded = false;
+            GameLoadingManager.Instance.OnLoadingStateChanged += (sender, args) => loaded = !args.IsLoading;
+            Click(menu, "ModeMenu/Mode1");
+            Click(UnityEngine.Object.FindObjectOfType<CreateGameSettingPanel>().transform, "SecondRoot/Confirm");
+            Assert.True(Until(() => loaded));
+        }
+    }
+}
