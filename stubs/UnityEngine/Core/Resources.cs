@@ -10,6 +10,8 @@
 //    A component of type "UnityEngine.RectTransform" turns the node's transform into a RectTransform; "UnityEngine.Transform" or
 //    "UnityEngine.RectTransform" entries set the transform through property names (localPosition, localEulerAngles, localScale,
 //    anchorMin, anchorMax, anchoredPosition, sizeDelta, pivot).
+//    A node { "prefab": "Folder/Name", "name": ..., "active": ... } is a nested prefab: that prefab's root node built in place,
+//    with the name and active state given; its own references resolve inside it, as in the engine.
 //  * "fields" name serialized fields (public or [SerializeField]); a name that is no such field but a writable public property
 //    sets the property. Values are read by Newtonsoft.Json into the member's type: Vector3 = {"x":1,"y":2,"z":3},
 //    Color = {"r":1,"g":1,"b":1,"a":1}, enums as numbers or names, lists as arrays, [Serializable] classes as objects;
@@ -143,16 +145,17 @@ namespace UnityEngine
         /// <summary>Builds a prefab asset (not in any scene, no messages) from its JSON node.</summary>
         internal static GameObject LoadPrefab(JObject node, string path)
         {
-            var nodes = new List<(JObject, GameObject)>();
-            var root = BuildNode(node, null, nodes);
+            var nodes = new List<(JObject, GameObject, GameObject)>();
+            var root = BuildNode(node, null, nodes, null);
             if (path != null) s_Cache[path] = root;
             var old = UnityJson.s_PrefabRoot;
             UnityJson.s_PrefabRoot = root;
             try
             {
-                foreach (var (n, go) in nodes)
+                foreach (var (n, go, prefabRoot) in nodes)
                 {
                     if (!(n["components"] is JArray comps)) continue;
+                    UnityJson.s_PrefabRoot = prefabRoot;
                     int i = 1;
                     foreach (JObject c in comps)
                     {
@@ -167,8 +170,15 @@ namespace UnityEngine
             return root;
         }
 
-        static GameObject BuildNode(JObject n, Transform parent, List<(JObject, GameObject)> nodes)
+        static GameObject BuildNode(JObject n, Transform parent, List<(JObject, GameObject, GameObject)> nodes, GameObject root)
         {
+            if (n["prefab"] != null)
+            {
+                var file = FindFile(((string)n["prefab"]).Replace('\\', '/').Trim('/'), typeof(GameObject));
+                var nested = (JObject)JToken.Parse(File.ReadAllText(file));
+                foreach (var key in new[] { "name", "active", "tag", "layer" }) if (n[key] != null) nested[key] = n[key];
+                return BuildNode(nested, parent, nodes, null);
+            }
             var go = new GameObject((string)n["name"] ?? "GameObject", false);
             go.m_ActiveSelf = (bool?)n["active"] ?? true;
             if (n["tag"] != null) go.tag = (string)n["tag"];
@@ -185,8 +195,9 @@ namespace UnityEngine
                     if (comp is Behaviour b && c["enabled"] != null) b.m_Enabled = (bool)c["enabled"];
                 }
             if (parent != null) { go.transform.m_Parent = parent; parent.m_Children.Add(go.transform); }
-            nodes.Add((n, go));
-            if (n["children"] is JArray ch) foreach (JObject c in ch) BuildNode(c, go.transform, nodes);
+            root ??= go;
+            nodes.Add((n, go, root));
+            if (n["children"] is JArray ch) foreach (JObject c in ch) BuildNode(c, go.transform, nodes, root);
             return go;
         }
 
