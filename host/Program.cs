@@ -1,6 +1,6 @@
 // The start: a short program that does the engine's part of the start scene and no more. It creates the objects
 // that the start scene holds, sets their serialized fields and wires their events as the scene would, puts the
-// main menu panel into the "Main" scene when that scene loads, and runs the engine stand-in's frame loop until
+// main menu panel into the "Main" scene and the game's objects into "NewWorld" when those scenes load, and runs the engine stand-in's frame loop until
 // the application quits or the number of frames given on the command line has passed.
 using System;
 using System.Reflection;
@@ -65,7 +65,7 @@ namespace ProjectSchoolHost
             return panel && panel.isActiveAndEnabled && !GameLoadingManager.Instance.IsLoading && FrameworkNs.Module<GameStateModule>.Instance?.gameState.currentState == (IGameState)panel;
         }
 
-        // The "Main" scene holds the main menu panel.
+        // The "Main" scene holds the main menu panel; the game's scene "NewWorld" holds the objects of its folder.
         static void OnSceneLoaded(UnityEngine.SceneManagement.Scene scene, LoadSceneMode mode)
         {
             if (scene.name == "Main")
@@ -73,6 +73,15 @@ namespace ProjectSchoolHost
                 var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
                 SceneManager.MoveGameObjectToScene(canvas, scene);
                 UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Main/StartMainPanel"), canvas.transform);
+            }
+            else if (scene.name == "NewWorld")
+            {
+                foreach (var prefab in Resources.LoadAll<GameObject>("Scenes/NewWorld"))
+                {
+                    var go = UnityEngine.Object.Instantiate(prefab);
+                    go.name = prefab.name;
+                    SceneManager.MoveGameObjectToScene(go, scene);
+                }
             }
         }
 
