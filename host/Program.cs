@@ -43,6 +43,8 @@ namespace ProjectSchoolHost
         {
             EngineLoop.BuildScenes.AddRange(new[] { "Start", "NewWorld", "Main", "Empty" });
             SceneManager.sceneLoaded += OnSceneLoaded;
+            // The project's render pipeline, as the project settings name it.
+            UnityEngine.Rendering.GraphicsSettings.renderPipelineAsset = Resources.Load<UnityEngine.Rendering.RenderPipelineAsset>("Settings/UniversalRenderPipelineAsset");
             new GameObject("EventSystem", typeof(EventSystem));
             var launcher = new GameObject("GameLauncher").AddComponent<GameLauncher>();
             var setupGo = new GameObject("FrameworkSetup");

@@ -11,7 +11,7 @@ namespace ProjectSchoolNs.InfluenceNs
     /// <summary>
     /// Must run after InfluenceModule so the rank it reads each frame is already computed.
     /// </summary>
-    [After(typeof(InfluenceModule))]
+    [After(typeof(InfluenceModule), typeof(TalkModule))]
     public class InfluenceAuraDisplayModule : Module<InfluenceAuraDisplayModule>, IUpdatable
     {
         /// <summary>

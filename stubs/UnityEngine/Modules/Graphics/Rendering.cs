@@ -165,6 +165,9 @@ namespace UnityEngine.Rendering.Universal
 namespace UnityEngine.Experimental.Rendering.Universal
 {
     internal static class UniversalExperimentalModule { }
+
+    /// <summary>A renderer feature that draws chosen layers again in a pass of its own (nothing drawn here).</summary>
+    public class RenderObjects : UnityEngine.Rendering.Universal.ScriptableRendererFeature { }
 }
 namespace UnityEngine.Rendering.RenderGraphModule
 {
