@@ -1,4 +1,5 @@
-// Stand-in for the Unity Input System: controls and devices. A keyboard and a mouse are present with nothing pressed; no gamepad is connected.
+// Stand-in for the Unity Input System: controls and devices. A keyboard and a mouse are present; a caller presses and releases their buttons
+// as the device would (ButtonControl.Press/Release, Keyboard.Press/Release), and the next frame's input update applies it; no gamepad is connected.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -62,10 +63,27 @@ namespace UnityEngine.InputSystem
         {
             get
             {
-                if (!m_Keys.TryGetValue(key, out var k)) m_Keys[key] = k = new KeyControl { keyCode = key, name = key.ToString().ToLowerInvariant(), layout = "Key", m_Device = this };
+                if (!m_Keys.TryGetValue(key, out var k)) m_Keys[key] = k = new KeyControl { keyCode = key, name = char.ToLowerInvariant(key.ToString()[0]) + key.ToString().Substring(1), layout = "Key", m_Device = this };
                 return k;
             }
         }
+        public void Press(Key key) => this[key].Press();
+        public void Release(Key key) => this[key].Release();
+
+        /// <summary>The key a control name stands for, and the synthetic "ctrl", "shift", "alt" and "anyKey" controls.</summary>
+        internal bool Names(string control, KeyControl key)
+        {
+            if (string.Equals(control, key.name, StringComparison.OrdinalIgnoreCase)) return true;
+            switch (control.ToLowerInvariant())
+            {
+                case "ctrl": return key.keyCode == Key.LeftCtrl || key.keyCode == Key.RightCtrl;
+                case "shift": return key.keyCode == Key.LeftShift || key.keyCode == Key.RightShift;
+                case "alt": return key.keyCode == Key.LeftAlt || key.keyCode == Key.RightAlt;
+                case "anykey": return true;
+                default: return false;
+            }
+        }
+        internal IEnumerable<KeyControl> PressedKeys() { foreach (var k in m_Keys.Values) if (k.isPressed) yield return k; }
         public KeyControl escapeKey => this[Key.Escape];
         public KeyControl spaceKey => this[Key.Space];
         public KeyControl enterKey => this[Key.Enter];
@@ -110,6 +128,50 @@ namespace UnityEngine.InputSystem
     public static class InputSystem
     {
         public static IReadOnlyList<InputDevice> devices { get; } = new InputDevice[] { Keyboard.current, Mouse.current };
+
+        static readonly List<(ButtonControl control, bool pressed)> s_Queue = new List<(ButtonControl, bool)>();
+        internal static readonly List<InputAction> s_EnabledActions = new List<InputAction>();
+        internal static readonly List<InputActionRebindingExtensions.RebindingOperation> s_Rebinds = new List<InputActionRebindingExtensions.RebindingOperation>();
+
+        internal static void Queue(ButtonControl control, bool pressed) => s_Queue.Add((control, pressed));
+
+        /// <summary>The input update at the start of a frame: the queued presses and releases reach the controls, a running
+        /// interactive rebind takes the pressed control, and the enabled actions bound to it start, perform or cancel.</summary>
+        internal static void Update()
+        {
+            var events = s_Queue.ToArray();
+            s_Queue.Clear();
+            foreach (var (control, pressed) in events)
+            {
+                if (control.isPressed == pressed) continue;
+                control.m_Value = pressed ? 1f : 0f;
+                if (pressed) control.m_PressFrame = Time.frameCount; else control.m_ReleaseFrame = Time.frameCount;
+                if (pressed)
+                    foreach (var op in s_Rebinds.ToArray()) op.Complete(control.bindingPath);
+                foreach (var action in s_EnabledActions.ToArray())
+                {
+                    if (!action.IsBoundTo(control)) continue;
+                    if (pressed) action.Trigger(1f);
+                    else if (!action.AnyBoundControlPressed()) action.Release();
+                }
+            }
+        }
+
+        /// <summary>True when the binding path ("&lt;Keyboard&gt;/t", "&lt;Mouse&gt;/leftButton") names the control.</summary>
+        internal static bool PathNames(string path, ButtonControl control)
+        {
+            if (string.IsNullOrEmpty(path)) return false;
+            int slash = path.IndexOf('/', 1);
+            if (slash < 0 || !control.device.MatchesPath(path.Substring(0, slash).Trim('/'))) return false;
+            var name = path.Substring(slash + 1);
+            return control is KeyControl key && control.device is Keyboard k ? k.Names(name, key) : string.Equals(name, control.name, StringComparison.OrdinalIgnoreCase);
+        }
+
+        internal static IEnumerable<ButtonControl> PressedButtons()
+        {
+            foreach (var c in Keyboard.current.PressedKeys()) yield return c;
+            foreach (var c in new[] { Mouse.current.leftButton, Mouse.current.rightButton, Mouse.current.middleButton }) if (c.isPressed) yield return c;
+        }
     }
 }
 
@@ -117,9 +179,17 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl : InputControl<float>
     {
+        internal int m_PressFrame = -1, m_ReleaseFrame = -1;
         public bool isPressed => m_Value >= 0.5f;
-        public bool wasPressedThisFrame => false;
-        public bool wasReleasedThisFrame => false;
+        public bool wasPressedThisFrame => m_PressFrame == Time.frameCount;
+        public bool wasReleasedThisFrame => m_ReleaseFrame == Time.frameCount;
+        /// <summary>The path a rebind to this control gives: "&lt;Keyboard&gt;/t".</summary>
+        internal string bindingPath => $"<{device.layout}>/{name}";
+
+        /// <summary>Stand-in for the device: the button goes down; the next frame's input update applies it.</summary>
+        public void Press() => InputSystem.Queue(this, true);
+        /// <summary>Stand-in for the device: the button comes up; the next frame's input update applies it.</summary>
+        public void Release() => InputSystem.Queue(this, false);
     }
 
     public class KeyControl : ButtonControl

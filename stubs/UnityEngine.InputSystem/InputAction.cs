@@ -1,6 +1,7 @@
-// Stand-in for the Unity Input System: InputAction, its callback context, bindings and rebinding (no device input; actions fire when code triggers them).
+// Stand-in for the Unity Input System: InputAction, its callback context, bindings and rebinding (actions fire from the stand-in devices' buttons or when code triggers them).
 using System;
 using System.Collections.Generic;
+using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
@@ -131,12 +132,28 @@ namespace UnityEngine.InputSystem
             if (binding != null) m_Bindings.Add(new InputBinding(binding, name));
         }
 
-        public void Enable() { if (phase == InputActionPhase.Disabled) phase = InputActionPhase.Waiting; }
+        public void Enable() { if (phase == InputActionPhase.Disabled) { phase = InputActionPhase.Waiting; InputSystem.s_EnabledActions.Add(this); } }
         public void Disable()
         {
             if (phase == InputActionPhase.Disabled) return;
             if (inProgress) Raise(InputActionPhase.Canceled, null);
             phase = InputActionPhase.Disabled;
+            InputSystem.s_EnabledActions.Remove(this);
+        }
+
+        /// <summary>True when a binding of this action, in the binding mask of its asset or map if one is set, names the control.</summary>
+        internal bool IsBoundTo(ButtonControl control)
+        {
+            var mask = m_Map?.bindingMask ?? m_Map?.asset?.bindingMask;
+            foreach (var b in m_Bindings)
+                if ((mask == null || mask.Value.Matches(b)) && InputSystem.PathNames(b.effectivePath, control)) return true;
+            return false;
+        }
+
+        internal bool AnyBoundControlPressed()
+        {
+            foreach (var c in InputSystem.PressedButtons()) if (IsBoundTo(c)) return true;
+            return false;
         }
         public void Dispose() => Disable();
 
@@ -241,7 +258,7 @@ namespace UnityEngine.InputSystem
 
     public static class InputActionRebindingExtensions
     {
-        /// <summary>An interactive rebind. No device is connected here, so it waits until code completes or cancels it.</summary>
+        /// <summary>An interactive rebind: it takes the next button pressed on a stand-in device, or code completes or cancels it.</summary>
         public class RebindingOperation : IDisposable
         {
             private Action<RebindingOperation, string> m_OnApply;
@@ -258,12 +275,14 @@ namespace UnityEngine.InputSystem
             public RebindingOperation OnComplete(Action<RebindingOperation> callback) { m_OnComplete = callback; return this; }
             public RebindingOperation WithBindingGroup(string group) => this;
             public RebindingOperation WithCancelingThrough(string path) => this;
-            public RebindingOperation Start() { started = true; completed = canceled = false; return this; }
+            /// <summary>Waits for the next button pressed on a device (or for code to complete or cancel it).</summary>
+            public RebindingOperation Start() { started = true; completed = canceled = false; if (!InputSystem.s_Rebinds.Contains(this)) InputSystem.s_Rebinds.Add(this); return this; }
 
             public void Cancel()
             {
                 if (!started || canceled || completed) return;
                 canceled = true; started = false;
+                InputSystem.s_Rebinds.Remove(this);
                 m_OnCancel?.Invoke(this);
             }
 
@@ -275,10 +294,11 @@ namespace UnityEngine.InputSystem
                 else action.ApplyBindingOverride(bindingIndex < 0 ? 0 : bindingIndex, path);
                 if (canceled) return;
                 completed = true; started = false;
+                InputSystem.s_Rebinds.Remove(this);
                 m_OnComplete?.Invoke(this);
             }
 
-            public void Dispose() { started = false; m_OnApply = null; m_OnCancel = m_OnComplete = null; }
+            public void Dispose() { started = false; InputSystem.s_Rebinds.Remove(this); m_OnApply = null; m_OnCancel = m_OnComplete = null; }
         }
 
         public static string SaveBindingOverridesAsJson(this IInputActionCollection2 actions)

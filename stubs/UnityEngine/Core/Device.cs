@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Screen, SystemInfo, QualitySettings and the old Input class (no device: nothing is pressed).
+// Stand-in for the Unity engine: Screen, SystemInfo, QualitySettings and the old Input class (it reads the stand-in keyboard and mouse of UnityEngine.InputSystem).
 using System;
 
 namespace UnityEngine
@@ -54,30 +54,51 @@ namespace UnityEngine
         public static int vSyncCount { get; set; }
     }
 
-    /// <summary>The old input manager with no device attached: nothing is ever pressed.</summary>
+    /// <summary>The old input manager over the stand-in keyboard and mouse: a key pressed or released through them is seen from the next frame.</summary>
     public static class Input
     {
         public static Vector3 mousePosition => Vector3.zero;
         public static Vector2 mouseScrollDelta => Vector2.zero;
         public static bool mousePresent => false;
-        public static bool anyKey => false;
-        public static bool anyKeyDown => false;
+        public static bool anyKey { get { foreach (var _ in InputSystem.InputSystem.PressedButtons()) return true; return false; } }
+        public static bool anyKeyDown { get { foreach (var c in InputSystem.InputSystem.PressedButtons()) if (c.wasPressedThisFrame) return true; return false; } }
         public static string inputString => "";
-        public static bool GetKey(KeyCode key) => false;
+        public static bool GetKey(KeyCode key) => Button(key)?.isPressed == true;
         public static bool GetKey(string name) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => Button(key)?.wasPressedThisFrame == true;
         public static bool GetKeyDown(string name) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetKeyUp(KeyCode key) => Button(key)?.wasReleasedThisFrame == true;
         public static bool GetKeyUp(string name) => false;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static bool GetButton(string buttonName) => false;
         public static bool GetButtonDown(string buttonName) => false;
         public static bool GetButtonUp(string buttonName) => false;
         public static float GetAxis(string axisName) => 0f;
         public static float GetAxisRaw(string axisName) => 0f;
         public static void ResetInputAxes() { }
+
+        /// <summary>The device button of a key code: the keyboard key of the same name (Alpha1 is Digit1, Return is Enter...), Mouse0-2 the mouse buttons.</summary>
+        static InputSystem.Controls.ButtonControl Button(KeyCode key)
+        {
+            var mouse = InputSystem.Mouse.current;
+            switch (key)
+            {
+                case KeyCode.Mouse0: return mouse.leftButton;
+                case KeyCode.Mouse1: return mouse.rightButton;
+                case KeyCode.Mouse2: return mouse.middleButton;
+            }
+            var name = key.ToString();
+            if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) name = "Digit" + (key - KeyCode.Alpha0);
+            else if (key >= KeyCode.Keypad0 && key <= KeyCode.Keypad9) name = "Numpad" + (key - KeyCode.Keypad0);
+            else if (name.StartsWith("Keypad")) name = "Numpad" + name.Substring(6);
+            else name = name.Replace("Control", "Ctrl").Replace("Command", "Meta").Replace("Windows", "Meta") switch
+            {
+                "Return" => "Enter", "BackQuote" => "Backquote", "Numlock" => "NumLock", "Print" => "PrintScreen", "Menu" => "ContextMenu", var n => n,
+            };
+            return Enum.TryParse(name, out InputSystem.Key k) ? InputSystem.Keyboard.current[k] : null;
+        }
     }
 
     public enum KeyCode

@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     /// <summary>
-    /// The host's handle on the engine: one call of Step runs one frame, in the engine's order: Time advances; Start for behaviours
+    /// The host's handle on the engine: one call of Step runs one frame, in the engine's order: Time advances; the input update (devices' presses and releases); Start for behaviours
     /// not started yet; FixedUpdate (and WaitForFixedUpdate) as many fixed steps as fit; Update; Invoke timers; coroutines
     /// (null, WaitForSeconds, WaitUntil...); scene loads and other AsyncOperations; LateUpdate; WaitForEndOfFrame; then the
     /// objects given to Destroy. Awake/OnEnable/OnDisable/OnDestroy are sent when they happen (AddComponent, SetActive...).
@@ -31,6 +31,7 @@ namespace UnityEngine
         public static void Step(float deltaTime)
         {
             Time.BeginFrame(deltaTime);
+            InputSystem.InputSystem.Update();
             RunStarts();
             float fdt = Time.fixedDeltaTime;
             if (fdt > 0f)
