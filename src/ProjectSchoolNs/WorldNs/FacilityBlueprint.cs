@@ -121,12 +121,7 @@ namespace ProjectSchoolNs.WorldNs
                         PlayerFacilityBlueprint PlayerFacilityBlueprint = ScriptableObject.CreateInstance<PlayerFacilityBlueprint>();
                         UnityEngine.JsonUtility.FromJsonOverwrite(jsonData, PlayerFacilityBlueprint);
                         result.Add(PlayerFacilityBlueprint);
-                        string path = item;
-                        // Takes the text after the last backslash, which is the file name when
-                        // paths use backslash separators.
-                        path = path.Substring(path.LastIndexOf('\\') + 1, path.Length - (path.LastIndexOf('\\') + 1));
-                        // Cuts at the first dot, so "a.b.json" yields "a".
-                        path = path.Remove(path.IndexOf('.'));
+                        string path = Path.GetFileNameWithoutExtension(item);
                         // The name comes from the file name, not the stored JSON, so renaming a
                         // file renames the blueprint.
                         PlayerFacilityBlueprint.name = path;
