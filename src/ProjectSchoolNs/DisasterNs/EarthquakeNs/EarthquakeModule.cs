@@ -93,7 +93,6 @@ namespace ProjectSchoolNs.DisasterNs.EarthquakeNs
             GlobalToolsModule.instance.StopActiveBuilder();
             allStudents.Clear();
             refugees.Clear();
-            Module<GameControlModule>.Instance.RegisterSaveLocker(this);
             center = TiledMapTransfrom.WorldPosToGridPosToVector3Int(worldPosition);
             // Buildings occupy 2x2 cells, so the centre is snapped to the even corner that keys
             // building damage data.
@@ -154,6 +153,8 @@ namespace ProjectSchoolNs.DisasterNs.EarthquakeNs
             TargetMagnitude = magnitude;
             progress = 0;
             isEarthquaking = true;
+            // Taken once the quake is under way, so that EndEarthquake always gives it back.
+            Module<GameControlModule>.Instance.RegisterSaveLocker(this);
             duration = config.DurationByMagnitude.Evaluate(TargetMagnitude);
             BalloonParameter balloonParameter = default;
             balloonParameter.Follow = true;

@@ -126,6 +126,9 @@ namespace ProjectSchoolNs.DisasterNs.FireNs
             {
                 var fireAgent = new FireAgent(furnitureInstance, inltFireIntensity);
                 fires.Add(furnitureInstance, fireAgent);
+                // Saving is blocked while any fire burns; taken once a fire is in the list, so
+                // that removing the last one (EndFireMode) always unregisters it.
+                Module<GameControlModule>.Instance.RegisterSaveLocker(this);
                 firesList.Add(fireAgent);
                 OnNewFireHappened?.Invoke();
                 accumulatedFireCount++;
@@ -261,9 +264,6 @@ namespace ProjectSchoolNs.DisasterNs.FireNs
 
         private void StartFireMode()
         {
-            // Saving is blocked while any fire burns; EndFireMode must always unregister it.
-            Module<GameControlModule>.Instance.RegisterSaveLocker(this);
-
             CommonMessageBox.NewSoftMessageBoxV2(FrameworkNs.Framework.I18nMgr.GetText("发生了火灾"),FrameworkNs.Framework.I18nMgr.GetText("失火啦！","快组织同学们避难！"), SpriteTable.GetSprite("UITiled_65"), () =>
             {
                 this.Focus();
