@@ -1,6 +1,8 @@
-// Stand-in for the Unity engine: UnityEngine.Events.UnityEvent/UnityAction (listeners added from code are called in order by Invoke).
+// Stand-in for the Unity engine: UnityEngine.Events.UnityEvent/UnityAction (persistent listeners from the asset, then listeners added from code, called in order by Invoke).
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -8,11 +10,39 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    /// <summary>Holds the runtime listeners; persistent (inspector) listeners don't exist here.</summary>
+    /// <summary>A listener wired in the editor: a public method of the target (a component, or the first component of a
+    /// GameObject that has it), given the event's argument, or the static argument, or none.
+    /// Asset form: {"calls": [{"target": {"ref": "Path"}, "method": "Name", "argument": "optional"}]}.</summary>
+    [Serializable]
+    public class PersistentCall
+    {
+        public Object target;
+        public string method;
+        public string argument;
+
+        internal void Invoke(object[] args)
+        {
+            var targets = target is GameObject go ? go.GetComponents<Component>().Cast<object>() : new object[] { target };
+            foreach (var t in targets)
+            {
+                var m = t.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method
+                    && x.GetParameters().Length == (argument != null ? 1 : args.Length));
+                if (m == null) continue;
+                m.Invoke(t, argument != null ? new[] { Convert.ChangeType(argument, m.GetParameters()[0].ParameterType) } : args);
+                return;
+            }
+            throw new MissingMethodException(target?.name, method);
+        }
+    }
+
+    /// <summary>Holds the persistent listeners of the asset and the runtime listeners.</summary>
     [Serializable]
     public abstract class UnityEventBase
     {
+        [SerializeField] List<PersistentCall> calls = new List<PersistentCall>();
         readonly List<Delegate> listeners = new List<Delegate>();
+
+        protected void InvokePersistent(params object[] args) { foreach (var c in calls.ToArray()) c.Invoke(args); }
 
         protected void AddDelegate(Delegate d) { if (d != null) listeners.Add(d); }
 
@@ -33,7 +63,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => AddDelegate(call);
         public void RemoveListener(UnityAction call) => RemoveDelegate(call);
-        public void Invoke() { foreach (UnityAction a in Snapshot()) a(); }
+        public void Invoke() { InvokePersistent(); foreach (UnityAction a in Snapshot()) a(); }
     }
 
     [Serializable]
@@ -41,6 +71,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
         public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in Snapshot()) a(arg0); }
+        public void Invoke(T0 arg0) { InvokePersistent(arg0); foreach (UnityAction<T0> a in Snapshot()) a(arg0); }
     }
 }
