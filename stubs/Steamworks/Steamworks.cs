@@ -54,6 +54,7 @@ namespace Steamworks
     public static class SteamUtils
     {
         public static bool IsSteamRunningOnSteamDeck() => false;
+        public static AppId_t GetAppID() => new AppId_t();
         public static bool ShowGamepadTextInput(bool password, bool multiLine, string pchDescription, uint unCharMax, string pchExistingText) => false;
     }
 
@@ -63,6 +64,11 @@ namespace Steamworks
         public static void ActivateGameOverlayToStore(AppId_t nAppID, EOverlayToStoreFlag eFlag)
         {
             Debug.LogWarning("Steam is not running: store overlay for app " + nAppID.m_AppId + " not opened.");
+        }
+
+        public static void ActivateGameOverlayToWebPage(string pchURL, EActivateGameOverlayToWebPageMode eMode = EActivateGameOverlayToWebPageMode.k_EActivateGameOverlayToWebPageMode_Default)
+        {
+            Debug.LogWarning("Steam is not running: overlay web page " + pchURL + " not opened.");
         }
     }
 }

@@ -8,5 +8,6 @@ namespace ModFrameworkNs.Publish
         Public,
         FriendsOnly,
         Private,
+        Unlisted,
     }
 }
