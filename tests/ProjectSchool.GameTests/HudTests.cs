@@ -1,4 +1,6 @@
+using FrameworkNs;
 using FrameworkNs.UINs;
+using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -13,6 +15,9 @@ namespace ProjectSchool.GameTests
 
         [Fact]
         public void MessageBoxesAndTipsOpenAndClose() => GameProcess.Run(typeof(HudTests), nameof(MessageBoxesAndTips));
+
+        [Fact]
+        public void TheTimeControlsSetTheGameSpeed() => GameProcess.Run(typeof(HudTests), nameof(TimeControls));
 
         // The bottom panel's function buttons are tab titles: a click switches them on.
         static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
@@ -34,6 +39,16 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.Same(hud.CoursePanel, hud.currentState);
             Assert.False(hud.BuildPanel.gameObject.activeSelf);
+        }
+
+        static void TimeControls()
+        {
+            Play.NewGame();
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            Play.Click(timeControl, "Speed2");
+            Assert.Equal(SimulationSpeedType.Double, Module<TimeModule>.Instance.SimulationSpeed.Type);
+            Play.Click(timeControl, "Pause");
+            Assert.Equal(SimulationSpeedType.NoSpeed, Module<TimeModule>.Instance.SimulationSpeed.Type);
         }
 
         static void MessageBoxesAndTips()
