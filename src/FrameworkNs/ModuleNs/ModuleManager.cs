@@ -21,6 +21,8 @@ namespace FrameworkNs.ModuleNs
         private readonly List<ModuleBase> modules = new List<ModuleBase>();
         private readonly HashSet<ModuleBase> startedModules = new HashSet<ModuleBase>();
         private readonly List<ModuleBase> moduleBuffer = new List<ModuleBase>();
+        // True while the modules read their archive (the map among it, over frames): they are not updated meanwhile.
+        private bool loadingArchive;
 
         /// <summary>
         /// Every concrete Module&lt;T&gt; type of the loaded assemblies, in dependency order.
@@ -266,10 +268,11 @@ namespace FrameworkNs.ModuleNs
         }
 
         /// <summary>
-        /// Calls each started module and sub-module of type T; works on a copy, so modules may load or unload meanwhile.
+        /// Calls each started module and sub-module of type T, unless their archive is loading; works on a copy, so modules may load or unload meanwhile.
         /// </summary>
         private void UpdateStarted<T>(float dt, Action<T, float> call)
         {
+            if (loadingArchive) return;
             moduleBuffer.Clear();
             moduleBuffer.AddRange(modules);
             foreach (var module in moduleBuffer)
@@ -319,6 +322,7 @@ namespace FrameworkNs.ModuleNs
                 yield break;
             }
             var context = new ArchiveContext(archive);
+            loadingArchive = true;
             ExecuteArchive<IArchiveBeforeLoadProcessModule>(m => m.OnBeforeLoadArchive(context));
             ExecuteArchive<IArchiveableModule>(m => m.OnLoadArchive(context));
             while (context.TryTakeCoroutine(out var coroutine))
@@ -330,6 +334,7 @@ namespace FrameworkNs.ModuleNs
             {
                 yield return coroutine;
             }
+            loadingArchive = false;
         }
 
         private void ExecuteArchive<T>(Action<T> action)
