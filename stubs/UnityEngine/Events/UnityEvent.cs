@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.Events.UnityEvent/UnityAction (the persistent listeners wired in the asset, then the
-// listeners added from code, are called in order by Invoke).
+// Stand-in for the Unity engine: UnityEngine.Events.UnityEvent/UnityAction (persistent listeners from the asset, then listeners added from code, called in order by Invoke).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,26 +10,28 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    /// <summary>A listener wired in the asset: a public method of the target, given in JSON as
-    /// {"m_Target": {"ref": "Path"}, "m_MethodName": "Name"}; a GameObject target calls the first of its components that has it.</summary>
+    /// <summary>A listener wired in the editor: a public method of the target (a component, or the first component of a
+    /// GameObject that has it), given the event's argument, or the static argument, or none.
+    /// Asset form: {"calls": [{"target": {"ref": "Path"}, "method": "Name", "argument": "optional"}]}.</summary>
     [Serializable]
     public class PersistentCall
     {
-        [SerializeField] Object m_Target;
-        [SerializeField] string m_MethodName;
+        public Object target;
+        public string method;
+        public string argument;
 
         internal void Invoke(object[] args)
         {
-            var targets = m_Target is GameObject go ? go.GetComponents<Component>().Cast<Object>().Append(go) : new[] { m_Target };
-            foreach (var target in targets)
+            var targets = target is GameObject go ? go.GetComponents<Component>().Cast<object>() : new object[] { target };
+            foreach (var t in targets)
             {
-                var method = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                    .Where(m => m.Name == m_MethodName && (m.GetParameters().Length == 0 || m.GetParameters().Length == args.Length))
-                    .OrderByDescending(m => m.GetParameters().Length).FirstOrDefault();
-                if (method == null) continue;
-                method.Invoke(target, method.GetParameters().Length == 0 ? null : args);
+                var m = t.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method
+                    && x.GetParameters().Length == (argument != null ? 1 : args.Length));
+                if (m == null) continue;
+                m.Invoke(t, argument != null ? new[] { Convert.ChangeType(argument, m.GetParameters()[0].ParameterType) } : args);
                 return;
             }
+            throw new MissingMethodException(target?.name, method);
         }
     }
 
@@ -38,13 +39,10 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
+        [SerializeField] List<PersistentCall> calls = new List<PersistentCall>();
         readonly List<Delegate> listeners = new List<Delegate>();
-        [SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        protected void InvokePersistent(params object[] args)
-        {
-            foreach (var call in m_PersistentCalls) call.Invoke(args);
-        }
+        protected void InvokePersistent(params object[] args) { foreach (var c in calls.ToArray()) c.Invoke(args); }
 
         protected void AddDelegate(Delegate d) { if (d != null) listeners.Add(d); }
 
