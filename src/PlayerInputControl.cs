@@ -15,29 +15,28 @@ public class PlayerInputControl : IInputActionCollection2, IDisposable
     private const string KeyboardMouse = "KeyboardMouse";
     private const string Gamepad = "Xbox;PlayStation";
 
-    // 动作表：map, action, type, 绑定（"方案|路径"，多个以空格分隔）
+    // 动作表：map, action, type, 绑定（"方案|路径"，多个以空格分隔；组合键为"方案|组合|部件=路径|..."）
     private static readonly string[][] actionTable =
     {
         new[] { "StaticBind", "Back", "Button", "K|<Keyboard>/escape G|<Gamepad>/buttonEast" },
         new[] { "StaticBind", "Control", "Button", "K|<Keyboard>/ctrl" },
         new[] { "StaticBind", "Shift", "Button", "K|<Keyboard>/shift" },
-        // 以下动作的默认按键不在代码中，留空，由玩家改键（覆盖）给出
-        new[] { "StaticBind", "Move", "Value", "" },
-        new[] { "StaticBind", "SwitchTimeMode", "Button", "" },
-        new[] { "StaticBind", "TimeSpeed1", "Button", "" },
-        new[] { "StaticBind", "TimeSpeed2", "Button", "" },
-        new[] { "StaticBind", "TimeSpeed4", "Button", "" },
-        new[] { "StaticBind", "TimeSpeed5", "Button", "" },
-        new[] { "DynamicBind", "ChangeWall", "Button", "" },
-        new[] { "DynamicBind", "OpenBag", "Button", "" },
-        new[] { "DynamicBind", "Interact", "Button", "" },
-        new[] { "DynamicBind", "RemoveObject", "Button", "" },
-        new[] { "DynamicBind", "RotateViewLeft", "Button", "" },
-        new[] { "DynamicBind", "RotateViewRight", "Button", "" },
-        new[] { "DynamicBind", "RotateObjectLeft", "Button", "" },
-        new[] { "DynamicBind", "RotateObjectRight", "Button", "" },
-        new[] { "DynamicBind", "FloorDown", "Button", "" },
-        new[] { "DynamicBind", "FloorUp", "Button", "" },
+        new[] { "StaticBind", "Move", "Value", "K|2DVector|up=<Keyboard>/w|down=<Keyboard>/s|left=<Keyboard>/a|right=<Keyboard>/d" },
+        new[] { "StaticBind", "SwitchTimeMode", "Button", "K|<Keyboard>/space" },
+        new[] { "StaticBind", "TimeSpeed1", "Button", "K|<Keyboard>/digit1" },
+        new[] { "StaticBind", "TimeSpeed2", "Button", "K|<Keyboard>/digit2" },
+        new[] { "StaticBind", "TimeSpeed4", "Button", "K|<Keyboard>/digit3" },
+        new[] { "StaticBind", "TimeSpeed5", "Button", "K|<Keyboard>/digit4" },
+        new[] { "DynamicBind", "ChangeWall", "Button", "K|<Keyboard>/tab" },
+        new[] { "DynamicBind", "OpenBag", "Button", "K|<Keyboard>/b" },
+        new[] { "DynamicBind", "Interact", "Button", "K|<Keyboard>/f" },
+        new[] { "DynamicBind", "RemoveObject", "Button", "K|<Keyboard>/delete" },
+        new[] { "DynamicBind", "RotateViewLeft", "Button", "K|<Keyboard>/q" },
+        new[] { "DynamicBind", "RotateViewRight", "Button", "K|<Keyboard>/e" },
+        new[] { "DynamicBind", "RotateObjectLeft", "Button", "K|<Keyboard>/z" },
+        new[] { "DynamicBind", "RotateObjectRight", "Button", "K|<Keyboard>/x" },
+        new[] { "DynamicBind", "FloorDown", "Button", "K|<Keyboard>/pageDown" },
+        new[] { "DynamicBind", "FloorUp", "Button", "K|<Keyboard>/pageUp" },
         new[] { "StaticUIBind", "Confirm", "Button", "K|<Keyboard>/enter G|<Gamepad>/buttonSouth" },
         new[] { "StaticUIBind", "Cancel", "Button", "K|<Keyboard>/escape G|<Gamepad>/buttonEast" },
         new[] { "StaticUIBind", "Special1", "Button", "G|<Gamepad>/buttonWest" },
@@ -102,11 +101,24 @@ public class PlayerInputControl : IInputActionCollection2, IDisposable
             foreach (var binding in row[3].Split(' ', StringSplitOptions.RemoveEmptyEntries))
             {
                 var parts = binding.Split('|');
+                var groups = parts[0] == "K" ? KeyboardMouse : Gamepad;
+                if (parts.Length > 2)
+                {
+                    ((JArray)map["bindings"]).Add(new JObject { ["action"] = row[1], ["name"] = parts[1], ["path"] = parts[1], ["isComposite"] = true });
+                    for (int i = 2; i < parts.Length; i++)
+                    {
+                        var part = parts[i].Split('=');
+                        ((JArray)map["bindings"]).Add(new JObject { ["action"] = row[1], ["name"] = part[0], ["path"] = part[1], ["groups"] = groups, ["isPartOfComposite"] = true });
+                    }
+
+                    continue;
+                }
+
                 ((JArray)map["bindings"]).Add(new JObject
                 {
                     ["action"] = row[1],
                     ["path"] = parts[1],
-                    ["groups"] = parts[0] == "K" ? KeyboardMouse : Gamepad,
+                    ["groups"] = groups,
                 });
             }
         }

@@ -136,7 +136,8 @@ namespace UnityEngine.InputSystem
         internal static void Queue(ButtonControl control, bool pressed) => s_Queue.Add((control, pressed));
 
         /// <summary>The input update at the start of a frame: the queued presses and releases reach the controls, a running
-        /// interactive rebind takes the pressed control, and the enabled actions bound to it start, perform or cancel.</summary>
+        /// interactive rebind takes the pressed control, and the enabled actions bound to it start, perform (with the value of
+        /// their pressed controls) or cancel.</summary>
         internal static void Update()
         {
             var events = s_Queue.ToArray();
@@ -151,8 +152,9 @@ namespace UnityEngine.InputSystem
                 foreach (var action in s_EnabledActions.ToArray())
                 {
                     if (!action.IsBoundTo(control)) continue;
-                    if (pressed) action.Trigger(1f);
-                    else if (!action.AnyBoundControlPressed()) action.Release();
+                    var value = action.ValueOfBoundControls();
+                    if (value != null) action.Trigger(value);
+                    else action.Release();
                 }
             }
         }

@@ -142,18 +142,35 @@ namespace UnityEngine.InputSystem
         }
 
         /// <summary>True when a binding of this action, in the binding mask of its asset or map if one is set, names the control.</summary>
-        internal bool IsBoundTo(ButtonControl control)
+        internal bool IsBoundTo(ButtonControl control) => m_Bindings.Exists(b => Binds(b, control));
+
+        bool Binds(InputBinding b, ButtonControl control)
         {
             var mask = m_Map?.bindingMask ?? m_Map?.asset?.bindingMask;
-            foreach (var b in m_Bindings)
-                if ((mask == null || mask.Value.Matches(b)) && InputSystem.PathNames(b.effectivePath, control)) return true;
-            return false;
+            return (mask == null || mask.Value.Matches(b)) && InputSystem.PathNames(b.effectivePath, control);
         }
 
-        internal bool AnyBoundControlPressed()
+        /// <summary>The action's value from its pressed bound controls: 1 for a button; a 2D vector composite adds its pressed
+        /// up/down/left/right parts; null when none is pressed.</summary>
+        internal object ValueOfBoundControls()
         {
-            foreach (var c in InputSystem.PressedButtons()) if (IsBoundTo(c)) return true;
-            return false;
+            object value = null;
+            foreach (var c in InputSystem.PressedButtons())
+                foreach (var b in m_Bindings)
+                {
+                    if (!Binds(b, c)) continue;
+                    if (!b.isPartOfComposite) { value ??= 1f; continue; }
+                    var v = value is Vector2 v2 ? v2 : Vector2.zero;
+                    switch (b.name?.ToLowerInvariant())
+                    {
+                        case "up": v.y += 1; break;
+                        case "down": v.y -= 1; break;
+                        case "left": v.x -= 1; break;
+                        case "right": v.x += 1; break;
+                    }
+                    value = v;
+                }
+            return value;
         }
         public void Dispose() => Disable();
 
