@@ -51,7 +51,12 @@ namespace ProjectSchoolHost
             Set(setup, "setupByAwake", true);
             Set(setup, "archiveVersion", 1u);
             Set(setup, "localizationFactory", new FrameworkNs.LocalizationNs.LocalizationFactory());
-            Set(setup, "overrideLocalizations", new FrameworkNs.LocalizationNs.ISubLocalizationFactory[0]);
+            Set(setup, "overrideLocalizations", new FrameworkNs.LocalizationNs.ISubLocalizationFactory[]
+            {
+                new ProjectSchoolNs.FrameworkExNs.TraditionalLocalizationFactory { Type = 0 },
+                new ProjectSchoolNs.FrameworkExNs.TraditionalLocalizationFactory { Type = 1 },
+                new ProjectSchoolNs.FrameworkExNs.TraditionalLocalizationFactory { Type = 2 },
+            });
             setup.OnSetupCompleted = new UnityEngine.Events.UnityEvent();
             setup.OnSetupCompleted.AddListener(launcher.Launcher);
             setupGo.SetActive(true);

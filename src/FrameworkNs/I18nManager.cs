@@ -184,7 +184,7 @@ namespace FrameworkNs
             {
                 return fallback ?? string.Empty;
             }
-            string value = null;
+            string value = fallback;
             if (localization == null || !localization.TryGetText(key, ref value) || value == null)
             {
                 value = fallback ?? key;

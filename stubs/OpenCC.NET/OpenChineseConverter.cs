@@ -17,9 +17,10 @@ namespace OpenCC.NET
         private readonly string folder;
         private readonly Dictionary<string, Table> tables = new Dictionary<string, Table>();
 
+        /// <summary>A relative folder is taken in the program's folder, the working folder of a game started from its folder.</summary>
         public OpenChineseConverter(string dictionaryFolder)
         {
-            folder = dictionaryFolder;
+            folder = Path.Combine(AppContext.BaseDirectory, dictionaryFolder);
         }
 
         public string ToTraditionalFromSimplified(string text) => Convert(text, "STPhrases", "STCharacters");

@@ -5,7 +5,8 @@ namespace FrameworkNs.LocalizationNs
 {
     /// <summary>
     /// The default factory. The game's text keys are its simplified Chinese texts, so that
-    /// language is always supported and its localization has no table: every key is its own text.
+    /// language is always supported and its localization has no table: every key is its own text,
+    /// unless the key comes with its text.
     /// Registered sub factories add languages; one for a language already there replaces it, the
     /// last registered winning.
     /// </summary>
@@ -28,9 +29,13 @@ namespace FrameworkNs.LocalizationNs
 
         private class SourceLocalization : ILocalization
         {
+            /// <summary>
+            /// The text of a key is the text given with it, or the key itself when none is given.
+            /// </summary>
             public bool TryGetText(string key, ref string value)
             {
-                return false;
+                value ??= key;
+                return true;
             }
         }
 
