@@ -1,4 +1,8 @@
+using System.IO;
 using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
+using ProjectSchoolNs.UINs.ModNs;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -21,5 +25,66 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.False(credits && credits.isOpen);
         }
+
+        [Fact]
+        public void AModIsCreatedEditedGivenAWallDisabledAndEnabled() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(ModWithAWall));
+
+        static void ModWithAWall()
+        {
+            var menu = Play.StartToMainMenu();
+            var mods = OpenMods(menu);
+            Click(mods, "ModCreator/CreateMod");
+            var edit = Object.FindObjectOfType<ModEditPanel>().transform;
+            Type(edit, "Name/Input", "Red walls");
+            Type(edit, "Author/Input", "Player");
+            Click(edit, "Confirm");
+            Assert.Equal("Red walls", Text(mods, "ModCreator/Detail/Name"));
+
+            Click(mods, "ModCreator/Detail/EditMod");
+            edit = Object.FindObjectOfType<ModEditPanel>().transform;
+            Type(edit, "Version/Input", "0.0.2");
+            Click(edit, "Confirm");
+            Assert.Equal("0.0.2", Text(mods, "ModCreator/Detail/Version"));
+
+            Click(mods, "ModCreator/Detail/CreateAsset");
+            var create = Object.FindObjectOfType<ModAssetCreatePanel>().transform;
+            Click(create, "Types/" + create.Find("Types").GetChild(0).name);
+            var wall = Object.FindObjectOfType<WallModAssetCreatorPanel>().transform;
+            Type(wall, "AssetName/Input", "Red wall");
+            Type(wall, "WallName/Input", "Red wall");
+            // the file dialog's pick
+            var png = Path.Combine(Application.persistentDataPath, "red.png");
+            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            wall.Find("BasicTexture").GetComponent<TextureSelectorWidget>().SetData(png, true);
+            Click(wall, "Confirm");
+            Assert.Single(mods.Find("ModCreator/Detail").GetComponentsInChildren<ModAssetElementUI>());
+
+            var row = mods.Find("ModCreator/Mods").GetComponentInChildren<ModElementUI>().transform;
+            Click(row, "Disable");
+            Assert.True(row.Find("Enable").gameObject.activeSelf);
+
+            Click(row, "Enable");
+            Assert.True(row.Find("Disable").gameObject.activeSelf);
+            Click(mods, "Close");
+            mods = OpenMods(menu);
+            Assert.Single(mods.Find("ModManage/Mods").GetComponentsInChildren<ModElementUI>());
+        }
+
+        static Transform OpenMods(Transform menu)
+        {
+            Play.Click(menu, "MainMenu/Mod");
+            Play.Frames(2);
+            return Object.FindObjectOfType<ModAndEditorPanel>().transform;
+        }
+
+        static void Click(Transform root, string path)
+        {
+            Play.Click(root, path);
+            Play.Frames(2);
+        }
+
+        static void Type(Transform root, string path, string text) => root.Find(path).GetComponent<TMP_InputField>().text = text;
+
+        static string Text(Transform root, string path) => root.Find(path).GetComponent<TMP_Text>().text;
     }
 }
