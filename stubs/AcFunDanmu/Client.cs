@@ -1,4 +1,5 @@
-// Stand-in for the AcFunDanmu client library: no AcFun server is reachable here, so a session closes at once; signals come only from Client.Receive (a test's own call).
+// Stand-in for the AcFunDanmu client library: no AcFun server is behind it, so a session stays open with no one in the room until it is
+// stopped; signals come only from Client.Receive (a test's own call).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -28,10 +29,16 @@ namespace AcFunDanmu
             return Task.CompletedTask;
         }
 
-        // Runs one live session and reports whether it ended normally: with no server, it ends at once, not normally.
-        public Task<bool> Start() => Task.FromResult(false);
+        TaskCompletionSource<bool> session;
 
-        public void Stop() { }
+        // Runs one live session until it is stopped and reports whether it ended normally.
+        public Task<bool> Start()
+        {
+            session = new TaskCompletionSource<bool>();
+            return session.Task;
+        }
+
+        public void Stop() => session?.TrySetResult(true);
 
         // Hands one signal (type name and payload) to the handlers, as the server connection would.
         public void Receive(string messageType, byte[] payload) => Handler?.Invoke(messageType, payload);

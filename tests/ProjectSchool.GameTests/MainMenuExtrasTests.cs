@@ -1,9 +1,17 @@
 using System.IO;
+using System.Reflection;
+using AcFunDanmu;
+using FrameworkNs;
+using FrameworkNs.UINs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.LiveNs;
+using ProjectSchoolNs.LiveNs.AcFunNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
 using ProjectSchoolNs.UINs.ModNs;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -68,6 +76,53 @@ namespace ProjectSchool.GameTests
             Click(mods, "Close");
             mods = OpenMods(menu);
             Assert.Single(mods.Find("ModManage/Mods").GetComponentsInChildren<ModElementUI>());
+        }
+
+        [Fact]
+        public void ALiveViewerJoinsTheSchoolAndAGiftCounts() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(LiveViewerAndGift));
+
+        static void LiveViewerAndGift()
+        {
+            var menu = Play.StartToMainMenu();
+            Play.Click(menu, "MainMenu/Option");
+            Play.Frames(1);
+            var window = Object.FindObjectOfType<SettingWindow>().transform;
+            window.Find("Tabs/Other").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(1);
+            Click(window.Find("Pages/Other/LivePanel/Services").GetComponentInChildren<LiveServiceElement>().transform, "Connect");
+            Assert.Equal(LiveServiceState.Connected, LiveManager.Instance.LiveServiceState);
+            Click(window, "Confirm");
+            NewGameFrom(menu);
+
+            // the platform's messages: a viewer's join command, then a gift of 5000 (5 points)
+            var client = (Client)typeof(LiveChannelAcFun).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LiveManager.Instance.ActiveLiveService.Channel);
+            var viewer = new ZtLiveUserInfo { UserId = 7, Nickname = "Viewer" };
+            Signal(client, "CommonActionSignalComment", new CommonActionSignalComment { Content = "join", UserInfo = viewer }.ToByteArray());
+            Play.Frames(2);
+            var live = Module<LiveGamePlayModule>.Instance;
+            Assert.True(live.TryGetLiveUserByGuid("7", out var user));
+            Assert.Equal("Viewer", user.CharacterEntity.Name);
+            Signal(client, "CommonActionSignalGift", new AcFunDanmu.Models.Client.CommonActionSignalGift { GiftId = 2, Count = 1, Combo = 1, Value = 5000, User = viewer }.ToByteArray());
+            Play.Frames(2);
+            Assert.Equal(5ul, user.Score);
+        }
+
+        static void Signal(Client client, string type, byte[] payload)
+        {
+            var signal = new ZtLiveScActionSignal();
+            signal.Item.Add(new ZtLiveScActionSignal.Types.Item { SingalType = type, Payload = { payload } });
+            client.Receive("ZtLiveScActionSignal", signal.ToByteArray());
+        }
+
+        /// <summary>Main menu → New game → mode 1 → Confirm, then frames until the school has loaded.</summary>
+        static void NewGameFrom(Transform menu)
+        {
+            var loaded = false;
+            GameLoadingManager.Instance.OnLoadingStateChanged += (sender, args) => loaded = !args.IsLoading;
+            Play.Click(menu, "MainMenu/NewGame");
+            Play.Click(menu, "ModeMenu/Mode1");
+            Play.Click(Object.FindObjectOfType<CreateGameSettingPanel>().transform, "SecondRoot/Confirm");
+            Assert.True(Play.Until(() => loaded));
         }
 
         static Transform OpenMods(Transform menu)
