@@ -125,6 +125,25 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => loaded));
         }
 
+        [Fact]
+        public void F8OpensTheUserReportAndItsSendFailsWithNoService() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(UserReport));
+
+        static void UserReport()
+        {
+            Play.StartToMainMenu();
+            UnityEngine.InputSystem.Keyboard.current.Press(UnityEngine.InputSystem.Key.F8);
+            Play.Frames(2);
+            UnityEngine.InputSystem.Keyboard.current.Release(UnityEngine.InputSystem.Key.F8);
+            var report = Object.FindObjectOfType<UserReportingScript>();
+            Assert.Equal(UserReportingState.ShowingForm, report.State);
+            Assert.True(report.UserReportForm.enabled);
+            report.SummaryInput.text = "Walls vanish";
+            Click(report.transform, "Form/Submit");
+            Assert.Equal(UserReportingState.IDLE, report.State);
+            Assert.False(report.UserReportForm.enabled);
+            Assert.True(report.ErrorPopup.enabled);
+        }
+
         static Transform OpenMods(Transform menu)
         {
             Play.Click(menu, "MainMenu/Mod");
