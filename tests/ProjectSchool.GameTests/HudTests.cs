@@ -4,6 +4,7 @@ using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -18,6 +19,9 @@ namespace ProjectSchool.GameTests
 
         [Fact]
         public void TheTimeControlsSetTheGameSpeed() => GameProcess.Run(typeof(HudTests), nameof(TimeControls));
+
+        [Fact]
+        public void TheCancelKeyClosesThePanelThenPauses() => GameProcess.Run(typeof(HudTests), nameof(CancelKey));
 
         // The bottom panel's function buttons are tab titles: a click switches them on.
         static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
@@ -39,6 +43,30 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.Same(hud.CoursePanel, hud.currentState);
             Assert.False(hud.BuildPanel.gameObject.activeSelf);
+        }
+
+        static void PressCancel()
+        {
+            Keyboard.current.Press(Key.Escape);
+            Play.Frames(1);
+            Keyboard.current.Release(Key.Escape);
+            Play.Frames(1);
+        }
+
+        static void CancelKey()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            ClickTab(hud.MainButtonPanel.transform, "Build");
+            Assert.Same(hud.BuildPanel, hud.currentState);
+
+            PressCancel();
+            Assert.Null(hud.currentState);
+            Assert.False(hud.BuildPanel.gameObject.activeSelf);
+            Assert.False(hud.MainButtonPanel.transform.Find("Build").GetComponent<TabTitle>().IsOn);
+
+            PressCancel();
+            Assert.IsType<PauseUIPanel>(hud.currentState);
         }
 
         static void TimeControls()
