@@ -1,5 +1,17 @@
+using System.IO;
+using System.Reflection;
+using AcFunDanmu;
+using FrameworkNs;
+using FrameworkNs.UINs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.LiveNs;
+using ProjectSchoolNs.LiveNs.AcFunNs;
 using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.UINs.DataEditNs.WidgetNs;
+using ProjectSchoolNs.UINs.ModNs;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -21,5 +33,132 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.False(credits && credits.isOpen);
         }
+
+        [Fact]
+        public void AModIsCreatedEditedGivenAWallDisabledAndEnabled() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(ModWithAWall));
+
+        static void ModWithAWall()
+        {
+            var menu = Play.StartToMainMenu();
+            var mods = OpenMods(menu);
+            Click(mods, "ModCreator/CreateMod");
+            var edit = Object.FindObjectOfType<ModEditPanel>().transform;
+            Type(edit, "Name/Input", "Red walls");
+            Type(edit, "Author/Input", "Player");
+            Click(edit, "Confirm");
+            Assert.Equal("Red walls", Text(mods, "ModCreator/Detail/Name"));
+
+            Click(mods, "ModCreator/Detail/EditMod");
+            edit = Object.FindObjectOfType<ModEditPanel>().transform;
+            Type(edit, "Version/Input", "0.0.2");
+            Click(edit, "Confirm");
+            Assert.Equal("0.0.2", Text(mods, "ModCreator/Detail/Version"));
+
+            Click(mods, "ModCreator/Detail/CreateAsset");
+            var create = Object.FindObjectOfType<ModAssetCreatePanel>().transform;
+            Click(create, "Types/" + create.Find("Types").GetChild(0).name);
+            var wall = Object.FindObjectOfType<WallModAssetCreatorPanel>().transform;
+            Type(wall, "AssetName/Input", "Red wall");
+            Type(wall, "WallName/Input", "Red wall");
+            // the file dialog's pick
+            var png = Path.Combine(Application.persistentDataPath, "red.png");
+            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            wall.Find("BasicTexture").GetComponent<TextureSelectorWidget>().SetData(png, true);
+            Click(wall, "Confirm");
+            Assert.Single(mods.Find("ModCreator/Detail").GetComponentsInChildren<ModAssetElementUI>());
+
+            var row = mods.Find("ModCreator/Mods").GetComponentInChildren<ModElementUI>().transform;
+            Click(row, "Disable");
+            Assert.True(row.Find("Enable").gameObject.activeSelf);
+
+            Click(row, "Enable");
+            Assert.True(row.Find("Disable").gameObject.activeSelf);
+            Click(mods, "Close");
+            mods = OpenMods(menu);
+            Assert.Single(mods.Find("ModManage/Mods").GetComponentsInChildren<ModElementUI>());
+        }
+
+        [Fact]
+        public void ALiveViewerJoinsTheSchoolAndAGiftCounts() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(LiveViewerAndGift));
+
+        static void LiveViewerAndGift()
+        {
+            var menu = Play.StartToMainMenu();
+            Play.Click(menu, "MainMenu/Option");
+            Play.Frames(1);
+            var window = Object.FindObjectOfType<SettingWindow>().transform;
+            window.Find("Tabs/Other").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(1);
+            Click(window.Find("Pages/Other/LivePanel/Services").GetComponentInChildren<LiveServiceElement>().transform, "Connect");
+            Assert.Equal(LiveServiceState.Connected, LiveManager.Instance.LiveServiceState);
+            Click(window, "Confirm");
+            NewGameFrom(menu);
+
+            // the platform's messages: a viewer's join command, then a gift of 5000 (5 points)
+            var client = (Client)typeof(LiveChannelAcFun).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LiveManager.Instance.ActiveLiveService.Channel);
+            var viewer = new ZtLiveUserInfo { UserId = 7, Nickname = "Viewer" };
+            Signal(client, "CommonActionSignalComment", new CommonActionSignalComment { Content = "join", UserInfo = viewer }.ToByteArray());
+            Play.Frames(2);
+            var live = Module<LiveGamePlayModule>.Instance;
+            Assert.True(live.TryGetLiveUserByGuid("7", out var user));
+            Assert.Equal("Viewer", user.CharacterEntity.Name);
+            Signal(client, "CommonActionSignalGift", new AcFunDanmu.Models.Client.CommonActionSignalGift { GiftId = 2, Count = 1, Combo = 1, Value = 5000, User = viewer }.ToByteArray());
+            Play.Frames(2);
+            Assert.Equal(5ul, user.Score);
+        }
+
+        static void Signal(Client client, string type, byte[] payload)
+        {
+            var signal = new ZtLiveScActionSignal();
+            signal.Item.Add(new ZtLiveScActionSignal.Types.Item { SingalType = type, Payload = { payload } });
+            client.Receive("ZtLiveScActionSignal", signal.ToByteArray());
+        }
+
+        /// <summary>Main menu → New game → mode 1 → Confirm, then frames until the school has loaded.</summary>
+        static void NewGameFrom(Transform menu)
+        {
+            var loaded = false;
+            GameLoadingManager.Instance.OnLoadingStateChanged += (sender, args) => loaded = !args.IsLoading;
+            Play.Click(menu, "MainMenu/NewGame");
+            Play.Click(menu, "ModeMenu/Mode1");
+            Play.Click(Object.FindObjectOfType<CreateGameSettingPanel>().transform, "SecondRoot/Confirm");
+            Assert.True(Play.Until(() => loaded));
+        }
+
+        [Fact]
+        public void F8OpensTheUserReportAndItsSendFailsWithNoService() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(UserReport));
+
+        static void UserReport()
+        {
+            Play.StartToMainMenu();
+            UnityEngine.InputSystem.Keyboard.current.Press(UnityEngine.InputSystem.Key.F8);
+            Play.Frames(2);
+            UnityEngine.InputSystem.Keyboard.current.Release(UnityEngine.InputSystem.Key.F8);
+            var report = Object.FindObjectOfType<UserReportingScript>();
+            Assert.Equal(UserReportingState.ShowingForm, report.State);
+            Assert.True(report.UserReportForm.enabled);
+            report.SummaryInput.text = "Walls vanish";
+            Click(report.transform, "Form/Submit");
+            Assert.Equal(UserReportingState.IDLE, report.State);
+            Assert.False(report.UserReportForm.enabled);
+            Assert.True(report.ErrorPopup.enabled);
+        }
+
+        static Transform OpenMods(Transform menu)
+        {
+            Play.Click(menu, "MainMenu/Mod");
+            Play.Frames(2);
+            return Object.FindObjectOfType<ModAndEditorPanel>().transform;
+        }
+
+        static void Click(Transform root, string path)
+        {
+            Play.Click(root, path);
+            Play.Frames(2);
+        }
+
+        static void Type(Transform root, string path, string text) => root.Find(path).GetComponent<TMP_InputField>().text = text;
+
+        static string Text(Transform root, string path) => root.Find(path).GetComponent<TMP_Text>().text;
     }
 }
