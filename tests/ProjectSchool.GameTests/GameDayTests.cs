@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using FrameworkNs;
+using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.TimeNs;
 using UnityEngine;
 using Xunit;
@@ -9,10 +11,10 @@ namespace ProjectSchool.GameTests
     public class GameDayTests
     {
         [Fact]
-        public void ANewGameRunsThreeSchoolDays() => GameProcess.Run(typeof(GameDayTests), nameof(ThreeSchoolDays));
+        public void ANewGameRunsItsSchoolDaysAndItsFirstExam() => GameProcess.Run(typeof(GameDayTests), nameof(SchoolDaysAndFirstExam));
 
-        // A new game, the clock set running at the fastest speed a player picks, for three school days.
-        static void ThreeSchoolDays()
+        // A new game, the clock set running at the fastest speed a player picks: three school days, then the month's exam.
+        static void SchoolDaysAndFirstExam()
         {
             Play.NewGame();
             var time = Module<TimeModule>.Instance;
@@ -23,17 +25,30 @@ namespace ProjectSchool.GameTests
             // the day's end brings the night's rest
             time.OnStartRest += day => ended++;
             var saves = Directory.GetFiles(Application.persistentDataPath, "*", SearchOption.AllDirectories).Length;
-            Assert.True(Play.Until(() =>
+            var log = new StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(log);
+            bool Run(Func<bool> done) => Play.Until(() =>
             {
                 // the game sets the speed back to normal at each day's start; the player speeds it up again
                 if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
                 {
                     time.SetSimulationSpeed(SimulationSpeedType.Quadruple);
                 }
-                return started == 3 && ended == 3;
-            }, 40000), $"{started} {ended} {time.GameDateTime}");
+                return done();
+            }, 40000);
+
+            Assert.True(Run(() => started == 3 && ended == 3), $"{started} {ended} {time.GameDateTime}");
             Assert.Equal(4, time.GameDateTime.Day);
             Assert.True(Directory.GetFiles(Application.persistentDataPath, "*", SearchOption.AllDirectories).Length > saves);
+
+            // the exam ends the month: the clock goes on into the next month's first school day
+            Assert.True(Run(() => time.TimePoint.Month == 2 && time.IsGameDayStart), $"{time.GameDateTime}");
+            Assert.Equal(1, Module<ExaminationModule>.Instance.ExamCount);
+            Assert.False(time.IsTimeLock);
+            Console.SetError(stderr);
+            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.DoesNotContain("[Error]", log.ToString());
         }
     }
 }
