@@ -1,0 +1,89 @@
+using System.Linq;
+using FrameworkNs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.UINs;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace ProjectSchool.GameTests
+{
+    public class SaveLoadTests
+    {
+        [Fact]
+        public void SaveFromThePauseMenuLoadItFromTheMainMenuAndContinueAfterARestart()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(SaveLoadTests), nameof(SaveOverwriteBackAndLoad), data);
+            GameProcess.Run(typeof(SaveLoadTests), nameof(ContinueAfterRestart), data);
+        }
+
+        static void SaveOverwriteBackAndLoad()
+        {
+            Play.NewGame();
+            var school = Module<SchoolModule>.Instance;
+
+            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            var pause = Object.FindObjectOfType<PauseUIPanel>().transform;
+            SaveAs(pause, "My school");
+            var saved = Framework.ArchiveMgr.ArchiveInfos.Single(a => a.FullName == "My school");
+
+            // the same name again overwrites that save
+            SaveAs(pause, "My school");
+            var overwritten = Framework.ArchiveMgr.ArchiveInfos.Single(a => a.FullName == "My school");
+            Assert.Equal(saved.ArchiveUniqueName, overwritten.ArchiveUniqueName);
+            Assert.True(overwritten.SaveTime > saved.SaveTime);
+
+            var money = school.money;
+            var date = Module<TimeModule>.Instance.GameDateTime.Ticks;
+            var characters = Module<CharacterModule>.Instance.CharacterEntities.Count;
+
+            Play.Click(pause, "MainMenu");
+            Play.Frames(1);
+            var box = Object.FindObjectOfType<CommonMessageBox>();
+            Click(box.transform, Framework.I18nMgr.GetText("返回"));
+            Assert.True(Play.Until(ProjectSchoolHost.Program.MainMenuOpen));
+
+            var menu = Object.FindObjectOfType<StartMainPanel>().transform;
+            Play.Click(menu, "MainMenu/LoadGame");
+            var load = Object.FindObjectOfType<ArchiveUIPanel>().transform;
+            var cell = load.Find("List/Content").GetChild(0);
+            Assert.Equal("My school", cell.Find("Name").GetComponent<TMP_Text>().text);
+            Play.Click(cell, "");
+            Assert.Equal("￥" + money, load.Find("Detail/Money").GetComponent<TMP_Text>().text);
+            Play.Click(load, "Detail/Load");
+            Assert.True(Play.Until(() => Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
+
+            Assert.Equal("My school", Framework.ArchiveMgr.CurArchive.Info.FullName);
+            Assert.Equal(money, Module<SchoolModule>.Instance.money);
+            Assert.Equal(date, Module<TimeModule>.Instance.GameDateTime.Ticks);
+            Assert.Equal(characters, Module<CharacterModule>.Instance.CharacterEntities.Count);
+        }
+
+        static void ContinueAfterRestart()
+        {
+            var menu = Play.StartToMainMenu();
+            Play.Click(menu, "MainMenu/Continue");
+            Assert.True(Play.Until(() => Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
+            Assert.Equal("My school", Framework.ArchiveMgr.CurArchive.Info.FullName);
+            Assert.Equal(GameStateV2.Gaming, GameManagerV2.Instance.State);
+        }
+
+        /// <summary>Pause menu → Save → the name typed → Confirm.</summary>
+        static void SaveAs(Transform pause, string name)
+        {
+            Play.Click(pause, "Save");
+            var save = Object.FindObjectOfType<SaveArchivePanel>().transform;
+            save.Find("NameInput").GetComponent<TMP_InputField>().text = name;
+            Play.Click(save, "Confirm");
+            Play.Frames(1);
+        }
+
+        /// <summary>Clicks the button under root whose text is the given one.</summary>
+        static void Click(Transform root, string text) =>
+            root.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.GetComponentInChildren<TMP_Text>()?.text == text).onClick.Invoke();
+    }
+}
