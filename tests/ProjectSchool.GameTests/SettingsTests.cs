@@ -1,11 +1,20 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using FrameworkNs;
 using FrameworkNs.UINs;
+using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.SettingNs;
+using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.UINs.InputNs;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
+using Zennerix;
 
 namespace ProjectSchool.GameTests
 {
@@ -37,6 +46,93 @@ namespace ProjectSchool.GameTests
             Assert.Equal(0.3f, Settings.AudioSettings.MainVolume.RawValue);
             Assert.Equal(0, QualitySettings.vSyncCount);
             Assert.Equal(0.3f, window.Find("Pages/Audio/GlobalVolume/Slider").GetComponent<Slider>().value);
+        }
+
+        [Fact]
+        public void AKeyReboundInTheSettingsWindowRunsItsTimeSpeedInAGame()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(SettingsTests), nameof(RebindTimeSpeed2ToT), data);
+            GameProcess.Run(typeof(SettingsTests), nameof(PressTInAGame), data);
+        }
+
+        static void RebindTimeSpeed2ToT()
+        {
+            var window = OpenSettingsFromTheMainMenu();
+            SelectTab(window, "Input");
+            var element = window.Find("Pages/Input/Keyboard/Groups").GetComponentsInChildren<InputBindElement>()
+                .Single(e => e.transform.Find("Name").GetComponent<TMP_Text>().text == "二倍速");
+            element.transform.Find("Key").GetComponent<CButton>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Keyboard.current.Press(Key.T);
+            Play.Frames(1);
+            Keyboard.current.Release(Key.T);
+            Play.Frames(1);
+            Assert.Equal("t", element.transform.Find("Key/Text").GetComponent<TMP_Text>().text);
+            Play.Click(window, "Confirm");
+        }
+
+        static void PressTInAGame()
+        {
+            Play.NewGame();
+            var speeds = new List<int>();
+            Module<InputModule>.Instance.OnControlTime += speeds.Add;
+            Keyboard.current.Press(Key.T);
+            Play.Frames(1);
+            Assert.Equal(new[] { 2 }, speeds);
+        }
+
+        [Fact]
+        public void TraditionalChineseChosenInTheSettingsWindowShowsTheGameInTraditionalChinese()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(SettingsTests), nameof(ChooseTraditionalChinese), data);
+            GameProcess.Run(typeof(SettingsTests), nameof(TextsInTraditionalChinese), data);
+        }
+
+        static void ChooseTraditionalChinese()
+        {
+            var window = OpenSettingsFromTheMainMenu();
+            Assert.Equal("显示模式", window.Find("Pages/Graphic/DisplayMode/Title").GetComponent<TMP_Text>().text);
+            SelectTab(window, "Language");
+            var language = window.Find("Pages/Language/Language/Switch/Text").GetComponent<TMP_Text>();
+            for (int i = 0; i < 4 && language.text != "繁體中文"; i++)
+            {
+                Play.Click(window, "Pages/Language/Language/Switch/Left");
+            }
+            Play.Click(window, "Confirm");
+        }
+
+        static void TextsInTraditionalChinese()
+        {
+            var window = OpenSettingsFromTheMainMenu();
+            Assert.Equal("顯示模式", window.Find("Pages/Graphic/DisplayMode/Title").GetComponent<TMP_Text>().text);
+        }
+
+        [Fact]
+        public void ASongChosenInTheSchoolMusicWindowBecomesTheSchoolSong()
+        {
+            var data = GameProcess.NewDataFolder();
+            // A song the player made in the music editor earlier.
+            Directory.CreateDirectory(Path.Combine(data, "MusicScores"));
+            File.WriteAllText(Path.Combine(data, "MusicScores", "1.json"), "{\"Id\": 1, \"MusicName\": \"我们的校歌\", \"Type\": 0}");
+            GameProcess.Run(typeof(SettingsTests), nameof(ChooseTheSchoolSong), data);
+        }
+
+        static void ChooseTheSchoolSong()
+        {
+            Play.NewGame();
+            // What the school page's music button does (SchoolBasicInfoPage.cs:42-44).
+            UI_Main.Instance.PopAllStates();
+            var window = ObjectTable.GetUIDataInstanceComponment<SchoolMusicPanel>("SelectSchoolMusicMessageBox", UILayer.TopUI);
+            UI_Main.Instance.PushState(window);
+            Play.Frames(1);
+            Assert.Equal("默认", window.transform.Find("SchoolMusic/Select/Switch/Text").GetComponent<TMP_Text>().text);
+            Play.Click(window.transform, "SchoolMusic/Select/Switch/Right");
+            Assert.Equal("我们的校歌", window.transform.Find("SchoolMusic/Select/Switch/Text").GetComponent<TMP_Text>().text);
+            Play.Click(window.transform, "Apply");
+            Play.Frames(1);
+            Assert.False(window.gameObject.activeInHierarchy);
+            Assert.Equal(1L, Module<SchoolModule>.Instance.SchoolSongMuv.Value);
         }
 
         static GameSettings Settings => Singleton<GameSettingManager>.Instance.GameSettings;
