@@ -21,7 +21,7 @@ namespace ProjectSchool.GameTests
     public class SettingsTests
     {
         [Fact]
-        public void VolumeAndVSyncAppliedInTheSettingsWindowAreKeptAfterARestart()
+        public void VolumeAndVSyncAppliedInTheSettingsWindowAreKeptAfterARestartAndShownFromThePauseMenu()
         {
             var data = GameProcess.NewDataFolder();
             GameProcess.Run(typeof(SettingsTests), nameof(ChangeVolumeAndVSync), data);
@@ -40,9 +40,15 @@ namespace ProjectSchool.GameTests
             Assert.Equal(0, QualitySettings.vSyncCount);
         }
 
+        // After the restart, in a game: Escape opens the pause menu, and its Setting button the settings window.
         static void VolumeAndVSyncKept()
         {
-            var window = OpenSettingsFromTheMainMenu();
+            Play.NewGame();
+            Keyboard.current.Press(Key.Escape);
+            Play.Frames(1);
+            Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "Setting");
+            Play.Frames(1);
+            var window = Object.FindObjectOfType<SettingWindow>().transform;
             Assert.Equal(0.3f, Settings.AudioSettings.MainVolume.RawValue);
             Assert.Equal(0, QualitySettings.vSyncCount);
             Assert.Equal(0.3f, window.Find("Pages/Audio/GlobalVolume/Slider").GetComponent<Slider>().value);
