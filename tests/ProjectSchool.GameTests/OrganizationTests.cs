@@ -1,8 +1,14 @@
 using System.Collections.Generic;
+using System.Linq;
 using FrameworkNs;
+using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs;
+using ProjectSchoolNs.DisasterNs;
+using ProjectSchoolNs.DisasterNs.EarthquakeNs;
+using ProjectSchoolNs.DisasterNs.FireNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.WorldNs;
+using Zennerix.MissionSystem;
 using UnityEngine;
 using Xunit;
 
@@ -54,6 +60,46 @@ namespace ProjectSchool.GameTests
             // its office service counts the staff it serves
             var service = Module<FacilityServiceModule>.Instance.runtimeData[301];
             Assert.True(Play.Until(() => service.Population > 0, 120));
+        }
+
+        [Fact]
+        public void AFireSpreadsAndIsPutOutAQuakeDamagesAndTheGameCanBeSavedAfterwards() => GameProcess.Run(typeof(OrganizationTests), nameof(FireAndEarthquake));
+
+        static void FireAndEarthquake()
+        {
+            Play.NewGame();
+            var map = Module<MapModule>.Instance;
+            var disasters = Module<DisasterModule>.Instance;
+            var game = Module<GameControlModule>.Instance;
+            // a building of the plain style (the building builder's CreateBuilding and AddBuildingPoints) with two desks side by side
+            var building = map.BuildingSubModule.CreateBuilding(Utilities.NewUniqueLongId(), 1);
+            var cells = new List<Vector3Int>();
+            for (int x = 4; x < 8; x++)
+                for (int z = 4; z < 8; z++)
+                    cells.Add(new Vector3Int(x, 0, z));
+            map.AddBuildingPoints(building, cells, BuildingSubModule.GetBuildingStyleById(1));
+            var desk = map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(5, 0, 5), default, Vector3.one);
+            var neighbour = map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(6, 0, 5), default, Vector3.one);
+            Play.Frames(10);
+
+            // fire is enabled by its game event and starts in the building; saving waits while it burns
+            new EnableFireEvent { enable = true, intensity = 20 }.Invoke();
+            Assert.True(disasters.FireModule.fires.ContainsKey(desk));
+            Assert.False(game.CanSave());
+            Assert.True(Play.Until(() => disasters.FireModule.fires.ContainsKey(neighbour), 600));
+            new PutFire { intensity = 1000 }.Invoke(desk.GetPosition(), 5);
+            Assert.True(Play.Until(() => !disasters.FireModule.hasFire, 120));
+            Assert.True(game.CanSave());
+
+            // an earthquake shakes the building and damages it
+            new TriggerEarthquakeEvent { magnitude = 6 }.Invoke(desk.GetPosition(), 0);
+            Assert.True(disasters.EarthquakeModule.isEarthquaking);
+            Assert.False(game.CanSave());
+            Assert.True(Play.Until(() => !disasters.EarthquakeModule.isEarthquaking, 3000));
+            Assert.Contains(disasters.BuildingDamageDataDic.Values, d => d.HP < d.style.MaxHp * 0.9f);
+
+            Assert.True(game.CanSave());
+            GameManagerV2.Instance.SaveGameToNewArchive("AfterDisasters");
         }
     }
 }

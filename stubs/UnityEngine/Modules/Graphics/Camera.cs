@@ -168,14 +168,18 @@ namespace UnityEngine
     {
         public struct MinMaxCurve
         {
-            public ParticleSystemCurveMode mode { get; set; }
+            // serialized as the engine does (m_Mode, m_ConstantMin...), so an asset can give a curve
+            [SerializeField] ParticleSystemCurveMode m_Mode;
+            [SerializeField] float m_ConstantMin, m_ConstantMax, m_CurveMultiplier;
+            [SerializeField] AnimationCurve m_CurveMin, m_CurveMax;
+            public ParticleSystemCurveMode mode { get => m_Mode; set => m_Mode = value; }
             public float constant { get => constantMax; set => constantMax = value; }
-            public float constantMin { get; set; }
-            public float constantMax { get; set; }
-            public float curveMultiplier { get; set; }
+            public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
+            public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
+            public float curveMultiplier { get => m_CurveMultiplier; set => m_CurveMultiplier = value; }
             public AnimationCurve curve { get => curveMax; set => curveMax = value; }
-            public AnimationCurve curveMin { get; set; }
-            public AnimationCurve curveMax { get; set; }
+            public AnimationCurve curveMin { get => m_CurveMin; set => m_CurveMin = value; }
+            public AnimationCurve curveMax { get => m_CurveMax; set => m_CurveMax = value; }
             public MinMaxCurve(float constant) : this() { mode = ParticleSystemCurveMode.Constant; constantMax = constant; }
             public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
             public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { mode = ParticleSystemCurveMode.Curve; curveMultiplier = multiplier; curveMax = curve; }
