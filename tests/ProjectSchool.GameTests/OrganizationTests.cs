@@ -3,6 +3,7 @@ using System.Linq;
 using FrameworkNs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs;
+using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.DisasterNs;
 using ProjectSchoolNs.DisasterNs.EarthquakeNs;
 using ProjectSchoolNs.DisasterNs.FireNs;
@@ -49,10 +50,10 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => department.isEnable, 120));
             Assert.Equal(1, department.StarRank);
 
-            // a staff member takes the director's job: the office reaches its second level
+            // a hired teacher takes the director's job (the staff panel's SetupCharacter): the office reaches its second level
             Assert.True(department.TryGetJobSlot("主任", out var director));
-            Assert.True(organizations.RootOrganization.TryGetJobSlot("校长", out var presidentSlot));
-            var staff = presidentSlot.GetMember();
+            var characters = Module<CharacterModule>.Instance;
+            var staff = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());
             Assert.True(director.SetupCharacter(staff));
             Assert.True(Play.Until(() => department.StarRank == 2, 120));
             Assert.Same(staff, director.GetMember());
