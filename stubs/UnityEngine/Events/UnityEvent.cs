@@ -26,9 +26,9 @@ namespace UnityEngine.Events
             foreach (var t in targets)
             {
                 var m = t.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method
-                    && x.GetParameters().Length == (argument != null ? 1 : args.Length));
+                    && x.GetParameters().Length == (!string.IsNullOrEmpty(argument) ? 1 : args.Length));
                 if (m == null) continue;
-                m.Invoke(t, argument != null ? new[] { Convert.ChangeType(argument, m.GetParameters()[0].ParameterType) } : args);
+                m.Invoke(t, !string.IsNullOrEmpty(argument) ? new[] { Convert.ChangeType(argument, m.GetParameters()[0].ParameterType) } : args);
                 return;
             }
             throw new MissingMethodException(target?.name, method);
