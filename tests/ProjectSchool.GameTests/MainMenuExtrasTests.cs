@@ -35,11 +35,16 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void AModIsCreatedEditedGivenAWallDisabledAndEnabled() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(ModWithAWall));
+        public void TheDlcListShowsNoneOwnedAndAModIsCreatedEditedGivenAWallDisabledAndEnabled() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(DlcsAndAModWithAWall));
 
-        static void ModWithAWall()
+        static void DlcsAndAModWithAWall()
         {
             var menu = Play.StartToMainMenu();
+            var dlc = Assert.Single(menu.Find("DLCBar").GetComponentsInChildren<DLCElementUI>()).transform;
+            Assert.Equal("DLC 1", Text(dlc, "Name"));
+            Assert.True(dlc.Find("Buy").gameObject.activeSelf);
+            Assert.False(dlc.Find("AlreadyBuy").gameObject.activeSelf);
+
             var mods = OpenMods(menu);
             Click(mods, "ModCreator/CreateMod");
             var edit = Object.FindObjectOfType<ModEditPanel>().transform;
