@@ -26,7 +26,7 @@ namespace UnityEngine.Events
             foreach (var t in targets)
             {
                 var m = t.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method
-                    && x.GetParameters().Length == (string.IsNullOrEmpty(argument) ? args.Length : 1));
+                    && x.GetParameters().Length == (!string.IsNullOrEmpty(argument) ? 1 : args.Length));
                 if (m == null) continue;
                 m.Invoke(t, !string.IsNullOrEmpty(argument) ? new[] { Convert.ChangeType(argument, m.GetParameters()[0].ParameterType) } : args);
                 return;
