@@ -12,6 +12,7 @@ using ProjectSchoolNs.UINs.ModNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -147,6 +148,35 @@ namespace ProjectSchool.GameTests
             Assert.Equal(UserReportingState.IDLE, report.State);
             Assert.False(report.UserReportForm.enabled);
             Assert.True(report.ErrorPopup.enabled);
+        }
+
+        [Fact]
+        public void TheAgreementIsDeniedAndAgreedFromTheMainMenu() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(Agreement));
+
+        static void Agreement()
+        {
+            var menu = Play.StartToMainMenu();
+            var agreed = menu.Find("LeftBottom/Agreement/Agree").GetComponent<Toggle>();
+            Assert.False(menu.Find("LeftTop/Account").gameObject.activeSelf);
+            // the first run asks whether to help: "不必了" denies
+            var box = Object.FindObjectOfType<CommonMessageBox>();
+            System.Array.Find(box.ButtonRoot.GetComponentsInChildren<Button>(), b => b.GetComponentInChildren<TMP_Text>().text == "不必了").onClick.Invoke();
+            Play.Frames(1);
+            Assert.True(box == null);
+            var agreement = Singleton<ProjectSchoolNs.UserAgreementNs.UserAgreementManager>.Instance;
+            Assert.False(agreement.IsAgree || agreement.IsFirstGame);
+
+            Click(menu, "LeftBottom/Agreement/Show");
+            var panel = Object.FindObjectOfType<UserAgreementPanel>().transform;
+            Click(panel, "Window/Agree");
+            Assert.True(agreement.IsAgree && agreed.isOn);
+            Assert.False(panel.gameObject.activeSelf);
+
+            Click(menu, "LeftBottom/Agreement/Show");
+            panel = Object.FindObjectOfType<UserAgreementPanel>().transform;
+            Click(panel, "Window/Deny");
+            Assert.False(agreement.IsAgree || agreed.isOn);
+            Assert.Equal("False", PlayerPrefs.GetString("UserAgreement"));
         }
 
         static Transform OpenMods(Transform menu)
