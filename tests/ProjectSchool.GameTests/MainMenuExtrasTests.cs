@@ -85,6 +85,40 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
+        public void AModIsUploadedToTheWorkshopAndUpdated() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(Upload));
+
+        static void Upload()
+        {
+            var mods = OpenMods(Play.StartToMainMenu());
+            Click(mods, "ModCreator/CreateMod");
+            var edit = Object.FindObjectOfType<ModEditPanel>().transform;
+            Type(edit, "Name/Input", "Red walls");
+            Type(edit, "Author/Input", "Player");
+            Click(edit, "Confirm");
+
+            Click(mods, "ModCreator/Detail/Upload");
+            var upload = Object.FindObjectOfType<UploadModPanel>().transform;
+            upload.Find("Visible").GetComponent<TMP_Dropdown>().value = 3;
+            upload.Find("Comment").GetComponent<TMP_InputField>().text = "First";
+            Click(upload, "Upload");
+            Assert.False(upload.gameObject.activeSelf);
+            var item = Assert.Single(Steamworks.SteamUGC.Items.Values);
+            Assert.Equal("Red walls", item.Title);
+            Assert.Equal(Steamworks.ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityUnlisted, item.Visibility);
+            Assert.True(File.Exists(Path.Combine(item.ContentFolder, "metadata.json")));
+            // the mod now lists the workshop channel beside the local one; the success box is closed
+            Assert.Equal(2, mods.Find("ModCreator/Detail/Channels").GetComponentsInChildren<ModChannelElementUI>().Length);
+            Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
+
+            Click(mods, "ModCreator/Detail/Upload");
+            upload = Object.FindObjectOfType<UploadModPanel>().transform;
+            upload.Find("Comment").GetComponent<TMP_InputField>().text = "Second";
+            Click(upload, "Upload");
+            Assert.Same(item, Assert.Single(Steamworks.SteamUGC.Items.Values));
+            Assert.Equal(new[] { "First", "Second" }, item.ChangeNotes);
+        }
+
+        [Fact]
         public void ALiveViewerJoinsTheSchoolAndAGiftCounts() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(LiveViewerAndGift));
 
         static void LiveViewerAndGift()
