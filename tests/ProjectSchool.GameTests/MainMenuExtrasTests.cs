@@ -119,9 +119,9 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void ALiveViewerJoinsTheSchoolAndAGiftCounts() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(LiveViewerAndGift));
+        public void ALiveViewerJoinsTheSchoolVotesAndIsThankedForAGift() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(LiveViewerVoteAndGift));
 
-        static void LiveViewerAndGift()
+        static void LiveViewerVoteAndGift()
         {
             var menu = Play.StartToMainMenu();
             Play.Click(menu, "MainMenu/Option");
@@ -133,6 +133,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal(LiveServiceState.Connected, LiveManager.Instance.LiveServiceState);
             Click(window, "Confirm");
             NewGameFrom(menu);
+            Assert.True(UI_Main.Instance.transform.Find("LivePanel").gameObject.activeSelf);
 
             // the platform's messages: a viewer's join command, then a gift of 5000 (5 points)
             var client = (Client)typeof(LiveChannelAcFun).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LiveManager.Instance.ActiveLiveService.Channel);
@@ -145,6 +146,18 @@ namespace ProjectSchool.GameTests
             Signal(client, "CommonActionSignalGift", new AcFunDanmu.Models.Client.CommonActionSignalGift { GiftId = 2, Count = 1, Combo = 1, Value = 5000, User = viewer }.ToByteArray());
             Play.Frames(2);
             Assert.Equal(5ul, user.Score);
+            Assert.Contains(Object.FindObjectsOfType<CommonSoftMessageBoxV2>(), box => box.InfoMessage.text.Contains("感谢Viewer送的1个"));
+
+            // a vote (no panel of the game starts one: started as the streamer's tool would) counts the viewer's "1" and ends
+            var vote = new LiveVoteData("Lunch", new[] { "Rice", "Noodles" }, 1f);
+            var result = -1;
+            vote.OnVoteEnd += index => result = index;
+            live.StartVote(vote);
+            Signal(client, "CommonActionSignalComment", new CommonActionSignalComment { Content = "1", UserInfo = viewer }.ToByteArray());
+            Play.Frames(2);
+            Assert.Equal(new[] { 0, 1 }, vote.Counts);
+            Assert.True(Play.Until(() => vote.State == LiveVoteState.End, 120));
+            Assert.Equal(1, result);
         }
 
         static void Signal(Client client, string type, byte[] payload)
