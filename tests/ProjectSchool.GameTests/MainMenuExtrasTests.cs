@@ -36,9 +36,14 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void TheDlcListShowsNoneOwnedAndAModIsCreatedEditedGivenAWallDisabledAndEnabled() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(DlcsAndAModWithAWall));
+        public void TheDlcListShowsNoneOwnedAndAModIsCreatedEditedGivenAWallDisabledAndEnabled()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(MainMenuExtrasTests), nameof(DlcsAndADisabledModWithAWall), data);
+            GameProcess.Run(typeof(MainMenuExtrasTests), nameof(TheModEnabled), data);
+        }
 
-        static void DlcsAndAModWithAWall()
+        static void DlcsAndADisabledModWithAWall()
         {
             var menu = Play.StartToMainMenu();
             var dlc = Assert.Single(menu.Find("DLCBar").GetComponentsInChildren<DLCElementUI>()).transform;
@@ -68,7 +73,7 @@ namespace ProjectSchool.GameTests
             Type(wall, "WallName/Input", "Red wall");
             // the file dialog's pick
             var png = Path.Combine(Application.persistentDataPath, "red.png");
-            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            File.WriteAllBytes(png, new Texture2D(32, 64).EncodeToPNG());
             wall.Find("BasicTexture").GetComponent<TextureSelectorWidget>().SetData(png, true);
             Click(wall, "Confirm");
             Assert.Single(mods.Find("ModCreator/Detail").GetComponentsInChildren<ModAssetElementUI>());
@@ -76,12 +81,27 @@ namespace ProjectSchool.GameTests
             var row = mods.Find("ModCreator/Mods").GetComponentInChildren<ModElementUI>().transform;
             Click(row, "Disable");
             Assert.True(row.Find("Enable").gameObject.activeSelf);
+            Click(mods, "Close");
+            Assert.Equal(0, NewGameWalls(menu));
+        }
 
+        static void TheModEnabled()
+        {
+            var menu = Play.StartToMainMenu();
+            var mods = OpenMods(menu);
+            Assert.Single(mods.Find("ModManage/Mods").GetComponentsInChildren<ModElementUI>());
+            var row = mods.Find("ModCreator/Mods").GetComponentInChildren<ModElementUI>().transform;
             Click(row, "Enable");
             Assert.True(row.Find("Disable").gameObject.activeSelf);
             Click(mods, "Close");
-            mods = OpenMods(menu);
-            Assert.Single(mods.Find("ModManage/Mods").GetComponentsInChildren<ModElementUI>());
+            Assert.Equal(1, NewGameWalls(menu));
+        }
+
+        /// <summary>The mod walls that a new game's build mode offers (WallPartPage lists them).</summary>
+        static int NewGameWalls(Transform menu)
+        {
+            NewGameFrom(menu);
+            return Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.WallSubModule.WallModAssetMap.Count;
         }
 
         [Fact]
