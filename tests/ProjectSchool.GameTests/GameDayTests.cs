@@ -13,11 +13,12 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void ANewGameRunsItsSchoolDaysAndItsFirstExam() => GameProcess.Run(typeof(GameDayTests), nameof(SchoolDaysAndFirstExam));
 
-        // A new game, the clock set running at the fastest speed a player picks: three school days, then the month's exam.
+        // A new game, the clock set running with the HUD's fastest speed: three school days, then the month's exam.
         static void SchoolDaysAndFirstExam()
         {
             Play.NewGame();
             var time = Module<TimeModule>.Instance;
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
             // the first school day starts as the game loads
             Assert.True(time.IsGameDayStart);
             int started = 0, ended = 0;
@@ -30,10 +31,10 @@ namespace ProjectSchool.GameTests
             Console.SetError(log);
             bool Run(Func<bool> done) => Play.Until(() =>
             {
-                // the game sets the speed back to normal at each day's start; the player speeds it up again
+                // the game sets the speed back to normal at each day's start; the player clicks x4 again
                 if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
                 {
-                    time.SetSimulationSpeed(SimulationSpeedType.Quadruple);
+                    Play.Click(timeControl, "Speed4");
                 }
                 return done();
             }, 40000);
