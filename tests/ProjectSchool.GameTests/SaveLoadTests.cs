@@ -43,8 +43,7 @@ namespace ProjectSchool.GameTests
 
             Play.Click(pause, "MainMenu");
             Play.Frames(1);
-            var box = Object.FindObjectOfType<CommonMessageBox>();
-            Click(box.transform, Framework.I18nMgr.GetText("返回"));
+            ClickMessageBox(Framework.I18nMgr.GetText("返回"));
             Assert.True(Play.Until(ProjectSchoolHost.Program.MainMenuOpen));
 
             var menu = Object.FindObjectOfType<StartMainPanel>().transform;
@@ -82,8 +81,8 @@ namespace ProjectSchool.GameTests
             Play.Frames(1);
         }
 
-        /// <summary>Clicks the button under root whose text is the given one.</summary>
-        static void Click(Transform root, string text) =>
-            root.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.GetComponentInChildren<TMP_Text>()?.text == text).onClick.Invoke();
+        /// <summary>Clicks the open message boxes' button whose text is the given one.</summary>
+        static void ClickMessageBox(string text) => Object.FindObjectsOfType<CommonMessageBox>().SelectMany(box => box.GetComponentsInChildren<UnityEngine.UI.Button>())
+            .First(b => b.GetComponentInChildren<TMP_Text>()?.text == text).onClick.Invoke();
     }
 }
