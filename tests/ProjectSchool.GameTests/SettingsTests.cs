@@ -133,6 +133,9 @@ namespace ProjectSchool.GameTests
             UI_Main.Instance.PushState(window);
             Play.Frames(1);
             Assert.Equal("默认", window.transform.Find("SchoolMusic/Select/Switch/Text").GetComponent<TMP_Text>().text);
+            // The default school song can be heard.
+            Assert.True(window.transform.Find("SchoolMusic/Preview").GetComponent<Button>().interactable);
+            Play.Click(window.transform, "SchoolMusic/Preview");
             Play.Click(window.transform, "SchoolMusic/Select/Switch/Right");
             Assert.Equal("我们的校歌", window.transform.Find("SchoolMusic/Select/Switch/Text").GetComponent<TMP_Text>().text);
             Play.Click(window.transform, "Apply");
