@@ -5,6 +5,7 @@ using FrameworkNs;
 using FrameworkNs.UINs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.SettingNs;
+using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UINs.InputNs;
@@ -80,11 +81,10 @@ namespace ProjectSchool.GameTests
         static void PressTInAGame()
         {
             Play.NewGame();
-            var speeds = new List<int>();
-            Module<InputModule>.Instance.OnControlTime += speeds.Add;
+            Assert.NotEqual(SimulationSpeedType.Double, Module<TimeModule>.Instance.SimulationSpeed.Type);
             Keyboard.current.Press(Key.T);
             Play.Frames(1);
-            Assert.Equal(new[] { 2 }, speeds);
+            Assert.Equal(SimulationSpeedType.Double, Module<TimeModule>.Instance.SimulationSpeed.Type);
         }
 
         [Fact]
