@@ -1,14 +1,21 @@
 using System.Collections.Generic;
 using System.Linq;
 using FrameworkNs;
+using FrameworkNs.UINs;
 using FrameworkNs.UtilitiesNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.OtherForcesNs;
+using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 using Zennerix;
+using Zennerix.Map.Object;
 
 namespace ProjectSchool.GameTests
 {
@@ -34,16 +41,65 @@ namespace ProjectSchool.GameTests
         static readonly Vector3Int Ground = new Vector3Int(5, 0, 5);
         static readonly Vector3Int Above = new Vector3Int(5, 1, 5);
 
+        static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+
+        /// <summary>The HUD's build button, then a tab of the build panel.</summary>
+        static Transform OpenBuildTab(string title)
+        {
+            var hud = UI_Main.Instance;
+            ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.Frames(2);
+            Assert.True(hud.BuildPanel.isOpen);
+            ClickTab(hud.BuildPanel.transform, "Tabs/" + title);
+            Play.Frames(2);
+            return hud.BuildPanel.transform;
+        }
+
+        static void ClickCell<T>(Transform page) where T : Component => page.GetComponentsInChildren<T>()[0].GetComponent<Button>().onClick.Invoke();
+
+        /// <summary>The player pans the camera until the cursor is over the cell (on the floor in view).</summary>
+        static void PointAt(Vector3Int cell)
+        {
+            var input = Module<MapModule>.Instance.MapInputSubModule;
+            var rig = Module<CameraModule>.Instance.MainControl.Transform;
+            for (int i = 0; i < 20; i++)
+            {
+                var aim = cell.y == 0 ? input.worldMousePositionGround : input.worldMousePosition;
+                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - aim;
+                if ((cell.y == 0 ? input.mouseGridPositionGround : input.mouseGridPosition) == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
+                rig.position += new Vector3(delta.x, 0, delta.z);
+                Play.Frames(30);
+            }
+        }
+
+        static void LeftClick()
+        {
+            Mouse.current.leftButton.Press();
+            Play.Frames(2);
+            Mouse.current.leftButton.Release();
+            Play.Frames(2);
+        }
+
         static void BuildAndRemove()
         {
             Play.NewGame();
             var map = Module<MapModule>.Instance;
-            map.SetGround(new Vector3Int(2, 0, 2), 1);
-            Play.Frames(2);
-            Assert.Equal(1, map.GetGroundID(new Vector3Int(2, 0, 2)));
+            var school = Module<SchoolModule>.Instance;
+
+            var panel = OpenBuildTab("GroundTitle");
+            ClickCell<GroundUIWidget>(panel.Find("Tabs/GroundTab"));
+            Assert.Equal(GlobalToolsModule.BuilderType.GroundBuilder, GlobalToolsModule.instance.currentBuilderType);
+            var money = school.money;
+            PointAt(new Vector3Int(3, 0, 3));
+            LeftClick();
+            Assert.Equal(1, map.GetGroundID(new Vector3Int(3, 0, 3)));
+            Assert.Equal(money - map.MapGroundDisplaySubModule.GetGround(1).GetBuyPrice, school.money);
 
             var building = map.BuildingSubModule.CreateBuilding(Utilities.NewUniqueLongId(), 1);
-            map.AddBuildingPoints(building, new[] { Ground, Above }, BuildingSubModule.GetBuildingStyleById(1));
+            // three cells by three on two floors: a hollow keeps off the outer walls
+            var points = new List<Vector3Int>();
+            for (int x = -1; x <= 1; x++) for (int z = -1; z <= 1; z++) { points.Add(Ground + new Vector3Int(x, 0, z)); points.Add(Above + new Vector3Int(x, 0, z)); }
+            map.AddBuildingPoints(building, points, BuildingSubModule.GetBuildingStyleById(1));
             Play.Frames(2);
             Assert.Same(building, map.GetBuilding(Ground));
 
@@ -51,8 +107,18 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1, map.AddRoomPoints(room, new List<Vector3Int> { Ground }));
             Assert.Same(room, map.GetArea(Ground));
 
-            building.SetHolesFromAbove(new[] { Above }, true);
+            ClickTab(panel, "Tabs/StructureTitle");
+            ClickTab(panel, "Tabs/StructureTab/Tabs/HollowTitle");
+            Play.Frames(2);
+            Play.Click(panel, "Tabs/StructureTab/Pages/HollowPage/Add");
+            Assert.Equal(GlobalToolsModule.BuilderType.HollowDigger, GlobalToolsModule.instance.currentBuilderType);
+            Assert.True(UI_Main.Instance.UITopSSM.HollowBuildPanel.isOpen);
+            map.FloorViewSubModule.SetCurrentFloor(1);
+            money = school.money;
+            PointAt(Above);
+            LeftClick();
             Assert.True(building.IsManualHole(Above));
+            Assert.Equal(money - StructureStyleTable.instance.hollowStyles[0].GetBuyPrice, school.money);
 
             var removed = new List<Vector3Int>();
             map.RemoveBuildingPoints(building, 1, new[] { Above }, removed, true);
@@ -64,16 +130,31 @@ namespace ProjectSchool.GameTests
         static void PlaceMoveAndSellFurniture()
         {
             Play.NewGame();
-            var furnitures = Module<MapModule>.Instance.MapFurnitureSubModule;
+            var map = Module<MapModule>.Instance;
             var school = Module<SchoolModule>.Instance;
-            var chair = furnitures.CreateNewFurniture(1, Ground, FourDirAxis.PositiveZ, Vector3.one);
-            Play.Frames(30);
-            furnitures.MoveFurniture(chair, Ground + Vector3Int.right, FourDirAxis.PositiveX);
-            Assert.Equal(Ground + Vector3Int.right, chair.pos);
-            Assert.Equal(FourDirAxis.PositiveX, chair.dir);
+            var panel = OpenBuildTab("FurnitureTitle");
+            ClickCell<FurnitureUIWidget>(panel.Find("Tabs/FurnitureBuildPanel"));
+            Assert.Equal(GlobalToolsModule.BuilderType.furnitureBuilderV2, GlobalToolsModule.instance.currentBuilderType);
 
             var money = school.money;
-            furnitures.DeleteFurniture(chair, true);
+            PointAt(Ground);
+            LeftClick();
+            Play.Frames(30);
+            var chair = map.MapFurnitureSubModule.GetFurnitureByInstanceId(map.GetBlock(Ground).MainFurniture);
+            Assert.Equal(1, chair.furniture.Id);
+            Assert.Equal(money - chair.furniture.GetBuyPrice, school.money);
+
+            // Holding the mouse on a piece starts the mover; the piece follows the cursor and a click puts it down.
+            GlobalToolsModule.furnitureMover.SetData(chair);
+            GlobalToolsModule.furnitureMover.StartBuild();
+            var target = Ground + 2 * Vector3Int.right;
+            PointAt(target);
+            LeftClick();
+            LeftClick();
+            Assert.Equal(target, chair.pos);
+
+            money = school.money;
+            map.MapFurnitureSubModule.DeleteFurniture(chair, true);
             Assert.True(chair.IsDestroy);
             Assert.Equal(money + chair.furniture.GetSellPrice(), school.money);
         }
