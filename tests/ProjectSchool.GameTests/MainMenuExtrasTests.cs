@@ -12,6 +12,7 @@ using ProjectSchoolNs.UINs.ModNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -35,11 +36,21 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void AModIsCreatedEditedGivenAWallDisabledAndEnabled() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(ModWithAWall));
+        public void TheDlcListShowsNoneOwnedAndAModIsCreatedEditedGivenAWallDisabledAndEnabled()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(MainMenuExtrasTests), nameof(DlcsAndADisabledModWithAWall), data);
+            GameProcess.Run(typeof(MainMenuExtrasTests), nameof(TheModEnabled), data);
+        }
 
-        static void ModWithAWall()
+        static void DlcsAndADisabledModWithAWall()
         {
             var menu = Play.StartToMainMenu();
+            var dlc = Assert.Single(menu.Find("DLCBar").GetComponentsInChildren<DLCElementUI>()).transform;
+            Assert.Equal("DLC 1", Text(dlc, "Name"));
+            Assert.True(dlc.Find("Buy").gameObject.activeSelf);
+            Assert.False(dlc.Find("AlreadyBuy").gameObject.activeSelf);
+
             var mods = OpenMods(menu);
             Click(mods, "ModCreator/CreateMod");
             var edit = Object.FindObjectOfType<ModEditPanel>().transform;
@@ -62,7 +73,7 @@ namespace ProjectSchool.GameTests
             Type(wall, "WallName/Input", "Red wall");
             // the file dialog's pick
             var png = Path.Combine(Application.persistentDataPath, "red.png");
-            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            File.WriteAllBytes(png, new Texture2D(32, 64).EncodeToPNG());
             wall.Find("BasicTexture").GetComponent<TextureSelectorWidget>().SetData(png, true);
             Click(wall, "Confirm");
             Assert.Single(mods.Find("ModCreator/Detail").GetComponentsInChildren<ModAssetElementUI>());
@@ -70,18 +81,67 @@ namespace ProjectSchool.GameTests
             var row = mods.Find("ModCreator/Mods").GetComponentInChildren<ModElementUI>().transform;
             Click(row, "Disable");
             Assert.True(row.Find("Enable").gameObject.activeSelf);
+            Click(mods, "Close");
+            Assert.Equal(0, NewGameWalls(menu));
+        }
 
+        static void TheModEnabled()
+        {
+            var menu = Play.StartToMainMenu();
+            var mods = OpenMods(menu);
+            Assert.Single(mods.Find("ModManage/Mods").GetComponentsInChildren<ModElementUI>());
+            var row = mods.Find("ModCreator/Mods").GetComponentInChildren<ModElementUI>().transform;
             Click(row, "Enable");
             Assert.True(row.Find("Disable").gameObject.activeSelf);
             Click(mods, "Close");
-            mods = OpenMods(menu);
-            Assert.Single(mods.Find("ModManage/Mods").GetComponentsInChildren<ModElementUI>());
+            Assert.Equal(1, NewGameWalls(menu));
+        }
+
+        /// <summary>The mod walls that a new game's build mode offers (WallPartPage lists them).</summary>
+        static int NewGameWalls(Transform menu)
+        {
+            NewGameFrom(menu);
+            return Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.WallSubModule.WallModAssetMap.Count;
         }
 
         [Fact]
-        public void ALiveViewerJoinsTheSchoolAndAGiftCounts() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(LiveViewerAndGift));
+        public void AModIsUploadedToTheWorkshopAndUpdated() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(Upload));
 
-        static void LiveViewerAndGift()
+        static void Upload()
+        {
+            var mods = OpenMods(Play.StartToMainMenu());
+            Click(mods, "ModCreator/CreateMod");
+            var edit = Object.FindObjectOfType<ModEditPanel>().transform;
+            Type(edit, "Name/Input", "Red walls");
+            Type(edit, "Author/Input", "Player");
+            Click(edit, "Confirm");
+
+            Click(mods, "ModCreator/Detail/Upload");
+            var upload = Object.FindObjectOfType<UploadModPanel>().transform;
+            upload.Find("Visible").GetComponent<TMP_Dropdown>().value = 3;
+            upload.Find("Comment").GetComponent<TMP_InputField>().text = "First";
+            Click(upload, "Upload");
+            Assert.False(upload.gameObject.activeSelf);
+            var item = Assert.Single(Steamworks.SteamUGC.Items.Values);
+            Assert.Equal("Red walls", item.Title);
+            Assert.Equal(Steamworks.ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityUnlisted, item.Visibility);
+            Assert.True(File.Exists(Path.Combine(item.ContentFolder, "metadata.json")));
+            // the mod now lists the workshop channel beside the local one; the success box is closed
+            Assert.Equal(2, mods.Find("ModCreator/Detail/Channels").GetComponentsInChildren<ModChannelElementUI>().Length);
+            Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
+
+            Click(mods, "ModCreator/Detail/Upload");
+            upload = Object.FindObjectOfType<UploadModPanel>().transform;
+            upload.Find("Comment").GetComponent<TMP_InputField>().text = "Second";
+            Click(upload, "Upload");
+            Assert.Same(item, Assert.Single(Steamworks.SteamUGC.Items.Values));
+            Assert.Equal(new[] { "First", "Second" }, item.ChangeNotes);
+        }
+
+        [Fact]
+        public void ALiveViewerJoinsTheSchoolVotesAndIsThankedForAGift() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(LiveViewerVoteAndGift));
+
+        static void LiveViewerVoteAndGift()
         {
             var menu = Play.StartToMainMenu();
             Play.Click(menu, "MainMenu/Option");
@@ -93,6 +153,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal(LiveServiceState.Connected, LiveManager.Instance.LiveServiceState);
             Click(window, "Confirm");
             NewGameFrom(menu);
+            Assert.True(UI_Main.Instance.transform.Find("LivePanel").gameObject.activeSelf);
 
             // the platform's messages: a viewer's join command, then a gift of 5000 (5 points)
             var client = (Client)typeof(LiveChannelAcFun).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LiveManager.Instance.ActiveLiveService.Channel);
@@ -105,6 +166,18 @@ namespace ProjectSchool.GameTests
             Signal(client, "CommonActionSignalGift", new AcFunDanmu.Models.Client.CommonActionSignalGift { GiftId = 2, Count = 1, Combo = 1, Value = 5000, User = viewer }.ToByteArray());
             Play.Frames(2);
             Assert.Equal(5ul, user.Score);
+            Assert.Contains(Object.FindObjectsOfType<CommonSoftMessageBoxV2>(), box => box.InfoMessage.text.Contains("感谢Viewer送的1个"));
+
+            // a vote (no panel of the game starts one: started as the streamer's tool would) counts the viewer's "1" and ends
+            var vote = new LiveVoteData("Lunch", new[] { "Rice", "Noodles" }, 1f);
+            var result = -1;
+            vote.OnVoteEnd += index => result = index;
+            live.StartVote(vote);
+            Signal(client, "CommonActionSignalComment", new CommonActionSignalComment { Content = "1", UserInfo = viewer }.ToByteArray());
+            Play.Frames(2);
+            Assert.Equal(new[] { 0, 1 }, vote.Counts);
+            Assert.True(Play.Until(() => vote.State == LiveVoteState.End, 120));
+            Assert.Equal(1, result);
         }
 
         static void Signal(Client client, string type, byte[] payload)
@@ -142,6 +215,35 @@ namespace ProjectSchool.GameTests
             Assert.Equal(UserReportingState.IDLE, report.State);
             Assert.False(report.UserReportForm.enabled);
             Assert.True(report.ErrorPopup.enabled);
+        }
+
+        [Fact]
+        public void TheAgreementIsDeniedAndAgreedFromTheMainMenu() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(Agreement));
+
+        static void Agreement()
+        {
+            var menu = Play.StartToMainMenu();
+            var agreed = menu.Find("LeftBottom/Agreement/Agree").GetComponent<Toggle>();
+            Assert.False(menu.Find("LeftTop/Account").gameObject.activeSelf);
+            // the first run asks whether to help: "不必了" denies
+            var box = Object.FindObjectOfType<CommonMessageBox>();
+            System.Array.Find(box.ButtonRoot.GetComponentsInChildren<Button>(), b => b.GetComponentInChildren<TMP_Text>().text == "不必了").onClick.Invoke();
+            Play.Frames(1);
+            Assert.True(box == null);
+            var agreement = Singleton<ProjectSchoolNs.UserAgreementNs.UserAgreementManager>.Instance;
+            Assert.False(agreement.IsAgree || agreement.IsFirstGame);
+
+            Click(menu, "LeftBottom/Agreement/Show");
+            var panel = Object.FindObjectOfType<UserAgreementPanel>().transform;
+            Click(panel, "Window/Agree");
+            Assert.True(agreement.IsAgree && agreed.isOn);
+            Assert.False(panel.gameObject.activeSelf);
+
+            Click(menu, "LeftBottom/Agreement/Show");
+            panel = Object.FindObjectOfType<UserAgreementPanel>().transform;
+            Click(panel, "Window/Deny");
+            Assert.False(agreement.IsAgree || agreed.isOn);
+            Assert.Equal("False", PlayerPrefs.GetString("UserAgreement"));
         }
 
         static Transform OpenMods(Transform menu)
