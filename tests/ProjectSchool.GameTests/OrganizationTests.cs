@@ -101,6 +101,7 @@ namespace ProjectSchool.GameTests
 
             Assert.True(game.CanSave());
             GameManagerV2.Instance.SaveGameToNewArchive("AfterDisasters");
+            Assert.Equal("AfterDisasters", Framework.ArchiveMgr.GetLaststArchiveInfo().FullName);
         }
     }
 }
