@@ -25,7 +25,10 @@ namespace ProjectSchool.GameTests
             Play.NewGame();
             var organizations = Module<OrganizationModule>.Instance;
             var map = Module<MapModule>.Instance;
-            // the academic office is unlocked from school level 1
+            // the president sits in the root office's president slot
+            Assert.True(organizations.RootOrganization.TryGetJobSlot("校长", out var president));
+            Assert.NotNull(president.GetMember());
+            // the academic office is unlocked when the school opens
             Assert.Contains(2L, organizations.UnlockOrganizationIds);
             Assert.True(organizations.TryGetOrganizationTemplete(2, out Organization template));
 
