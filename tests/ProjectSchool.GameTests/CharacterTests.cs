@@ -17,7 +17,7 @@ namespace ProjectSchool.GameTests
         public void StudentsTeachersAndStaffAreRecruited() => GameProcess.Run(typeof(CharacterTests), nameof(Recruit));
 
         [Fact]
-        public void CharactersWalkAreSelectedRelateAndTakeTagsAndBuffs() => GameProcess.Run(typeof(CharacterTests), nameof(Live));
+        public void CharactersWalkMeetTheirNeedsAreSelectedRelateAndTakeTagsAndBuffs() => GameProcess.Run(typeof(CharacterTests), nameof(Live));
 
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
@@ -48,6 +48,13 @@ namespace ProjectSchool.GameTests
             var start = first.Position;
             Module<TimeModule>.Instance.SetSimulationSpeed(SimulationSpeedType.Normal);
             Assert.True(Play.Until(() => Vector3.Distance(first.Position, start) > 1));
+            Assert.True(first.IsAttendance);
+
+            // the need for recreation grows until it costs satisfaction, then the student goes to play and it is met
+            Assert.True(first.TryGetCharacterCustomProperty(CharacterCustomPropertyType.RecreationProperty, out RecreationProperty recreation));
+            Assert.True(Play.Until(() => first.CharacterInfo.Satisfaction < -1, 3000));
+            Assert.True(Play.Until(() => recreation.Value < 0.1f, 3000));
+            Assert.True(Play.Until(() => first.CharacterInfo.Satisfaction == 0, 3000));
 
             Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(first);
             Assert.Same(first, CharacterArrows.Instance.followCharacter);
