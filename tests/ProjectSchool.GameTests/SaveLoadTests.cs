@@ -24,6 +24,8 @@ namespace ProjectSchool.GameTests
         static void SaveOverwriteBackAndLoad()
         {
             Play.NewGame();
+            // the first run's question about the user agreement waits in front of every later box: closing it declines
+            Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
             var school = Module<SchoolModule>.Instance;
 
             Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
