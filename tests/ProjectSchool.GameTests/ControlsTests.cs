@@ -1,6 +1,8 @@
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CameraNs;
+using ProjectSchoolNs.FocusNs;
+using ProjectSchoolNs.InputNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.SeasonNs;
@@ -43,6 +45,49 @@ namespace ProjectSchool.GameTests
                 return time.TimePoint.Month == 2;
             }, 80000), $"{time.GameDateTime}");
             Assert.Equal(Season.Summer, seasons.CurrentSeason);
+        }
+
+        [Fact]
+        public void TheMovementZoomAndRotationKeysMoveTheCamera() => GameProcess.Run(typeof(ControlsTests), nameof(CameraKeys));
+
+        static void CameraKeys()
+        {
+            Play.NewGame();
+            var camera = (PixelCameraController)Module<CameraModule>.Instance.MainControl;
+            var start = camera.transform.position;
+            Keyboard.current.Press(Key.W);
+            Play.Frames(10);
+            Keyboard.current.Release(Key.W);
+            Play.Frames(1);
+            Assert.True(camera.transform.position.z > start.z, $"{camera.transform.position}");
+            var zoom = camera.Zoom;
+            Keyboard.current.Press(Key.LeftCtrl);
+            Tap(Key.W);
+            Keyboard.current.Release(Key.LeftCtrl);
+            Play.Frames(1);
+            Assert.Equal(zoom - 1, camera.Zoom);
+            var rotation = camera.Rot;
+            Tap(Key.Q);
+            Assert.NotEqual(rotation, camera.Rot);
+        }
+
+        [Fact]
+        public void TheCursorShowsItsStateAndHidesInFocusModeWithAGamepad() => GameProcess.Run(typeof(ControlsTests), nameof(CursorAndFocus));
+
+        static void CursorAndFocus()
+        {
+            Play.NewGame();
+            Assert.Equal("Default", Cursor.texture.name);
+            Assert.True(Cursor.visible);
+            // the input manager reports a gamepad: focus mode on, the cursor hidden; back to keyboard and mouse: shown
+            FocusManager.Instance.InputDeviceType = InputDeviceType.Xbox;
+            Play.Frames(1);
+            Assert.True(FocusManager.Instance.IsFocusMode);
+            Assert.False(Cursor.visible);
+            FocusManager.Instance.InputDeviceType = InputDeviceType.KeyboardMouse;
+            Play.Frames(1);
+            Assert.False(FocusManager.Instance.IsFocusMode);
+            Assert.True(Cursor.visible);
         }
 
         static void Tap(Key key)
