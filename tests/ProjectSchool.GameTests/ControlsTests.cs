@@ -3,6 +3,7 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.FocusNs;
 using ProjectSchoolNs.InputNs;
+using ProjectSchoolNs.SemesterNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.SeasonNs;
@@ -15,7 +16,7 @@ namespace ProjectSchool.GameTests
     public class ControlsTests
     {
         [Fact]
-        public void TheHudsTimeButtonsAndTheTimeKeysSetTheSpeedAndTheDatePassesASeason() => GameProcess.Run(typeof(ControlsTests), nameof(TimeButtonsAndKeys));
+        public void TheHudsTimeButtonsAndTheTimeKeysSetTheSpeedAndTheDatePassesASemesterStageAndASeason() => GameProcess.Run(typeof(ControlsTests), nameof(TimeButtonsAndKeys));
 
         static void TimeButtonsAndKeys()
         {
@@ -38,6 +39,13 @@ namespace ProjectSchool.GameTests
 
             var seasons = Module<MapModule>.Instance.SeasonModule;
             Assert.Equal(Season.Spring, seasons.CurrentSeason);
+            var semester = Module<SemesterModule>.Instance;
+            // the days that start in the semester's first stage
+            var stageDays = new System.Collections.Generic.List<int>();
+            time.OnGameDayStart += day =>
+            {
+                if (semester.currentStage != null) stageDays.Add(time.GameDateTime.Day);
+            };
             // the game sets the speed back to normal at each day's start; the player clicks x4 again
             Assert.True(Play.Until(() =>
             {
@@ -45,6 +53,8 @@ namespace ProjectSchool.GameTests
                 return time.TimePoint.Month == 2;
             }, 80000), $"{time.GameDateTime}");
             Assert.Equal(Season.Summer, seasons.CurrentSeason);
+            Assert.Equal(new[] { 2, 3 }, stageDays);
+            Assert.Null(semester.currentStage);
         }
 
         [Fact]
