@@ -117,6 +117,8 @@ namespace UnityEngine.InputSystem
             middleButton = new ButtonControl { name = "middleButton", layout = "Button", m_Device = this };
             scroll = new Vector2Control { name = "scroll", layout = "Vector2", m_Device = this };
         }
+        /// <summary>Stand-in for the device: the pointer moves to the screen position.</summary>
+        public void WarpCursorPosition(Vector2 position) => this.position.m_Value = position;
     }
 
     public class Gamepad : InputDevice

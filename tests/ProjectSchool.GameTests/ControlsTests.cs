@@ -23,6 +23,9 @@ namespace ProjectSchool.GameTests
             Play.NewGame();
             var time = Module<TimeModule>.Instance;
             var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            var log = new System.IO.StringWriter();
+            var stderr = System.Console.Error;
+            System.Console.SetError(log);
             Play.Click(timeControl, "Speed2");
             Assert.Equal(SimulationSpeedType.Double, time.SimulationSpeed.Type);
             Play.Click(timeControl, "Pause");
@@ -55,10 +58,13 @@ namespace ProjectSchool.GameTests
             Assert.Equal(Season.Summer, seasons.CurrentSeason);
             Assert.Equal(new[] { 2, 3 }, stageDays);
             Assert.Null(semester.currentStage);
+            System.Console.SetError(stderr);
+            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.DoesNotContain("[Error]", log.ToString());
         }
 
         [Fact]
-        public void TheMovementZoomAndRotationKeysMoveTheCamera() => GameProcess.Run(typeof(ControlsTests), nameof(CameraKeys));
+        public void TheMovementZoomAndRotationKeysMoveTheCameraAndADoubleClickOnTheMapFocusesIt() => GameProcess.Run(typeof(ControlsTests), nameof(CameraKeys));
 
         static void CameraKeys()
         {
@@ -76,6 +82,22 @@ namespace ProjectSchool.GameTests
             Keyboard.current.Release(Key.LeftCtrl);
             Play.Frames(1);
             Assert.Equal(zoom - 1, camera.Zoom);
+            Keyboard.current.Press(Key.D);
+            Play.Frames(20);
+            Keyboard.current.Release(Key.D);
+            Play.Frames(1);
+            Assert.True(camera.transform.position.x > start.x, $"{camera.transform.position}");
+
+            // the school's student source stands at the map's origin, left of the screen's centre now
+            var selecter = Module<MapModule>.Instance.MapSelecterSubModule;
+            Mouse.current.WarpCursorPosition(new Vector2(Screen.width * 0.45f, Screen.height * 0.5f));
+            Play.Frames(2);
+            Assert.IsType<OutsideStudentSource>(selecter.overtarget);
+            Tap(Mouse.current.leftButton);
+            Tap(Mouse.current.leftButton);
+            Play.Frames(30);
+            Assert.Equal(Vector3.zero, camera.transform.position);
+
             var rotation = camera.Rot;
             Tap(Key.Q);
             Assert.NotEqual(rotation, camera.Rot);
@@ -100,11 +122,13 @@ namespace ProjectSchool.GameTests
             Assert.True(Cursor.visible);
         }
 
-        static void Tap(Key key)
+        static void Tap(Key key) => Tap(Keyboard.current[key]);
+
+        static void Tap(UnityEngine.InputSystem.Controls.ButtonControl button)
         {
-            Keyboard.current.Press(key);
+            button.Press();
             Play.Frames(1);
-            Keyboard.current.Release(key);
+            button.Release();
             Play.Frames(1);
         }
     }
