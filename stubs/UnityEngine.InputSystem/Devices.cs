@@ -124,12 +124,32 @@ namespace UnityEngine.InputSystem
     public class Gamepad : InputDevice
     {
         public static Gamepad current => null;
-        public Gamepad() : base("Gamepad") { }
+        public ButtonControl buttonSouth { get; }
+        public Gamepad() : this("Gamepad") { }
+        protected Gamepad(string layout) : base(layout)
+        {
+            buttonSouth = new ButtonControl { name = "buttonSouth", layout = "Button", m_Device = this };
+        }
+    }
+
+    /// <summary>An Xbox pad (the Xbox control scheme's device).</summary>
+    public class XInputController : Gamepad
+    {
+        public XInputController() : base("XInputController") { }
     }
 
     public static class InputSystem
     {
-        public static IReadOnlyList<InputDevice> devices { get; } = new InputDevice[] { Keyboard.current, Mouse.current };
+        static readonly List<InputDevice> s_Devices = new List<InputDevice> { Keyboard.current, Mouse.current };
+        public static IReadOnlyList<InputDevice> devices => s_Devices;
+
+        /// <summary>Stand-in for plugging a device in: it joins the devices.</summary>
+        public static TDevice AddDevice<TDevice>() where TDevice : InputDevice, new()
+        {
+            var device = new TDevice();
+            s_Devices.Add(device);
+            return device;
+        }
 
         static readonly List<(ButtonControl control, bool pressed)> s_Queue = new List<(ButtonControl, bool)>();
         internal static readonly List<InputAction> s_EnabledActions = new List<InputAction>();
@@ -151,6 +171,7 @@ namespace UnityEngine.InputSystem
                 if (pressed) control.m_PressFrame = Time.frameCount; else control.m_ReleaseFrame = Time.frameCount;
                 if (pressed)
                     foreach (var op in s_Rebinds.ToArray()) op.Complete(control.bindingPath);
+                if (pressed) Users.InputUser.NotifyIfUnpaired(control);
                 foreach (var action in s_EnabledActions.ToArray())
                 {
                     if (!action.IsBoundTo(control)) continue;

@@ -25,9 +25,16 @@ namespace UnityEngine.InputSystem.Users
         private InputUser(uint id) { m_Id = id; }
 
         public static event Action<InputUser, InputUserChange, InputDevice> onChange;
-        /// <summary>Raised when an unpaired device is used; no device sends input here.</summary>
+        /// <summary>Raised, while listened for, when a control of a device that no user has paired is pressed.</summary>
         public static event Action<InputControl, InputEventPtr> onUnpairedDeviceUsed;
         public static int listenForUnpairedDeviceActivity { get; set; }
+
+        internal static void NotifyIfUnpaired(InputControl control)
+        {
+            if (listenForUnpairedDeviceActivity <= 0) return;
+            foreach (var u in s_Users.Values) if (u.devices.Contains(control.device)) return;
+            onUnpairedDeviceUsed?.Invoke(control, default);
+        }
 
         private Data D => s_Users.TryGetValue(m_Id, out var d) ? d : null;
         public bool valid => D != null;

@@ -111,13 +111,16 @@ namespace ProjectSchool.GameTests
             Play.NewGame();
             Assert.Equal("Default", Cursor.texture.name);
             Assert.True(Cursor.visible);
-            // the input manager reports a gamepad: focus mode on, the cursor hidden; back to keyboard and mouse: shown
-            FocusManager.Instance.InputDeviceType = InputDeviceType.Xbox;
-            Play.Frames(1);
+            // a pad plugged in and its button pressed: focus mode on, the cursor hidden; a key pressed: back to keyboard and mouse
+            var pad = InputSystem.AddDevice<XInputController>();
+            Tap(pad.buttonSouth);
+            Play.Frames(2);
+            Assert.Equal(InputDeviceType.Xbox, FocusManager.Instance.InputDeviceType);
             Assert.True(FocusManager.Instance.IsFocusMode);
             Assert.False(Cursor.visible);
-            FocusManager.Instance.InputDeviceType = InputDeviceType.KeyboardMouse;
-            Play.Frames(1);
+            Tap(Key.W);
+            Play.Frames(2);
+            Assert.Equal(InputDeviceType.KeyboardMouse, FocusManager.Instance.InputDeviceType);
             Assert.False(FocusManager.Instance.IsFocusMode);
             Assert.True(Cursor.visible);
         }
