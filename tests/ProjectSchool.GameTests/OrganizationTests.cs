@@ -61,8 +61,9 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => department.StarRank == 2, 120));
             Assert.Same(staff, director.GetMember());
 
-            // its office service counts the staff it serves
-            var service = Module<FacilityServiceModule>.Instance.runtimeData[301];
+            // the service it provides counts the staff it serves
+            Assert.True(department.TryGetModule(out ServiceProviderWidget provider));
+            var service = Module<FacilityServiceModule>.Instance.runtimeData[provider.service];
             Assert.True(Play.Until(() => service.Population > 0, 120));
         }
 
