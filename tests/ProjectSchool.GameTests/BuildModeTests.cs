@@ -16,6 +16,7 @@ using UnityEngine.UI;
 using Xunit;
 using Zennerix;
 using Zennerix.Map.Object;
+using Object = UnityEngine.Object;
 
 namespace ProjectSchool.GameTests
 {
@@ -163,17 +164,27 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             var shop = Module<OtherForcesModule>.Instance.shopList.Single();
-            var notebook = shop.CurrentItem.value.Single();
             var stock = shop.CurrentItemCount.value[0];
             var school = Module<SchoolModule>.Instance;
-            school.AddMoney(100, MoneyUseType.other);
             var money = school.money;
 
-            shop.BuyItem(notebook, 1);
+            // The shop's site on the map shows its inspector, as ObjectInspectorPanel does with the site's inspector path.
+            var inspector = Zennerix.ObjectTable.GetUIDataInstanceComponment<ShopInspector>(shop.InspectorUIName, UILayer.MiddleUI);
+            shop.SetInspectorData(inspector);
+            inspector.OpenShopPanelBtn.onClick.Invoke();
+            Play.Frames(2);
+            var panel = Object.FindObjectOfType<ShopPanel>();
+            Assert.True(panel.isOpen);
+            var block = panel.ItemRoot.GetComponentInChildren<ShopGameItemBlock>();
+            block.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Play.Frames(2);
+            var box = Object.FindObjectOfType<BuyItemMessageBox>();
+            box.ButtonRoot.GetComponentsInChildren<CommonButton>()[0].GetComponent<Button>().onClick.Invoke();
+            Play.Frames(2);
 
             Assert.Equal(money - 50, school.money);
             Assert.Equal(stock - 1, shop.CurrentItemCount.value[0]);
-            Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template == notebook);
+            Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 1);
         }
 
         static void SaveBlueprint()
