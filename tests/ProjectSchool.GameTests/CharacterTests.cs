@@ -3,7 +3,7 @@ using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.RelationshipNs;
-using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using Xunit;
@@ -24,20 +24,37 @@ namespace ProjectSchool.GameTests
         static CharacterEntity RecruitStudent() =>
             Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
 
+        // As the market page's confirm button does, then the applicant card's recruit button.
+        static CharacterEntity HireFromMarket(StaffRecruitSubModuleBase recruit, OtherStaffType type)
+        {
+            recruit.markets[0].StartRecruit(null, ProjectSchoolNs.CourseNs.CategoryType.science, type);
+            var applicant = Assert.Single(recruit.RecruitableStaffList);
+            recruit.RecruitStaff(applicant);
+            Assert.Empty(recruit.RecruitableStaffList);
+            return Characters.GetCharacterEntity(applicant.Character.Id);
+        }
+
         static void Recruit()
         {
             Play.NewGame();
-            var student = RecruitStudent();
-            var teacher = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
-            var staff = Characters.otherStaffRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateOtherStaff());
+            var source = Module<StudentSourcesModule>.Instance.localStudentSource;
+            source.PlayerJoin(true, source.playerInitialInvestmentStake); // the source's subscribe panel: confirm
+            Assert.True(source.isRecruiting);
+            Assert.IsType<StudentSourceConfirmPanel>(UI_Main.Instance.currentState);
+            source.GenerateStudents(); // what closing the confirm panel does: the first batch of applicants
+            Play.Frames(2);
+            var applicants = source.GetRecruitableStudents().ToArray();
+            Assert.NotEmpty(applicants);
+            Characters.StudentRecruitSubModule.RecruitAllStudent(applicants); // the student recruit page: admit all
+            var students = applicants.Select(a => Characters.GetCharacterEntity(a.Character.Id)).ToArray();
+            Assert.All(students, s => Assert.Same(source, Assert.IsType<Student>(s.Job).studentSource));
+            Assert.Empty(source.GetRecruitableStudents());
 
-            var job = Assert.IsType<Student>(student.Job);
-            Assert.Same(Module<StudentSourcesModule>.Instance.localStudentSource, job.studentSource);
-            Assert.NotNull(job.TargetMajor);
+            var teacher = HireFromMarket(Characters.teacherRecruitSubModule, OtherStaffType.security);
+            var staff = HireFromMarket(Characters.otherStaffRecruitSubModule, OtherStaffType.security);
             Assert.IsType<Teacher>(teacher.Job);
             Assert.IsType<OtherStaff>(staff.Job);
-            Assert.All(new[] { student, teacher, staff }, c => Assert.False(string.IsNullOrEmpty(c.Name)));
-            Assert.Equal(4, Characters.CharacterEntities.Count); // the president and the three recruits
+            Assert.All(students.Append(teacher).Append(staff), c => Assert.False(string.IsNullOrEmpty(c.Name)));
         }
 
         static void Live()
@@ -46,7 +63,7 @@ namespace ProjectSchool.GameTests
             var first = RecruitStudent();
             var second = RecruitStudent();
             var start = first.Position;
-            Module<TimeModule>.Instance.SetSimulationSpeed(SimulationSpeedType.Normal);
+            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Speed1");
             Assert.True(Play.Until(() => Vector3.Distance(first.Position, start) > 1));
             Assert.True(first.IsAttendance);
 
@@ -56,8 +73,10 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => recreation.Value < 0.1f, 3000));
             Assert.True(Play.Until(() => first.CharacterInfo.Satisfaction == 0, 3000));
 
-            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(first);
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(first); // a click on the character
             Assert.Same(first, CharacterArrows.Instance.followCharacter);
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            Assert.Same(first, ObjectInspectorPanel.Instance.GetComponentInChildren<CharacterInspecterV2>().data);
 
             var relationships = Module<RelationshipModule>.Instance;
             relationships.ModifyRelation(first.CharacterInfo, second.CharacterInfo, 1, false);
