@@ -1,6 +1,6 @@
 // Stand-in for Steamworks.NET's workshop API (SteamUGC, its handles, call results and the overlay's web page): no Steam server
 // behind it. Items created and updated are kept in memory for the session, as achievements are; a call's result is known when
-// it is made, so a CallResult is answered as soon as it is set. A subscribed item is installed in its submitted content folder.
+// it is made, so a CallResult is answered as soon as it is set. The client is signed in to no account: it subscribes to nothing.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -90,7 +90,6 @@ namespace Steamworks
         public string ContentFolder;
         public string PreviewFile;
         public readonly List<string> ChangeNotes = new List<string>();
-        public bool Subscribed;
     }
 
     public static class SteamUGC
@@ -172,33 +171,15 @@ namespace Steamworks
             return Answer(result);
         }
 
-        public static SteamAPICall_t SubscribeItem(PublishedFileId_t nPublishedFileID)
-        {
-            if (s_Items.TryGetValue(nPublishedFileID.m_PublishedFileId, out var item)) item.Subscribed = true;
-            return Answer(null);
-        }
+        // No account, so no subscribed item is installed.
+        public static uint GetNumSubscribedItems() => 0;
 
-        public static uint GetNumSubscribedItems()
-        {
-            uint n = 0;
-            foreach (var item in s_Items.Values) if (item.Subscribed) n++;
-            return n;
-        }
-
-        public static uint GetSubscribedItems(PublishedFileId_t[] pvecPublishedFileID, uint cMaxEntries)
-        {
-            uint n = 0;
-            foreach (var item in s_Items.Values)
-                if (item.Subscribed && n < cMaxEntries && n < pvecPublishedFileID.Length) pvecPublishedFileID[n++] = new PublishedFileId_t(item.Id);
-            return n;
-        }
+        public static uint GetSubscribedItems(PublishedFileId_t[] pvecPublishedFileID, uint cMaxEntries) => 0;
 
         public static bool GetItemInstallInfo(PublishedFileId_t nPublishedFileID, out ulong punSizeOnDisk, out string pchFolder, uint cchFolderSize, out uint punTimeStamp)
         {
             punSizeOnDisk = 0; punTimeStamp = 0; pchFolder = null;
-            if (!s_Items.TryGetValue(nPublishedFileID.m_PublishedFileId, out var item) || !item.Subscribed || item.ContentFolder == null) return false;
-            pchFolder = item.ContentFolder;
-            return true;
+            return false;
         }
     }
 
