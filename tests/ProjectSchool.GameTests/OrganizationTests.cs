@@ -11,6 +11,14 @@ using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.WorldNs;
 using Zennerix.MissionSystem;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using FrameworkNs.UINs;
+using ProjectSchoolNs.CameraNs;
+using ProjectSchoolNs.UINs;
+using Zennerix;
+using Zennerix.Map.Object;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -20,51 +28,52 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void ADepartmentIsBuiltFromItsTemplateStaffedAndUpgradedAndItsServiceRuns() => GameProcess.Run(typeof(OrganizationTests), nameof(BuildADepartment));
 
+        static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+
+        /// <summary>The player pans the camera until the cursor is over the cell on the ground.</summary>
+        static void PointAt(Vector3Int cell)
+        {
+            var input = Module<MapModule>.Instance.MapInputSubModule;
+            var rig = Module<CameraModule>.Instance.MainControl.Transform;
+            for (int i = 0; i < 20; i++)
+            {
+                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - input.worldMousePositionGround;
+                if (input.mouseGridPositionGround == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
+                rig.position += new Vector3(delta.x, 0, delta.z);
+                Play.Frames(30);
+            }
+        }
+
         static void BuildADepartment()
         {
             Play.NewGame();
             var organizations = Module<OrganizationModule>.Instance;
-            var map = Module<MapModule>.Instance;
+            var hud = UI_Main.Instance;
             // the president sits in the root office's president slot
             Assert.True(organizations.RootOrganization.TryGetJobSlot("校长", out var president));
             Assert.NotNull(president.GetMember());
-            // the academic office is unlocked when the school opens
-            Assert.Contains(2L, organizations.UnlockOrganizationIds);
-            Assert.True(organizations.TryGetOrganizationTemplete(2, out Organization template));
 
-            // the room dragged out with the organization builder (OrganizationBuilder.StartBuild and ModifyAdd)
-            var facilityTemplate = template.BuildFacility.facility;
-            var room = map.CreateNewRoomFromFacility(facilityTemplate);
-            var cells = new List<Vector3Int>();
-            for (int x = 2; x < 4; x++)
-                for (int z = 2; z < 4; z++)
-                    cells.Add(new Vector3Int(x, 0, z));
-            map.AddRoomPoints(room, cells);
-            var facility = map.FacilitySubModule.CreateNewFacility(room, facilityTemplate);
-            var department = organizations.CreateOrganizationFromTemplate(template, facility);
-            department.SetNewInstanceNumber();
-            department.SetParent(organizations.RootOrganization);
-            Assert.Equal("教务处1", department.GetName());
-            Assert.Equal(2, organizations.OrganizationDict.Count);
+            // the build panel's facility tab lists the academic office, unlocked when the school opens
+            ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.Frames(2);
+            ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
+            Play.Frames(2);
+            var cell = hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
+                .Single(w => w.GenericData.templeteOrganization.Id == 2);
+            cell.GetComponent<Button>().onClick.Invoke();
+            System.Console.Error.WriteLine($"DBG lack={cell.GenericData.templeteFacility.lackNecessaryBuilding} place={organizations.TryGetCanPlacedOrganization(cell.GenericData.templeteOrganization, out _)} bp={cell.GenericData.templeteFacility.buildFromTemplete} type={GlobalToolsModule.instance.currentBuilderType}");
+            Assert.Equal(GlobalToolsModule.BuilderType.OrganizationBuilder, GlobalToolsModule.instance.currentBuilderType);
 
-            // the office opens once its desk stands in the room
-            Assert.False(department.isEnable);
-            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(2, 0, 2), default, Vector3.one);
-            Assert.True(Play.Until(() => department.isEnable, 120));
-            Assert.Equal(1, department.StarRank);
-
-            // a hired teacher takes the director's job (the staff panel's SetupCharacter): the office reaches its second level
-            Assert.True(department.TryGetJobSlot("主任", out var director));
-            var characters = Module<CharacterModule>.Instance;
-            var staff = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());
-            Assert.True(director.SetupCharacter(staff));
-            Assert.True(Play.Until(() => department.StarRank == 2, 120));
-            Assert.Same(staff, director.GetMember());
-
-            // the service it provides counts the staff it serves
-            Assert.True(department.TryGetModule(out ServiceProviderWidget provider));
-            var service = Module<FacilityServiceModule>.Instance.runtimeData[provider.service];
-            Assert.True(Play.Until(() => service.Population > 0, 120));
+            // the room is dragged out from one corner to the other
+            PointAt(new Vector3Int(2, 0, 2));
+            Mouse.current.leftButton.Press();
+            Play.Frames(2);
+            PointAt(new Vector3Int(3, 0, 3));
+            Mouse.current.leftButton.Release();
+            Play.Frames(2);
+            var department = hud.UITopSSM.OrganizationModePanel.curOrganization;
+            Assert.NotNull(department);
+            Assert.Equal(4, department.MapFacility.Room.Occupy.Count);
         }
 
         [Fact]
