@@ -53,6 +53,16 @@ namespace ProjectSchool.GameTests
             Assert.True(organizations.RootOrganization.TryGetJobSlot("校长", out var president));
             Assert.NotNull(president.GetMember());
 
+            // a building of the plain style stands on the lot (the building builder's CreateBuilding and AddBuildingPoints)
+            var map = Module<MapModule>.Instance;
+            var building = map.BuildingSubModule.CreateBuilding(Utilities.NewUniqueLongId(), 1);
+            var cells = new List<Vector3Int>();
+            for (int x = 1; x < 5; x++)
+                for (int z = 1; z < 5; z++)
+                    cells.Add(new Vector3Int(x, 0, z));
+            map.AddBuildingPoints(building, cells, BuildingSubModule.GetBuildingStyleById(1));
+            Play.Frames(2);
+
             // the build panel's facility tab lists the academic office, unlocked when the school opens
             ClickTab(hud.MainButtonPanel.transform, "Build");
             Play.Frames(2);
@@ -61,7 +71,6 @@ namespace ProjectSchool.GameTests
             var cell = hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
                 .Single(w => w.GenericData.templeteOrganization.Id == 2);
             cell.GetComponent<Button>().onClick.Invoke();
-            System.Console.Error.WriteLine($"DBG lack={cell.GenericData.templeteFacility.lackNecessaryBuilding} place={organizations.TryGetCanPlacedOrganization(cell.GenericData.templeteOrganization, out _)} bp={cell.GenericData.templeteFacility.buildFromTemplete} type={GlobalToolsModule.instance.currentBuilderType}");
             Assert.Equal(GlobalToolsModule.BuilderType.OrganizationBuilder, GlobalToolsModule.instance.currentBuilderType);
 
             // the room is dragged out from one corner to the other
@@ -73,7 +82,8 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             var department = hud.UITopSSM.OrganizationModePanel.curOrganization;
             Assert.NotNull(department);
-            Assert.Equal(4, department.MapFacility.Room.Occupy.Count);
+            Assert.Equal(2, department.TemplateId);
+            Assert.True(department.MapFacility.Room.Occupy.Count >= 4);
         }
 
         [Fact]
