@@ -84,6 +84,31 @@ namespace ProjectSchool.GameTests
             Assert.NotNull(department);
             Assert.Equal(2, department.TemplateId);
             Assert.True(department.MapFacility.Room.Occupy.Count >= 4);
+            var room = department.MapFacility.Room.Occupy;
+
+            // its desk is put in the room (the furniture builder's CreateNewFurniture)
+            Assert.False(department.isEnable);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, room[0], default, Vector3.one);
+            Assert.True(Play.Until(() => department.isEnable, 120));
+            Assert.Equal(1, department.StarRank);
+
+            // the mode panel's apply button finishes the build
+            hud.UITopSSM.OrganizationModePanel.transform.Find("Apply").GetComponent<SButton>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            Assert.False(hud.UITopSSM.OrganizationModePanel.isEditing);
+
+            // a hired teacher takes the director's job (the staff panel's SetupCharacter): the office reaches its second level
+            Assert.True(department.TryGetJobSlot("主任", out var director));
+            var characters = Module<CharacterModule>.Instance;
+            var staff = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());
+            Assert.True(director.SetupCharacter(staff));
+            Assert.True(Play.Until(() => department.StarRank == 2, 120));
+            Assert.Same(staff, director.GetMember());
+
+            // the service it provides counts the staff it serves
+            Assert.True(department.TryGetModule(out ServiceProviderWidget provider));
+            var service = Module<FacilityServiceModule>.Instance.runtimeData[provider.service];
+            Assert.True(Play.Until(() => service.Population > 0, 120));
         }
 
         [Fact]
