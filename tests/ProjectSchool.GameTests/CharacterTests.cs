@@ -40,12 +40,14 @@ namespace ProjectSchool.GameTests
             var source = Module<StudentSourcesModule>.Instance.localStudentSource;
             source.PlayerJoin(true, source.playerInitialInvestmentStake); // the source's subscribe panel: confirm
             Assert.True(source.isRecruiting);
-            Assert.IsType<StudentSourceConfirmPanel>(UI_Main.Instance.currentState);
-            source.GenerateStudents(); // what closing the confirm panel does: the first batch of applicants
-            Play.Frames(2);
+            var confirm = Assert.IsType<StudentSourceConfirmPanel>(UI_Main.Instance.currentState);
+            Play.Click(confirm.transform, "Confirm"); // closing it brings the first batch of applicants to the recruit page
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState == UI_Main.Instance.recruitPanel));
+            var page = UI_Main.Instance.studentRecruitPanel;
+            Assert.True(page.gameObject.activeInHierarchy);
             var applicants = source.GetRecruitableStudents().ToArray();
-            Assert.NotEmpty(applicants);
-            Characters.StudentRecruitSubModule.RecruitAllStudent(applicants); // the student recruit page: admit all
+            Assert.Equal(applicants.Length, page.GetComponentsInChildren<StudentRecruitCard>().Count(c => c.isActiveAndEnabled));
+            Play.Click(page.transform, "AutoSelect"); // admit all
             var students = applicants.Select(a => Characters.GetCharacterEntity(a.Character.Id)).ToArray();
             Assert.All(students, s => Assert.Same(source, Assert.IsType<Student>(s.Job).studentSource));
             Assert.Empty(source.GetRecruitableStudents());

@@ -58,7 +58,7 @@ namespace ProjectSchoolNs.UINs
 
 		private void Awake()
 		{
-			if((bool)(object) this.AutoSelect)
+			if(this.AutoSelect)
 				this.AutoSelect.onClick.AddListener(new UnityAction(this.RecruitAllStudent));
 			tabControl.OnSelectChanged.AddListener(this.Refresh);
 			nullButton.RedPointDisplay.FullName = "RecruitPanel.NewStudentPanel.NASS";
