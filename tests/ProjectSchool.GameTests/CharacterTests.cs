@@ -40,12 +40,14 @@ namespace ProjectSchool.GameTests
             var source = Module<StudentSourcesModule>.Instance.localStudentSource;
             source.PlayerJoin(true, source.playerInitialInvestmentStake); // the source's subscribe panel: confirm
             Assert.True(source.isRecruiting);
-            Assert.IsType<StudentSourceConfirmPanel>(UI_Main.Instance.currentState);
-            source.GenerateStudents(); // what closing the confirm panel does: the first batch of applicants
-            Play.Frames(2);
+            var confirm = Assert.IsType<StudentSourceConfirmPanel>(UI_Main.Instance.currentState);
+            Play.Click(confirm.transform, "Confirm"); // closing it brings the first batch of applicants to the recruit page
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState == UI_Main.Instance.recruitPanel));
+            var page = UI_Main.Instance.studentRecruitPanel;
+            Assert.True(page.gameObject.activeInHierarchy);
             var applicants = source.GetRecruitableStudents().ToArray();
-            Assert.NotEmpty(applicants);
-            Characters.StudentRecruitSubModule.RecruitAllStudent(applicants); // the student recruit page: admit all
+            Assert.Equal(applicants.Length, page.GetComponentsInChildren<StudentRecruitCard>().Count(c => c.isActiveAndEnabled));
+            Play.Click(page.transform, "AutoSelect"); // admit all
             var students = applicants.Select(a => Characters.GetCharacterEntity(a.Character.Id)).ToArray();
             Assert.All(students, s => Assert.Same(source, Assert.IsType<Student>(s.Job).studentSource));
             Assert.Empty(source.GetRecruitableStudents());
@@ -72,6 +74,7 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => first.CharacterInfo.Satisfaction < -1, 3000));
             Assert.True(Play.Until(() => recreation.Value < 0.1f, 3000));
             Assert.True(Play.Until(() => first.CharacterInfo.Satisfaction == 0, 3000));
+            Assert.InRange(first.GetCharacterCustomProperty<HungerProperty>(CharacterCustomPropertyType.HungerProperty).Value, 0.7f, 0.75f);
 
             Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(first); // a click on the character
             Assert.Same(first, CharacterArrows.Instance.followCharacter);
