@@ -263,13 +263,13 @@ namespace FrameworkNs.UtilitiesNs
         }
 
         /// <summary>
-        /// Adds default items until the list holds count.
+        /// Raises the list's capacity to at least count; its items are left as they are.
         /// </summary>
         public static void ExpansionCapacity<T>(this List<T> list, int count)
         {
-            while (list.Count < count)
+            if (list.Capacity < count)
             {
-                list.Add(default);
+                list.Capacity = count;
             }
         }
 
