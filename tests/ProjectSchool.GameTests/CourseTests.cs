@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using FrameworkNs;
+using FrameworkNs.UINs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.CourseNs;
+using ProjectSchoolNs.OrganizationalNs;
+using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.WorldNs;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace ProjectSchool.GameTests
+{
+    public class CourseTests
+    {
+        [Fact]
+        public void AClassGetsALessonPlanThroughTheCoursePanelAndItIsTaught() => GameProcess.Run(typeof(CourseTests), nameof(Courses));
+
+        static CharacterModule Characters => Module<CharacterModule>.Instance;
+
+        // a classroom built from its template (as OrganizationBuilder does) with its desk, and two students in the class
+        static Class BuildClassWithStudents()
+        {
+            var organizations = Module<OrganizationModule>.Instance;
+            var map = Module<MapModule>.Instance;
+            Assert.True(organizations.TryGetOrganizationTemplete(6, out Organization template));
+            var facilityTemplate = template.BuildFacility.facility;
+            var room = map.CreateNewRoomFromFacility(facilityTemplate);
+            var cells = new List<Vector3Int>();
+            for (int x = 2; x < 5; x++)
+                for (int z = 2; z < 5; z++)
+                    cells.Add(new Vector3Int(x, 0, z));
+            map.AddRoomPoints(room, cells);
+            var cls = (Class)organizations.CreateOrganizationFromTemplate(template, map.FacilitySubModule.CreateNewFacility(room, facilityTemplate));
+            cls.SetNewInstanceNumber();
+            cls.SetParent(organizations.RootOrganization);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            for (int i = 0; i < 2; i++)
+            {
+                var student = Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+                Assert.True(cls.ClassMember.SetupCharacter(student));
+            }
+            Play.Frames(10);
+            return cls;
+        }
+
+        static void Courses()
+        {
+            Play.NewGame();
+            var cls = BuildClassWithStudents();
+            var lessons = Module<LessonModule>.Instance;
+            var literature = lessons.GetCourse(1101);
+
+            // the bottom panel's course button opens the course panel on its schedule page, the class's tab selected
+            var hud = UI_Main.Instance;
+            hud.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            Assert.Same(hud.CoursePanel, hud.currentState);
+            var page = hud.CoursePanel.transform.Find("Pages/Schedule");
+            Assert.True(page.gameObject.activeInHierarchy);
+            Assert.Same(cls, page.GetComponent<ClassScheduleUI>().ClassLessonPlanUI.CurClass);
+
+            // the culture card goes into the class's next free lesson: today's first lesson
+            var plan = lessons.GetClassLessonPlanFromClass(cls);
+            var firstLesson = plan.GetLessonSlotsByDay(Module<TimeModule>.Instance.Day)[1];
+            Assert.False(firstLesson.BasicLayer.IsSet);
+            Play.Click(page, "Content/BaseCourses/Cells/LessonBigCell(Clone)");
+            Assert.True(firstLesson.BasicLayer.IsSet);
+            Assert.Equal(CategoryType.culture, firstLesson.BasicLayer.CategoryType);
+
+            // at the lesson's end bell the literature lesson, taught in the classroom, ends normally and counts as studied
+            var taught = new List<Lesson>();
+            lessons.OnEndLesson += lesson => taught.Add(lesson);
+            Module<TimeModule>.Instance.SetSimulationSpeed(SimulationSpeedType.Quadruple);
+            Assert.True(Play.Until(() => taught.Exists(l => l.Course == literature && l.IsNormalEnd), 6000));
+            Assert.Equal(1, lessons.StudyLessonCountDict[literature.Id]);
+        }
+    }
+}
