@@ -4,6 +4,8 @@ using FrameworkNs;
 using FrameworkNs.UINs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.DispatchNs;
+using Zennerix.CharacterSystem;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.TimeNs;
@@ -94,6 +96,54 @@ namespace ProjectSchool.GameTests
             Assert.NotNull(Object.FindObjectOfType<TechnologyUnlockMessageBox>());
             // the next node, whose parent it is, can now be researched
             Assert.True(technology.IsUnlocked(technology.GetTechnologyItemInfo(2302).Data));
+            // the first node also unlocks dispatch (its unlock content): the HUD shows the dispatch button
+            Assert.True(hud.MainButtonPanel.transform.Find("Dispatch").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AStaffMemberIsDispatchedToASiteTravelsMeetsItsEventAndComesBack() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Dispatch));
+
+        static void Dispatch()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            var dispatch = Module<DispatchModule>.Instance;
+            Assert.False(hud.MainButtonPanel.transform.Find("Dispatch").gameObject.activeSelf);
+            var room = BuildRoom(3, 2);
+            // the first node of the tree, once researched, unlocks dispatch
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2301);
+            Play.Frames(2);
+            ClickTab(hud.MainButtonPanel.transform, "Dispatch");
+            Play.Frames(5);
+            Assert.Same(hud.dispatchPanel, hud.currentState);
+            // the map's site has its repeating event
+            var park = hud.dispatchPanel.maps[0].Targets.Single(t => t.name == "Park");
+            Assert.True(park.hasEvent);
+            // the target inspector's start (DispatchTargetInspector.StartDispatch) with the researcher picked
+            var staff = room.JobSlotDict.Values.First().GetMember();
+            var task = dispatch.StartDispatch(park, new List<CharacterEntity> { staff });
+            Assert.Same(task, dispatch.taskDic[park]);
+
+            // the map is closed and the days run: the team travels to the site and meets its event
+            PressCancel();
+            var time = Module<TimeModule>.Instance;
+            var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(timeControl, "Speed4");
+                return task.state == DispatchTaskState.WaitForDispose;
+            }, 20000));
+            Assert.Equal(1, task.CurrentStepPointProgress);
+            // a click on the team's icon deals with the event; the team comes back with its result
+            park.dispatcherIcon.CurrentBtn.onClick.Invoke();
+            Assert.True(Play.Until(() => task.state == DispatchTaskState.End, 200));
+            var reward = Object.FindObjectOfType<CommonRewardPanel>();
+            Assert.Equal(1, reward.DispatcherContainer.childCount);
+            reward.ApplyBtn.onClick.Invoke();
+            Play.Frames(2);
+            Assert.Empty(dispatch.taskDic);
+            Assert.True(park.hasEvent);
         }
     }
 }

@@ -36,8 +36,10 @@ namespace FrameworkNs.MiniGameNs.Dispatch
 
         public float Duration;
 
+        [Node.OnlyLable]
         public MissionActionLink onProgressReach;
 
+        [Node.OnlyLable]
         public MissionActionLink onDispose;
 
         public bool HideTips;
