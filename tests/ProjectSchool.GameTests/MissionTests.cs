@@ -1,7 +1,10 @@
 using FrameworkNs;
 using FrameworkNs.UINs;
 using MissionSystem;
+using ProjectSchoolNs;
+using ProjectSchoolNs.ChallengeNs;
 using ProjectSchoolNs.MissionNs;
+using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -14,12 +17,17 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void TheTutorialsFirstMissionOpensInTheMissionWindowAndCompletes() => GameProcess.Run(typeof(MissionTests), nameof(TutorialMission));
 
+        [Fact]
+        public void AChallengeCompletesAndPays() => GameProcess.Run(typeof(MissionTests), nameof(ChallengeCompletes));
+
+        static MissionUIBlock TutorialBlock() => System.Linq.Enumerable.FirstOrDefault(MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionUIBlock>(), b => b.current.MissionId == 1001);
+
         static void TutorialMission()
         {
             Play.NewGame();
             var missions = Module<MissionModule>.Instance;
             Assert.True(missions.IsActiveMissionById(1001));
-            var block = MissionWindow.Instance.MissionRoot.GetComponentInChildren<MissionUIBlock>();
+            var block = TutorialBlock();
             Assert.Equal("教程：排课", block.missionTitle.text);
             Assert.Single(block.ConditionLinker);
 
@@ -27,7 +35,24 @@ namespace ProjectSchool.GameTests
             UI_Main.Instance.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
             Assert.True(Play.Until(() => missions.IsCompletedMission(1001), 300));
             Assert.False(missions.IsOpenedOrActivedMissionById(1001));
-            Assert.True(Play.Until(() => MissionWindow.Instance.MissionRoot.childCount == 0, 600));
+            Assert.True(Play.Until(() => TutorialBlock() == null, 600));
+        }
+    
+        static void ChallengeCompletes()
+        {
+            Play.NewGame();
+            var challenges = Module<ChallengeModule>.Instance;
+            Assert.True(challenges.TryGetChallengeInfo(2001, out var challenge));
+            Assert.False(challenge.IsCompleted);
+
+            // The challenge's mission asks for the build panel: the HUD's Build button opens it.
+            UI_Main.Instance.MainButtonPanel.transform.Find("Build").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Assert.True(Play.Until(() => challenge.IsCompleted, 300));
+            Assert.NotNull(UIManager.Instance.DynamicUIRoot.ChallengeMessageRoot.GetComponentInChildren<ChallengeCompleteBox>());
+
+            var gold = Module<SchoolModule>.Instance.CurrencyPacket.Gold;
+            challenges.ReceiveRewards(2001);
+            Assert.Equal(gold + 200, Module<SchoolModule>.Instance.CurrencyPacket.Gold);
         }
     }
 }
