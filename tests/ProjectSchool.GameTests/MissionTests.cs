@@ -2,6 +2,7 @@ using FrameworkNs;
 using FrameworkNs.UINs;
 using MissionSystem;
 using ProjectSchoolNs;
+using ProjectSchoolNs.AchievementNs;
 using ProjectSchoolNs.ChallengeNs;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.SchoolNs;
@@ -15,7 +16,7 @@ namespace ProjectSchool.GameTests
     public class MissionTests
     {
         [Fact]
-        public void TheTutorialsFirstMissionOpensInTheMissionWindowAndCompletes() => GameProcess.Run(typeof(MissionTests), nameof(TutorialMission));
+        public void TheTutorialsFirstMissionOpensInTheMissionWindowUnlocksAnAchievementAndCompletes() => GameProcess.Run(typeof(MissionTests), nameof(TutorialMission));
 
         [Fact]
         public void AChallengeCompletesAndPays() => GameProcess.Run(typeof(MissionTests), nameof(ChallengeCompletes));
@@ -30,6 +31,8 @@ namespace ProjectSchool.GameTests
             var block = TutorialBlock();
             Assert.Equal("教程：排课", block.missionTitle.text);
             Assert.Single(block.ConditionLinker);
+            // The mission's start reports the game mode started: the achievement on that statistic unlocks.
+            Assert.True(Play.Until(() => Module<AchievementModule>.Instance.IsAchieved(4001), 10));
 
             // The mission asks for the course panel: the HUD's Course button opens it.
             UI_Main.Instance.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
