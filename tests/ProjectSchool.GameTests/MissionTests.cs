@@ -1,0 +1,61 @@
+using FrameworkNs;
+using FrameworkNs.UINs;
+using MissionSystem;
+using ProjectSchoolNs;
+using ProjectSchoolNs.AchievementNs;
+using ProjectSchoolNs.ChallengeNs;
+using ProjectSchoolNs.MissionNs;
+using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.UINs;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace ProjectSchool.GameTests
+{
+    public class MissionTests
+    {
+        [Fact]
+        public void TheTutorialsFirstMissionOpensInTheMissionWindowUnlocksAnAchievementAndCompletes() => GameProcess.Run(typeof(MissionTests), nameof(TutorialMission));
+
+        [Fact]
+        public void AChallengeCompletesAndPays() => GameProcess.Run(typeof(MissionTests), nameof(ChallengeCompletes));
+
+        static MissionUIBlock TutorialBlock() => System.Linq.Enumerable.FirstOrDefault(MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionUIBlock>(), b => b.current.MissionId == 1001);
+
+        static void TutorialMission()
+        {
+            Play.NewGame();
+            var missions = Module<MissionModule>.Instance;
+            Assert.True(missions.IsActiveMissionById(1001));
+            var block = TutorialBlock();
+            Assert.Equal("教程：排课", block.missionTitle.text);
+            Assert.Single(block.ConditionLinker);
+            // The mission's start reports the game mode started: the achievement on that statistic unlocks.
+            Assert.True(Play.Until(() => Module<AchievementModule>.Instance.IsAchieved(4001), 10));
+
+            // The mission asks for the course panel: the HUD's Course button opens it.
+            UI_Main.Instance.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Assert.True(Play.Until(() => missions.IsCompletedMission(1001), 300));
+            Assert.False(missions.IsOpenedOrActivedMissionById(1001));
+            Assert.True(Play.Until(() => TutorialBlock() == null, 600));
+        }
+    
+        static void ChallengeCompletes()
+        {
+            Play.NewGame();
+            var challenges = Module<ChallengeModule>.Instance;
+            Assert.True(challenges.TryGetChallengeInfo(2001, out var challenge));
+            Assert.False(challenge.IsCompleted);
+
+            // The challenge's mission asks for the build panel: the HUD's Build button opens it.
+            UI_Main.Instance.MainButtonPanel.transform.Find("Build").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Assert.True(Play.Until(() => challenge.IsCompleted, 300));
+            Assert.NotNull(UIManager.Instance.DynamicUIRoot.ChallengeMessageRoot.GetComponentInChildren<ChallengeCompleteBox>());
+
+            var gold = Module<SchoolModule>.Instance.CurrencyPacket.Gold;
+            challenges.ReceiveRewards(2001);
+            Assert.Equal(gold + 200, Module<SchoolModule>.Instance.CurrencyPacket.Gold);
+        }
+    }
+}
