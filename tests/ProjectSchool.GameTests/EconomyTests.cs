@@ -1,0 +1,80 @@
+using System;
+using FrameworkNs;
+using FrameworkNs.UINs;
+using ProjectSchoolNs.DataNs;
+using ProjectSchoolNs.LoansNs;
+using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.TimeNs;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace ProjectSchool.GameTests
+{
+    public class EconomyTests
+    {
+        [Fact]
+        public void TheFinanceTabShowsTheLedgerAndALoanIsTakenRepaidAndPaidOff() => GameProcess.Run(typeof(EconomyTests), nameof(FinanceAndLoans));
+
+        // The HUD's data button, then the data panel's "财务" tab: the cash flow by group and the week's rows; a loan taken
+        // there is repaid at the day's end and paid off with the block's button.
+        static void FinanceAndLoans()
+        {
+            Play.NewGame();
+            var school = Module<SchoolModule>.Instance;
+            var page = OpenFinanceTab();
+            Assert.False(string.IsNullOrEmpty(page.Find("Time").GetComponent<TextMeshProUGUI>().text));
+            Assert.True(page.Find("CashFlow/Content").childCount > 0);
+
+            var block = page.Find("Loans").GetChild(0);
+            var plan = Module<LoansModule>.Instance.LoansPlanInfos[1];
+            var money = school.money;
+            Play.Click(block, "GetLoan");
+            Assert.True(plan.AlreadyBorrowed);
+            Assert.Equal(money + plan.Plan.Count, school.money);
+            Assert.Equal(plan.Plan.Count, Module<DataModule>.Instance.today.totalIn);
+            // today's row opens the day's ledger: the loan in its group
+            Play.Click(page, $"Week/Day{Module<TimeModule>.Instance.Day}/Detail");
+            Assert.True(page.Find("DailyDetail").gameObject.activeSelf);
+            Assert.Equal($"+{plan.Plan.Count}", page.Find("DailyDetail/TotalNet/Income").GetComponent<TextMeshProUGUI>().text);
+            Assert.True(page.Find("DailyDetail/List/Content").childCount > 0);
+
+            Assert.True(RunToDayEnd(), $"{Module<TimeModule>.Instance.GameDateTime}");
+            Assert.Equal(1, plan.DaysOfRepayment);
+            Assert.Equal(plan.Plan.MoneyPerDay, plan.RepaymentAmount);
+
+            Assert.True(block.Find("PayNow").gameObject.activeSelf);
+            Play.Click(block, "PayNow");
+            Assert.False(plan.AlreadyBorrowed);
+            Assert.True(block.Find("GetLoan").gameObject.activeSelf);
+        }
+
+        static Transform OpenFinanceTab()
+        {
+            Play.Click(UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.SchoolInfoPanel>().transform, "Data");
+            var dataPanel = UI_Main.Instance.dataPanel;
+            Assert.True(dataPanel.isOpen);
+            dataPanel.transform.Find("Tabs/财务").GetComponent<TabTitle>().OnPointerClick(null);
+            var page = dataPanel.transform.Find("Pages/财务");
+            Assert.True(page.gameObject.activeInHierarchy);
+            return page;
+        }
+
+        // The clock at the HUD's fastest speed until the school day ends.
+        static bool RunToDayEnd()
+        {
+            var time = Module<TimeModule>.Instance;
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            var ended = false;
+            time.OnGameDayEnd += day => ended = true;
+            return Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                {
+                    Play.Click(timeControl, "Speed4");
+                }
+                return ended;
+            }, 40000);
+        }
+    }
+}
