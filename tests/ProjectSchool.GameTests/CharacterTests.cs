@@ -24,12 +24,17 @@ namespace ProjectSchool.GameTests
         static CharacterEntity RecruitStudent() =>
             Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
 
-        // As the market page's confirm button does, then the applicant card's recruit button.
-        static CharacterEntity HireFromMarket(StaffRecruitSubModuleBase recruit, OtherStaffType type)
+        // The recruit panel's market page: its confirm button calls an applicant, whose card's recruit button hires them.
+        static CharacterEntity HireFromMarket(UIPanelBase panel, string page, StaffRecruitSubModuleBase recruit)
         {
-            recruit.markets[0].StartRecruit(null, ProjectSchoolNs.CourseNs.CategoryType.science, type);
+            Play.Frames(1);
+            var market = panel.transform.Find(page + "/Page0");
+            Assert.True(market.gameObject.activeInHierarchy);
+            Play.Click(market, "Confirm");
             var applicant = Assert.Single(recruit.RecruitableStaffList);
-            recruit.RecruitStaff(applicant);
+            Play.Frames(2);
+            var card = Assert.Single(market.GetComponentsInChildren<StaffRecruitCard>(), c => c.isActiveAndEnabled);
+            Play.Click(card.transform, "Content/Recruit");
             Assert.Empty(recruit.RecruitableStaffList);
             return Characters.GetCharacterEntity(applicant.Character.Id);
         }
@@ -52,8 +57,8 @@ namespace ProjectSchool.GameTests
             Assert.All(students, s => Assert.Same(source, Assert.IsType<Student>(s.Job).studentSource));
             Assert.Empty(source.GetRecruitableStudents());
 
-            var teacher = HireFromMarket(Characters.teacherRecruitSubModule, OtherStaffType.security);
-            var staff = HireFromMarket(Characters.otherStaffRecruitSubModule, OtherStaffType.security);
+            var teacher = HireFromMarket(UI_Main.OpenTeacherRecruitPanel(), "TeacherRecruitPanel", Characters.teacherRecruitSubModule);
+            var staff = HireFromMarket(UI_Main.OpenOtherStaffRecruitPanel(), "OtherStaffRecruitPanel", Characters.otherStaffRecruitSubModule);
             Assert.IsType<Teacher>(teacher.Job);
             Assert.IsType<OtherStaff>(staff.Job);
             Assert.All(students.Append(teacher).Append(staff), c => Assert.False(string.IsNullOrEmpty(c.Name)));
