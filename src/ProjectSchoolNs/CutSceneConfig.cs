@@ -221,6 +221,7 @@ namespace ProjectSchoolNs
             }
             
             isPlaying = false;
+            Module<CutsceneModule>.Instance.StopCutscene();
             Module<SceneIconModule>.Instance.visibleLayer = SceneIconLayer.All;
             Module<CameraModule>.Instance.UnregisterControl(Module<CutsceneModule>.Instance.CutsceneCameraControl);
             for (int i = 0; i < actors.Count; i++)

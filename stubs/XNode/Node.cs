@@ -142,7 +142,7 @@ namespace XNode
                         if (!seen.Add(f.Name)) continue;
                         if (f.GetCustomAttribute<InputAttribute>(true) is InputAttribute ia) list.Add((f, true, ia.connectionType, ia.typeConstraint, ia.dynamicPortList));
                         else if (f.GetCustomAttribute<OutputAttribute>(true) is OutputAttribute oa) list.Add((f, false, oa.connectionType, oa.typeConstraint, oa.dynamicPortList));
-                        else if (f.IsDefined(typeof(OnlyLableAttribute), true) || f.FieldType.FullName == "CharacterBehaviour.Empty") list.Add((f, OnlyLableAttribute.IsInput(f.Name), ConnectionType.Multiple, TypeConstraint.None, false));
+                        else if (f.IsDefined(typeof(OnlyLableAttribute), true) || f.FieldType.FullName == "CharacterBehaviour.Empty" || f.FieldType.FullName == "Zennerix.MissionSystem.MissionActionLink") list.Add((f, OnlyLableAttribute.IsInput(f.Name), ConnectionType.Multiple, TypeConstraint.None, false));
                     }
                 }
                 portFields[type] = list;

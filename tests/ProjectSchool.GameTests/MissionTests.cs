@@ -3,6 +3,7 @@ using FrameworkNs.UINs;
 using MissionSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AchievementNs;
+using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.ChallengeNs;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.SchoolNs;
@@ -36,7 +37,12 @@ namespace ProjectSchool.GameTests
 
             // The mission asks for the course panel: the HUD's Course button opens it.
             UI_Main.Instance.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            // Done, the mission plays its cutscene: the camera is taken, then given back when it ends, and the mission completes.
+            Assert.True(Play.Until(() => Module<CutsceneModule>.Instance.IsInCutScene, 300));
+            Assert.False(Module<CameraModule>.Instance.MainControl.AllowDrag);
             Assert.True(Play.Until(() => missions.IsCompletedMission(1001), 300));
+            Assert.False(Module<CutsceneModule>.Instance.IsInCutScene);
+            Assert.True(Module<CameraModule>.Instance.MainControl.AllowDrag);
             Assert.False(missions.IsOpenedOrActivedMissionById(1001));
             Assert.True(Play.Until(() => TutorialBlock() == null, 600));
         }
