@@ -7,6 +7,7 @@ using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.ChallengeNs;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -62,6 +63,12 @@ namespace ProjectSchool.GameTests
             var gold = Module<SchoolModule>.Instance.CurrencyPacket.Gold;
             challenges.ReceiveRewards(2001);
             Assert.Equal(gold + 200, Module<SchoolModule>.Instance.CurrencyPacket.Gold);
+
+            // The school level's challenge: one student recruited completes it.
+            Assert.True(challenges.TryGetChallengeInfo(2002, out var level));
+            var characters = Module<CharacterModule>.Instance;
+            characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+            Assert.True(level.IsCompleted);
         }
     }
 }
