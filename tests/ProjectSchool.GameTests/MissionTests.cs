@@ -3,9 +3,11 @@ using FrameworkNs.UINs;
 using MissionSystem;
 using ProjectSchoolNs;
 using ProjectSchoolNs.AchievementNs;
+using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.ChallengeNs;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -36,7 +38,12 @@ namespace ProjectSchool.GameTests
 
             // The mission asks for the course panel: the HUD's Course button opens it.
             UI_Main.Instance.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            // Done, the mission plays its cutscene: the camera is taken, then given back when it ends, and the mission completes.
+            Assert.True(Play.Until(() => Module<CutsceneModule>.Instance.IsInCutScene, 300));
+            Assert.False(Module<CameraModule>.Instance.MainControl.AllowDrag);
             Assert.True(Play.Until(() => missions.IsCompletedMission(1001), 300));
+            Assert.False(Module<CutsceneModule>.Instance.IsInCutScene);
+            Assert.True(Module<CameraModule>.Instance.MainControl.AllowDrag);
             Assert.False(missions.IsOpenedOrActivedMissionById(1001));
             Assert.True(Play.Until(() => TutorialBlock() == null, 600));
         }
@@ -56,6 +63,12 @@ namespace ProjectSchool.GameTests
             var gold = Module<SchoolModule>.Instance.CurrencyPacket.Gold;
             challenges.ReceiveRewards(2001);
             Assert.Equal(gold + 200, Module<SchoolModule>.Instance.CurrencyPacket.Gold);
+
+            // The school level's challenge: one student recruited completes it.
+            Assert.True(challenges.TryGetChallengeInfo(2002, out var level));
+            var characters = Module<CharacterModule>.Instance;
+            characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+            Assert.True(level.IsCompleted);
         }
     }
 }
