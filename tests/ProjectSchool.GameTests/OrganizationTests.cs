@@ -73,7 +73,7 @@ namespace ProjectSchool.GameTests
             cell.GetComponent<Button>().onClick.Invoke();
             Assert.Equal(GlobalToolsModule.BuilderType.OrganizationBuilder, GlobalToolsModule.instance.currentBuilderType);
 
-            // the room is dragged out from one corner to the other
+            // the player drags the room out inside the building
             PointAt(new Vector3Int(2, 0, 2));
             Mouse.current.leftButton.Press();
             Play.Frames(2);
