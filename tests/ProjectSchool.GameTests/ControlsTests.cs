@@ -1,6 +1,9 @@
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CameraNs;
+using ProjectSchoolNs.FocusNs;
+using ProjectSchoolNs.InputNs;
+using ProjectSchoolNs.SemesterNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.WorldNs.SeasonNs;
@@ -13,13 +16,16 @@ namespace ProjectSchool.GameTests
     public class ControlsTests
     {
         [Fact]
-        public void TheHudsTimeButtonsAndTheTimeKeysSetTheSpeedAndTheDatePassesASeason() => GameProcess.Run(typeof(ControlsTests), nameof(TimeButtonsAndKeys));
+        public void TheHudsTimeButtonsAndTheTimeKeysSetTheSpeedAndTheDatePassesASemesterStageAndASeason() => GameProcess.Run(typeof(ControlsTests), nameof(TimeButtonsAndKeys));
 
         static void TimeButtonsAndKeys()
         {
             Play.NewGame();
             var time = Module<TimeModule>.Instance;
             var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            var log = new System.IO.StringWriter();
+            var stderr = System.Console.Error;
+            System.Console.SetError(log);
             Play.Click(timeControl, "Speed2");
             Assert.Equal(SimulationSpeedType.Double, time.SimulationSpeed.Type);
             Play.Click(timeControl, "Pause");
@@ -36,6 +42,13 @@ namespace ProjectSchool.GameTests
 
             var seasons = Module<MapModule>.Instance.SeasonModule;
             Assert.Equal(Season.Spring, seasons.CurrentSeason);
+            var semester = Module<SemesterModule>.Instance;
+            // the days that start in the semester's first stage
+            var stageDays = new System.Collections.Generic.List<int>();
+            time.OnGameDayStart += day =>
+            {
+                if (semester.currentStage != null) stageDays.Add(time.GameDateTime.Day);
+            };
             // the game sets the speed back to normal at each day's start; the player clicks x4 again
             Assert.True(Play.Until(() =>
             {
@@ -43,13 +56,82 @@ namespace ProjectSchool.GameTests
                 return time.TimePoint.Month == 2;
             }, 80000), $"{time.GameDateTime}");
             Assert.Equal(Season.Summer, seasons.CurrentSeason);
+            Assert.Equal(new[] { 2, 3 }, stageDays);
+            Assert.Null(semester.currentStage);
+            System.Console.SetError(stderr);
+            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.DoesNotContain("[Error]", log.ToString());
         }
 
-        static void Tap(Key key)
+        [Fact]
+        public void TheMovementZoomAndRotationKeysMoveTheCameraAndADoubleClickOnTheMapFocusesIt() => GameProcess.Run(typeof(ControlsTests), nameof(CameraKeys));
+
+        static void CameraKeys()
         {
-            Keyboard.current.Press(key);
+            Play.NewGame();
+            var camera = (PixelCameraController)Module<CameraModule>.Instance.MainControl;
+            var start = camera.transform.position;
+            Keyboard.current.Press(Key.W);
+            Play.Frames(10);
+            Keyboard.current.Release(Key.W);
             Play.Frames(1);
-            Keyboard.current.Release(key);
+            Assert.True(camera.transform.position.z > start.z, $"{camera.transform.position}");
+            var zoom = camera.Zoom;
+            Keyboard.current.Press(Key.LeftCtrl);
+            Tap(Key.W);
+            Keyboard.current.Release(Key.LeftCtrl);
+            Play.Frames(1);
+            Assert.Equal(zoom - 1, camera.Zoom);
+            Keyboard.current.Press(Key.D);
+            Play.Frames(20);
+            Keyboard.current.Release(Key.D);
+            Play.Frames(1);
+            Assert.True(camera.transform.position.x > start.x, $"{camera.transform.position}");
+
+            // the school's student source stands at the map's origin, left of the screen's centre now
+            var selecter = Module<MapModule>.Instance.MapSelecterSubModule;
+            Mouse.current.WarpCursorPosition(new Vector2(Screen.width * 0.45f, Screen.height * 0.5f));
+            Play.Frames(2);
+            Assert.IsType<OutsideStudentSource>(selecter.overtarget);
+            Tap(Mouse.current.leftButton);
+            Tap(Mouse.current.leftButton);
+            Play.Frames(30);
+            Assert.Equal(Vector3.zero, camera.transform.position);
+
+            var rotation = camera.Rot;
+            Tap(Key.Q);
+            Assert.NotEqual(rotation, camera.Rot);
+        }
+
+        [Fact]
+        public void TheCursorShowsItsStateAndHidesInFocusModeWithAGamepad() => GameProcess.Run(typeof(ControlsTests), nameof(CursorAndFocus));
+
+        static void CursorAndFocus()
+        {
+            Play.NewGame();
+            Assert.Equal("Default", Cursor.texture.name);
+            Assert.True(Cursor.visible);
+            // a pad plugged in and its button pressed: focus mode on, the cursor hidden; a key pressed: back to keyboard and mouse
+            var pad = InputSystem.AddDevice<XInputController>();
+            Tap(pad.buttonSouth);
+            Play.Frames(2);
+            Assert.Equal(InputDeviceType.Xbox, FocusManager.Instance.InputDeviceType);
+            Assert.True(FocusManager.Instance.IsFocusMode);
+            Assert.False(Cursor.visible);
+            Tap(Key.W);
+            Play.Frames(2);
+            Assert.Equal(InputDeviceType.KeyboardMouse, FocusManager.Instance.InputDeviceType);
+            Assert.False(FocusManager.Instance.IsFocusMode);
+            Assert.True(Cursor.visible);
+        }
+
+        static void Tap(Key key) => Tap(Keyboard.current[key]);
+
+        static void Tap(UnityEngine.InputSystem.Controls.ButtonControl button)
+        {
+            button.Press();
+            Play.Frames(1);
+            button.Release();
             Play.Frames(1);
         }
     }
