@@ -4,6 +4,7 @@ using FrameworkNs;
 using FrameworkNs.UINs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.ClubNs;
 using ProjectSchoolNs.DispatchNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.OrganizationalNs;
@@ -144,6 +145,21 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.Empty(dispatch.taskDic);
             Assert.True(park.hasEvent);
+        }
+
+        [Fact]
+        public void AClubIsFoundedInItsRoom() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Club));
+
+        static void Club()
+        {
+            Play.NewGame();
+            var clubs = Module<ClubModule>.Instance;
+            Assert.True(clubs.TryGetClub(1, out var club));
+            Assert.False(club.IsBuild);
+            var room = BuildRoom(8, 6);
+            Assert.True(club.IsBuild);
+            Assert.True(room.TryGetModule(out ClubWidget widget));
+            Assert.Same(club, widget.Club);
         }
     }
 }
