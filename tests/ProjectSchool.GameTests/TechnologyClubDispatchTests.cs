@@ -156,6 +156,9 @@ namespace ProjectSchool.GameTests
             var clubs = Module<ClubModule>.Instance;
             Assert.True(clubs.TryGetClub(1, out var club));
             Assert.False(club.IsBuild);
+            // a new game puts the club in the first match spot, ready for a match (its cooldown already run)
+            Assert.Same(club.Spots[0], club.player.Spot);
+            Assert.Equal(0, club.MatchCoolDownTime);
             var room = BuildRoom(8, 6);
             Assert.True(club.IsBuild);
             Assert.True(room.TryGetModule(out ClubWidget widget));
