@@ -49,6 +49,22 @@ namespace ProjectSchool.GameTests
             Assert.True(block.Find("GetLoan").gameObject.activeSelf);
         }
 
+        [Fact]
+        public void TheOverviewTabShowsTheSchoolsFigures() => GameProcess.Run(typeof(EconomyTests), nameof(Overview));
+
+        // The HUD's data button opens the data panel on its overview: the school's money, people and rank.
+        static void Overview()
+        {
+            Play.NewGame();
+            Play.Click(UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.SchoolInfoPanel>().transform, "Data");
+            var page = UI_Main.Instance.dataPanel.transform.Find("Pages/概览");
+            Play.Frames(2);
+            Assert.True(page.gameObject.activeInHierarchy);
+            Assert.Equal("￥" + Module<SchoolModule>.Instance.money.ToString("0"), page.Find("Money").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance.StudentSubModule.studentList.Count.ToString(), page.Find("StudentCount").GetComponent<TextMeshProUGUI>().text);
+            Assert.True(page.Find("Rank").childCount > 0);
+        }
+
         static Transform OpenFinanceTab()
         {
             Play.Click(UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.SchoolInfoPanel>().transform, "Data");
