@@ -65,6 +65,23 @@ namespace ProjectSchool.GameTests
             Assert.True(page.Find("Rank").childCount > 0);
         }
 
+        [Fact]
+        public void TheScoreTabShowsTheSchoolScoreAgainstTheNextLevel() => GameProcess.Run(typeof(EconomyTests), nameof(Score));
+
+        // The HUD's school button opens the data panel on its score tab: the score out of the level's threshold.
+        static void Score()
+        {
+            Play.NewGame();
+            Play.Click(UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.SchoolInfoPanel>().transform, "School");
+            var page = UI_Main.Instance.dataPanel.transform.Find("Pages/成绩");
+            Play.Frames(2);
+            Assert.True(page.gameObject.activeInHierarchy);
+            var score = Module<ProjectSchoolNs.SchoolScoreNs.SchoolScoreModule>.Instance.GetTotalScore();
+            Assert.Equal(1, Module<SchoolModule>.Instance.schoolLv);
+            Assert.Equal($"{score}/1000", page.Find("Score").GetComponent<TextMeshProUGUI>().text);
+            Assert.True(page.Find("LevelSlider").GetComponent<UnityEngine.UI.Slider>().value < 1);
+        }
+
         static Transform OpenFinanceTab()
         {
             Play.Click(UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.SchoolInfoPanel>().transform, "Data");
