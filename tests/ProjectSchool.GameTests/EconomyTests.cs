@@ -80,6 +80,13 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1, Module<SchoolModule>.Instance.schoolLv);
             Assert.Equal($"{score}/1000", page.Find("Score").GetComponent<TextMeshProUGUI>().text);
             Assert.True(page.Find("LevelSlider").GetComponent<UnityEngine.UI.Slider>().value < 1);
+
+            // the graduation tab: no class has graduated yet
+            UI_Main.Instance.dataPanel.transform.Find("Tabs/毕业").GetComponent<TabTitle>().OnPointerClick(null);
+            var graduation = UI_Main.Instance.dataPanel.transform.Find("Pages/毕业");
+            Assert.True(graduation.gameObject.activeInHierarchy);
+            Assert.True(graduation.Find("Empty").gameObject.activeSelf);
+            Assert.Equal("0", graduation.Find("Counts/Difficulty1").GetComponent<TextMeshProUGUI>().text);
         }
 
         static Transform OpenFinanceTab()
