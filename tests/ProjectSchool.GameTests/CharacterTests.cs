@@ -24,12 +24,17 @@ namespace ProjectSchool.GameTests
         static CharacterEntity RecruitStudent() =>
             Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
 
-        // As the market page's confirm button does, then the applicant card's recruit button.
-        static CharacterEntity HireFromMarket(StaffRecruitSubModuleBase recruit, OtherStaffType type)
+        // The recruit panel's market page: its confirm button calls an applicant, whose card's recruit button hires them.
+        static CharacterEntity HireFromMarket(UIPanelBase panel, string page, StaffRecruitSubModuleBase recruit)
         {
-            recruit.markets[0].StartRecruit(null, ProjectSchoolNs.CourseNs.CategoryType.science, type);
+            Play.Frames(1);
+            var market = panel.transform.Find(page + "/Page0");
+            Assert.True(market.gameObject.activeInHierarchy);
+            Play.Click(market, "Confirm");
             var applicant = Assert.Single(recruit.RecruitableStaffList);
-            recruit.RecruitStaff(applicant);
+            Play.Frames(2);
+            var card = Assert.Single(market.GetComponentsInChildren<StaffRecruitCard>(), c => c.isActiveAndEnabled);
+            Play.Click(card.transform, "Content/Recruit");
             Assert.Empty(recruit.RecruitableStaffList);
             return Characters.GetCharacterEntity(applicant.Character.Id);
         }
@@ -40,18 +45,20 @@ namespace ProjectSchool.GameTests
             var source = Module<StudentSourcesModule>.Instance.localStudentSource;
             source.PlayerJoin(true, source.playerInitialInvestmentStake); // the source's subscribe panel: confirm
             Assert.True(source.isRecruiting);
-            Assert.IsType<StudentSourceConfirmPanel>(UI_Main.Instance.currentState);
-            source.GenerateStudents(); // what closing the confirm panel does: the first batch of applicants
-            Play.Frames(2);
+            var confirm = Assert.IsType<StudentSourceConfirmPanel>(UI_Main.Instance.currentState);
+            Play.Click(confirm.transform, "Confirm"); // closing it brings the first batch of applicants to the recruit page
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState == UI_Main.Instance.recruitPanel));
+            var page = UI_Main.Instance.studentRecruitPanel;
+            Assert.True(page.gameObject.activeInHierarchy);
             var applicants = source.GetRecruitableStudents().ToArray();
-            Assert.NotEmpty(applicants);
-            Characters.StudentRecruitSubModule.RecruitAllStudent(applicants); // the student recruit page: admit all
+            Assert.Equal(applicants.Length, page.GetComponentsInChildren<StudentRecruitCard>().Count(c => c.isActiveAndEnabled));
+            Play.Click(page.transform, "AutoSelect"); // admit all
             var students = applicants.Select(a => Characters.GetCharacterEntity(a.Character.Id)).ToArray();
             Assert.All(students, s => Assert.Same(source, Assert.IsType<Student>(s.Job).studentSource));
             Assert.Empty(source.GetRecruitableStudents());
 
-            var teacher = HireFromMarket(Characters.teacherRecruitSubModule, OtherStaffType.security);
-            var staff = HireFromMarket(Characters.otherStaffRecruitSubModule, OtherStaffType.security);
+            var teacher = HireFromMarket(UI_Main.OpenTeacherRecruitPanel(), "TeacherRecruitPanel", Characters.teacherRecruitSubModule);
+            var staff = HireFromMarket(UI_Main.OpenOtherStaffRecruitPanel(), "OtherStaffRecruitPanel", Characters.otherStaffRecruitSubModule);
             Assert.IsType<Teacher>(teacher.Job);
             Assert.IsType<OtherStaff>(staff.Job);
             Assert.All(students.Append(teacher).Append(staff), c => Assert.False(string.IsNullOrEmpty(c.Name)));
@@ -72,6 +79,7 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => first.CharacterInfo.Satisfaction < -1, 3000));
             Assert.True(Play.Until(() => recreation.Value < 0.1f, 3000));
             Assert.True(Play.Until(() => first.CharacterInfo.Satisfaction == 0, 3000));
+            Assert.InRange(first.GetCharacterCustomProperty<HungerProperty>(CharacterCustomPropertyType.HungerProperty).Value, 0.7f, 0.75f);
 
             Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(first); // a click on the character
             Assert.Same(first, CharacterArrows.Instance.followCharacter);

@@ -11,6 +11,14 @@ using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.WorldNs;
 using Zennerix.MissionSystem;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using FrameworkNs.UINs;
+using ProjectSchoolNs.CameraNs;
+using ProjectSchoolNs.UINs;
+using Zennerix;
+using Zennerix.Map.Object;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -20,38 +28,74 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void ADepartmentIsBuiltFromItsTemplateStaffedAndUpgradedAndItsServiceRuns() => GameProcess.Run(typeof(OrganizationTests), nameof(BuildADepartment));
 
+        static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+
+        /// <summary>The player pans the camera until the cursor is over the cell on the ground.</summary>
+        static void PointAt(Vector3Int cell)
+        {
+            var input = Module<MapModule>.Instance.MapInputSubModule;
+            var rig = Module<CameraModule>.Instance.MainControl.Transform;
+            for (int i = 0; i < 20; i++)
+            {
+                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - input.worldMousePositionGround;
+                if (input.mouseGridPositionGround == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
+                rig.position += new Vector3(delta.x, 0, delta.z);
+                Play.Frames(30);
+            }
+        }
+
         static void BuildADepartment()
         {
             Play.NewGame();
             var organizations = Module<OrganizationModule>.Instance;
-            var map = Module<MapModule>.Instance;
+            var hud = UI_Main.Instance;
             // the president sits in the root office's president slot
             Assert.True(organizations.RootOrganization.TryGetJobSlot("校长", out var president));
             Assert.NotNull(president.GetMember());
-            // the academic office is unlocked when the school opens
-            Assert.Contains(2L, organizations.UnlockOrganizationIds);
-            Assert.True(organizations.TryGetOrganizationTemplete(2, out Organization template));
 
-            // the room dragged out with the organization builder (OrganizationBuilder.StartBuild and ModifyAdd)
-            var facilityTemplate = template.BuildFacility.facility;
-            var room = map.CreateNewRoomFromFacility(facilityTemplate);
+            // a building of the plain style stands on the lot (the building builder's CreateBuilding and AddBuildingPoints)
+            var map = Module<MapModule>.Instance;
+            var building = map.BuildingSubModule.CreateBuilding(Utilities.NewUniqueLongId(), 1);
             var cells = new List<Vector3Int>();
-            for (int x = 2; x < 4; x++)
-                for (int z = 2; z < 4; z++)
+            for (int x = 1; x < 5; x++)
+                for (int z = 1; z < 5; z++)
                     cells.Add(new Vector3Int(x, 0, z));
-            map.AddRoomPoints(room, cells);
-            var facility = map.FacilitySubModule.CreateNewFacility(room, facilityTemplate);
-            var department = organizations.CreateOrganizationFromTemplate(template, facility);
-            department.SetNewInstanceNumber();
-            department.SetParent(organizations.RootOrganization);
-            Assert.Equal("教务处1", department.GetName());
-            Assert.Equal(2, organizations.OrganizationDict.Count);
+            map.AddBuildingPoints(building, cells, BuildingSubModule.GetBuildingStyleById(1));
+            Play.Frames(2);
 
-            // the office opens once its desk stands in the room
+            // the build panel's facility tab lists the academic office, unlocked when the school opens
+            ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.Frames(2);
+            ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
+            Play.Frames(2);
+            var cell = hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
+                .Single(w => w.GenericData.templeteOrganization.Id == 2);
+            cell.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(GlobalToolsModule.BuilderType.OrganizationBuilder, GlobalToolsModule.instance.currentBuilderType);
+
+            // the room is dragged out from one corner to the other
+            PointAt(new Vector3Int(2, 0, 2));
+            Mouse.current.leftButton.Press();
+            Play.Frames(2);
+            PointAt(new Vector3Int(3, 0, 3));
+            Mouse.current.leftButton.Release();
+            Play.Frames(2);
+            var department = hud.UITopSSM.OrganizationModePanel.curOrganization;
+            Assert.NotNull(department);
+            Assert.Equal(2, department.TemplateId);
+            Assert.True(department.MapFacility.Room.Occupy.Count >= 4);
+            var room = department.MapFacility.Room.Occupy;
+
+            // its desk is put in the room (the furniture builder's CreateNewFurniture)
             Assert.False(department.isEnable);
-            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(2, 0, 2), default, Vector3.one);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, room[0], default, Vector3.one);
             Assert.True(Play.Until(() => department.isEnable, 120));
             Assert.Equal(1, department.StarRank);
+
+            // the mode panel's apply button finishes the build
+            hud.UITopSSM.OrganizationModePanel.transform.Find("Apply").GetComponent<SButton>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            Assert.False(hud.UITopSSM.OrganizationModePanel.isEditing);
 
             // a hired teacher takes the director's job (the staff panel's SetupCharacter): the office reaches its second level
             Assert.True(department.TryGetJobSlot("主任", out var director));

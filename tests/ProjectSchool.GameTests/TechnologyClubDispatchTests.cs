@@ -1,0 +1,149 @@
+using System.Collections.Generic;
+using System.Linq;
+using FrameworkNs;
+using FrameworkNs.UINs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.DispatchNs;
+using Zennerix.CharacterSystem;
+using ProjectSchoolNs.OrganizationalNs;
+using ProjectSchoolNs.TechnologyNs;
+using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.WorldNs;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using Zennerix.School.Subject;
+using Xunit;
+
+namespace ProjectSchool.GameTests
+{
+    public class TechnologyClubDispatchTests
+    {
+        static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+
+        static void PressCancel()
+        {
+            Keyboard.current.Press(Key.Escape);
+            Play.Frames(1);
+            Keyboard.current.Release(Key.Escape);
+            Play.Frames(1);
+        }
+
+        // a room of the template dragged out with the organization builder, its desk placed and a teacher in its first job slot
+        static Organization BuildRoom(long templateId, int at)
+        {
+            var organizations = Module<OrganizationModule>.Instance;
+            var map = Module<MapModule>.Instance;
+            Assert.True(organizations.TryGetOrganizationTemplete(templateId, out Organization template));
+            var facilityTemplate = template.BuildFacility.facility;
+            var room = map.CreateNewRoomFromFacility(facilityTemplate);
+            var cells = new List<Vector3Int>();
+            for (int x = at; x < at + 2; x++)
+                for (int z = 2; z < 4; z++)
+                    cells.Add(new Vector3Int(x, 0, z));
+            map.AddRoomPoints(room, cells);
+            var facility = map.FacilitySubModule.CreateNewFacility(room, facilityTemplate);
+            var organization = organizations.CreateOrganizationFromTemplate(template, facility);
+            organization.SetNewInstanceNumber();
+            organization.SetParent(organizations.RootOrganization);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(at, 0, 2), default, Vector3.one);
+            Assert.True(Play.Until(() => organization.isEnable, 120));
+            var characters = Module<CharacterModule>.Instance;
+            var staff = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());
+            Assert.True(organization.JobSlotDict.Values.First().SetupCharacter(staff));
+            return organization;
+        }
+
+        [Fact]
+        public void AResearchRoomOpensTheTreeAndANodeIsResearchedOverTheDaysAndUnlocksTheNext() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Research));
+
+        static void Research()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            var technology = Module<TechnologyModule>.Instance;
+            Assert.False(hud.MainButtonPanel.transform.Find("Research").gameObject.activeSelf);
+            // the research room registers itself and unlocks research: the HUD shows its button
+            BuildRoom(3, 2);
+            Play.Frames(5);
+            Assert.True(hud.MainButtonPanel.transform.Find("Research").gameObject.activeSelf);
+            ClickTab(hud.MainButtonPanel.transform, "Research");
+            Play.Frames(5);
+            Assert.Same(hud.technologyPanel, hud.currentState);
+            var stage = hud.technologyPanel.transform.Find("StageGraph/Content");
+            Transform Block(long id) => Enumerable.Range(0, stage.childCount).Select(stage.GetChild).First(b => b.GetComponent<TechnologyElementUI>().GetDataObject() is TechnologyNode n && n.Id == id);
+            // the first stage's node opens the tree; the next waits for it
+            Assert.True(technology.IsUnlocked(technology.GetTechnologyItemInfo(2301).Data));
+            Assert.False(technology.IsUnlocked(technology.GetTechnologyItemInfo(2302).Data));
+            Play.Click(Block(2301), "Research");
+            Assert.Equal(2301, technology.CurrentResearchId);
+            // the tree is closed and the days run at the fastest speed until the node is researched
+            PressCancel();
+            Assert.Null(hud.currentState);
+            var time = Module<TimeModule>.Instance;
+            var day = time.TotalDay;
+            var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
+            Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(timeControl, "Speed4");
+                return technology.CheckIsResearched(2301);
+            }, 40000);
+            Assert.True(technology.CheckIsResearched(2301));
+            Assert.True(time.TotalDay - day >= 1);
+            Assert.NotNull(Object.FindObjectOfType<TechnologyUnlockMessageBox>());
+            // the next node, whose parent it is, can now be researched
+            Assert.True(technology.IsUnlocked(technology.GetTechnologyItemInfo(2302).Data));
+            // the first node also unlocks dispatch (its unlock content): the HUD shows the dispatch button
+            Assert.True(hud.MainButtonPanel.transform.Find("Dispatch").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AStaffMemberIsDispatchedToASiteTravelsMeetsItsEventAndComesBack() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Dispatch));
+
+        static void Dispatch()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            var dispatch = Module<DispatchModule>.Instance;
+            Assert.False(hud.MainButtonPanel.transform.Find("Dispatch").gameObject.activeSelf);
+            var room = BuildRoom(3, 2);
+            // the first node of the tree, once researched, unlocks dispatch
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2301);
+            Play.Frames(2);
+            ClickTab(hud.MainButtonPanel.transform, "Dispatch");
+            Play.Frames(5);
+            Assert.Same(hud.dispatchPanel, hud.currentState);
+            // the map's site has its repeating event
+            var park = hud.dispatchPanel.maps[0].Targets.Single(t => t.name == "Park");
+            Assert.True(park.hasEvent);
+            // the target inspector's start (DispatchTargetInspector.StartDispatch) with the researcher picked
+            var staff = room.JobSlotDict.Values.First().GetMember();
+            var task = dispatch.StartDispatch(park, new List<CharacterEntity> { staff });
+            Assert.Same(task, dispatch.taskDic[park]);
+
+            // the map is closed and the days run: the team travels to the site and meets its event
+            PressCancel();
+            var time = Module<TimeModule>.Instance;
+            var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(timeControl, "Speed4");
+                return task.state == DispatchTaskState.WaitForDispose;
+            }, 20000));
+            Assert.Equal(1, task.CurrentStepPointProgress);
+            // a click on the team's icon deals with the event; the team comes back with its result
+            park.dispatcherIcon.CurrentBtn.onClick.Invoke();
+            Assert.True(Play.Until(() => task.state == DispatchTaskState.End, 200));
+            var reward = Object.FindObjectOfType<CommonRewardPanel>();
+            Assert.Equal(1, reward.DispatcherContainer.childCount);
+            reward.ApplyBtn.onClick.Invoke();
+            Play.Frames(2);
+            Assert.Empty(dispatch.taskDic);
+            Assert.True(park.hasEvent);
+        }
+    }
+}
