@@ -49,6 +49,46 @@ namespace ProjectSchool.GameTests
             Assert.True(block.Find("GetLoan").gameObject.activeSelf);
         }
 
+        [Fact]
+        public void TheOverviewTabShowsTheSchoolsFigures() => GameProcess.Run(typeof(EconomyTests), nameof(Overview));
+
+        // The HUD's data button opens the data panel on its overview: the school's money, people and rank.
+        static void Overview()
+        {
+            Play.NewGame();
+            Play.Click(UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.SchoolInfoPanel>().transform, "Data");
+            var page = UI_Main.Instance.dataPanel.transform.Find("Pages/概览");
+            Play.Frames(2);
+            Assert.True(page.gameObject.activeInHierarchy);
+            Assert.Equal("￥" + Module<SchoolModule>.Instance.money.ToString("0"), page.Find("Money").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance.StudentSubModule.studentList.Count.ToString(), page.Find("StudentCount").GetComponent<TextMeshProUGUI>().text);
+            Assert.True(page.Find("Rank").childCount > 0);
+        }
+
+        [Fact]
+        public void TheScoreTabShowsTheSchoolScoreAgainstTheNextLevel() => GameProcess.Run(typeof(EconomyTests), nameof(Score));
+
+        // The HUD's school button opens the data panel on its score tab: the score out of the level's threshold.
+        static void Score()
+        {
+            Play.NewGame();
+            Play.Click(UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.SchoolInfoPanel>().transform, "School");
+            var page = UI_Main.Instance.dataPanel.transform.Find("Pages/成绩");
+            Play.Frames(2);
+            Assert.True(page.gameObject.activeInHierarchy);
+            var score = Module<ProjectSchoolNs.SchoolScoreNs.SchoolScoreModule>.Instance.GetTotalScore();
+            Assert.Equal(1, Module<SchoolModule>.Instance.schoolLv);
+            Assert.Equal($"{score}/1000", page.Find("Score").GetComponent<TextMeshProUGUI>().text);
+            Assert.True(page.Find("LevelSlider").GetComponent<UnityEngine.UI.Slider>().value < 1);
+
+            // the graduation tab: no class has graduated yet
+            UI_Main.Instance.dataPanel.transform.Find("Tabs/毕业").GetComponent<TabTitle>().OnPointerClick(null);
+            var graduation = UI_Main.Instance.dataPanel.transform.Find("Pages/毕业");
+            Assert.True(graduation.gameObject.activeInHierarchy);
+            Assert.True(graduation.Find("Empty").gameObject.activeSelf);
+            Assert.Equal("0", graduation.Find("Counts/Difficulty1").GetComponent<TextMeshProUGUI>().text);
+        }
+
         static Transform OpenFinanceTab()
         {
             Play.Click(UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.SchoolInfoPanel>().transform, "Data");
