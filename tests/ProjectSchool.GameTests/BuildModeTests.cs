@@ -81,6 +81,16 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
         }
 
+        static void Drag(Vector3Int from, Vector3Int to)
+        {
+            PointAt(from);
+            Mouse.current.leftButton.Press();
+            Play.Frames(2);
+            PointAt(to);
+            Mouse.current.leftButton.Release();
+            Play.Frames(2);
+        }
+
         static void BuildAndRemove()
         {
             Play.NewGame();
@@ -95,6 +105,28 @@ namespace ProjectSchool.GameTests
             LeftClick();
             Assert.Equal(1, map.GetGroundID(new Vector3Int(3, 0, 3)));
             Assert.Equal(money - map.MapGroundDisplaySubModule.GetGround(1).GetBuyPrice, school.money);
+
+            // a building site dragged out with the building tool, then dragged away in its remove mode
+            ClickTab(panel, "Tabs/StructureTitle");
+            ClickTab(panel, "Tabs/StructureTab/Tabs/BuildingTitle");
+            Play.Frames(2);
+            ClickCell<BuildingStyleUIWidget>(panel.Find("Tabs/StructureTab/Pages/StructurePage"));
+            Assert.Equal(GlobalToolsModule.BuilderType.BuildingBuilder, GlobalToolsModule.instance.currentBuilderType);
+            var from = new Vector3Int(8, 0, 8);
+            var to = new Vector3Int(9, 0, 9);
+            money = school.money;
+            Drag(from, to);
+            var site = map.BuildingSubModule.buildingSites.Single();
+            Assert.False(site.isEmpty);
+            Assert.Same(site, map.GetArea(new Vector3Int(9, 0, 8)));
+            Assert.Equal(money - site.style.GetBuyPrice, school.money);
+            Mouse.current.rightButton.Press();
+            Play.Frames(2);
+            Mouse.current.rightButton.Release();
+            Play.Frames(2);
+            Drag(from, to);
+            Assert.True(site.isEmpty);
+            Assert.Null(map.GetArea(new Vector3Int(9, 0, 8)));
 
             var building = map.BuildingSubModule.CreateBuilding(Utilities.NewUniqueLongId(), 1);
             // three cells by three on two floors: a hollow keeps off the outer walls
