@@ -1,10 +1,20 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using FrameworkNs;
 using FrameworkNs.UINs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.DataNs;
 using ProjectSchoolNs.LoansNs;
 using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.OrganizationalNs;
+using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.WorldNs;
+using UnityEngine.InputSystem;
+using Zennerix.CharacterSystem;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -87,6 +97,68 @@ namespace ProjectSchool.GameTests
             Assert.True(graduation.gameObject.activeInHierarchy);
             Assert.True(graduation.Find("Empty").gameObject.activeSelf);
             Assert.Equal("0", graduation.Find("Counts/Difficulty1").GetComponent<TextMeshProUGUI>().text);
+        }
+
+        [Fact]
+        public void AResearcherEarnsACertificateShownInTheInspector() => GameProcess.Run(typeof(EconomyTests), nameof(Certificate));
+
+        // A teacher in a research room's job slot researches the first node from the HUD's research panel; the research
+        // fills the researcher certificate, and the teacher's inspector lists it on its cultivation page.
+        static void Certificate()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            var teacher = BuildResearchRoomWithATeacher();
+            var staff = (Staff)teacher.CharacterInfo.Job;
+            Assert.False(staff.Certificates.ContainsKey(2311));
+            Play.Frames(5);
+            hud.MainButtonPanel.transform.Find("Research").GetComponent<TabTitle>().OnPointerClick(null);
+            Play.Frames(5);
+            var stage = hud.technologyPanel.transform.Find("StageGraph/Content");
+            var node = Enumerable.Range(0, stage.childCount).Select(stage.GetChild)
+                .First(b => b.GetComponent<TechnologyElementUI>().GetDataObject() is Zennerix.School.Subject.TechnologyNode n && n.Id == 2301);
+            Play.Click(node, "Research");
+            Keyboard.current.Press(Key.Escape);
+            Play.Frames(1);
+            Keyboard.current.Release(Key.Escape);
+            var time = Module<TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
+                return staff.Certificates.TryGetValue(2311, out var c) && c.State == ProjectSchoolNs.CertificateNs.CertificateState.Unlock;
+            }, 40000));
+
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(teacher); // a click on the teacher
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<CharacterInspecterV2>().transform;
+            Play.Click(inspector, "PagePanel/Tags/01_CultivationPage");
+            var list = inspector.Find("PagePanel/Pages/01_CultivationPage/Certificates");
+            Assert.True(list.gameObject.activeInHierarchy);
+            var block = Assert.Single(list.Find("Content/List").GetComponentsInChildren<CertificateUIBlock_detail>());
+            Assert.Equal("研究员证书", block.transform.Find("Name").GetComponent<TextMeshProUGUI>().text);
+            Assert.False(list.Find("Null").gameObject.activeSelf);
+        }
+
+        // a research room dragged out with the organization builder, its desk placed and a new teacher in its job slot
+        static CharacterEntity BuildResearchRoomWithATeacher()
+        {
+            var organizations = Module<OrganizationModule>.Instance;
+            var map = Module<MapModule>.Instance;
+            Assert.True(organizations.TryGetOrganizationTemplete(3, out Organization template));
+            var facilityTemplate = template.BuildFacility.facility;
+            var room = map.CreateNewRoomFromFacility(facilityTemplate);
+            map.AddRoomPoints(room, new List<Vector3Int> { new(2, 0, 2), new(3, 0, 2), new(2, 0, 3), new(3, 0, 3) });
+            var facility = map.FacilitySubModule.CreateNewFacility(room, facilityTemplate);
+            var organization = organizations.CreateOrganizationFromTemplate(template, facility);
+            organization.SetNewInstanceNumber();
+            organization.SetParent(organizations.RootOrganization);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(2, 0, 2), default, Vector3.one);
+            Assert.True(Play.Until(() => organization.isEnable, 120));
+            var characters = Module<CharacterModule>.Instance;
+            var teacher = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());
+            Assert.True(organization.JobSlotDict.Values.First().SetupCharacter(teacher));
+            return teacher;
         }
 
         static Transform OpenFinanceTab()
