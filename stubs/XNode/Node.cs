@@ -99,7 +99,8 @@ namespace XNode
             foreach (var key in table.Keys.ToList())
             {
                 var p = table[key];
-                if (!p.IsDynamic && !fields.Any(f => !f.dynamicList && f.field.Name == key)) { p.ClearConnections(); DropPort(p); }
+                // a port that the graph's asset gives for a field of the node (a flow link, a value) is kept as the asset wrote it
+                if (!p.IsDynamic && !fields.Any(f => !f.dynamicList && f.field.Name == key) && GetType().GetField(key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null) { p.ClearConnections(); DropPort(p); }
             }
             foreach (var f in fields)
             {

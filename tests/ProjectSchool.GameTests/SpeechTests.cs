@@ -40,3 +40,4 @@ namespace ProjectSchool.GameTests
         }
     }
 }
+
