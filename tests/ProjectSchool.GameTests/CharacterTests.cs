@@ -43,7 +43,15 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             var source = Module<StudentSourcesModule>.Instance.localStudentSource;
-            source.PlayerJoin(true, source.playerInitialInvestmentStake); // the source's subscribe panel: confirm
+            // A click on the source on the map opens its inspector; the live module hides the local source while no live
+            // service is connected (LiveGamePlayModuleConfig's StudentSourceConfig is the local one), so the inspector is
+            // opened for it as the selection does.
+            ObjectInspectorPanel.Instance.SetData((OutsideStudentSource)source.owner);
+            var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<StudentSourceInspector>();
+            Play.Click(inspector.transform, "KnockDoor");
+            var subscribe = Assert.IsType<StudentSourceSubscribePanel>(UI_Main.Instance.currentState);
+            Play.Click(subscribe.transform, "Confirm");
+            Play.Frames(1);
             Assert.True(source.isRecruiting);
             var confirm = Assert.IsType<StudentSourceConfirmPanel>(UI_Main.Instance.currentState);
             Play.Click(confirm.transform, "Confirm"); // closing it brings the first batch of applicants to the recruit page
