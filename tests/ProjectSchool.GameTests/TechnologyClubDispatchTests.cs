@@ -148,7 +148,7 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void AClubIsFoundedInItsRoom() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Club));
+        public void AClubIsFoundedInItsRoomAndOpensInItsInspector() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Club));
 
         static void Club()
         {
@@ -163,6 +163,17 @@ namespace ProjectSchool.GameTests
             Assert.True(club.IsBuild);
             Assert.True(room.TryGetModule(out ClubWidget widget));
             Assert.Same(club, widget.Club);
+            // a click on the room opens its inspector, with the club's widget on its info page
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(room);
+            Play.Frames(2);
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var clubUI = ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>();
+            Assert.Same(widget, clubUI.ClubWidget);
+            // its toggle sets the club's automatic recruiting
+            var autoJoin = clubUI.transform.Find("AutoJoin/Toggle").GetComponent<UnityEngine.UI.Toggle>();
+            var recruit = widget.AutoRecruit;
+            autoJoin.isOn = !autoJoin.isOn;
+            Assert.Equal(!recruit, widget.AutoRecruit);
         }
     }
 }
