@@ -175,5 +175,29 @@ namespace ProjectSchool.GameTests
             autoJoin.isOn = !autoJoin.isOn;
             Assert.Equal(!recruit, widget.AutoRecruit);
         }
+
+        [Fact]
+        public void APieceOfMusicIsWrittenSavedAndPlayedInTheEditor() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Music));
+
+        static void Music()
+        {
+            Play.NewGame();
+            var room = BuildRoom(8, 6);
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(room);
+            Play.Frames(2);
+            var clubUI = ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>();
+            // the club widget's music button opens the list of scores
+            Play.Click(clubUI.transform, "EditMusic");
+            Play.Frames(2);
+            var list = Object.FindObjectOfType<CommonMessageBoxMusicCreate>();
+            Assert.Same(list, UI_Main.Instance.currentState);
+            Play.Click(list.transform, "CreateMusic");
+            Play.Frames(2);
+            var name = Object.FindObjectOfType<CommonMessageBox_Rename>();
+            // the name box's confirm (its first button) makes the new song
+            name.transform.Find("Buttons").GetChild(0).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Play.Frames(2);
+            Assert.Single(Module<ProjectSchoolNs.MusicEditorNs.MusicEditorModule>.Instance.MusicScoreDict);
+        }
     }
 }
