@@ -198,6 +198,15 @@ namespace ProjectSchool.GameTests
             name.transform.Find("Buttons").GetChild(0).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Play.Frames(2);
             Assert.Single(Module<ProjectSchoolNs.MusicEditorNs.MusicEditorModule>.Instance.MusicScoreDict);
+            var editor = Object.FindObjectOfType<ProjectSchoolNs.UINs.MusicEditorNs.MusicEditPanel>();
+            Assert.Same(editor, UI_Main.Instance.currentState);
+            // an instrument is added from the picker
+            Play.Click(editor.transform, "InstrumentCreate/CreateInstrument");
+            Play.Frames(2);
+            var picker = Object.FindObjectOfType<CommonMessageBoxMusicInstrumentsSelect>();
+            picker.transform.Find("Instruments").GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Play.Frames(2);
+            Assert.True(editor.transform.Find("MusicMap").gameObject.activeSelf);
         }
     }
 }
