@@ -207,6 +207,40 @@ namespace ProjectSchool.GameTests
             picker.transform.Find("Instruments").GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Play.Frames(2);
             Assert.True(editor.transform.Find("MusicMap").gameObject.activeSelf);
+            // a note is drawn with the mouse over the first three cells of the lowest row
+            var area = (RectTransform)editor.transform.Find("MusicMap/ScoreArea");
+            var agent = area.GetComponent<UIEventAgent>();
+            var rect = area.GetWorldRect();
+            var cell = rect.size / new Vector2(ProjectSchoolNs.MusicEditorNs.MusicUtil.MaxTick(ProjectSchoolNs.MusicEditorNs.MusicType.Song), 7);
+            var drag = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            Mouse.current.WarpCursorPosition(rect.min + cell * 0.5f);
+            Play.Frames(1);
+            agent.OnPointerDown(drag);
+            agent.OnBeginDrag(drag);
+            Mouse.current.WarpCursorPosition(rect.min + cell * new Vector2(2.5f, 0.5f));
+            Play.Frames(1);
+            agent.OnDrag(drag);
+            agent.OnEndDrag(drag);
+            Assert.Equal(1, area.Find("Notes").Cast<Transform>().Count(t => t.gameObject.activeSelf));
+            // played: the time mark moves along the score
+            Play.Click(editor.transform, "Play");
+            Play.Frames(30);
+            Assert.True(editor.transform.Find("Pause").gameObject.activeSelf);
+            Assert.True(editor.transform.Find("MusicMap/TimeBar/Mark").localPosition.x > 0);
+            Play.Click(editor.transform, "Stop");
+            // saved: the confirm of the save box writes the score and closes the editor
+            var boxes = Object.FindObjectsOfType<CommonMessageBox>();
+            Play.Click(editor.transform, "Save");
+            Play.Frames(2);
+            var confirm = Object.FindObjectsOfType<CommonMessageBox>().Single(b => !boxes.Contains(b));
+            confirm.transform.Find("Buttons").GetChild(0).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Play.Frames(2);
+            Assert.NotSame(editor, UI_Main.Instance.currentState);
+            var score = Module<ProjectSchoolNs.MusicEditorNs.MusicEditorModule>.Instance.MusicScoreDict.Values.Single();
+            var note = score.MusicScoreData.Single().Notes.Single();
+            Assert.Equal(new Vector2Int(0, 0), note.Position);
+            Assert.Equal(3, note.Length);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "MusicScores", score.Id + ".json")));
         }
     }
 }
