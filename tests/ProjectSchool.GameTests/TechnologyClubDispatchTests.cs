@@ -204,6 +204,7 @@ namespace ProjectSchool.GameTests
             Play.Click(editor.transform, "InstrumentCreate/CreateInstrument");
             Play.Frames(2);
             var picker = Object.FindObjectOfType<CommonMessageBoxMusicInstrumentsSelect>();
+            // the picker lists the piano after its hidden template button
             picker.transform.Find("Instruments").GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Play.Frames(2);
             Assert.True(editor.transform.Find("MusicMap").gameObject.activeSelf);
