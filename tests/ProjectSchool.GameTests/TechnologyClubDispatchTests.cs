@@ -148,7 +148,7 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void AClubIsFoundedInItsRoom() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Club));
+        public void AClubIsFoundedInItsRoomAndOpensInItsInspector() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Club));
 
         static void Club()
         {
@@ -163,6 +163,85 @@ namespace ProjectSchool.GameTests
             Assert.True(club.IsBuild);
             Assert.True(room.TryGetModule(out ClubWidget widget));
             Assert.Same(club, widget.Club);
+            // a click on the room opens its inspector, with the club's widget on its info page
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(room);
+            Play.Frames(2);
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var clubUI = ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>();
+            Assert.Same(widget, clubUI.ClubWidget);
+            // its toggle sets the club's automatic recruiting
+            var autoJoin = clubUI.transform.Find("AutoJoin/Toggle").GetComponent<UnityEngine.UI.Toggle>();
+            var recruit = widget.AutoRecruit;
+            autoJoin.isOn = !autoJoin.isOn;
+            Assert.Equal(!recruit, widget.AutoRecruit);
+        }
+
+        [Fact]
+        public void APieceOfMusicIsWrittenSavedAndPlayedInTheEditor() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Music));
+
+        static void Music()
+        {
+            Play.NewGame();
+            var room = BuildRoom(8, 6);
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(room);
+            Play.Frames(2);
+            var clubUI = ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>();
+            // the club widget's music button opens the list of scores
+            Play.Click(clubUI.transform, "EditMusic");
+            Play.Frames(2);
+            var list = Object.FindObjectOfType<CommonMessageBoxMusicCreate>();
+            Assert.Same(list, UI_Main.Instance.currentState);
+            Play.Click(list.transform, "CreateMusic");
+            Play.Frames(2);
+            var name = Object.FindObjectOfType<CommonMessageBox_Rename>();
+            // the name box's confirm (its first button) makes the new song
+            name.transform.Find("Buttons").GetChild(0).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Play.Frames(2);
+            Assert.Single(Module<ProjectSchoolNs.MusicEditorNs.MusicEditorModule>.Instance.MusicScoreDict);
+            var editor = Object.FindObjectOfType<ProjectSchoolNs.UINs.MusicEditorNs.MusicEditPanel>();
+            Assert.Same(editor, UI_Main.Instance.currentState);
+            // an instrument is added from the picker
+            Play.Click(editor.transform, "InstrumentCreate/CreateInstrument");
+            Play.Frames(2);
+            var picker = Object.FindObjectOfType<CommonMessageBoxMusicInstrumentsSelect>();
+            // the picker lists the piano after its hidden template button
+            picker.transform.Find("Instruments").GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Play.Frames(2);
+            Assert.True(editor.transform.Find("MusicMap").gameObject.activeSelf);
+            // a note is drawn with the mouse over the first three cells of the lowest row
+            var area = (RectTransform)editor.transform.Find("MusicMap/ScoreArea");
+            var agent = area.GetComponent<UIEventAgent>();
+            var rect = area.GetWorldRect();
+            var cell = rect.size / new Vector2(ProjectSchoolNs.MusicEditorNs.MusicUtil.MaxTick(ProjectSchoolNs.MusicEditorNs.MusicType.Song), 7);
+            var drag = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            Mouse.current.WarpCursorPosition(rect.min + cell * 0.5f);
+            Play.Frames(1);
+            agent.OnPointerDown(drag);
+            agent.OnBeginDrag(drag);
+            Mouse.current.WarpCursorPosition(rect.min + cell * new Vector2(2.5f, 0.5f));
+            Play.Frames(1);
+            agent.OnDrag(drag);
+            agent.OnEndDrag(drag);
+            Assert.Equal(1, area.Find("Notes").Cast<Transform>().Count(t => t.gameObject.activeSelf));
+            // played: the time mark moves along the score
+            Play.Click(editor.transform, "Play");
+            Play.Frames(30);
+            Assert.True(editor.transform.Find("Pause").gameObject.activeSelf);
+            Assert.True(editor.transform.Find("MusicMap/TimeBar/Mark").localPosition.x > 0);
+            Play.Click(editor.transform, "Stop");
+            // saved: the confirm of the save box writes the score and closes the editor
+            var boxes = Object.FindObjectsOfType<CommonMessageBox>();
+            Play.Click(editor.transform, "Save");
+            Play.Frames(2);
+            var confirm = Object.FindObjectsOfType<CommonMessageBox>().Single(b => !boxes.Contains(b));
+            confirm.transform.Find("Buttons").GetChild(0).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Play.Frames(2);
+            Assert.NotSame(editor, UI_Main.Instance.currentState);
+            var score = Module<ProjectSchoolNs.MusicEditorNs.MusicEditorModule>.Instance.MusicScoreDict.Values.Single();
+            var note = score.MusicScoreData.Single().Notes.Single();
+            Assert.Equal(new Vector2Int(0, 0), note.Position);
+            Assert.Equal(3, note.Length);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "MusicScores", score.Id + ".json")));
         }
     }
 }
