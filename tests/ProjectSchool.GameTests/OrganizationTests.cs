@@ -105,6 +105,16 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => department.StarRank == 2, 120));
             Assert.Same(staff, director.GetMember());
 
+            // the organization inspector's crew page shows the director's slot with the teacher in it
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(department);
+            Play.Frames(2);
+            var inspector = ObjectInspectorPanel.Instance.organizationInspector;
+            inspector.SelectPage(OrganizationInspector.CrewPageIndex);
+            Play.Frames(2);
+            var slotUI = inspector.transform.Find("Pages/Crew/JobSlots").GetComponentsInChildren<UI_JobSlotSingleV2>()
+                .Single(s => s.CurrentJobSlot == director);
+            Assert.Equal(staff.CharacterInfo.CharacterName, slotUI.CharacterName.text);
+
             // the service it provides counts the staff it serves
             Assert.True(department.TryGetModule(out ServiceProviderWidget provider));
             var service = Module<FacilityServiceModule>.Instance.runtimeData[provider.service];
