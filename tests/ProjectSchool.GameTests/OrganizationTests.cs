@@ -44,6 +44,22 @@ namespace ProjectSchool.GameTests
             }
         }
 
+        /// <summary>The player pans the camera until the cursor is over the cell on the floor of a building.</summary>
+        static void PointAtFloor(Vector3Int cell)
+        {
+            PointAt(cell);
+            var map = Module<MapModule>.Instance;
+            var rig = Module<CameraModule>.Instance.MainControl.Transform;
+            for (int i = 0; i < 20; i++)
+            {
+                map.MapCollider.RaycastOctree(map.MapInputSubModule.mouseRay, 200f, MapLayer.Room | MapLayer.Facility | MapLayer.Building | MapLayer.Organization, false, out var hit, out _);
+                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - hit;
+                if (hit.WorldPosToGridPosToVector3Int() == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
+                rig.position += new Vector3(delta.x, 0, delta.z);
+                Play.Frames(30);
+            }
+        }
+
         static void BuildADepartment()
         {
             Play.NewGame();
@@ -86,9 +102,17 @@ namespace ProjectSchool.GameTests
             Assert.True(department.MapFacility.Room.Occupy.Count >= 4);
             var room = department.MapFacility.Room.Occupy;
 
-            // its desk is put in the room (the furniture builder's CreateNewFurniture)
+            // its desk is picked from the build panel's furniture tab and put down in the room
             Assert.False(department.isEnable);
-            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, room[0], default, Vector3.one);
+            ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
+            Play.Frames(2);
+            hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
+                .First(w => w.GenericData.furniture?.Id == 2).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(GlobalToolsModule.BuilderType.furnitureBuilderV2, GlobalToolsModule.instance.currentBuilderType);
+            PointAtFloor(room[0]);
+            Mouse.current.leftButton.Press();
+            Play.Frames(2);
+            Mouse.current.leftButton.Release();
             Assert.True(Play.Until(() => department.isEnable, 120));
             Assert.Equal(1, department.StarRank);
 
