@@ -90,7 +90,7 @@ namespace ProjectSchool.GameTests
 
             // the school's student source stands at the map's origin, left of the screen's centre now
             var selecter = Module<MapModule>.Instance.MapSelecterSubModule;
-            Mouse.current.WarpCursorPosition(new Vector2(Screen.width * 0.45f, Screen.height * 0.5f));
+            Mouse.current.WarpCursorPosition(camera.Camera.WorldToScreenPoint(Vector3.zero));
             Play.Frames(2);
             Assert.IsType<OutsideStudentSource>(selecter.overtarget);
             Tap(Mouse.current.leftButton);
