@@ -43,10 +43,7 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             var source = Module<StudentSourcesModule>.Instance.localStudentSource;
-            // A click on the source on the map opens its inspector; the live module hides the local source while no live
-            // service is connected (LiveGamePlayModuleConfig's StudentSourceConfig is the local one), so the inspector is
-            // opened for it as the selection does.
-            ObjectInspectorPanel.Instance.SetData((OutsideStudentSource)source.owner);
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject((OutsideStudentSource)source.owner); // a click on the source
             var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<StudentSourceInspector>();
             Play.Click(inspector.transform, "KnockDoor");
             var subscribe = Assert.IsType<StudentSourceSubscribePanel>(UI_Main.Instance.currentState);
