@@ -225,9 +225,8 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1, area.Find("Notes").Cast<Transform>().Count(t => t.gameObject.activeSelf));
             // played: the time mark moves along the score
             Play.Click(editor.transform, "Play");
-            Play.Frames(30);
             Assert.True(editor.transform.Find("Pause").gameObject.activeSelf);
-            Assert.True(editor.transform.Find("MusicMap/TimeBar/Mark").localPosition.x > 0);
+            Assert.True(Play.Until(() => editor.transform.Find("MusicMap/TimeBar/Mark").localPosition.x > 0)); // it plays in real time
             Play.Click(editor.transform, "Stop");
             // saved: the confirm of the save box writes the score and closes the editor
             var boxes = Object.FindObjectsOfType<CommonMessageBox>();
