@@ -67,6 +67,14 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
+        public RESULT getPlaybackState(out PLAYBACK_STATE state)
+        {
+            state = PLAYBACK_STATE.STOPPED;
+            if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
+            state = s.state;
+            return RESULT.OK;
+        }
+
         public RESULT setPaused(bool paused)
         {
             if (!isValid()) return RESULT.ERR_INVALID_HANDLE;

@@ -1,14 +1,20 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using FrameworkNs;
 using FrameworkNs.UINs;
+using ProjectSchoolNs.ClubNs;
+using ProjectSchoolNs.ClubNs.MusicClubNs;
+using ProjectSchoolNs.MiniGameNs.SpeechGameNs;
+using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.SettingNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UINs.InputNs;
+using ProjectSchoolNs.WorldNs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -115,7 +121,7 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void ASongChosenInTheSchoolMusicWindowBecomesTheSchoolSong()
+        public void ASongChosenFromTheSchoolPageBecomesTheSchoolSongAndTheDefaultOnePlaysAtASpeech()
         {
             var data = GameProcess.NewDataFolder();
             // A song the player made in the music editor earlier.
@@ -127,21 +133,72 @@ namespace ProjectSchool.GameTests
         static void ChooseTheSchoolSong()
         {
             Play.NewGame();
-            // What the school page's music button does (SchoolBasicInfoPage.cs:42-44).
-            UI_Main.Instance.PopAllStates();
-            var window = ObjectTable.GetUIDataInstanceComponment<SchoolMusicPanel>("SelectSchoolMusicMessageBox", UILayer.TopUI);
-            UI_Main.Instance.PushState(window);
-            Play.Frames(1);
-            Assert.Equal("默认", window.transform.Find("SchoolMusic/Select/Switch/Text").GetComponent<TMP_Text>().text);
+            var hud = UI_Main.Instance;
+            // the HUD's school page: its music button waits for a music club
+            Play.Click(hud.MainUIPanel.SchoolInfoPanel.transform, "Data");
+            Play.Frames(2);
+            var music = hud.dataPanel.transform.Find("Pages/概览/Music");
+            Assert.False(music.GetComponent<CButton>().interactable);
+            FoundMusicClub();
+            Play.Click(hud.MainUIPanel.SchoolInfoPanel.transform, "Data");
+            Play.Frames(2);
+            Assert.True(music.GetComponent<CButton>().interactable);
+            var window = OpenSchoolMusic(music);
+            Assert.Equal("默认", window.Find("SchoolMusic/Select/Switch/Text").GetComponent<TMP_Text>().text);
             // The default school song can be heard.
-            Assert.True(window.transform.Find("SchoolMusic/Preview").GetComponent<Button>().interactable);
-            Play.Click(window.transform, "SchoolMusic/Preview");
-            Play.Click(window.transform, "SchoolMusic/Select/Switch/Right");
-            Assert.Equal("我们的校歌", window.transform.Find("SchoolMusic/Select/Switch/Text").GetComponent<TMP_Text>().text);
-            Play.Click(window.transform, "Apply");
+            Assert.True(window.Find("SchoolMusic/Preview").GetComponent<Button>().interactable);
+            Play.Click(window, "SchoolMusic/Preview");
+            Play.Click(window, "SchoolMusic/Select/Switch/Right");
+            Assert.Equal("我们的校歌", window.Find("SchoolMusic/Select/Switch/Text").GetComponent<TMP_Text>().text);
+            Play.Click(window, "Apply");
             Play.Frames(1);
             Assert.False(window.gameObject.activeInHierarchy);
             Assert.Equal(1L, Module<SchoolModule>.Instance.SchoolSongMuv.Value);
+
+            // the player goes back to the default song, which plays when the students gather for a speech
+            Play.Click(hud.MainUIPanel.SchoolInfoPanel.transform, "Data");
+            Play.Frames(2);
+            window = OpenSchoolMusic(music);
+            Play.Click(window, "SchoolMusic/Select/Switch/Left");
+            Assert.Equal("默认", window.Find("SchoolMusic/Select/Switch/Text").GetComponent<TMP_Text>().text);
+            Play.Click(window, "Apply");
+            Play.Frames(1);
+            Assert.Equal(0L, Module<SchoolModule>.Instance.SchoolSongMuv.Value);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(3, new Vector3Int(3, 0, 3), default, Vector3.one);
+            Play.Frames(5);
+            Module<SpeechModule>.Instance.StartSpeech();
+            // the school module's song event (SchoolModule.PlaySchoolSong) has started
+            var field = typeof(SchoolModule).GetField("schoolSongEventInstance", BindingFlags.NonPublic | BindingFlags.Instance);
+            FMOD.Studio.EventInstance Song() => (FMOD.Studio.EventInstance)field.GetValue(Module<SchoolModule>.Instance);
+            Assert.True(Play.Until(() => Song().hasHandle(), 300));
+            Song().getPlaybackState(out var state);
+            Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, state);
+        }
+
+        static Transform OpenSchoolMusic(Transform button)
+        {
+            button.GetComponent<CButton>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(1);
+            var window = Object.FindObjectOfType<SchoolMusicPanel>();
+            Assert.Same(window, UI_Main.Instance.currentState);
+            return window.transform;
+        }
+
+        // the music club's room with its desk, as the organization builder leaves it
+        static void FoundMusicClub()
+        {
+            var organizations = Module<OrganizationModule>.Instance;
+            var map = Module<MapModule>.Instance;
+            Assert.True(organizations.TryGetOrganizationTemplete(9, out Organization template));
+            var facilityTemplate = template.BuildFacility.facility;
+            var room = map.CreateNewRoomFromFacility(facilityTemplate);
+            map.AddRoomPoints(room, new List<Vector3Int> { new(6, 0, 2), new(6, 0, 3), new(7, 0, 2), new(7, 0, 3) });
+            var organization = organizations.CreateOrganizationFromTemplate(template, map.FacilitySubModule.CreateNewFacility(room, facilityTemplate));
+            organization.SetNewInstanceNumber();
+            organization.SetParent(organizations.RootOrganization);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(6, 0, 2), default, Vector3.one);
+            Assert.True(Play.Until(() => organization.isEnable, 120));
+            Assert.True(Module<ClubModule>.Instance.TryGetClub<MusicClub>(out var club) && club.IsBuild);
         }
 
         static GameSettings Settings => Singleton<GameSettingManager>.Instance.GameSettings;
