@@ -173,6 +173,14 @@ namespace ProjectSchool.GameTests
             Mouse.current.leftButton.Release();
             Play.Frames(2);
             Assert.Equal("PrepareCrawl", Cursor.texture.name);
+            // the mode panel's delete tool, then the area tool again
+            var modes = hud.UITopSSM.OrganizationModePanel.transform.Find("Modes");
+            modes.Find("Delete").GetComponent<Toggle>().isOn = true;
+            Play.Frames(2);
+            Assert.Equal("Delete", Cursor.texture.name);
+            modes.Find("Add").GetComponent<Toggle>().isOn = true;
+            Play.Frames(2);
+            Assert.Equal("PrepareCrawl", Cursor.texture.name);
             // off the room the cursor is back to its default
             PointAt(new Vector3Int(8, 0, 8));
             Assert.Equal("Default", Cursor.texture.name);
