@@ -17,6 +17,8 @@ using UnityEngine.UI;
 using FrameworkNs.UINs;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.UINs.CharacterNs;
+using Zennerix.CharacterSystem;
 using Zennerix;
 using Zennerix.Map.Object;
 using Xunit;
@@ -58,6 +60,16 @@ namespace ProjectSchool.GameTests
                 rig.position += new Vector3(delta.x, 0, delta.z);
                 Play.Frames(30);
             }
+        }
+
+        /// <summary>The player clicks the character's card in the open select box.</summary>
+        public static void PickInSelectBox(CharacterEntity character)
+        {
+            var box = Object.FindObjectOfType<CharacterSelectBoxV2>();
+            Assert.NotNull(box);
+            var card = box.GetComponentsInChildren<CharacterCardV2>().Single(c => c.curCharacter == character);
+            card.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Play.Frames(2);
         }
 
         static void BuildADepartment()
@@ -121,15 +133,11 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.False(hud.UITopSSM.OrganizationModePanel.isEditing);
 
-            // a hired teacher takes the director's job (the staff panel's SetupCharacter): the office reaches its second level
+            // a hired teacher takes the director's job: on the organization inspector's crew page the player clicks the
+            // empty director slot and picks the teacher in the select box; the office reaches its second level
             Assert.True(department.TryGetJobSlot("主任", out var director));
             var characters = Module<CharacterModule>.Instance;
             var staff = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());
-            Assert.True(director.SetupCharacter(staff));
-            Assert.True(Play.Until(() => department.StarRank == 2, 120));
-            Assert.Same(staff, director.GetMember());
-
-            // the organization inspector's crew page shows the director's slot with the teacher in it
             Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(department);
             Play.Frames(2);
             var inspector = ObjectInspectorPanel.Instance.organizationInspector;
@@ -137,6 +145,12 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             var slotUI = inspector.transform.Find("Pages/Crew/JobSlots").GetComponentsInChildren<UI_JobSlotSingleV2>()
                 .Single(s => s.CurrentJobSlot == director);
+            Play.Click(slotUI.transform, "Empty/Button");
+            Play.Frames(2);
+            PickInSelectBox(staff);
+            Assert.Same(staff, director.GetMember());
+            Assert.True(Play.Until(() => department.StarRank == 2, 120));
+            // the crew page shows the director's slot with the teacher in it
             Assert.Equal(staff.CharacterInfo.CharacterName, slotUI.CharacterName.text);
 
             // the service it provides counts the staff it serves

@@ -273,8 +273,12 @@ namespace FrameworkNs.UtilitiesNs
             }
         }
 
+        /// <summary>
+        /// Null items add nothing: a table box refreshes once while its style is set, before its first data.
+        /// </summary>
         public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
         {
+            if (items == null) return;
             foreach (var item in items)
             {
                 collection.Add(item);

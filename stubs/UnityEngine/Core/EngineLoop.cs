@@ -180,7 +180,7 @@ namespace UnityEngine
             if (!b.m_Awoken) return;
             var mi = Messages.Of(b.GetType()).OnDestroy;
             if (mi != null) Messages.Call(b, mi);
-            s_Live.Remove(b);
+            s_Live.RemoveAt(s_Live.FindIndex(x => ReferenceEquals(x, b))); // by identity: a game class may override Equals
         }
 
         // ---- the objects of the loaded scenes ----
