@@ -120,10 +120,21 @@ namespace ProjectSchool.GameTests
             // the map's site has its repeating event
             var park = hud.dispatchPanel.maps[0].Targets.Single(t => t.name == "Park");
             Assert.True(park.hasEvent);
-            // the target inspector's start (DispatchTargetInspector.StartDispatch) with the researcher picked
+            // a click on the site opens its inspector; the player clicks its staff slot, picks the researcher in the
+            // select box and starts the dispatch
+            park.building.isOn = true;
+            Play.Frames(2);
+            var inspector = park.dispatchInspector;
+            Assert.NotNull(inspector);
             var staff = room.JobSlotDict.Values.First().GetMember();
-            var task = dispatch.StartDispatch(park, new List<CharacterEntity> { staff });
-            Assert.Same(task, dispatch.taskDic[park]);
+            Assert.False(inspector.DispatchBtn.interactable);
+            Play.Click(inspector.transform, "CharacterSlot/Panel");
+            Play.Frames(2);
+            OrganizationTests.PickInSelectBox(staff);
+            Assert.True(inspector.DispatchBtn.interactable);
+            Play.Click(inspector.transform, "Dispatch");
+            var task = dispatch.taskDic[park];
+            Assert.Equal(new[] { staff }, task.Dispatchers);
 
             // the map is closed and the days run: the team travels to the site and meets its event
             PressCancel();
