@@ -142,7 +142,7 @@ namespace XNode
                         if (!seen.Add(f.Name)) continue;
                         if (f.GetCustomAttribute<InputAttribute>(true) is InputAttribute ia) list.Add((f, true, ia.connectionType, ia.typeConstraint, ia.dynamicPortList));
                         else if (f.GetCustomAttribute<OutputAttribute>(true) is OutputAttribute oa) list.Add((f, false, oa.connectionType, oa.typeConstraint, oa.dynamicPortList));
-                        else if (f.IsDefined(typeof(OnlyLableAttribute), true) || f.FieldType.FullName == "CharacterBehaviour.Empty") list.Add((f, OnlyLableAttribute.IsInput(f.Name), ConnectionType.Multiple, TypeConstraint.None, false));
+                        else if (f.IsDefined(typeof(OnlyLableAttribute), true) || f.FieldType.FullName == "CharacterBehaviour.Empty" || f.FieldType.FullName == "Zennerix.MissionSystem.MissionActionLink") list.Add((f, OnlyLableAttribute.IsInput(f.Name), ConnectionType.Multiple, TypeConstraint.None, false));
                     }
                 }
                 portFields[type] = list;
@@ -297,8 +297,8 @@ namespace XNode
         public class HideInNodeUI : Attribute { }
 
         /// <summary>
-        /// A port drawn as its label alone (a flow link without a value; a behaviour node's CharacterBehaviour.Empty field is one
-        /// too, marked or not). Its direction follows the
+        /// A port drawn as its label alone (a flow link without a value; a behaviour node's CharacterBehaviour.Empty field and a
+        /// mission node's MissionActionLink field are ones too, marked or not). Its direction follows the
         /// names the game's nodes give these links: the entry links ("trigger", "ActionTrigger",
         /// "inNode", "parent") are inputs, the exits ("onTrigger", "True", "outNode", "child"...) outputs.
         /// </summary>

@@ -4,12 +4,14 @@ using FrameworkNs.UINs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;
+using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -18,6 +20,9 @@ namespace ProjectSchool.GameTests
     {
         [Fact]
         public void AClassGetsALessonPlanThroughTheCoursePanelAndItIsTaught() => GameProcess.Run(typeof(CourseTests), nameof(Courses));
+
+        [Fact]
+        public void AClassSitsTheExamThroughItsPanelAndTheClockGoesOn() => GameProcess.Run(typeof(CourseTests), nameof(Exam));
 
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
@@ -77,6 +82,55 @@ namespace ProjectSchool.GameTests
             Module<TimeModule>.Instance.SetSimulationSpeed(SimulationSpeedType.Quadruple);
             Assert.True(Play.Until(() => taught.Exists(l => l.Course == literature && l.IsNormalEnd), 6000));
             Assert.Equal(1, lessons.StudyLessonCountDict[literature.Id]);
+        }
+
+        // the confirm button of the message box with that title
+        static void Confirm(string title)
+        {
+            var box = System.Array.Find(Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text == title);
+            System.Console.Error.WriteLine(string.Join(",", System.Array.ConvertAll(Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text + ":" + b.ButtonRoot.GetComponentsInChildren<Button>().Length)));
+            box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+        }
+
+        static void Exam()
+        {
+            Play.NewGame();
+            var cls = BuildClassWithStudents();
+            var time = Module<TimeModule>.Instance;
+            var exams = Module<ExaminationModule>.Instance;
+            var game = Module<ExaminationMiniGameModule>.Instance;
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+
+            // at the semester's exam point the exam mini-game opens its panel with a copy of each student at a desk
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple && !game.panel)
+                {
+                    Play.Click(timeControl, "Speed4");
+                }
+                return game.panel;
+            }, 100000), $"{time.GameDateTime}");
+            Assert.True(game.panel.gameObject.activeSelf);
+            Assert.Equal(2, game.ShowStudents.Count);
+
+            // the player starts it; balloons rise over the students for the exam's seconds, then the whistle box
+            Confirm("学生们开始考试了");
+            game.OnExamEnd += () => System.Console.Error.WriteLine("DBG examend");
+            exams.OnFinishExam += r => System.Console.Error.WriteLine("DBG finish");
+            Assert.True(game.isOnExam);
+            Assert.True(Play.Until(() => !game.isOnExam, 2000));
+            Confirm("考试结束");
+
+            // the students got their scores, the result panel shows them and its close lets the clock go on
+            Play.Frames(600);
+            System.Console.Error.WriteLine($"DBG scene={(bool)game.SceneGo} panel={game.panel.isOpen} bg={Object.FindObjectOfType<BackGroundManager>().BG.enabled} t={Object.FindObjectOfType<BackGroundManager>().BG.normalizedTime} mode={Object.FindObjectOfType<BackGroundManager>().BG.timeMode} ts={Time.timeScale} udt={Time.unscaledDeltaTime} n={Object.FindObjectsOfType<ExamPerformancePanel>(true).Length} m={Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.GetType()}");
+            Assert.True(Play.Until(() => Object.FindObjectOfType<ExamPerformancePanel>(), 600));
+            Assert.Equal(2, exams.SchoolExamResult.TotalCount);
+            Assert.All(cls.GetAllStudents(), s => Assert.Contains(exams.SchoolExamResult.MajorResult.Values, m => m.PassedResults.Exists(r => r.character == s) || m.FailResults.Exists(r => r.character == s)));
+            Play.Click(Object.FindObjectOfType<ExamPerformancePanel>().transform, "Close");
+            Assert.True(Play.Until(() => time.TimePoint.Month == 2 && time.IsGameDayStart, 40000), $"{time.GameDateTime}");
+            Assert.Equal(1, exams.ExamCount);
+            Assert.False(time.IsTimeLock);
         }
     }
 }
