@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.UINs;
@@ -88,7 +89,6 @@ namespace ProjectSchool.GameTests
         static void Confirm(string title)
         {
             var box = System.Array.Find(Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text == title);
-            System.Console.Error.WriteLine(string.Join(",", System.Array.ConvertAll(Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text + ":" + b.ButtonRoot.GetComponentsInChildren<Button>().Length)));
             box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
         }
 
@@ -100,36 +100,45 @@ namespace ProjectSchool.GameTests
             var exams = Module<ExaminationModule>.Instance;
             var game = Module<ExaminationMiniGameModule>.Instance;
             var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
-
-            // at the semester's exam point the exam mini-game opens its panel with a copy of each student at a desk
-            Assert.True(Play.Until(() =>
+            // the clock run with the HUD's fastest speed (the game sets it back to normal at each day's start)
+            bool Run(System.Func<bool> done) => Play.Until(() =>
             {
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple && !game.panel)
+                if (done())
+                {
+                    return true;
+                }
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
                 {
                     Play.Click(timeControl, "Speed4");
                 }
-                return game.panel;
-            }, 100000), $"{time.GameDateTime}");
+                return false;
+            }, 100000);
+
+            // at the semester's exam point the exam mini-game opens its panel with a copy of each student at a desk
+            Assert.True(Run(() => game.panel), $"{time.GameDateTime}");
             Assert.True(game.panel.gameObject.activeSelf);
             Assert.Equal(2, game.ShowStudents.Count);
 
-            // the player starts it; balloons rise over the students for the exam's seconds, then the whistle box
+            // the player starts it; balloons rise over the students for the exam's seconds, then the whistle's box ends it
             Confirm("学生们开始考试了");
-            game.OnExamEnd += () => System.Console.Error.WriteLine("DBG examend");
-            exams.OnFinishExam += r => System.Console.Error.WriteLine("DBG finish");
             Assert.True(game.isOnExam);
             Assert.True(Play.Until(() => !game.isOnExam, 2000));
+            Assert.Equal("0", game.panel.transform.Find("Time").GetComponent<TMPro.TextMeshProUGUI>().text);
             Confirm("考试结束");
 
-            // the students got their scores, the result panel shows them and its close lets the clock go on
-            Play.Frames(600);
-            System.Console.Error.WriteLine($"DBG scene={(bool)game.SceneGo} panel={game.panel.isOpen} bg={Object.FindObjectOfType<BackGroundManager>().BG.enabled} t={Object.FindObjectOfType<BackGroundManager>().BG.normalizedTime} mode={Object.FindObjectOfType<BackGroundManager>().BG.timeMode} ts={Time.timeScale} udt={Time.unscaledDeltaTime} n={Object.FindObjectsOfType<ExamPerformancePanel>(true).Length} m={Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.GetType()}");
+            // the class's students got their scores and the result panel shows them
             Assert.True(Play.Until(() => Object.FindObjectOfType<ExamPerformancePanel>(), 600));
+            Assert.False(game.panel.gameObject.activeSelf);
             Assert.Equal(2, exams.SchoolExamResult.TotalCount);
-            Assert.All(cls.GetAllStudents(), s => Assert.Contains(exams.SchoolExamResult.MajorResult.Values, m => m.PassedResults.Exists(r => r.character == s) || m.FailResults.Exists(r => r.character == s)));
+            Assert.All(cls.GetAllStudents(), s => Assert.Same(s, cls.examinationResult.PassedResults.Concat(cls.examinationResult.FailResults).Single(r => r.character == s).character));
+
+            // closing it and the student sources' summary ends the exam mission, and the clock goes on into next month's first school day
             Play.Click(Object.FindObjectOfType<ExamPerformancePanel>().transform, "Close");
-            Assert.True(Play.Until(() => time.TimePoint.Month == 2 && time.IsGameDayStart, 40000), $"{time.GameDateTime}");
+            Play.Frames(1);
+            Play.Click(Object.FindObjectOfType<StudentSourceSummaryPanel>().transform, "Confirm");
+            Assert.True(Run(() => time.TimePoint.Month == 2 && time.IsGameDayStart), $"{time.GameDateTime}");
             Assert.Equal(1, exams.ExamCount);
+            Assert.Single(exams.ExamResultRecords);
             Assert.False(time.IsTimeLock);
         }
     }
