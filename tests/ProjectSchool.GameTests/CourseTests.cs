@@ -1,15 +1,18 @@
+using System.Linq;
 using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.UINs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;
+using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -18,6 +21,9 @@ namespace ProjectSchool.GameTests
     {
         [Fact]
         public void AClassGetsALessonPlanThroughTheCoursePanelAndItIsTaught() => GameProcess.Run(typeof(CourseTests), nameof(Courses));
+
+        [Fact]
+        public void AClassSitsTheExamThroughItsPanelAndTheClockGoesOn() => GameProcess.Run(typeof(CourseTests), nameof(Exam));
 
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
@@ -77,6 +83,63 @@ namespace ProjectSchool.GameTests
             Module<TimeModule>.Instance.SetSimulationSpeed(SimulationSpeedType.Quadruple);
             Assert.True(Play.Until(() => taught.Exists(l => l.Course == literature && l.IsNormalEnd), 6000));
             Assert.Equal(1, lessons.StudyLessonCountDict[literature.Id]);
+        }
+
+        // the confirm button of the message box with that title
+        static void Confirm(string title)
+        {
+            var box = System.Array.Find(Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text == title);
+            box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+        }
+
+        static void Exam()
+        {
+            Play.NewGame();
+            var cls = BuildClassWithStudents();
+            var time = Module<TimeModule>.Instance;
+            var exams = Module<ExaminationModule>.Instance;
+            var game = Module<ExaminationMiniGameModule>.Instance;
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            // the clock run with the HUD's fastest speed (the game sets it back to normal at each day's start)
+            bool Run(System.Func<bool> done) => Play.Until(() =>
+            {
+                if (done())
+                {
+                    return true;
+                }
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                {
+                    Play.Click(timeControl, "Speed4");
+                }
+                return false;
+            }, 100000);
+
+            // at the semester's exam point the exam mini-game opens its panel with a copy of each student at a desk
+            Assert.True(Run(() => game.panel), $"{time.GameDateTime}");
+            Assert.True(game.panel.gameObject.activeSelf);
+            Assert.Equal(2, game.ShowStudents.Count);
+
+            // the player starts it; balloons rise over the students for the exam's seconds, then the whistle's box ends it
+            Confirm("学生们开始考试了");
+            Assert.True(game.isOnExam);
+            Assert.True(Play.Until(() => !game.isOnExam, 2000));
+            Assert.Equal("0", game.panel.transform.Find("Time").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Confirm("考试结束");
+
+            // the class's students got their scores and the result panel shows them
+            Assert.True(Play.Until(() => Object.FindObjectOfType<ExamPerformancePanel>(), 600));
+            Assert.False(game.panel.gameObject.activeSelf);
+            Assert.Equal(2, exams.SchoolExamResult.TotalCount);
+            Assert.All(cls.GetAllStudents(), s => Assert.Same(s, cls.examinationResult.PassedResults.Concat(cls.examinationResult.FailResults).Single(r => r.character == s).character));
+
+            // closing it and the student sources' summary ends the exam mission, and the clock goes on into next month's first school day
+            Play.Click(Object.FindObjectOfType<ExamPerformancePanel>().transform, "Close");
+            Play.Frames(1);
+            Play.Click(Object.FindObjectOfType<StudentSourceSummaryPanel>().transform, "Confirm");
+            Assert.True(Run(() => time.TimePoint.Month == 2 && time.IsGameDayStart), $"{time.GameDateTime}");
+            Assert.Equal(1, exams.ExamCount);
+            Assert.Single(exams.ExamResultRecords);
+            Assert.False(time.IsTimeLock);
         }
     }
 }
