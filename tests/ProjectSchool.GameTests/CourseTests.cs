@@ -25,6 +25,9 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void AClassSitsTheExamThroughItsPanelAndTheClockGoesOn() => GameProcess.Run(typeof(CourseTests), nameof(Exam));
 
+        [Fact]
+        public void AutoPlanFromTheSchedulePageFillsTheClassLessonPlan() => GameProcess.Run(typeof(CourseTests), nameof(AutoPlan));
+
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
         // a classroom built from its template (as OrganizationBuilder does) with its desk, and two students in the class
@@ -83,6 +86,41 @@ namespace ProjectSchool.GameTests
             Module<TimeModule>.Instance.SetSimulationSpeed(SimulationSpeedType.Quadruple);
             Assert.True(Play.Until(() => taught.Exists(l => l.Course == literature && l.IsNormalEnd), 6000));
             Assert.Equal(1, lessons.StudyLessonCountDict[literature.Id]);
+        }
+
+        // the bottom panel's course button opens the course panel
+        static Transform OpenCoursePanel()
+        {
+            var hud = UI_Main.Instance;
+            hud.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            Assert.Same(hud.CoursePanel, hud.currentState);
+            return hud.CoursePanel.transform;
+        }
+
+        static void AutoPlan()
+        {
+            Play.NewGame();
+            var cls = BuildClassWithStudents();
+            var lessons = Module<LessonModule>.Instance;
+            var page = OpenCoursePanel().Find("Pages/Schedule");
+            // auto-plan stays locked until the second research stage is researched
+            Assert.False(page.Find("Content/AutoPlan").GetComponent<Button>().interactable);
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2302);
+            UI_Main.Instance.PopAllStates();
+            page = OpenCoursePanel().Find("Pages/Schedule");
+            Assert.True(page.Find("Content/AutoPlan").GetComponent<Button>().interactable);
+
+            // its button, once confirmed, sets as many of the class's lessons as the students' major has course points (a science and a culture lesson)
+            var plan = lessons.GetClassLessonPlanFromClass(cls);
+            Assert.DoesNotContain(plan.LessonSlots, s => s.SlotType == ClassLessonSlotMask.Normal && s.BasicLayer.IsSet);
+            Play.Click(page, "Content/AutoPlan");
+            Play.Frames(1);
+            Confirm("自动排课");
+            var planned = plan.LessonSlots.Where(s => s.SlotType == ClassLessonSlotMask.Normal && s.BasicLayer.IsSet).Select(s => s.BasicLayer.CategoryType).ToList();
+            Assert.Equal(2, planned.Count);
+            Assert.Contains(CategoryType.science, planned);
+            Assert.Contains(CategoryType.culture, planned);
         }
 
         // the confirm button of the message box with that title
