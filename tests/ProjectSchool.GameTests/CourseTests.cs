@@ -28,6 +28,9 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void AutoPlanFromTheSchedulePageFillsTheClassLessonPlan() => GameProcess.Run(typeof(CourseTests), nameof(AutoPlan));
 
+        [Fact]
+        public void TheClassInspectorsScheduleBarEditsTheClassInTheCoursePanel() => GameProcess.Run(typeof(CourseTests), nameof(ScheduleBar));
+
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
         // a classroom built from its template (as OrganizationBuilder does) with its desk, and two students in the class
@@ -121,6 +124,26 @@ namespace ProjectSchool.GameTests
             Assert.Equal(2, planned.Count);
             Assert.Contains(CategoryType.science, planned);
             Assert.Contains(CategoryType.culture, planned);
+        }
+
+        static void ScheduleBar()
+        {
+            Play.NewGame();
+            var cls = BuildClassWithStudents();
+            // a click on the classroom opens its inspector, with the class's schedule bar for today
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(cls);
+            Play.Frames(2);
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var bar = ObjectInspectorPanel.Instance.GetComponentInChildren<SchduleBar>();
+            Assert.Same(cls, bar.curClass);
+
+            // its edit button opens the course panel on the schedule page with that class
+            Play.Click(bar.transform, "Edit");
+            Play.Frames(2);
+            Assert.Same(UI_Main.Instance.CoursePanel, UI_Main.Instance.currentState);
+            var page = UI_Main.Instance.CoursePanel.transform.Find("Pages/Schedule");
+            Assert.True(page.gameObject.activeInHierarchy);
+            Assert.Same(cls, page.GetComponent<ClassScheduleUI>().ClassLessonPlanUI.CurClass);
         }
 
         // the confirm button of the message box with that title
