@@ -31,6 +31,9 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void TheClassInspectorsScheduleBarEditsTheClassInTheCoursePanel() => GameProcess.Run(typeof(CourseTests), nameof(ScheduleBar));
 
+        [Fact]
+        public void TheHudsExamReminderShowsOnceTheSchoolHasStudents() => GameProcess.Run(typeof(CourseTests), nameof(ExamReminder));
+
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
         // a classroom built from its template (as OrganizationBuilder does) with its desk, and two students in the class
@@ -144,6 +147,26 @@ namespace ProjectSchool.GameTests
             var page = UI_Main.Instance.CoursePanel.transform.Find("Pages/Schedule");
             Assert.True(page.gameObject.activeInHierarchy);
             Assert.Same(cls, page.GetComponent<ClassScheduleUI>().ClassLessonPlanUI.CurClass);
+        }
+
+        static void ExamReminder()
+        {
+            Play.NewGame();
+            // a school without students shows no exam reminder
+            var reminder = UI_Main.Instance.MainUIPanel.transform.Find("ExamTips");
+            Assert.False(reminder.gameObject.activeSelf);
+
+            // with a class of two students it shows, from the next five minutes' preview, how many of them would pass the coming exam
+            BuildClassWithStudents();
+            Assert.True(reminder.gameObject.activeSelf);
+            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Speed1");
+            Assert.True(Play.Until(() => reminder.Find("Total").GetComponent<TMPro.TextMeshProUGUI>().text == "/2", 3000));
+            var passing = Module<ExaminationModule>.Instance.PerformanceSchoolExamResult.PassedCount;
+            Assert.Equal($"{passing}", reminder.Find("Progress").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+            // its tip counts the days left to the exam day
+            var time = reminder.Find("Tips/TimeRemaining").GetComponent<TMPro.TextMeshProUGUI>().text;
+            Assert.StartsWith($"{4 - Module<TimeModule>.Instance.Day}", time);
         }
 
         // the confirm button of the message box with that title
