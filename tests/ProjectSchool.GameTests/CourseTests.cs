@@ -34,6 +34,9 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void TheHudsExamReminderShowsOnceTheSchoolHasStudents() => GameProcess.Run(typeof(CourseTests), nameof(ExamReminder));
 
+        [Fact]
+        public void ATeachingPipelineIsPlannedOnItsTabFromAStudentSourceToAFirstYearClass() => GameProcess.Run(typeof(CourseTests), nameof(Pipeline));
+
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
         // a classroom built from its template (as OrganizationBuilder does) with its desk, and two students in the class
@@ -167,6 +170,62 @@ namespace ProjectSchool.GameTests
             // its tip counts the days left to the exam day
             var time = reminder.Find("Tips/TimeRemaining").GetComponent<TMPro.TextMeshProUGUI>().text;
             Assert.StartsWith($"{4 - Module<TimeModule>.Instance.Day}", time);
+        }
+
+        static void Pipeline()
+        {
+            Play.NewGame();
+            var cls = BuildClassWithStudents();
+            var pipelines = Module<TeachingPipelineModule>.Instance;
+            // the town's student source is joined through its inspector; its first applicants wait on the recruit page
+            var town = Module<StudentSourcesModule>.Instance.localStudentSource;
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject((OutsideStudentSource)town.owner);
+            Play.Click(ObjectInspectorPanel.Instance.GetComponentInChildren<StudentSourceInspector>().transform, "KnockDoor");
+            Play.Click(UI_Main.Instance.currentState.transform, "Confirm");
+            Play.Frames(1);
+            Play.Click(UI_Main.Instance.currentState.transform, "Confirm");
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState == UI_Main.Instance.recruitPanel));
+            var applicants = town.GetRecruitableStudents().ToList();
+            Assert.NotEmpty(applicants);
+            UI_Main.Instance.PopAllStates();
+
+            // the pipeline tab shows once the second research stage unlocks it
+            var panel = OpenCoursePanel();
+            Assert.False(panel.Find("Tabs/Pipeline").gameObject.activeSelf);
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2302);
+            Assert.True(panel.Find("Tabs/Pipeline").gameObject.activeSelf);
+            panel.Find("Tabs/Pipeline").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            var page = panel.Find("Pages/Pipeline");
+            Assert.True(page.gameObject.activeInHierarchy);
+            Assert.True(page.Find("Empty").gameObject.activeSelf);
+
+            // a new plan takes the town's student source, picked in its box
+            Play.Click(page, "Empty/Create");
+            Play.Frames(1);
+            var candidate = System.Array.Find(Object.FindObjectsOfType<StudentSourceCandidateBlock>(), b => b.nameText.text == town.config.siteNameI18n.GetText());
+            candidate.toggle.isOn = true;
+            Confirm("选择生源点");
+            var pipeline = Assert.Single(pipelines.pipelines);
+            Assert.Same(town, pipeline.studentSource);
+            Assert.False(page.Find("Empty").gameObject.activeSelf);
+            Assert.NotNull(page.Find("Tabs").GetComponentInChildren<TeachingPipelineTab>());
+            Assert.Equal(town.config.siteNameI18n.GetText(), page.Find("Main/Source/Has/Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+            // the first grade's add button picks the class, which the plan then fills with the source's applicants
+            Play.Click(page, "Main/Classes/Grade1/Empty/Add");
+            Play.Frames(1);
+            var classBlock = Object.FindObjectOfType<TeachingPipelineClassCandidateBlock>();
+            Assert.Same(cls, classBlock.curClass);
+            classBlock.toggle.isOn = true;
+            Confirm("选择班级");
+            Assert.Same(cls, Assert.Single(pipeline.classes[0]));
+            Assert.True(page.Find("Main/Classes/Grade1/List").gameObject.activeSelf);
+            Assert.Same(cls, page.Find("Main/Classes/Grade1/List/Classes").GetComponentInChildren<ClassElementUI>().data);
+            Assert.Empty(town.GetRecruitableStudents());
+            Assert.Equal(2 + applicants.Count, cls.ClassMember.MemberCount);
+            Assert.All(applicants, a => Assert.Contains(Characters.GetCharacterEntity(a.Character.Id), cls.ClassMember.GetMembers()));
+            Assert.False(pipeline.IsError(out _, out _));
         }
 
         // the confirm button of the message box with that title
