@@ -243,6 +243,9 @@ namespace ProjectSchool.GameTests
             var exams = Module<ExaminationModule>.Instance;
             var game = Module<ExaminationMiniGameModule>.Instance;
             var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            // a teaching pipeline holds the class in its first grade
+            var pipeline = Module<TeachingPipelineModule>.Instance.AddPipeline(Module<StudentSourcesModule>.Instance.localStudentSource);
+            pipeline.AddClass(cls);
             // the clock run with the HUD's fastest speed (the game sets it back to normal at each day's start)
             bool Run(System.Func<bool> done) => Play.Until(() =>
             {
@@ -283,6 +286,10 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1, exams.ExamCount);
             Assert.Single(exams.ExamResultRecords);
             Assert.False(time.IsTimeLock);
+            // the exam moved the class up a grade, and the pipeline with it
+            Assert.Equal(2, cls.gridLevel);
+            Assert.Same(cls, Assert.Single(pipeline.classes[1]));
+            Assert.Empty(pipeline.classes[0]);
         }
     }
 }
