@@ -128,17 +128,8 @@ namespace ProjectSchool.GameTests
             Assert.True(site.isEmpty);
             Assert.Null(map.GetArea(new Vector3Int(9, 0, 8)));
 
-            var building = map.BuildingSubModule.CreateBuilding(Utilities.NewUniqueLongId(), 1);
-            // three cells by three on two floors: a hollow keeps off the outer walls
-            var points = new List<Vector3Int>();
-            for (int x = -1; x <= 1; x++) for (int z = -1; z <= 1; z++) { points.Add(Ground + new Vector3Int(x, 0, z)); points.Add(Above + new Vector3Int(x, 0, z)); }
-            map.AddBuildingPoints(building, points, BuildingSubModule.GetBuildingStyleById(1));
-            Play.Frames(2);
+            var building = AddBuilding();
             Assert.Same(building, map.GetBuilding(Ground));
-
-            var room = map.RoomSubModule.CreateNewRoom("Room");
-            Assert.Equal(1, map.AddRoomPoints(room, new List<Vector3Int> { Ground }));
-            Assert.Same(room, map.GetArea(Ground));
 
             ClickTab(panel, "Tabs/StructureTitle");
             ClickTab(panel, "Tabs/StructureTab/Tabs/HollowTitle");
@@ -152,12 +143,46 @@ namespace ProjectSchool.GameTests
             LeftClick();
             Assert.True(building.IsManualHole(Above));
             Assert.Equal(money - StructureStyleTable.instance.hollowStyles[0].GetBuyPrice, school.money);
+            Play.Click(UI_Main.Instance.UITopSSM.HollowBuildPanel.transform, "Apply");
+            Play.Frames(2);
 
             var removed = new List<Vector3Int>();
             map.RemoveBuildingPoints(building, 1, new[] { Above }, removed, true);
             Play.Frames(2);
             Assert.Equal(new[] { Above }, removed);
             Assert.Null(map.GetBuilding(Above));
+
+            // an office's room dragged out in the building from the facility tab gets its walls; the room page picks another wall
+            map.FloorViewSubModule.SetCurrentFloor(0);
+            ClickTab(panel, "Tabs/FacilityTitle");
+            Play.Frames(2);
+            panel.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
+                .Single(w => w.GenericData.templeteOrganization.Id == 2).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(GlobalToolsModule.BuilderType.OrganizationBuilder, GlobalToolsModule.instance.currentBuilderType);
+            Drag(Ground - new Vector3Int(1, 0, 1), Ground);
+            var facility = UI_Main.Instance.UITopSSM.OrganizationModePanel.currentFacility;
+            var room = facility.Room;
+            Assert.Equal(4, room.Occupy.Count);
+            Assert.All(room.Occupy, p => Assert.Same(room, map.GetArea(p)));
+            Assert.NotEmpty(room.wallbound.Parts);
+            ClickTab(panel, "Tabs/BuildingEditTitle");
+            ClickTab(panel, "Tabs/BuildingEditTab/Tabs/WallTitle");
+            Play.Frames(2);
+            panel.Find("Tabs/BuildingEditTab/Pages/WallPage").GetComponentsInChildren<WallUIWidget>()
+                .Single(w => w.GenericData.ID == 1).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(1, facility.overwrideWallID);
+        }
+
+        /// <summary>A building of the plain style, three cells by three on two floors around <see cref="Ground"/>: a hollow keeps off the outer walls.</summary>
+        static Building AddBuilding()
+        {
+            var map = Module<MapModule>.Instance;
+            var building = map.BuildingSubModule.CreateBuilding(Utilities.NewUniqueLongId(), 1);
+            var points = new List<Vector3Int>();
+            for (int x = -1; x <= 1; x++) for (int z = -1; z <= 1; z++) { points.Add(Ground + new Vector3Int(x, 0, z)); points.Add(Above + new Vector3Int(x, 0, z)); }
+            map.AddBuildingPoints(building, points, BuildingSubModule.GetBuildingStyleById(1));
+            Play.Frames(2);
+            return building;
         }
 
         static void PlaceMoveAndSellFurniture()
@@ -186,8 +211,14 @@ namespace ProjectSchool.GameTests
             LeftClick();
             Assert.Equal(target, chair.pos);
 
+            // the HUD's delete button, then a click on the chair sells it
             money = school.money;
-            map.MapFurnitureSubModule.DeleteFurniture(chair, true);
+            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Delete");
+            Play.Frames(2);
+            Assert.Equal(GlobalToolsModule.BuilderType.ObjectDeleter, GlobalToolsModule.instance.currentBuilderType);
+            PointAt(target);
+            Assert.Same(chair, map.MapSelecterSubModule.overtarget);
+            LeftClick();
             Assert.True(chair.IsDestroy);
             Assert.Equal(money + chair.furniture.GetSellPrice(), school.money);
         }
@@ -222,16 +253,38 @@ namespace ProjectSchool.GameTests
         static void SaveBlueprint()
         {
             Play.NewGame();
+            // an office of four cells around its centre, with no furniture, as PlayerFacilityBlueprint.Save(org) keeps it
             var blueprint = ScriptableObject.CreateInstance<PlayerFacilityBlueprint>();
-            blueprint.occupy = new[] { Vector3Int.zero };
+            blueprint.typeOrgID = 2;
+            blueprint.occupy = new[] { new Vector3Int(-1, 0, -1), new Vector3Int(0, 0, -1), new Vector3Int(-1, 0, 0), Vector3Int.zero };
+            blueprint.furnitures = new FacilityBlueprintFurniture[0];
             blueprint.SaveFile("bp.two", "a blueprint");
         }
 
         static void LoadBlueprint()
         {
             Play.NewGame();
-            var blueprint = Module<MapModule>.Instance.FacilitySubModule.PlayerBlueprintDict["bp.two"];
+            var map = Module<MapModule>.Instance;
+            var blueprint = map.FacilitySubModule.PlayerBlueprintDict["bp.two"];
             Assert.Equal("a blueprint", blueprint.desc);
+
+            // the facility tab's blueprint page lists it; a click on it and one on the map put the office down in a building
+            AddBuilding();
+            var panel = OpenBuildTab("FacilityTitle");
+            Play.Click(panel, "Tabs/FacilityTab/Instantiate");
+            Play.Frames(2);
+            PointAt(Ground);
+            var money = Module<SchoolModule>.Instance.money;
+            panel.Find("Tabs/FacilityTab/Pages/BlueprintPage").GetComponentsInChildren<FacilityUIWidget>()
+                .Single(w => w.GenericData.blueprint == blueprint).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(GlobalToolsModule.BuilderType.OrganizationMover, GlobalToolsModule.instance.currentBuilderType);
+            Play.Frames(2);
+            LeftClick();
+            LeftClick();
+            var room = map.GetRoom(map.MapInputSubModule.mouseGridPosition);
+            Assert.Equal(2, room.facility.Owner.TemplateId);
+            Assert.Equal(4, room.Occupy.Count);
+            Assert.Equal(money - map.FacilitySubModule.GetBlueprintPrice(blueprint), Module<SchoolModule>.Instance.money);
         }
     }
 }
