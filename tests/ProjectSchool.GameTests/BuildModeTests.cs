@@ -127,6 +127,8 @@ namespace ProjectSchool.GameTests
             Drag(from, to);
             Assert.True(site.isEmpty);
             Assert.Null(map.GetArea(new Vector3Int(9, 0, 8)));
+            Play.Click(UI_Main.Instance.UITopSSM.BuildingEditePad.transform, "Apply");
+            Play.Frames(2);
 
             var building = AddBuilding();
             Assert.Same(building, map.GetBuilding(Ground));
