@@ -32,7 +32,7 @@ namespace ProjectSchool.GameTests
         public void TheShopSellsAnItem() => GameProcess.Run(typeof(BuildModeTests), nameof(BuyFromTheShop));
 
         [Fact]
-        public void ABlueprintIsLoadedAgainAfterARestart()
+        public void ABlueprintIsPlacedAgainAfterARestart()
         {
             var data = GameProcess.NewDataFolder();
             GameProcess.Run(typeof(BuildModeTests), nameof(SaveBlueprint), data);
