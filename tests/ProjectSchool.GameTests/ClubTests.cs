@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using System.Linq;
+using FrameworkNs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.ClubNs;
+using ProjectSchoolNs.OrganizationalNs;
+using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.WorldNs;
+using UnityEngine;
+using Zennerix.School.Subject;
+using Xunit;
+
+namespace ProjectSchool.GameTests
+{
+    public class ClubTests
+    {
+        static CharacterModule Characters => Module<CharacterModule>.Instance;
+
+        // a room of the template dragged out with the organization builder, its desk placed
+        static Organization BuildRoom(long templateId, int at, int width)
+        {
+            var organizations = Module<OrganizationModule>.Instance;
+            var map = Module<MapModule>.Instance;
+            Assert.True(organizations.TryGetOrganizationTemplete(templateId, out Organization template));
+            var facilityTemplate = template.BuildFacility.facility;
+            var room = map.CreateNewRoomFromFacility(facilityTemplate);
+            var cells = new List<Vector3Int>();
+            for (int x = at; x < at + width; x++)
+                for (int z = 2; z < 5; z++)
+                    cells.Add(new Vector3Int(x, 0, z));
+            map.AddRoomPoints(room, cells);
+            var organization = organizations.CreateOrganizationFromTemplate(template, map.FacilitySubModule.CreateNewFacility(room, facilityTemplate));
+            organization.SetNewInstanceNumber();
+            organization.SetParent(organizations.RootOrganization);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(at, 0, 2), default, Vector3.one);
+            return organization;
+        }
+
+        // research unlocks the clubs; a class of two students, and the basketball club's room with its court, its coach and the two students
+        static ClubBase ClubWithMembers()
+        {
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2302);
+            var cls = (Class)BuildRoom(6, 2, 3);
+            var students = new List<Zennerix.CharacterSystem.CharacterEntity>();
+            for (int i = 0; i < 2; i++)
+            {
+                var student = Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+                Assert.True(cls.ClassMember.SetupCharacter(student));
+                students.Add(student);
+            }
+            var room = BuildRoom(8, 6, 3);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(4, new Vector3Int(7, 0, 3), default, Vector3.one);
+            Assert.True(Play.Until(() => room.isEnable, 120));
+            Assert.True(Module<ClubModule>.Instance.TryGetClub(1, out var club));
+            var coach = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
+            Assert.True(club.ClubWidget.coachJobSlot.SetupCharacter(coach));
+            foreach (var student in students)
+                Assert.True(club.ClubWidget.memberJobslot.SetupCharacter(student));
+            Play.Frames(5);
+            return club;
+        }
+
+        [Fact]
+        public void TheTrainingPlanPutsAMemberOnTheCourtAndTheDaysTrainHim() => GameProcess.Run(typeof(ClubTests), nameof(Training));
+
+        static void Training()
+        {
+            Play.NewGame();
+            var club = ClubWithMembers();
+            Assert.Single(club.ClubWidget.Courts);
+            var room = club.ClubWidget.organization;
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(room);
+            Play.Frames(2);
+            var clubUI = ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>();
+            Play.Click(clubUI.transform, "TrainPlan");
+            Play.Frames(2);
+            var panel = (ClubTrainPlanPanel)UI_Main.Instance.ClubCharacterPlanPanel;
+            Assert.NotNull(panel);
+            // the members' list: a click on a member puts him on the court's free position
+            var cell = panel.transform.Find("Members/Content").GetComponentsInChildren<ProjectSchoolNs.UINs.ListViewNs.IListViewCell>().First(c => c.IsVisible);
+            var member = ((Zennerix.CharacterSystem.CharacterEntity)cell.Data).Job as Student;
+            Assert.False(member.clubMember.HasStrategyPos);
+            cell.Context.ListView.SelectCell(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), cell);
+            Assert.Same(club.ClubWidget.Courts[0], member.clubMember.StrategyCourt);
+            Play.Click(panel.transform, "Apply");
+            Play.Frames(2);
+            // the days run: at the club hour the court trains its member
+            var power = member.clubMember.ability.power;
+            var other = club.ClubWidget.MemberDict.Values.Single(m => m != member.clubMember);
+            var otherPower = other.ability.power;
+            var time = Module<TimeModule>.Instance;
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(timeControl, "Speed4");
+                return member.clubMember.ability.power > power;
+            }, 40000));
+            Assert.True(Module<ClubModule>.Instance.isClubLesson);
+            // the member left off the court's single position is not trained
+            Assert.Equal(otherPower, other.ability.power);
+        }
+    }
+}
