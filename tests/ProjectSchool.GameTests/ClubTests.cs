@@ -102,5 +102,28 @@ namespace ProjectSchool.GameTests
             // the member left off the court's single position is not trained
             Assert.Equal(otherPower, other.ability.power);
         }
+    
+        [Fact]
+        public void TheMileStonePanelShowsTheClubsLevelsAndTheirRewards() => GameProcess.Run(typeof(ClubTests), nameof(MileStones));
+
+        static void MileStones()
+        {
+            Play.NewGame();
+            var club = ClubWithMembers();
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(club.ClubWidget.organization);
+            Play.Frames(2);
+            var clubUI = ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>();
+            Play.Click(clubUI.transform, "MileStone");
+            Play.Frames(2);
+            var panel = Object.FindObjectOfType<ClubMileStonePanel>();
+            Assert.Same(panel, UI_Main.Instance.currentState);
+            // the club's levels: the first reached, the next one locked behind the first spot's title, and the club's match button
+            var levels = panel.transform.Find("Detail/Content/Levels");
+            Assert.Equal(2, levels.childCount);
+            Assert.True(levels.GetChild(0).Find("Content").gameObject.activeSelf);
+            Assert.True(levels.GetChild(1).Find("Lock").gameObject.activeSelf);
+            Assert.Contains("市赛区", levels.GetChild(1).Find("Lock/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal(club.ClubConfig.GetMatchName(), panel.transform.Find("Match/Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+        }
     }
 }
