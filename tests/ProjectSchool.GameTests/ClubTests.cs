@@ -121,6 +121,8 @@ namespace ProjectSchool.GameTests
             var levels = panel.transform.Find("Detail/Content/Levels");
             Assert.Equal(2, levels.childCount);
             Assert.True(levels.GetChild(0).Find("Content").gameObject.activeSelf);
+            // the first level's reward: the court that the research unlocked with the club
+            Assert.Equal("Basketball court", levels.GetChild(0).Find("Content/Rewards").GetComponentInChildren<EffectBar>().transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text);
             Assert.True(levels.GetChild(1).Find("Lock").gameObject.activeSelf);
             Assert.Contains("市赛区", levels.GetChild(1).Find("Lock/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
             Assert.Equal(club.ClubConfig.GetMatchName(), panel.transform.Find("Match/Name").GetComponent<TMPro.TextMeshProUGUI>().text);
