@@ -82,7 +82,7 @@ namespace ProjectSchool.GameTests
             var cell = panel.transform.Find("Members/Content").GetComponentsInChildren<ProjectSchoolNs.UINs.ListViewNs.IListViewCell>().First(c => c.IsVisible);
             var member = ((Zennerix.CharacterSystem.CharacterEntity)cell.Data).Job as Student;
             Assert.False(member.clubMember.HasStrategyPos);
-            cell.Context.ListView.SelectCell(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), cell);
+            Play.Click(((Component)cell).transform, "");
             Assert.Same(club.ClubWidget.Courts[0], member.clubMember.StrategyCourt);
             Play.Click(panel.transform, "Apply");
             Play.Frames(2);
