@@ -86,6 +86,7 @@ namespace ProjectSchool.GameTests
             Assert.Same(club.ClubWidget.Courts[0], member.clubMember.StrategyCourt);
             Play.Click(panel.transform, "Apply");
             Play.Frames(2);
+            Assert.True(panel == null);
             // the days run: at the club hour the court trains its member
             var power = member.clubMember.ability.power;
             var other = club.ClubWidget.MemberDict.Values.Single(m => m != member.clubMember);
