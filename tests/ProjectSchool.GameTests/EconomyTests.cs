@@ -140,6 +140,35 @@ namespace ProjectSchool.GameTests
             Assert.False(list.Find("Null").gameObject.activeSelf);
         }
 
+        [Fact]
+        public void AnInvestmentIsBoughtFromItsPlotOnTheMap() => GameProcess.Run(typeof(EconomyTests), nameof(Investment));
+
+        // The plot's title beside the school selects it; its inspector's button asks, and "投资" pays the next level's cost
+        // into the day's ledger and raises the plot's level.
+        static void Investment()
+        {
+            Play.NewGame();
+            var school = Module<SchoolModule>.Instance;
+            var block = Assert.Single(Module<ProjectSchoolNs.OtherForcesNs.OtherForcesModule>.Instance.investmentBlocks.Values);
+            var product = block.investmentProduct;
+            Assert.Equal(0, product.CurrentLevel);
+            Play.Click(UI_Main.Instance.FacilityUIRoot.GetComponentInChildren<InvestmentProductTitle>().transform, "Button");
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.OtherForcesNs.InvestmentProductInspector>().transform;
+            Assert.Equal("1000￥", inspector.Find("LevelUpData/Cost").GetComponent<TextMeshProUGUI>().text);
+
+            var money = school.money;
+            var spent = Module<DataModule>.Instance.today.totalOut;
+            Play.Click(inspector, "Investment");
+            Play.Frames(1);
+            ClickBoxButton("投资");
+            Assert.Equal(1, product.CurrentLevel);
+            Assert.Equal(money - 1000, school.money);
+            Assert.Equal(spent - 1000, Module<DataModule>.Instance.today.totalOut);
+            Assert.True(block.LevelDisplay[1].activeSelf && !block.LevelDisplay[0].activeSelf);
+            Assert.True(inspector.Find("MaxLevel").gameObject.activeSelf);
+        }
+
         // a research room dragged out with the organization builder, its desk placed and a new teacher in its job slot
         static CharacterEntity BuildResearchRoomWithATeacher()
         {
@@ -160,6 +189,10 @@ namespace ProjectSchool.GameTests
             Assert.True(organization.JobSlotDict.Values.First().SetupCharacter(teacher));
             return teacher;
         }
+
+        // the button of that text on a shown message box
+        static void ClickBoxButton(string text) => UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().SelectMany(b => b.ButtonRoot.GetComponentsInChildren<UnityEngine.UI.Button>())
+            .First(b => b.GetComponentInChildren<TMP_Text>().text == text).onClick.Invoke();
 
         static Transform OpenFinanceTab()
         {
