@@ -169,6 +169,58 @@ namespace ProjectSchool.GameTests
             Assert.True(inspector.Find("MaxLevel").gameObject.activeSelf);
         }
 
+        [Fact]
+        public void AStoreSellsItsStockToAStudent() => GameProcess.Run(typeof(EconomyTests), nameof(Store));
+
+        // A store room with its desk and a counter, stocked with its default item: a student nearby is drawn to the counter,
+        // buys, and the sale's price goes to the school.
+        static void Store()
+        {
+            Play.NewGame();
+            var organization = BuildRoom(4, new Vector3Int(2, 0, 2), 2, 4);
+            var module = organization.modules.OfType<Zennerix.OrganizationSystem.SchoolStoreModule>().Single();
+            var bread = module.slots[0].item;
+            Assert.Equal("Bread", bread.name);
+            var characters = Module<CharacterModule>.Instance;
+            var student = characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+            // come in through the gate, as an arriving student does
+            student.SetVisable(true);
+            student.SetPosition(Module<MapModule>.Instance.MaplandSubModule.GetGatePosition(0));
+            var school = Module<SchoolModule>.Instance;
+            var sales = 0;
+            school.onMoneyChange += (count, type) => { if (type == ProjectSchoolNs.SchoolNs.MoneyUseType.Sales) sales += count; };
+            var time = Module<TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Normal)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed1");
+                return student.BagItem.Any(i => i.template == bread);
+            }, 20000));
+            Assert.True(sales > 0);
+            Assert.Equal(1, Module<ProjectSchoolNs.GameItemNs.GameItemModule>.Instance.QuantityPurchasedToday[bread.Id]);
+        }
+
+        // a room of that organization template dragged out with the organization builder, with those furniture placed in it
+        static Organization BuildRoom(long templateId, Vector3Int corner, params long[] furniture)
+        {
+            var organizations = Module<OrganizationModule>.Instance;
+            var map = Module<MapModule>.Instance;
+            Assert.True(organizations.TryGetOrganizationTemplete(templateId, out Organization template));
+            var facilityTemplate = template.BuildFacility.facility;
+            var room = map.CreateNewRoomFromFacility(facilityTemplate);
+            map.AddRoomPoints(room, new List<Vector3Int> { corner, corner + new Vector3Int(1, 0, 0), corner + new Vector3Int(0, 0, 1), corner + new Vector3Int(1, 0, 1) });
+            var facility = map.FacilitySubModule.CreateNewFacility(room, facilityTemplate);
+            var organization = organizations.CreateOrganizationFromTemplate(template, facility);
+            organization.SetNewInstanceNumber();
+            organization.SetParent(organizations.RootOrganization);
+            for (int i = 0; i < furniture.Length; i++)
+            {
+                map.MapFurnitureSubModule.CreateNewFurniture(furniture[i], corner + new Vector3Int(i, 0, 0), default, Vector3.one);
+            }
+            Assert.True(Play.Until(() => organization.isEnable, 120));
+            return organization;
+        }
+
         // a research room dragged out with the organization builder, its desk placed and a new teacher in its job slot
         static CharacterEntity BuildResearchRoomWithATeacher()
         {
