@@ -200,6 +200,35 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1, Module<ProjectSchoolNs.GameItemNs.GameItemModule>.Instance.QuantityPurchasedToday[bread.Id]);
         }
 
+        [Fact]
+        public void ARivalSchoolsMailIsReadFromItsReminder() => GameProcess.Run(typeof(EconomyTests), nameof(RivalMail));
+
+        // As the clock runs the rival school writes; its reminder sits on the HUD, and a click on it opens the letter in the
+        // rival school's message box and takes it out of the mailbox.
+        static void RivalMail()
+        {
+            Play.NewGame();
+            var forces = Module<ProjectSchoolNs.OtherForcesNs.OtherForcesModule>.Instance;
+            var time = Module<TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Normal)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed1");
+                return forces.FriendlySchoolMailReminders.Count > 0;
+            }, 20000));
+            var (mailId, reminder) = forces.FriendlySchoolMailReminders.Single();
+            Assert.Same(ReminderUIPanel.Instance.Root, reminder.transform.parent);
+            Assert.True(Module<ProjectSchoolNs.MailNs.MailModule>.Instance.TryGetMail(mailId, out ProjectSchoolNs.OtherForcesNs.FriendlySchoolMail mail));
+
+            reminder.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Play.Frames(1);
+            var box = UnityEngine.Object.FindObjectOfType<FriendlySchoolMailMessage>();
+            Assert.Equal("Our students say hello to yours.", box.transform.Find("Info").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("来自Rival School", box.transform.Find("School/Name").GetComponent<TextMeshProUGUI>().text);
+            Assert.False(Module<ProjectSchoolNs.MailNs.MailModule>.Instance.TryGetMail(mailId, out ProjectSchoolNs.OtherForcesNs.FriendlySchoolMail _));
+            Assert.Empty(forces.FriendlySchoolMailReminders);
+        }
+
         // a room of that organization template dragged out with the organization builder, with those furniture placed in it
         static Organization BuildRoom(long templateId, Vector3Int corner, params long[] furniture)
         {
