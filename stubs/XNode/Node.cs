@@ -298,8 +298,8 @@ namespace XNode
         public class HideInNodeUI : Attribute { }
 
         /// <summary>
-        /// A port drawn as its label alone (a flow link without a value; a behaviour node's CharacterBehaviour.Empty field is one
-        /// too, marked or not). Its direction follows the
+        /// A port drawn as its label alone (a flow link without a value; a behaviour node's CharacterBehaviour.Empty field and a
+        /// mission node's MissionActionLink field are ones too, marked or not). Its direction follows the
         /// names the game's nodes give these links: the entry links ("trigger", "ActionTrigger",
         /// "inNode", "parent") are inputs, the exits ("onTrigger", "True", "outNode", "child"...) outputs.
         /// </summary>

@@ -1,15 +1,18 @@
+using System.Linq;
 using System.Collections.Generic;
 using FrameworkNs;
 using FrameworkNs.UINs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.CourseNs;
+using ProjectSchoolNs.ExamNs;
 using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -18,6 +21,21 @@ namespace ProjectSchool.GameTests
     {
         [Fact]
         public void AClassGetsALessonPlanThroughTheCoursePanelAndItIsTaught() => GameProcess.Run(typeof(CourseTests), nameof(Courses));
+
+        [Fact]
+        public void AClassSitsTheExamThroughItsPanelAndTheClockGoesOn() => GameProcess.Run(typeof(CourseTests), nameof(Exam));
+
+        [Fact]
+        public void AutoPlanFromTheSchedulePageFillsTheClassLessonPlan() => GameProcess.Run(typeof(CourseTests), nameof(AutoPlan));
+
+        [Fact]
+        public void TheClassInspectorsScheduleBarEditsTheClassInTheCoursePanel() => GameProcess.Run(typeof(CourseTests), nameof(ScheduleBar));
+
+        [Fact]
+        public void TheHudsExamReminderShowsOnceTheSchoolHasStudents() => GameProcess.Run(typeof(CourseTests), nameof(ExamReminder));
+
+        [Fact]
+        public void ATeachingPipelineIsPlannedOnItsTabFromAStudentSourceToAFirstYearClass() => GameProcess.Run(typeof(CourseTests), nameof(Pipeline));
 
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
@@ -77,6 +95,201 @@ namespace ProjectSchool.GameTests
             Module<TimeModule>.Instance.SetSimulationSpeed(SimulationSpeedType.Quadruple);
             Assert.True(Play.Until(() => taught.Exists(l => l.Course == literature && l.IsNormalEnd), 6000));
             Assert.Equal(1, lessons.StudyLessonCountDict[literature.Id]);
+        }
+
+        // the bottom panel's course button opens the course panel
+        static Transform OpenCoursePanel()
+        {
+            var hud = UI_Main.Instance;
+            hud.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            Assert.Same(hud.CoursePanel, hud.currentState);
+            return hud.CoursePanel.transform;
+        }
+
+        static void AutoPlan()
+        {
+            Play.NewGame();
+            var cls = BuildClassWithStudents();
+            var lessons = Module<LessonModule>.Instance;
+            var page = OpenCoursePanel().Find("Pages/Schedule");
+            // auto-plan stays locked until the second research stage is researched
+            Assert.False(page.Find("Content/AutoPlan").GetComponent<Button>().interactable);
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2302);
+            UI_Main.Instance.PopAllStates();
+            page = OpenCoursePanel().Find("Pages/Schedule");
+            Assert.True(page.Find("Content/AutoPlan").GetComponent<Button>().interactable);
+
+            // its button, once confirmed, sets as many of the class's lessons as the students' major has course points (a science and a culture lesson)
+            var plan = lessons.GetClassLessonPlanFromClass(cls);
+            Assert.DoesNotContain(plan.LessonSlots, s => s.SlotType == ClassLessonSlotMask.Normal && s.BasicLayer.IsSet);
+            Play.Click(page, "Content/AutoPlan");
+            Play.Frames(1);
+            Confirm("自动排课");
+            var planned = plan.LessonSlots.Where(s => s.SlotType == ClassLessonSlotMask.Normal && s.BasicLayer.IsSet).Select(s => s.BasicLayer.CategoryType).ToList();
+            Assert.Equal(2, planned.Count);
+            Assert.Contains(CategoryType.science, planned);
+            Assert.Contains(CategoryType.culture, planned);
+        }
+
+        static void ScheduleBar()
+        {
+            Play.NewGame();
+            var cls = BuildClassWithStudents();
+            // a click on the classroom opens its inspector, with the class's schedule bar for today
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(cls);
+            Play.Frames(2);
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var bar = ObjectInspectorPanel.Instance.GetComponentInChildren<SchduleBar>();
+            Assert.Same(cls, bar.curClass);
+
+            // its edit button opens the course panel on the schedule page with that class
+            Play.Click(bar.transform, "Edit");
+            Play.Frames(2);
+            Assert.Same(UI_Main.Instance.CoursePanel, UI_Main.Instance.currentState);
+            var page = UI_Main.Instance.CoursePanel.transform.Find("Pages/Schedule");
+            Assert.True(page.gameObject.activeInHierarchy);
+            Assert.Same(cls, page.GetComponent<ClassScheduleUI>().ClassLessonPlanUI.CurClass);
+        }
+
+        static void ExamReminder()
+        {
+            Play.NewGame();
+            // a school without students shows no exam reminder
+            var reminder = UI_Main.Instance.MainUIPanel.transform.Find("ExamTips");
+            Assert.False(reminder.gameObject.activeSelf);
+
+            // with a class of two students it shows, from the next five minutes' preview, how many of them would pass the coming exam
+            BuildClassWithStudents();
+            Assert.True(reminder.gameObject.activeSelf);
+            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Speed1");
+            Assert.True(Play.Until(() => reminder.Find("Total").GetComponent<TMPro.TextMeshProUGUI>().text == "/2", 3000));
+            var passing = Module<ExaminationModule>.Instance.PerformanceSchoolExamResult.PassedCount;
+            Assert.Equal($"{passing}", reminder.Find("Progress").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+            // its tip counts the days left to the exam day
+            var time = reminder.Find("Tips/TimeRemaining").GetComponent<TMPro.TextMeshProUGUI>().text;
+            Assert.StartsWith($"{4 - Module<TimeModule>.Instance.Day}", time);
+        }
+
+        static void Pipeline()
+        {
+            Play.NewGame();
+            var cls = BuildClassWithStudents();
+            var pipelines = Module<TeachingPipelineModule>.Instance;
+            // the town's student source is joined through its inspector; its first applicants wait on the recruit page
+            var town = Module<StudentSourcesModule>.Instance.localStudentSource;
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject((OutsideStudentSource)town.owner);
+            Play.Click(ObjectInspectorPanel.Instance.GetComponentInChildren<StudentSourceInspector>().transform, "KnockDoor");
+            Play.Click(UI_Main.Instance.currentState.transform, "Confirm");
+            Play.Frames(1);
+            Play.Click(UI_Main.Instance.currentState.transform, "Confirm");
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState == UI_Main.Instance.recruitPanel));
+            var applicants = town.GetRecruitableStudents().ToList();
+            Assert.NotEmpty(applicants);
+            UI_Main.Instance.PopAllStates();
+
+            // the pipeline tab shows once the second research stage unlocks it
+            var panel = OpenCoursePanel();
+            Assert.False(panel.Find("Tabs/Pipeline").gameObject.activeSelf);
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2302);
+            Assert.True(panel.Find("Tabs/Pipeline").gameObject.activeSelf);
+            panel.Find("Tabs/Pipeline").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            var page = panel.Find("Pages/Pipeline");
+            Assert.True(page.gameObject.activeInHierarchy);
+            Assert.True(page.Find("Empty").gameObject.activeSelf);
+
+            // a new plan takes the town's student source, picked in its box
+            Play.Click(page, "Empty/Create");
+            Play.Frames(1);
+            var candidate = System.Array.Find(Object.FindObjectsOfType<StudentSourceCandidateBlock>(), b => b.nameText.text == town.config.siteNameI18n.GetText());
+            candidate.toggle.isOn = true;
+            Confirm("选择生源点");
+            var pipeline = Assert.Single(pipelines.pipelines);
+            Assert.Same(town, pipeline.studentSource);
+            Assert.False(page.Find("Empty").gameObject.activeSelf);
+            Assert.NotNull(page.Find("Tabs").GetComponentInChildren<TeachingPipelineTab>());
+            Assert.Equal(town.config.siteNameI18n.GetText(), page.Find("Main/Source/Has/Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+            // the first grade's add button picks the class, which the plan then fills with the source's applicants
+            Play.Click(page, "Main/Classes/Grade1/Empty/Add");
+            Play.Frames(1);
+            var classBlock = Object.FindObjectOfType<TeachingPipelineClassCandidateBlock>();
+            Assert.Same(cls, classBlock.curClass);
+            classBlock.toggle.isOn = true;
+            Confirm("选择班级");
+            Assert.Same(cls, Assert.Single(pipeline.classes[0]));
+            Assert.True(page.Find("Main/Classes/Grade1/List").gameObject.activeSelf);
+            Assert.Same(cls, page.Find("Main/Classes/Grade1/List/Classes").GetComponentInChildren<ClassElementUI>().data);
+            Assert.Empty(town.GetRecruitableStudents());
+            Assert.Equal(2 + applicants.Count, cls.ClassMember.MemberCount);
+            Assert.All(applicants, a => Assert.Contains(Characters.GetCharacterEntity(a.Character.Id), cls.ClassMember.GetMembers()));
+            Assert.False(pipeline.IsError(out _, out _));
+        }
+
+        // the confirm button of the message box with that title
+        static void Confirm(string title)
+        {
+            var box = System.Array.Find(Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text == title);
+            box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+        }
+
+        static void Exam()
+        {
+            Play.NewGame();
+            var cls = BuildClassWithStudents();
+            var time = Module<TimeModule>.Instance;
+            var exams = Module<ExaminationModule>.Instance;
+            var game = Module<ExaminationMiniGameModule>.Instance;
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            // a teaching pipeline holds the class in its first grade
+            var pipeline = Module<TeachingPipelineModule>.Instance.AddPipeline(Module<StudentSourcesModule>.Instance.localStudentSource);
+            pipeline.AddClass(cls);
+            // the clock run with the HUD's fastest speed (the game sets it back to normal at each day's start)
+            bool Run(System.Func<bool> done) => Play.Until(() =>
+            {
+                if (done())
+                {
+                    return true;
+                }
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                {
+                    Play.Click(timeControl, "Speed4");
+                }
+                return false;
+            }, 100000);
+
+            // at the semester's exam point the exam mini-game opens its panel with a copy of each student at a desk
+            Assert.True(Run(() => game.panel), $"{time.GameDateTime}");
+            Assert.True(game.panel.gameObject.activeSelf);
+            Assert.Equal(2, game.ShowStudents.Count);
+
+            // the player starts it; balloons rise over the students for the exam's seconds, then the whistle's box ends it
+            Confirm("学生们开始考试了");
+            Assert.True(game.isOnExam);
+            Assert.True(Play.Until(() => !game.isOnExam, 2000));
+            Assert.Equal("0", game.panel.transform.Find("Time").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Confirm("考试结束");
+
+            // the class's students got their scores and the result panel shows them
+            Assert.True(Play.Until(() => Object.FindObjectOfType<ExamPerformancePanel>(), 600));
+            Assert.False(game.panel.gameObject.activeSelf);
+            Assert.Equal(2, exams.SchoolExamResult.TotalCount);
+            Assert.All(cls.GetAllStudents(), s => Assert.Same(s, cls.examinationResult.PassedResults.Concat(cls.examinationResult.FailResults).Single(r => r.character == s).character));
+
+            // closing it and the student sources' summary ends the exam mission, and the clock goes on into next month's first school day
+            Play.Click(Object.FindObjectOfType<ExamPerformancePanel>().transform, "Close");
+            Play.Frames(1);
+            Play.Click(Object.FindObjectOfType<StudentSourceSummaryPanel>().transform, "Confirm");
+            Assert.True(Run(() => time.TimePoint.Month == 2 && time.IsGameDayStart), $"{time.GameDateTime}");
+            Assert.Equal(1, exams.ExamCount);
+            Assert.Single(exams.ExamResultRecords);
+            Assert.False(time.IsTimeLock);
+            // the exam moved the class up a grade, and the pipeline with it
+            Assert.Equal(2, cls.gridLevel);
+            Assert.Same(cls, Assert.Single(pipeline.classes[1]));
+            Assert.Empty(pipeline.classes[0]);
         }
     }
 }
