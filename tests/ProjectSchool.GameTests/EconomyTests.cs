@@ -250,6 +250,66 @@ namespace ProjectSchool.GameTests
             Assert.Equal(new List<long> { 2311 }, chosen);
         }
 
+        [Fact]
+        public void AClassGraduatesAtTheYearsExamAndTheSchoolLevelRises() => GameProcess.Run(typeof(EconomyTests), nameof(Graduation));
+
+        // A third-year class sits the exam that closes the school's year: its student graduates, the graduation challenge
+        // completes, and its reward lifts the school's score past the level's threshold.
+        static void Graduation()
+        {
+            Play.NewGame();
+            var characters = Module<CharacterModule>.Instance;
+            var organizations = Module<OrganizationModule>.Instance;
+            var map = Module<MapModule>.Instance;
+            Assert.True(organizations.TryGetOrganizationTemplete(6, out Organization template));
+            var facilityTemplate = template.BuildFacility.facility;
+            var room = map.CreateNewRoomFromFacility(facilityTemplate);
+            var cells = new List<Vector3Int>();
+            for (int x = 2; x < 5; x++)
+                for (int z = 2; z < 5; z++)
+                    cells.Add(new Vector3Int(x, 0, z));
+            map.AddRoomPoints(room, cells);
+            var cls = (Class)organizations.CreateOrganizationFromTemplate(template, map.FacilitySubModule.CreateNewFacility(room, facilityTemplate));
+            cls.SetNewInstanceNumber();
+            cls.SetParent(organizations.RootOrganization);
+            cls.ChangeGrade(3);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            var student = characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 3, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+            Assert.True(cls.ClassMember.SetupCharacter(student));
+
+            // the exam: its mini-game started and ended through its boxes, the result panel and the sources' summary closed
+            var time = Module<TimeModule>.Instance;
+            var game = Module<ProjectSchoolNs.ExamNs.ExaminationMiniGameModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (!game.panel && time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                return game.panel;
+            }, 100000), $"{time.GameDateTime}");
+            ClickBoxButton("学生们开始考试了", 0);
+            Assert.True(Play.Until(() => !game.isOnExam, 2000));
+            ClickBoxButton("考试结束", 0);
+            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>(), 600));
+            Play.Click(UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>().transform, "Close");
+            Play.Frames(1);
+            Play.Click(UnityEngine.Object.FindObjectOfType<StudentSourceSummaryPanel>().transform, "Confirm");
+
+            var statistics = Module<ProjectSchoolNs.StatisticsNs.StatisticsModule>.Instance;
+            Assert.True(Play.Until(() => statistics.graduatesCount == 1, 600));
+            Assert.DoesNotContain(student, characters.StudentSubModule.studentList);
+            Assert.Single(characters.StudentSubModule.GraduateAppearanceList);
+
+            // the graduation challenge's reward raises the school's score to the next level
+            var challenges = Module<ProjectSchoolNs.ChallengeNs.ChallengeModule>.Instance;
+            Assert.True(challenges.TryGetChallengeInfo(2003, out var graduate));
+            Assert.True(graduate.IsCompleted);
+            var school = Module<SchoolModule>.Instance;
+            Assert.Equal(1, school.schoolLv);
+            challenges.ReceiveRewards(2003);
+            Play.Frames(2);
+            Assert.Equal(2, school.schoolLv);
+        }
+
         // a room of that organization template dragged out with the organization builder, with those furniture placed in it
         static Organization BuildRoom(long templateId, Vector3Int corner, params long[] furniture)
         {
@@ -291,6 +351,10 @@ namespace ProjectSchool.GameTests
             Assert.True(organization.JobSlotDict.Values.First().SetupCharacter(teacher));
             return teacher;
         }
+
+        // the button at that index on the shown message box of that title
+        static void ClickBoxButton(string title, int index) => UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().First(b => b.Title.text == title)
+            .ButtonRoot.GetComponentsInChildren<UnityEngine.UI.Button>()[index].onClick.Invoke();
 
         // the button of that text on a shown message box
         static void ClickBoxButton(string text) => UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().SelectMany(b => b.ButtonRoot.GetComponentsInChildren<UnityEngine.UI.Button>())
