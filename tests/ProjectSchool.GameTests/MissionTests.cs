@@ -8,6 +8,7 @@ using ProjectSchoolNs.ChallengeNs;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.EndingNS;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -22,6 +23,9 @@ namespace ProjectSchool.GameTests
 
         [Fact]
         public void AChallengeCompletesAndPays() => GameProcess.Run(typeof(MissionTests), nameof(ChallengeCompletes));
+
+        [Fact]
+        public void TheEndingGoalIsChosenItsProgressMovesAndTheReportShowsTheSchool() => GameProcess.Run(typeof(MissionTests), nameof(EndingGoalAndReport));
 
         static MissionUIBlock TutorialBlock() => System.Linq.Enumerable.FirstOrDefault(MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionUIBlock>(), b => b.current.MissionId == 1001);
 
@@ -69,6 +73,28 @@ namespace ProjectSchool.GameTests
             var characters = Module<CharacterModule>.Instance;
             characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
             Assert.True(level.IsCompleted);
+        }
+    
+        static void EndingGoalAndReport()
+        {
+            Play.NewGame();
+            // After the tutorial's mission, the ending mission asks for the school's goal.
+            UI_Main.Instance.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState is EndingGoalSelectPanel, 900));
+            var select = (EndingGoalSelectPanel)UI_Main.Instance.currentState;
+            Assert.Equal("美丽校园", select.goalBlocks[1].titleText.text);
+            select.goalBlocks[0].toggle.isOn = true;
+            var ending = Module<EndingModule>.Instance;
+            var goal = ending.goals[0];
+            Assert.Same(goal, ending.currentTrace);
+            Assert.True(Play.Until(() => Module<MissionModule>.Instance.IsCompletedMission(1003), 60));
+            Assert.Equal("桃李满园：阶段1", goal.missionBlock.missionTitle.text);
+
+            // A student recruited moves the goal's task on.
+            var characters = Module<CharacterModule>.Instance;
+            characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+            Assert.Equal(1, goal.stages[0].tasks[0].progress);
+            Play.Frames(30);
         }
     }
 }
