@@ -94,7 +94,13 @@ namespace ProjectSchool.GameTests
             var characters = Module<CharacterModule>.Instance;
             characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
             Assert.Equal(1, goal.stages[0].tasks[0].progress);
-            Play.Frames(30);
+
+            // The ending's mission, as the finished goal's ending button opens it, shows the report of this school.
+            Module<MissionModule>.Instance.OpenGraphMission(ending.config.endingMissionID);
+            Assert.True(Play.Until(() => Object.FindObjectOfType<EndingReportPanel>() != null, 10));
+            var texts = Object.FindObjectOfType<EndingReportPanel>().textsToReplace;
+            Assert.Equal(Module<SchoolModule>.Instance.SchoolName + "，校长张明", texts[0].text);
+            Assert.Equal($"第{Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.Year}年第{Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.YearDay}天，0个班级，{Module<ProjectSchoolNs.StatisticsNs.StatisticsModule>.Instance.hireStaffCount}名教职工，购买0块土地", texts[1].text);
         }
     }
 }
