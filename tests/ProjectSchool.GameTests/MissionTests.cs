@@ -10,6 +10,7 @@ using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.EndingNS;
 using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.UINs.ChallengeNs;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -26,6 +27,9 @@ namespace ProjectSchool.GameTests
 
         [Fact]
         public void TheEndingGoalIsChosenItsProgressMovesAndTheReportShowsTheSchool() => GameProcess.Run(typeof(MissionTests), nameof(EndingGoalAndReport));
+
+        [Fact]
+        public void TheMilestonePanelCollectsAChallengesRewardAndPlaysAFinishedEndingStage() => GameProcess.Run(typeof(MissionTests), nameof(MilestoneRewardAndEndingStage));
 
         static MissionUIBlock TutorialBlock() => System.Linq.Enumerable.FirstOrDefault(MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionUIBlock>(), b => b.current.MissionId == 1001);
 
@@ -101,6 +105,47 @@ namespace ProjectSchool.GameTests
             var texts = Object.FindObjectOfType<EndingReportPanel>().textsToReplace;
             Assert.Equal(Module<SchoolModule>.Instance.SchoolName + "，校长张明", texts[0].text);
             Assert.Equal($"第{Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.Year}年第{Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.YearDay}天，0个班级，{Module<ProjectSchoolNs.StatisticsNs.StatisticsModule>.Instance.hireStaffCount}名教职工，购买0块土地", texts[1].text);
+        }
+
+        static void RecruitAStudent()
+        {
+            var characters = Module<CharacterModule>.Instance;
+            characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+        }
+
+        static void MilestoneRewardAndEndingStage()
+        {
+            Play.NewGame();
+            // One student recruited completes the school level's challenge; the HUD's level button opens the milestones.
+            RecruitAStudent();
+            Assert.True(Module<ChallengeModule>.Instance.TryGetChallengeInfo(2002, out var challenge));
+            Assert.True(challenge.IsCompleted);
+            Play.Click(UI_Main.Instance.transform, "MainUIPanel/SchoolInfoPanel/Level");
+            Play.Frames(2);
+            var panel = Assert.IsType<MileStonePanel>(UI_Main.Instance.currentState);
+            Assert.True(Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.IsTimeLock);
+            var element = System.Linq.Enumerable.Single(panel.DynamicChallengeRoot.GetComponentsInChildren<ChallengeElementUI>(), e => e.Info == challenge);
+
+            // Its receive button pays the reward, and the exp bar runs to the new score.
+            var gold = Module<SchoolModule>.Instance.CurrencyPacket.Gold;
+            Play.Click(element.transform, "Receive");
+            Assert.Equal(gold + 100, Module<SchoolModule>.Instance.CurrencyPacket.Gold);
+            Assert.False(challenge.IsCompleted);
+            Assert.True(Play.Until(() => panel.SchoolExpText_All.text == "10", 300));
+            Play.Click(panel.transform, "Close");
+            Play.Frames(1);
+            Assert.False(panel);
+            Assert.False(Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.IsTimeLock);
+
+            // The second student finishes the first ending goal's first stage: the milestones open on the ending page,
+            // the stage's finish plays and the goal moves on to its second stage.
+            var goal = Module<EndingModule>.Instance.goals[0];
+            RecruitAStudent();
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState is MileStonePanel, 30));
+            panel = (MileStonePanel)UI_Main.Instance.currentState;
+            Assert.True(panel.endingPage.gameObject.activeInHierarchy);
+            Assert.True(Play.Until(() => goal.progress == 1, 300));
+            Assert.True(Play.Until(() => panel.endingPage.goalBlocks[0].totalProgressText.text == "1/2", 300));
         }
     }
 }
