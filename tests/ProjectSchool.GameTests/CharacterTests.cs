@@ -74,6 +74,7 @@ namespace ProjectSchool.GameTests
             Play.NewGame();
             var first = RecruitStudent();
             var second = RecruitStudent();
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             var start = first.Position;
             Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Speed1");
             Assert.True(Play.Until(() => Vector3.Distance(first.Position, start) > 1));

@@ -107,6 +107,13 @@ namespace ProjectSchool.GameTests
             Assert.Equal($"第{Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.Year}年第{Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.YearDay}天，0个班级，{Module<ProjectSchoolNs.StatisticsNs.StatisticsModule>.Instance.hireStaffCount}名教职工，购买0块土地", texts[1].text);
         }
 
+        /// <summary>A reached ending stage opens the milestones, which stop the clock: the player closes them.</summary>
+        public static void CloseTheMilestones()
+        {
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState is MileStonePanel, 30));
+            Play.Click(((MileStonePanel)UI_Main.Instance.currentState).transform, "Close");
+        }
+
         static void RecruitAStudent()
         {
             var characters = Module<CharacterModule>.Instance;
