@@ -95,12 +95,21 @@ namespace ProjectSchool.GameTests
             Assert.Equal("桃李满园：阶段1", goal.missionBlock.missionTitle.text);
 
             // A student recruited moves the goal's task on.
-            var characters = Module<CharacterModule>.Instance;
-            characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+            RecruitAStudent();
             Assert.Equal(1, goal.stages[0].tasks[0].progress);
 
-            // The ending's mission, as the finished goal's ending button opens it, shows the report of this school.
-            Module<MissionModule>.Instance.OpenGraphMission(ending.config.endingMissionID);
+            // Two students finish the first stage and four the second: the milestones play each stage's end, then show
+            // the ending, whose button opens the ending's mission with the report of this school.
+            RecruitAStudent();
+            Assert.True(Play.Until(() => goal.progress == 1, 300));
+            RecruitAStudent();
+            RecruitAStudent();
+            Assert.True(Play.Until(() => goal.finished, 300));
+            var panel = Assert.IsType<MileStonePanel>(UI_Main.Instance.currentState);
+            Assert.True(panel.endingEffect.gameObject.activeSelf);
+            Assert.Equal("桃李满园", panel.endingEffect.titleText.text);
+            Play.Click(panel.endingEffect.transform, "Ending");
+            Assert.True(Module<SchoolModule>.Instance.ended);
             Assert.True(Play.Until(() => Object.FindObjectOfType<EndingReportPanel>() != null, 10));
             var texts = Object.FindObjectOfType<EndingReportPanel>().textsToReplace;
             Assert.Equal(Module<SchoolModule>.Instance.SchoolName + "，校长张明", texts[0].text);
