@@ -54,12 +54,13 @@ public class SceneObjectLibrary : MonoBehaviour
         {
             instance = this;
         }
+        // A library made on demand before the scene loaded stays the instance: the scene's objects are registered there.
         foreach (var go in sceneObjects)
         {
             if (go)
             {
-                NameObjectDict[go.name] = go;
-                ObjectNameDict[go] = go.name;
+                instance.NameObjectDict[go.name] = go;
+                instance.ObjectNameDict[go] = go.name;
             }
         }
     }

@@ -82,6 +82,16 @@ namespace ProjectSchool.GameTests
         static void EndingGoalAndReport()
         {
             Play.NewGame();
+            // The school is named on the data panel's school page: its edit button opens the school's settings.
+            Play.Click(UI_Main.Instance.transform, "MainUIPanel/SchoolInfoPanel/Data");
+            Play.Click(UI_Main.Instance.dataPanel.transform.Find("Pages/概览"), "ModifySchoolInfo");
+            var settings = UI_Main.Instance.schoolConfigPanel;
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState == settings, 120));
+            settings.shcoolNameInputField.text = "星光学园";
+            Play.Click(settings.transform, "Confirm");
+            Assert.Equal("星光学园", Module<SchoolModule>.Instance.SchoolName);
+            Assert.True(Play.Until(() => !settings.sceneSchool.activeSelf, 120));
+
             // After the tutorial's mission, the ending mission asks for the school's goal.
             UI_Main.Instance.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
             Assert.True(Play.Until(() => UI_Main.Instance.currentState is EndingGoalSelectPanel, 900));
@@ -112,7 +122,7 @@ namespace ProjectSchool.GameTests
             Assert.True(Module<SchoolModule>.Instance.ended);
             Assert.True(Play.Until(() => Object.FindObjectOfType<EndingReportPanel>() != null, 10));
             var texts = Object.FindObjectOfType<EndingReportPanel>().textsToReplace;
-            Assert.Equal(Module<SchoolModule>.Instance.SchoolName + "，校长张明", texts[0].text);
+            Assert.Equal("星光学园，校长张明", texts[0].text);
             Assert.Equal($"第{Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.Year}年第{Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.YearDay}天，0个班级，{Module<ProjectSchoolNs.StatisticsNs.StatisticsModule>.Instance.hireStaffCount}名教职工，购买0块土地", texts[1].text);
         }
 
