@@ -9,6 +9,8 @@ using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.EndingNS;
+using ProjectSchoolNs.EventCircleNs;
+using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UINs.ChallengeNs;
 using UnityEngine;
@@ -30,6 +32,9 @@ namespace ProjectSchool.GameTests
 
         [Fact]
         public void TheMilestonePanelCollectsAChallengesRewardAndPlaysAFinishedEndingStage() => GameProcess.Run(typeof(MissionTests), nameof(MilestoneRewardAndEndingStage));
+
+        [Fact]
+        public void AnEventCircleAppearsAtABenchPlaysItsDialogueAndEnds() => GameProcess.Run(typeof(MissionTests), nameof(EventCircleAtABench));
 
         static MissionUIBlock TutorialBlock() => System.Linq.Enumerable.FirstOrDefault(MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionUIBlock>(), b => b.current.MissionId == 1001);
 
@@ -172,6 +177,27 @@ namespace ProjectSchool.GameTests
             Assert.True(panel.endingPage.gameObject.activeInHierarchy);
             Assert.True(Play.Until(() => goal.progress == 1, 300));
             Assert.True(Play.Until(() => panel.endingPage.goalBlocks[0].totalProgressText.text == "1/2", 300));
+        }
+
+        static void EventCircleAtABench()
+        {
+            Play.NewGame();
+            var circles = Module<EventCircleModule>.Instance;
+            EventCircle.EventCircleInstanceV2 played = null, stopped = null;
+            circles.OnEventCirclePlay += c => played = c;
+            circles.OnEventCircleStop += c => stopped = c;
+            // A bench stands in the school; while the clock runs, its tick brings the greeting circle of the event circles' list.
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2401, new Vector3Int(6, 0, 6), default, Vector3.one);
+            Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.SetSimulationSpeed(ProjectSchoolNs.TimeNs.SimulationSpeedType.Quadruple);
+            Assert.True(Play.Until(() => played != null, 1200));
+            Assert.Equal(3001, played.Id);
+            Assert.True(Module<MissionModule>.Instance.IsOpenedOrActivedMissionById(1006));
+            // Its mission says the greeting, then the circle ends and is gone.
+            Assert.Contains(Object.FindObjectsOfType<CommonSoftMessageBoxV2>(), box => box.InfoMessage.text.EndsWith("问候：</color>早上好！今天也一起加油吧！"));
+            Assert.True(Play.Until(() => stopped == played, 600));
+            Assert.True(Module<MissionModule>.Instance.IsCompletedMission(1006));
+            Play.Frames(1);
+            Assert.False(played);
         }
     }
 }
