@@ -8,7 +8,11 @@ using ProjectSchoolNs.ChallengeNs;
 using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.EndingNS;
+using ProjectSchoolNs.EventCircleNs;
+using ProjectSchoolNs.WorldNs;
 using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.UINs.ChallengeNs;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -22,6 +26,15 @@ namespace ProjectSchool.GameTests
 
         [Fact]
         public void AChallengeCompletesAndPays() => GameProcess.Run(typeof(MissionTests), nameof(ChallengeCompletes));
+
+        [Fact]
+        public void TheEndingGoalIsChosenItsProgressMovesAndTheReportShowsTheSchool() => GameProcess.Run(typeof(MissionTests), nameof(EndingGoalAndReport));
+
+        [Fact]
+        public void TheMilestonePanelCollectsAChallengesRewardAndPlaysAFinishedEndingStage() => GameProcess.Run(typeof(MissionTests), nameof(MilestoneRewardAndEndingStage));
+
+        [Fact]
+        public void AnEventCircleAppearsAtABenchPlaysItsDialogueAndEnds() => GameProcess.Run(typeof(MissionTests), nameof(EventCircleAtABench));
 
         static MissionUIBlock TutorialBlock() => System.Linq.Enumerable.FirstOrDefault(MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionUIBlock>(), b => b.current.MissionId == 1001);
 
@@ -69,6 +82,122 @@ namespace ProjectSchool.GameTests
             var characters = Module<CharacterModule>.Instance;
             characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
             Assert.True(level.IsCompleted);
+        }
+    
+        static void EndingGoalAndReport()
+        {
+            Play.NewGame();
+            // The school is named on the data panel's school page: its edit button opens the school's settings.
+            Play.Click(UI_Main.Instance.transform, "MainUIPanel/SchoolInfoPanel/Data");
+            Play.Click(UI_Main.Instance.dataPanel.transform.Find("Pages/概览"), "ModifySchoolInfo");
+            var settings = UI_Main.Instance.schoolConfigPanel;
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState == settings, 120));
+            settings.shcoolNameInputField.text = "星光学园";
+            Play.Click(settings.transform, "Confirm");
+            Assert.Equal("星光学园", Module<SchoolModule>.Instance.SchoolName);
+            Assert.True(Play.Until(() => !settings.sceneSchool.activeSelf, 120));
+
+            // After the tutorial's mission, the ending mission asks for the school's goal.
+            UI_Main.Instance.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState is EndingGoalSelectPanel, 900));
+            var select = (EndingGoalSelectPanel)UI_Main.Instance.currentState;
+            Assert.Equal("美丽校园", select.goalBlocks[1].titleText.text);
+            select.goalBlocks[0].toggle.isOn = true;
+            var ending = Module<EndingModule>.Instance;
+            var goal = ending.goals[0];
+            Assert.Same(goal, ending.currentTrace);
+            Assert.True(Play.Until(() => Module<MissionModule>.Instance.IsCompletedMission(1003), 60));
+            Assert.Equal("桃李满园：阶段1", goal.missionBlock.missionTitle.text);
+
+            // A student recruited moves the goal's task on.
+            RecruitAStudent();
+            Assert.Equal(1, goal.stages[0].tasks[0].progress);
+
+            // Two students finish the first stage and four the second: the milestones play each stage's end, then show
+            // the ending, whose button opens the ending's mission with the report of this school.
+            RecruitAStudent();
+            Assert.True(Play.Until(() => goal.progress == 1, 300));
+            RecruitAStudent();
+            RecruitAStudent();
+            Assert.True(Play.Until(() => goal.finished, 300));
+            var panel = Assert.IsType<MileStonePanel>(UI_Main.Instance.currentState);
+            Assert.True(panel.endingEffect.gameObject.activeSelf);
+            Assert.Equal("桃李满园", panel.endingEffect.titleText.text);
+            Play.Click(panel.endingEffect.transform, "Ending");
+            Assert.True(Module<SchoolModule>.Instance.ended);
+            Assert.True(Play.Until(() => Object.FindObjectOfType<EndingReportPanel>() != null, 10));
+            var texts = Object.FindObjectOfType<EndingReportPanel>().textsToReplace;
+            Assert.Equal("星光学园，校长张明", texts[0].text);
+            Assert.Equal($"第{Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.Year}年第{Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.YearDay}天，0个班级，{Module<ProjectSchoolNs.StatisticsNs.StatisticsModule>.Instance.hireStaffCount}名教职工，购买0块土地", texts[1].text);
+        }
+
+        /// <summary>A reached ending stage opens the milestones, which stop the clock: the player closes them.</summary>
+        public static void CloseTheMilestones()
+        {
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState is MileStonePanel, 30));
+            Play.Click(((MileStonePanel)UI_Main.Instance.currentState).transform, "Close");
+        }
+
+        static void RecruitAStudent()
+        {
+            var characters = Module<CharacterModule>.Instance;
+            characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+        }
+
+        static void MilestoneRewardAndEndingStage()
+        {
+            Play.NewGame();
+            // One student recruited completes the school level's challenge; the HUD's level button opens the milestones.
+            RecruitAStudent();
+            Assert.True(Module<ChallengeModule>.Instance.TryGetChallengeInfo(2002, out var challenge));
+            Assert.True(challenge.IsCompleted);
+            Play.Click(UI_Main.Instance.transform, "MainUIPanel/SchoolInfoPanel/Level");
+            Play.Frames(2);
+            var panel = Assert.IsType<MileStonePanel>(UI_Main.Instance.currentState);
+            Assert.True(Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.IsTimeLock);
+            var element = System.Linq.Enumerable.Single(panel.DynamicChallengeRoot.GetComponentsInChildren<ChallengeElementUI>(), e => e.Info == challenge);
+
+            // Its receive button pays the reward, and the exp bar runs to the new score.
+            var gold = Module<SchoolModule>.Instance.CurrencyPacket.Gold;
+            Play.Click(element.transform, "Receive");
+            Assert.Equal(gold + 100, Module<SchoolModule>.Instance.CurrencyPacket.Gold);
+            Assert.False(challenge.IsCompleted);
+            Assert.True(Play.Until(() => panel.SchoolExpText_All.text == "10", 300));
+            Play.Click(panel.transform, "Close");
+            Play.Frames(1);
+            Assert.False(panel);
+            Assert.False(Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.IsTimeLock);
+
+            // The second student finishes the first ending goal's first stage: the milestones open on the ending page,
+            // the stage's finish plays and the goal moves on to its second stage.
+            var goal = Module<EndingModule>.Instance.goals[0];
+            RecruitAStudent();
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState is MileStonePanel, 30));
+            panel = (MileStonePanel)UI_Main.Instance.currentState;
+            Assert.True(panel.endingPage.gameObject.activeInHierarchy);
+            Assert.True(Play.Until(() => goal.progress == 1, 300));
+            Assert.True(Play.Until(() => panel.endingPage.goalBlocks[0].totalProgressText.text == "1/2", 300));
+        }
+
+        static void EventCircleAtABench()
+        {
+            Play.NewGame();
+            var circles = Module<EventCircleModule>.Instance;
+            EventCircle.EventCircleInstanceV2 played = null, stopped = null;
+            circles.OnEventCirclePlay += c => played = c;
+            circles.OnEventCircleStop += c => stopped = c;
+            // A bench stands in the school; while the clock runs, its tick brings the greeting circle of the event circles' list.
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2401, new Vector3Int(6, 0, 6), default, Vector3.one);
+            Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.SetSimulationSpeed(ProjectSchoolNs.TimeNs.SimulationSpeedType.Quadruple);
+            Assert.True(Play.Until(() => played != null, 1200));
+            Assert.Equal(3001, played.Id);
+            Assert.True(Module<MissionModule>.Instance.IsOpenedOrActivedMissionById(1006));
+            // Its mission says the greeting, then the circle ends and is gone.
+            Assert.Contains(Object.FindObjectsOfType<CommonSoftMessageBoxV2>(), box => box.InfoMessage.text.EndsWith("问候：</color>早上好！今天也一起加油吧！"));
+            Assert.True(Play.Until(() => stopped == played, 600));
+            Assert.True(Module<MissionModule>.Instance.IsCompletedMission(1006));
+            Play.Frames(1);
+            Assert.False(played);
         }
     }
 }
