@@ -50,6 +50,7 @@ namespace ProjectSchool.GameTests
                 Assert.True(cls.ClassMember.SetupCharacter(student));
                 students.Add(student);
             }
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             var room = BuildRoom(8, 6, 3);
             Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(4, new Vector3Int(7, 0, 3), default, Vector3.one);
             Assert.True(Play.Until(() => room.isEnable, 120));

@@ -61,6 +61,7 @@ namespace ProjectSchool.GameTests
                 var student = Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
                 Assert.True(cls.ClassMember.SetupCharacter(student));
             }
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             Play.Frames(10);
             return cls;
         }
