@@ -81,6 +81,14 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
         }
 
+        static void RightClick()
+        {
+            Mouse.current.rightButton.Press();
+            Play.Frames(2);
+            Mouse.current.rightButton.Release();
+            Play.Frames(2);
+        }
+
         static void Drag(Vector3Int from, Vector3Int to)
         {
             PointAt(from);
@@ -120,10 +128,7 @@ namespace ProjectSchool.GameTests
             Assert.False(site.isEmpty);
             Assert.Same(site, map.GetArea(new Vector3Int(9, 0, 8)));
             Assert.Equal(money - site.style.GetBuyPrice, school.money);
-            Mouse.current.rightButton.Press();
-            Play.Frames(2);
-            Mouse.current.rightButton.Release();
-            Play.Frames(2);
+            RightClick();
             Drag(from, to);
             Assert.True(site.isEmpty);
             Assert.Null(map.GetArea(new Vector3Int(9, 0, 8)));
@@ -204,9 +209,16 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1, chair.furniture.Id);
             Assert.Equal(money - chair.furniture.GetBuyPrice, school.money);
 
-            // Holding the mouse on a piece starts the mover; the piece follows the cursor and a click puts it down.
-            GlobalToolsModule.furnitureMover.SetData(chair);
-            GlobalToolsModule.furnitureMover.StartBuild();
+            // A right click leaves the furniture tool; holding the mouse on a piece then starts the mover, the piece
+            // follows the cursor and a click puts it down.
+            RightClick();
+            Assert.Equal(GlobalToolsModule.BuilderType.None, GlobalToolsModule.instance.currentBuilderType);
+            PointAt(Ground);
+            Mouse.current.leftButton.Press();
+            Play.Until(() => GlobalToolsModule.instance.currentBuilderType == GlobalToolsModule.BuilderType.furnitureMover, 120);
+            Mouse.current.leftButton.Release();
+            Play.Frames(2);
+            Assert.Equal(GlobalToolsModule.BuilderType.furnitureMover, GlobalToolsModule.instance.currentBuilderType);
             var target = Ground + 2 * Vector3Int.right;
             PointAt(target);
             LeftClick();
