@@ -32,6 +32,9 @@ namespace ProjectSchool.GameTests
         public void TheShopSellsAnItem() => GameProcess.Run(typeof(BuildModeTests), nameof(BuyFromTheShop));
 
         [Fact]
+        public void TheSchoolsLandShowsItsInspector() => GameProcess.Run(typeof(BuildModeTests), nameof(InspectTheLand));
+
+        [Fact]
         public void ABlueprintIsPlacedAgainAfterARestart()
         {
             var data = GameProcess.NewDataFolder();
@@ -262,6 +265,19 @@ namespace ProjectSchool.GameTests
             Assert.Equal(money - 50, school.money);
             Assert.Equal(stock - 1, shop.CurrentItemCount.value[0]);
             Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 1);
+        }
+
+        static void InspectTheLand()
+        {
+            Play.NewGame();
+            // the map's one plot is the school's own, so it has no sale marker in the way of a click: it is selected as a click selects
+            var land = Module<MapModule>.Instance.MaplandSubModule.Lands.Single();
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(land);
+            Play.Frames(2);
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<LandInspector>();
+            Assert.Equal(land.name, inspector.LandName.text);
+            Assert.False(inspector.buyBtn.interactable);
         }
 
         static void SaveBlueprint()
