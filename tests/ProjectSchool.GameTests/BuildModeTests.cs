@@ -7,6 +7,7 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.OtherForcesNs;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
@@ -248,10 +249,19 @@ namespace ProjectSchool.GameTests
             var school = Module<SchoolModule>.Instance;
             var money = school.money;
 
-            // The shop's site on the map shows its inspector, as ObjectInspectorPanel does with the site's inspector path.
-            var inspector = Zennerix.ObjectTable.GetUIDataInstanceComponment<ShopInspector>(shop.InspectorUIName, UILayer.MiddleUI);
-            shop.SetInspectorData(inspector);
-            inspector.OpenShopPanelBtn.onClick.Invoke();
+            // with dispatch unlocked by its first research node, the HUD's dispatch button opens the city map; a click on the
+            // shop's site shows its inspector in ObjectInspectorPanel
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2301);
+            Play.Frames(2);
+            var hud = UI_Main.Instance;
+            ClickTab(hud.MainButtonPanel.transform, "Dispatch");
+            Play.Frames(5);
+            var site = hud.dispatchPanel.maps[0].Targets.Single(t => t.force == shop);
+            site.building.OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<ShopInspector>();
+            Play.Click(inspector.transform, "OpenShop");
             Play.Frames(2);
             var panel = Object.FindObjectOfType<ShopPanel>();
             Assert.True(panel.isOpen);
