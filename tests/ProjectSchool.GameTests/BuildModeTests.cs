@@ -33,6 +33,14 @@ namespace ProjectSchool.GameTests
         public void TheShopSellsAnItem() => GameProcess.Run(typeof(BuildModeTests), nameof(BuyFromTheShop));
 
         [Fact]
+        public void TheShopKeepsItsStockOverASaveAndLoad()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(BuildModeTests), nameof(BuyAndSave), data);
+            GameProcess.Run(typeof(BuildModeTests), nameof(LoadTheShop), data);
+        }
+
+        [Fact]
         public void TheSchoolsLandShowsItsInspector() => GameProcess.Run(typeof(BuildModeTests), nameof(InspectTheLand));
 
         [Fact]
@@ -275,6 +283,29 @@ namespace ProjectSchool.GameTests
             Assert.Equal(money - 50, school.money);
             Assert.Equal(stock - 1, shop.CurrentItemCount.value[0]);
             Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 1);
+        }
+
+        static void BuyAndSave()
+        {
+            BuyFromTheShop();
+            // the first run's question about the user agreement is closed; the pause menu saves the game
+            Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
+            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "Save");
+            var save = Object.FindObjectOfType<SaveArchivePanel>().transform;
+            save.Find("NameInput").GetComponent<TMPro.TMP_InputField>().text = "shop";
+            Play.Click(save, "Confirm");
+            Play.Frames(1);
+        }
+
+        static void LoadTheShop()
+        {
+            Play.Click(Play.StartToMainMenu(), "MainMenu/Continue");
+            Assert.True(Play.Until(() => Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
+            // the site's shop is saved with the map: its one item comes back with the stock left after the purchase
+            var shop = Module<OtherForcesModule>.Instance.shopList.Single();
+            Assert.Single(shop.CurrentItem.value);
+            Assert.Equal(new[] { shop.sellItems[0].AddCountPerDay - 1 }, shop.CurrentItemCount.value);
         }
 
         static void InspectTheLand()
