@@ -308,6 +308,26 @@ namespace ProjectSchool.GameTests
             challenges.ReceiveRewards(2003);
             Play.Frames(2);
             Assert.Equal(2, school.schoolLv);
+
+            // the next morning the graduates pose for their photo outside the school: the shot is taken in its panel, kept in
+            // the album, and the panel closes with the scene
+            var album = Module<ProjectSchoolNs.AlbumNs.AlbumModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (!album.currentCS && time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                return UnityEngine.Object.FindObjectOfType<GraduationPhotoPanel>();
+            }, 20000), $"{time.GameDateTime}");
+            var photo = UnityEngine.Object.FindObjectOfType<GraduationPhotoPanel>().transform;
+            Play.Click(photo, "Select/TakePicture");
+            Play.Frames(2);
+            Assert.True(photo.Find("Mask").gameObject.activeSelf);
+            Play.Click(photo, "Mask/Finish");
+            Play.Frames(1);
+            Assert.False(photo.gameObject.activeSelf);
+            Assert.False(album.currentCS);
+            Assert.Single(album.GraduationPhoto);
+            Assert.Empty(characters.StudentSubModule.GraduateAppearanceList);
         }
 
         // a room of that organization template dragged out with the organization builder, with those furniture placed in it
