@@ -254,7 +254,8 @@ namespace ProjectSchool.GameTests
         public void AClassGraduatesAtTheYearsExamAndTheSchoolLevelRises() => GameProcess.Run(typeof(EconomyTests), nameof(Graduation));
 
         // A third-year class sits the exam that closes the school's year: its student graduates, the graduation challenge
-        // completes, and its reward lifts the school's score past the level's threshold.
+        // completes, and its reward lifts the school's score past the level's threshold; the next morning its graduates pose for
+        // the graduation photo.
         static void Graduation()
         {
             Play.NewGame();
