@@ -140,6 +140,197 @@ namespace ProjectSchool.GameTests
             Assert.False(list.Find("Null").gameObject.activeSelf);
         }
 
+        [Fact]
+        public void AnInvestmentIsBoughtFromItsPlotOnTheMap() => GameProcess.Run(typeof(EconomyTests), nameof(Investment));
+
+        // The plot's title beside the school selects it; its inspector's button asks, and "投资" pays the next level's cost
+        // into the day's ledger and raises the plot's level.
+        static void Investment()
+        {
+            Play.NewGame();
+            var school = Module<SchoolModule>.Instance;
+            var block = Assert.Single(Module<ProjectSchoolNs.OtherForcesNs.OtherForcesModule>.Instance.investmentBlocks.Values);
+            var product = block.investmentProduct;
+            Assert.Equal(0, product.CurrentLevel);
+            Play.Click(UI_Main.Instance.FacilityUIRoot.GetComponentInChildren<InvestmentProductTitle>().transform, "Button");
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.OtherForcesNs.InvestmentProductInspector>().transform;
+            Assert.Equal("1000￥", inspector.Find("LevelUpData/Cost").GetComponent<TextMeshProUGUI>().text);
+
+            var money = school.money;
+            var spent = Module<DataModule>.Instance.today.totalOut;
+            Play.Click(inspector, "Investment");
+            Play.Frames(1);
+            ClickBoxButton("投资");
+            Assert.Equal(1, product.CurrentLevel);
+            Assert.Equal(money - 1000, school.money);
+            Assert.Equal(spent - 1000, Module<DataModule>.Instance.today.totalOut);
+            Assert.True(block.LevelDisplay[1].activeSelf && !block.LevelDisplay[0].activeSelf);
+            Assert.True(inspector.Find("MaxLevel").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AStoreSellsItsStockToAStudent() => GameProcess.Run(typeof(EconomyTests), nameof(Store));
+
+        // A store room with its desk and a counter, stocked with its default item: a student nearby is drawn to the counter,
+        // buys, and the sale's price goes to the school.
+        static void Store()
+        {
+            Play.NewGame();
+            var organization = BuildRoom(4, new Vector3Int(2, 0, 2), 2, 5);
+            var module = organization.modules.OfType<Zennerix.OrganizationSystem.SchoolStoreModule>().Single();
+            var bread = module.slots[0].item;
+            Assert.Equal("Bread", bread.name);
+            var characters = Module<CharacterModule>.Instance;
+            var student = characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+            // come in through the gate, as an arriving student does
+            student.SetVisable(true);
+            student.SetPosition(Module<MapModule>.Instance.MaplandSubModule.GetGatePosition(0));
+            var school = Module<SchoolModule>.Instance;
+            var sales = 0;
+            school.onMoneyChange += (count, type) => { if (type == ProjectSchoolNs.SchoolNs.MoneyUseType.Sales) sales += count; };
+            var time = Module<TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Normal)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed1");
+                return student.BagItem.Any(i => i.template == bread);
+            }, 20000));
+            Assert.True(sales > 0);
+            Assert.Equal(1, Module<ProjectSchoolNs.GameItemNs.GameItemModule>.Instance.QuantityPurchasedToday[bread.Id]);
+        }
+
+        [Fact]
+        public void ARivalSchoolsMailIsReadFromItsReminder() => GameProcess.Run(typeof(EconomyTests), nameof(RivalMail));
+
+        // As the clock runs the rival school writes; its reminder sits on the HUD, and a click on it opens the letter in the
+        // rival school's message box and takes it out of the mailbox.
+        static void RivalMail()
+        {
+            Play.NewGame();
+            var forces = Module<ProjectSchoolNs.OtherForcesNs.OtherForcesModule>.Instance;
+            var time = Module<TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Normal)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed1");
+                return forces.FriendlySchoolMailReminders.Count > 0;
+            }, 20000));
+            var (mailId, reminder) = forces.FriendlySchoolMailReminders.Single();
+            Assert.Same(ReminderUIPanel.Instance.Root, reminder.transform.parent);
+            Assert.True(Module<ProjectSchoolNs.MailNs.MailModule>.Instance.TryGetMail(mailId, out ProjectSchoolNs.OtherForcesNs.FriendlySchoolMail mail));
+
+            reminder.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Play.Frames(1);
+            var box = UnityEngine.Object.FindObjectOfType<FriendlySchoolMailMessage>();
+            Assert.Equal("Our students say hello to yours.", box.transform.Find("Info").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("来自Rival School", box.transform.Find("School/Name").GetComponent<TextMeshProUGUI>().text);
+            Assert.False(Module<ProjectSchoolNs.MailNs.MailModule>.Instance.TryGetMail(mailId, out ProjectSchoolNs.OtherForcesNs.FriendlySchoolMail _));
+            Assert.Empty(forces.FriendlySchoolMailReminders);
+        }
+
+        [Fact]
+        public void TheModEditorsCertificatePickerSelectsACertificate() => GameProcess.Run(typeof(EconomyTests), nameof(ModCertificates));
+
+        // The character editor's certificate widget pushes "ModCertificateSelectPanel" over the static root: it lists the
+        // certificates of every graph, a click selects one and the confirm button hands the chosen ids back.
+        static void ModCertificates()
+        {
+            Play.StartToMainMenu();
+            List<long> chosen = null;
+            var ui = Singleton<UIManager>.Instance;
+            ui.PushPanel(new UIPanelContext<ProjectSchoolNs.UINs.ModNs.CertificateSelectPanel>("ModCertificateSelectPanel", ui.StaticUIRoot.PanelRoot))
+                .SetData(new long[0], ids => chosen = ids);
+            var panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.ModNs.CertificateSelectPanel>().transform;
+            var item = panel.Find("Certificates").GetComponentsInChildren<ProjectSchoolNs.UINs.ModNs.SelectCertificateItem>().Single(i => i.Asset.Id == 2311);
+            Play.Click(item.transform, "");
+            Assert.True(item.SelectGo.activeSelf);
+            Assert.Contains(" 1 ", panel.Find("SelectCount").GetComponent<TextMeshProUGUI>().text);
+            Play.Click(panel, "Confirm");
+            Assert.Equal(new List<long> { 2311 }, chosen);
+        }
+
+        [Fact]
+        public void AClassGraduatesAtTheYearsExamAndTheSchoolLevelRises() => GameProcess.Run(typeof(EconomyTests), nameof(Graduation));
+
+        // A third-year class sits the exam that closes the school's year: its student graduates, the graduation challenge
+        // completes, and its reward lifts the school's score past the level's threshold.
+        static void Graduation()
+        {
+            Play.NewGame();
+            var characters = Module<CharacterModule>.Instance;
+            var organizations = Module<OrganizationModule>.Instance;
+            var map = Module<MapModule>.Instance;
+            Assert.True(organizations.TryGetOrganizationTemplete(6, out Organization template));
+            var facilityTemplate = template.BuildFacility.facility;
+            var room = map.CreateNewRoomFromFacility(facilityTemplate);
+            var cells = new List<Vector3Int>();
+            for (int x = 2; x < 5; x++)
+                for (int z = 2; z < 5; z++)
+                    cells.Add(new Vector3Int(x, 0, z));
+            map.AddRoomPoints(room, cells);
+            var cls = (Class)organizations.CreateOrganizationFromTemplate(template, map.FacilitySubModule.CreateNewFacility(room, facilityTemplate));
+            cls.SetNewInstanceNumber();
+            cls.SetParent(organizations.RootOrganization);
+            cls.ChangeGrade(3);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            var student = characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 3, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+            Assert.True(cls.ClassMember.SetupCharacter(student));
+
+            // the exam: its mini-game started and ended through its boxes, the result panel and the sources' summary closed
+            var time = Module<TimeModule>.Instance;
+            var game = Module<ProjectSchoolNs.ExamNs.ExaminationMiniGameModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (!game.panel && time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                return game.panel;
+            }, 100000), $"{time.GameDateTime}");
+            ClickBoxButton("学生们开始考试了", 0);
+            Assert.True(Play.Until(() => !game.isOnExam, 2000));
+            ClickBoxButton("考试结束", 0);
+            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>(), 600));
+            Play.Click(UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>().transform, "Close");
+            Play.Frames(1);
+            Play.Click(UnityEngine.Object.FindObjectOfType<StudentSourceSummaryPanel>().transform, "Confirm");
+
+            var statistics = Module<ProjectSchoolNs.StatisticsNs.StatisticsModule>.Instance;
+            Assert.True(Play.Until(() => statistics.graduatesCount == 1, 600));
+            Assert.DoesNotContain(student, characters.StudentSubModule.studentList);
+            Assert.Single(characters.StudentSubModule.GraduateAppearanceList);
+
+            // the graduation challenge's reward raises the school's score to the next level
+            var challenges = Module<ProjectSchoolNs.ChallengeNs.ChallengeModule>.Instance;
+            Assert.True(challenges.TryGetChallengeInfo(2003, out var graduate));
+            Assert.True(graduate.IsCompleted);
+            var school = Module<SchoolModule>.Instance;
+            Assert.Equal(1, school.schoolLv);
+            challenges.ReceiveRewards(2003);
+            Play.Frames(2);
+            Assert.Equal(2, school.schoolLv);
+        }
+
+        // a room of that organization template dragged out with the organization builder, with those furniture placed in it
+        static Organization BuildRoom(long templateId, Vector3Int corner, params long[] furniture)
+        {
+            var organizations = Module<OrganizationModule>.Instance;
+            var map = Module<MapModule>.Instance;
+            Assert.True(organizations.TryGetOrganizationTemplete(templateId, out Organization template));
+            var facilityTemplate = template.BuildFacility.facility;
+            var room = map.CreateNewRoomFromFacility(facilityTemplate);
+            map.AddRoomPoints(room, new List<Vector3Int> { corner, corner + new Vector3Int(1, 0, 0), corner + new Vector3Int(0, 0, 1), corner + new Vector3Int(1, 0, 1) });
+            var facility = map.FacilitySubModule.CreateNewFacility(room, facilityTemplate);
+            var organization = organizations.CreateOrganizationFromTemplate(template, facility);
+            organization.SetNewInstanceNumber();
+            organization.SetParent(organizations.RootOrganization);
+            for (int i = 0; i < furniture.Length; i++)
+            {
+                map.MapFurnitureSubModule.CreateNewFurniture(furniture[i], corner + new Vector3Int(i, 0, 0), default, Vector3.one);
+            }
+            Assert.True(Play.Until(() => organization.isEnable, 120));
+            return organization;
+        }
+
         // a research room dragged out with the organization builder, its desk placed and a new teacher in its job slot
         static CharacterEntity BuildResearchRoomWithATeacher()
         {
@@ -160,6 +351,14 @@ namespace ProjectSchool.GameTests
             Assert.True(organization.JobSlotDict.Values.First().SetupCharacter(teacher));
             return teacher;
         }
+
+        // the button at that index on the shown message box of that title
+        static void ClickBoxButton(string title, int index) => UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().First(b => b.Title.text == title)
+            .ButtonRoot.GetComponentsInChildren<UnityEngine.UI.Button>()[index].onClick.Invoke();
+
+        // the button of that text on a shown message box
+        static void ClickBoxButton(string text) => UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().SelectMany(b => b.ButtonRoot.GetComponentsInChildren<UnityEngine.UI.Button>())
+            .First(b => b.GetComponentInChildren<TMP_Text>().text == text).onClick.Invoke();
 
         static Transform OpenFinanceTab()
         {
