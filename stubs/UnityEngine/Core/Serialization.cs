@@ -25,6 +25,8 @@ namespace UnityEngine
             TypeNameHandling = strict ? TypeNameHandling.None : TypeNameHandling.Auto,
             SerializationBinder = new TypeBinder(),
             ObjectCreationHandling = ObjectCreationHandling.Replace,
+            // the engine runs no constructor with parameters: the creators below win over them
+            ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             MissingMemberHandling = MissingMemberHandling.Ignore,
             NullValueHandling = NullValueHandling.Include,
