@@ -133,5 +133,32 @@ namespace ProjectSchool.GameTests
             Assert.Equal("Rival school", schools[0].nameText.text);
             Assert.True(schools[1].school.isPlayer);
         }
+    
+
+        [Fact]
+        public void TheClubPlaysAMatchWithItsResult() => GameProcess.Run(typeof(ClubTests), nameof(Match));
+
+        static void Match()
+        {
+            Play.NewGame();
+            var club = ClubWithMembers();
+            var school = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance;
+            var money = school.money;
+            Module<ClubModule>.Instance.TriggerClubMatch(club, 0, club.Spots[0].schools.First(s => s != club.player));
+            Play.Frames(2);
+            // the plan panel: a member put on the court, then the match starts
+            var plan = Object.FindObjectOfType<ProjectSchoolNs.UINs.ClubNs.ClubMatchPlanPanel>();
+            Assert.Same(plan, UI_Main.Instance.UITopSSM.currentState);
+            var cell = plan.transform.Find("Members/Content").GetComponentsInChildren<ProjectSchoolNs.UINs.ListViewNs.IListViewCell>().First(c => c.IsVisible);
+            Play.Click(((Component)cell).transform, "");
+            Play.Click(plan.transform, "Apply");
+            Play.Frames(2);
+            // the game is played in real time until one side leads, then its panel closes
+            Assert.NotNull(Object.FindObjectOfType<ProjectSchoolNs.UINs.ClubNs.BasketballMatchPanel>());
+            Assert.True(Play.Until(() => Object.FindObjectOfType<ProjectSchoolNs.UINs.ClubNs.BasketballMatchPanel>() == null, 6000));
+            // a win or a loss: once the black screen has passed, the spot's reward for it is paid
+            Play.Until(() => school.money != money, 600);
+            Assert.Contains(school.money - money, new[] { 500, 100 });
+        }
     }
 }
