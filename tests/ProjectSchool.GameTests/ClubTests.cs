@@ -156,9 +156,17 @@ namespace ProjectSchool.GameTests
             // the game is played in real time until one side leads, then its panel closes
             Assert.NotNull(Object.FindObjectOfType<ProjectSchoolNs.UINs.ClubNs.BasketballMatchPanel>());
             Assert.True(Play.Until(() => Object.FindObjectOfType<ProjectSchoolNs.UINs.ClubNs.BasketballMatchPanel>() == null, 6000));
-            // a win or a loss: once the black screen has passed, the spot's reward for it is paid
-            Play.Until(() => school.money != money, 600);
-            Assert.Contains(school.money - money, new[] { 500, 100 });
+            // once the black screen has passed, the result panel shows the score; a win or a loss, the spot's reward for it is paid
+            Assert.True(Play.Until(() => Object.FindObjectOfType<Zennerix.DispatchSystem.ClubMatchRewardPanel>() != null, 600));
+            var result = Object.FindObjectOfType<Zennerix.DispatchSystem.ClubMatchRewardPanel>();
+            Assert.Same(result, UI_Main.Instance.currentState);
+            var scores = new[] { "Score/Player", "Score/Enemy" }.Select(p => int.Parse(result.transform.Find(p).GetComponent<TMPro.TextMeshProUGUI>().text)).ToArray();
+            Assert.NotEqual(scores[0], scores[1]);
+            Assert.Equal(scores[0] > scores[1] ? 500 : 100, school.money - money);
+            Play.Frames(60);
+            result.ApplyBtn.onClick.Invoke();
+            Play.Frames(2);
+            Assert.True(result == null);
         }
     }
 }
