@@ -164,9 +164,15 @@ namespace ProjectSchool.GameTests
             Assert.NotEqual(scores[0], scores[1]);
             Assert.Equal(scores[0] > scores[1] ? 500 : 100, school.money - money);
             Play.Frames(60);
+            money = school.money;
             result.ApplyBtn.onClick.Invoke();
             Play.Frames(2);
             Assert.True(result == null);
+            // a win over the spot's first school takes its place and raises the club a level, whose reward is paid
+            var won = scores[0] > scores[1];
+            Assert.Equal(won ? 0 : 1, club.player.rank);
+            Assert.Equal(won ? 1 : 0, club.Level);
+            Assert.Equal(won ? 1000 : 0, school.money - money);
         }
     }
 }
