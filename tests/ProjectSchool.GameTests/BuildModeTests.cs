@@ -7,6 +7,7 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.OtherForcesNs;
 using ProjectSchoolNs.CameraNs;
 using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
@@ -30,6 +31,17 @@ namespace ProjectSchool.GameTests
 
         [Fact]
         public void TheShopSellsAnItem() => GameProcess.Run(typeof(BuildModeTests), nameof(BuyFromTheShop));
+
+        [Fact]
+        public void TheShopKeepsItsStockOverASaveAndLoad()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(BuildModeTests), nameof(BuyAndSave), data);
+            GameProcess.Run(typeof(BuildModeTests), nameof(LoadTheShop), data);
+        }
+
+        [Fact]
+        public void TheSchoolsLandShowsItsInspector() => GameProcess.Run(typeof(BuildModeTests), nameof(InspectTheLand));
 
         [Fact]
         public void ABlueprintIsPlacedAgainAfterARestart()
@@ -81,6 +93,14 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
         }
 
+        static void RightClick()
+        {
+            Mouse.current.rightButton.Press();
+            Play.Frames(2);
+            Mouse.current.rightButton.Release();
+            Play.Frames(2);
+        }
+
         static void Drag(Vector3Int from, Vector3Int to)
         {
             PointAt(from);
@@ -120,10 +140,7 @@ namespace ProjectSchool.GameTests
             Assert.False(site.isEmpty);
             Assert.Same(site, map.GetArea(new Vector3Int(9, 0, 8)));
             Assert.Equal(money - site.style.GetBuyPrice, school.money);
-            Mouse.current.rightButton.Press();
-            Play.Frames(2);
-            Mouse.current.rightButton.Release();
-            Play.Frames(2);
+            RightClick();
             Drag(from, to);
             Assert.True(site.isEmpty);
             Assert.Null(map.GetArea(new Vector3Int(9, 0, 8)));
@@ -204,9 +221,16 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1, chair.furniture.Id);
             Assert.Equal(money - chair.furniture.GetBuyPrice, school.money);
 
-            // Holding the mouse on a piece starts the mover; the piece follows the cursor and a click puts it down.
-            GlobalToolsModule.furnitureMover.SetData(chair);
-            GlobalToolsModule.furnitureMover.StartBuild();
+            // A right click leaves the furniture tool; holding the mouse on a piece then starts the mover, the piece
+            // follows the cursor and a click puts it down.
+            RightClick();
+            Assert.Equal(GlobalToolsModule.BuilderType.None, GlobalToolsModule.instance.currentBuilderType);
+            PointAt(Ground);
+            Mouse.current.leftButton.Press();
+            Play.Until(() => GlobalToolsModule.instance.currentBuilderType == GlobalToolsModule.BuilderType.furnitureMover, 120);
+            Mouse.current.leftButton.Release();
+            Play.Frames(2);
+            Assert.Equal(GlobalToolsModule.BuilderType.furnitureMover, GlobalToolsModule.instance.currentBuilderType);
             var target = Ground + 2 * Vector3Int.right;
             PointAt(target);
             LeftClick();
@@ -233,10 +257,19 @@ namespace ProjectSchool.GameTests
             var school = Module<SchoolModule>.Instance;
             var money = school.money;
 
-            // The shop's site on the map shows its inspector, as ObjectInspectorPanel does with the site's inspector path.
-            var inspector = Zennerix.ObjectTable.GetUIDataInstanceComponment<ShopInspector>(shop.InspectorUIName, UILayer.MiddleUI);
-            shop.SetInspectorData(inspector);
-            inspector.OpenShopPanelBtn.onClick.Invoke();
+            // with dispatch unlocked by its first research node, the HUD's dispatch button opens the city map; a click on the
+            // shop's site shows its inspector in ObjectInspectorPanel
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2301);
+            Play.Frames(2);
+            var hud = UI_Main.Instance;
+            ClickTab(hud.MainButtonPanel.transform, "Dispatch");
+            Play.Frames(5);
+            var site = hud.dispatchPanel.maps[0].Targets.Single(t => t.force == shop);
+            site.building.OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<ShopInspector>();
+            Play.Click(inspector.transform, "OpenShop");
             Play.Frames(2);
             var panel = Object.FindObjectOfType<ShopPanel>();
             Assert.True(panel.isOpen);
@@ -250,6 +283,42 @@ namespace ProjectSchool.GameTests
             Assert.Equal(money - 50, school.money);
             Assert.Equal(stock - 1, shop.CurrentItemCount.value[0]);
             Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 1);
+        }
+
+        static void BuyAndSave()
+        {
+            BuyFromTheShop();
+            // the first run's question about the user agreement is closed; the pause menu saves the game
+            Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
+            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "Save");
+            var save = Object.FindObjectOfType<SaveArchivePanel>().transform;
+            save.Find("NameInput").GetComponent<TMPro.TMP_InputField>().text = "shop";
+            Play.Click(save, "Confirm");
+            Play.Frames(1);
+        }
+
+        static void LoadTheShop()
+        {
+            Play.Click(Play.StartToMainMenu(), "MainMenu/Continue");
+            Assert.True(Play.Until(() => Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
+            // the site's shop is saved with the map: its one item comes back with the stock left after the purchase
+            var shop = Module<OtherForcesModule>.Instance.shopList.Single();
+            Assert.Single(shop.CurrentItem.value);
+            Assert.Equal(new[] { shop.sellItems[0].AddCountPerDay - 1 }, shop.CurrentItemCount.value);
+        }
+
+        static void InspectTheLand()
+        {
+            Play.NewGame();
+            // the map's one plot is the school's own, so it has no sale marker in the way of a click: it is selected as a click selects
+            var land = Module<MapModule>.Instance.MaplandSubModule.Lands.Single();
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(land);
+            Play.Frames(2);
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<LandInspector>();
+            Assert.Equal(land.name, inspector.LandName.text);
+            Assert.False(inspector.buyBtn.interactable);
         }
 
         static void SaveBlueprint()
