@@ -18,6 +18,14 @@ namespace ProjectSchool.GameTests
     {
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
+        static void PressCancel()
+        {
+            UnityEngine.InputSystem.Keyboard.current.Press(UnityEngine.InputSystem.Key.Escape);
+            Play.Frames(1);
+            UnityEngine.InputSystem.Keyboard.current.Release(UnityEngine.InputSystem.Key.Escape);
+            Play.Frames(1);
+        }
+
         // a room of the template dragged out with the organization builder, its desk placed
         static Organization BuildRoom(long templateId, int at, int width)
         {
@@ -143,9 +151,66 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             var club = ClubWithMembers();
+            // a research room whose researcher is sent out; the first node of the tree unlocks dispatch
+            var lab = BuildRoom(3, 10, 2);
+            Assert.True(Play.Until(() => lab.isEnable, 120));
+            var staff = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
+            Assert.True(lab.JobSlotDict.Values.First().SetupCharacter(staff));
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2301);
+            Play.Frames(2);
+            // the milestone panel's match button opens the dispatch map, where the stadium's block is still unexplored
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(club.ClubWidget.organization);
+            Play.Frames(2);
+            Play.Click(ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>().transform, "MileStone");
+            Play.Frames(2);
+            Play.Click(Object.FindObjectOfType<ClubMileStonePanel>().transform, "Match");
+            Play.Frames(2);
+            var hud = UI_Main.Instance;
+            Assert.Same(hud.dispatchPanel, hud.currentState);
+            var zone = (Zennerix.DispatchSystem.DispatchMapZone)hud.dispatchPanel.maps[0].Targets.Single(t => t.name == "StadiumZone");
+            Assert.False(zone.uncovered);
+            // the researcher explores the block: sent, the days run, the event is dealt with and the team comes back
+            zone.building.isOn = true;
+            Play.Frames(2);
+            Play.Click(zone.dispatchInspector.transform, "CharacterSlot/Panel");
+            Play.Frames(2);
+            OrganizationTests.PickInSelectBox(staff);
+            Play.Click(zone.dispatchInspector.transform, "Dispatch");
+            var task = Module<ProjectSchoolNs.DispatchNs.DispatchModule>.Instance.taskDic[zone];
+            PressCancel();
+            var time = Module<TimeModule>.Instance;
+            var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(timeControl, "Speed4");
+                // the school's milestones reached meanwhile are closed
+                if (hud.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
+                    Play.Click(milestones.transform, "Close");
+                return task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.WaitForDispose;
+            }, 20000), task.state + " " + hud.currentState);
+            zone.dispatcherIcon.CurrentBtn.onClick.Invoke();
+            Assert.True(Play.Until(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.End, 200));
+            Object.FindObjectOfType<CommonRewardPanel>().ApplyBtn.onClick.Invoke();
+            Play.Frames(2);
+            Assert.True(zone.uncovered);
+            PressCancel();
+            // now the match button selects the stadium on the map: its inspector lists the club, whose button opens the match box
+            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(club.ClubWidget.organization);
+            Play.Frames(2);
+            Play.Click(ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>().transform, "MileStone");
+            Play.Frames(2);
+            Play.Click(Object.FindObjectOfType<ClubMileStonePanel>().transform, "Match");
+            Play.Frames(2);
+            var inspector = Object.FindObjectOfType<Zennerix.DispatchSystem.ClubMatchInspector>();
+            Play.Click(inspector.transform, "Clubs/ClubMatchDispatchButton(Clone)");
+            Play.Frames(2);
+            var box = Object.FindObjectOfType<ClubMatchDispatchMessageBox>();
             var school = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance;
-            var money = school.money;
-            Module<ClubModule>.Instance.TriggerClubMatch(club, 0, club.Spots[0].schools.First(s => s != club.player));
+            var money = school.money - Module<ClubModule>.Instance.MatchFee;
+            var confirm = box.GetComponent<CommonMessageBox>().ButtonRoot.GetComponentInChildren<UnityEngine.UI.Button>();
+            Assert.True(confirm.interactable);
+            confirm.onClick.Invoke();
             Play.Frames(2);
             // the plan panel: a member put on the court, then the match starts
             var plan = Object.FindObjectOfType<ProjectSchoolNs.UINs.ClubNs.ClubMatchPlanPanel>();

@@ -66,7 +66,7 @@ namespace ProjectSchoolNs.UINs
 
 
             Helpers.DestroyAllChild(spotRoot);
-            confirmButton = box.ButtonRoot.GetComponentInChildren<Button>();
+            confirmButton = box.ButtonRoot.GetComponentInChildren<Button>(true);
             if (clubData.IsBuild)
             {
                 // Court scores are refreshed before the rankings are built, so the shown values
@@ -114,7 +114,7 @@ namespace ProjectSchoolNs.UINs
                 }
             }
 
-            buttonText = confirmButton.GetComponentInChildren<TextMeshProUGUI>();
+            buttonText = confirmButton.GetComponentInChildren<TextMeshProUGUI>(true);
 
             LayoutRebuilder.ForceRebuildLayoutImmediate(ScrollRect.content);
 
