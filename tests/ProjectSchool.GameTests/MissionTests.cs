@@ -1,3 +1,4 @@
+using System.Linq;
 using FrameworkNs;
 using FrameworkNs.UINs;
 using MissionSystem;
@@ -182,6 +183,10 @@ namespace ProjectSchool.GameTests
         static void EventCircleAtABench()
         {
             Play.NewGame();
+            // Two students come to school: the circle's actors are found among them.
+            var characters = Module<CharacterModule>.Instance;
+            var students = new[] { 0, 1 }.Select(_ => characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false))).ToArray();
+            CloseTheMilestones();
             var circles = Module<EventCircleModule>.Instance;
             EventCircle.EventCircleInstanceV2 played = null, stopped = null;
             circles.OnEventCirclePlay += c => played = c;
@@ -192,12 +197,18 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => played != null, 1200));
             Assert.Equal(3001, played.Id);
             Assert.True(Module<MissionModule>.Instance.IsOpenedOrActivedMissionById(1006));
-            // Its mission says the greeting, then the circle ends and is gone.
+            // It plays once the two students have walked to their places at the bench: each actor holds one of them.
+            Assert.All(played.Actors, a => Assert.Contains(Assert.Single(a.agentCharacterList.Keys), students));
+            Assert.All(played.Actors, a => Assert.True(Vector3.Distance(a.agentList[0].Character.Position, a.actorPoint.position) < 0.5f));
+            Assert.All(students, s => Assert.Same(played, s.currentEventCircle));
+            // Its mission says the greeting, then the circle ends, lets the students go and is gone.
             Assert.Contains(Object.FindObjectsOfType<CommonSoftMessageBoxV2>(), box => box.InfoMessage.text.EndsWith("问候：</color>早上好！今天也一起加油吧！"));
             Assert.True(Play.Until(() => stopped == played, 600));
             Assert.True(Module<MissionModule>.Instance.IsCompletedMission(1006));
+            Assert.All(students, s => Assert.Null(s.currentEventCircle));
             Play.Frames(1);
             Assert.False(played);
+            Assert.All(students, s => Assert.DoesNotContain(s.characterBehaviourGroup, b => b.Id == 2402));
         }
     }
 }
