@@ -194,6 +194,9 @@ namespace ProjectSchool.GameTests
             // A bench stands in the school; while the clock runs, its tick brings the greeting circle of the event circles' list.
             Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2401, new Vector3Int(6, 0, 6), default, Vector3.one);
             Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.SetSimulationSpeed(ProjectSchoolNs.TimeNs.SimulationSpeedType.Quadruple);
+            // They come in at the school gate and walk from there.
+            Assert.True(Play.Until(() => students.All(s => s.IsVisible), 60));
+            Assert.All(students, s => Assert.Equal(Module<MapModule>.Instance.MaplandSubModule.GetGatePosition(0), s.Position));
             Assert.True(Play.Until(() => played != null, 1200));
             Assert.Equal(3001, played.Id);
             Assert.True(Module<MissionModule>.Instance.IsOpenedOrActivedMissionById(1006));
