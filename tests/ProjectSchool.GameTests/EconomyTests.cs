@@ -183,9 +183,6 @@ namespace ProjectSchool.GameTests
             Assert.Equal("Bread", bread.name);
             var characters = Module<CharacterModule>.Instance;
             var student = characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
-            // come in through the gate, as an arriving student does
-            student.SetVisable(true);
-            student.SetPosition(Module<MapModule>.Instance.MaplandSubModule.GetGatePosition(0));
             var school = Module<SchoolModule>.Instance;
             var sales = 0;
             school.onMoneyChange += (count, type) => { if (type == ProjectSchoolNs.SchoolNs.MoneyUseType.Sales) sales += count; };
