@@ -54,36 +54,20 @@ namespace ProjectSchool.GameTests
         static readonly Vector3Int Ground = new Vector3Int(5, 0, 5);
         static readonly Vector3Int Above = new Vector3Int(5, 1, 5);
 
-        static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
-
         /// <summary>The HUD's build button, then a tab of the build panel.</summary>
         static Transform OpenBuildTab(string title)
         {
             var hud = UI_Main.Instance;
-            ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
             Play.Frames(2);
             Assert.True(hud.BuildPanel.isOpen);
-            ClickTab(hud.BuildPanel.transform, "Tabs/" + title);
+            Play.ClickTab(hud.BuildPanel.transform, "Tabs/" + title);
             Play.Frames(2);
             return hud.BuildPanel.transform;
         }
 
         static void ClickCell<T>(Transform page) where T : Component => page.GetComponentsInChildren<T>()[0].GetComponent<Button>().onClick.Invoke();
 
-        /// <summary>The player pans the camera until the cursor is over the cell (on the floor in view).</summary>
-        static void PointAt(Vector3Int cell)
-        {
-            var input = Module<MapModule>.Instance.MapInputSubModule;
-            var rig = Module<CameraModule>.Instance.MainControl.Transform;
-            for (int i = 0; i < 20; i++)
-            {
-                var aim = cell.y == 0 ? input.worldMousePositionGround : input.worldMousePosition;
-                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - aim;
-                if ((cell.y == 0 ? input.mouseGridPositionGround : input.mouseGridPosition) == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
-                rig.position += new Vector3(delta.x, 0, delta.z);
-                Play.Frames(30);
-            }
-        }
 
         static void LeftClick()
         {
@@ -103,10 +87,10 @@ namespace ProjectSchool.GameTests
 
         static void Drag(Vector3Int from, Vector3Int to)
         {
-            PointAt(from);
+            Play.PointAt(from);
             Mouse.current.leftButton.Press();
             Play.Frames(2);
-            PointAt(to);
+            Play.PointAt(to);
             Mouse.current.leftButton.Release();
             Play.Frames(2);
         }
@@ -121,14 +105,14 @@ namespace ProjectSchool.GameTests
             ClickCell<GroundUIWidget>(panel.Find("Tabs/GroundTab"));
             Assert.Equal(GlobalToolsModule.BuilderType.GroundBuilder, GlobalToolsModule.instance.currentBuilderType);
             var money = school.money;
-            PointAt(new Vector3Int(3, 0, 3));
+            Play.PointAt(new Vector3Int(3, 0, 3));
             LeftClick();
             Assert.Equal(1, map.GetGroundID(new Vector3Int(3, 0, 3)));
             Assert.Equal(money - map.MapGroundDisplaySubModule.GetGround(1).GetBuyPrice, school.money);
 
             // a building site dragged out with the building tool, then dragged away in its remove mode
-            ClickTab(panel, "Tabs/StructureTitle");
-            ClickTab(panel, "Tabs/StructureTab/Tabs/BuildingTitle");
+            Play.ClickTab(panel, "Tabs/StructureTitle");
+            Play.ClickTab(panel, "Tabs/StructureTab/Tabs/BuildingTitle");
             Play.Frames(2);
             ClickCell<BuildingStyleUIWidget>(panel.Find("Tabs/StructureTab/Pages/StructurePage"));
             Assert.Equal(GlobalToolsModule.BuilderType.BuildingBuilder, GlobalToolsModule.instance.currentBuilderType);
@@ -150,15 +134,15 @@ namespace ProjectSchool.GameTests
             var building = AddBuilding();
             Assert.Same(building, map.GetBuilding(Ground));
 
-            ClickTab(panel, "Tabs/StructureTitle");
-            ClickTab(panel, "Tabs/StructureTab/Tabs/HollowTitle");
+            Play.ClickTab(panel, "Tabs/StructureTitle");
+            Play.ClickTab(panel, "Tabs/StructureTab/Tabs/HollowTitle");
             Play.Frames(2);
             Play.Click(panel, "Tabs/StructureTab/Pages/HollowPage/Add");
             Assert.Equal(GlobalToolsModule.BuilderType.HollowDigger, GlobalToolsModule.instance.currentBuilderType);
             Assert.True(UI_Main.Instance.UITopSSM.HollowBuildPanel.isOpen);
             map.FloorViewSubModule.SetCurrentFloor(1);
             money = school.money;
-            PointAt(Above);
+            Play.PointAt(Above);
             LeftClick();
             Assert.True(building.IsManualHole(Above));
             Assert.Equal(money - StructureStyleTable.instance.hollowStyles[0].GetBuyPrice, school.money);
@@ -173,7 +157,7 @@ namespace ProjectSchool.GameTests
 
             // an office's room dragged out in the building from the facility tab gets its walls; the room page picks another wall
             map.FloorViewSubModule.SetCurrentFloor(0);
-            ClickTab(panel, "Tabs/FacilityTitle");
+            Play.ClickTab(panel, "Tabs/FacilityTitle");
             Play.Frames(2);
             panel.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
                 .Single(w => w.GenericData.templeteOrganization.Id == 2).GetComponent<Button>().onClick.Invoke();
@@ -184,8 +168,8 @@ namespace ProjectSchool.GameTests
             Assert.Equal(4, room.Occupy.Count);
             Assert.All(room.Occupy, p => Assert.Same(room, map.GetArea(p)));
             Assert.NotEmpty(room.wallbound.Parts);
-            ClickTab(panel, "Tabs/BuildingEditTitle");
-            ClickTab(panel, "Tabs/BuildingEditTab/Tabs/WallTitle");
+            Play.ClickTab(panel, "Tabs/BuildingEditTitle");
+            Play.ClickTab(panel, "Tabs/BuildingEditTab/Tabs/WallTitle");
             Play.Frames(2);
             panel.Find("Tabs/BuildingEditTab/Pages/WallPage").GetComponentsInChildren<WallUIWidget>()
                 .Single(w => w.GenericData.ID == 1).GetComponent<Button>().onClick.Invoke();
@@ -214,7 +198,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal(GlobalToolsModule.BuilderType.furnitureBuilderV2, GlobalToolsModule.instance.currentBuilderType);
 
             var money = school.money;
-            PointAt(Ground);
+            Play.PointAt(Ground);
             LeftClick();
             Play.Frames(30);
             var chair = map.MapFurnitureSubModule.GetFurnitureByInstanceId(map.GetBlock(Ground).MainFurniture);
@@ -225,14 +209,14 @@ namespace ProjectSchool.GameTests
             // follows the cursor and a click puts it down.
             RightClick();
             Assert.Equal(GlobalToolsModule.BuilderType.None, GlobalToolsModule.instance.currentBuilderType);
-            PointAt(Ground);
+            Play.PointAt(Ground);
             Mouse.current.leftButton.Press();
             Play.Until(() => GlobalToolsModule.instance.currentBuilderType == GlobalToolsModule.BuilderType.furnitureMover, 120);
             Mouse.current.leftButton.Release();
             Play.Frames(2);
             Assert.Equal(GlobalToolsModule.BuilderType.furnitureMover, GlobalToolsModule.instance.currentBuilderType);
             var target = Ground + 2 * Vector3Int.right;
-            PointAt(target);
+            Play.PointAt(target);
             LeftClick();
             LeftClick();
             Assert.Equal(target, chair.pos);
@@ -242,7 +226,7 @@ namespace ProjectSchool.GameTests
             Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Delete");
             Play.Frames(2);
             Assert.Equal(GlobalToolsModule.BuilderType.ObjectDeleter, GlobalToolsModule.instance.currentBuilderType);
-            PointAt(target);
+            Play.PointAt(target);
             Assert.Same(chair, map.MapSelecterSubModule.overtarget);
             LeftClick();
             Assert.True(chair.IsDestroy);
@@ -262,7 +246,7 @@ namespace ProjectSchool.GameTests
             Module<TechnologyModule>.Instance.ForceUnlockTechnology(2301);
             Play.Frames(2);
             var hud = UI_Main.Instance;
-            ClickTab(hud.MainButtonPanel.transform, "Dispatch");
+            Play.ClickTab(hud.MainButtonPanel.transform, "Dispatch");
             Play.Frames(5);
             var site = hud.dispatchPanel.maps[0].Targets.Single(t => t.force == shop);
             site.building.OnPointerClick(new PointerEventData(EventSystem.current));
@@ -344,7 +328,7 @@ namespace ProjectSchool.GameTests
             var panel = OpenBuildTab("FacilityTitle");
             Play.Click(panel, "Tabs/FacilityTab/Instantiate");
             Play.Frames(2);
-            PointAt(Ground);
+            Play.PointAt(Ground);
             var money = Module<SchoolModule>.Instance.money;
             panel.Find("Tabs/FacilityTab/Pages/BlueprintPage").GetComponentsInChildren<FacilityUIWidget>()
                 .Single(w => w.GenericData.blueprint == blueprint).GetComponent<Button>().onClick.Invoke();

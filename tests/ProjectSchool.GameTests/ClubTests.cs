@@ -29,20 +29,8 @@ namespace ProjectSchool.GameTests
         // a room of the template dragged out with the organization builder, its desk placed
         static Organization BuildRoom(long templateId, int at, int width)
         {
-            var organizations = Module<OrganizationModule>.Instance;
-            var map = Module<MapModule>.Instance;
-            Assert.True(organizations.TryGetOrganizationTemplete(templateId, out Organization template));
-            var facilityTemplate = template.BuildFacility.facility;
-            var room = map.CreateNewRoomFromFacility(facilityTemplate);
-            var cells = new List<Vector3Int>();
-            for (int x = at; x < at + width; x++)
-                for (int z = 2; z < 5; z++)
-                    cells.Add(new Vector3Int(x, 0, z));
-            map.AddRoomPoints(room, cells);
-            var organization = organizations.CreateOrganizationFromTemplate(template, map.FacilitySubModule.CreateNewFacility(room, facilityTemplate));
-            organization.SetNewInstanceNumber();
-            organization.SetParent(organizations.RootOrganization);
-            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(at, 0, 2), default, Vector3.one);
+            var organization = Play.BuildOrganization(templateId, at, 2, width, 3);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(at, 0, 2), default, Vector3.one);
             return organization;
         }
 

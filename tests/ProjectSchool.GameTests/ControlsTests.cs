@@ -148,24 +148,24 @@ namespace ProjectSchool.GameTests
             map.AddBuildingPoints(building, cells, BuildingSubModule.GetBuildingStyleById(1));
             Play.Frames(2);
             // the academic office from the build panel's facility tab, its room dragged out in the building
-            ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
             Play.Frames(2);
-            ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
+            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
             Play.Frames(2);
             hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
                 .Single(w => w.GenericData.templeteOrganization.Id == 2).GetComponent<Button>().onClick.Invoke();
-            PointAt(new Vector3Int(2, 0, 2));
+            Play.PointAt(new Vector3Int(2, 0, 2));
             Assert.Equal("Default", Cursor.texture.name);
             Mouse.current.leftButton.Press();
             Play.Frames(2);
-            PointAt(new Vector3Int(3, 0, 3));
+            Play.PointAt(new Vector3Int(3, 0, 3));
             Mouse.current.leftButton.Release();
             Play.Frames(2);
             // the mode panel's area tool, then the mouse over the room: the room can be picked up
             hud.UITopSSM.OrganizationModePanel.transform.Find("Modes/Add").GetComponent<Toggle>().isOn = true;
             Play.Frames(2);
             Assert.Equal(GlobalToolsModule.BuilderType.OrganizationBuilder, GlobalToolsModule.instance.currentBuilderType);
-            PointAt(new Vector3Int(2, 0, 2));
+            Play.PointAt(new Vector3Int(2, 0, 2));
             Assert.Equal("PrepareCrawl", Cursor.texture.name);
             Mouse.current.leftButton.Press();
             Play.Frames(2);
@@ -182,25 +182,10 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.Equal("PrepareCrawl", Cursor.texture.name);
             // off the room the cursor is back to its default
-            PointAt(new Vector3Int(8, 0, 8));
+            Play.PointAt(new Vector3Int(8, 0, 8));
             Assert.Equal("Default", Cursor.texture.name);
         }
 
-        static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
-
-        /// <summary>The player pans the camera until the cursor is over the cell on the ground.</summary>
-        static void PointAt(Vector3Int cell)
-        {
-            var input = Module<MapModule>.Instance.MapInputSubModule;
-            var rig = Module<CameraModule>.Instance.MainControl.Transform;
-            for (int i = 0; i < 20; i++)
-            {
-                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - input.worldMousePositionGround;
-                if (input.mouseGridPositionGround == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
-                rig.position += new Vector3(delta.x, 0, delta.z);
-                Play.Frames(30);
-            }
-        }
 
         static void Tap(Key key) => Tap(Keyboard.current[key]);
 

@@ -42,20 +42,8 @@ namespace ProjectSchool.GameTests
         // a classroom built from its template (as OrganizationBuilder does) with its desk, and two students in the class
         static Class BuildClassWithStudents()
         {
-            var organizations = Module<OrganizationModule>.Instance;
-            var map = Module<MapModule>.Instance;
-            Assert.True(organizations.TryGetOrganizationTemplete(6, out Organization template));
-            var facilityTemplate = template.BuildFacility.facility;
-            var room = map.CreateNewRoomFromFacility(facilityTemplate);
-            var cells = new List<Vector3Int>();
-            for (int x = 2; x < 5; x++)
-                for (int z = 2; z < 5; z++)
-                    cells.Add(new Vector3Int(x, 0, z));
-            map.AddRoomPoints(room, cells);
-            var cls = (Class)organizations.CreateOrganizationFromTemplate(template, map.FacilitySubModule.CreateNewFacility(room, facilityTemplate));
-            cls.SetNewInstanceNumber();
-            cls.SetParent(organizations.RootOrganization);
-            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            var cls = (Class)Play.BuildOrganization(6, 2, 2, 3, 3);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
             for (int i = 0; i < 2; i++)
             {
                 var student = Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));

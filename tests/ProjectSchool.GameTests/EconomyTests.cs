@@ -257,21 +257,9 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             var characters = Module<CharacterModule>.Instance;
-            var organizations = Module<OrganizationModule>.Instance;
-            var map = Module<MapModule>.Instance;
-            Assert.True(organizations.TryGetOrganizationTemplete(6, out Organization template));
-            var facilityTemplate = template.BuildFacility.facility;
-            var room = map.CreateNewRoomFromFacility(facilityTemplate);
-            var cells = new List<Vector3Int>();
-            for (int x = 2; x < 5; x++)
-                for (int z = 2; z < 5; z++)
-                    cells.Add(new Vector3Int(x, 0, z));
-            map.AddRoomPoints(room, cells);
-            var cls = (Class)organizations.CreateOrganizationFromTemplate(template, map.FacilitySubModule.CreateNewFacility(room, facilityTemplate));
-            cls.SetNewInstanceNumber();
-            cls.SetParent(organizations.RootOrganization);
+            var cls = (Class)Play.BuildOrganization(6, 2, 2, 3, 3);
             cls.ChangeGrade(3);
-            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
             var student = characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 3, Module<StudentSourcesModule>.Instance.localStudentSource, false));
             Assert.True(cls.ClassMember.SetupCharacter(student));
 
@@ -331,16 +319,8 @@ namespace ProjectSchool.GameTests
         // a room of that organization template dragged out with the organization builder, with those furniture placed in it
         static Organization BuildRoom(long templateId, Vector3Int corner, params long[] furniture)
         {
-            var organizations = Module<OrganizationModule>.Instance;
             var map = Module<MapModule>.Instance;
-            Assert.True(organizations.TryGetOrganizationTemplete(templateId, out Organization template));
-            var facilityTemplate = template.BuildFacility.facility;
-            var room = map.CreateNewRoomFromFacility(facilityTemplate);
-            map.AddRoomPoints(room, new List<Vector3Int> { corner, corner + new Vector3Int(1, 0, 0), corner + new Vector3Int(0, 0, 1), corner + new Vector3Int(1, 0, 1) });
-            var facility = map.FacilitySubModule.CreateNewFacility(room, facilityTemplate);
-            var organization = organizations.CreateOrganizationFromTemplate(template, facility);
-            organization.SetNewInstanceNumber();
-            organization.SetParent(organizations.RootOrganization);
+            var organization = Play.BuildOrganization(templateId, corner.x, corner.z, 2, 2);
             for (int i = 0; i < furniture.Length; i++)
             {
                 map.MapFurnitureSubModule.CreateNewFurniture(furniture[i], corner + new Vector3Int(i, 0, 0), default, Vector3.one);
@@ -352,17 +332,8 @@ namespace ProjectSchool.GameTests
         // a research room dragged out with the organization builder, its desk placed and a new teacher in its job slot
         static CharacterEntity BuildResearchRoomWithATeacher()
         {
-            var organizations = Module<OrganizationModule>.Instance;
-            var map = Module<MapModule>.Instance;
-            Assert.True(organizations.TryGetOrganizationTemplete(3, out Organization template));
-            var facilityTemplate = template.BuildFacility.facility;
-            var room = map.CreateNewRoomFromFacility(facilityTemplate);
-            map.AddRoomPoints(room, new List<Vector3Int> { new(2, 0, 2), new(3, 0, 2), new(2, 0, 3), new(3, 0, 3) });
-            var facility = map.FacilitySubModule.CreateNewFacility(room, facilityTemplate);
-            var organization = organizations.CreateOrganizationFromTemplate(template, facility);
-            organization.SetNewInstanceNumber();
-            organization.SetParent(organizations.RootOrganization);
-            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(2, 0, 2), default, Vector3.one);
+            var organization = Play.BuildOrganization(3, 2, 2, 2, 2);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(2, 0, 2), default, Vector3.one);
             Assert.True(Play.Until(() => organization.isEnable, 120));
             var characters = Module<CharacterModule>.Instance;
             var teacher = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());

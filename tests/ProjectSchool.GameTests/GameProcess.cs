@@ -79,6 +79,42 @@ namespace ProjectSchool.GameTests
 
         public static void Click(Transform root, string path) => root.Find(path).GetComponent<Button>().onClick.Invoke();
 
+        /// <summary>An organization built from its template on the rectangle of cells from (x, z), width by depth, as OrganizationBuilder does.</summary>
+        public static ProjectSchoolNs.OrganizationalNs.Organization BuildOrganization(long templateId, int x, int z, int width, int depth)
+        {
+            var organizations = FrameworkNs.Module<ProjectSchoolNs.OrganizationalNs.OrganizationModule>.Instance;
+            var map = FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance;
+            Assert.True(organizations.TryGetOrganizationTemplete(templateId, out ProjectSchoolNs.OrganizationalNs.Organization template));
+            var facilityTemplate = template.BuildFacility.facility;
+            var room = map.CreateNewRoomFromFacility(facilityTemplate);
+            var cells = new System.Collections.Generic.List<Vector3Int>();
+            for (int i = x; i < x + width; i++)
+                for (int j = z; j < z + depth; j++)
+                    cells.Add(new Vector3Int(i, 0, j));
+            map.AddRoomPoints(room, cells);
+            var organization = organizations.CreateOrganizationFromTemplate(template, map.FacilitySubModule.CreateNewFacility(room, facilityTemplate));
+            organization.SetNewInstanceNumber();
+            organization.SetParent(organizations.RootOrganization);
+            return organization;
+        }
+
+        public static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<FrameworkNs.UINs.TabTitle>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+
+        /// <summary>The player pans the camera until the cursor is over the cell (on the ground for y 0, else on the floor in view).</summary>
+        public static void PointAt(Vector3Int cell)
+        {
+            var input = FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapInputSubModule;
+            var rig = FrameworkNs.Module<ProjectSchoolNs.CameraNs.CameraModule>.Instance.MainControl.Transform;
+            for (int i = 0; i < 20; i++)
+            {
+                var aim = cell.y == 0 ? input.worldMousePositionGround : input.worldMousePosition;
+                var delta = ProjectSchoolNs.WorldNs.TiledMapTransfrom.GridPosToworldPos(cell) - aim;
+                if ((cell.y == 0 ? input.mouseGridPositionGround : input.mouseGridPosition) == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
+                rig.position += new Vector3(delta.x, 0, delta.z);
+                Frames(30);
+            }
+        }
+
         /// <summary>Main menu → New game → mode 1 → Confirm, then frames until the school has loaded.</summary>
         public static void NewGame()
         {

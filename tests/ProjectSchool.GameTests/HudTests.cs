@@ -24,8 +24,6 @@ namespace ProjectSchool.GameTests
         public void TheCancelKeyClosesThePanelThenPauses() => GameProcess.Run(typeof(HudTests), nameof(CancelKey));
 
         // The bottom panel's function buttons are tab titles: a click switches them on.
-        static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
-
         static void HudButtonOpensItsPanel()
         {
             Play.NewGame();
@@ -34,12 +32,12 @@ namespace ProjectSchool.GameTests
             Assert.True(hud.MainButtonPanel.gameObject.activeInHierarchy);
             Assert.False(hud.BuildPanel.gameObject.activeSelf);
 
-            ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
             Play.Frames(2);
             Assert.Same(hud.BuildPanel, hud.currentState);
             Assert.True(hud.BuildPanel.isOpen && hud.BuildPanel.gameObject.activeInHierarchy);
 
-            ClickTab(hud.MainButtonPanel.transform, "Course");
+            Play.ClickTab(hud.MainButtonPanel.transform, "Course");
             Play.Frames(2);
             Assert.Same(hud.CoursePanel, hud.currentState);
             Assert.False(hud.BuildPanel.gameObject.activeSelf);
@@ -57,7 +55,7 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             var hud = UI_Main.Instance;
-            ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
             Assert.Same(hud.BuildPanel, hud.currentState);
 
             PressCancel();

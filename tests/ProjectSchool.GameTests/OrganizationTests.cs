@@ -30,26 +30,11 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void ADepartmentIsBuiltFromItsTemplateStaffedAndUpgradedAndItsServiceRuns() => GameProcess.Run(typeof(OrganizationTests), nameof(BuildADepartment));
 
-        static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
-
-        /// <summary>The player pans the camera until the cursor is over the cell on the ground.</summary>
-        static void PointAt(Vector3Int cell)
-        {
-            var input = Module<MapModule>.Instance.MapInputSubModule;
-            var rig = Module<CameraModule>.Instance.MainControl.Transform;
-            for (int i = 0; i < 20; i++)
-            {
-                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - input.worldMousePositionGround;
-                if (input.mouseGridPositionGround == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
-                rig.position += new Vector3(delta.x, 0, delta.z);
-                Play.Frames(30);
-            }
-        }
 
         /// <summary>The player pans the camera until the cursor is over the cell on the floor of a building.</summary>
         static void PointAtFloor(Vector3Int cell)
         {
-            PointAt(cell);
+            Play.PointAt(cell);
             var map = Module<MapModule>.Instance;
             var rig = Module<CameraModule>.Instance.MainControl.Transform;
             for (int i = 0; i < 20; i++)
@@ -92,9 +77,9 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
 
             // the build panel's facility tab lists the academic office, unlocked when the school opens
-            ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
             Play.Frames(2);
-            ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
+            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
             Play.Frames(2);
             var cell = hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
                 .Single(w => w.GenericData.templeteOrganization.Id == 2);
@@ -102,10 +87,10 @@ namespace ProjectSchool.GameTests
             Assert.Equal(GlobalToolsModule.BuilderType.OrganizationBuilder, GlobalToolsModule.instance.currentBuilderType);
 
             // the player drags the room out inside the building
-            PointAt(new Vector3Int(2, 0, 2));
+            Play.PointAt(new Vector3Int(2, 0, 2));
             Mouse.current.leftButton.Press();
             Play.Frames(2);
-            PointAt(new Vector3Int(3, 0, 3));
+            Play.PointAt(new Vector3Int(3, 0, 3));
             Mouse.current.leftButton.Release();
             Play.Frames(2);
             var department = hud.UITopSSM.OrganizationModePanel.curOrganization;
@@ -116,7 +101,7 @@ namespace ProjectSchool.GameTests
 
             // its desk is picked from the build panel's furniture tab and put down in the room
             Assert.False(department.isEnable);
-            ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
+            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
             Play.Frames(2);
             hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
                 .First(w => w.GenericData.furniture?.Id == 2).GetComponent<Button>().onClick.Invoke();

@@ -187,16 +187,8 @@ namespace ProjectSchool.GameTests
         // the music club's room with its desk, as the organization builder leaves it
         static void FoundMusicClub()
         {
-            var organizations = Module<OrganizationModule>.Instance;
-            var map = Module<MapModule>.Instance;
-            Assert.True(organizations.TryGetOrganizationTemplete(9, out Organization template));
-            var facilityTemplate = template.BuildFacility.facility;
-            var room = map.CreateNewRoomFromFacility(facilityTemplate);
-            map.AddRoomPoints(room, new List<Vector3Int> { new(6, 0, 2), new(6, 0, 3), new(7, 0, 2), new(7, 0, 3) });
-            var organization = organizations.CreateOrganizationFromTemplate(template, map.FacilitySubModule.CreateNewFacility(room, facilityTemplate));
-            organization.SetNewInstanceNumber();
-            organization.SetParent(organizations.RootOrganization);
-            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(6, 0, 2), default, Vector3.one);
+            var organization = Play.BuildOrganization(9, 6, 2, 2, 2);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(6, 0, 2), default, Vector3.one);
             Assert.True(Play.Until(() => organization.isEnable, 120));
             Assert.True(Module<ClubModule>.Instance.TryGetClub<MusicClub>(out var club) && club.IsBuild);
         }

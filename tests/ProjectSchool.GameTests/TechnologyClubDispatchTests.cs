@@ -22,8 +22,6 @@ namespace ProjectSchool.GameTests
 {
     public class TechnologyClubDispatchTests
     {
-        static void ClickTab(Transform root, string path) => root.Find(path).GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
-
         static void PressCancel()
         {
             Keyboard.current.Press(Key.Escape);
@@ -35,21 +33,8 @@ namespace ProjectSchool.GameTests
         // a room of the template dragged out with the organization builder, its desk placed and a teacher in its first job slot
         static Organization BuildRoom(long templateId, int at)
         {
-            var organizations = Module<OrganizationModule>.Instance;
-            var map = Module<MapModule>.Instance;
-            Assert.True(organizations.TryGetOrganizationTemplete(templateId, out Organization template));
-            var facilityTemplate = template.BuildFacility.facility;
-            var room = map.CreateNewRoomFromFacility(facilityTemplate);
-            var cells = new List<Vector3Int>();
-            for (int x = at; x < at + 2; x++)
-                for (int z = 2; z < 4; z++)
-                    cells.Add(new Vector3Int(x, 0, z));
-            map.AddRoomPoints(room, cells);
-            var facility = map.FacilitySubModule.CreateNewFacility(room, facilityTemplate);
-            var organization = organizations.CreateOrganizationFromTemplate(template, facility);
-            organization.SetNewInstanceNumber();
-            organization.SetParent(organizations.RootOrganization);
-            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(at, 0, 2), default, Vector3.one);
+            var organization = Play.BuildOrganization(templateId, at, 2, 2, 2);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(at, 0, 2), default, Vector3.one);
             Assert.True(Play.Until(() => organization.isEnable, 120));
             var characters = Module<CharacterModule>.Instance;
             var staff = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());
@@ -70,7 +55,7 @@ namespace ProjectSchool.GameTests
             BuildRoom(3, 2);
             Play.Frames(5);
             Assert.True(hud.MainButtonPanel.transform.Find("Research").gameObject.activeSelf);
-            ClickTab(hud.MainButtonPanel.transform, "Research");
+            Play.ClickTab(hud.MainButtonPanel.transform, "Research");
             Play.Frames(5);
             Assert.Same(hud.technologyPanel, hud.currentState);
             var stage = hud.technologyPanel.transform.Find("StageGraph/Content");
@@ -114,7 +99,7 @@ namespace ProjectSchool.GameTests
             // the first node of the tree, once researched, unlocks dispatch
             Module<TechnologyModule>.Instance.ForceUnlockTechnology(2301);
             Play.Frames(2);
-            ClickTab(hud.MainButtonPanel.transform, "Dispatch");
+            Play.ClickTab(hud.MainButtonPanel.transform, "Dispatch");
             Play.Frames(5);
             Assert.Same(hud.dispatchPanel, hud.currentState);
             // the map's site has its repeating event
