@@ -30,14 +30,29 @@ namespace ProjectSchool.GameTests
 
             Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
             var pause = Object.FindObjectOfType<PauseUIPanel>().transform;
-            SaveAs(pause, "My school");
+            // Save opens the save list; its new save is named in the dialog, which offers the current name and refuses an empty one
+            Play.Click(pause, "Save");
+            var list = Object.FindObjectOfType<ArchiveUIPanel>().transform;
+            Assert.Null(list.Find("Detail/Load"));
+            Play.Click(list, "NewSave");
+            var dialog = Object.FindObjectOfType<SaveArchivePanel>().transform;
+            var name = dialog.Find("NameInput").GetComponent<TMP_InputField>();
+            Assert.Equal(Framework.ArchiveMgr.CurArchive.Info.DisplayName, name.text);
+            name.text = "";
+            Assert.False(dialog.Find("Confirm").GetComponent<UnityEngine.UI.Button>().interactable);
+            name.text = "My school";
+            Play.Click(dialog, "Confirm");
+            Play.Frames(1);
             var saved = Framework.ArchiveMgr.ArchiveInfos.Single(a => a.FullName == "My school");
 
-            // the same name again overwrites that save
-            SaveAs(pause, "My school");
+            // the save chosen in the list is overwritten by its Override
+            Play.Click(list.Find("List/Content").GetChild(0), "");
+            Play.Click(list, "Detail/Override");
             var overwritten = Framework.ArchiveMgr.ArchiveInfos.Single(a => a.FullName == "My school");
             Assert.Equal(saved.ArchiveUniqueName, overwritten.ArchiveUniqueName);
             Assert.True(overwritten.SaveTime > saved.SaveTime);
+            Play.Click(list, "Close");
+            Play.Frames(1);
 
             var money = school.money;
             var date = Module<TimeModule>.Instance.GameDateTime.Ticks;
@@ -54,6 +69,7 @@ namespace ProjectSchool.GameTests
             var cell = load.Find("List/Content").GetChild(0);
             Assert.Equal("My school", cell.Find("Name").GetComponent<TMP_Text>().text);
             Play.Click(cell, "");
+            Assert.Null(load.Find("Detail/Override"));
             Assert.Equal("￥" + money, load.Find("Detail/Money").GetComponent<TMP_Text>().text);
             Play.Click(load, "Detail/Load");
             Assert.True(Play.Until(() => Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
@@ -71,16 +87,6 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
             Assert.Equal("My school", Framework.ArchiveMgr.CurArchive.Info.FullName);
             Assert.Equal(GameStateV2.Gaming, GameManagerV2.Instance.State);
-        }
-
-        /// <summary>Pause menu → Save → the name typed → Confirm.</summary>
-        static void SaveAs(Transform pause, string name)
-        {
-            Play.Click(pause, "Save");
-            var save = Object.FindObjectOfType<SaveArchivePanel>().transform;
-            save.Find("NameInput").GetComponent<TMP_InputField>().text = name;
-            Play.Click(save, "Confirm");
-            Play.Frames(1);
         }
 
         /// <summary>Clicks the open message boxes' button whose text is the given one.</summary>
