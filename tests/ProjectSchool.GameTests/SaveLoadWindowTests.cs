@@ -47,6 +47,26 @@ namespace ProjectSchool.GameTests
             return Module<SchoolModule>.Instance.money;
         }
 
+        [Fact]
+        public void ALoanShowsItsDailyAmountAndDays() => GameProcess.Run(typeof(SaveLoadWindowTests), nameof(LoanTexts));
+
+        // The HUD's data button, the data panel's "财务" tab: a loan block before and after the loan is taken.
+        static void LoanTexts()
+        {
+            Play.NewGame();
+            Play.Click(Object.FindObjectOfType<SchoolInfoPanel>().transform, "Data");
+            var dataPanel = UI_Main.Instance.dataPanel.transform;
+            Play.ClickTab(dataPanel, "Tabs/财务");
+            var block = dataPanel.Find("Pages/财务/Loans").GetChild(0);
+            var plan = block.GetComponent<LoansBlock>().GenericData.Plan;
+            Assert.Equal($"￥{plan.MoneyPerDay}/天，共{plan.weekCount * 5}天", Text(block, "PerDay"));
+            Play.Click(block, "GetLoan");
+            Assert.EndsWith($"借款：</color>已到账￥{plan.Count}", Object.FindObjectsOfType<CommonSoftMessageBoxV2>().Last().InfoMessage.text);
+            Assert.Equal($"待还￥{plan.TotalRepayment}", Text(block, "Repaid"));
+            var locked = dataPanel.Find("Pages/财务/Loans").GetChild(1);
+            Assert.Equal($"等级{locked.GetComponent<LoansBlock>().GenericData.Plan.unlockLv}解锁", Text(locked, "Lock/LvNeeded"));
+        }
+
         static string Text(Transform root, string path) => root.Find(path).GetComponent<TMP_Text>().text;
     }
 }

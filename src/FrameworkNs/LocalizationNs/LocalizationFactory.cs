@@ -5,8 +5,8 @@ namespace FrameworkNs.LocalizationNs
 {
     /// <summary>
     /// The default factory. The game's text keys are its simplified Chinese texts, so that
-    /// language is always supported and its localization has no table: every key is its own text,
-    /// unless the key comes with its text.
+    /// language is always supported and its localization's table holds only the keys that are not
+    /// their own text: every other key is its own text, unless the key comes with its text.
     /// Registered sub factories add languages; one for a language already there replaces it, the
     /// last registered winning.
     /// </summary>
@@ -29,11 +29,20 @@ namespace FrameworkNs.LocalizationNs
 
         private class SourceLocalization : ILocalization
         {
+            private Dictionary<string, string> texts;
+
             /// <summary>
-            /// The text of a key is the text given with it, or the key itself when none is given.
+            /// The text of a key is its text in the table (Resources/Localization/zh-Hans, for the
+            /// keys that are not their own text), else the text given with it, else the key itself.
             /// </summary>
             public bool TryGetText(string key, ref string value)
             {
+                texts ??= Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(
+                    UnityEngine.Resources.Load<UnityEngine.TextAsset>("Localization/zh-Hans").text);
+                if (texts.TryGetValue(key, out var text))
+                {
+                    value = text;
+                }
                 value ??= key;
                 return true;
             }
