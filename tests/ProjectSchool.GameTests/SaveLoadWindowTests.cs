@@ -3,6 +3,7 @@ using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
+using MissionSystem;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -65,6 +66,21 @@ namespace ProjectSchool.GameTests
             Assert.Equal($"待还￥{plan.TotalRepayment}", Text(block, "Repaid"));
             var locked = dataPanel.Find("Pages/财务/Loans").GetChild(1);
             Assert.Equal($"等级{locked.GetComponent<LoansBlock>().GenericData.Plan.unlockLv}解锁", Text(locked, "Lock/LvNeeded"));
+        }
+
+        [Fact]
+        public void TheMissionWindowTurnsTraditionalWithTheLanguage()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(SettingsTests), "ChooseTraditionalChinese", data);
+            GameProcess.Run(typeof(SaveLoadWindowTests), nameof(TutorialMissionInTraditional), data);
+        }
+
+        static void TutorialMissionInTraditional()
+        {
+            Play.NewGame();
+            var block = MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionUIBlock>().Single(b => b.current.MissionId == 1001);
+            Assert.Equal("教程：排課", block.missionTitle.text);
         }
 
         static string Text(Transform root, string path) => root.Find(path).GetComponent<TMP_Text>().text;
