@@ -4,7 +4,11 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using MissionSystem;
+using ProjectSchoolNs.InputNs;
+using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.UINs.InputNs;
 using TMPro;
+using UnityEngine.InputSystem;
 using UnityEngine;
 using Xunit;
 
@@ -81,6 +85,38 @@ namespace ProjectSchool.GameTests
             Play.NewGame();
             var block = MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionUIBlock>().Single(b => b.current.MissionId == 1001);
             Assert.Equal("教程：排課", block.missionTitle.text);
+        }
+
+        [Fact]
+        public void ResetOnTheKeyPageBringsBackTheDefaultKeysAlsoAfterARestart()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(SettingsTests), "RebindTimeSpeed2ToT", data);
+            GameProcess.Run(typeof(SaveLoadWindowTests), nameof(ResetTheKeys), data);
+            GameProcess.Run(typeof(SaveLoadWindowTests), nameof(DefaultKeyInAGame), data);
+        }
+
+        static void ResetTheKeys()
+        {
+            Play.Click(Play.StartToMainMenu(), "MainMenu/Option");
+            Play.Frames(1);
+            var window = Object.FindObjectOfType<SettingWindow>().transform;
+            Play.ClickTab(window, "Tabs/Input");
+            Play.Frames(1);
+            var element = window.Find("Pages/Input/Keyboard/Groups").GetComponentsInChildren<InputBindElement>()
+                .Single(e => e.transform.Find("Name").GetComponent<TMP_Text>().text == "二倍速");
+            Assert.Equal("t", Text(element.transform, "Key/Text"));
+            Play.Click(window, "Reset");
+            Assert.Equal("2", Text(element.transform, "Key/Text"));
+            Assert.Equal("<Keyboard>/digit2", Singleton<InputManager>.Instance.PlayerInputControl.StaticBind.TimeSpeed2.bindings[0].effectivePath);
+        }
+
+        static void DefaultKeyInAGame()
+        {
+            Play.NewGame();
+            Keyboard.current.Press(Key.Digit2);
+            Play.Frames(1);
+            Assert.Equal(SimulationSpeedType.Double, Module<TimeModule>.Instance.SimulationSpeed.Type);
         }
 
         static string Text(Transform root, string path) => root.Find(path).GetComponent<TMP_Text>().text;

@@ -7,7 +7,8 @@ namespace FrameworkNs.SettingNs
 
     /// <summary>
     /// One setting: RawValue is the value in effect, ModifyValue the edit shown in the settings
-    /// window. Apply makes the edit the value and hands it to onApply (which stores it).
+    /// window. Apply makes the edit the value and hands it to onApply (which stores it); Reset
+    /// applies the default.
     /// </summary>
     public class SettingProperty<T> : ISettingProperty
     {
@@ -102,9 +103,13 @@ namespace FrameworkNs.SettingNs
             SetModifyValue(rawValue);
         }
 
+        /// <summary>
+        /// The default becomes the edit and, applied, the value in effect.
+        /// </summary>
         public void Reset()
         {
             SetModifyValue(GetDefaultValue != null ? GetDefaultValue() : defaultValue);
+            Apply();
         }
     }
 }
