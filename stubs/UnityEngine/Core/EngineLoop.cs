@@ -31,6 +31,9 @@ namespace UnityEngine
         public static void Step(float deltaTime)
         {
             Time.BeginFrame(deltaTime);
+            // What a caller changed between two frames is laid out before this frame's scripts run, as the engine
+            // lays out what a frame's input changed at that frame's end.
+            UI.CanvasUpdateRegistry.PerformUpdate();
             InputSystem.InputSystem.Update();
             RunStarts();
             float fdt = Time.fixedDeltaTime;
