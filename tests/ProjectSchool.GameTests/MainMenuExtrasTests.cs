@@ -20,7 +20,7 @@ namespace ProjectSchool.GameTests
     public class MainMenuExtrasTests
     {
         [Fact]
-        public void CreditsOpenAndCloseFromTheMainMenu() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(CreditsOpenAndClose));
+        public void CreditsOpenScrollToTheirEndAndCloseFromTheMainMenu() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(CreditsOpenAndClose));
 
         static void CreditsOpenAndClose()
         {
@@ -30,6 +30,12 @@ namespace ProjectSchool.GameTests
             var credits = Object.FindObjectOfType<CreditsPanel>();
             Assert.True(credits.isOpen);
             Assert.NotNull(credits.transform.Find("Content/开发/Names/开发者"));
+            // the credits scroll up until their end is in view, then stop
+            var content = (RectTransform)credits.transform.Find("Content");
+            var scroll = credits.GetComponent<UnityExtensions.Tween.TweenPlayer>();
+            Assert.True(Play.Until(() => !scroll.enabled));
+            Assert.True(content.anchoredPosition.y > 0);
+            Assert.Equal(content.sizeDelta.y - 540, content.anchoredPosition.y);
             Play.Click(credits.transform, "Close");
             Play.Frames(2);
             Assert.False(credits && credits.isOpen);
