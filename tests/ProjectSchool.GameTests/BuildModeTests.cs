@@ -272,10 +272,11 @@ namespace ProjectSchool.GameTests
         static void BuyAndSave()
         {
             BuyFromTheShop();
-            // the first run's question about the user agreement is closed; the pause menu saves the game
+            // the first run's question about the user agreement is closed; the pause menu's save list saves the game as a new save
             Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
             Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
             Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "Save");
+            Play.Click(Object.FindObjectOfType<ArchiveUIPanel>().transform, "NewSave");
             var save = Object.FindObjectOfType<SaveArchivePanel>().transform;
             save.Find("NameInput").GetComponent<TMPro.TMP_InputField>().text = "shop";
             Play.Click(save, "Confirm");
