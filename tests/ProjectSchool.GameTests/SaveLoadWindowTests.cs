@@ -1,15 +1,15 @@
 using System.Linq;
 using FrameworkNs;
-using ProjectSchoolNs;
-using ProjectSchoolNs.SchoolNs;
-using ProjectSchoolNs.UINs;
 using MissionSystem;
+using ProjectSchoolNs;
 using ProjectSchoolNs.InputNs;
+using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.UINs.InputNs;
 using TMPro;
-using UnityEngine.InputSystem;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace ProjectSchool.GameTests
