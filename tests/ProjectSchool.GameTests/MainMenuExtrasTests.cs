@@ -20,7 +20,7 @@ namespace ProjectSchool.GameTests
     public class MainMenuExtrasTests
     {
         [Fact]
-        public void CreditsOpenAndCloseFromTheMainMenu() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(CreditsOpenAndClose));
+        public void CreditsOpenScrollToTheirEndAndCloseFromTheMainMenu() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(CreditsOpenAndClose));
 
         static void CreditsOpenAndClose()
         {
@@ -30,6 +30,12 @@ namespace ProjectSchool.GameTests
             var credits = Object.FindObjectOfType<CreditsPanel>();
             Assert.True(credits.isOpen);
             Assert.NotNull(credits.transform.Find("Content/开发/Names/开发者"));
+            // the credits scroll up until their end is in view, then stop
+            var content = (RectTransform)credits.transform.Find("Content");
+            var scroll = credits.GetComponent<UnityExtensions.Tween.TweenPlayer>();
+            Assert.True(Play.Until(() => !scroll.enabled));
+            Assert.True(content.anchoredPosition.y > 0);
+            Assert.Equal(content.sizeDelta.y - 540, content.anchoredPosition.y);
             Play.Click(credits.transform, "Close");
             Play.Frames(2);
             Assert.False(credits && credits.isOpen);
@@ -218,7 +224,7 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void TheAgreementIsDeniedAndAgreedFromTheMainMenu() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(Agreement));
+        public void TheAgreementShowsItsTabsAndIsDeniedAndAgreedFromTheMainMenu() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(Agreement));
 
         static void Agreement()
         {
@@ -235,6 +241,14 @@ namespace ProjectSchool.GameTests
 
             Click(menu, "LeftBottom/Agreement/Show");
             var panel = Object.FindObjectOfType<UserAgreementPanel>().transform;
+            // its first tab shows the agreement, the second the privacy policy
+            Assert.StartsWith("感谢您游玩本游戏。", Text(panel, "Window/Pages/UserAgreement/Text"));
+            Assert.False(panel.Find("Window/Pages/Privacy").gameObject.activeSelf);
+            Play.ClickTab(panel, "Window/Tabs/Privacy");
+            Assert.Equal("隐私政策", Text(panel, "Window/Tabs/Privacy/Text"));
+            Assert.True(panel.Find("Window/Pages/Privacy").gameObject.activeSelf);
+            Assert.False(panel.Find("Window/Pages/UserAgreement").gameObject.activeSelf);
+            Assert.StartsWith("收集的数据不含", Text(panel, "Window/Pages/Privacy/Text"));
             Click(panel, "Window/Agree");
             Assert.True(agreement.IsAgree && agreed.isOn);
             Assert.False(panel.gameObject.activeSelf);
