@@ -11,7 +11,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     /// <summary>A listener wired in the editor: a public method of the target (a component, or the first component of a
-    /// GameObject that has it), given the event's argument, or the static argument, or none.
+    /// GameObject that has it, else the GameObject's own, as SetActive), given the event's argument, or the static argument, or none.
     /// Asset form: {"calls": [{"target": {"ref": "Path"}, "method": "Name", "argument": "optional"}]}.</summary>
     [Serializable]
     public class PersistentCall
@@ -22,7 +22,7 @@ namespace UnityEngine.Events
 
         internal void Invoke(object[] args)
         {
-            var targets = target is GameObject go ? go.GetComponents<Component>().Cast<object>() : new object[] { target };
+            var targets = target is GameObject go ? go.GetComponents<Component>().Cast<object>().Append(go) : new object[] { target };
             foreach (var t in targets)
             {
                 var m = t.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(x => x.Name == method
