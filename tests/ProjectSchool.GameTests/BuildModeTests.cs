@@ -41,6 +41,9 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
+        public void AFinishedBuildingIsInspectedRaisedAndTakenDown() => GameProcess.Run(typeof(BuildModeTests), nameof(RaiseAndTakeDown));
+
+        [Fact]
         public void TheSchoolsLandShowsItsInspector() => GameProcess.Run(typeof(BuildModeTests), nameof(InspectTheLand));
 
         [Fact]
@@ -131,16 +134,15 @@ namespace ProjectSchool.GameTests
             Play.Click(UI_Main.Instance.UITopSSM.BuildingEditePad.transform, "Apply");
             Play.Frames(2);
 
-            var building = AddBuilding();
-            Assert.Same(building, map.GetBuilding(Ground));
+            var building = BuildBuilding();
 
-            Play.ClickTab(panel, "Tabs/StructureTitle");
+            OpenBuildTab("StructureTitle");
             Play.ClickTab(panel, "Tabs/StructureTab/Tabs/HollowTitle");
             Play.Frames(2);
             Play.Click(panel, "Tabs/StructureTab/Pages/HollowPage/Add");
             Assert.Equal(GlobalToolsModule.BuilderType.HollowDigger, GlobalToolsModule.instance.currentBuilderType);
             Assert.True(UI_Main.Instance.UITopSSM.HollowBuildPanel.isOpen);
-            map.FloorViewSubModule.SetCurrentFloor(1);
+            Assert.Equal(1, map.FloorViewSubModule.CurrentFloor);
             money = school.money;
             Play.PointAt(Above);
             LeftClick();
@@ -149,14 +151,8 @@ namespace ProjectSchool.GameTests
             Play.Click(UI_Main.Instance.UITopSSM.HollowBuildPanel.transform, "Apply");
             Play.Frames(2);
 
-            var removed = new List<Vector3Int>();
-            map.RemoveBuildingPoints(building, 1, new[] { Above }, removed, true);
-            Play.Frames(2);
-            Assert.Equal(new[] { Above }, removed);
-            Assert.Null(map.GetBuilding(Above));
-
             // an office's room dragged out in the building from the facility tab gets its walls; the room page picks another wall
-            map.FloorViewSubModule.SetCurrentFloor(0);
+            Tap(Key.PageDown);
             Play.ClickTab(panel, "Tabs/FacilityTitle");
             Play.Frames(2);
             panel.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
@@ -176,16 +172,112 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1, facility.overwrideWallID);
         }
 
-        /// <summary>A building of the plain style, three cells by three on two floors around <see cref="Ground"/>: a hollow keeps off the outer walls.</summary>
-        static Building AddBuilding()
+        /// <summary>A finished building of two floors, four cells by four around <see cref="Ground"/>: the ground floor's site dragged out
+        /// with the building tool, the upper floor's from the building's inspector (a click on it, Edit, Page Up), each applied and
+        /// built over time at the clock's fastest speed.</summary>
+        static Building BuildBuilding()
         {
             var map = Module<MapModule>.Instance;
-            var building = map.BuildingSubModule.CreateBuilding(Utilities.NewUniqueLongId(), 1);
-            var points = new List<Vector3Int>();
-            for (int x = -1; x <= 1; x++) for (int z = -1; z <= 1; z++) { points.Add(Ground + new Vector3Int(x, 0, z)); points.Add(Above + new Vector3Int(x, 0, z)); }
-            map.AddBuildingPoints(building, points, BuildingSubModule.GetBuildingStyleById(1));
+            var panel = OpenBuildTab("StructureTitle");
+            Play.ClickTab(panel, "Tabs/StructureTab/Tabs/BuildingTitle");
             Play.Frames(2);
+            ClickCell<BuildingStyleUIWidget>(panel.Find("Tabs/StructureTab/Pages/StructurePage"));
+            Drag(Ground - new Vector3Int(2, 0, 2), Ground + new Vector3Int(1, 0, 1));
+            Play.Click(UI_Main.Instance.UITopSSM.BuildingEditePad.transform, "Apply");
+            BuildUntil(() => map.GetBuilding(Ground) != null);
+            var building = map.GetBuilding(Ground);
+            Assert.Equal(16, building.occupyCount);
+
+            var inspector = EditBuilding(Ground);
+            Assert.Equal(building.BuildingName, inspector.transform.Find("Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Tap(Key.PageUp);
+            Drag(Above - new Vector3Int(2, 0, 2), Above + new Vector3Int(1, 0, 1));
+            Play.Click(UI_Main.Instance.UITopSSM.BuildingEditePad.transform, "Apply");
+            BuildUntil(() => map.GetBuilding(Above) == building);
+            Assert.Equal(32, building.occupyCount);
             return building;
+        }
+
+        /// <summary>The clock runs at its fastest speed until the building site is done; then the player pauses it and reads the
+        /// messages that came meanwhile (a message box, when it shows, closes the build panel).</summary>
+        static void BuildUntil(System.Func<bool> built)
+        {
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            Play.Click(timeControl, "Speed4");
+            Assert.True(Play.Until(built, 5000));
+            Play.Click(timeControl, "Pause");
+            for (int i = 0; i < 120; i++)
+            {
+                Play.Frames(1);
+                var box = Object.FindObjectOfType<CommonMessageBox>();
+                if (box != null) box.CloseButton.onClick.Invoke();
+            }
+        }
+
+        /// <summary>A click on the building at the cell opens its inspector; its Edit button starts the building tool on it.</summary>
+        static BuildingInspector EditBuilding(Vector3Int cell)
+        {
+            Play.PointAt(cell);
+            LeftClick();
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var inspector = Assert.IsType<BuildingInspector>(ObjectInspectorPanel.Instance.CurrentInspector);
+            Assert.True(inspector.gameObject.activeInHierarchy);
+            Assert.Same(Module<MapModule>.Instance.GetBuilding(cell), inspector.building);
+            Play.Click(inspector.transform, "EditBuilding/Edit");
+            Play.Frames(2);
+            Assert.True(UI_BuildMode_BuildingModePanel.instance.isEditing);
+            Assert.Same(inspector.building, UI_BuildMode_BuildingModePanel.instance.currentBuilding);
+            return inspector;
+        }
+
+        static void RaiseAndTakeDown()
+        {
+            Play.NewGame();
+            var map = Module<MapModule>.Instance;
+            var school = Module<SchoolModule>.Instance;
+            var money = school.money;
+            var building = BuildBuilding();
+            var style = building.styleDict[Ground];
+            Assert.Equal(money - 8 * style.GetBuyPrice, school.money);
+            money = school.money;
+
+            // the building's edit mode removes the upper floor, then the ground floor; applied, the building is gone and its price returned
+            EditBuilding(Above);
+            UI_Main.Instance.UITopSSM.BuildingEditePad.transform.Find("Modes/Remove").GetComponent<Toggle>().isOn = true;
+            Play.Frames(2);
+            Drag(Above - new Vector3Int(2, 0, 2), Above + new Vector3Int(1, 0, 1));
+            Assert.Equal(16, building.occupyCount);
+            Tap(Key.PageDown);
+            Drag(Ground - new Vector3Int(2, 0, 2), Ground + new Vector3Int(1, 0, 1));
+            Play.Click(UI_Main.Instance.UITopSSM.BuildingEditePad.transform, "Apply");
+            Play.Frames(2);
+            Assert.Empty(map.BuildingSubModule.buildingDic);
+            Assert.Null(map.GetBuilding(Ground));
+            Assert.Equal(money + 8 * style.GetSellPrice, school.money);
+        }
+
+        /// <summary>The player pans the camera until the cursor is over the cell as the furniture tool sees it (on the room or building in view).</summary>
+        static void PointAtFloor(Vector3Int cell)
+        {
+            Play.PointAt(cell);
+            var map = Module<MapModule>.Instance;
+            var rig = Module<CameraModule>.Instance.MainControl.Transform;
+            for (int i = 0; i < 20; i++)
+            {
+                map.MapCollider.RaycastOctree(map.MapInputSubModule.mouseRay, 200f, MapLayer.Room | MapLayer.Facility | MapLayer.Building | MapLayer.Organization, false, out var hit, out _);
+                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - hit;
+                if (hit.WorldPosToGridPosToVector3Int() == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
+                rig.position += new Vector3(delta.x, 0, delta.z);
+                Play.Frames(30);
+            }
+        }
+
+        static void Tap(Key key)
+        {
+            Keyboard.current.Press(key);
+            Play.Frames(2);
+            Keyboard.current.Release(key);
+            Play.Frames(2);
         }
 
         static void PlaceMoveAndSellFurniture()
@@ -308,12 +400,39 @@ namespace ProjectSchool.GameTests
         static void SaveBlueprint()
         {
             Play.NewGame();
-            // an office of four cells around its centre, with no furniture, as PlayerFacilityBlueprint.Save(org) keeps it
-            var blueprint = ScriptableObject.CreateInstance<PlayerFacilityBlueprint>();
-            blueprint.typeOrgID = 2;
-            blueprint.occupy = new[] { new Vector3Int(-1, 0, -1), new Vector3Int(0, 0, -1), new Vector3Int(-1, 0, 0), Vector3Int.zero };
-            blueprint.furnitures = new FacilityBlueprintFurniture[0];
-            blueprint.SaveFile("bp.two", "a blueprint");
+            var hud = UI_Main.Instance;
+            BuildBuilding();
+            Tap(Key.PageDown);
+
+            // an office of four cells with its desk, applied; a click on it opens its inspector, whose tool panel saves it as a blueprint
+            var panel = OpenBuildTab("FacilityTitle");
+            panel.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
+                .Single(w => w.GenericData.templeteOrganization.Id == 2).GetComponent<Button>().onClick.Invoke();
+            Drag(Ground - new Vector3Int(1, 0, 1), Ground);
+            var office = hud.UITopSSM.OrganizationModePanel.curOrganization;
+            Play.ClickTab(panel, "Tabs/FurnitureTitle");
+            Play.Frames(2);
+            panel.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
+                .First(w => w.GenericData.furniture?.Id == 2).GetComponent<Button>().onClick.Invoke();
+            PointAtFloor(Ground);
+            LeftClick();
+            Assert.True(Play.Until(() => office.isEnable, 120));
+            hud.UITopSSM.OrganizationModePanel.transform.Find("Apply").GetComponent<SButton>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            Assert.False(hud.UITopSSM.OrganizationModePanel.isEditing);
+            RightClick();
+            Play.PointAt(Ground - new Vector3Int(1, 0, 1));
+            LeftClick();
+            Assert.Same(office, ObjectInspectorPanel.Instance.lastTarget);
+            Play.Click(ObjectInspectorPanel.Instance.organizationInspector.transform, "EditFacility/SaveTemplate");
+            Play.Frames(2);
+            var box = Object.FindObjectOfType<BlueprintSavePanel>();
+            Assert.Equal("4" + Framework.I18nMgr.GetText("格"), box.blueprintInfoUI.areaText.text);
+            box.nameInputField.text = "bp.two";
+            box.descInputField.text = "a blueprint";
+            box.GetComponent<CommonMessageBox>().ButtonRoot.GetComponentsInChildren<CommonButton>()[0].GetComponent<Button>().onClick.Invoke();
+            Play.Frames(2);
+            Assert.Equal("a blueprint", Module<MapModule>.Instance.FacilitySubModule.PlayerBlueprintDict["bp.two"].desc);
         }
 
         static void LoadBlueprint()
@@ -324,7 +443,8 @@ namespace ProjectSchool.GameTests
             Assert.Equal("a blueprint", blueprint.desc);
 
             // the facility tab's blueprint page lists it; a click on it and one on the map put the office down in a building
-            AddBuilding();
+            BuildBuilding();
+            Tap(Key.PageDown);
             var panel = OpenBuildTab("FacilityTitle");
             Play.Click(panel, "Tabs/FacilityTab/Instantiate");
             Play.Frames(2);
@@ -339,6 +459,7 @@ namespace ProjectSchool.GameTests
             var room = map.GetRoom(map.MapInputSubModule.mouseGridPosition);
             Assert.Equal(2, room.facility.Owner.TemplateId);
             Assert.Equal(4, room.Occupy.Count);
+            Assert.Contains(room.FurnitureInstances, f => f.furniture.Id == 2);
             Assert.Equal(money - map.FacilitySubModule.GetBlueprintPrice(blueprint), Module<SchoolModule>.Instance.money);
         }
     }

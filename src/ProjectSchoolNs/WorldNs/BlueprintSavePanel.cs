@@ -33,7 +33,7 @@ namespace ProjectSchoolNs.WorldNs
                 CommonButton.NewCancelConfig(()=> { bsp?.Cancel(); }),
             }, true, templateKey: "BlueprintMessageBox", Priority: 999);
             if (messageBox.TryGetComponent(out bsp))//打开保存蓝图
-                bsp.SetData(curMapfacility.organization, messageBox.ButtonRoot.GetComponentInChildren<CommonButton>());
+                bsp.SetData(curMapfacility.organization, messageBox.ButtonRoot.GetComponentInChildren<CommonButton>(true));
             return bsp;
         }
 
