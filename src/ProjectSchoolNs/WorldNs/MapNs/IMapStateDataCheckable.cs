@@ -30,7 +30,6 @@ namespace ProjectSchoolNs.WorldNs.MapNs
         needNoCeiling = 1 << 15,
         outofRange =                1 << 30,
         CheckPointInMap = 1 << 16,
-        NeetInStreetWall = 1 << 17,
         CantPlaceInThisBlockOnMapState = 1 << 18,
         CantPlaceFurnitureOnStair = 1 << 19,
         CantPlaceFurnitureWithoutStair = 1 << 20,

@@ -507,7 +507,7 @@ namespace ProjectSchoolNs.WorldNs.MapNs
                         ?.Add(Framework.I18nMgr.GetText("放置区域需要家具"));
                 }
 
-                if ((complicatedData.reason.resonEnum & ReasonEnum.NeetInStreetWall) >
+                if ((complicatedData.reason.resonEnum & ReasonEnum.neednoFurniture) >
                     0)
                 {
                     complicatedData.reason.stringReason
