@@ -10,6 +10,7 @@ using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
+using ProjectSchoolNs.WorldNs.FacilityNs;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -42,6 +43,9 @@ namespace ProjectSchool.GameTests
 
         [Fact]
         public void AFinishedBuildingIsInspectedRaisedAndTakenDown() => GameProcess.Run(typeof(BuildModeTests), nameof(RaiseAndTakeDown));
+
+        [Fact]
+        public void FurnitureOnAnOccupiedCellIsRefusedAndARoomUnderItsMinimumAreaIsFlagged() => GameProcess.Run(typeof(BuildModeTests), nameof(RefusedAndFlagged));
 
         [Fact]
         public void TheSchoolsLandShowsItsInspector() => GameProcess.Run(typeof(BuildModeTests), nameof(InspectTheLand));
@@ -270,6 +274,55 @@ namespace ProjectSchool.GameTests
                 rig.position += new Vector3(delta.x, 0, delta.z);
                 Play.Frames(30);
             }
+        }
+
+        static string[] Tips() => UIManager.Instance.StaticUIRoot.CenterTipsHandler.GetComponentsInChildren<CenterTipsSlot>().Select(c => c.Content).ToArray();
+
+        static void RefusedAndFlagged()
+        {
+            Play.NewGame();
+            var map = Module<MapModule>.Instance;
+            var school = Module<SchoolModule>.Instance;
+            var cell = new Vector3Int(10, 0, 10);
+
+            // a desk is put down; a chair on its cell is refused with the game's tip and costs nothing
+            var panel = OpenBuildTab("FurnitureTitle");
+            panel.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
+                .First(w => w.GenericData.furniture?.Id == 2).GetComponent<Button>().onClick.Invoke();
+            Play.PointAt(cell);
+            LeftClick();
+            Play.Frames(30);
+            var desk = map.GetBlock(cell).MainFurniture;
+            Assert.Equal(2, map.MapFurnitureSubModule.GetFurnitureByInstanceId(desk).furniture.Id);
+            panel.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
+                .First(w => w.GenericData.furniture?.Id == 1).GetComponent<Button>().onClick.Invoke();
+            var money = school.money;
+            Play.PointAt(cell);
+            LeftClick();
+            Play.Frames(30);
+            Assert.Equal(desk, map.GetBlock(cell).MainFurniture);
+            Assert.Equal(money, school.money);
+            Assert.Contains(Tips(), t => t.Contains(Framework.I18nMgr.GetText("放置区域存在障碍物")));
+            RightClick();
+
+            // an office started in a building tells its minimum area; a room of one cell is flagged under it, four cells are not
+            BuildBuilding();
+            Tap(Key.PageDown);
+            panel = OpenBuildTab("FacilityTitle");
+            panel.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
+                .Single(w => w.GenericData.templeteOrganization.Id == 2).GetComponent<Button>().onClick.Invoke();
+            Assert.Contains(Framework.I18nMgr.GetFormartText("需要最小区域{0}格", "需要最小区域{0}格", 4), Tips());
+            Drag(Ground, Ground);
+            var facility = UI_Main.Instance.UITopSSM.OrganizationModePanel.currentFacility;
+            var area = facility.OperatingConditionsInstance.FirstT<MinAreaNeeded>();
+            Assert.Single(facility.Room.Occupy);
+            Assert.True(area.IsNotGood);
+            Assert.Equal(FacilityOpenConditions.ConditionStateType.Warrning, area.StateType);
+            UI_Main.Instance.UITopSSM.OrganizationModePanel.transform.Find("Modes/Add").GetComponent<Toggle>().isOn = true;
+            Play.Frames(2);
+            Drag(Ground - new Vector3Int(1, 0, 1), Ground);
+            Assert.Equal(4, facility.Room.Occupy.Count);
+            Assert.False(area.IsNotGood);
         }
 
         static void Tap(Key key)
