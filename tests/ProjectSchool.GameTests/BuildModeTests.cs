@@ -48,7 +48,7 @@ namespace ProjectSchool.GameTests
         public void FurnitureOnAnOccupiedCellIsRefusedAndARoomUnderItsMinimumAreaIsFlagged() => GameProcess.Run(typeof(BuildModeTests), nameof(RefusedAndFlagged));
 
         [Fact]
-        public void TheSchoolsLandShowsItsInspector() => GameProcess.Run(typeof(BuildModeTests), nameof(InspectTheLand));
+        public void APlotForSaleIsClickedInspectedAndBought() => GameProcess.Run(typeof(BuildModeTests), nameof(BuyAPlot));
 
         [Fact]
         public void ABlueprintIsPlacedAgainAfterARestart()
@@ -276,6 +276,19 @@ namespace ProjectSchool.GameTests
             }
         }
 
+        /// <summary>The message box of that title once it shows; the player closes the other boxes that show before it.</summary>
+        static CommonMessageBox Box(string title)
+        {
+            CommonMessageBox box = null;
+            Assert.True(Play.Until(() =>
+            {
+                box = Object.FindObjectOfType<CommonMessageBox>();
+                if (box != null && box.Title.text != title) box.CloseButton.onClick.Invoke();
+                return box != null && box.Title.text == title;
+            }));
+            return box;
+        }
+
         static string[] Tips() => UIManager.Instance.StaticUIRoot.CenterTipsHandler.GetComponentsInChildren<CenterTipsSlot>().Select(c => c.Content).ToArray();
 
         static void RefusedAndFlagged()
@@ -437,16 +450,29 @@ namespace ProjectSchool.GameTests
             Assert.Equal(new[] { shop.sellItems[0].AddCountPerDay - 1 }, shop.CurrentItemCount.value);
         }
 
-        static void InspectTheLand()
+        static void BuyAPlot()
         {
             Play.NewGame();
-            // the map's one plot is the school's own, so it has no sale marker in the way of a click: it is selected as a click selects
-            var land = Module<MapModule>.Instance.MaplandSubModule.Lands.Single();
-            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(land);
-            Play.Frames(2);
+            var lands = Module<MapModule>.Instance.MaplandSubModule;
+            var school = Module<SchoolModule>.Instance;
+            var plot = lands.Lands[1];
+            var cell = new Vector3Int(13, 0, 13);
+            Assert.False(lands.CheckPointIsHold(cell));
+
+            // a click on the plot's sale mark opens its inspector; its buy button asks, and the answer buys it
+            Play.PointAt(cell);
+            LeftClick();
             Assert.True(ObjectInspectorPanel.Instance.isOpen);
             var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<LandInspector>();
-            Assert.Equal(land.name, inspector.LandName.text);
+            Assert.Equal(plot.name, inspector.LandName.text);
+            Assert.True(inspector.buyBtn.interactable);
+            var money = school.money;
+            inspector.buyBtn.onClick.Invoke();
+            Box(Framework.I18nMgr.GetText("购买地块")).ButtonRoot.GetComponentsInChildren<CommonButton>()[0].GetComponent<Button>().onClick.Invoke();
+            Play.Frames(2);
+            Assert.Contains(1, lands.PlayerHoldLands);
+            Assert.True(lands.CheckPointIsHold(cell));
+            Assert.Equal(money - 16 * plot.pricePerTiled, school.money);
             Assert.False(inspector.buyBtn.interactable);
         }
 
