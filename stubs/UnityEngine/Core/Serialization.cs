@@ -71,10 +71,11 @@ namespace UnityEngine
                 return list;
             }
             // the game's own types are objects of their serialized fields, even when they are collections too; the asset loader reads
-            // a dictionary of the game's that serializes no fields of its own as a dictionary (Odin keeps it so for a Serialized* object)
+            // a dictionary or list of the game's that serializes no fields of its own as a dictionary or list (Odin keeps it so for a
+            // Serialized* object)
             protected override JsonContract CreateContract(Type t)
             {
-                if (!(!m_Strict && typeof(IDictionary).IsAssignableFrom(t) && SerializedFields.Of(t).Length == 0) && !t.IsPrimitive && !t.IsEnum && !t.IsArray && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !(Nullable.GetUnderlyingType(t) != null)
+                if (!(!m_Strict && (typeof(IDictionary).IsAssignableFrom(t) || typeof(IList).IsAssignableFrom(t)) && SerializedFields.Of(t).Length == 0) && !t.IsPrimitive && !t.IsEnum && !t.IsArray && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !(Nullable.GetUnderlyingType(t) != null)
                     && t.Namespace != null && !t.Namespace.StartsWith("System") && !t.Namespace.StartsWith("Newtonsoft") && typeof(IEnumerable).IsAssignableFrom(t))
                     return CreateObjectContract(t);
                 return base.CreateContract(t);
