@@ -359,8 +359,25 @@ namespace ProjectSchoolNs
             RefreshStepShower();
         }
 
+        /// <summary>
+        /// Lists the round's bids from the highest down, then offers the next step; after the last
+        /// round the next step ends the auction with its announcement.
+        /// </summary>
         void ShowPriceList()
         {
+            拍卖页_出价列表.DestroyAllChild();
+            foreach (var rank in aucitionRank)
+            {
+                ObjectTable.GetUIDataInstanceComponment<AucitionRankElement>("AucitionRankElement", UILayer.MiddleUI, 拍卖页_出价列表).SetData(rank);
+            }
+
+            if (aucitionStep == AucitionStep.Round3)
+            {
+                拍卖页_NextStep.onClick.RemoveAllListeners();
+                拍卖页_NextStep.onClick.AddListener(ShowAnnouncementPage);
+            }
+
+            ShowNextButton();
         }
 
         void ShowNextButton()

@@ -141,9 +141,6 @@ namespace ProjectSchoolNs.OutsideBlock
             // Layer 5 is Unity's built-in UI layer.
             SelectBound.gameObject.layer = 5;
             OverBound.gameObject.layer = 5;
-
-            // Replaces the list made in Awake, dropping any effects a load added before Start.
-            effect = new List<OutAreaEffect>();
         }
 
         /// <summary>

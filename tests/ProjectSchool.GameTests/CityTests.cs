@@ -1,0 +1,88 @@
+using System.Linq;
+using FrameworkNs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.OutsideBlock;
+using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.WorldNs;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace ProjectSchool.GameTests
+{
+    public class CityTests
+    {
+        [Fact]
+        public void ALeasedPlotIsAuctionedToItsEnd() => GameProcess.Run(typeof(CityTests), nameof(Auction));
+
+        /// <summary>The clock runs until the day starts and the city's plots open; a click on the plot at the cell opens its inspector.</summary>
+        static OutsideBlockInspector InspectPlot(OutsideBlock block, Vector3Int cell)
+        {
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            Play.Click(timeControl, "Speed1");
+            Assert.True(Play.Until(() => block.isUnlock));
+            Play.Click(timeControl, "Pause");
+            Play.PointAt(cell);
+            Mouse.current.leftButton.Press();
+            Play.Frames(2);
+            Mouse.current.leftButton.Release();
+            Play.Frames(2);
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            Assert.Same(block, ObjectInspectorPanel.Instance.lastTarget);
+            return ObjectInspectorPanel.Instance.GetComponentInChildren<OutsideBlockInspector>();
+        }
+
+        /// <summary>The message box of that title once it shows; the player closes the other boxes that show before it.</summary>
+        static CommonMessageBox Box(string title)
+        {
+            CommonMessageBox box = null;
+            Assert.True(Play.Until(() =>
+            {
+                box = Object.FindObjectOfType<CommonMessageBox>();
+                if (box != null && box.Title.text != title) box.CloseButton.onClick.Invoke();
+                return box != null && box.Title.text == title;
+            }));
+            return box;
+        }
+
+        static void ClickFirstButton(CommonMessageBox box)
+        {
+            box.ButtonRoot.GetComponentsInChildren<CommonButton>()[0].GetComponent<Button>().onClick.Invoke();
+            Play.Frames(2);
+        }
+
+        static void Auction()
+        {
+            Play.NewGame();
+            var block = Module<MapModule>.Instance.OutSideBlockSubModule.blocks[0];
+            Assert.Same(Module<MapModule>.Instance.OutSideBlockSubModule.config.AucitionContent, block.currentContent);
+
+            // the plot's inspector offers its auction; the player starts it and bids 2000 in each of the three rounds
+            var inspector = InspectPlot(block, new Vector3Int(20, 0, 4));
+            inspector.buttonGroup.GetComponentInChildren<AucitionBlockWidgetUI>().OpenAuctionPanelBtn.onClick.Invoke();
+            Play.Frames(2);
+            var panel = Object.FindObjectOfType<AucitionPanel>().transform;
+            Play.Click(panel, "StartPage/Start");
+            for (int round = 0; round < 3; round++)
+            {
+                panel.Find("RoundPage/Input/Price").GetComponent<TMPro.TMP_InputField>().text = "2000";
+                Play.Click(panel, "RoundPage/Buttons/Apply");
+                // the round's bids are listed, the rival's and the school's, and the next step is offered
+                Assert.Equal(2, panel.Find("RoundPage/PriceList").childCount);
+                Assert.True(panel.Find("RoundPage/Next").gameObject.activeSelf);
+                Play.Click(panel, "RoundPage/Next/NextStep");
+            }
+
+            // won, the plot is the school's for the lease: it picks what to build there, and the building starts
+            ClickFirstButton(Box(Framework.I18nMgr.GetText("恭喜！竞标成功")));
+            var farm = Module<MapModule>.Instance.OutSideBlockSubModule.config.schoolBuildContent[0];
+            var selection = panel.GetComponentsInChildren<AucitionBuildSelection>().Single();
+            selection.button.onClick.Invoke();
+            ClickFirstButton(Box(block.blockName.GetText()));
+            Assert.Same(farm, block.currentContent);
+            Assert.Equal(OutsideBlock.BlockState.building, block.state);
+        }
+    }
+}
