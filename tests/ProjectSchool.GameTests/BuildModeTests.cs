@@ -282,9 +282,10 @@ namespace ProjectSchool.GameTests
             CommonMessageBox box = null;
             Assert.True(Play.Until(() =>
             {
-                box = Object.FindObjectOfType<CommonMessageBox>();
-                if (box != null && box.Title.text != title) box.CloseButton.onClick.Invoke();
-                return box != null && box.Title.text == title;
+                var shown = Object.FindObjectsOfType<CommonMessageBox>();
+                box = shown.FirstOrDefault(b => b.Title.text == title);
+                if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
+                return box != null;
             }));
             return box;
         }

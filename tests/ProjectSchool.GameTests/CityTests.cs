@@ -17,6 +17,9 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void ALeasedPlotIsAuctionedToItsEnd() => GameProcess.Run(typeof(CityTests), nameof(Auction));
 
+        [Fact]
+        public void ASecurityProblemComesAndIsInvestigatedAndReported() => GameProcess.Run(typeof(CityTests), nameof(SecurityProblem));
+
         /// <summary>The clock runs until the day starts and the city's plots open; a click on the plot at the cell opens its inspector.</summary>
         static OutsideBlockInspector InspectPlot(OutsideBlock block, Vector3Int cell)
         {
@@ -40,9 +43,10 @@ namespace ProjectSchool.GameTests
             CommonMessageBox box = null;
             Assert.True(Play.Until(() =>
             {
-                box = Object.FindObjectOfType<CommonMessageBox>();
-                if (box != null && box.Title.text != title) box.CloseButton.onClick.Invoke();
-                return box != null && box.Title.text == title;
+                var shown = Object.FindObjectsOfType<CommonMessageBox>();
+                box = shown.FirstOrDefault(b => b.Title.text == title);
+                if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
+                return box != null;
             }));
             return box;
         }
@@ -83,6 +87,53 @@ namespace ProjectSchool.GameTests
             ClickFirstButton(Box(block.blockName.GetText()));
             Assert.Same(farm, block.currentContent);
             Assert.Equal(OutsideBlock.BlockState.building, block.state);
+        }
+
+        static void SecurityProblem()
+        {
+            Play.NewGame();
+            var outside = Module<MapModule>.Instance.OutSideBlockSubModule;
+            var block = outside.blocks[1];
+            var characters = Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance;
+            var staff = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());
+
+            // the days run: the street's next content is a black market, built and opened with its security problem
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                return block.state == OutsideBlock.BlockState.keeping && block.effect.FirstOrDefault() is SecurityProblems;
+            }, 5000));
+            var problem = (SecurityProblems)block.effect[0];
+
+            // its inspector sends a member of staff to gather evidence
+            var inspector = InspectPlot(block, new Vector3Int(20, 0, 11));
+            var widget = inspector.buttonGroup.GetComponentInChildren<SecurityProblemsWidgetUI>();
+            Assert.False(widget.InformBtn.interactable);
+            widget.EvidenceBtn.onClick.Invoke();
+            Play.Frames(2);
+            var evidencePanel = Object.FindObjectOfType<EvidencePanel>().transform;
+            Play.Click(evidencePanel, "CharacterSlot/Panel");
+            Play.Frames(2);
+            OrganizationTests.PickInSelectBox(staff);
+            Play.Click(evidencePanel, "Evidence");
+            Assert.Equal(SecurityProblems.State.evidencing, problem.state);
+            Assert.Contains(staff, problem.EvidenceMember.value);
+
+            // with the evidence gathered the report is open: the police search the plot, and it is sealed and leased again
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed1");
+                return problem.state == SecurityProblems.State.idle;
+            }, 5000));
+            Assert.True(widget.InformBtn.interactable);
+            widget.InformBtn.onClick.Invoke();
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed1");
+                return block.currentContent == outside.config.AucitionContent;
+            }, 5000));
+            Box(Framework.I18nMgr.GetText("举报成功"));
         }
     }
 }
