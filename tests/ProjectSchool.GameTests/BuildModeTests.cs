@@ -276,20 +276,6 @@ namespace ProjectSchool.GameTests
             }
         }
 
-        /// <summary>The message box of that title once it shows; the player closes the other boxes that show before it.</summary>
-        static CommonMessageBox Box(string title)
-        {
-            CommonMessageBox box = null;
-            Assert.True(Play.Until(() =>
-            {
-                var shown = Object.FindObjectsOfType<CommonMessageBox>();
-                box = shown.FirstOrDefault(b => b.Title.text == title);
-                if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
-                return box != null;
-            }));
-            return box;
-        }
-
         static string[] Tips() => UIManager.Instance.StaticUIRoot.CenterTipsHandler.GetComponentsInChildren<CenterTipsSlot>().Select(c => c.Content).ToArray();
 
         static void RefusedAndFlagged()
@@ -469,7 +455,7 @@ namespace ProjectSchool.GameTests
             Assert.True(inspector.buyBtn.interactable);
             var money = school.money;
             inspector.buyBtn.onClick.Invoke();
-            Box(Framework.I18nMgr.GetText("购买地块")).ButtonRoot.GetComponentsInChildren<CommonButton>()[0].GetComponent<Button>().onClick.Invoke();
+            Play.Box(Framework.I18nMgr.GetText("购买地块")).ButtonRoot.GetComponentsInChildren<CommonButton>()[0].GetComponent<Button>().onClick.Invoke();
             Play.Frames(2);
             Assert.Contains(1, lands.PlayerHoldLands);
             Assert.True(lands.CheckPointIsHold(cell));

@@ -37,20 +37,6 @@ namespace ProjectSchool.GameTests
             return ObjectInspectorPanel.Instance.GetComponentInChildren<OutsideBlockInspector>();
         }
 
-        /// <summary>The message box of that title once it shows; the player closes the other boxes that show before it.</summary>
-        static CommonMessageBox Box(string title)
-        {
-            CommonMessageBox box = null;
-            Assert.True(Play.Until(() =>
-            {
-                var shown = Object.FindObjectsOfType<CommonMessageBox>();
-                box = shown.FirstOrDefault(b => b.Title.text == title);
-                if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
-                return box != null;
-            }));
-            return box;
-        }
-
         static void ClickFirstButton(CommonMessageBox box)
         {
             box.ButtonRoot.GetComponentsInChildren<CommonButton>()[0].GetComponent<Button>().onClick.Invoke();
@@ -80,11 +66,11 @@ namespace ProjectSchool.GameTests
             }
 
             // won, the plot is the school's for the lease: it picks what to build there, and the building starts
-            ClickFirstButton(Box(Framework.I18nMgr.GetText("恭喜！竞标成功")));
+            ClickFirstButton(Play.Box(Framework.I18nMgr.GetText("恭喜！竞标成功")));
             var farm = Module<MapModule>.Instance.OutSideBlockSubModule.config.schoolBuildContent[0];
             var selection = panel.GetComponentsInChildren<AucitionBuildSelection>().Single();
             selection.button.onClick.Invoke();
-            ClickFirstButton(Box(block.blockName.GetText()));
+            ClickFirstButton(Play.Box(block.blockName.GetText()));
             Assert.Same(farm, block.currentContent);
             Assert.Equal(OutsideBlock.BlockState.building, block.state);
         }
@@ -133,7 +119,7 @@ namespace ProjectSchool.GameTests
                 Play.Click(timeControl, "Speed1");
                 return block.currentContent == outside.config.AucitionContent;
             }, 5000));
-            Box(Framework.I18nMgr.GetText("举报成功"));
+            Play.Box(Framework.I18nMgr.GetText("举报成功"));
         }
     }
 }

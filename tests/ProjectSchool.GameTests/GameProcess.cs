@@ -127,5 +127,19 @@ namespace ProjectSchool.GameTests
             Click(UnityEngine.Object.FindObjectOfType<CreateGameSettingPanel>().transform, "SecondRoot/Confirm");
             Assert.True(Until(() => loaded));
         }
+
+        /// <summary>The message box of that title once it shows; the player closes the other boxes that show before it.</summary>
+        public static CommonMessageBox Box(string title)
+        {
+            CommonMessageBox box = null;
+            Assert.True(Until(() =>
+            {
+                var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>();
+                box = System.Array.Find(shown, b => b.Title.text == title);
+                if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
+                return box != null;
+            }));
+            return box;
+        }
     }
 }
