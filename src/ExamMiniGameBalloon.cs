@@ -1,6 +1,7 @@
 using FrameworkNs;
 using ProjectSchoolNs;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using UnityExtensions.Tween;
@@ -9,7 +10,7 @@ using UnityExtensions.Tween;
 /// Exam reaction balloon: pops in, loops a randomly chosen think, bingo or tired animation, holds
 /// for stayTime, then shrinks and is recycled.
 /// </summary>
-public class ExamMiniGameBalloon : BalloonBaseComponent
+public class ExamMiniGameBalloon : BalloonBaseComponent, IPointerClickHandler
 {
     public TweenPlayer StartEndtweenplayer;
     public TweenPlayer ShowTexttweenPlayer;
@@ -115,5 +116,11 @@ public class ExamMiniGameBalloon : BalloonBaseComponent
                 base.DestroyBalloon();
             },
             TimerScope.Scene);
+    }
+
+    public void OnPointerClick(
+        PointerEventData eventData)
+    {
+        OnClick?.Invoke();
     }
 }

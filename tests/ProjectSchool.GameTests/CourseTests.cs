@@ -161,12 +161,9 @@ namespace ProjectSchool.GameTests
             Assert.StartsWith($"{4 - Module<TimeModule>.Instance.Day}", time);
         }
 
-        static void Pipeline()
+        // the town's student source is joined through its inspector; its first applicants wait on the recruit page
+        static StudentSourceInstance JoinTheTown()
         {
-            Play.NewGame();
-            var cls = BuildClassWithStudents();
-            var pipelines = Module<TeachingPipelineModule>.Instance;
-            // the town's student source is joined through its inspector; its first applicants wait on the recruit page
             var town = Module<StudentSourcesModule>.Instance.localStudentSource;
             Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject((OutsideStudentSource)town.owner);
             Play.Click(ObjectInspectorPanel.Instance.GetComponentInChildren<StudentSourceInspector>().transform, "KnockDoor");
@@ -174,6 +171,15 @@ namespace ProjectSchool.GameTests
             Play.Frames(1);
             Play.Click(UI_Main.Instance.currentState.transform, "Confirm");
             Assert.True(Play.Until(() => UI_Main.Instance.currentState == UI_Main.Instance.recruitPanel));
+            return town;
+        }
+
+        static void Pipeline()
+        {
+            Play.NewGame();
+            var cls = BuildClassWithStudents();
+            var pipelines = Module<TeachingPipelineModule>.Instance;
+            var town = JoinTheTown();
             var applicants = town.GetRecruitableStudents().ToList();
             Assert.NotEmpty(applicants);
             UI_Main.Instance.PopAllStates();
@@ -235,12 +241,19 @@ namespace ProjectSchool.GameTests
             // a teaching pipeline holds the class in its first grade
             var pipeline = Module<TeachingPipelineModule>.Instance.AddPipeline(Module<StudentSourcesModule>.Instance.localStudentSource);
             pipeline.AddClass(cls);
+            // the students' source is the town, which the school has joined
+            JoinTheTown();
+            UI_Main.Instance.PopAllStates();
             // the clock run with the HUD's fastest speed (the game sets it back to normal at each day's start)
             bool Run(System.Func<bool> done) => Play.Until(() =>
             {
                 if (done())
                 {
                     return true;
+                }
+                if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
+                {
+                    Play.Click(milestones.transform, "Close");
                 }
                 if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
                 {
@@ -254,23 +267,41 @@ namespace ProjectSchool.GameTests
             Assert.True(game.panel.gameObject.activeSelf);
             Assert.Equal(2, game.ShowStudents.Count);
 
-            // the player starts it; balloons rise over the students for the exam's seconds, then the whistle's box ends it
+            // the player starts it; balloons rise over the students for the exam's seconds and each one clicked scores,
+            // then the whistle's box ends it
             Confirm("学生们开始考试了");
             Assert.True(game.isOnExam);
-            Assert.True(Play.Until(() => !game.isOnExam, 2000));
+            var clicked = new HashSet<ExamMiniGameBalloon>();
+            Assert.True(Play.Until(() =>
+            {
+                foreach (var balloon in Object.FindObjectsOfType<ExamMiniGameBalloon>())
+                    if (clicked.Add(balloon))
+                        balloon.OnPointerClick(new PointerEventData(EventSystem.current));
+                return !game.isOnExam;
+            }, 2000));
+            Assert.True(clicked.Count > 0);
+            Assert.Equal(clicked.Count, game.Score);
+            Assert.Equal($"{game.Score}", game.panel.transform.Find("Score").GetComponent<TMPro.TextMeshProUGUI>().text);
             Assert.Equal("0", game.panel.transform.Find("Time").GetComponent<TMPro.TextMeshProUGUI>().text);
             Confirm("考试结束");
 
             // the class's students got their scores and the result panel shows them
             Assert.True(Play.Until(() => Object.FindObjectOfType<ExamPerformancePanel>(), 600));
+            var result = Object.FindObjectOfType<ExamPerformancePanel>().transform.Find("Main/Result");
+            Assert.StartsWith($"{exams.SchoolExamResult.PassedCount}<size=24>/{cls.ClassMember.MemberCount}", result.Find("PassCount").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal("上一次：无", result.Find("PassHistoryCount").GetComponent<TMPro.TextMeshProUGUI>().text);
             Assert.False(game.panel.gameObject.activeSelf);
-            Assert.Equal(2, exams.SchoolExamResult.TotalCount);
+            Assert.Equal(cls.ClassMember.MemberCount, exams.SchoolExamResult.TotalCount);
             Assert.All(cls.GetAllStudents(), s => Assert.Same(s, cls.examinationResult.PassedResults.Concat(cls.examinationResult.FailResults).Single(r => r.character == s).character));
 
             // closing it and the student sources' summary ends the exam mission, and the clock goes on into next month's first school day
             Play.Click(Object.FindObjectOfType<ExamPerformancePanel>().transform, "Close");
             Play.Frames(1);
-            Play.Click(Object.FindObjectOfType<StudentSourceSummaryPanel>().transform, "Confirm");
+            var summary = Object.FindObjectOfType<StudentSourceSummaryPanel>().transform;
+            var block = Assert.Single(summary.GetComponentsInChildren<StudentSourceSummaryBlock>());
+            Assert.Equal("Town", block.nameText.text);
+            Assert.Equal("Steady", block.examResultText.text);
+            Play.Click(summary, "Confirm");
             Assert.True(Run(() => time.TimePoint.Month == 2 && time.IsGameDayStart), $"{time.GameDateTime}");
             Assert.Equal(1, exams.ExamCount);
             Assert.Single(exams.ExamResultRecords);
