@@ -178,7 +178,7 @@ public static class GameMathTools
                 continue;
             }
 
-            var subjectProgress = studentJob.GetKnowledgeProgress(courseTemp);
+            var subjectProgress = studentJob.GetKnowledgeProgress(courseTemp, true);
             // A student is blocked when the slot has no course, or when progress is full but the
             // exam is not passed. Block time grows each tick.
             if (isNullCourse || (subjectProgress.Progress >= 1 && !studentJob.ExaminationResult.IsPass))

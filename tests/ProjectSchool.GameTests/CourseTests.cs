@@ -58,32 +58,48 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             var cls = BuildClassWithStudents();
+            // a teacher is the class's dean, who teaches its lessons
+            var dean = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
+            Assert.True(cls.ClassDean.SetupCharacter(dean));
             var lessons = Module<LessonModule>.Instance;
-            var literature = lessons.GetCourse(1101);
 
             // the bottom panel's course button opens the course panel on its schedule page, the class's tab selected
-            var hud = UI_Main.Instance;
-            hud.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
-            Play.Frames(2);
-            Assert.Same(hud.CoursePanel, hud.currentState);
-            var page = hud.CoursePanel.transform.Find("Pages/Schedule");
+            var page = OpenCoursePanel().Find("Pages/Schedule");
             Assert.True(page.gameObject.activeInHierarchy);
             Assert.Same(cls, page.GetComponent<ClassScheduleUI>().ClassLessonPlanUI.CurClass);
 
-            // the culture card goes into the class's next free lesson: today's first lesson
-            var plan = lessons.GetClassLessonPlanFromClass(cls);
-            var firstLesson = plan.GetLessonSlotsByDay(Module<TimeModule>.Instance.Day)[1];
-            Assert.False(firstLesson.BasicLayer.IsSet);
-            Play.Click(page, "Content/BaseCourses/Cells/LessonBigCell(Clone)");
-            Assert.True(firstLesson.BasicLayer.IsSet);
-            Assert.Equal(CategoryType.culture, firstLesson.BasicLayer.CategoryType);
+            // the culture card goes into the class's next free lesson, today's first, and the science card twice into the next two
+            var slots = lessons.GetClassLessonPlanFromClass(cls).GetLessonSlotsByDay(Module<TimeModule>.Instance.Day);
+            var cards = page.Find("Content/BaseCourses/Cells");
+            Play.Click(cards.GetChild(0), "");
+            Play.Click(cards.GetChild(1), "");
+            Play.Click(cards.GetChild(1), "");
+            Assert.Equal(new[] { 1101L, 1201, 1201 }, new[] { slots[1], slots[2], slots[3] }.Select(s => s.BasicLayer.GetCourse().Id));
+            Assert.False(slots[4].BasicLayer.IsSet);
+            UI_Main.Instance.PopAllStates();
 
-            // at the lesson's end bell the literature lesson, taught in the classroom, ends normally and counts as studied
+            // at each lesson's end bell the lesson, taught in the classroom, ends normally and counts as studied; its
+            // students learn what the course gives
             var taught = new List<Lesson>();
-            lessons.OnEndLesson += lesson => taught.Add(lesson);
-            Module<TimeModule>.Instance.SetSimulationSpeed(SimulationSpeedType.Quadruple);
-            Assert.True(Play.Until(() => taught.Exists(l => l.Course == literature && l.IsNormalEnd), 6000));
-            Assert.Equal(1, lessons.StudyLessonCountDict[literature.Id]);
+            lessons.OnEndLesson += lesson => { if (lesson.Course.courseType == CourseType.BaseCourse) taught.Add(lesson); };
+            var time = Module<TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                // the tutorial's next mission asks for the school's goal: the player picks the first, whose first stage the
+                // two students reach, and closes the milestones
+                if (UI_Main.Instance.currentState is EndingGoalSelectPanel goals)
+                    goals.goalBlocks[0].toggle.isOn = true;
+                if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
+                    Play.Click(milestones.transform, "Close");
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                return taught.Count == 3;
+            }, 20000), $"{time.GameDateTime}");
+            Assert.Equal(new[] { 1, 2, 3 }, taught.Select(l => l.Index));
+            Assert.All(taught, l => Assert.True(l.IsNormalEnd));
+            Assert.Equal(1, lessons.StudyLessonCountDict[1101]);
+            Assert.Equal(2, lessons.StudyLessonCountDict[1201]);
+            Assert.All(cls.GetAllStudents(), s => Assert.All(new[] { 1101L, 1201 }, id => Assert.True(((Student)s.CharacterInfo.Job).Knowledge[id].KnowledgeValue > 0)));
         }
 
         // the bottom panel's course button opens the course panel
