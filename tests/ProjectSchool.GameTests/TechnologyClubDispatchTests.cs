@@ -8,6 +8,7 @@ using ProjectSchoolNs.ClubNs;
 using ProjectSchoolNs.DispatchNs;
 using Zennerix.CharacterSystem;
 using ProjectSchoolNs.OrganizationalNs;
+using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
@@ -84,6 +85,53 @@ namespace ProjectSchool.GameTests
             Assert.True(technology.IsUnlocked(technology.GetTechnologyItemInfo(2302).Data));
             // the first node also unlocks dispatch (its unlock content): the HUD shows the dispatch button
             Assert.True(hud.MainButtonPanel.transform.Find("Dispatch").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheExpertNodeIsBoughtWithGoldOnceTheAdvancedNodesUnlockBoxIsClosed() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(BuyExpertResearch));
+
+        static void BuyExpertResearch()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            var technology = Module<TechnologyModule>.Instance;
+            BuildRoom(3, 2);
+            technology.ForceUnlockTechnology(2301);
+            Play.Frames(5);
+            Transform Block(long id)
+            {
+                Play.ClickTab(hud.MainButtonPanel.transform, "Research");
+                Play.Frames(5);
+                var stage = hud.technologyPanel.transform.Find("StageGraph/Content");
+                return Enumerable.Range(0, stage.childCount).Select(stage.GetChild).First(b => b.GetComponent<TechnologyElementUI>().GetDataObject() is TechnologyNode n && n.Id == id);
+            }
+            // the advanced node is researched over the days; its box shows the furniture it unlocks and is closed
+            Play.Click(Block(2302), "Research");
+            PressCancel();
+            var time = Module<TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
+                return technology.CheckIsResearched(2302);
+            }, 40000));
+            var box = Object.FindObjectOfType<TechnologyUnlockMessageBox>();
+            Assert.Equal("研究完成", box.Title.text);
+            Assert.NotNull(box.GetComponentInChildren<TechnologyFurnitureBlock>());
+            box.CloseButton.onClick.Invoke();
+            Play.Frames(2);
+
+            // the expert node costs 100 gold: its research button asks, and the confirm pays and starts it
+            var gold = Module<SchoolModule>.Instance.CurrencyPacket.Gold;
+            Play.Click(Block(2303), "Research");
+            Play.Frames(2);
+            var buy = Object.FindObjectsOfType<CommonMessageBox>().Single(b => b.Title.text == "解锁科技");
+            buy.ButtonRoot.GetComponentsInChildren<UnityEngine.UI.Button>()[0].onClick.Invoke();
+            Play.Frames(2);
+            Assert.Equal(gold - 100, Module<SchoolModule>.Instance.CurrencyPacket.Gold);
+            Assert.Equal(TechnologyItemUnlockState.Unlocked, technology.GetTechnologyItemInfo(2303).UnlockState);
+            Play.Click(Block(2303), "Research");
+            Assert.Equal(2303, technology.CurrentResearchId);
         }
 
         [Fact]
