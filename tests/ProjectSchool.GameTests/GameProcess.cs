@@ -127,5 +127,27 @@ namespace ProjectSchool.GameTests
             Click(UnityEngine.Object.FindObjectOfType<CreateGameSettingPanel>().transform, "SecondRoot/Confirm");
             Assert.True(Until(() => loaded));
         }
+
+        /// <summary>The build panel's furniture tab, the piece's cell, then a click on the ground cell; a right click leaves the tool.</summary>
+        public static ProjectSchoolNs.WorldNs.FurnitureInstance BuildFurniture(long id, Vector3Int cell)
+        {
+            var hud = UI_Main.Instance;
+            ClickTab(hud.MainButtonPanel.transform, "Build");
+            Frames(2);
+            ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
+            Frames(2);
+            System.Linq.Enumerable.Single(hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>(), w => w.GenericData.furniture?.Id == id)
+                .GetComponent<Button>().onClick.Invoke();
+            PointAt(cell);
+            foreach (var button in new[] { UnityEngine.InputSystem.Mouse.current.leftButton, UnityEngine.InputSystem.Mouse.current.rightButton })
+            {
+                button.Press();
+                Frames(2);
+                button.Release();
+                Frames(2);
+            }
+            var map = FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance;
+            return map.MapFurnitureSubModule.GetFurnitureByInstanceId(map.GetBlock(cell).MainFurniture);
+        }
     }
 }

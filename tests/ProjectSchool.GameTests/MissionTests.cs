@@ -191,8 +191,9 @@ namespace ProjectSchool.GameTests
             EventCircle.EventCircleInstanceV2 played = null, stopped = null;
             circles.OnEventCirclePlay += c => played = c;
             circles.OnEventCircleStop += c => stopped = c;
-            // A bench stands in the school; while the clock runs, its tick brings the greeting circle of the event circles' list.
-            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2401, new Vector3Int(6, 0, 6), default, Vector3.one);
+            // A bench, unlocked when the school opens, is bought from the build panel and put down in the school; while the
+            // clock runs, its tick brings the greeting circle of the event circles' list.
+            Assert.Equal(2401, Play.BuildFurniture(2401, new Vector3Int(6, 0, 6)).furniture.Id);
             Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.SetSimulationSpeed(ProjectSchoolNs.TimeNs.SimulationSpeedType.Quadruple);
             // They come in at the school gate and walk from there.
             Assert.True(Play.Until(() => students.All(s => s.IsVisible), 60));
