@@ -201,7 +201,7 @@ namespace ProjectSchool.GameTests
         public void ARivalSchoolsMailIsReadFromItsReminder() => GameProcess.Run(typeof(EconomyTests), nameof(RivalMail));
 
         // As the clock runs the rival school writes; its reminder sits on the HUD, and a click on it opens the letter in the
-        // rival school's message box and takes it out of the mailbox.
+        // rival school's message box, takes it out of the mailbox and the reminder off the HUD.
         static void RivalMail()
         {
             Play.NewGame();
@@ -224,6 +224,8 @@ namespace ProjectSchool.GameTests
             Assert.Equal("来自Rival School", box.transform.Find("School/Name").GetComponent<TextMeshProUGUI>().text);
             Assert.False(Module<ProjectSchoolNs.MailNs.MailModule>.Instance.TryGetMail(mailId, out ProjectSchoolNs.OtherForcesNs.FriendlySchoolMail _));
             Assert.Empty(forces.FriendlySchoolMailReminders);
+            // the reminder slides out and is gone from the HUD
+            Assert.True(Play.Until(() => !reminder, 120));
         }
 
         [Fact]
