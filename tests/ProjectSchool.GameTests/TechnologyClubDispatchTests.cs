@@ -227,6 +227,26 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             var room = BuildRoom(8, 6);
+            // two days go by: the player reads the rival school's letters from their reminders and closes the day's boxes
+            var time = Module<TimeModule>.Instance;
+            var day = time.TotalDay;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                return time.TotalDay >= day + 2;
+            }, 80000));
+            var forces = Module<ProjectSchoolNs.OtherForcesNs.OtherForcesModule>.Instance;
+            Assert.NotEmpty(forces.FriendlySchoolMailReminders);
+            foreach (var reminder in forces.FriendlySchoolMailReminders.Values.ToList())
+                reminder.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            for (int i = 0; i < 20 && Object.FindObjectsOfType<CommonMessageBox>().Any(b => b is not CommonSoftMessageBoxV2); i++)
+            {
+                Object.FindObjectsOfType<CommonMessageBox>().First(b => b is not CommonSoftMessageBoxV2).CloseButton.onClick.Invoke();
+                Play.Frames(3);
+            }
+            Assert.DoesNotContain(Object.FindObjectsOfType<CommonMessageBox>(), b => b is not CommonSoftMessageBoxV2);
+
             Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(room);
             Play.Frames(2);
             var clubUI = ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>();
