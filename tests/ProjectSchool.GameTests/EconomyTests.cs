@@ -60,6 +60,43 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
+        public void ALockedLoanIsNotTakenByAClickOnItsButton() => GameProcess.Run(typeof(EconomyTests), nameof(LockedLoan));
+
+        // At school level 1 the large loan (level 2) shows its lock over the block: the player's click where its button
+        // is lands on the lock and borrows nothing, while the same click on the small loan's button takes it.
+        static void LockedLoan()
+        {
+            Play.NewGame();
+            var school = Module<SchoolModule>.Instance;
+            var page = OpenFinanceTab();
+            var loans = Module<LoansModule>.Instance.LoansPlanInfos;
+            var large = page.Find("Loans").GetChild(1);
+            Assert.Equal(1, school.schoolLv);
+            Assert.True(large.Find("Lock").gameObject.activeSelf);
+            var money = school.money;
+            ClickWhere(large.Find("GetLoan"));
+            Assert.False(loans[2].AlreadyBorrowed);
+            Assert.Equal(money, school.money);
+
+            ClickWhere(page.Find("Loans").GetChild(0).Find("GetLoan"));
+            Assert.True(loans[1].AlreadyBorrowed);
+            Assert.Equal(money + loans[1].Plan.Count, school.money);
+        }
+
+        // a left click at the middle of that UI object, taken by the topmost object the UI's raycasters hit there
+        static void ClickWhere(Transform target)
+        {
+            var corners = new Vector3[4];
+            ((RectTransform)target).GetWorldCorners(corners);
+            var click = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = (corners[0] + corners[2]) / 2, button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+            var hits = new List<UnityEngine.EventSystems.RaycastResult>();
+            UnityEngine.EventSystems.EventSystem.current.RaycastAll(click, hits);
+            Assert.NotEmpty(hits);
+            UnityEngine.EventSystems.ExecuteEvents.ExecuteHierarchy(hits[0].gameObject, click, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            Play.Frames(1);
+        }
+
+        [Fact]
         public void TheOverviewTabShowsTheSchoolsFigures() => GameProcess.Run(typeof(EconomyTests), nameof(Overview));
 
         // The HUD's data button opens the data panel on its overview: the school's money, people and rank.
