@@ -266,27 +266,6 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void TheModEditorsCertificatePickerSelectsACertificate() => GameProcess.Run(typeof(EconomyTests), nameof(ModCertificates));
-
-        // The character editor's certificate widget pushes "ModCertificateSelectPanel" over the static root: it lists the
-        // certificates of every graph, a click selects one and the confirm button hands the chosen ids back.
-        static void ModCertificates()
-        {
-            Play.StartToMainMenu();
-            List<long> chosen = null;
-            var ui = Singleton<UIManager>.Instance;
-            ui.PushPanel(new UIPanelContext<ProjectSchoolNs.UINs.ModNs.CertificateSelectPanel>("ModCertificateSelectPanel", ui.StaticUIRoot.PanelRoot))
-                .SetData(new long[0], ids => chosen = ids);
-            var panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.ModNs.CertificateSelectPanel>().transform;
-            var item = panel.Find("Certificates").GetComponentsInChildren<ProjectSchoolNs.UINs.ModNs.SelectCertificateItem>().Single(i => i.Asset.Id == 2311);
-            Play.Click(item.transform, "");
-            Assert.True(item.SelectGo.activeSelf);
-            Assert.Contains(" 1 ", panel.Find("SelectCount").GetComponent<TextMeshProUGUI>().text);
-            Play.Click(panel, "Confirm");
-            Assert.Equal(new List<long> { 2311 }, chosen);
-        }
-
-        [Fact]
         public void AClassGraduatesAtTheYearsExamAndTheSchoolLevelRises() => GameProcess.Run(typeof(EconomyTests), nameof(Graduation));
 
         // A third-year class sits the exam that closes the school's year: its student graduates, the graduation challenge

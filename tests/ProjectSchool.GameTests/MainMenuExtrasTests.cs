@@ -1,3 +1,4 @@
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using AcFunDanmu;
@@ -95,6 +96,47 @@ namespace ProjectSchool.GameTests
             Assert.True(row.Find("Disable").gameObject.activeSelf);
             Click(mods, "Close");
             Assert.Equal(1, NewGameWalls(menu));
+        }
+
+        [Fact]
+        public void ACharacterAssetIsMadeInTheModEditorWithACertificatePicked() => GameProcess.Run(typeof(MainMenuExtrasTests), nameof(CharacterAssetWithACertificate));
+
+        // The mod's create-asset button offers the character type; its editor makes a teacher whose certificate widget opens
+        // the certificate picker, where a click selects the researcher certificate and the confirm hands it back.
+        static void CharacterAssetWithACertificate()
+        {
+            var mods = OpenMods(Play.StartToMainMenu());
+            Click(mods, "ModCreator/CreateMod");
+            var edit = Object.FindObjectOfType<ModEditPanel>().transform;
+            Type(edit, "Name/Input", "Teachers");
+            Type(edit, "Author/Input", "Player");
+            Click(edit, "Confirm");
+
+            Click(mods, "ModCreator/Detail/CreateAsset");
+            var create = Object.FindObjectOfType<ModAssetCreatePanel>().transform;
+            create.Find("Types").GetChild(1).GetComponent<SimpleContentUI>().Btn.onClick.Invoke();
+            Play.Frames(2);
+            var creator = Object.FindObjectOfType<CharacterModAssetCreatorPanel>().transform;
+            Type(creator, "AssetName/Input", "Ms Lee");
+            Type(creator, "Name/Input", "Ms Lee");
+            creator.Find("Basic/Job/Dropdown").GetComponent<TMP_Dropdown>().value = 1;
+            Play.Frames(2);
+            Click(creator, "Basic/Certificates/Edit");
+            var picker = Object.FindObjectOfType<CertificateSelectPanel>().transform;
+            var item = picker.Find("Certificates").GetComponentsInChildren<SelectCertificateItem>().Single(i => i.Asset.Id == 2311);
+            Play.Click(item.transform, "");
+            Assert.True(item.SelectGo.activeSelf);
+            Assert.Contains(" 1 ", picker.Find("SelectCount").GetComponent<TMP_Text>().text);
+            Click(picker, "Confirm");
+            var certificate = Assert.Single(creator.Find("Basic/Certificates/Items").GetComponentsInChildren<CertificateUIBlock_small>());
+            Assert.Equal(2311, certificate.curData.Id);
+
+            // the file dialog's pick for its icon, then the confirm saves the asset into the mod
+            var png = Path.Combine(Application.persistentDataPath, "lee.png");
+            File.WriteAllBytes(png, new Texture2D(32, 32).EncodeToPNG());
+            creator.Find("AssetIcon").GetComponent<TextureSelectorWidget>().SetData(png, true);
+            Click(creator, "Confirm");
+            Assert.Equal("Ms Lee", Text(Assert.Single(mods.Find("ModCreator/Detail").GetComponentsInChildren<ModAssetElementUI>()).transform, "Name"));
         }
 
         /// <summary>The mod walls that a new game's build mode offers (WallPartPage lists them).</summary>
