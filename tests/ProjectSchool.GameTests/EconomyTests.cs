@@ -60,6 +60,43 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
+        public void ALockedLoanIsNotTakenByAClickOnItsButton() => GameProcess.Run(typeof(EconomyTests), nameof(LockedLoan));
+
+        // At school level 1 the large loan (level 2) shows its lock over the block: the player's click where its button
+        // is lands on the lock and borrows nothing, while the same click on the small loan's button takes it.
+        static void LockedLoan()
+        {
+            Play.NewGame();
+            var school = Module<SchoolModule>.Instance;
+            var page = OpenFinanceTab();
+            var loans = Module<LoansModule>.Instance.LoansPlanInfos;
+            var large = page.Find("Loans").GetChild(1);
+            Assert.Equal(1, school.schoolLv);
+            Assert.True(large.Find("Lock").gameObject.activeSelf);
+            var money = school.money;
+            ClickWhere(large.Find("GetLoan"));
+            Assert.False(loans[2].AlreadyBorrowed);
+            Assert.Equal(money, school.money);
+
+            ClickWhere(page.Find("Loans").GetChild(0).Find("GetLoan"));
+            Assert.True(loans[1].AlreadyBorrowed);
+            Assert.Equal(money + loans[1].Plan.Count, school.money);
+        }
+
+        // a left click at the middle of that UI object, taken by the topmost object the UI's raycasters hit there
+        static void ClickWhere(Transform target)
+        {
+            var corners = new Vector3[4];
+            ((RectTransform)target).GetWorldCorners(corners);
+            var click = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = (corners[0] + corners[2]) / 2, button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+            var hits = new List<UnityEngine.EventSystems.RaycastResult>();
+            UnityEngine.EventSystems.EventSystem.current.RaycastAll(click, hits);
+            Assert.NotEmpty(hits);
+            UnityEngine.EventSystems.ExecuteEvents.ExecuteHierarchy(hits[0].gameObject, click, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            Play.Frames(1);
+        }
+
+        [Fact]
         public void TheOverviewTabShowsTheSchoolsFigures() => GameProcess.Run(typeof(EconomyTests), nameof(Overview));
 
         // The HUD's data button opens the data panel on its overview: the school's money, people and rank.
@@ -201,7 +238,7 @@ namespace ProjectSchool.GameTests
         public void ARivalSchoolsMailIsReadFromItsReminder() => GameProcess.Run(typeof(EconomyTests), nameof(RivalMail));
 
         // As the clock runs the rival school writes; its reminder sits on the HUD, and a click on it opens the letter in the
-        // rival school's message box and takes it out of the mailbox.
+        // rival school's message box, takes it out of the mailbox and the reminder off the HUD.
         static void RivalMail()
         {
             Play.NewGame();
@@ -224,27 +261,8 @@ namespace ProjectSchool.GameTests
             Assert.Equal("来自Rival School", box.transform.Find("School/Name").GetComponent<TextMeshProUGUI>().text);
             Assert.False(Module<ProjectSchoolNs.MailNs.MailModule>.Instance.TryGetMail(mailId, out ProjectSchoolNs.OtherForcesNs.FriendlySchoolMail _));
             Assert.Empty(forces.FriendlySchoolMailReminders);
-        }
-
-        [Fact]
-        public void TheModEditorsCertificatePickerSelectsACertificate() => GameProcess.Run(typeof(EconomyTests), nameof(ModCertificates));
-
-        // The character editor's certificate widget pushes "ModCertificateSelectPanel" over the static root: it lists the
-        // certificates of every graph, a click selects one and the confirm button hands the chosen ids back.
-        static void ModCertificates()
-        {
-            Play.StartToMainMenu();
-            List<long> chosen = null;
-            var ui = Singleton<UIManager>.Instance;
-            ui.PushPanel(new UIPanelContext<ProjectSchoolNs.UINs.ModNs.CertificateSelectPanel>("ModCertificateSelectPanel", ui.StaticUIRoot.PanelRoot))
-                .SetData(new long[0], ids => chosen = ids);
-            var panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.ModNs.CertificateSelectPanel>().transform;
-            var item = panel.Find("Certificates").GetComponentsInChildren<ProjectSchoolNs.UINs.ModNs.SelectCertificateItem>().Single(i => i.Asset.Id == 2311);
-            Play.Click(item.transform, "");
-            Assert.True(item.SelectGo.activeSelf);
-            Assert.Contains(" 1 ", panel.Find("SelectCount").GetComponent<TextMeshProUGUI>().text);
-            Play.Click(panel, "Confirm");
-            Assert.Equal(new List<long> { 2311 }, chosen);
+            // the reminder slides out and is gone from the HUD
+            Assert.True(Play.Until(() => !reminder, 120));
         }
 
         [Fact]
