@@ -1,0 +1,173 @@
+using System.Collections.Generic;
+using System.Linq;
+using FrameworkNs;
+using FrameworkNs.UINs;
+using FrameworkNs.UtilitiesNs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.CameraNs;
+using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.OrganizationalNs;
+using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.WorldNs;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+using Zennerix.CharacterSystem;
+using Zennerix.Map.Object;
+
+namespace ProjectSchool.GameTests
+{
+    // Organizations played as a player reaches them: built from the build panel's facility tab, inspected with a click on
+    // their room, staffed from their inspector's crew page.
+    public class OrganizationPlayTests
+    {
+        static CharacterModule Characters => Module<CharacterModule>.Instance;
+
+        // a building of the plain style over the cells from (1, 1) to (12, 9), as the building builder puts it (BuildModeTests plays it)
+        static void Building()
+        {
+            var map = Module<MapModule>.Instance;
+            var building = map.BuildingSubModule.CreateBuilding(Utilities.NewUniqueLongId(), 1);
+            var cells = new List<Vector3Int>();
+            for (int x = 1; x < 13; x++)
+                for (int z = 1; z < 10; z++)
+                    cells.Add(new Vector3Int(x, 0, z));
+            map.AddBuildingPoints(building, cells, BuildingSubModule.GetBuildingStyleById(1));
+            Play.Frames(2);
+        }
+
+        static CharacterEntity Student() => Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
+
+        static CharacterEntity Teacher() => Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
+
+        static void LeftClick()
+        {
+            Mouse.current.leftButton.Press();
+            Play.Frames(2);
+            Mouse.current.leftButton.Release();
+            Play.Frames(2);
+        }
+
+        /// <summary>The player pans the camera until the cursor is over the cell on the floor of the building.</summary>
+        static void PointAtFloor(Vector3Int cell)
+        {
+            Play.PointAt(cell);
+            var map = Module<MapModule>.Instance;
+            var rig = Module<CameraModule>.Instance.MainControl.Transform;
+            for (int i = 0; i < 20; i++)
+            {
+                map.MapCollider.RaycastOctree(map.MapInputSubModule.mouseRay, 200f, MapLayer.Room | MapLayer.Facility | MapLayer.Building | MapLayer.Organization, false, out var hit, out _);
+                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - hit;
+                if (hit.WorldPosToGridPosToVector3Int() == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
+                rig.position += new Vector3(delta.x, 0, delta.z);
+                Play.Frames(30);
+            }
+        }
+
+        /// <summary>The HUD's build button and the facility tab's cell of the template: the room dragged out from one cell
+        /// to the other, its desk from the furniture tab put down in its middle, then the mode panel's apply.</summary>
+        static Organization BuildRoom(long templateId, int x, int width)
+        {
+            var hud = UI_Main.Instance;
+            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.Frames(2);
+            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
+            Play.Frames(2);
+            var cell = hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
+                .Single(w => w.GenericData.templeteOrganization.Id == templateId);
+            cell.GetComponent<Button>().onClick.Invoke();
+            Play.PointAt(new Vector3Int(x, 0, 2));
+            Mouse.current.leftButton.Press();
+            Play.Frames(2);
+            Play.PointAt(new Vector3Int(x + width - 1, 0, 4));
+            Mouse.current.leftButton.Release();
+            Play.Frames(2);
+            var organization = hud.UITopSSM.OrganizationModePanel.curOrganization;
+            Assert.Equal(templateId, organization.TemplateId);
+            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
+            Play.Frames(2);
+            hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
+                .First(w => w.GenericData.furniture?.Id == 2).GetComponent<Button>().onClick.Invoke();
+            PointAtFloor(organization.MapFacility.Room.Occupy[4]);
+            LeftClick();
+            Assert.True(Play.Until(() => organization.isEnable, 120));
+            hud.UITopSSM.OrganizationModePanel.transform.Find("Apply").GetComponent<SButton>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            return organization;
+        }
+
+        /// <summary>A click on a free cell of the room opens the organization's inspector.</summary>
+        static OrganizationInspector ClickRoom(Organization organization)
+        {
+            UI_Main.Instance.PopAllStates();
+            Play.Frames(2);
+            PointAtFloor(organization.MapFacility.Room.Occupy[0]);
+            LeftClick();
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var inspector = ObjectInspectorPanel.Instance.organizationInspector;
+            Assert.Same(organization, Module<MapModule>.Instance.MapSelecterSubModule.selectTarget);
+            return inspector;
+        }
+
+        /// <summary>On the inspector's crew page the player clicks the empty slot and picks the character in the select box.</summary>
+        static void Seat(OrganizationInspector inspector, Zennerix.OrganizationSystem.JobSlot slot, CharacterEntity character)
+        {
+            Play.ClickTab(inspector.transform, "Tabs/CrewTitle");
+            Play.Frames(2);
+            var slotUI = inspector.transform.Find("Pages/Crew/JobSlots").GetComponentsInChildren<UI_JobSlotSingleV2>().Single(s => s.CurrentJobSlot == slot);
+            Play.Click(slotUI.transform, "Empty/Button");
+            Play.Frames(2);
+            OrganizationTests.PickInSelectBox(character);
+            Assert.Same(character, slot.GetMember());
+        }
+
+        [Fact]
+        public void AClassroomIsBuiltFromTheFacilityTabItsTeacherSeatedAndStudentsPutIntoItFromTheirCards() => GameProcess.Run(typeof(OrganizationPlayTests), nameof(Classroom));
+
+        static void Classroom()
+        {
+            Play.NewGame();
+            Building();
+            // the classroom, unlocked at the start, has its cell in the facility tab beside the other four
+            var cls = (Class)BuildRoom(6, 2, 3);
+            var students = new[] { Student(), Student() };
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
+            var teacher = Teacher();
+
+            // a click on the room opens the class's inspector, where the teacher takes the head teacher's slot
+            var inspector = ClickRoom(cls);
+            Seat(inspector, cls.ClassDean, teacher);
+
+            // the HUD's data button, the overview's students button: the student panel lists the two students' cards;
+            // a card's assign button offers the class, and a click on it puts the student into it
+            UI_Main.Instance.PopAllStates();
+            Play.Click(Object.FindObjectOfType<SchoolInfoPanel>().transform, "Data");
+            Play.Frames(2);
+            Play.Click(UI_Main.Instance.dataPanel.transform, "Pages/概览/Students");
+            Play.Frames(2);
+            var panel = UI_Main.Instance.studentPanel;
+            Assert.Same(panel, UI_Main.Instance.currentState);
+            foreach (var student in students)
+            {
+                var card = panel.GetComponentsInChildren<CharacterCardV2>().Single(c => c.curCharacter == student);
+                Play.Click(card.transform, "Assign");
+                Play.Frames(2);
+                var item = Object.FindObjectOfType<CommonUIMenu>().GetComponentsInChildren<CommonUIMenuItem>()
+                    .Single(i => i.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text.StartsWith(cls.GetName()));
+                item.GetComponent<Button>().onClick.Invoke();
+                Play.Frames(2);
+                Assert.Same(cls, ((Student)student.Job).OwnerClass);
+            }
+            Assert.Equal(2, cls.ClassMember.MemberCount);
+
+            // the class's crew page lists them in its students' slot
+            inspector = ClickRoom(cls);
+            Play.ClickTab(inspector.transform, "Tabs/CrewTitle");
+            Play.Frames(2);
+            var members = inspector.transform.Find("Pages/Crew/JobSlots").GetComponentInChildren<MutiplyJobSlotUI>();
+            Assert.Equal(students.ToHashSet(), members.GetComponentsInChildren<CharacterCardV2>().Select(c => c.curCharacter).ToHashSet());
+        }
+    }
+}
