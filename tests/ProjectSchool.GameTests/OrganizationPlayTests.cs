@@ -67,7 +67,7 @@ namespace ProjectSchool.GameTests
         }
 
         /// <summary>The HUD's build button and the facility tab's cell of the template: the room dragged out from one cell
-        /// to the other, its desk from the furniture tab put down in its middle, then the mode panel's apply.</summary>
+        /// to the other, its desk from the furniture tab put down by its first wall, then the mode panel's apply.</summary>
         static Organization BuildRoom(long templateId, int x, int width)
         {
             var hud = UI_Main.Instance;
@@ -90,9 +90,9 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
                 .First(w => w.GenericData.furniture?.Id == 2).GetComponent<Button>().onClick.Invoke();
-            PointAtFloor(organization.MapFacility.Room.Occupy[4]);
+            PointAtFloor(organization.MapFacility.Room.Occupy[1]);
             LeftClick();
-            Assert.True(Play.Until(() => organization.isEnable, 120));
+            Assert.True(Play.Until(() => organization.isEnable, 120), string.Join(" ", organization.MapFacility.Room.Occupy) + " furn " + organization.MapFacility.Room.FurnitureInstances.Count);
             hud.UITopSSM.OrganizationModePanel.transform.Find("Apply").GetComponent<SButton>().OnPointerClick(new PointerEventData(EventSystem.current));
             Play.Frames(2);
             return organization;
@@ -168,6 +168,36 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             var members = inspector.transform.Find("Pages/Crew/JobSlots").GetComponentInChildren<MutiplyJobSlotUI>();
             Assert.Equal(students.ToHashSet(), members.GetComponentsInChildren<CharacterCardV2>().Select(c => c.curCharacter).ToHashSet());
+        }
+
+        [Fact]
+        public void AResearchRoomIsBuiltItsResearcherSeatedAndItsInspectorShowsTheResearch() => GameProcess.Run(typeof(OrganizationPlayTests), nameof(ResearchRoom));
+
+        static void ResearchRoom()
+        {
+            Play.NewGame();
+            Building();
+            var room = BuildRoom(3, 2, 2);
+            var researcher = Teacher();
+            // a click on the room opens its inspector on the crew page, the room wanting its researcher, who is seated
+            var inspector = ClickRoom(room);
+            Seat(inspector, room.JobSlotDict.Values.Single(), researcher);
+            // the info page's research bar tells that no research is set; its button opens the research tree
+            Play.ClickTab(inspector.transform, "Tabs/InfoTitle");
+            Play.Frames(2);
+            var bar = inspector.GetComponentInChildren<Zennerix.OrganizationSystem.ResearchModuleBar>();
+            Assert.True(bar.EmptyBlock.activeSelf);
+            Play.Click(bar.transform, "Empty/Select");
+            Play.Frames(5);
+            var hud = UI_Main.Instance;
+            Assert.Same(hud.technologyPanel, hud.currentState);
+            var stage = hud.technologyPanel.transform.Find("StageGraph/Content");
+            Play.Click(Enumerable.Range(0, stage.childCount).Select(stage.GetChild).First(b => b.GetComponent<TechnologyElementUI>().GetDataObject() is Zennerix.School.Subject.TechnologyNode n && n.Id == 2301), "Research");
+            // the first node chosen there, the bar of the room's inspector shows it
+            inspector = ClickRoom(room);
+            bar = inspector.GetComponentInChildren<Zennerix.OrganizationSystem.ResearchModuleBar>();
+            Assert.True(bar.ResearchingBlock.activeSelf);
+            Assert.Equal(Module<TechnologyModule>.Instance.GetTechnologyItemInfo(2301).Data.GetName(), bar.TechnologyName.text);
         }
     }
 }
