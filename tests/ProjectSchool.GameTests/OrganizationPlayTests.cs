@@ -67,8 +67,9 @@ namespace ProjectSchool.GameTests
         }
 
         /// <summary>The HUD's build button and the facility tab's cell of the template: the room dragged out from one cell
-        /// to the other, its desk from the furniture tab put down by its first wall, then the mode panel's apply.</summary>
-        static Organization BuildRoom(long templateId, int x, int width)
+        /// to the other, its desk from the furniture tab put down by its first wall (and the other furniture after it), then
+        /// the mode panel's apply.</summary>
+        static Organization BuildRoom(long templateId, int x, int width, params long[] furniture)
         {
             var hud = UI_Main.Instance;
             Play.ClickTab(hud.MainButtonPanel.transform, "Build");
@@ -88,11 +89,16 @@ namespace ProjectSchool.GameTests
             Assert.Equal(templateId, organization.TemplateId);
             Play.ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
             Play.Frames(2);
-            hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
-                .First(w => w.GenericData.furniture?.Id == 2).GetComponent<Button>().onClick.Invoke();
-            PointAtFloor(organization.MapFacility.Room.Occupy[1]);
-            LeftClick();
-            Assert.True(Play.Until(() => organization.isEnable, 120), string.Join(" ", organization.MapFacility.Room.Occupy) + " furn " + organization.MapFacility.Room.FurnitureInstances.Count);
+            var room = organization.MapFacility.Room.Occupy;
+            var tab = hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel");
+            foreach (var (id, at) in furniture.Prepend(2).Zip(new[] { room[1], room[2] }))
+            {
+                tab.GetComponentsInChildren<FurnitureUIWidget>().First(w => w.GenericData.furniture?.Id == id).GetComponent<Button>().onClick.Invoke();
+                PointAtFloor(at);
+                LeftClick();
+            }
+            Assert.True(Play.Until(() => organization.isEnable, 120));
+            Assert.Equal(furniture.Length + 1, organization.MapFacility.Room.FurnitureInstances.Count);
             hud.UITopSSM.OrganizationModePanel.transform.Find("Apply").GetComponent<SButton>().OnPointerClick(new PointerEventData(EventSystem.current));
             Play.Frames(2);
             return organization;
@@ -198,6 +204,56 @@ namespace ProjectSchool.GameTests
             bar = inspector.GetComponentInChildren<Zennerix.OrganizationSystem.ResearchModuleBar>();
             Assert.True(bar.ResearchingBlock.activeSelf);
             Assert.Equal(Module<TechnologyModule>.Instance.GetTechnologyItemInfo(2301).Data.GetName(), bar.TechnologyName.text);
+        }
+
+        [Fact]
+        public void AStoreIsBuiltItsStockChosenItsClerkSeatedAndAStudentBuysFromIt() => GameProcess.Run(typeof(OrganizationPlayTests), nameof(Store));
+
+        static void Store()
+        {
+            Play.NewGame();
+            Building();
+            var clerk = Characters.otherStaffRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateOtherStaff());
+            // the store with the desk and the counter it needs; once applied, the panel of its stock opens: bread in its
+            // food slot, its drink slot empty
+            var store = BuildRoom(4, 2, 2, 5);
+            var module = store.modules.OfType<Zennerix.OrganizationSystem.SchoolStoreModule>().Single();
+            var panel = Object.FindObjectOfType<SchoolStoreModuleSlotPanel>();
+            Assert.Same(panel, UI_Main.Instance.currentState);
+            var slots = panel.GetComponentsInChildren<UI_GameItemSlot>();
+            Assert.Equal(new[] { "Bread", "空" }, slots.Select(s => s.itemName.text));
+            // a click on the food slot lists the food the store may sell; the sandwich is picked in place of the bread
+            slots[0].transform.Find("Select").GetComponent<UIEventAgent>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Play.Frames(2);
+            var cards = Object.FindObjectOfType<GameItemSelectBox>().GetComponentsInChildren<GameItemCard>();
+            Assert.Equal(new[] { "Bread", "Sandwich" }, cards.Select(c => c.GameItem.template.name).OrderBy(n => n));
+            cards.Single(c => c.GameItem.template.name == "Sandwich").OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Play.Frames(2);
+            var sandwich = module.slots[0].item;
+            Assert.Equal("Sandwich", sandwich.name);
+            Assert.Null(Object.FindObjectOfType<GameItemSelectBox>());
+            // the panel's finish button selects the store: its inspector shows the stock, and the clerk is seated
+            Play.Click(panel.transform, "Finish");
+            Play.Frames(2);
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
+            var inspector = ObjectInspectorPanel.Instance.organizationInspector;
+            Seat(inspector, store.JobSlotDict.Values.Single(), clerk);
+            Play.ClickTab(inspector.transform, "Tabs/InfoTitle");
+            Play.Frames(2);
+            Assert.Equal(new[] { "Sandwich", "空" }, inspector.GetComponentInChildren<SchoolStoreBar>().GetComponentsInChildren<UI_GameItemSlot>().Select(s => s.itemName.text));
+            // a student nearby is drawn to the counter and buys a sandwich; the sale's price goes to the school
+            var student = Student();
+            MissionTests.CloseTheMilestones(); // the first student reaches the school level's challenge
+            var sales = 0;
+            Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.onMoneyChange += (count, type) => { if (type == ProjectSchoolNs.SchoolNs.MoneyUseType.Sales) sales += count; };
+            var time = Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != ProjectSchoolNs.TimeNs.SimulationSpeedType.Normal)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed1");
+                return student.BagItem.Any(i => i.template == sandwich);
+            }, 20000));
+            Assert.True(sales > 0);
         }
     }
 }
