@@ -93,6 +93,12 @@ namespace ProjectSchool.GameTests
             var tab = hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel");
             foreach (var (id, at) in furniture.Prepend(2).Zip(new[] { room[1], room[2] }))
             {
+                // the tab shows first the furniture that the room needs, the rest on its "all" tab
+                if (!tab.GetComponentsInChildren<FurnitureUIWidget>().Any(w => w.GenericData.furniture?.Id == id))
+                {
+                    Play.ClickTab(tab, "Tabs/All");
+                    Play.Frames(2);
+                }
                 tab.GetComponentsInChildren<FurnitureUIWidget>().First(w => w.GenericData.furniture?.Id == id).GetComponent<Button>().onClick.Invoke();
                 PointAtFloor(at);
                 LeftClick();
@@ -117,6 +123,15 @@ namespace ProjectSchool.GameTests
             return inspector;
         }
 
+        /// <summary>The player clicks the character's card in the select box that lists it (an earlier slot's box may still be open).</summary>
+        static void Pick(CharacterEntity character)
+        {
+            var card = Object.FindObjectsOfType<ProjectSchoolNs.UINs.CharacterNs.CharacterSelectBoxV2>().SelectMany(b => b.GetComponentsInChildren<CharacterCardV2>())
+                .Single(c => c.curCharacter == character);
+            card.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Play.Frames(2);
+        }
+
         /// <summary>On the inspector's crew page the player clicks the empty slot and picks the character in the select box.</summary>
         static void Seat(OrganizationInspector inspector, Zennerix.OrganizationSystem.JobSlot slot, CharacterEntity character)
         {
@@ -125,7 +140,7 @@ namespace ProjectSchool.GameTests
             var slotUI = inspector.transform.Find("Pages/Crew/JobSlots").GetComponentsInChildren<UI_JobSlotSingleV2>().Single(s => s.CurrentJobSlot == slot);
             Play.Click(slotUI.transform, "Empty/Button");
             Play.Frames(2);
-            OrganizationTests.PickInSelectBox(character);
+            Pick(character);
             Assert.Same(character, slot.GetMember());
         }
 
@@ -254,6 +269,88 @@ namespace ProjectSchool.GameTests
                 return student.BagItem.Any(i => i.template == sandwich);
             }, 20000));
             Assert.True(sales > 0);
+        }
+
+        [Fact]
+        public void ClubsAreUnlockedBuiltGivenACourtAndMembersFromTheirCrewPage() => GameProcess.Run(typeof(OrganizationPlayTests), nameof(Clubs));
+
+        static bool HasCell(long templateId)
+        {
+            var hud = UI_Main.Instance;
+            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.Frames(2);
+            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
+            Play.Frames(2);
+            var has = hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>().Any(w => w.GenericData.templeteOrganization.Id == templateId);
+            UI_Main.Instance.PopAllStates();
+            Play.Frames(2);
+            return has;
+        }
+
+        static void Clubs()
+        {
+            Play.NewGame();
+            Building();
+            var students = new[] { Student(), Student() };
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
+            // the clubs come with the second research stage (TechnologyClubDispatchTests researches through the tree)
+            Assert.False(HasCell(8));
+            Assert.False(HasCell(9));
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2302);
+            Assert.True(HasCell(8));
+            Assert.True(HasCell(9));
+
+            // the music club's room, then the basketball club's: once applied, the box of its courts opens, the club having
+            // none yet, and the player closes it
+            var music = BuildRoom(9, 7, 2);
+            Object.FindObjectOfType<ProjectSchoolNs.UINs.ChooseFurnitureMessageBox>().GetComponent<CommonMessageBox>().ButtonRoot.GetComponentsInChildren<Button>().Last().onClick.Invoke();
+            var room = BuildRoom(8, 2, 3);
+            Assert.True(Module<ProjectSchoolNs.ClubNs.ClubModule>.Instance.TryGetClub(1, out var club));
+            var box = Object.FindObjectOfType<ProjectSchoolNs.UINs.ChooseFurnitureMessageBox>();
+            Assert.True(box.empty.activeSelf);
+            box.GetComponent<CommonMessageBox>().ButtonRoot.GetComponentsInChildren<Button>().Last().onClick.Invoke();
+            Play.Frames(2);
+
+            // a basketball court bought from the furniture tab and put down in the club's room is the club's court
+            var hud = UI_Main.Instance;
+            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.Frames(2);
+            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
+            Play.Frames(2);
+            hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
+                .First(w => w.GenericData.furniture?.Id == 4).GetComponent<Button>().onClick.Invoke();
+            PointAtFloor(room.MapFacility.Room.Occupy[2]);
+            LeftClick();
+            var court = Assert.Single(club.ClubWidget.Courts);
+            Assert.Contains(court.CurrentFurniture, room.MapFacility.Room.FurnitureInstances);
+
+            // a click on the room opens the club's inspector: the coach takes his slot on the crew page, and the members'
+            // slot's button opens the select box, where the two students are picked
+            var coach = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2(null, club.ClubConfig.basePropertyType.BasePropertyToCagegory())); // a teacher of the club's subject
+            var inspector = ClickRoom(room);
+            Seat(inspector, club.ClubWidget.coachJobSlot, coach);
+            var members = inspector.transform.Find("Pages/Crew/JobSlots").GetComponentInChildren<MutiplyJobSlotUI>();
+            foreach (var student in students)
+            {
+                Play.Click(members.transform, "Add");
+                Play.Frames(2);
+                Pick(student);
+            }
+            Assert.Equal(students.ToHashSet(), club.ClubWidget.memberJobslot.GetMembers().ToHashSet());
+            Assert.Equal(2, club.ClubWidget.MemberDict.Count);
+            Assert.Equal(students.ToHashSet(), members.GetComponentsInChildren<CharacterCardV2>().Select(c => c.curCharacter).ToHashSet());
+            // its info page shows the club
+            Play.ClickTab(inspector.transform, "Tabs/InfoTitle");
+            Play.Frames(2);
+            Assert.NotNull(inspector.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>());
+
+            // the music club's room opens its inspector, which shows the music club
+            Assert.True(Module<ProjectSchoolNs.ClubNs.ClubModule>.Instance.TryGetClub(2, out var musicClub));
+            Assert.Same(music, musicClub.ClubWidget.organization);
+            inspector = ClickRoom(music);
+            Play.ClickTab(inspector.transform, "Tabs/InfoTitle");
+            Play.Frames(2);
+            Assert.Same(musicClub.ClubWidget, inspector.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>().ClubWidget);
         }
     }
 }
