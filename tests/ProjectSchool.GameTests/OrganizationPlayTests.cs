@@ -66,11 +66,19 @@ namespace ProjectSchool.GameTests
             }
         }
 
+        /// <summary>The milestone panel that a stage reached meanwhile has opened is closed.</summary>
+        static void CloseMilestones()
+        {
+            if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel panel)
+                Play.Click(panel.transform, "Close");
+        }
+
         /// <summary>The HUD's build button and the facility tab's cell of the template: the room dragged out from one cell
         /// to the other, its desk from the furniture tab put down by its first wall (and the other furniture after it), then
         /// the mode panel's apply.</summary>
         static Organization BuildRoom(long templateId, int x, int width, params long[] furniture)
         {
+            CloseMilestones();
             var hud = UI_Main.Instance;
             Play.ClickTab(hud.MainButtonPanel.transform, "Build");
             Play.Frames(2);
@@ -113,6 +121,7 @@ namespace ProjectSchool.GameTests
         /// <summary>A click on a free cell of the room opens the organization's inspector.</summary>
         static OrganizationInspector ClickRoom(Organization organization)
         {
+            CloseMilestones();
             UI_Main.Instance.PopAllStates();
             Play.Frames(2);
             PointAtFloor(organization.MapFacility.Room.Occupy[0]);
@@ -351,6 +360,55 @@ namespace ProjectSchool.GameTests
             Play.ClickTab(inspector.transform, "Tabs/InfoTitle");
             Play.Frames(2);
             Assert.Same(musicClub.ClubWidget, inspector.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>().ClubWidget);
+        }
+
+        [Fact]
+        public void ThePrincipalsOfficeRefusesARoomBeyondItsCapacityUntilResearchRaisesIt() => GameProcess.Run(typeof(OrganizationPlayTests), nameof(ManagementCapacity));
+
+        static void ManagementCapacity()
+        {
+            Play.NewGame();
+            Building();
+            var hud = UI_Main.Instance;
+            var root = Module<OrganizationModule>.Instance.RootOrganization;
+            // a research room and a classroom, then their staff: the principal's office, which manages them, has no
+            // capacity left
+            var lab = BuildRoom(3, 2, 2);
+            var cls = (Class)BuildRoom(6, 5, 2);
+            Seat(ClickRoom(lab), lab.JobSlotDict.Values.Single(), Teacher());
+            Seat(ClickRoom(cls), cls.ClassDean, Teacher());
+            Assert.True(Play.Until(() => root.BearStress.abilitySurplus < 0, 120));
+            // the club room's cell is refused with the tip that tells why
+            UI_Main.Instance.PopAllStates();
+            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.Frames(2);
+            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
+            Play.Frames(2);
+            hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
+                .Single(w => w.GenericData.templeteOrganization.Id == 4816940632415765407).GetComponent<Button>().onClick.Invoke();
+            Assert.NotEqual(GlobalToolsModule.BuilderType.OrganizationBuilder, GlobalToolsModule.instance.currentBuilderType);
+            Assert.Contains(UIManager.Instance.StaticUIRoot.CenterTipsHandler.GetComponentsInChildren<CenterTipsSlot>(), t => t.Content.StartsWith("校长室无管理容量"));
+
+            // the research room's bar opens the research tree; the first node, once researched over the days, adds to the
+            // office's capacity
+            var inspector = ClickRoom(lab);
+            Play.Click(inspector.GetComponentInChildren<Zennerix.OrganizationSystem.ResearchModuleBar>().transform, "Empty/Select");
+            Play.Frames(5);
+            var stage = hud.technologyPanel.transform.Find("StageGraph/Content");
+            Play.Click(Enumerable.Range(0, stage.childCount).Select(stage.GetChild).First(b => b.GetComponent<TechnologyElementUI>().GetDataObject() is Zennerix.School.Subject.TechnologyNode n && n.Id == 2301), "Research");
+            UI_Main.Instance.PopAllStates();
+            var time = Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance;
+            var technology = Module<TechnologyModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != ProjectSchoolNs.TimeNs.SimulationSpeedType.Quadruple)
+                    Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
+                return technology.CheckIsResearched(2301);
+            }, 40000));
+            Play.Click(Object.FindObjectOfType<TechnologyUnlockMessageBox>().transform, "Close");
+            Assert.True(Play.Until(() => root.BearStress.abilitySurplus >= 0, 120));
+            // now the club room is built
+            Assert.Equal(4816940632415765407, BuildRoom(4816940632415765407, 8, 2).TemplateId);
         }
     }
 }
