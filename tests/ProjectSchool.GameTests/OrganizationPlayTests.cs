@@ -410,5 +410,61 @@ namespace ProjectSchool.GameTests
             // now the club room is built
             Assert.Equal(4816940632415765407, BuildRoom(4816940632415765407, 8, 2).TemplateId);
         }
+
+        [Fact]
+        public void TheOrganizationPanelShowsTheSchoolsTreeAndAClassIsRenamedAndGivenAnIcon() => GameProcess.Run(typeof(OrganizationPlayTests), nameof(OrganizationTree));
+
+        static Dictionary<Organization, string> GraphNodes() => UI_Main.Instance.OrganizationPanel.GetComponentsInChildren<Zennerix.OrganizationSystem.OrganizationNodeUIBase>()
+            .ToDictionary(n => n.organization, n => n.nameText.text);
+
+        static void OrganizationTree()
+        {
+            Play.NewGame();
+            Building();
+            var cls = (Class)BuildRoom(6, 2, 3);
+            var lab = BuildRoom(3, 6, 2);
+            var hud = UI_Main.Instance;
+            var root = Module<OrganizationModule>.Instance.RootOrganization;
+
+            // the HUD's organization button opens the panel with the school's tree: the principal's office, the two rooms under it
+            UI_Main.Instance.PopAllStates();
+            Play.ClickTab(hud.MainButtonPanel.transform, "Organization");
+            Play.Frames(2);
+            Assert.True(hud.OrganizationPanel.isOpen);
+            var nodes = GraphNodes();
+            Assert.Equal(new[] { root, cls, lab }.ToHashSet(), nodes.Keys.ToHashSet());
+            Assert.Equal(cls.GetName(), nodes[cls]);
+            Assert.True(hud.OrganizationGraph.TryGetGraphBlock(root, out var rootBlock));
+            Assert.True(hud.OrganizationGraph.TryGetGraphBlock(cls, out var clsBlock));
+            Assert.Same(rootBlock.ChildRoot, clsBlock.transform.parent);
+
+            // the class's inspector: its name's button opens the name's field, and its apply renames the class
+            var inspector = ClickRoom(cls);
+            Play.Click(inspector.transform, "Base/Common/Rename");
+            var field = inspector.transform.Find("Base/Rename/Input").GetComponent<TMPro.TMP_InputField>();
+            Assert.True(field.gameObject.activeInHierarchy);
+            field.text = "Sunflower";
+            Play.Click(inspector.transform, "Base/Rename/Apply");
+            Play.Frames(2);
+            Assert.Equal("Sunflower", cls.GetName());
+            Assert.StartsWith("Sunflower", inspector.transform.Find("Base/Common/Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+            // its icon's button opens the icon panel: the class icon picked and applied is the class's icon
+            Play.Click(inspector.transform, "Base/IconSelect");
+            Play.Frames(2);
+            var icons = Object.FindObjectOfType<IconSelectPanel>();
+            var choices = icons.GetComponentsInChildren<SimpleSelectUI>();
+            Assert.Equal(2, choices.Length);
+            choices[1].GetComponent<Toggle>().isOn = true;
+            Play.Click(icons.transform, "Apply");
+            Play.Frames(2);
+            Assert.Equal("Class", cls.CustomSetIconName);
+            Assert.Equal("Class", cls.GetIcon(false).name);
+
+            // the inspector's organization button opens the panel on the class, its node under the new name
+            Play.Click(inspector.transform, "Base/Organization");
+            Play.Frames(2);
+            Assert.True(hud.OrganizationPanel.isOpen);
+            Assert.Equal("Sunflower", GraphNodes()[cls]);
+        }
     }
 }
