@@ -73,6 +73,18 @@ namespace ProjectSchool.GameTests
                 Play.Click(panel.transform, "Close");
         }
 
+        /// <summary>The HUD's build button and the facility tab: the templates of its cells.</summary>
+        static HashSet<long> FacilityCells()
+        {
+            var hud = UI_Main.Instance;
+            hud.PopAllStates();
+            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
+            Play.Frames(2);
+            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
+            Play.Frames(2);
+            return hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>().Select(w => w.GenericData.templeteOrganization.Id).ToHashSet();
+        }
+
         /// <summary>The HUD's build button and the facility tab's cell of the template: the room dragged out from one cell
         /// to the other, its desk from the furniture tab put down by its first wall (and the other furniture after it), then
         /// the mode panel's apply.</summary>
@@ -80,10 +92,7 @@ namespace ProjectSchool.GameTests
         {
             CloseMilestones();
             var hud = UI_Main.Instance;
-            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
-            Play.Frames(2);
-            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
-            Play.Frames(2);
+            Assert.Contains(templateId, FacilityCells());
             var cell = hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
                 .Single(w => w.GenericData.templeteOrganization.Id == templateId);
             cell.GetComponent<Button>().onClick.Invoke();
@@ -160,7 +169,8 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             Building();
-            // the classroom, unlocked at the start, has its cell in the facility tab beside the other four
+            // the classroom, unlocked at the start, has its cell in the facility tab with every other unlocked room
+            Assert.Equal(Module<OrganizationModule>.Instance.UnlockOrganizationIds.ToHashSet(), FacilityCells());
             var cls = (Class)BuildRoom(6, 2, 3);
             var students = new[] { Student(), Student() };
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
@@ -283,19 +293,6 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void ClubsAreUnlockedBuiltGivenACourtAndMembersFromTheirCrewPage() => GameProcess.Run(typeof(OrganizationPlayTests), nameof(Clubs));
 
-        static bool HasCell(long templateId)
-        {
-            var hud = UI_Main.Instance;
-            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
-            Play.Frames(2);
-            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
-            Play.Frames(2);
-            var has = hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>().Any(w => w.GenericData.templeteOrganization.Id == templateId);
-            UI_Main.Instance.PopAllStates();
-            Play.Frames(2);
-            return has;
-        }
-
         static void Clubs()
         {
             Play.NewGame();
@@ -303,11 +300,11 @@ namespace ProjectSchool.GameTests
             var students = new[] { Student(), Student() };
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             // the clubs come with the second research stage (TechnologyClubDispatchTests researches through the tree)
-            Assert.False(HasCell(8));
-            Assert.False(HasCell(9));
+            Assert.DoesNotContain(8, FacilityCells());
+            Assert.DoesNotContain(9, FacilityCells());
             Module<TechnologyModule>.Instance.ForceUnlockTechnology(2302);
-            Assert.True(HasCell(8));
-            Assert.True(HasCell(9));
+            Assert.Contains(8, FacilityCells());
+            Assert.Contains(9, FacilityCells());
 
             // the music club's room, then the basketball club's: once applied, the box of its courts opens, the club having
             // none yet, and the player closes it
@@ -379,11 +376,7 @@ namespace ProjectSchool.GameTests
             Seat(ClickRoom(cls), cls.ClassDean, Teacher());
             Assert.True(Play.Until(() => root.BearStress.abilitySurplus < 0, 120));
             // the club room's cell is refused with the tip that tells why
-            UI_Main.Instance.PopAllStates();
-            Play.ClickTab(hud.MainButtonPanel.transform, "Build");
-            Play.Frames(2);
-            Play.ClickTab(hud.BuildPanel.transform, "Tabs/FacilityTitle");
-            Play.Frames(2);
+            FacilityCells();
             hud.BuildPanel.transform.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
                 .Single(w => w.GenericData.templeteOrganization.Id == 4816940632415765407).GetComponent<Button>().onClick.Invoke();
             Assert.NotEqual(GlobalToolsModule.BuilderType.OrganizationBuilder, GlobalToolsModule.instance.currentBuilderType);
