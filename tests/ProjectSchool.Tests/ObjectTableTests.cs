@@ -14,12 +14,15 @@ namespace ProjectSchool.Tests
         static readonly (string Key, Type Component)[] lookedFor =
         {
             ("BuffTipsEffectBlock", typeof(ProjectSchoolNs.BuffTagEffectTipsBlock)),
+            ("ClubStrategyMessageBox", typeof(ProjectSchoolNs.UINs.CommonMessageBox)),
             ("CommonTableButton_SquareIconText", typeof(ProjectSchoolNs.CommonButton)),
+            ("CommonMessageBox2", typeof(ProjectSchoolNs.UINs.CommonMessageBox)),
+            ("CommonMessageBox3", typeof(ProjectSchoolNs.UINs.CommonMessageBox)),
             ("CommonMessageBoxNoMore", typeof(ProjectSchoolNs.UINs.CommonMessageBox)),
             ("CommonMessageBox_cost", typeof(ProjectSchoolNs.SchoolCurrencyGroupUI)),
             ("CommonMessageBox_costQuantity", typeof(ProjectSchoolNs.QuantityBar)),
-            ("ClubStrategyMessageBox", typeof(ProjectSchoolNs.UINs.CommonMessageBox)),
             ("DispatchEventMessageBox", typeof(ProjectSchoolNs.UINs.CommonMessageBox)),
+            ("DispatchRewardChara", typeof(TMPro.TextMeshProUGUI)),
             ("FacilityCard_Common", typeof(ProjectSchoolNs.UINs.FacilityCard)),
             ("FacilityCourseBlock", typeof(ProjectSchoolNs.FurnitureServiceBlock)),
             ("FacilityDetialTips", typeof(FacilityDetailTips)),
