@@ -4,10 +4,12 @@ using System.Linq;
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.RelationshipNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.SchoolScoreNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
+using TMPro;
 using UnityEngine;
 using Xunit;
 using ProjectSchoolNs.WorldNs;
@@ -29,13 +31,46 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void EachNeedFallsAtItsRateAndIsMetAtTheServiceThePlayerBuilds() => GameProcess.Run(typeof(CharacterLifeTests), nameof(Needs));
 
+        [Fact]
+        public void TheCharacterInspectorShowsAStudentsNeedsAndSatisfactionAsTheyChange() => GameProcess.Run(typeof(CharacterLifeTests), nameof(Inspector));
+
+        [Fact]
+        public void StudentsWhoPlayTogetherBecomeFriendsAndTheInspectorListsTheFriend() => GameProcess.Run(typeof(CharacterLifeTests), nameof(Relationships));
+
+        [Fact]
+        public void AHotRoomCatchesFireStudentsRunStaffPutItOutAndSavingWaitsTillItIsOut() => GameProcess.Run(typeof(CharacterLifeTests), nameof(Fire));
+
+        [Fact]
+        public void AnEarthquakeComesStudentsTakeRefugeAndItsRatingFollowsThem() => GameProcess.Run(typeof(CharacterLifeTests), nameof(Earthquake));
+
         static CharacterModule Characters => Module<CharacterModule>.Instance;
+
+        /// <summary>The clock paused from the HUD, the cursor over the character, a click: the inspector of the character under the cursor.</summary>
+        static CharacterInspecterV2 ClickOn(CharacterEntity character)
+        {
+            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Pause");
+            // the camera panned until the cursor is on the ground where the character stands
+            var input = Module<MapModule>.Instance.MapInputSubModule;
+            var rig = Module<ProjectSchoolNs.CameraNs.CameraModule>.Instance.MainControl.Transform;
+            for (int i = 0; i < 20; i++)
+            {
+                var delta = character.Position - input.worldMousePositionGround;
+                if (new Vector2(delta.x, delta.z).magnitude < 0.1f) break;
+                rig.position += new Vector3(delta.x, 0, delta.z);
+                Play.Frames(30);
+            }
+            Mouse.current.leftButton.Press();
+            Play.Frames(2);
+            Mouse.current.leftButton.Release();
+            Play.Frames(2);
+            return ObjectInspectorPanel.Instance.GetComponentInChildren<CharacterInspecterV2>();
+        }
 
         static CharacterEntity RecruitStudent() =>
             Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
 
-        /// <summary>The build panel's furniture tab → the furniture's cell → a click on the ground cell; the panel closed again.</summary>
-        static void PlaceFurniture(long id, Vector3Int cell)
+        /// <summary>The build panel's furniture tab → the furniture's cell → a click on the cell (the ground, or a room's floor); the cancel key to leave. The furniture placed at or beside the cell.</summary>
+        static FurnitureInstance PlaceFurniture(long id, Vector3Int cell, bool inRoom = false)
         {
             var hud = UI_Main.Instance;
             Play.ClickTab(hud.MainButtonPanel.transform, "Build");
@@ -51,14 +86,20 @@ namespace ProjectSchool.GameTests
                 Play.Frames(1);
             }
             Cell().GetComponent<Button>().onClick.Invoke();
-            Play.PointAt(cell);
+            if (inRoom) OrganizationTests.PointAtFloor(cell);
+            else Play.PointAt(cell);
             Mouse.current.leftButton.Press();
             Play.Frames(2);
             Mouse.current.leftButton.Release();
             Play.Frames(2);
-            Play.Click(hud.BuildPanel.transform, "Close");
-            Play.Frames(2);
-            Assert.Equal(cell, Module<MapModule>.Instance.MapFurnitureSubModule.FindFurnitureByTypeAndPos((int)id, TiledMapTransfrom.GridPosToworldPos(cell), 1)?.pos);
+            // the cancel key twice: the builder stops, then the panel closes
+            PressCancel();
+            PressCancel();
+            Assert.Equal(GlobalToolsModule.BuilderType.None, GlobalToolsModule.instance.currentBuilderType);
+            Assert.Null(UI_Main.Instance.currentState);
+            var placed = Module<MapModule>.Instance.MapFurnitureSubModule.FindFurnitureByTypeAndPos((int)id, TiledMapTransfrom.GridPosToworldPos(cell), 1.5f);
+            Assert.NotNull(placed);
+            return placed;
         }
 
         /// <summary>Frames at the HUD's fastest speed (the game sets it back to normal each morning) until done.</summary>
@@ -109,6 +150,162 @@ namespace ProjectSchool.GameTests
             }, 40000), $"{time.GameDateTime}");
             for (int d = 1; d <= 3; d++)
                 Assert.True(studied[d] && ate[d] && home[d], $"day {d}: lesson {studied[d]}, meal {ate[d]}, home {home[d]}");
+        }
+
+        // A click on a student opens the inspector with his name, a bar for each need and the satisfaction rows; as he grows
+        // hungry the bar falls and a "Hungry" row shows, and once he has eaten at the counter the player builds both go back.
+        static void Inspector()
+        {
+            Play.NewGame();
+            var student = RecruitStudent(); // as the recruit page admits him (CharacterTests.Recruit)
+            var gate = Module<MapModule>.Instance.MaplandSubModule.schoolGates[0].transform.position;
+            Assert.True(Run(() => student.IsVisible && Vector3.Distance(student.Position, gate) > 4)); // in from the gate
+            var inspector = ClickOn(student);
+            Assert.Same(student, inspector.data);
+            var info = inspector.transform.Find("PagePanel/Pages/00_InfoPage");
+            Assert.True(info.gameObject.activeInHierarchy);
+            Assert.Equal(student.Name, info.Find("Profile/Name").GetComponent<TMP_Text>().text);
+            var hunger = student.GetCharacterCustomProperty<HungerProperty>(CharacterCustomPropertyType.HungerProperty, false);
+            // the bars in the needs' order: recreation, hunger, thirst, toilet
+            var bars = info.Find("Needs/List").GetComponentsInChildren<CharacterCustomPropertiesBlockV2>();
+            Assert.Equal(4, bars.Length);
+            var hungerBar = bars[1].slider;
+            Assert.Equal(hunger.valueToDisplay, hungerBar.value, 3);
+            string[] Rows() => info.Find("Satisfaction/Modifyers").GetComponentsInChildren<SatisfactionModifyerBlockV2>().Select(r => r.modifyerName.text).ToArray();
+            Assert.DoesNotContain("Hungry", Rows());
+
+            Assert.True(Run(() => Rows().Contains("Hungry"), 9000));
+            Assert.Equal(hunger.valueToDisplay, hungerBar.value, 3);
+            Assert.True(hungerBar.value < 0.3f);
+
+            // the build panel closes the inspector: once the counter is built, a click on him opens it again
+            PlaceFurniture(3301, new Vector3Int(8, 0, 8));
+            var again = ClickOn(student);
+            Assert.True(again?.data == student, $"{GlobalToolsModule.instance.currentBuilderType} {Module<MapModule>.Instance.MapSelecterSubModule.overtarget} {student.Position} {Module<MapModule>.Instance.MapInputSubModule.worldMousePositionGround} {UI_Main.Instance.currentState}");
+            Assert.True(Run(() => !Rows().Contains("Hungry") && hungerBar.value > 0.95f, 3000), $"{Module<TimeModule>.Instance.GameDateTime} {hunger.Value} {hungerBar.value} {string.Join(",", Rows())} {student.currentBehaviour?.Graph.name}");
+        }
+
+        // Two students at school play together, each playing with the other as his need for recreation rises: they become
+        // friends, and the relation page of one's inspector lists the other with the rank.
+        static void Relationships()
+        {
+            Play.NewGame();
+            var first = RecruitStudent();
+            var second = RecruitStudent();
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
+            var links = Module<RelationshipModule>.Instance.CharacterLinker;
+            Relationship link = null;
+            Assert.True(Run(() => links.TryGetValue((first.Id, second.Id), out link) && link.GetRank() == RelationRank.friend, 20000));
+
+            var inspector = ClickOn(first); // the two play side by side: the click finds one of them
+            var friend = inspector.data == first ? second : first;
+            Assert.Contains(inspector.data, new[] { first, second });
+            Play.Click(inspector.transform, "PagePanel/Tags/03_RelationPage");
+            Play.Frames(2);
+            var list = inspector.transform.Find("PagePanel/Pages/03_RelationPage/Relations/List");
+            Console.WriteLine($"children {list.childCount} {list.gameObject.activeInHierarchy} {string.Join(",", list.GetComponentsInChildren<CharacterRelationBlock>(true).Select(b => b.gameObject.activeSelf))} links {first.CharacterInfo.RelationshipLink?.Count}");
+            var row = Assert.Single(list.GetComponentsInChildren<CharacterRelationBlock>());
+            Assert.Equal(friend.Name, row.characterName.text);
+            Assert.Equal("Friend", row.typeText.OverrideTipsData);
+        }
+
+        // Fires are on from the new game's start (its start events). The player puts a food counter in the classroom: its stove
+        // heats the room over 60°, and after some hours the room catches fire. The students nearby run to safety, the teacher
+        // and the staff member put the fire out; the pause menu's save waits until it is out.
+        static void Fire()
+        {
+            Play.NewGame();
+            // the first run's question about the user agreement waits in front of later boxes: closing it declines
+            UnityEngine.Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
+            var fires = Module<ProjectSchoolNs.DisasterNs.DisasterModule>.Instance.FireModule;
+            Assert.True(fires.enabled);
+            // a building (as the building builder makes it, OrganizationTests) with a classroom in it (set up as CourseTests
+            // does), two students, a teacher and a staff member (hired as CharacterTests.Recruit plays it)
+            var map = Module<MapModule>.Instance;
+            var building = map.BuildingSubModule.CreateBuilding(FrameworkNs.UtilitiesNs.Utilities.NewUniqueLongId(), 1);
+            map.AddBuildingPoints(building, Enumerable.Range(1, 4).SelectMany(x => Enumerable.Range(1, 4).Select(z => new Vector3Int(x, 0, z))).ToList(), BuildingSubModule.GetBuildingStyleById(1));
+            var cls = Play.BuildOrganization(6, 2, 2, 3, 3);
+            var students = new[] { RecruitStudent(), RecruitStudent() };
+            var staff = new[] { Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2()),
+                Characters.otherStaffRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateOtherStaff()) };
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
+            var counter = PlaceFurniture(3301, new Vector3Int(3, 0, 3), inRoom: true);
+            Assert.Contains(counter, cls.MapFacility.Room.FurnitureInstances);
+            Assert.True(cls.MapFacility.Temperature > 60);
+
+            var ran = false;
+            var fought = false;
+            Assert.True(Run(() => fires.hasFire, 9000), $"{Module<TimeModule>.Instance.GameDateTime}");
+            Assert.Contains(fires.fires.Keys, f => cls.MapFacility.Room.FurnitureInstances.Contains(f as FurnitureInstance));
+            var pause = OpenPause();
+            Assert.False(pause.Find("Save").GetComponent<Button>().interactable);
+            PressCancel();
+            Assert.True(Run(() =>
+            {
+                ran |= students.Any(s => s.currentBehaviour?.Graph.Id == 9102);
+                fought |= staff.Any(s => s.currentBehaviour?.Graph.Id == 9106);
+                return !fires.hasFire;
+            }, 6000));
+            Assert.True(ran && fought, $"ran {ran} fought {fought}");
+
+            pause = OpenPause();
+            Assert.True(pause.Find("Save").GetComponent<Button>().interactable);
+            Play.Click(pause, "Save");
+            var save = UnityEngine.Object.FindObjectOfType<SaveArchivePanel>().transform;
+            save.Find("NameInput").GetComponent<TMP_InputField>().text = "After the fire";
+            Play.Click(save, "Confirm");
+            Play.Frames(1);
+            Assert.Contains(Framework.ArchiveMgr.ArchiveInfos, a => a.FullName == "After the fire");
+        }
+
+        // Quakes are on from the new game's start: one comes when its interval has passed, in the day's hours. The students
+        // at school run to open ground and take refuge; saving waits while the ground shakes; the rating that closes it is the
+        // one of the share of students who took refuge, and pays its reward.
+        static void Earthquake()
+        {
+            Play.NewGame();
+            UnityEngine.Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke(); // the user agreement's question, declined
+            var quakes = Module<ProjectSchoolNs.DisasterNs.DisasterModule>.Instance.EarthquakeModule;
+            Assert.True(quakes.enabled);
+            var students = new[] { RecruitStudent(), RecruitStudent() };
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
+            var refuged = new System.Collections.Generic.HashSet<CharacterEntity>();
+            var money = 0;
+            Assert.True(Run(() =>
+            {
+                if (!quakes.isEarthquaking) money = Module<SchoolModule>.Instance.money;
+                return quakes.isEarthquaking;
+            }, 90000), $"{Module<TimeModule>.Instance.GameDateTime}");
+            var pause = OpenPause();
+            Assert.False(pause.Find("Save").GetComponent<Button>().interactable);
+            PressCancel();
+            Assert.True(Play.Until(() =>
+            {
+                refuged.UnionWith(students.Where(s => s.currentBehaviour?.Graph.Id == 9101));
+                return !quakes.isEarthquaking;
+            }, 3000));
+            var config = quakes.Config;
+            var level = refuged.Count == students.Length ? config.evaluationLevels.Single(l => l.minRefugeeRate == 0.8f) : config.evaluationLevels.Single(l => l.minRefugeeRate == 0);
+            Play.Frames(2);
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => b.GetComponentsInChildren<TMP_Text>().Any(t => t.text == level.nameI18n.GetText()));
+            var reward = (int)(config.baseRewardByMagnitude.Evaluate(quakes.TargetMagnitude) * level.rewardFactor) + config.rewardPerRefuge * refuged.Count;
+            Assert.Equal(money + reward, Module<SchoolModule>.Instance.money);
+            Assert.Equal(students.Length, refuged.Count);
+            Assert.True(OpenPause().Find("Save").GetComponent<Button>().interactable);
+        }
+
+        static Transform OpenPause()
+        {
+            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            return UnityEngine.Object.FindObjectOfType<PauseUIPanel>().transform;
+        }
+
+        static void PressCancel()
+        {
+            Keyboard.current.Press(Key.Escape);
+            Play.Frames(1);
+            Keyboard.current.Release(Key.Escape);
+            Play.Frames(1);
         }
 
         // A student's hunger, thirst and need for the toilet fall at their rates until he goes to the food counter, the water

@@ -32,7 +32,7 @@ namespace ProjectSchool.GameTests
 
 
         /// <summary>The player pans the camera until the cursor is over the cell on the floor of a building.</summary>
-        static void PointAtFloor(Vector3Int cell)
+        internal static void PointAtFloor(Vector3Int cell)
         {
             Play.PointAt(cell);
             var map = Module<MapModule>.Instance;
