@@ -128,6 +128,8 @@ namespace ProjectSchool.GameTests
             PlaceFurniture(3301, new Vector3Int(8, 0, 8));
 
             var time = Module<TimeModule>.Instance;
+            // the behaviour a student has in the morning's lesson (the class's first, the default one)
+            var lessonBehaviour = Module<ProjectSchoolNs.CourseNs.LessonModule>.Instance.DefaultMatin.CourseDisplayConfig.StudentSubjectBeaviourId;
             var day = 0;
             var studied = new bool[4];
             var ate = new bool[4];
@@ -141,7 +143,7 @@ namespace ProjectSchool.GameTests
                 for (int i = 0; i < students.Length; i++)
                 {
                     var s = students[i];
-                    if (s.currentBehaviour?.Graph.name.StartsWith("Study") == true && cls.MapFacility.Room.Occupy.Contains(s.GridPosition)) studied[day] = true;
+                    if (s.currentBehaviour?.Id == lessonBehaviour && cls.MapFacility.Room.Occupy.Contains(s.GridPosition)) studied[day] = true;
                     if (hunger[i].Value == 1 && lastHunger[i] < 0.5f) ate[day] = true; // the counter's meal
                     lastHunger[i] = hunger[i].Value;
                 }
