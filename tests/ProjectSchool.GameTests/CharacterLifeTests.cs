@@ -182,9 +182,8 @@ namespace ProjectSchool.GameTests
 
             // the build panel closes the inspector: once the counter is built, a click on him opens it again
             PlaceFurniture(3301, new Vector3Int(8, 0, 8));
-            var again = ClickOn(student);
-            Assert.True(again?.data == student, $"{GlobalToolsModule.instance.currentBuilderType} {Module<MapModule>.Instance.MapSelecterSubModule.overtarget} {student.Position} {Module<MapModule>.Instance.MapInputSubModule.worldMousePositionGround} {UI_Main.Instance.currentState}");
-            Assert.True(Run(() => !Rows().Contains("Hungry") && hungerBar.value > 0.95f, 3000), $"{Module<TimeModule>.Instance.GameDateTime} {hunger.Value} {hungerBar.value} {string.Join(",", Rows())} {student.currentBehaviour?.Graph.name}");
+            Assert.Same(student, ClickOn(student).data);
+            Assert.True(Run(() => !Rows().Contains("Hungry") && hungerBar.value > 0.95f, 3000), $"{hunger.Value} {string.Join(",", Rows())}");
         }
 
         // Two students at school play together, each playing with the other as his need for recreation rises: they become
@@ -200,12 +199,11 @@ namespace ProjectSchool.GameTests
             Assert.True(Run(() => links.TryGetValue((first.Id, second.Id), out link) && link.GetRank() == RelationRank.friend, 20000));
 
             var inspector = ClickOn(first); // the two play side by side: the click finds one of them
-            var friend = inspector.data == first ? second : first;
             Assert.Contains(inspector.data, new[] { first, second });
+            var friend = inspector.data == first ? second : first;
             Play.Click(inspector.transform, "PagePanel/Tags/03_RelationPage");
             Play.Frames(2);
             var list = inspector.transform.Find("PagePanel/Pages/03_RelationPage/Relations/List");
-            Console.WriteLine($"children {list.childCount} {list.gameObject.activeInHierarchy} {string.Join(",", list.GetComponentsInChildren<CharacterRelationBlock>(true).Select(b => b.gameObject.activeSelf))} links {first.CharacterInfo.RelationshipLink?.Count}");
             var row = Assert.Single(list.GetComponentsInChildren<CharacterRelationBlock>());
             Assert.Equal(friend.Name, row.characterName.text);
             Assert.Equal("Friend", row.typeText.OverrideTipsData);
@@ -336,7 +334,7 @@ namespace ProjectSchool.GameTests
                     else if (low[i] && needs[i].Value == 1) met[i] = true;
                 }
                 return met.All(m => m);
-            }, 12000), string.Join(",", needs.Select(n => n.Value)) + " " + Module<TimeModule>.Instance.GameDateTime + " " + student.Position + " " + student.currentBehaviour?.Graph.name + string.Join(",", low) + string.Join(",", met));
+            }, 12000), string.Join(",", needs.Select(n => n.Value)));
         }
 
         // At level 2 the markets bring teachers and staff of the level's generation, and the recruit page hires them.
