@@ -251,6 +251,7 @@ namespace ProjectSchool.GameTests
             pause = OpenPause();
             Assert.True(pause.Find("Save").GetComponent<Button>().interactable);
             Play.Click(pause, "Save");
+            Play.Click(UnityEngine.Object.FindObjectOfType<ArchiveUIPanel>().transform, "NewSave");
             var save = UnityEngine.Object.FindObjectOfType<SaveArchivePanel>().transform;
             save.Find("NameInput").GetComponent<TMP_InputField>().text = "After the fire";
             Play.Click(save, "Confirm");
