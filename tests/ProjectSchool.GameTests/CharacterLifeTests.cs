@@ -77,15 +77,7 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Play.ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
             Play.Frames(2);
-            // the mouse wheel over the list until the furniture's cell is in view
-            var tab = hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel");
-            FurnitureUIWidget Cell() => tab.GetComponentsInChildren<FurnitureUIWidget>().SingleOrDefault(w => w.GenericData.furniture?.Id == id);
-            for (int i = 0; i < 10 && !Cell(); i++)
-            {
-                tab.GetComponentInChildren<FancyScrollView.Scroller>().OnScroll(new PointerEventData(EventSystem.current) { scrollDelta = new Vector2(0, -1) });
-                Play.Frames(1);
-            }
-            Cell().GetComponent<Button>().onClick.Invoke();
+            Play.FurnitureCell(hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel"), id).GetComponent<Button>().onClick.Invoke();
             if (inRoom) OrganizationTests.PointAtFloor(cell);
             else Play.PointAt(cell);
             Mouse.current.leftButton.Press();

@@ -150,8 +150,7 @@ namespace ProjectSchool.GameTests
             Frames(2);
             ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
             Frames(2);
-            System.Linq.Enumerable.Single(hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>(), w => w.GenericData.furniture?.Id == id)
-                .GetComponent<Button>().onClick.Invoke();
+            FurnitureCell(hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel"), id).GetComponent<Button>().onClick.Invoke();
             PointAt(cell);
             foreach (var button in new[] { UnityEngine.InputSystem.Mouse.current.leftButton, UnityEngine.InputSystem.Mouse.current.rightButton })
             {
@@ -162,6 +161,19 @@ namespace ProjectSchool.GameTests
             }
             var map = FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance;
             return map.MapFurnitureSubModule.GetFurnitureByInstanceId(map.GetBlock(cell).MainFurniture);
+        }
+    
+
+        /// <summary>The furniture tab's cell of that furniture, the mouse wheel turned over the list until it is in view (null where the list has none).</summary>
+        public static FurnitureUIWidget FurnitureCell(Transform tab, long id)
+        {
+            FurnitureUIWidget Cell() => System.Linq.Enumerable.SingleOrDefault(tab.GetComponentsInChildren<FurnitureUIWidget>(), w => w.GenericData.furniture?.Id == id);
+            for (int i = 0; i < 10 && !Cell(); i++)
+            {
+                tab.GetComponentInChildren<FancyScrollView.Scroller>().OnScroll(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { scrollDelta = new Vector2(0, -1) });
+                Frames(1);
+            }
+            return Cell();
         }
     }
 }

@@ -111,12 +111,12 @@ namespace ProjectSchool.GameTests
             foreach (var (id, at) in furniture.Prepend(2).Zip(new[] { room[1], room[2] }))
             {
                 // the tab shows first the furniture that the room needs, the rest on its "all" tab
-                if (!tab.GetComponentsInChildren<FurnitureUIWidget>().Any(w => w.GenericData.furniture?.Id == id))
+                if (!Play.FurnitureCell(tab, id))
                 {
                     Play.ClickTab(tab, "Tabs/All");
                     Play.Frames(2);
                 }
-                tab.GetComponentsInChildren<FurnitureUIWidget>().First(w => w.GenericData.furniture?.Id == id).GetComponent<Button>().onClick.Invoke();
+                Play.FurnitureCell(tab, id).GetComponent<Button>().onClick.Invoke();
                 PointAtFloor(at);
                 LeftClick();
             }
@@ -323,8 +323,7 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Play.ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
             Play.Frames(2);
-            hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
-                .First(w => w.GenericData.furniture?.Id == 4).GetComponent<Button>().onClick.Invoke();
+            Play.FurnitureCell(hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel"), 4).GetComponent<Button>().onClick.Invoke();
             PointAtFloor(room.MapFacility.Room.Occupy[2]);
             LeftClick();
             var court = Assert.Single(club.ClubWidget.Courts);
