@@ -260,22 +260,6 @@ namespace ProjectSchool.GameTests
             Assert.Equal(money + 8 * style.GetSellPrice, school.money);
         }
 
-        /// <summary>The player pans the camera until the cursor is over the cell as the furniture tool sees it (on the room or building in view).</summary>
-        static void PointAtFloor(Vector3Int cell)
-        {
-            Play.PointAt(cell);
-            var map = Module<MapModule>.Instance;
-            var rig = Module<CameraModule>.Instance.MainControl.Transform;
-            for (int i = 0; i < 20; i++)
-            {
-                map.MapCollider.RaycastOctree(map.MapInputSubModule.mouseRay, 200f, MapLayer.Room | MapLayer.Facility | MapLayer.Building | MapLayer.Organization, false, out var hit, out _);
-                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - hit;
-                if (hit.WorldPosToGridPosToVector3Int() == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
-                rig.position += new Vector3(delta.x, 0, delta.z);
-                Play.Frames(30);
-            }
-        }
-
         static string[] Tips() => UIManager.Instance.StaticUIRoot.CenterTipsHandler.GetComponentsInChildren<CenterTipsSlot>().Select(c => c.Content).ToArray();
 
         static void RefusedAndFlagged()
@@ -481,7 +465,7 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             panel.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
                 .First(w => w.GenericData.furniture?.Id == 2).GetComponent<Button>().onClick.Invoke();
-            PointAtFloor(Ground);
+            Play.PointAtFloor(Ground);
             LeftClick();
             Assert.True(Play.Until(() => office.isEnable, 120));
             hud.UITopSSM.OrganizationModePanel.transform.Find("Apply").GetComponent<SButton>().OnPointerClick(new PointerEventData(EventSystem.current));

@@ -78,7 +78,7 @@ namespace ProjectSchool.GameTests
             Play.ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
             Play.Frames(2);
             Play.FurnitureCell(hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel"), id).GetComponent<Button>().onClick.Invoke();
-            if (inRoom) OrganizationTests.PointAtFloor(cell);
+            if (inRoom) Play.PointAtFloor(cell);
             else Play.PointAt(cell);
             Mouse.current.leftButton.Press();
             Play.Frames(2);

@@ -115,6 +115,22 @@ namespace ProjectSchool.GameTests
             }
         }
 
+        /// <summary>The player pans the camera until the cursor is over the cell on the floor in view (a room's, a building's).</summary>
+        public static void PointAtFloor(Vector3Int cell)
+        {
+            PointAt(cell);
+            var map = FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance;
+            var rig = FrameworkNs.Module<ProjectSchoolNs.CameraNs.CameraModule>.Instance.MainControl.Transform;
+            for (int i = 0; i < 20; i++)
+            {
+                map.MapCollider.RaycastOctree(map.MapInputSubModule.mouseRay, 200f, MapLayer.Room | MapLayer.Facility | MapLayer.Building | MapLayer.Organization, false, out var hit, out _);
+                var delta = ProjectSchoolNs.WorldNs.TiledMapTransfrom.GridPosToworldPos(cell) - hit;
+                if (ProjectSchoolNs.WorldNs.TiledMapTransfrom.WorldPosToGridPosToVector3Int(hit) == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
+                rig.position += new Vector3(delta.x, 0, delta.z);
+                Frames(30);
+            }
+        }
+
         /// <summary>Main menu → New game → mode 1 → Confirm, then frames until the school has loaded.</summary>
         public static void NewGame()
         {

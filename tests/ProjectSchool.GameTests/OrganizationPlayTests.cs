@@ -50,22 +50,6 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
         }
 
-        /// <summary>The player pans the camera until the cursor is over the cell on the floor of the building.</summary>
-        static void PointAtFloor(Vector3Int cell)
-        {
-            Play.PointAt(cell);
-            var map = Module<MapModule>.Instance;
-            var rig = Module<CameraModule>.Instance.MainControl.Transform;
-            for (int i = 0; i < 20; i++)
-            {
-                map.MapCollider.RaycastOctree(map.MapInputSubModule.mouseRay, 200f, MapLayer.Room | MapLayer.Facility | MapLayer.Building | MapLayer.Organization, false, out var hit, out _);
-                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - hit;
-                if (hit.WorldPosToGridPosToVector3Int() == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
-                rig.position += new Vector3(delta.x, 0, delta.z);
-                Play.Frames(30);
-            }
-        }
-
         /// <summary>The milestone panel that a stage reached meanwhile has opened is closed.</summary>
         static void CloseMilestones()
         {
@@ -117,7 +101,7 @@ namespace ProjectSchool.GameTests
                     Play.Frames(2);
                 }
                 Play.FurnitureCell(tab, id).GetComponent<Button>().onClick.Invoke();
-                PointAtFloor(at);
+                Play.PointAtFloor(at);
                 LeftClick();
             }
             Assert.True(Play.Until(() => organization.isEnable, 120));
@@ -133,7 +117,7 @@ namespace ProjectSchool.GameTests
             CloseMilestones();
             UI_Main.Instance.PopAllStates();
             Play.Frames(2);
-            PointAtFloor(organization.MapFacility.Room.Occupy[0]);
+            Play.PointAtFloor(organization.MapFacility.Room.Occupy[0]);
             LeftClick();
             Assert.True(ObjectInspectorPanel.Instance.isOpen);
             var inspector = ObjectInspectorPanel.Instance.organizationInspector;
@@ -324,7 +308,7 @@ namespace ProjectSchool.GameTests
             Play.ClickTab(hud.BuildPanel.transform, "Tabs/FurnitureTitle");
             Play.Frames(2);
             Play.FurnitureCell(hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel"), 4).GetComponent<Button>().onClick.Invoke();
-            PointAtFloor(room.MapFacility.Room.Occupy[2]);
+            Play.PointAtFloor(room.MapFacility.Room.Occupy[2]);
             LeftClick();
             var court = Assert.Single(club.ClubWidget.Courts);
             Assert.Contains(court.CurrentFurniture, room.MapFacility.Room.FurnitureInstances);

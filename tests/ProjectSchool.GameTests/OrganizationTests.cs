@@ -31,22 +31,6 @@ namespace ProjectSchool.GameTests
         public void ADepartmentIsBuiltFromItsTemplateStaffedAndUpgradedAndItsServiceRuns() => GameProcess.Run(typeof(OrganizationTests), nameof(BuildADepartment));
 
 
-        /// <summary>The player pans the camera until the cursor is over the cell on the floor of a building.</summary>
-        internal static void PointAtFloor(Vector3Int cell)
-        {
-            Play.PointAt(cell);
-            var map = Module<MapModule>.Instance;
-            var rig = Module<CameraModule>.Instance.MainControl.Transform;
-            for (int i = 0; i < 20; i++)
-            {
-                map.MapCollider.RaycastOctree(map.MapInputSubModule.mouseRay, 200f, MapLayer.Room | MapLayer.Facility | MapLayer.Building | MapLayer.Organization, false, out var hit, out _);
-                var delta = TiledMapTransfrom.GridPosToworldPos(cell) - hit;
-                if (hit.WorldPosToGridPosToVector3Int() == cell && new Vector2(delta.x, delta.z).magnitude < 0.2f) return;
-                rig.position += new Vector3(delta.x, 0, delta.z);
-                Play.Frames(30);
-            }
-        }
-
         /// <summary>The player clicks the character's card in the open select box.</summary>
         public static void PickInSelectBox(CharacterEntity character)
         {
@@ -106,7 +90,7 @@ namespace ProjectSchool.GameTests
             hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
                 .First(w => w.GenericData.furniture?.Id == 2).GetComponent<Button>().onClick.Invoke();
             Assert.Equal(GlobalToolsModule.BuilderType.furnitureBuilderV2, GlobalToolsModule.instance.currentBuilderType);
-            PointAtFloor(room[0]);
+            Play.PointAtFloor(room[0]);
             Mouse.current.leftButton.Press();
             Play.Frames(2);
             Mouse.current.leftButton.Release();
