@@ -211,6 +211,10 @@ namespace ProjectSchool.GameTests
             var live = Module<LiveGamePlayModule>.Instance;
             Assert.True(live.TryGetLiveUserByGuid("7", out var user));
             Assert.Equal("Viewer", user.CharacterEntity.Name);
+            // a chat that is no command: the viewer's character says it in a balloon
+            Signal(client, "CommonActionSignalComment", new CommonActionSignalComment { Content = "Hello", UserInfo = viewer }.ToByteArray());
+            Play.Frames(2);
+            Assert.Contains(Object.FindObjectsOfType<TalkBalloon>(), b => b.target == user.CharacterEntity && b.text.text == "Hello");
             Signal(client, "CommonActionSignalGift", new AcFunDanmu.Models.Client.CommonActionSignalGift { GiftId = 2, Count = 1, Combo = 1, Value = 5000, User = viewer }.ToByteArray());
             Play.Frames(2);
             Assert.Equal(5ul, user.Score);

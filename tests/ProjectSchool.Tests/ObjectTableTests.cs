@@ -21,14 +21,17 @@ namespace ProjectSchool.Tests
             ("CommonMessageBoxNoMore", typeof(ProjectSchoolNs.UINs.CommonMessageBox)),
             ("CommonMessageBox_cost", typeof(ProjectSchoolNs.SchoolCurrencyGroupUI)),
             ("CommonMessageBox_costQuantity", typeof(ProjectSchoolNs.QuantityBar)),
+            ("DefualtUIBalloon", typeof(CutSceneBalloon)),
             ("DispatchEventMessageBox", typeof(ProjectSchoolNs.UINs.CommonMessageBox)),
             ("DispatchRewardChara", typeof(TMPro.TextMeshProUGUI)),
+            ("DropOutPanel", typeof(ProjectSchoolNs.UINs.CharacterNs.DropOutStudentPanel)),
             ("FacilityCard_Common", typeof(ProjectSchoolNs.UINs.FacilityCard)),
             ("FacilityCourseBlock", typeof(ProjectSchoolNs.FurnitureServiceBlock)),
             ("FacilityDetialTips", typeof(FacilityDetailTips)),
             ("FacilityTitleV3", typeof(ProjectSchoolNs.UINs.FacilityTitleUI)),
             ("FurniturEffectBlock", typeof(ProjectSchoolNs.UINs.SimpleContentUI)),
             ("GameItemCard_Common", typeof(GameItemCard)),
+            ("TalkBalloon_NoImportant", typeof(TalkBalloon)),
         };
 
         // Every entry of every list loads as the game loads it, and carries the component of its key's name where the
