@@ -8,6 +8,7 @@ using ProjectSchoolNs.DisasterNs;
 using ProjectSchoolNs.DisasterNs.EarthquakeNs;
 using ProjectSchoolNs.DisasterNs.FireNs;
 using ProjectSchoolNs.OrganizationalNs;
+using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.WorldNs;
 using Zennerix.MissionSystem;
 using UnityEngine;
@@ -179,6 +180,21 @@ namespace ProjectSchool.GameTests
             Assert.False(game.CanSave());
             Assert.True(Play.Until(() => !disasters.EarthquakeModule.isEarthquaking, 3000));
             Assert.Contains(disasters.BuildingDamageDataDic.Values, d => d.HP < d.style.MaxHp * 0.9f);
+
+            // the broken desks wait on the HUD's damage reminder: a click opens the repair list, and repairing all pays for them
+            var broken = map.brokenAssetSubModule.brokenFurnitures.ToArray();
+            Assert.NotEmpty(broken);
+            var reminder = ReminderUIPanel.Instance.Root.GetComponentInChildren<ProjectSchoolNs.UINs.ReminderNs.BrokenAssetReminder>();
+            reminder.Btn.onClick.Invoke();
+            var repairs = Assert.IsType<EarthquakeResultPanel>(UI_Main.Instance.currentState);
+            Assert.Equal(broken.Length, repairs.GetComponentsInChildren<BrokenElementUI>().Length);
+            var money = Module<SchoolModule>.Instance.money;
+            Assert.True(repairs.transform.Find("RepairAll").GetComponent<Button>().interactable);
+            Play.Click(repairs.transform, "RepairAll");
+            Assert.Equal(money - broken.Sum(f => f.GetRepairPrice()), Module<SchoolModule>.Instance.money);
+            Assert.All(broken, f => Assert.False(f.isBroken));
+            Assert.False(repairs.isOpen);
+            Assert.True(Play.Until(() => reminder.transform.parent == ReminderUIPanel.Instance.DarkRoom));
 
             Assert.True(game.CanSave());
             GameManagerV2.Instance.SaveGameToNewArchive("AfterDisasters");
