@@ -283,8 +283,7 @@ namespace ProjectSchool.GameTests
             }, 3000));
             var config = quakes.Config;
             var level = refuged.Count == students.Length ? config.evaluationLevels.Single(l => l.minRefugeeRate == 0.8f) : config.evaluationLevels.Single(l => l.minRefugeeRate == 0);
-            Play.Frames(2);
-            Assert.Single(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => b.GetComponentsInChildren<TMP_Text>().Any(t => t.text == level.nameI18n.GetText()));
+            Play.Box(level.nameI18n.GetText()); // the rating's box, once the boxes before it are closed
             var reward = (int)(config.baseRewardByMagnitude.Evaluate(quakes.TargetMagnitude) * level.rewardFactor) + config.rewardPerRefuge * refuged.Count;
             Assert.Equal(money + reward, Module<SchoolModule>.Instance.money);
             Assert.Equal(students.Length, refuged.Count);
