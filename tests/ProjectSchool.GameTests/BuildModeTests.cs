@@ -76,14 +76,6 @@ namespace ProjectSchool.GameTests
         static void ClickCell<T>(Transform page) where T : Component => page.GetComponentsInChildren<T>()[0].GetComponent<Button>().onClick.Invoke();
 
 
-        static void LeftClick()
-        {
-            Mouse.current.leftButton.Press();
-            Play.Frames(2);
-            Mouse.current.leftButton.Release();
-            Play.Frames(2);
-        }
-
         static void RightClick()
         {
             Mouse.current.rightButton.Press();
@@ -113,7 +105,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal(GlobalToolsModule.BuilderType.GroundBuilder, GlobalToolsModule.instance.currentBuilderType);
             var money = school.money;
             Play.PointAt(new Vector3Int(3, 0, 3));
-            LeftClick();
+            Play.LeftClick();
             Assert.Equal(1, map.GetGroundID(new Vector3Int(3, 0, 3)));
             Assert.Equal(money - map.MapGroundDisplaySubModule.GetGround(1).GetBuyPrice, school.money);
 
@@ -149,7 +141,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1, map.FloorViewSubModule.CurrentFloor);
             money = school.money;
             Play.PointAt(Above);
-            LeftClick();
+            Play.LeftClick();
             Assert.True(building.IsManualHole(Above));
             Assert.Equal(money - StructureStyleTable.instance.hollowStyles[0].GetBuyPrice, school.money);
             Play.Click(UI_Main.Instance.UITopSSM.HollowBuildPanel.transform, "Apply");
@@ -222,7 +214,7 @@ namespace ProjectSchool.GameTests
         static BuildingInspector EditBuilding(Vector3Int cell)
         {
             Play.PointAt(cell);
-            LeftClick();
+            Play.LeftClick();
             Assert.True(ObjectInspectorPanel.Instance.isOpen);
             var inspector = Assert.IsType<BuildingInspector>(ObjectInspectorPanel.Instance.CurrentInspector);
             Assert.True(inspector.gameObject.activeInHierarchy);
@@ -274,7 +266,7 @@ namespace ProjectSchool.GameTests
             panel.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
                 .First(w => w.GenericData.furniture?.Id == 2).GetComponent<Button>().onClick.Invoke();
             Play.PointAt(cell);
-            LeftClick();
+            Play.LeftClick();
             Play.Frames(30);
             var desk = map.GetBlock(cell).MainFurniture;
             Assert.Equal(2, map.MapFurnitureSubModule.GetFurnitureByInstanceId(desk).furniture.Id);
@@ -282,7 +274,7 @@ namespace ProjectSchool.GameTests
                 .First(w => w.GenericData.furniture?.Id == 1).GetComponent<Button>().onClick.Invoke();
             var money = school.money;
             Play.PointAt(cell);
-            LeftClick();
+            Play.LeftClick();
             Play.Frames(30);
             Assert.Equal(desk, map.GetBlock(cell).MainFurniture);
             Assert.Equal(money, school.money);
@@ -328,7 +320,7 @@ namespace ProjectSchool.GameTests
 
             var money = school.money;
             Play.PointAt(Ground);
-            LeftClick();
+            Play.LeftClick();
             Play.Frames(30);
             var chair = map.MapFurnitureSubModule.GetFurnitureByInstanceId(map.GetBlock(Ground).MainFurniture);
             Assert.Equal(1, chair.furniture.Id);
@@ -346,8 +338,8 @@ namespace ProjectSchool.GameTests
             Assert.Equal(GlobalToolsModule.BuilderType.furnitureMover, GlobalToolsModule.instance.currentBuilderType);
             var target = Ground + 2 * Vector3Int.right;
             Play.PointAt(target);
-            LeftClick();
-            LeftClick();
+            Play.LeftClick();
+            Play.LeftClick();
             Assert.Equal(target, chair.pos);
 
             // the HUD's delete button, then a click on the chair sells it
@@ -357,7 +349,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal(GlobalToolsModule.BuilderType.ObjectDeleter, GlobalToolsModule.instance.currentBuilderType);
             Play.PointAt(target);
             Assert.Same(chair, map.MapSelecterSubModule.overtarget);
-            LeftClick();
+            Play.LeftClick();
             Assert.True(chair.IsDestroy);
             Assert.Equal(money + chair.furniture.GetSellPrice(), school.money);
         }
@@ -433,7 +425,7 @@ namespace ProjectSchool.GameTests
 
             // a click on the plot's sale mark opens its inspector; its buy button asks, and the answer buys it
             Play.PointAt(cell);
-            LeftClick();
+            Play.LeftClick();
             Assert.True(ObjectInspectorPanel.Instance.isOpen);
             var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<LandInspector>();
             Assert.Equal(plot.name, inspector.LandName.text);
@@ -466,14 +458,14 @@ namespace ProjectSchool.GameTests
             panel.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()
                 .First(w => w.GenericData.furniture?.Id == 2).GetComponent<Button>().onClick.Invoke();
             Play.PointAtFloor(Ground);
-            LeftClick();
+            Play.LeftClick();
             Assert.True(Play.Until(() => office.isEnable, 120));
             hud.UITopSSM.OrganizationModePanel.transform.Find("Apply").GetComponent<SButton>().OnPointerClick(new PointerEventData(EventSystem.current));
             Play.Frames(2);
             Assert.False(hud.UITopSSM.OrganizationModePanel.isEditing);
             RightClick();
             Play.PointAt(Ground - new Vector3Int(1, 0, 1));
-            LeftClick();
+            Play.LeftClick();
             Assert.Same(office, ObjectInspectorPanel.Instance.lastTarget);
             Play.Click(ObjectInspectorPanel.Instance.organizationInspector.transform, "EditFacility/SaveTemplate");
             Play.Frames(2);
@@ -505,8 +497,8 @@ namespace ProjectSchool.GameTests
                 .Single(w => w.GenericData.blueprint == blueprint).GetComponent<Button>().onClick.Invoke();
             Assert.Equal(GlobalToolsModule.BuilderType.OrganizationMover, GlobalToolsModule.instance.currentBuilderType);
             Play.Frames(2);
-            LeftClick();
-            LeftClick();
+            Play.LeftClick();
+            Play.LeftClick();
             var room = map.GetRoom(map.MapInputSubModule.mouseGridPosition);
             Assert.Equal(2, room.facility.Owner.TemplateId);
             Assert.Equal(4, room.Occupy.Count);

@@ -115,6 +115,15 @@ namespace ProjectSchool.GameTests
             }
         }
 
+        /// <summary>A click of the left mouse button where the cursor is.</summary>
+        public static void LeftClick()
+        {
+            UnityEngine.InputSystem.Mouse.current.leftButton.Press();
+            Frames(2);
+            UnityEngine.InputSystem.Mouse.current.leftButton.Release();
+            Frames(2);
+        }
+
         /// <summary>The player pans the camera until the cursor is over the cell on the floor in view (a room's, a building's).</summary>
         public static void PointAtFloor(Vector3Int cell)
         {

@@ -42,14 +42,6 @@ namespace ProjectSchool.GameTests
 
         static CharacterEntity Teacher() => Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
 
-        static void LeftClick()
-        {
-            Mouse.current.leftButton.Press();
-            Play.Frames(2);
-            Mouse.current.leftButton.Release();
-            Play.Frames(2);
-        }
-
         /// <summary>The milestone panel that a stage reached meanwhile has opened is closed.</summary>
         static void CloseMilestones()
         {
@@ -102,7 +94,7 @@ namespace ProjectSchool.GameTests
                 }
                 Play.FurnitureCell(tab, id).GetComponent<Button>().onClick.Invoke();
                 Play.PointAtFloor(at);
-                LeftClick();
+                Play.LeftClick();
             }
             Assert.True(Play.Until(() => organization.isEnable, 120));
             Assert.Equal(furniture.Length + 1, organization.MapFacility.Room.FurnitureInstances.Count);
@@ -118,7 +110,7 @@ namespace ProjectSchool.GameTests
             UI_Main.Instance.PopAllStates();
             Play.Frames(2);
             Play.PointAtFloor(organization.MapFacility.Room.Occupy[0]);
-            LeftClick();
+            Play.LeftClick();
             Assert.True(ObjectInspectorPanel.Instance.isOpen);
             var inspector = ObjectInspectorPanel.Instance.organizationInspector;
             Assert.Same(organization, Module<MapModule>.Instance.MapSelecterSubModule.selectTarget);
@@ -309,7 +301,7 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Play.FurnitureCell(hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel"), 4).GetComponent<Button>().onClick.Invoke();
             Play.PointAtFloor(room.MapFacility.Room.Occupy[2]);
-            LeftClick();
+            Play.LeftClick();
             var court = Assert.Single(club.ClubWidget.Courts);
             Assert.Contains(court.CurrentFurniture, room.MapFacility.Room.FurnitureInstances);
 
