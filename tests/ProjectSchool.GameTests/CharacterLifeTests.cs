@@ -66,9 +66,6 @@ namespace ProjectSchool.GameTests
             return ObjectInspectorPanel.Instance.GetComponentInChildren<CharacterInspecterV2>();
         }
 
-        static CharacterEntity RecruitStudent() =>
-            Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
-
         /// <summary>The build panel's furniture tab → the furniture's cell → a click on the cell (the ground, or a room's floor); the cancel key to leave. The furniture placed at or beside the cell.</summary>
         static FurnitureInstance PlaceFurniture(long id, Vector3Int cell, bool inRoom = false)
         {
@@ -85,8 +82,8 @@ namespace ProjectSchool.GameTests
             Mouse.current.leftButton.Release();
             Play.Frames(2);
             // the cancel key twice: the builder stops, then the panel closes
-            PressCancel();
-            PressCancel();
+            Play.PressCancel();
+            Play.PressCancel();
             Assert.Equal(GlobalToolsModule.BuilderType.None, GlobalToolsModule.instance.currentBuilderType);
             Assert.Null(UI_Main.Instance.currentState);
             var placed = Module<MapModule>.Instance.MapFurnitureSubModule.FindFurnitureByTypeAndPos((int)id, TiledMapTransfrom.GridPosToworldPos(cell), 1.5f);
@@ -114,7 +111,7 @@ namespace ProjectSchool.GameTests
             // a classroom with two students in its class, as CourseTests sets it up (the player's way is issue 32's)
             var cls = (ProjectSchoolNs.OrganizationalNs.Class)Play.BuildOrganization(6, 2, 2, 3, 3);
             Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
-            var students = new[] { RecruitStudent(), RecruitStudent() };
+            var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
             Assert.All(students, s => Assert.True(cls.ClassMember.SetupCharacter(s)));
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             PlaceFurniture(3301, new Vector3Int(8, 0, 8));
@@ -151,7 +148,7 @@ namespace ProjectSchool.GameTests
         static void Inspector()
         {
             Play.NewGame();
-            var student = RecruitStudent(); // as the recruit page admits him (CharacterTests.Recruit)
+            var student = Play.RecruitStudent(); // as the recruit page admits him (CharacterTests.Recruit)
             var gate = Module<MapModule>.Instance.MaplandSubModule.schoolGates[0].transform.position;
             Assert.True(Run(() => student.IsVisible && Vector3.Distance(student.Position, gate) > 4)); // in from the gate
             var inspector = ClickOn(student);
@@ -183,8 +180,8 @@ namespace ProjectSchool.GameTests
         static void Relationships()
         {
             Play.NewGame();
-            var first = RecruitStudent();
-            var second = RecruitStudent();
+            var first = Play.RecruitStudent();
+            var second = Play.RecruitStudent();
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             var links = Module<RelationshipModule>.Instance.CharacterLinker;
             Relationship link = null;
@@ -217,7 +214,7 @@ namespace ProjectSchool.GameTests
             var building = map.BuildingSubModule.CreateBuilding(FrameworkNs.UtilitiesNs.Utilities.NewUniqueLongId(), 1);
             map.AddBuildingPoints(building, Enumerable.Range(1, 4).SelectMany(x => Enumerable.Range(1, 4).Select(z => new Vector3Int(x, 0, z))).ToList(), BuildingSubModule.GetBuildingStyleById(1));
             var cls = Play.BuildOrganization(6, 2, 2, 3, 3);
-            var students = new[] { RecruitStudent(), RecruitStudent() };
+            var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
             var staff = new[] { Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2()),
                 Characters.otherStaffRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateOtherStaff()) };
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
@@ -231,7 +228,7 @@ namespace ProjectSchool.GameTests
             Assert.Contains(fires.fires.Keys, f => cls.MapFacility.Room.FurnitureInstances.Contains(f as FurnitureInstance));
             var pause = OpenPause();
             Assert.False(pause.Find("Save").GetComponent<Button>().interactable);
-            PressCancel();
+            Play.PressCancel();
             Assert.True(Run(() =>
             {
                 ran |= students.Any(s => s.currentBehaviour?.Graph.Id == 9102);
@@ -260,7 +257,7 @@ namespace ProjectSchool.GameTests
             UnityEngine.Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke(); // the user agreement's question, declined
             var quakes = Module<ProjectSchoolNs.DisasterNs.DisasterModule>.Instance.EarthquakeModule;
             Assert.True(quakes.enabled);
-            var students = new[] { RecruitStudent(), RecruitStudent() };
+            var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             var refuged = new System.Collections.Generic.HashSet<CharacterEntity>();
             var money = 0;
@@ -275,7 +272,7 @@ namespace ProjectSchool.GameTests
             }, 3000), $"{Module<TimeModule>.Instance.GameDateTime}");
             var pause = OpenPause();
             Assert.False(pause.Find("Save").GetComponent<Button>().interactable);
-            PressCancel();
+            Play.PressCancel();
             Assert.True(Play.Until(() =>
             {
                 refuged.UnionWith(students.Where(s => s.currentBehaviour?.Graph.Id == 9101));
@@ -296,20 +293,12 @@ namespace ProjectSchool.GameTests
             return UnityEngine.Object.FindObjectOfType<PauseUIPanel>().transform;
         }
 
-        static void PressCancel()
-        {
-            Keyboard.current.Press(Key.Escape);
-            Play.Frames(1);
-            Keyboard.current.Release(Key.Escape);
-            Play.Frames(1);
-        }
-
         // A student's hunger, thirst and need for the toilet fall at their rates until he goes to the food counter, the water
         // dispenser and the toilet that the player builds from the build panel, which meet them.
         static void Needs()
         {
             Play.NewGame();
-            var student = RecruitStudent(); // as the recruit page admits him (CharacterTests.Recruit)
+            var student = Play.RecruitStudent(); // as the recruit page admits him (CharacterTests.Recruit)
             PlaceFurniture(3301, new Vector3Int(8, 0, 8));
             PlaceFurniture(3302, new Vector3Int(10, 0, 8));
             PlaceFurniture(3303, new Vector3Int(12, 0, 8));

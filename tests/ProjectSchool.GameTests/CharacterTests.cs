@@ -21,9 +21,6 @@ namespace ProjectSchool.GameTests
 
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
-        static CharacterEntity RecruitStudent() =>
-            Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
-
         // The recruit panel's market page: its confirm button calls an applicant, whose card's recruit button hires them.
         static CharacterEntity HireFromMarket(UIPanelBase panel, string page, StaffRecruitSubModuleBase recruit)
         {
@@ -72,8 +69,8 @@ namespace ProjectSchool.GameTests
         static void Live()
         {
             Play.NewGame();
-            var first = RecruitStudent();
-            var second = RecruitStudent();
+            var first = Play.RecruitStudent();
+            var second = Play.RecruitStudent();
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             var start = first.Position;
             Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Speed1");

@@ -18,14 +18,6 @@ namespace ProjectSchool.GameTests
     {
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
-        static void PressCancel()
-        {
-            UnityEngine.InputSystem.Keyboard.current.Press(UnityEngine.InputSystem.Key.Escape);
-            Play.Frames(1);
-            UnityEngine.InputSystem.Keyboard.current.Release(UnityEngine.InputSystem.Key.Escape);
-            Play.Frames(1);
-        }
-
         // a room of the template dragged out with the organization builder, its desk placed
         static Organization BuildRoom(long templateId, int at, int width)
         {
@@ -165,7 +157,7 @@ namespace ProjectSchool.GameTests
             OrganizationTests.PickInSelectBox(staff);
             Play.Click(zone.dispatchInspector.transform, "Dispatch");
             var task = Module<ProjectSchoolNs.DispatchNs.DispatchModule>.Instance.taskDic[zone];
-            PressCancel();
+            Play.PressCancel();
             var time = Module<TimeModule>.Instance;
             var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Assert.True(Play.Until(() =>
@@ -182,7 +174,7 @@ namespace ProjectSchool.GameTests
             Object.FindObjectOfType<CommonRewardPanel>().ApplyBtn.onClick.Invoke();
             Play.Frames(2);
             Assert.True(zone.uncovered);
-            PressCancel();
+            Play.PressCancel();
             // now the match button selects the stadium on the map: its inspector lists the club, whose button opens the match box
             Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(club.ClubWidget.organization);
             Play.Frames(2);

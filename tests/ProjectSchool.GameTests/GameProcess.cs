@@ -115,6 +115,22 @@ namespace ProjectSchool.GameTests
             }
         }
 
+        /// <summary>The cancel key pressed and released.</summary>
+        public static void PressCancel()
+        {
+            UnityEngine.InputSystem.Keyboard.current.Press(UnityEngine.InputSystem.Key.Escape);
+            Frames(1);
+            UnityEngine.InputSystem.Keyboard.current.Release(UnityEngine.InputSystem.Key.Escape);
+            Frames(1);
+        }
+
+        /// <summary>A student of the local source, admitted as the recruit page admits one (CharacterTests.Recruit plays that page).</summary>
+        public static Zennerix.CharacterSystem.CharacterEntity RecruitStudent()
+        {
+            var characters = FrameworkNs.Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance;
+            return characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, FrameworkNs.Module<StudentSourcesModule>.Instance.localStudentSource, false));
+        }
+
         /// <summary>A click of the left mouse button where the cursor is.</summary>
         public static void LeftClick()
         {

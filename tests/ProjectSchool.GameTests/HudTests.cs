@@ -43,14 +43,6 @@ namespace ProjectSchool.GameTests
             Assert.False(hud.BuildPanel.gameObject.activeSelf);
         }
 
-        static void PressCancel()
-        {
-            Keyboard.current.Press(Key.Escape);
-            Play.Frames(1);
-            Keyboard.current.Release(Key.Escape);
-            Play.Frames(1);
-        }
-
         static void CancelKey()
         {
             Play.NewGame();
@@ -58,12 +50,12 @@ namespace ProjectSchool.GameTests
             Play.ClickTab(hud.MainButtonPanel.transform, "Build");
             Assert.Same(hud.BuildPanel, hud.currentState);
 
-            PressCancel();
+            Play.PressCancel();
             Assert.Null(hud.currentState);
             Assert.False(hud.BuildPanel.gameObject.activeSelf);
             Assert.False(hud.MainButtonPanel.transform.Find("Build").GetComponent<TabTitle>().IsOn);
 
-            PressCancel();
+            Play.PressCancel();
             Assert.IsType<PauseUIPanel>(hud.currentState);
         }
 

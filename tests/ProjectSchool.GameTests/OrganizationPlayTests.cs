@@ -38,8 +38,6 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
         }
 
-        static CharacterEntity Student() => Characters.StudentRecruitSubModule.RecruitStudent(Characters.CharacterGeneratorConfig.GenerateStudentV2(null, 1, Module<StudentSourcesModule>.Instance.localStudentSource, false));
-
         static CharacterEntity Teacher() => Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
 
         /// <summary>The milestone panel that a stage reached meanwhile has opened is closed.</summary>
@@ -148,7 +146,7 @@ namespace ProjectSchool.GameTests
             // the classroom, unlocked at the start, has its cell in the facility tab with every other unlocked room
             Assert.Equal(Module<OrganizationModule>.Instance.UnlockOrganizationIds.ToHashSet(), FacilityCells());
             var cls = (Class)BuildRoom(6, 2, 3);
-            var students = new[] { Student(), Student() };
+            var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             var teacher = Teacher();
 
@@ -252,7 +250,7 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.Equal(new[] { "Sandwich", "空" }, inspector.GetComponentInChildren<SchoolStoreBar>().GetComponentsInChildren<UI_GameItemSlot>().Select(s => s.itemName.text));
             // a student nearby is drawn to the counter and buys a sandwich; the sale's price goes to the school
-            var student = Student();
+            var student = Play.RecruitStudent();
             MissionTests.CloseTheMilestones(); // the first student reaches the school level's challenge
             var sales = 0;
             Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.onMoneyChange += (count, type) => { if (type == ProjectSchoolNs.SchoolNs.MoneyUseType.Sales) sales += count; };
@@ -273,7 +271,7 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             Building();
-            var students = new[] { Student(), Student() };
+            var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             // the clubs come with the second research stage (TechnologyClubDispatchTests researches through the tree)
             Assert.DoesNotContain(8, FacilityCells());

@@ -23,14 +23,6 @@ namespace ProjectSchool.GameTests
 {
     public class TechnologyClubDispatchTests
     {
-        static void PressCancel()
-        {
-            Keyboard.current.Press(Key.Escape);
-            Play.Frames(1);
-            Keyboard.current.Release(Key.Escape);
-            Play.Frames(1);
-        }
-
         // a room of the template dragged out with the organization builder, its desk placed and a teacher in its first job slot
         static Organization BuildRoom(long templateId, int at)
         {
@@ -67,7 +59,7 @@ namespace ProjectSchool.GameTests
             Play.Click(Block(2301), "Research");
             Assert.Equal(2301, technology.CurrentResearchId);
             // the tree is closed and the days run at the fastest speed until the node is researched
-            PressCancel();
+            Play.PressCancel();
             Assert.Null(hud.currentState);
             var time = Module<TimeModule>.Instance;
             var day = time.TotalDay;
@@ -107,7 +99,7 @@ namespace ProjectSchool.GameTests
             }
             // the advanced node is researched over the days; its box shows the furniture it unlocks and is closed
             Play.Click(Block(2302), "Research");
-            PressCancel();
+            Play.PressCancel();
             var time = Module<TimeModule>.Instance;
             Assert.True(Play.Until(() =>
             {
@@ -170,7 +162,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal(new[] { staff }, task.Dispatchers);
 
             // the map is closed and the days run: the team travels to the site and meets its event
-            PressCancel();
+            Play.PressCancel();
             var time = Module<TimeModule>.Instance;
             var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Assert.True(Play.Until(() =>
