@@ -313,7 +313,8 @@ namespace FrameworkNs.ModuleNs
 
         /// <summary>
         /// The modules read their state from the archive; coroutines they start through the
-        /// context finish before the after-load hooks run.
+        /// context finish before the after-load hooks run, and a frame passes after them, so the
+        /// objects they made (the map and its outside) have started before the loaded game goes on.
         /// </summary>
         public IEnumerator LoadModuleArchiveAsync(Archive archive)
         {
@@ -329,6 +330,7 @@ namespace FrameworkNs.ModuleNs
             {
                 yield return coroutine;
             }
+            yield return null;
             ExecuteArchive<IArchiveAfterLoadProcessModule>(m => m.OnAfterLoadArchive(context));
             while (context.TryTakeCoroutine(out var coroutine))
             {

@@ -5,6 +5,8 @@ using FrameworkNs;
 using ProjectSchoolNs;
 using Framework = FrameworkNs.Framework;
 using FrameworkNs.UtilitiesNs;
+using FrameworkNs.ArchiveNs;
+using ProjectSchoolNs.OtherForcesNs;
 
 namespace ProjectSchoolNs.MailNs
 {
@@ -28,8 +30,30 @@ namespace ProjectSchoolNs.MailNs
     	}
     }
 
-    public class MailModule : Module<MailModule>, IGameMinuteUpdate
+    public class MailModule : Module<MailModule>, IGameMinuteUpdate, IArchiveableModule
     {
+    	[Serializable]
+    	[ArchiveDataIdentity("Mail.Mails")]
+    	class MailArchiveData : ArchiveData
+    	{
+    		public List<MailPO> Mails = new List<MailPO>();
+    	}
+
+    	/// <summary>
+    	/// A saved mail; a rival school's letter keeps its school and dialogue key.
+    	/// </summary>
+    	[Serializable]
+    	class MailPO
+    	{
+    		public long Id;
+    		public long Expiration;
+    		public string Title;
+    		public string Content;
+    		public bool IsFriendlySchoolMail;
+    		public long FriendlySchoolId;
+    		public string Key;
+    	}
+
     	private Dictionary<long, Mail> mails = new Dictionary<long, Mail>();
     	
     	
@@ -59,6 +83,32 @@ namespace ProjectSchoolNs.MailNs
     	}
     	
     	
+    	void IArchiveableModule.OnLoadArchive(ArchiveContext archiveContext)
+    	{
+    		mails.Clear();
+    		if (archiveContext == null || archiveContext.IsNewArchive) return;
+    		// Restored without the add events: OtherForcesModule rebuilds the reminders of the shown letters on its own load.
+    		foreach (var po in archiveContext.GetData<MailArchiveData>().Mails)
+    		{
+    			Mail mail = po.IsFriendlySchoolMail ? new FriendlySchoolMail(po.Id, po.FriendlySchoolId) { key = po.Key } : new Mail(po.Id);
+    			mail.Expiration = po.Expiration;
+    			mail.Title = po.Title;
+    			mail.Content = po.Content;
+    			mails[mail.Id] = mail;
+    		}
+    	}
+
+    	void IArchiveableModule.OnSaveArchive(ArchiveContext archiveContext)
+    	{
+    		var data = archiveContext.GetData<MailArchiveData>();
+    		data.Mails.Clear();
+    		foreach (var mail in mails.Values)
+    		{
+    			var fsm = mail as FriendlySchoolMail;
+    			data.Mails.Add(new MailPO { Id = mail.Id, Expiration = mail.Expiration, Title = mail.Title, Content = mail.Content, IsFriendlySchoolMail = fsm != null, FriendlySchoolId = fsm?.FriendlySchoolId ?? 0, Key = fsm?.key });
+    		}
+    	}
+
     	public bool TryGetMail<T>(long mailId, out T mail) where T : Mail
     	{
     		if (mails.TryGetValue(mailId, out var m) && m is T res)

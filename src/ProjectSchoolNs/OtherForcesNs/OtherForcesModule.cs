@@ -897,22 +897,22 @@ namespace ProjectSchoolNs.OtherForcesNs
                                 }
                             }
                         }
-
-                        // A shown influence mail that still exists gets its reminder back. The
-                        // reminder is not archived and is rebuilt here without playing the tween.
-                        if (value.InfluenceChangeStatus.DisplayMessage && MailModule.Instance.TryGetMail(
-                                value.InfluenceChangeStatus.DisplayMailId, out FriendlySchoolMail fsm))
-                        {
-                            if (config.FriendlySchoolMailReminderPrefab)
-                            {
-                                FriendlySchoolMailReminders[fsm.Id] = UnityEngine.Object.Instantiate(config.FriendlySchoolMailReminderPrefab, ReminderUIPanel.Instance.Root);
-                                FriendlySchoolMailReminders[fsm.Id].SetData(fsm);
-                            }
-
-                            FriendlySchoolMails.Add(fsm.Id);
-                        }
                     }
                 }
+            }
+
+            // Each rival school's letter still in the mailbox (the shown influence letters and the
+            // dialogue letters alike) gets its reminder back. The reminder is not archived and is
+            // rebuilt here without playing the tween.
+            foreach (var fsm in CollectionUtility.FilterCastWithGC<FriendlySchoolMail>(MailModule.Instance.Mails))
+            {
+                if (config.FriendlySchoolMailReminderPrefab)
+                {
+                    FriendlySchoolMailReminders[fsm.Id] = UnityEngine.Object.Instantiate(config.FriendlySchoolMailReminderPrefab, ReminderUIPanel.Instance.Root);
+                    FriendlySchoolMailReminders[fsm.Id].SetData(fsm);
+                }
+
+                FriendlySchoolMails.Add(fsm.Id);
             }
 
             // Refreshes every value and rank from the restored data without a day step.

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using FrameworkNs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.MailNs;
+using ProjectSchoolNs.OtherForcesNs;
+using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.UINs;
+using UnityEngine;
+using Xunit;
+
+namespace ProjectSchool.GameTests
+{
+    public class YearTests
+    {
+        [Fact]
+        public void AfterANightAndAContinueTheRivalsLettersAndTheirRemindersAreBackAndTheMorningLogsNoError()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(YearTests), nameof(PlayANightWithALetter), data);
+            GameProcess.Run(typeof(YearTests), nameof(ContinueTheMorning), data);
+        }
+
+        // A student admitted, the clock run until the rival school writes and through the night.
+        static void PlayANightWithALetter()
+        {
+            Play.NewGame();
+            UnityEngine.Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
+            Play.RecruitStudent();
+            var forces = Module<OtherForcesModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (Module<TimeModule>.Instance.SimulationSpeed.Type != SimulationSpeedType.Normal)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed1");
+                return forces.FriendlySchoolMailReminders.Count > 0;
+            }, 20000));
+            // the night passes: the morning's autosave holds the day not yet started, with the students in the school
+            Assert.True(Play.Until(() => Module<TimeModule>.Instance.IsRest, 40000));
+            var letters = forces.FriendlySchoolMailReminders.Keys.OrderBy(id => id).ToArray();
+            File.WriteAllLines(Path.Combine(Application.persistentDataPath, "letters.txt"), letters.Select(id =>
+            {
+                Assert.True(Module<MailModule>.Instance.TryGetMail(id, out FriendlySchoolMail mail));
+                return $"{id}\t{mail.Content}";
+            }));
+            var saves = Framework.ArchiveMgr.ArchiveInfos.Count();
+            Assert.True(Play.Until(() => !Module<TimeModule>.Instance.IsRest, 40000));
+            Assert.Equal(saves + 1, Framework.ArchiveMgr.ArchiveInfos.Count());
+        }
+
+        // Continue from the main menu after a restart loads the morning: the letters are in the mailbox with their reminders on
+        // the HUD, and the day's start on the loaded students logs no exception.
+        static void ContinueTheMorning()
+        {
+            var errors = new StringWriter();
+            var console = Console.Error;
+            Console.SetError(errors);
+            var menu = Play.StartToMainMenu();
+            Play.Click(menu, "MainMenu/Continue");
+            Assert.True(Play.Until(() => Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
+            Play.Frames(10);
+            Console.SetError(console);
+            Assert.True(!errors.ToString().Contains("Exception"), errors.ToString());
+
+            var letters = File.ReadAllLines(Path.Combine(Application.persistentDataPath, "letters.txt")).Select(line => line.Split('\t')).ToArray();
+            var forces = Module<OtherForcesModule>.Instance;
+            Assert.Equal(letters.Select(l => long.Parse(l[0])), forces.FriendlySchoolMailReminders.Keys.OrderBy(id => id));
+            foreach (var letter in letters)
+            {
+                Assert.True(Module<MailModule>.Instance.TryGetMail(long.Parse(letter[0]), out FriendlySchoolMail mail));
+                Assert.Equal(letter[1], mail.Content);
+                Assert.Same(ReminderUIPanel.Instance.Root, forces.FriendlySchoolMailReminders[mail.Id].transform.parent);
+            }
+            forces.FriendlySchoolMailReminders.Values.First().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Play.Frames(1);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<FriendlySchoolMailMessage>());
+        }
+    }
+}
