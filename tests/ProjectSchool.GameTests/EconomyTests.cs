@@ -309,9 +309,17 @@ namespace ProjectSchool.GameTests
             Assert.True(graduate.IsCompleted);
             var school = Module<SchoolModule>.Instance;
             Assert.Equal(1, school.schoolLv);
+            var lessons = Module<ProjectSchoolNs.CourseNs.LessonModule>.Instance;
+            Assert.False(lessons.CheckCourseIsUnlock(1102));
+            var funds = new List<int>();
+            school.onMoneyChange += (count, use) => { if (use == MoneyUseType.bonus) funds.Add(count); };
             challenges.ReceiveRewards(2003);
             Play.Frames(2);
             Assert.Equal(2, school.schoolLv);
+            // the level's row pays its fund and its unlocks open the second-level courses
+            Assert.Equal(new[] { school.SchoolLoopConfig.lvTable[1].GetBaseFund() }, funds);
+            Assert.True(funds[0] > 0);
+            Assert.True(lessons.CheckCourseIsUnlock(1102) && lessons.CheckCourseIsUnlock(1202));
 
             // the next morning the graduates pose for their photo outside the school: the shot is taken in its panel, kept in
             // the album, and the panel closes with the scene

@@ -5,6 +5,7 @@ using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.MailNs;
 using ProjectSchoolNs.OtherForcesNs;
+using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using UnityEngine;
@@ -74,6 +75,45 @@ namespace ProjectSchool.GameTests
             forces.FriendlySchoolMailReminders.Values.First().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Play.Frames(1);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<FriendlySchoolMailMessage>());
+        }
+
+        [Fact]
+        public void ASchoolRunningShortIsOfferedTheSubsidyOnceAndGoesBrokeOnlyBelowItsLevelsBrokeMoney() => GameProcess.Run(typeof(YearTests), nameof(Subsidy));
+
+        // The builders' bills (played by the build tests) take the money below 100: the old principal's fund is offered once and
+        // accepted; in debt above the level's brokeMoney the school goes on past noon, below it the noon's check closes it.
+        static void Subsidy()
+        {
+            Play.NewGame();
+            UnityEngine.Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
+            var school = Module<SchoolModule>.Instance;
+            school.AddMoney(50 - school.money, MoneyUseType.Build);
+            var box = Play.Box(Framework.I18nMgr.GetText("即将破产"));
+            box.ButtonRoot.GetComponentsInChildren<CommonButton>().Single(b => b.GetComponentInChildren<TMPro.TMP_Text>().text == Framework.I18nMgr.GetText("接受资金")).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal(50 + 5000, school.money);
+
+            school.AddMoney(-1500 - school.money, MoneyUseType.Build);
+            Play.Frames(2);
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text == Framework.I18nMgr.GetText("即将破产"));
+            var time = Module<TimeModule>.Instance;
+            bool Broke() => UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Any(b => b.Title.text == Framework.I18nMgr.GetText("废校 游戏结束"));
+            bool PastNoon(int day) => time.TotalDay > day || time.GameDateTime.Hour >= 13;
+            var today = time.TotalDay;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                return PastNoon(today);
+            }, 40000), $"{time.GameDateTime}");
+            Assert.False(Broke());
+
+            school.AddMoney(-2500 - school.money, MoneyUseType.Build);
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                return Broke();
+            }, 40000), $"{time.GameDateTime}");
         }
     }
 }
