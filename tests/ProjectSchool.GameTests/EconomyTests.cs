@@ -38,10 +38,13 @@ namespace ProjectSchool.GameTests
 
             var block = page.Find("Loans").GetChild(0);
             var plan = Module<LoansModule>.Instance.LoansPlanInfos[1];
+            Assert.Equal($"￥{plan.Plan.MoneyPerDay}/天，共{plan.Plan.weekCount * 5}天", block.Find("PerDay").GetComponent<TMP_Text>().text);
             var money = school.money;
             Play.Click(block, "GetLoan");
             Assert.True(plan.AlreadyBorrowed);
             Assert.Equal(money + plan.Plan.Count, school.money);
+            Assert.EndsWith($"借款：</color>已到账￥{plan.Plan.Count}", UnityEngine.Object.FindObjectsOfType<CommonSoftMessageBoxV2>().Last().InfoMessage.text);
+            Assert.Equal($"待还￥{plan.Plan.TotalRepayment}", block.Find("Repaid").GetComponent<TMP_Text>().text);
             Assert.Equal(plan.Plan.Count, Module<DataModule>.Instance.today.totalIn);
             // today's row opens the day's ledger: the loan in its group
             Play.Click(page, $"Week/Day{Module<TimeModule>.Instance.Day}/Detail");
@@ -62,8 +65,8 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void ALockedLoanIsNotTakenByAClickOnItsButton() => GameProcess.Run(typeof(EconomyTests), nameof(LockedLoan));
 
-        // At school level 1 the large loan (level 2) shows its lock over the block: the player's click where its button
-        // is lands on the lock and borrows nothing, while the same click on the small loan's button takes it.
+        // At school level 1 the large loan (level 2) shows its lock over the block, with the level it waits for: the player's
+        // click where its button is lands on the lock and borrows nothing.
         static void LockedLoan()
         {
             Play.NewGame();
@@ -73,14 +76,11 @@ namespace ProjectSchool.GameTests
             var large = page.Find("Loans").GetChild(1);
             Assert.Equal(1, school.schoolLv);
             Assert.True(large.Find("Lock").gameObject.activeSelf);
+            Assert.Equal($"等级{loans[2].Plan.unlockLv}解锁", large.Find("Lock/LvNeeded").GetComponent<TMP_Text>().text);
             var money = school.money;
             ClickWhere(large.Find("GetLoan"));
             Assert.False(loans[2].AlreadyBorrowed);
             Assert.Equal(money, school.money);
-
-            ClickWhere(page.Find("Loans").GetChild(0).Find("GetLoan"));
-            Assert.True(loans[1].AlreadyBorrowed);
-            Assert.Equal(money + loans[1].Plan.Count, school.money);
         }
 
         // a left click at the middle of that UI object, taken by the topmost object the UI's raycasters hit there

@@ -1,6 +1,10 @@
+using System.Linq;
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.UINs;
+using TMPro;
+using UnityEngine;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -19,5 +23,43 @@ namespace ProjectSchool.GameTests
             Assert.NotNull(Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapRootTrans);
             Assert.True(Framework.ArchiveMgr.IsLoadedArchive);
         }
+
+        [Fact]
+        public void TheHardDifficultyStartsWithLessMoneyThanTheEasyOne() => GameProcess.Run(typeof(NewGameTests), nameof(HardThenEasy));
+
+        // The new game's first page: the map with its name and temperatures, the difficulty switch and the start money it picks.
+        static void HardThenEasy()
+        {
+            var menu = Play.StartToMainMenu();
+            Assert.Equal(5000, NewGameAt(menu, "Right", "紧张"));
+
+            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "MainMenu");
+            Play.Frames(1);
+            Object.FindObjectsOfType<CommonMessageBox>().SelectMany(box => box.GetComponentsInChildren<UnityEngine.UI.Button>())
+                .First(b => b.GetComponentInChildren<TMP_Text>()?.text == "返回").onClick.Invoke();
+            Assert.True(Play.Until(ProjectSchoolHost.Program.MainMenuOpen));
+            Assert.Equal(20000, NewGameAt(Object.FindObjectOfType<StartMainPanel>().transform, "Left", "充裕"));
+        }
+
+        /// <summary>Main menu → New game → mode 1 → the difficulty moved one step → Confirm; the school's money once loaded.</summary>
+        static int NewGameAt(Transform menu, string step, string startMoney)
+        {
+            Play.Click(menu, "MainMenu/NewGame");
+            Play.Click(menu, "ModeMenu/Mode1");
+            var settings = Object.FindObjectOfType<CreateGameSettingPanel>().transform;
+            Assert.Equal("小镇校区", Text(settings, "FirstPage/mapSelect/Text"));
+            Assert.Equal("+5~+28℃", Text(settings, "FirstPage/temperatureTxt"));
+            Assert.Equal("标准", Text(settings, "FirstPage/startCurrencySelect/Text"));
+            Play.Click(settings, $"FirstPage/difficultySelect/{step}");
+            Assert.Equal(startMoney, Text(settings, "FirstPage/startCurrencySelect/Text"));
+            var loaded = false;
+            GameLoadingManager.Instance.OnLoadingStateChanged += (sender, args) => loaded = !args.IsLoading;
+            Play.Click(settings, "SecondRoot/Confirm");
+            Assert.True(Play.Until(() => loaded));
+            return Module<SchoolModule>.Instance.money;
+        }
+
+        static string Text(Transform root, string path) => root.Find(path).GetComponent<TMP_Text>().text;
     }
 }

@@ -3,8 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using FrameworkNs;
+using MissionSystem;
 using FrameworkNs.UINs;
 using ProjectSchoolNs.ClubNs;
+using ProjectSchoolNs.InputNs;
 using ProjectSchoolNs.ClubNs.MusicClubNs;
 using ProjectSchoolNs.MiniGameNs.SpeechGameNs;
 using ProjectSchoolNs.OrganizationalNs;
@@ -191,6 +193,64 @@ namespace ProjectSchool.GameTests
             Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(6, 0, 2), default, Vector3.one);
             Assert.True(Play.Until(() => organization.isEnable, 120));
             Assert.True(Module<ClubModule>.Instance.TryGetClub<MusicClub>(out var club) && club.IsBuild);
+        }
+
+        [Fact]
+        public void TheNewGameWindowAndTheMissionWindowTurnTraditionalWithTheLanguage()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(SettingsTests), nameof(ChooseTraditionalChinese), data);
+            GameProcess.Run(typeof(SettingsTests), nameof(TutorialMissionInTraditional), data);
+        }
+
+        // Every character of the data's texts turns: the new game's map and start money, then the tutorial's mission.
+        static void TutorialMissionInTraditional()
+        {
+            var menu = Play.StartToMainMenu();
+            Play.Click(menu, "MainMenu/NewGame");
+            Play.Click(menu, "ModeMenu/Mode1");
+            var settings = Object.FindObjectOfType<CreateGameSettingPanel>().transform;
+            Assert.Equal("小鎮校區", settings.Find("FirstPage/mapSelect/Text").GetComponent<TMP_Text>().text);
+            Play.Click(settings, "FirstPage/difficultySelect/Right");
+            Assert.Equal("緊張", settings.Find("FirstPage/startCurrencySelect/Text").GetComponent<TMP_Text>().text);
+            var loaded = false;
+            GameLoadingManager.Instance.OnLoadingStateChanged += (sender, args) => loaded = !args.IsLoading;
+            Play.Click(settings, "SecondRoot/Confirm");
+            Assert.True(Play.Until(() => loaded));
+            var block = MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionUIBlock>().Single(b => b.current.MissionId == 1001);
+            Assert.Equal("教程：排課", block.missionTitle.text);
+        }
+
+        [Fact]
+        public void ResetOnTheKeyPageBringsBackTheDefaultKeysAlsoAfterARestart()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(SettingsTests), nameof(RebindTimeSpeed2ToT), data);
+            GameProcess.Run(typeof(SettingsTests), nameof(ResetTheKeys), data);
+            GameProcess.Run(typeof(SettingsTests), nameof(DefaultKeyInAGame), data);
+        }
+
+        static void ResetTheKeys()
+        {
+            Play.Click(Play.StartToMainMenu(), "MainMenu/Option");
+            Play.Frames(1);
+            var window = Object.FindObjectOfType<SettingWindow>().transform;
+            Play.ClickTab(window, "Tabs/Input");
+            Play.Frames(1);
+            var element = window.Find("Pages/Input/Keyboard/Groups").GetComponentsInChildren<InputBindElement>()
+                .Single(e => e.transform.Find("Name").GetComponent<TMP_Text>().text == "二倍速");
+            Assert.Equal("t", element.transform.Find("Key/Text").GetComponent<TMP_Text>().text);
+            Play.Click(window, "Reset");
+            Assert.Equal("2", element.transform.Find("Key/Text").GetComponent<TMP_Text>().text);
+            Assert.Equal("<Keyboard>/digit2", Singleton<InputManager>.Instance.PlayerInputControl.StaticBind.TimeSpeed2.bindings[0].effectivePath);
+        }
+
+        static void DefaultKeyInAGame()
+        {
+            Play.NewGame();
+            Keyboard.current.Press(Key.Digit2);
+            Play.Frames(1);
+            Assert.Equal(SimulationSpeedType.Double, Module<TimeModule>.Instance.SimulationSpeed.Type);
         }
 
         static GameSettings Settings => Singleton<GameSettingManager>.Instance.GameSettings;
