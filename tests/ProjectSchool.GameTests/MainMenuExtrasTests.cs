@@ -288,13 +288,13 @@ namespace ProjectSchool.GameTests
             Click(menu, "LeftBottom/Agreement/Show");
             var panel = Object.FindObjectOfType<UserAgreementPanel>().transform;
             // its first tab shows the agreement, the second the privacy policy
-            Assert.StartsWith("感谢您游玩本游戏。", Text(panel, "Window/Pages/UserAgreement/Text"));
+            Assert.StartsWith("（用户协议正文", Text(panel, "Window/Pages/UserAgreement/Text"));
             Assert.False(panel.Find("Window/Pages/Privacy").gameObject.activeSelf);
             Play.ClickTab(panel, "Window/Tabs/Privacy");
             Assert.Equal("隐私政策", Text(panel, "Window/Tabs/Privacy/Text"));
             Assert.True(panel.Find("Window/Pages/Privacy").gameObject.activeSelf);
             Assert.False(panel.Find("Window/Pages/UserAgreement").gameObject.activeSelf);
-            Assert.StartsWith("收集的数据不含", Text(panel, "Window/Pages/Privacy/Text"));
+            Assert.StartsWith("（隐私政策正文", Text(panel, "Window/Pages/Privacy/Text"));
             Click(panel, "Window/Agree");
             Assert.True(agreement.IsAgree && agreed.isOn);
             Assert.False(panel.gameObject.activeSelf);

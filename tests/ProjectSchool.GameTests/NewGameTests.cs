@@ -31,9 +31,13 @@ namespace ProjectSchool.GameTests
         static void HardThenEasy()
         {
             var menu = Play.StartToMainMenu();
+            // the menus' buttons carry their labels
+            Assert.All(menu.Find("MainMenu").Cast<Transform>(), b => Assert.False(string.IsNullOrEmpty(Text(b, "Text"))));
+            Assert.Equal("新游戏", Text(menu, "MainMenu/NewGame/Text"));
             Assert.Equal(5000, NewGameAt(menu, "Right", "紧张"));
 
             Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            Assert.Equal("返回主菜单", Text(Object.FindObjectOfType<PauseUIPanel>().transform, "MainMenu/Text"));
             Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "MainMenu");
             Play.Frames(1);
             Object.FindObjectsOfType<CommonMessageBox>().SelectMany(box => box.GetComponentsInChildren<UnityEngine.UI.Button>())
