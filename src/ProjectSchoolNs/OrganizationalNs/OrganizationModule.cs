@@ -206,6 +206,7 @@ namespace ProjectSchoolNs.OrganizationalNs
                 // compares against.
                 rootOrganization = graph.GetRoot();
                 rootOrganization.TemplateId = rootOrganizationTemplate.Id;
+                rootOrganization.RefreshInstanceName();
 
                 organizationTree = new OrganizationTree();
                 // The tree is generated from templates, not live organizations, and must exist
