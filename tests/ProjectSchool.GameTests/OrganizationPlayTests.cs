@@ -26,7 +26,7 @@ namespace ProjectSchool.GameTests
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
         // a building of the plain style over the cells from (1, 1) to (12, 9), as the building builder puts it (BuildModeTests plays it)
-        static void Building()
+        internal static void Building()
         {
             var map = Module<MapModule>.Instance;
             var building = map.BuildingSubModule.CreateBuilding(Utilities.NewUniqueLongId(), 1);
@@ -38,17 +38,17 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
         }
 
-        static CharacterEntity Teacher() => Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
+        internal static CharacterEntity Teacher() => Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
 
         /// <summary>The milestone panel that a stage reached meanwhile has opened is closed.</summary>
-        static void CloseMilestones()
+        internal static void CloseMilestones()
         {
             if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel panel)
                 Play.Click(panel.transform, "Close");
         }
 
         /// <summary>The HUD's build button and the facility tab: the templates of its cells.</summary>
-        static HashSet<long> FacilityCells()
+        internal static HashSet<long> FacilityCells()
         {
             var hud = UI_Main.Instance;
             hud.PopAllStates();
@@ -60,9 +60,9 @@ namespace ProjectSchool.GameTests
         }
 
         /// <summary>The HUD's build button and the facility tab's cell of the template: the room dragged out from one cell
-        /// to the other, its desk from the furniture tab put down by its first wall (and the other furniture after it), then
-        /// the mode panel's apply.</summary>
-        static Organization BuildRoom(long templateId, int x, int width, params long[] furniture)
+        /// to the other, the other furniture from the furniture tab put down by its first wall and its desk after them (the
+        /// room opens with its desk, its counters all in place), then the mode panel's apply.</summary>
+        internal static Organization BuildRoom(long templateId, int x, int width, params long[] furniture)
         {
             CloseMilestones();
             var hud = UI_Main.Instance;
@@ -82,7 +82,7 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             var room = organization.MapFacility.Room.Occupy;
             var tab = hud.BuildPanel.transform.Find("Tabs/FurnitureBuildPanel");
-            foreach (var (id, at) in furniture.Prepend(2).Zip(new[] { room[1], room[2] }))
+            foreach (var (id, at) in furniture.Append(2).Zip(new[] { room[1], room[2], room[3] }))
             {
                 // the tab shows first the furniture that the room needs, the rest on its "all" tab
                 if (!Play.FurnitureCell(tab, id))
@@ -102,7 +102,7 @@ namespace ProjectSchool.GameTests
         }
 
         /// <summary>A click on a free cell of the room opens the organization's inspector.</summary>
-        static OrganizationInspector ClickRoom(Organization organization)
+        internal static OrganizationInspector ClickRoom(Organization organization)
         {
             CloseMilestones();
             UI_Main.Instance.PopAllStates();
@@ -116,7 +116,7 @@ namespace ProjectSchool.GameTests
         }
 
         /// <summary>The player clicks the character's card in the select box that lists it (an earlier slot's box may still be open).</summary>
-        static void Pick(CharacterEntity character)
+        internal static void Pick(CharacterEntity character)
         {
             var card = Object.FindObjectsOfType<ProjectSchoolNs.UINs.CharacterNs.CharacterSelectBoxV2>().SelectMany(b => b.GetComponentsInChildren<CharacterCardV2>())
                 .Single(c => c.curCharacter == character);
@@ -125,7 +125,7 @@ namespace ProjectSchool.GameTests
         }
 
         /// <summary>On the inspector's crew page the player clicks the empty slot and picks the character in the select box.</summary>
-        static void Seat(OrganizationInspector inspector, Zennerix.OrganizationSystem.JobSlot slot, CharacterEntity character)
+        internal static void Seat(OrganizationInspector inspector, Zennerix.OrganizationSystem.JobSlot slot, CharacterEntity character)
         {
             Play.ClickTab(inspector.transform, "Tabs/CrewTitle");
             Play.Frames(2);
@@ -182,36 +182,6 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             var members = inspector.transform.Find("Pages/Crew/JobSlots").GetComponentInChildren<MutiplyJobSlotUI>();
             Assert.Equal(students.ToHashSet(), members.GetComponentsInChildren<CharacterCardV2>().Select(c => c.curCharacter).ToHashSet());
-        }
-
-        [Fact]
-        public void AResearchRoomIsBuiltItsResearcherSeatedAndItsInspectorShowsTheResearch() => GameProcess.Run(typeof(OrganizationPlayTests), nameof(ResearchRoom));
-
-        static void ResearchRoom()
-        {
-            Play.NewGame();
-            Building();
-            var room = BuildRoom(3, 2, 2);
-            var researcher = Teacher();
-            // a click on the room opens its inspector on the crew page, the room wanting its researcher, who is seated
-            var inspector = ClickRoom(room);
-            Seat(inspector, room.JobSlotDict.Values.Single(), researcher);
-            // the info page's research bar tells that no research is set; its button opens the research tree
-            Play.ClickTab(inspector.transform, "Tabs/InfoTitle");
-            Play.Frames(2);
-            var bar = inspector.GetComponentInChildren<Zennerix.OrganizationSystem.ResearchModuleBar>();
-            Assert.True(bar.EmptyBlock.activeSelf);
-            Play.Click(bar.transform, "Empty/Select");
-            Play.Frames(5);
-            var hud = UI_Main.Instance;
-            Assert.Same(hud.technologyPanel, hud.currentState);
-            var stage = hud.technologyPanel.transform.Find("StageGraph/Content");
-            Play.Click(Enumerable.Range(0, stage.childCount).Select(stage.GetChild).First(b => b.GetComponent<TechnologyElementUI>().GetDataObject() is Zennerix.School.Subject.TechnologyNode n && n.Id == 2301), "Research");
-            // the first node chosen there, the bar of the room's inspector shows it
-            inspector = ClickRoom(room);
-            bar = inspector.GetComponentInChildren<Zennerix.OrganizationSystem.ResearchModuleBar>();
-            Assert.True(bar.ResearchingBlock.activeSelf);
-            Assert.Equal(Module<TechnologyModule>.Instance.GetTechnologyItemInfo(2301).Data.GetName(), bar.TechnologyName.text);
         }
 
         [Fact]
@@ -305,7 +275,7 @@ namespace ProjectSchool.GameTests
 
             // a click on the room opens the club's inspector: the coach takes his slot on the crew page, and the members'
             // slot's button opens the select box, where the two students are picked
-            var coach = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2(null, club.ClubConfig.basePropertyType.BasePropertyToCagegory())); // a teacher of the club's subject
+            var coach = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2(null, ProjectSchoolNs.CourseNs.CategoryType.sports)); // a sports teacher, as the club's subject asks
             var inspector = ClickRoom(room);
             Seat(inspector, club.ClubWidget.coachJobSlot, coach);
             var members = inspector.transform.Find("Pages/Crew/JobSlots").GetComponentInChildren<MutiplyJobSlotUI>();
@@ -355,13 +325,19 @@ namespace ProjectSchool.GameTests
             Assert.NotEqual(GlobalToolsModule.BuilderType.OrganizationBuilder, GlobalToolsModule.instance.currentBuilderType);
             Assert.Contains(UIManager.Instance.StaticUIRoot.CenterTipsHandler.GetComponentsInChildren<CenterTipsSlot>(), t => t.Content.StartsWith("校长室无管理容量"));
 
-            // the research room's bar opens the research tree; the first node, once researched over the days, adds to the
-            // office's capacity
+            // the research room's bar tells that no research is set and opens the research tree; the first node chosen
+            // there, the bar shows it, and once researched over the days it adds to the office's capacity
             var inspector = ClickRoom(lab);
-            Play.Click(inspector.GetComponentInChildren<Zennerix.OrganizationSystem.ResearchModuleBar>().transform, "Empty/Select");
+            var bar = inspector.GetComponentInChildren<Zennerix.OrganizationSystem.ResearchModuleBar>();
+            Assert.True(bar.EmptyBlock.activeSelf);
+            Play.Click(bar.transform, "Empty/Select");
             Play.Frames(5);
+            Assert.Same(hud.technologyPanel, hud.currentState);
             var stage = hud.technologyPanel.transform.Find("StageGraph/Content");
             Play.Click(Enumerable.Range(0, stage.childCount).Select(stage.GetChild).First(b => b.GetComponent<TechnologyElementUI>().GetDataObject() is Zennerix.School.Subject.TechnologyNode n && n.Id == 2301), "Research");
+            bar = ClickRoom(lab).GetComponentInChildren<Zennerix.OrganizationSystem.ResearchModuleBar>();
+            Assert.True(bar.ResearchingBlock.activeSelf);
+            Assert.Equal(Module<TechnologyModule>.Instance.GetTechnologyItemInfo(2301).Data.GetName(), bar.TechnologyName.text);
             UI_Main.Instance.PopAllStates();
             var time = Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance;
             var technology = Module<TechnologyModule>.Instance;
@@ -380,7 +356,7 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void TheOrganizationPanelShowsTheSchoolsTreeAndAClassIsRenamedAndGivenAnIcon() => GameProcess.Run(typeof(OrganizationPlayTests), nameof(OrganizationTree));
 
-        static Dictionary<Organization, string> GraphNodes() => UI_Main.Instance.OrganizationPanel.GetComponentsInChildren<Zennerix.OrganizationSystem.OrganizationNodeUIBase>()
+        internal static Dictionary<Organization, string> GraphNodes() => UI_Main.Instance.OrganizationPanel.GetComponentsInChildren<Zennerix.OrganizationSystem.OrganizationNodeUIBase>()
             .ToDictionary(n => n.organization, n => n.nameText.text);
 
         static void OrganizationTree()
@@ -414,17 +390,19 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.Equal("Sunflower", cls.GetName());
             Assert.StartsWith("Sunflower", inspector.transform.Find("Base/Common/Name").GetComponent<TMPro.TextMeshProUGUI>().text);
-            // its icon's button opens the icon panel: the class icon picked and applied is the class's icon
+            // its icon's button opens the icon panel: the class has the class icon from its creation; the default icon (its
+            // grade's) picked and applied takes its place
+            Assert.Equal("Class", cls.CustomSetIconName);
             Play.Click(inspector.transform, "Base/IconSelect");
             Play.Frames(2);
             var icons = Object.FindObjectOfType<IconSelectPanel>();
             var choices = icons.GetComponentsInChildren<SimpleSelectUI>();
             Assert.Equal(2, choices.Length);
-            choices[1].GetComponent<Toggle>().isOn = true;
+            choices[0].GetComponent<Toggle>().isOn = true;
             Play.Click(icons.transform, "Apply");
             Play.Frames(2);
-            Assert.Equal("Class", cls.CustomSetIconName);
-            Assert.Equal("Class", cls.GetIcon(false).name);
+            Assert.Null(cls.CustomSetIconName);
+            Assert.Same(ProjectSchoolNs.AssetNs.SpriteTable.GetStudentGradeSprite(cls.gridLevel), cls.GetIcon(false));
 
             // the inspector's organization button opens the panel on the class, its node under the new name
             Play.Click(inspector.transform, "Base/Organization");

@@ -219,28 +219,10 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             var room = BuildRoom(8, 6);
-            // two days go by: the player reads the rival school's letters from their reminders and closes the day's boxes
-            var time = Module<TimeModule>.Instance;
-            var day = time.TotalDay;
-            Assert.True(Play.Until(() =>
-            {
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
-                return time.TotalDay >= day + 2;
-            }, 80000));
-            var forces = Module<ProjectSchoolNs.OtherForcesNs.OtherForcesModule>.Instance;
-            Assert.NotEmpty(forces.FriendlySchoolMailReminders);
-            foreach (var reminder in forces.FriendlySchoolMailReminders.Values.ToList())
-                reminder.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            for (int i = 0; i < 20 && Object.FindObjectsOfType<CommonMessageBox>().Any(b => b is not CommonSoftMessageBoxV2); i++)
-            {
-                Object.FindObjectsOfType<CommonMessageBox>().First(b => b is not CommonSoftMessageBoxV2).CloseButton.onClick.Invoke();
-                Play.Frames(3);
-            }
-            Assert.DoesNotContain(Object.FindObjectsOfType<CommonMessageBox>(), b => b is not CommonSoftMessageBoxV2);
-
-            Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(room);
-            Play.Frames(2);
+            // a click on the club's room opens its inspector, with the club's widget on its info page
+            Play.PointAtFloor(room.MapFacility.Room.Occupy[0]);
+            Play.LeftClick();
+            Assert.True(ObjectInspectorPanel.Instance.isOpen);
             var clubUI = ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>();
             // the club widget's music button opens the list of scores
             Play.Click(clubUI.transform, "EditMusic");
@@ -284,12 +266,9 @@ namespace ProjectSchool.GameTests
             Assert.True(editor.transform.Find("Pause").gameObject.activeSelf);
             Assert.True(Play.Until(() => editor.transform.Find("MusicMap/TimeBar/Mark").localPosition.x > 0)); // it plays in real time
             Play.Click(editor.transform, "Stop");
-            // saved: the confirm of the save box writes the score and closes the editor
-            var boxes = Object.FindObjectsOfType<CommonMessageBox>();
+            // saved: the confirm of the save box (once the boxes before it are closed) writes the score and closes the editor
             Play.Click(editor.transform, "Save");
-            Play.Frames(2);
-            var confirm = Object.FindObjectsOfType<CommonMessageBox>().Single(b => !boxes.Contains(b));
-            confirm.transform.Find("Buttons").GetChild(0).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Play.Box("确认").transform.Find("Buttons").GetChild(0).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Play.Frames(2);
             Assert.NotSame(editor, UI_Main.Instance.currentState);
             var score = Module<ProjectSchoolNs.MusicEditorNs.MusicEditorModule>.Instance.MusicScoreDict.Values.Single();
