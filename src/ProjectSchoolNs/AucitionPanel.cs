@@ -262,8 +262,8 @@ namespace ProjectSchoolNs
 
         void ShowRound()
         {
-            // Rounds above 2 leave aucitionStep unchanged, because NextRound does not stop at
-            // Round3.
+            // Rounds above 2 leave aucitionStep unchanged; after Round3 the next step goes to the
+            // announcement (ShowPriceList), not to another round.
             if (currentRound == 0)
             {
                 aucitionStep = AucitionStep.Round1;
@@ -308,7 +308,7 @@ namespace ProjectSchoolNs
 
         void ApplyPrice()
         {
-            // Every group is hidden, and nothing shown here brings back the next-step group.
+            // Every group is hidden; ShowPriceList brings back the next-step group.
             inputGroup.SetActive(false);
             buttonGroup.SetActive(false);
             nextStepGroup.SetActive(false);

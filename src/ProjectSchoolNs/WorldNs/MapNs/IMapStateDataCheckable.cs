@@ -7,7 +7,7 @@ using UnityEngine;
 namespace ProjectSchoolNs.WorldNs.MapNs
 {
     /// <summary>
-    /// Bits 0 to 15 are used, then outofRange jumps to bit 30, 1073741824, clear of the others.
+    /// Bits 0 to 16 and 18 to 20 are used, and outofRange bit 30, 1073741824, clear of the others.
     /// </summary>
     [Flags]
     public enum ReasonEnum
