@@ -757,7 +757,9 @@ public class UI_BuildMode_OrganizationModePanel : UI_BuildMode_BasePanel, IEvent
             options[0] = CommonButton.NewConfig(FrameworkNs.Framework.I18nMgr.GetText("一年级"), () => { c.ChangeGrade(1); Apply(); });
             options[1] = CommonButton.NewConfig(FrameworkNs.Framework.I18nMgr.GetText("二年级"), () => { c.ChangeGrade(2); Apply(); });
             if (maxGrade > 2) options[2] = CommonButton.NewConfig(FrameworkNs.Framework.I18nMgr.GetText("三年级"), () => { c.ChangeGrade(3); Apply(); });
-            CommonMessageBox.NewBox(FrameworkNs.Framework.I18nMgr.GetText("选择年级"), "", "", options, true);
+            // Asked while the panel edits, with a build tool's priority reason (20) always
+            // registered: the box takes the priority of the build mode's own boxes (Cancel's).
+            CommonMessageBox.NewBox(FrameworkNs.Framework.I18nMgr.GetText("选择年级"), "", "", options, true, Priority: 999);
             return;
         }
         else if (curOrganization.ChildHoldAnyOrganization && Module<OrganizationModule>.Instance.IsRoot(curOrganization) == false && isCreate)
