@@ -62,7 +62,7 @@ namespace ProjectSchool.GameTests
         static readonly Vector3Int Above = new Vector3Int(5, 1, 5);
 
         /// <summary>The HUD's build button, then a tab of the build panel.</summary>
-        static Transform OpenBuildTab(string title)
+        internal static Transform OpenBuildTab(string title)
         {
             var hud = UI_Main.Instance;
             Play.ClickTab(hud.MainButtonPanel.transform, "Build");
@@ -84,7 +84,7 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
         }
 
-        static void Drag(Vector3Int from, Vector3Int to)
+        internal static void Drag(Vector3Int from, Vector3Int to)
         {
             Play.PointAt(from);
             Mouse.current.leftButton.Press();
@@ -171,7 +171,7 @@ namespace ProjectSchool.GameTests
         /// <summary>A finished building of two floors, four cells by four around <see cref="Ground"/>: the ground floor's site dragged out
         /// with the building tool, the upper floor's from the building's inspector (a click on it, Edit, Page Up), each applied and
         /// built over time at the clock's fastest speed.</summary>
-        static Building BuildBuilding()
+        internal static Building BuildBuilding()
         {
             var map = Module<MapModule>.Instance;
             var panel = OpenBuildTab("StructureTitle");
@@ -301,7 +301,7 @@ namespace ProjectSchool.GameTests
             Assert.False(area.IsNotGood);
         }
 
-        static void Tap(Key key)
+        internal static void Tap(Key key)
         {
             Keyboard.current.Press(key);
             Play.Frames(2);

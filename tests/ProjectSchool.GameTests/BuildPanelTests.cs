@@ -1,9 +1,15 @@
+using System.Collections.Generic;
+using System.Linq;
 using FrameworkNs;
 using ProjectSchoolNs;
+using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.OrganizationalNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -16,6 +22,115 @@ namespace ProjectSchool.GameTests
 
         [Fact]
         public void ADesksInspectorOpensOnAClickAndSellsIt() => GameProcess.Run(typeof(BuildPanelTests), nameof(InspectAndSellADesk));
+
+        [Fact]
+        public void ARoomsFloorIsChosenFromItsEditTab() => GameProcess.Run(typeof(BuildPanelTests), nameof(ChooseARoomsFloor));
+
+        [Fact]
+        public void APieceOnTheCounterCellIsRefused() => GameProcess.Run(typeof(BuildPanelTests), nameof(RefuseAPieceOnTheCounter));
+
+        [Fact]
+        public void AStoreWithoutItsFurnitureIsNotApplied() => GameProcess.Run(typeof(BuildPanelTests), nameof(ApplyAStoreWithoutFurniture));
+
+        [Fact]
+        public void ANewClassIsAppliedWithItsGradeChosen() => GameProcess.Run(typeof(BuildPanelTests), nameof(ApplyAClassOfTheSecondGrade));
+
+        static readonly Vector3Int Ground = new Vector3Int(5, 0, 5);
+
+        static string[] Tips() => UIManager.Instance.StaticUIRoot.CenterTipsHandler.GetComponentsInChildren<CenterTipsSlot>().Select(c => c.Content).ToArray();
+
+        /// <summary>A building, then a room of that organization dragged out on its ground floor from the facility tab, of the cells from <paramref name="from"/> to <see cref="Ground"/>.</summary>
+        static UI_BuildMode_OrganizationModePanel DragRoom(long templateId, Vector3Int from)
+        {
+            BuildModeTests.BuildBuilding();
+            BuildModeTests.Tap(Key.PageDown);
+            var panel = BuildModeTests.OpenBuildTab("FacilityTitle");
+            panel.Find("Tabs/FacilityTab").GetComponentsInChildren<FacilityUIWidget>()
+                .Single(w => w.GenericData.templeteOrganization.Id == templateId).GetComponent<Button>().onClick.Invoke();
+            BuildModeTests.Drag(from, Ground);
+            var mode = UI_Main.Instance.UITopSSM.OrganizationModePanel;
+            Assert.True(mode.isEditing);
+            return mode;
+        }
+
+        static void ClickApply(UI_BuildMode_OrganizationModePanel mode)
+        {
+            mode.transform.Find("Apply").GetComponent<FrameworkNs.UINs.SButton>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+        }
+
+        static void ChooseARoomsFloor()
+        {
+            Play.NewGame();
+            var mode = DragRoom(2, Ground - new Vector3Int(1, 0, 1));
+            var facility = mode.currentFacility;
+            var panel = UI_Main.Instance.BuildPanel.transform;
+            Play.ClickTab(panel, "Tabs/BuildingEditTitle");
+            Play.ClickTab(panel, "Tabs/BuildingEditTab/Tabs/GroundTitle");
+            Play.Frames(2);
+            panel.Find("Tabs/BuildingEditTab/Pages/GroundPage").GetComponentsInChildren<GroundUIWidget>()
+                .Single(w => w.GenericData.ID == 1).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(1, facility.overwrideGroundID);
+            Assert.Equal(1, facility.Room.GetGroundID);
+        }
+
+        static void RefuseAPieceOnTheCounter()
+        {
+            Play.NewGame();
+            var map = Module<MapModule>.Instance;
+            var school = Module<SchoolModule>.Instance;
+            var cell = new Vector3Int(10, 0, 10);
+            var counter = Play.BuildFurniture(3301, cell);
+            Assert.Equal(3301, counter.furniture.Id);
+
+            // a water dispenser on the counter's cell is refused with the game's tip and costs nothing
+            var panel = UI_Main.Instance.BuildPanel.transform;
+            Play.FurnitureCell(panel.Find("Tabs/FurnitureBuildPanel"), 3302).GetComponent<Button>().onClick.Invoke();
+            var money = school.money;
+            Play.PointAt(cell);
+            Play.LeftClick();
+            Play.Frames(30);
+            Assert.Equal(counter.InstanceId, map.GetBlock(cell).MainFurniture);
+            Assert.Equal(money, school.money);
+            Assert.Contains(Tips(), t => t.Contains(Framework.I18nMgr.GetText("放置区域存在障碍物")));
+        }
+
+        static void ApplyAStoreWithoutFurniture()
+        {
+            Play.NewGame();
+            var mode = DragRoom(4, Ground);
+            Assert.Single(mode.currentFacility.Room.Occupy);
+
+            // applied without its desk, the store stays in editing and the tip says what it lacks
+            ClickApply(mode);
+            Assert.True(mode.isEditing);
+            Assert.Contains(Tips(), t => t.Contains(Framework.I18nMgr.GetText("设施无法完成建造：")));
+        }
+
+        static void ApplyAClassOfTheSecondGrade()
+        {
+            Play.NewGame();
+            // a student in the second grade, as the year's exam raises one (EconomyTests.Graduation plays that exam)
+            var student = Play.RecruitStudent();
+            Module<CharacterModule>.Instance.StudentSubModule.StudentUpgrade(new List<ProjectSchoolNs.ExamNs.StudentExamResult> { new(student, 0) });
+            Assert.Equal(2, ((Student)student.Job).Level);
+
+            // a classroom of four cells with its desk, applied: the grade's box asks, and the second grade is chosen
+            var mode = DragRoom(6, Ground - new Vector3Int(1, 0, 1));
+            var cls = Assert.IsType<Class>(mode.curOrganization);
+            var panel = UI_Main.Instance.BuildPanel.transform;
+            Play.ClickTab(panel, "Tabs/FurnitureTitle");
+            Play.Frames(2);
+            Play.FurnitureCell(panel.Find("Tabs/FurnitureBuildPanel"), 2).GetComponent<Button>().onClick.Invoke();
+            Play.PointAtFloor(Ground);
+            Play.LeftClick();
+            Assert.True(Play.Until(() => cls.isEnable, 120));
+            ClickApply(mode);
+            Play.Box(Framework.I18nMgr.GetText("选择年级")).ButtonRoot.GetComponentsInChildren<CommonButton>()[1].GetComponent<Button>().onClick.Invoke();
+            Play.Frames(2);
+            Assert.False(mode.isEditing);
+            Assert.Equal(2, cls.gridLevel);
+        }
 
         static void CloseTheBuildPanel()
         {
