@@ -104,7 +104,9 @@ namespace ProjectSchool.GameTests
             // applied without its desk, the store stays in editing and the tip says what it lacks
             ClickApply(mode);
             Assert.True(mode.isEditing);
-            Assert.Contains(Tips(), t => t.Contains(Framework.I18nMgr.GetText("设施无法完成建造：")));
+            var lacks = mode.currentFacility.NecessaryProblemList.OfType<ProjectSchoolNs.WorldNs.FacilityNs.FurnitureNeeded>().Where(p => !p.IsTrue).Select(p => p.GetMessage()).ToArray();
+            Assert.NotEmpty(lacks);
+            Assert.Contains(Tips(), t => t.Contains(Framework.I18nMgr.GetText("设施无法完成建造：")) && lacks.All(l => l.Length > 0 && t.Contains(l)));
         }
 
         static void ApplyAClassOfTheSecondGrade()
