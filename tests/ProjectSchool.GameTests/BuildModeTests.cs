@@ -315,6 +315,8 @@ namespace ProjectSchool.GameTests
             var map = Module<MapModule>.Instance;
             var school = Module<SchoolModule>.Instance;
             var panel = OpenBuildTab("FurnitureTitle");
+            // the chair's cell names it in the game's language, as the data's texts are written
+            Assert.Equal("椅子", panel.Find("Tabs/FurnitureBuildPanel").GetComponentsInChildren<FurnitureUIWidget>()[0].GenericData.GetName);
             ClickCell<FurnitureUIWidget>(panel.Find("Tabs/FurnitureBuildPanel"));
             Assert.Equal(GlobalToolsModule.BuilderType.furnitureBuilderV2, GlobalToolsModule.instance.currentBuilderType);
 

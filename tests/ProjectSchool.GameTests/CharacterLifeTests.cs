@@ -144,7 +144,7 @@ namespace ProjectSchool.GameTests
         }
 
         // A click on a student opens the inspector with his name, a bar for each need and the satisfaction rows; as he grows
-        // hungry the bar falls and a "Hungry" row shows, and once he has eaten at the counter the player builds both go back.
+        // hungry the bar falls and a "饥饿" row shows, and once he has eaten at the counter the player builds both go back.
         static void Inspector()
         {
             Play.NewGame();
@@ -163,16 +163,16 @@ namespace ProjectSchool.GameTests
             var hungerBar = bars[1].slider;
             Assert.Equal(hunger.valueToDisplay, hungerBar.value, 3);
             string[] Rows() => info.Find("Satisfaction/Modifyers").GetComponentsInChildren<SatisfactionModifyerBlockV2>().Select(r => r.modifyerName.text).ToArray();
-            Assert.DoesNotContain("Hungry", Rows());
+            Assert.DoesNotContain("饥饿", Rows());
 
-            Assert.True(Run(() => Rows().Contains("Hungry"), 9000));
+            Assert.True(Run(() => Rows().Contains("饥饿"), 9000));
             Assert.Equal(hunger.valueToDisplay, hungerBar.value, 3);
             Assert.True(hungerBar.value < 0.3f);
 
             // the build panel closes the inspector: once the counter is built, a click on him opens it again
             PlaceFurniture(3301, new Vector3Int(8, 0, 8));
             Assert.Same(student, ClickOn(student).data);
-            Assert.True(Run(() => !Rows().Contains("Hungry") && hungerBar.value > 0.95f, 3000), $"{hunger.Value} {string.Join(",", Rows())}");
+            Assert.True(Run(() => !Rows().Contains("饥饿") && hungerBar.value > 0.95f, 3000), $"{hunger.Value} {string.Join(",", Rows())}");
         }
 
         // Two students at school play together, each playing with the other as his need for recreation rises: they become
@@ -195,7 +195,7 @@ namespace ProjectSchool.GameTests
             var list = inspector.transform.Find("PagePanel/Pages/03_RelationPage/Relations/List");
             var row = Assert.Single(list.GetComponentsInChildren<CharacterRelationBlock>());
             Assert.Equal(friend.Name, row.characterName.text);
-            Assert.Equal("Friend", row.typeText.OverrideTipsData);
+            Assert.Equal("朋友", row.typeText.OverrideTipsData);
         }
 
         // Fires are on from the new game's start (its start events). The player puts a food counter in the classroom: its stove

@@ -112,14 +112,14 @@ namespace ProjectSchool.GameTests
             Assert.Equal(2, levels.childCount);
             Assert.True(levels.GetChild(0).Find("Content").gameObject.activeSelf);
             // the first level's reward: the court that the research unlocked with the club
-            Assert.Equal("Basketball court", levels.GetChild(0).Find("Content/Rewards").GetComponentInChildren<EffectBar>().transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal("篮球场", levels.GetChild(0).Find("Content/Rewards").GetComponentInChildren<EffectBar>().transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text);
             Assert.True(levels.GetChild(1).Find("Lock").gameObject.activeSelf);
             Assert.Contains("市赛区", levels.GetChild(1).Find("Lock/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
             Assert.Equal(club.ClubConfig.GetMatchName(), panel.transform.Find("Match/Name").GetComponent<TMPro.TextMeshProUGUI>().text);
             // the first spot's standings: the rival school above the club, new to the matches
             var schools = panel.transform.Find("Detail/Content/Matches/Content").GetComponentsInChildren<Zennerix.DispatchSystem.ClubSchoolUIElement>();
             Assert.Equal(2, schools.Length);
-            Assert.Equal("Rival school", schools[0].nameText.text);
+            Assert.Equal("对手学校", schools[0].nameText.text);
             Assert.True(schools[1].school.isPlayer);
         }
     

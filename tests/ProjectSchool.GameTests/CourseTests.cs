@@ -315,8 +315,8 @@ namespace ProjectSchool.GameTests
             Play.Frames(1);
             var summary = Object.FindObjectOfType<StudentSourceSummaryPanel>().transform;
             var block = Assert.Single(summary.GetComponentsInChildren<StudentSourceSummaryBlock>());
-            Assert.Equal("Town", block.nameText.text);
-            Assert.Equal("Steady", block.examResultText.text);
+            Assert.Equal("城镇", block.nameText.text);
+            Assert.Equal("稳定", block.examResultText.text);
             Play.Click(summary, "Confirm");
             Assert.True(Run(() => time.TimePoint.Month == 2 && time.IsGameDayStart), $"{time.GameDateTime}");
             Assert.Equal(1, exams.ExamCount);

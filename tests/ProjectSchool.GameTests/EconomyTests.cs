@@ -257,8 +257,8 @@ namespace ProjectSchool.GameTests
             reminder.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Play.Frames(1);
             var box = UnityEngine.Object.FindObjectOfType<FriendlySchoolMailMessage>();
-            Assert.Equal("Our students say hello to yours.", box.transform.Find("Info").GetComponent<TextMeshProUGUI>().text);
-            Assert.Equal("来自Rival School", box.transform.Find("School/Name").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("我校的学生向贵校的学生问好。", box.transform.Find("Info").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("来自对手学校", box.transform.Find("School/Name").GetComponent<TextMeshProUGUI>().text);
             Assert.False(Module<ProjectSchoolNs.MailNs.MailModule>.Instance.TryGetMail(mailId, out ProjectSchoolNs.OtherForcesNs.FriendlySchoolMail _));
             Assert.Empty(forces.FriendlySchoolMailReminders);
             // the reminder slides out and is gone from the HUD

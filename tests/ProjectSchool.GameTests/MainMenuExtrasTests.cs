@@ -54,7 +54,7 @@ namespace ProjectSchool.GameTests
         {
             var menu = Play.StartToMainMenu();
             var dlc = Assert.Single(menu.Find("DLCBar").GetComponentsInChildren<DLCElementUI>()).transform;
-            Assert.Equal("DLC 1", Text(dlc, "Name"));
+            Assert.Equal("扩展包1", Text(dlc, "Name"));
             Assert.True(dlc.Find("Buy").gameObject.activeSelf);
             Assert.False(dlc.Find("AlreadyBuy").gameObject.activeSelf);
 
@@ -206,7 +206,7 @@ namespace ProjectSchool.GameTests
             // the platform's messages: a viewer's join command, then a gift of 5000 (5 points)
             var client = (Client)typeof(LiveChannelAcFun).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LiveManager.Instance.ActiveLiveService.Channel);
             var viewer = new ZtLiveUserInfo { UserId = 7, Nickname = "Viewer" };
-            Signal(client, "CommonActionSignalComment", new CommonActionSignalComment { Content = "join", UserInfo = viewer }.ToByteArray());
+            Signal(client, "CommonActionSignalComment", new CommonActionSignalComment { Content = "加入", UserInfo = viewer }.ToByteArray());
             Play.Frames(2);
             var live = Module<LiveGamePlayModule>.Instance;
             Assert.True(live.TryGetLiveUserByGuid("7", out var user));

@@ -229,7 +229,7 @@ namespace ProjectSchool.GameTests
             var panel = Object.FindObjectOfType<SchoolStoreModuleSlotPanel>();
             Assert.Same(panel, UI_Main.Instance.currentState);
             var slots = panel.GetComponentsInChildren<UI_GameItemSlot>();
-            Assert.Equal(new[] { "Bread", "空" }, slots.Select(s => s.itemName.text));
+            Assert.Equal(new[] { "面包", "空" }, slots.Select(s => s.itemName.text));
             // a click on the food slot lists the food the store may sell; the sandwich is picked in place of the bread
             slots[0].transform.Find("Select").GetComponent<UIEventAgent>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             Play.Frames(2);
@@ -248,7 +248,7 @@ namespace ProjectSchool.GameTests
             Seat(inspector, store.JobSlotDict.Values.Single(), clerk);
             Play.ClickTab(inspector.transform, "Tabs/InfoTitle");
             Play.Frames(2);
-            Assert.Equal(new[] { "Sandwich", "空" }, inspector.GetComponentInChildren<SchoolStoreBar>().GetComponentsInChildren<UI_GameItemSlot>().Select(s => s.itemName.text));
+            Assert.Equal(new[] { "三明治", "空" }, inspector.GetComponentInChildren<SchoolStoreBar>().GetComponentsInChildren<UI_GameItemSlot>().Select(s => s.itemName.text));
             // a student nearby is drawn to the counter and buys a sandwich; the sale's price goes to the school
             var student = Play.RecruitStudent();
             MissionTests.CloseTheMilestones(); // the first student reaches the school level's challenge

@@ -36,7 +36,7 @@ namespace ProjectSchool.GameTests
                 Play.Click(top, "SpeechPanel(Clone)/Themes/SpeechThemeBlock(Clone)");
                 Assert.True(Play.Until(() => top.Find("SpeechPanel(Clone)/Topics/SpeechWordBlockV2(Clone)") != null));
                 var panel = top.Find("SpeechPanel(Clone)");
-                Assert.Equal("Good grades", panel.Find("Topics").GetChild(0).Find("Title").GetComponent<TextMeshProUGUI>().text);
+                Assert.Equal("好成绩", panel.Find("Topics").GetChild(0).Find("Title").GetComponent<TextMeshProUGUI>().text);
                 Play.Click(panel, "Topics/SpeechWordBlockV2(Clone)");
                 Assert.True(Play.Until(() => top.Find("SpeechEnd(Clone)") != null));
                 // calm at 10, the good-grades topic pleases the students: +20
