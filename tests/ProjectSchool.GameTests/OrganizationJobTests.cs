@@ -58,7 +58,7 @@ namespace ProjectSchool.GameTests
                 Play.Frames(2);
                 Assert.Equal(pick, module.slots[index].item.name);
             }
-            Assert.Equal(new[] { "Sandwich", "牛奶" }, inspector.GetComponentInChildren<SchoolStoreBar>().GetComponentsInChildren<UI_GameItemSlot>().Select(s => s.itemName.text));
+            Assert.Equal(new[] { "三明治", "牛奶" }, inspector.GetComponentInChildren<SchoolStoreBar>().GetComponentsInChildren<UI_GameItemSlot>().Select(s => s.itemName.text));
             // a student nearby is drawn to the counter and buys the milk
             var milk = module.slots[1].item;
             var student = Play.RecruitStudent();
