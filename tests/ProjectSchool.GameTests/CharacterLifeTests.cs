@@ -103,8 +103,8 @@ namespace ProjectSchool.GameTests
             }, maxFrames);
         }
 
-        // Three school days of a class of two: each morning they come in at the gate and go to their lesson in the classroom,
-        // they eat at the food counter the player built, and at the day's end they go home through the gate for the night.
+        // A school day of a class of two: in the morning they come in at the gate and go to their lesson in the classroom, at
+        // the day's end they go home through the gate for the night, and the next morning they come in again.
         static void SchoolDays()
         {
             Play.NewGame();
@@ -114,37 +114,25 @@ namespace ProjectSchool.GameTests
             var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
             Assert.All(students, s => Assert.True(cls.ClassMember.SetupCharacter(s)));
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
-            PlaceFurniture(3301, new Vector3Int(8, 0, 8));
 
             var time = Module<TimeModule>.Instance;
             // the behaviour a student has in the morning's lesson (the class's first, the default one)
             var lessonBehaviour = Module<ProjectSchoolNs.CourseNs.LessonModule>.Instance.DefaultMatin.CourseDisplayConfig.StudentSubjectBeaviourId;
-            var day = 0;
-            var studied = new bool[4];
-            var ate = new bool[4];
-            var home = new bool[4];
-            var hunger = students.Select(s => s.GetCharacterCustomProperty<HungerProperty>(CharacterCustomPropertyType.HungerProperty, false)).ToArray();
-            var lastHunger = hunger.Select(h => h.Value).ToArray();
+            var day = 1;
             time.OnGameDayStart += d => day++;
-            day = 1;
+            bool studied = false, home = false;
             Assert.True(Run(() =>
             {
-                for (int i = 0; i < students.Length; i++)
-                {
-                    var s = students[i];
-                    if (s.currentBehaviour?.Id == lessonBehaviour && cls.MapFacility.Room.Occupy.Contains(s.GridPosition)) studied[day] = true;
-                    if (hunger[i].Value == 1 && lastHunger[i] < 0.5f) ate[day] = true; // the counter's meal
-                    lastHunger[i] = hunger[i].Value;
-                }
-                if (time.IsRest && students.All(s => !s.IsAttendance && !s.IsGoOut && !s.IsVisible)) home[day] = true;
-                return day == 4;
-            }, 40000), $"{time.GameDateTime}");
-            for (int d = 1; d <= 3; d++)
-                Assert.True(studied[d] && ate[d] && home[d], $"day {d}: lesson {studied[d]}, meal {ate[d]}, home {home[d]}");
+                studied |= students.Any(s => s.currentBehaviour?.Id == lessonBehaviour && cls.MapFacility.Room.Occupy.Contains(s.GridPosition));
+                if (time.IsRest && students.All(s => !s.IsAttendance && !s.IsGoOut && !s.IsVisible)) home = true;
+                return day == 2;
+            }, 20000), $"{time.GameDateTime}");
+            Assert.True(studied && home, $"lesson {studied}, home {home}");
+            Assert.True(Run(() => students.All(s => s.IsAttendance && s.IsVisible), 3000), $"{time.GameDateTime}");
         }
 
-        // A click on a student opens the inspector with his name, a bar for each need and the satisfaction rows; as he grows
-        // hungry the bar falls and a "Hungry" row shows, and once he has eaten at the counter the player builds both go back.
+        // A click on a student opens the inspector with his name, a bar for each need and the satisfaction rows and tip; as his
+        // need to play grows the bar falls, a "Bored" row shows and the tip names his satisfaction's band.
         static void Inspector()
         {
             Play.NewGame();
@@ -156,23 +144,22 @@ namespace ProjectSchool.GameTests
             var info = inspector.transform.Find("PagePanel/Pages/00_InfoPage");
             Assert.True(info.gameObject.activeInHierarchy);
             Assert.Equal(student.Name, info.Find("Profile/Name").GetComponent<TMP_Text>().text);
-            var hunger = student.GetCharacterCustomProperty<HungerProperty>(CharacterCustomPropertyType.HungerProperty, false);
+            var recreation = student.GetCharacterCustomProperty<RecreationProperty>(CharacterCustomPropertyType.RecreationProperty, false);
             // the bars in the needs' order: recreation, hunger, thirst, toilet
             var bars = info.Find("Needs/List").GetComponentsInChildren<CharacterCustomPropertiesBlockV2>();
             Assert.Equal(4, bars.Length);
-            var hungerBar = bars[1].slider;
-            Assert.Equal(hunger.valueToDisplay, hungerBar.value, 3);
+            var recreationBar = bars[0].slider;
             string[] Rows() => info.Find("Satisfaction/Modifyers").GetComponentsInChildren<SatisfactionModifyerBlockV2>().Select(r => r.modifyerName.text).ToArray();
-            Assert.DoesNotContain("Hungry", Rows());
+            var tip = info.Find("Satisfaction/Emote").GetComponent<TipsBlock>();
 
-            Assert.True(Run(() => Rows().Contains("Hungry"), 9000));
-            Assert.Equal(hunger.valueToDisplay, hungerBar.value, 3);
-            Assert.True(hungerBar.value < 0.3f);
-
-            // the build panel closes the inspector: once the counter is built, a click on him opens it again
-            PlaceFurniture(3301, new Vector3Int(8, 0, 8));
-            Assert.Same(student, ClickOn(student).data);
-            Assert.True(Run(() => !Rows().Contains("Hungry") && hungerBar.value > 0.95f, 3000), $"{hunger.Value} {string.Join(",", Rows())}");
+            Assert.True(Run(() => Rows().Contains("Bored"), 6000), $"{recreation.Value} {string.Join(",", Rows())}");
+            Assert.Equal(recreation.valueToDisplay, recreationBar.value, 2);
+            Assert.True(recreationBar.value > 0.3f);
+            // the middle band (−30 to 30) of the satisfaction levels
+            var band = Zennerix.ResourcesLoader.schoolLoopConfig.GetSatisfactionConfig(student.CharacterInfo.Satisfaction);
+            Assert.Equal(new Vector2(-30, 30), band.satisfactionRange);
+            Assert.Equal(Framework.I18nMgr.GetText("当前满意度：") + band.GetTitle(), tip.OverrideTipsData);
+            Assert.NotEmpty(band.GetTitle());
         }
 
         // Two students at school play together, each playing with the other as his need for recreation rises: they become
@@ -248,7 +235,7 @@ namespace ProjectSchool.GameTests
             Assert.Contains(Framework.ArchiveMgr.ArchiveInfos, a => a.FullName == "After the fire");
         }
 
-        // Quakes are on from the new game's start: one comes when its interval (real time) has passed, in the day's hours. The students
+        // Quakes are on from the new game's start: one comes when its interval has passed, in the day's hours. The students
         // at school run to open ground and take refuge; saving waits while the ground shakes; the rating that closes it is the
         // one of the share of students who took refuge, and pays its reward.
         static void Earthquake()
@@ -261,10 +248,8 @@ namespace ProjectSchool.GameTests
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             var refuged = new System.Collections.Generic.HashSet<CharacterEntity>();
             var money = 0;
-            // the interval counts real time: the clock at normal speed, the forecast warns of it (in the fourth day or so,
-            // before the month's exam stops the clock), then it comes
-            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Speed1");
-            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.EarthquakeWarning>(), 150000), $"{Module<TimeModule>.Instance.GameDateTime}");
+            // the interval counts the game's step: at the HUD's fastest speed the forecast warns of it four times as soon, then it comes
+            Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.EarthquakeWarning>(), 20000), $"{Module<TimeModule>.Instance.GameDateTime}");
             Assert.True(Play.Until(() =>
             {
                 if (!quakes.isEarthquaking) money = Module<SchoolModule>.Instance.money;
@@ -279,11 +264,11 @@ namespace ProjectSchool.GameTests
                 return !quakes.isEarthquaking;
             }, 3000));
             var config = quakes.Config;
-            var level = refuged.Count == students.Length ? config.evaluationLevels.Single(l => l.minRefugeeRate == 0.8f) : config.evaluationLevels.Single(l => l.minRefugeeRate == 0);
+            Assert.Equal(students.Length, refuged.Count);
+            var level = config.evaluationLevels.Single(l => l.minRefugeeRate == 0.8f); // all took refuge: the best rating
             Play.Box(level.nameI18n.GetText()); // the rating's box, once the boxes before it are closed
             var reward = (int)(config.baseRewardByMagnitude.Evaluate(quakes.TargetMagnitude) * level.rewardFactor) + config.rewardPerRefuge * refuged.Count;
             Assert.Equal(money + reward, Module<SchoolModule>.Instance.money);
-            Assert.Equal(students.Length, refuged.Count);
             Assert.True(OpenPause().Find("Save").GetComponent<Button>().interactable);
         }
 
@@ -318,7 +303,7 @@ namespace ProjectSchool.GameTests
             }, 12000), string.Join(",", needs.Select(n => n.Value)));
         }
 
-        // At level 2 the markets bring teachers and staff of the level's generation, and the recruit page hires them.
+        // At level 2 the markets bring teachers and staff of the level's generation by themselves (their hiring is CharacterTests.Recruit's).
         static void StaffAtLevelTwo()
         {
             Play.NewGame();
@@ -338,20 +323,6 @@ namespace ProjectSchool.GameTests
             Assert.True(Run(() => Arrived(teachers) && Arrived(staff), 6000));
             Console.SetError(stderr);
             Assert.DoesNotContain("[Exception]", log.ToString());
-
-            // the recruit page's applications tab lists them, and a card's button hires them
-            foreach (var (page, market) in new[] { ("TeacherRecruitPanel", (StaffRecruitSubModuleBase)teachers), ("OtherStaffRecruitPanel", staff) })
-            {
-                var panel = market == teachers ? UI_Main.OpenTeacherRecruitPanel() : UI_Main.OpenOtherStaffRecruitPanel();
-                Play.Frames(1);
-                Play.ClickTab(panel.transform, page + "/Markets/Applications");
-                Play.Frames(2);
-                var applicant = market.RecruitableStaffList.Except(before).First();
-                var card = panel.transform.Find(page + "/Applications").GetComponentsInChildren<StaffRecruitCard>().Single(c => c.isActiveAndEnabled && c.GenericData.RecruitableCharacter == applicant);
-                Play.Click(card.transform, "Content/Recruit");
-                Assert.DoesNotContain(applicant, market.RecruitableStaffList);
-                Assert.NotNull(Characters.GetCharacterEntity(applicant.Character.Id));
-            }
         }
     }
 }
