@@ -235,7 +235,7 @@ namespace ProjectSchool.GameTests
             Assert.Contains(Framework.ArchiveMgr.ArchiveInfos, a => a.FullName == "After the fire");
         }
 
-        // Quakes are on from the new game's start: one comes when its interval has passed, in the day's hours. The students
+        // Quakes are on from the new game's start: one comes when its interval (real time) has passed, in the day's hours. The students
         // at school run to open ground and take refuge; saving waits while the ground shakes; the rating that closes it is the
         // one of the share of students who took refuge, and pays its reward.
         static void Earthquake()
@@ -248,8 +248,10 @@ namespace ProjectSchool.GameTests
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             var refuged = new System.Collections.Generic.HashSet<CharacterEntity>();
             var money = 0;
-            // the interval counts the game's step: at the HUD's fastest speed the forecast warns of it four times as soon, then it comes
-            Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.EarthquakeWarning>(), 20000), $"{Module<TimeModule>.Instance.GameDateTime}");
+            // the interval counts real time: the clock at normal speed, the forecast warns of it (in the fourth day or so,
+            // before the month's exam stops the clock), then it comes
+            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Speed1");
+            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.EarthquakeWarning>(), 150000), $"{Module<TimeModule>.Instance.GameDateTime}");
             Assert.True(Play.Until(() =>
             {
                 if (!quakes.isEarthquaking) money = Module<SchoolModule>.Instance.money;
