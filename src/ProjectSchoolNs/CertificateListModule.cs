@@ -24,6 +24,11 @@ namespace ProjectSchoolNs
             // Both events share one handler because either change needs the same full rebuild.
             Module<CultivationModule>.Instance.OnStuffUnlockCertification += OnStuffUnlockCertification;
             Module<CultivationModule>.Instance.OnStuffCompleteCertification += OnStuffUnlockCertification;
+            // What was unlocked while the page was hidden shows once it is enabled again.
+            if (data != null)
+            {
+                SetData(data);
+            }
         }
 
         private void OnStuffUnlockCertification(Staff staff, CertificateItem certificateItem)
