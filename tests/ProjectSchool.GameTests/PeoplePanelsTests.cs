@@ -133,5 +133,23 @@ namespace ProjectSchool.GameTests
             Assert.True(staff.GetAbilityValueFromType(StaffAbilityType.ResearchingAbility) >= ability + plan.Widget.growUp - 0.01f);
             Play.Box("进修完成");
         }
+
+        [Fact]
+        public void TheClockOpensTheTimetableWithTheClasssDay() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(Timetable));
+
+        static void Timetable()
+        {
+            Play.NewGame();
+            var cls = Play.BuildOrganization(6, 2, 2, 3, 3); // OrganizationPlayTests builds it from the facility tab
+            // the HUD's clock opens the data panel on its timetable: a row for the classrooms, with the blocks of today's lessons
+            Play.Click(Object.FindObjectOfType<ClockWidgetUI>().transform, "Button");
+            Play.Frames(2);
+            var hud = UI_Main.Instance;
+            Assert.Same(hud.dataPanel, hud.currentState);
+            var page = hud.dataPanel.transform.Find("Pages/时间表");
+            Assert.True(page.gameObject.activeInHierarchy);
+            var row = Assert.Single(page.GetComponentsInChildren<DataScheduleBlock>(), r => r.NameText.text == cls.GetOrganizationTemplateName());
+            Assert.NotEmpty(row.RootRect.GetComponentsInChildren<ScheduleEventBlock>());
+        }
     }
 }
