@@ -151,5 +151,57 @@ namespace ProjectSchool.GameTests
             var row = Assert.Single(page.GetComponentsInChildren<DataScheduleBlock>(), r => r.NameText.text == cls.GetOrganizationTemplateName());
             Assert.NotEmpty(row.RootRect.GetComponentsInChildren<ScheduleEventBlock>());
         }
+
+        /// <summary>The game paused, the camera panned until the cursor is on the floor where the character stands, a left click.</summary>
+        static CharacterInspecterV2 ClickOn(CharacterEntity character)
+        {
+            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Pause");
+            var input = Module<MapModule>.Instance.MapInputSubModule;
+            var rig = Module<ProjectSchoolNs.CameraNs.CameraModule>.Instance.MainControl.Transform;
+            for (int i = 0; i < 20; i++)
+            {
+                var delta = character.Position - input.worldMousePosition;
+                if (new Vector2(delta.x, delta.z).magnitude < 0.1f) break;
+                rig.position += new Vector3(delta.x, 0, delta.z);
+                Play.Frames(30);
+            }
+            Play.LeftClick();
+            return ObjectInspectorPanel.Instance.GetComponentInChildren<CharacterInspecterV2>();
+        }
+
+        [Fact]
+        public void AStudentInHisClassroomInABuildingIsClickedAndInspected() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(StudentInClassroom));
+
+        static void StudentInClassroom()
+        {
+            Play.NewGame();
+            // a building with a classroom and its class of two (OrganizationPlayTests and CourseTests play them)
+            var map = Module<MapModule>.Instance;
+            var building = map.BuildingSubModule.CreateBuilding(FrameworkNs.UtilitiesNs.Utilities.NewUniqueLongId(), 1);
+            map.AddBuildingPoints(building, Enumerable.Range(1, 8).SelectMany(x => Enumerable.Range(1, 8).Select(z => new Vector3Int(x, 0, z))).ToList(), BuildingSubModule.GetBuildingStyleById(1));
+            var cls = (Class)Play.BuildOrganization(6, 2, 2, 3, 3);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
+            Assert.All(students, s => Assert.True(cls.ClassMember.SetupCharacter(s)));
+            MissionTests.CloseTheMilestones();
+            // the day runs into the afternoon, a student in the classroom
+            var time = Module<TimeModule>.Instance;
+            CharacterEntity student = null;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                student = time.DayTime < 13 * 60 + 40 ? null : students.FirstOrDefault(s => s.IsVisible && cls.MapFacility.Room.Occupy.Contains(s.GridPosition));
+                return student != null;
+            }, 20000));
+            // the full walls hide his feet behind the room's wall: the wall key half-hides them, and a click at his feet opens his inspector
+            UnityEngine.InputSystem.Keyboard.current.Press(UnityEngine.InputSystem.Key.Tab);
+            Play.Frames(1);
+            UnityEngine.InputSystem.Keyboard.current.Release(UnityEngine.InputSystem.Key.Tab);
+            Assert.Equal(WallShowType.halfHide, map.WallSubModule.CurrentType);
+            var inspector = ClickOn(student);
+            Assert.Same(student, map.MapSelecterSubModule.selectTarget);
+            Assert.Same(student, inspector.data);
+        }
     }
 }
