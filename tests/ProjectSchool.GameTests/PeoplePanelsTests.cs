@@ -203,5 +203,38 @@ namespace ProjectSchool.GameTests
             Assert.Same(student, map.MapSelecterSubModule.selectTarget);
             Assert.Same(student, inspector.data);
         }
+
+        /// <summary>Frames at the HUD's fastest speed until done.</summary>
+        static bool Run(System.Func<bool> done, int maxFrames)
+        {
+            var time = Module<TimeModule>.Instance;
+            return Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                return done();
+            }, maxFrames);
+        }
+
+        [Fact]
+        public void AStudentOfTheLocalSourceIsLivelyAndHisInspectorShowsTheTagAndTheBuffWhileItLasts() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(TagsAndBuffs));
+
+        static void TagsAndBuffs()
+        {
+            Play.NewGame();
+            var student = Play.RecruitStudent(); // as the recruit page admits him (CharacterTests.Recruit)
+            var gate = Module<MapModule>.Instance.MaplandSubModule.schoolGates[0].transform.position;
+            Assert.True(Run(() => student.IsVisible && Vector3.Distance(student.Position, gate) > 4, 4000));
+            // a click on him: his info page shows the source's tag and the excitement it gives him on arrival
+            var tags = ClickOn(student).transform.Find("PagePanel/Pages/00_InfoPage/Tags");
+            Assert.Equal(new[] { "活泼" }, tags.GetComponentsInChildren<CharacterTagBlock>().Select(b => b.TagName.text));
+            Assert.Equal(new[] { "兴奋" }, tags.GetComponentsInChildren<CharacterBuffBlock>().Select(b => b.BuffName.text));
+            // the buff's row goes once it has run out
+            Assert.True(Run(() => student.CharacterInfo.Buffs.Count == 0, 20000));
+            Play.Frames(2);
+            Assert.True(tags.gameObject.activeInHierarchy);
+            Assert.Empty(tags.GetComponentsInChildren<CharacterBuffBlock>(true));
+            Assert.Single(tags.GetComponentsInChildren<CharacterTagBlock>(true));
+        }
     }
 }
