@@ -236,5 +236,58 @@ namespace ProjectSchool.GameTests
             Assert.Empty(tags.GetComponentsInChildren<CharacterBuffBlock>(true));
             Assert.Single(tags.GetComponentsInChildren<CharacterTagBlock>(true));
         }
+
+        [Fact]
+        public void TheSchoolsUniformIsChosenInItsSettingsWornAndKeptAfterALoad() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(Uniform));
+
+        static void Uniform()
+        {
+            Play.NewGame();
+            Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke(); // the user agreement's question (SaveLoadTests)
+            var school = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance;
+            var student = Play.RecruitStudent();
+            // he comes in the default uniform of his sex
+            long Suit() => Characters.GetCharacterEntity(student.Id).CharacterInfo.Appearance.Suit;
+            Assert.Equal(student.CharacterInfo.Sex == Sex.female ? school.femaleSuitID : school.maleSuitID, Suit());
+            Assert.True(CharacterPartSubModule.GetPartGroup(Suit(), out var worn));
+            Assert.Equal(2, worn.GetParts().Count);
+
+            // Data → overview → the school's settings: the school uniform (校服) picked for boys and girls, then confirmed
+            Play.Click(UI_Main.Instance.transform, "MainUIPanel/SchoolInfoPanel/Data");
+            Play.Click(UI_Main.Instance.dataPanel.transform.Find("Pages/概览"), "ModifySchoolInfo");
+            var settings = UI_Main.Instance.schoolConfigPanel;
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState == settings, 120));
+            var click = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+            settings.maleUniformsGroupCtr.toggles[settings.maleUniform.FindIndex(g => g.Id == 5001)].OnPointerClick(click);
+            settings.femaleUniformsGroupCtr.toggles[settings.femaleUniform.FindIndex(g => g.Id == 5001)].OnPointerClick(click);
+            settings.shcoolNameInputField.text = "星光学园"; // the settings keep no school without a name (MissionTests)
+            Play.Click(settings.transform, "Confirm");
+            Assert.True(Play.Until(() => !settings.sceneSchool.activeSelf, 120));
+            Assert.Equal(5001, Suit());
+
+            // saved from the pause menu and loaded from the main menu (SaveLoadTests): the choice and the uniform he wears are kept
+            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            var pause = Object.FindObjectOfType<PauseUIPanel>().transform;
+            Play.Click(pause, "Save");
+            Play.Click(Object.FindObjectOfType<ArchiveUIPanel>().transform, "NewSave");
+            Play.Click(Object.FindObjectOfType<SaveArchivePanel>().transform, "Confirm");
+            Play.Frames(1);
+            Play.Click(Object.FindObjectOfType<ArchiveUIPanel>().transform, "Close");
+            Play.Click(pause, "MainMenu");
+            Play.Frames(1);
+            Object.FindObjectsOfType<CommonMessageBox>().SelectMany(box => box.GetComponentsInChildren<Button>())
+                .First(b => b.GetComponentInChildren<TMPro.TMP_Text>()?.text == FrameworkNs.Framework.I18nMgr.GetText("返回")).onClick.Invoke();
+            Assert.True(Play.Until(ProjectSchoolHost.Program.MainMenuOpen));
+            Play.Click(Object.FindObjectOfType<StartMainPanel>().transform, "MainMenu/LoadGame");
+            var load = Object.FindObjectOfType<ArchiveUIPanel>().transform;
+            Play.Click(load.Find("List/Content").GetChild(0), "");
+            Play.Click(load, "Detail/Load");
+            Assert.True(Play.Until(() => FrameworkNs.Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
+            school = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance;
+            Assert.Equal(5001, school.maleSuitID);
+            Assert.Equal(5001, school.femaleSuitID);
+            Assert.Contains(Module<ClothModule>.Instance.unlockSet, g => g.Id == 5001);
+            Assert.Equal(5001, Suit());
+        }
     }
 }
