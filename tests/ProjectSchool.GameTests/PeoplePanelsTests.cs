@@ -289,5 +289,34 @@ namespace ProjectSchool.GameTests
             Assert.Contains(Module<ClothModule>.Instance.unlockSet, g => g.Id == 5001);
             Assert.Equal(5001, Suit());
         }
+
+        [Fact]
+        public void ACertificateEarnedByResearchShowsOnTheInspectorOfTheTeacherSelectedBefore() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(Certificate));
+
+        static void Certificate()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            var room = Room(3, 2);
+            var teacher = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
+            Assert.True(room.JobSlotDict.Values.First().SetupCharacter(teacher)); // OrganizationPlayTests seats her
+            Play.Frames(5);
+            // the research panel: the first node researched, and the teacher's row selects her
+            Play.ClickTab(hud.MainButtonPanel.transform, "Research");
+            Play.Frames(5);
+            var stage = hud.technologyPanel.transform.Find("StageGraph/Content");
+            Play.Click(Enumerable.Range(0, stage.childCount).Select(stage.GetChild).First(b => b.GetComponent<TechnologyElementUI>().GetDataObject() is Zennerix.School.Subject.TechnologyNode n && n.Id == 2301), "Research");
+            hud.technologyPanel.GetComponentsInChildren<ResearchTeacherUIElement>().Single(r => r.GenericData.CharacterEntity == teacher).GetComponent<Button>().onClick.Invoke();
+            Play.Frames(2);
+            var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<CharacterInspecterV2>();
+            Assert.Same(teacher, inspector.data);
+            // her research earns her the researcher's certificate; her inspector's training page lists it
+            Assert.True(Run(() => ((Staff)teacher.Job).Certificates.Count > 0, 4000));
+            Play.Click(inspector.transform, "PagePanel/Tags/01_CultivationPage");
+            Play.Frames(2);
+            var certificates = inspector.transform.Find("PagePanel/Pages/01_CultivationPage/Certificates");
+            Assert.True(certificates.gameObject.activeInHierarchy);
+            Assert.Single(certificates.GetComponentsInChildren<CertificateUIBlock_detail>());
+        }
     }
 }
