@@ -15,7 +15,8 @@ using Zennerix.CharacterSystem;
 
 namespace ProjectSchool.GameTests
 {
-    // The people's panels: the teacher and staff lists, training plans, tags and buffs, uniforms, the assistant, the clock.
+    // The people's panels: the teacher and staff lists, training plans and certificates, a student inside a building, tags and
+    // buffs, the school's uniform, the clock's timetable.
     public class PeoplePanelsTests
     {
         static CharacterModule Characters => Module<CharacterModule>.Instance;
