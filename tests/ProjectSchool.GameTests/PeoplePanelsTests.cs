@@ -1,0 +1,323 @@
+using System.Linq;
+using FrameworkNs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.CertificateNs;
+using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.OrganizationalNs;
+using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.UINs;
+using ProjectSchoolNs.UINs.CharacterNs;
+using ProjectSchoolNs.WorldNs;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Zennerix.CharacterSystem;
+
+namespace ProjectSchool.GameTests
+{
+    // The people's panels: the teacher and staff lists, training plans and certificates, a student inside a building, tags and
+    // buffs, the school's uniform, the clock's timetable.
+    public class PeoplePanelsTests
+    {
+        static CharacterModule Characters => Module<CharacterModule>.Instance;
+
+        /// <summary>The HUD's data button, then the overview's button of that list.</summary>
+        static void OpenList(string button)
+        {
+            UI_Main.Instance.PopAllStates();
+            Play.Click(Object.FindObjectOfType<SchoolInfoPanel>().transform, "Data");
+            Play.Frames(2);
+            Play.Click(UI_Main.Instance.dataPanel.transform, "Pages/概览/" + button);
+            Play.Frames(2);
+        }
+
+        static CharacterEntity[] Listed(UIPanelBase panel) => panel.GetComponentsInChildren<CharacterCardV2>().Select(c => c.curCharacter).ToArray();
+
+        [Fact]
+        public void TheTeacherAndStaffListsOpenListFilterAndRecruit() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(StaffLists));
+
+        static void StaffLists()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            // Data → overview → Teachers: the list opens empty; its recruit button opens the teacher market, where one is hired
+            OpenList("Teachers");
+            Assert.Same(hud.staffPanel, hud.currentState);
+            var president = Assert.Single(Listed(hud.staffPanel));
+            Play.Click(hud.staffPanel.transform, "Recruit");
+            Play.Frames(2);
+            var market = hud.currentState.transform.Find("TeacherRecruitPanel/Page0");
+            Play.Click(market, "Confirm");
+            Play.Frames(2);
+            Play.Click(market.GetComponentsInChildren<StaffRecruitCard>().Single(c => c.isActiveAndEnabled).transform, "Content/Recruit");
+            var teacher = Assert.Single(Characters.TeacherSubModule.staffList, c => c != president);
+            // the list shows her under All and under her subject's tab, not under another's
+            OpenList("Teachers");
+            Assert.Equal(new[] { president, teacher }.ToHashSet(), Listed(hud.staffPanel).ToHashSet());
+            var tabs = new[] { "Science", "Culture", "Sports", "Arts" };
+            var own = tabs[(int)((Teacher)teacher.Job).CategoryType];
+            Play.ClickTab(hud.staffPanel.transform, "Tabs/" + own);
+            Play.Frames(2);
+            Assert.Contains(teacher, Listed(hud.staffPanel));
+            Play.ClickTab(hud.staffPanel.transform, "Tabs/" + tabs.First(t => t != own));
+            Play.Frames(2);
+            Assert.DoesNotContain(teacher, Listed(hud.staffPanel));
+
+            // Data → overview → Staff: the security guard hired from its recruit button is listed under All and under the guards' tab
+            OpenList("Staff");
+            Assert.Same(hud.otherStaffPanel, hud.currentState);
+            Assert.Empty(Listed(hud.otherStaffPanel));
+            Play.Click(hud.otherStaffPanel.transform, "Recruit");
+            Play.Frames(2);
+            market = hud.currentState.transform.Find("OtherStaffRecruitPanel/Page0");
+            Play.Click(market, "Confirm");
+            Play.Frames(2);
+            Play.Click(market.GetComponentsInChildren<StaffRecruitCard>().Single(c => c.isActiveAndEnabled).transform, "Content/Recruit");
+            var guard = Assert.Single(Characters.OtherStaffSubModule.staffList);
+            OpenList("Staff");
+            Play.ClickTab(hud.otherStaffPanel.transform, "Tabs/Security");
+            Play.Frames(2);
+            Assert.Equal(new[] { guard }, Listed(hud.otherStaffPanel));
+        }
+
+        /// <summary>A room of the template with its desk, as the organization builder and the furniture tab put them.</summary>
+        static Organization Room(long templateId, int at)
+        {
+            var organization = Play.BuildOrganization(templateId, at, 2, 2, 2);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(at, 0, 2), default, Vector3.one);
+            Assert.True(Play.Until(() => organization.isEnable, 120));
+            return organization;
+        }
+
+        [Fact]
+        public void ATeacherIsSentToTrainingFromHerResearchRowAndTheRoundRaisesHerAbility() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(Training));
+
+        static void Training()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            // the academic office holds the training places; the research room its researcher (OrganizationPlayTests builds and seats them)
+            Room(2, 6);
+            var room = Room(3, 2);
+            var teacher = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
+            Assert.True(room.JobSlotDict.Values.First().SetupCharacter(teacher));
+            Play.Frames(5);
+
+            // the research panel's row of the teacher offers training at one of the two free places
+            Play.ClickTab(hud.MainButtonPanel.transform, "Research");
+            Play.Frames(5);
+            var row = hud.technologyPanel.GetComponentsInChildren<ResearchTeacherUIElement>().Single(r => r.GenericData.CharacterEntity == teacher);
+            row.GetComponent<Button>().onClick.Invoke();
+            Play.Frames(2);
+            var item = Object.FindObjectOfType<CommonUIMenu>().GetComponentsInChildren<CommonUIMenuItem>().Single();
+            Assert.Equal("去进修(0/2)", item.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+            item.GetComponent<Button>().onClick.Invoke();
+            Play.Frames(2);
+            // the start panel, on her research ability, starts one round
+            var start = Assert.IsType<CultivationStartPanel>(hud.currentState);
+            var staff = (Staff)teacher.Job;
+            var ability = staff.GetAbilityValueFromType(StaffAbilityType.ResearchingAbility);
+            Play.Click(start.transform, "Confirm");
+            var cultivation = Module<CultivationModule>.Instance;
+            Assert.True(cultivation.TryGetCultivationPlan(teacher.Id, out var plan));
+            Assert.Equal(CultivationPlanState.cultivating, plan.State);
+            Play.PressCancel();
+
+            // the days run at the fastest speed: the plan progresses until the round ends and raises her ability
+            var time = Module<TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
+                return !cultivation.IsCultivating(teacher);
+            }, 40000));
+            Assert.True(staff.GetAbilityValueFromType(StaffAbilityType.ResearchingAbility) >= ability + plan.Widget.growUp - 0.01f);
+            Play.Box("进修完成");
+        }
+
+        [Fact]
+        public void TheClockOpensTheTimetableWithTheClasssDay() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(Timetable));
+
+        static void Timetable()
+        {
+            Play.NewGame();
+            var cls = Play.BuildOrganization(6, 2, 2, 3, 3); // OrganizationPlayTests builds it from the facility tab
+            // the HUD's clock opens the data panel on its timetable: a row for the classrooms, with the blocks of today's lessons
+            Play.Click(Object.FindObjectOfType<ClockWidgetUI>().transform, "Button");
+            Play.Frames(2);
+            var hud = UI_Main.Instance;
+            Assert.Same(hud.dataPanel, hud.currentState);
+            var page = hud.dataPanel.transform.Find("Pages/时间表");
+            Assert.True(page.gameObject.activeInHierarchy);
+            var row = Assert.Single(page.GetComponentsInChildren<DataScheduleBlock>(), r => r.NameText.text == cls.GetOrganizationTemplateName());
+            Assert.NotEmpty(row.RootRect.GetComponentsInChildren<ScheduleEventBlock>());
+        }
+
+        /// <summary>The game paused, the camera panned until the cursor is on the floor where the character stands, a left click.</summary>
+        static CharacterInspecterV2 ClickOn(CharacterEntity character)
+        {
+            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Pause");
+            var input = Module<MapModule>.Instance.MapInputSubModule;
+            var rig = Module<ProjectSchoolNs.CameraNs.CameraModule>.Instance.MainControl.Transform;
+            for (int i = 0; i < 20; i++)
+            {
+                var delta = character.Position - input.worldMousePosition;
+                if (new Vector2(delta.x, delta.z).magnitude < 0.1f) break;
+                rig.position += new Vector3(delta.x, 0, delta.z);
+                Play.Frames(30);
+            }
+            Play.LeftClick();
+            return ObjectInspectorPanel.Instance.GetComponentInChildren<CharacterInspecterV2>();
+        }
+
+        [Fact]
+        public void AStudentInHisClassroomInABuildingIsClickedAndInspected() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(StudentInClassroom));
+
+        static void StudentInClassroom()
+        {
+            Play.NewGame();
+            // a building with a classroom and its class of two (OrganizationPlayTests and CourseTests play them)
+            var map = Module<MapModule>.Instance;
+            var building = map.BuildingSubModule.CreateBuilding(FrameworkNs.UtilitiesNs.Utilities.NewUniqueLongId(), 1);
+            map.AddBuildingPoints(building, Enumerable.Range(1, 8).SelectMany(x => Enumerable.Range(1, 8).Select(z => new Vector3Int(x, 0, z))).ToList(), BuildingSubModule.GetBuildingStyleById(1));
+            var cls = (Class)Play.BuildOrganization(6, 2, 2, 3, 3);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
+            Assert.All(students, s => Assert.True(cls.ClassMember.SetupCharacter(s)));
+            MissionTests.CloseTheMilestones();
+            // the day runs into the afternoon, a student in the classroom
+            var time = Module<TimeModule>.Instance;
+            CharacterEntity student = null;
+            Assert.True(Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                student = time.DayTime < 13 * 60 + 40 ? null : students.FirstOrDefault(s => s.IsVisible && cls.MapFacility.Room.Occupy.Contains(s.GridPosition));
+                return student != null;
+            }, 20000));
+            // the full walls hide his feet behind the room's wall: the wall key half-hides them, and a click at his feet opens his inspector
+            UnityEngine.InputSystem.Keyboard.current.Press(UnityEngine.InputSystem.Key.Tab);
+            Play.Frames(1);
+            UnityEngine.InputSystem.Keyboard.current.Release(UnityEngine.InputSystem.Key.Tab);
+            Assert.Equal(WallShowType.halfHide, map.WallSubModule.CurrentType);
+            var inspector = ClickOn(student);
+            Assert.Same(student, map.MapSelecterSubModule.selectTarget);
+            Assert.Same(student, inspector.data);
+        }
+
+        /// <summary>Frames at the HUD's fastest speed until done.</summary>
+        static bool Run(System.Func<bool> done, int maxFrames)
+        {
+            var time = Module<TimeModule>.Instance;
+            return Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                return done();
+            }, maxFrames);
+        }
+
+        [Fact]
+        public void AStudentOfTheLocalSourceIsLivelyAndHisInspectorShowsTheTagAndTheBuffWhileItLasts() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(TagsAndBuffs));
+
+        static void TagsAndBuffs()
+        {
+            Play.NewGame();
+            var student = Play.RecruitStudent(); // as the recruit page admits him (CharacterTests.Recruit)
+            var gate = Module<MapModule>.Instance.MaplandSubModule.schoolGates[0].transform.position;
+            Assert.True(Run(() => student.IsVisible && Vector3.Distance(student.Position, gate) > 4, 4000));
+            // a click on him: his info page shows the source's tag and the excitement it gives him on arrival
+            var tags = ClickOn(student).transform.Find("PagePanel/Pages/00_InfoPage/Tags");
+            Assert.Equal(new[] { "活泼" }, tags.GetComponentsInChildren<CharacterTagBlock>().Select(b => b.TagName.text));
+            Assert.Equal(new[] { "兴奋" }, tags.GetComponentsInChildren<CharacterBuffBlock>().Select(b => b.BuffName.text));
+            // the buff's row goes once it has run out
+            Assert.True(Run(() => student.CharacterInfo.Buffs.Count == 0, 20000));
+            Play.Frames(2);
+            Assert.True(tags.gameObject.activeInHierarchy);
+            Assert.Empty(tags.GetComponentsInChildren<CharacterBuffBlock>(true));
+            Assert.Single(tags.GetComponentsInChildren<CharacterTagBlock>(true));
+        }
+
+        [Fact]
+        public void TheSchoolsUniformIsChosenInItsSettingsWornAndKeptAfterALoad() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(Uniform));
+
+        static void Uniform()
+        {
+            Play.NewGame();
+            Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke(); // the user agreement's question (SaveLoadTests)
+            var school = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance;
+            var student = Play.RecruitStudent();
+            // he comes in the default uniform of his sex
+            long Suit() => Characters.GetCharacterEntity(student.Id).CharacterInfo.Appearance.Suit;
+            Assert.Equal(student.CharacterInfo.Sex == Sex.female ? school.femaleSuitID : school.maleSuitID, Suit());
+            Assert.True(CharacterPartSubModule.GetPartGroup(Suit(), out var worn));
+            Assert.Equal(2, worn.GetParts().Count);
+
+            // Data → overview → the school's settings: the school uniform (校服) picked for boys and girls, then confirmed
+            Play.Click(UI_Main.Instance.transform, "MainUIPanel/SchoolInfoPanel/Data");
+            Play.Click(UI_Main.Instance.dataPanel.transform.Find("Pages/概览"), "ModifySchoolInfo");
+            var settings = UI_Main.Instance.schoolConfigPanel;
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState == settings, 120));
+            var click = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+            settings.maleUniformsGroupCtr.toggles[settings.maleUniform.FindIndex(g => g.Id == 5001)].OnPointerClick(click);
+            settings.femaleUniformsGroupCtr.toggles[settings.femaleUniform.FindIndex(g => g.Id == 5001)].OnPointerClick(click);
+            settings.shcoolNameInputField.text = "星光学园"; // the settings keep no school without a name (MissionTests)
+            Play.Click(settings.transform, "Confirm");
+            Assert.True(Play.Until(() => !settings.sceneSchool.activeSelf, 120));
+            Assert.Equal(5001, Suit());
+
+            // saved from the pause menu and loaded from the main menu (SaveLoadTests): the choice and the uniform he wears are kept
+            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            var pause = Object.FindObjectOfType<PauseUIPanel>().transform;
+            Play.Click(pause, "Save");
+            Play.Click(Object.FindObjectOfType<ArchiveUIPanel>().transform, "NewSave");
+            Play.Click(Object.FindObjectOfType<SaveArchivePanel>().transform, "Confirm");
+            Play.Frames(1);
+            Play.Click(Object.FindObjectOfType<ArchiveUIPanel>().transform, "Close");
+            Play.Click(pause, "MainMenu");
+            Play.Frames(1);
+            Object.FindObjectsOfType<CommonMessageBox>().SelectMany(box => box.GetComponentsInChildren<Button>())
+                .First(b => b.GetComponentInChildren<TMPro.TMP_Text>()?.text == FrameworkNs.Framework.I18nMgr.GetText("返回")).onClick.Invoke();
+            Assert.True(Play.Until(ProjectSchoolHost.Program.MainMenuOpen));
+            Play.Click(Object.FindObjectOfType<StartMainPanel>().transform, "MainMenu/LoadGame");
+            var load = Object.FindObjectOfType<ArchiveUIPanel>().transform;
+            Play.Click(load.Find("List/Content").GetChild(0), "");
+            Play.Click(load, "Detail/Load");
+            Assert.True(Play.Until(() => FrameworkNs.Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
+            school = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance;
+            Assert.Equal(5001, school.maleSuitID);
+            Assert.Equal(5001, school.femaleSuitID);
+            Assert.Contains(Module<ClothModule>.Instance.unlockSet, g => g.Id == 5001);
+            Assert.Equal(5001, Suit());
+        }
+
+        [Fact]
+        public void ACertificateEarnedByResearchShowsOnTheInspectorOfTheTeacherSelectedBefore() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(Certificate));
+
+        static void Certificate()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            var room = Room(3, 2);
+            var teacher = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2());
+            Assert.True(room.JobSlotDict.Values.First().SetupCharacter(teacher)); // OrganizationPlayTests seats her
+            Play.Frames(5);
+            // the research panel: the first node researched, and the teacher's row selects her
+            Play.ClickTab(hud.MainButtonPanel.transform, "Research");
+            Play.Frames(5);
+            var stage = hud.technologyPanel.transform.Find("StageGraph/Content");
+            Play.Click(Enumerable.Range(0, stage.childCount).Select(stage.GetChild).First(b => b.GetComponent<TechnologyElementUI>().GetDataObject() is Zennerix.School.Subject.TechnologyNode n && n.Id == 2301), "Research");
+            hud.technologyPanel.GetComponentsInChildren<ResearchTeacherUIElement>().Single(r => r.GenericData.CharacterEntity == teacher).GetComponent<Button>().onClick.Invoke();
+            Play.Frames(2);
+            var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<CharacterInspecterV2>();
+            Assert.Same(teacher, inspector.data);
+            // her research earns her the researcher's certificate; her inspector's training page lists it
+            Assert.True(Run(() => ((Staff)teacher.Job).Certificates.Count > 0, 4000));
+            Play.Click(inspector.transform, "PagePanel/Tags/01_CultivationPage");
+            Play.Frames(2);
+            var certificates = inspector.transform.Find("PagePanel/Pages/01_CultivationPage/Certificates");
+            Assert.True(certificates.gameObject.activeInHierarchy);
+            Assert.Single(certificates.GetComponentsInChildren<CertificateUIBlock_detail>());
+        }
+    }
+}
