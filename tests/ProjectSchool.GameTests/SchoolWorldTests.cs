@@ -72,5 +72,36 @@ namespace ProjectSchool.GameTests
             Assert.NotNull(icon.sprite);
             Assert.Contains(icon.sprite, new[] { tennki.Weater.dayIcon, tennki.Weater.nightIcon });
         }
+
+        [Fact]
+        public void ACleanerCalledByTheCleaningCabinetKeepsTheClassroomClean() => GameProcess.Run(typeof(SchoolWorldTests), nameof(Cleaning));
+
+        // The students' feet dirty the classroom's floor; the cleaning cabinet the player builds beside it calls an idle
+        // student, who finds the dirty ground, walks there and cleans it: the classroom's cleanliness goes back up.
+        static void Cleaning()
+        {
+            Play.NewGame();
+            var map = Module<MapModule>.Instance;
+            // a classroom with two students in its class, as CharacterLifeTests.SchoolDays sets it up
+            var cls = (ProjectSchoolNs.OrganizationalNs.Class)Play.BuildOrganization(6, 2, 2, 3, 3);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
+            Assert.All(students, s => Assert.True(cls.ClassMember.SetupCharacter(s)));
+            MissionTests.CloseTheMilestones();
+            // the cabinet, unlocked at the start, is bought from the build panel's furniture tab and set down beside the classroom
+            Assert.Equal(4401, Play.BuildFurniture(4401, new Vector3Int(6, 0, 3)).furniture.Id);
+            var room = Enumerable.Range(2, 3).SelectMany(x => Enumerable.Range(2, 3).Select(z => new Vector3Int(x, 0, z))).ToList();
+            float Mean() => room.Average(p => map.GetBlock(p).Cleanliness);
+            var cleaners = new HashSet<Zennerix.CharacterSystem.CharacterEntity>();
+            float low = 1;
+            Assert.True(RunFast(() =>
+            {
+                foreach (var student in students)
+                    if (student.currentBehaviour?.Id == 4401) cleaners.Add(student);
+                low = Mathf.Min(low, Mean());
+                return cleaners.Count > 0 && Mean() > low + 0.002f;
+            }, 60000), $"{cleaners.Count} {low} {Mean()}");
+            Assert.True(low < 1);
+        }
     }
 }
