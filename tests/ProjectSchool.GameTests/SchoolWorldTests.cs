@@ -38,9 +38,10 @@ namespace ProjectSchool.GameTests
             Play.NewGame();
             // the first month is spring: its modifier puts spring's talk into the students' talk
             Assert.Equal(Season.Spring, Module<MapModule>.Instance.SeasonModule.CurrentSeason);
-            var talk = Module<TalkModule>.Instance.GetTalkContent(CharacterJobType.student, null);
-            Assert.NotNull(talk);
-            Assert.Equal("春天到了，校园里的花都开了。", talk.DialogueChapters[0].DialogueBlocks[0].GetDialogue());
+            var talk = Assert.Single(Module<TalkModule>.Instance.TalkPool, t => t.KeyName == "SeasonTalk");
+            Assert.Equal("春天到了，校园里的花都开了。", talk.Block.config[0].DialogueChapters[0].DialogueBlocks[0].GetDialogue());
+            // a student's talk is drawn from it
+            Assert.NotNull(Module<TalkModule>.Instance.GetTalkContent(CharacterJobType.student, null));
         }
 
         [Fact]
@@ -58,12 +59,16 @@ namespace ProjectSchool.GameTests
             var weathers = new HashSet<TennkiConfig.Weather> { tennki.Weater.weather };
             tennki.OnWeaterChanged += () => weathers.Add(tennki.Weater.weather);
             var day = Module<TimeModule>.Instance.TotalDay;
+            float low = tennki.Temperature, high = tennki.Temperature;
             Assert.True(RunFast(() =>
             {
                 Assert.InRange(tennki.Temperature, range.x, range.y);
+                low = Mathf.Min(low, tennki.Temperature);
+                high = Mathf.Max(high, tennki.Temperature);
                 return Module<TimeModule>.Instance.TotalDay >= day + 2;
             }, 40000));
             Assert.True(weathers.Count > 1, string.Join(",", weathers));
+            Assert.True(high - low > 1, $"{low} {high}");
             // the widget shows the temperature in its band's colour and the weather's icon
             Play.Frames(2);
             var t = tennki.Temperature;
@@ -102,6 +107,75 @@ namespace ProjectSchool.GameTests
                 return cleaners.Count > 0 && Mean() > low + 0.002f;
             }, 60000), $"{cleaners.Count} {low} {Mean()}");
             Assert.True(low < 1);
+        }
+
+        [Fact]
+        public void AStudentLuredByTheArcadeSkipsSchoolAndADispatchBringsHimBack() => GameProcess.Run(typeof(SchoolWorldTests), nameof(Truancy));
+
+        // The arcade the player builds lures an idle student out to the internet cafe: past the absence time the HUD's
+        // reminder counts him; a staff member dispatched to the cafe on the city map brings him back.
+        static void Truancy()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            var map = Module<MapModule>.Instance;
+            var characters = Module<CharacterModule>.Instance;
+            var truancy = Module<SkipSchoolModule>.Instance;
+            // a classroom with two students in its class, as CharacterLifeTests.SchoolDays sets it up
+            var cls = (ProjectSchoolNs.OrganizationalNs.Class)Play.BuildOrganization(6, 2, 2, 3, 3);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
+            Assert.All(students, s => Assert.True(cls.ClassMember.SetupCharacter(s)));
+            MissionTests.CloseTheMilestones();
+            // the arcade, unlocked at the start, is bought from the build panel and set down where idle students gather
+            var gather = TiledMapTransfrom.WorldPosToGridPosToVector3Int(new Vector3(6, 0, 6)); // the wanderers' point
+            Assert.Equal(4402, Play.BuildFurniture(4402, gather + new Vector3Int(1, 0, 1)).furniture.Id);
+            // a research room with its researcher, and dispatch unlocked, as TechnologyClubDispatchTests.Dispatch sets them up
+            var lab = Play.BuildOrganization(3, 10, 2, 2, 2);
+            map.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(10, 0, 2), default, Vector3.one);
+            Assert.True(Play.Until(() => lab.isEnable, 120));
+            var staff = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());
+            Assert.True(lab.JobSlotDict.Values.First().SetupCharacter(staff));
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2301);
+            // the player leaves the build panel and closes the boxes the unlock brings
+            Play.PressCancel();
+            Play.PressCancel();
+            Play.Box("尊敬的校长").CloseButton.onClick.Invoke();
+            MissionTests.CloseTheMilestones(); // the staff member reaches the next milestone
+            var reminder = Object.FindObjectOfType<SkipSchoolReminder>();
+            Assert.NotEqual(ReminderUIPanel.Instance.Root, reminder.transform.parent);
+
+            // the days run: an idle student is lured out; once the absence time has passed, the reminder counts him
+            Assert.True(RunFast(() => truancy.currenteSkipSchoolStudentCount > 0, 20000), $"{Module<TimeModule>.Instance.GameDateTime}");
+            var truant = truancy.StudentPointDic.Keys.First();
+            Assert.Contains(truant, students);
+            Assert.False(truant.IsVisible);
+            Assert.Equal(truancy.currenteSkipSchoolStudentCount.ToString(), reminder.Counter.text);
+            Assert.Equal(ReminderUIPanel.Instance.Root, reminder.transform.parent);
+
+            // the city map: the cafe's bubble opens its dispatch, the researcher is picked and sent
+            Play.ClickTab(hud.MainButtonPanel.transform, "Dispatch");
+            Play.Frames(5);
+            var cafe = hud.dispatchPanel.maps[0].Targets.Single(t => t.name == "InternetCafe");
+            Assert.True(cafe.hasEvent);
+            cafe.bubble.isOn = true;
+            Play.Frames(2);
+            var inspector = cafe.dispatchInspector;
+            Play.Click(inspector.transform, "CharacterSlot/Panel");
+            Play.Frames(2);
+            OrganizationTests.PickInSelectBox(staff);
+            Play.Click(inspector.transform, "Dispatch");
+            var task = Module<ProjectSchoolNs.DispatchNs.DispatchModule>.Instance.taskDic[cafe];
+            Play.PressCancel();
+            Assert.True(RunFast(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.WaitForDispose, 30000));
+            // the team's icon clicked: the students at the cafe are brought back
+            cafe.dispatcherIcon.CurrentBtn.onClick.Invoke();
+            Assert.True(Play.Until(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.End, 200));
+            Object.FindObjectOfType<CommonRewardPanel>().ApplyBtn.onClick.Invoke();
+            Play.Frames(2);
+            Assert.Empty(truancy.StudentPointDic);
+            Assert.Equal(0, truancy.currenteSkipSchoolStudentCount);
+            Assert.True(Play.Until(() => truant.IsVisible, 600));
         }
     }
 }
