@@ -313,8 +313,9 @@ namespace FrameworkNs.ModuleNs
 
         /// <summary>
         /// The modules read their state from the archive; coroutines they start through the
-        /// context finish before the after-load hooks run, and a frame passes after them, so the
-        /// objects they made (the map and its outside) have started before the loaded game goes on.
+        /// context finish before the after-load hooks run. After a saved game's load a frame
+        /// passes, so the objects it rebuilt (the map and its outside) have started before the
+        /// loaded game goes on.
         /// </summary>
         public IEnumerator LoadModuleArchiveAsync(Archive archive)
         {
@@ -330,11 +331,14 @@ namespace FrameworkNs.ModuleNs
             {
                 yield return coroutine;
             }
-            yield return null;
             ExecuteArchive<IArchiveAfterLoadProcessModule>(m => m.OnAfterLoadArchive(context));
             while (context.TryTakeCoroutine(out var coroutine))
             {
                 yield return coroutine;
+            }
+            if (!archive.IsNewArchive)
+            {
+                yield return null;
             }
             loadingArchive = false;
         }
