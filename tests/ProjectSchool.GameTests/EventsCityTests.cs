@@ -1,0 +1,59 @@
+using System.Linq;
+using FrameworkNs;
+using ProjectSchoolNs;
+using ProjectSchoolNs.OtherForcesNs;
+using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.TechnologyNs;
+using ProjectSchoolNs.UINs;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace ProjectSchool.GameTests
+{
+    public class EventsCityTests
+    {
+        [Fact]
+        public void TheFriendlySchoolTradesWithTheSchool() => GameProcess.Run(typeof(EventsCityTests), nameof(TradeWithTheFriendlySchool));
+
+        static void TradeWithTheFriendlySchool()
+        {
+            Play.NewGame();
+            var school = Module<SchoolModule>.Instance;
+            var money = school.money;
+
+            // with dispatch unlocked by its first research node, the HUD's dispatch button opens the city map; the other
+            // school's site opens its inspector
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2301);
+            Play.Frames(2);
+            var hud = UI_Main.Instance;
+            Play.ClickTab(hud.MainButtonPanel.transform, "Dispatch");
+            Play.Frames(5);
+            var site = hud.dispatchPanel.maps[0].Targets.Single(t => t.force is FriendlySchool);
+            site.building.OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(2);
+            var inspector = ObjectInspectorPanel.Instance.GetComponentInChildren<FriendlySchoolInspector>();
+            Assert.Same(site.force, inspector.instance.config);
+            var relation = inspector.instance.config.Relation;
+
+            // its trade button opens the other school's shop: the school's gold is offered, 1000 picked and the deal confirmed
+            Play.Click(inspector.transform, "Buttons/Trade");
+            Play.Frames(2);
+            var panel = Object.FindObjectOfType<OtherSchoolShopPanel>();
+            var gold = panel.OurRoot.GetComponentsInChildren<TradeBlock>().Single(b => b.GenericData is TradableCurrency { type: CurrencyType.Gold });
+            gold.agent.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Play.Frames(2);
+            Play.Click(Object.FindObjectOfType<CurrencySelecter>().transform, "Apply");
+            Play.Frames(2);
+            Play.Click(panel.transform, "Deal");
+            Play.Frames(2);
+            Play.Box(Framework.I18nMgr.GetText("交换确认")).ButtonRoot.GetComponentsInChildren<CommonButton>()[0].GetComponent<Button>().onClick.Invoke();
+            Play.Frames(2);
+
+            Assert.Equal(money - 1000, school.money);
+            Assert.Equal(1000, inspector.instance.CurrencyPacket.Gold);
+            Assert.True(inspector.instance.config.Relation > relation);
+        }
+    }
+}
