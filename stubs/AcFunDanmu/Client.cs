@@ -1,4 +1,4 @@
-// Stand-in for the AcFunDanmu client library: no AcFun server is behind it, so a session stays open with no one in the room until it is
+// Stand-in for the AcFunDanmu client library: no AcFun server is behind it, so a session with a room code stays open with no one in the room until it is
 // stopped; signals come only from Client.Receive (a test's own call).
 using System;
 using System.Collections.Generic;
@@ -16,7 +16,7 @@ namespace AcFunDanmu
 
     public class Client
     {
-        // The gift catalogue, filled from the server on Initialize; none is reachable here, so it stays empty.
+        // The gift catalogue, which the server hands over on Initialize; here the stand-in's own two gifts (no pictures).
         public static Dictionary<long, GiftInfo> Gifts { get; } = new Dictionary<long, GiftInfo>();
 
         public event Action<string, byte[]> Handler;
@@ -26,14 +26,18 @@ namespace AcFunDanmu
         public Task Initialize(string code)
         {
             Code = code;
+            Gifts[1] = new GiftInfo { Name = "香蕉", Pic = new Uri("about:blank") };
+            Gifts[2] = new GiftInfo { Name = "鲜花", Pic = new Uri("about:blank") };
             return Task.CompletedTask;
         }
 
         TaskCompletionSource<bool> session;
 
-        // Runs one live session until it is stopped and reports whether it ended normally.
+        // Runs one live session until it is stopped and reports whether it ended normally; with no room code there is no
+        // room to join, and the session ends at once.
         public Task<bool> Start()
         {
+            if (string.IsNullOrEmpty(Code)) return Task.FromResult(false);
             session = new TaskCompletionSource<bool>();
             return session.Task;
         }

@@ -55,5 +55,25 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1000, inspector.instance.CurrencyPacket.Gold);
             Assert.True(inspector.instance.config.Relation > relation);
         }
+
+        [Fact]
+        public void TheLiveServiceRefusesAnEmptyRoomCode() => GameProcess.Run(typeof(EventsCityTests), nameof(LiveWithNoCode));
+
+        static void LiveWithNoCode()
+        {
+            var menu = Play.StartToMainMenu();
+            Play.Click(menu, "MainMenu/Option");
+            Play.Frames(1);
+            var window = Object.FindObjectOfType<SettingWindow>().transform;
+            window.Find("Tabs/Other").GetComponent<FrameworkNs.UINs.TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Frames(1);
+            // the AcFun service's code field is left empty: its connect finds no room, and the service is stopped again
+            var service = window.Find("Pages/Other/LivePanel/Services").GetComponentInChildren<LiveServiceElement>().transform;
+            Assert.Equal("", service.Find("Code/Input").GetComponent<TMPro.TMP_InputField>().text);
+            Play.Click(service, "Connect");
+            Play.Frames(2);
+            Assert.Equal(ProjectSchoolNs.LiveNs.LiveServiceState.Unknown, ProjectSchoolNs.LiveNs.LiveManager.Instance.LiveServiceState);
+            Assert.Null(ProjectSchoolNs.LiveNs.LiveManager.Instance.ActiveLiveService);
+        }
     }
 }

@@ -197,7 +197,9 @@ namespace ProjectSchool.GameTests
             var window = Object.FindObjectOfType<SettingWindow>().transform;
             window.Find("Tabs/Other").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
             Play.Frames(1);
-            Click(window.Find("Pages/Other/LivePanel/Services").GetComponentInChildren<LiveServiceElement>().transform, "Connect");
+            var service = window.Find("Pages/Other/LivePanel/Services").GetComponentInChildren<LiveServiceElement>().transform;
+            EnterCode(service, "7");
+            Click(service, "Connect");
             Assert.Equal(LiveServiceState.Connected, LiveManager.Instance.LiveServiceState);
             Click(window, "Confirm");
             NewGameFrom(menu);
@@ -218,7 +220,7 @@ namespace ProjectSchool.GameTests
             Signal(client, "CommonActionSignalGift", new AcFunDanmu.Models.Client.CommonActionSignalGift { GiftId = 2, Count = 1, Combo = 1, Value = 5000, User = viewer }.ToByteArray());
             Play.Frames(2);
             Assert.Equal(5ul, user.Score);
-            Assert.Contains(Object.FindObjectsOfType<CommonSoftMessageBoxV2>(), box => box.InfoMessage.text.Contains("感谢Viewer送的1个"));
+            Assert.Contains(Object.FindObjectsOfType<CommonSoftMessageBoxV2>(), box => box.InfoMessage.text.Contains("感谢Viewer送的1个鲜花"));
 
             // a vote (no panel of the game starts one: started as the streamer's tool would) counts the viewer's "1" and ends
             var vote = new LiveVoteData("Lunch", new[] { "Rice", "Noodles" }, 1f);
@@ -230,6 +232,15 @@ namespace ProjectSchool.GameTests
             Assert.Equal(new[] { 0, 1 }, vote.Counts);
             Assert.True(Play.Until(() => vote.State == LiveVoteState.End, 120));
             Assert.Equal(1, result);
+        }
+
+        /// <summary>The live service's code field selected, the code typed and entered.</summary>
+        static void EnterCode(Transform service, string code)
+        {
+            var input = service.Find("Code/Input").GetComponent<TMP_InputField>();
+            input.OnSelect(new BaseEventData(EventSystem.current));
+            input.text = code;
+            input.OnSubmit(new BaseEventData(EventSystem.current));
         }
 
         static void Signal(Client client, string type, byte[] payload)
