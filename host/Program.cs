@@ -77,7 +77,7 @@ namespace ProjectSchoolHost
         {
             if (scene.name == "Main")
             {
-                var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+                var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UnityEngine.UI.GraphicRaycaster));
                 SceneManager.MoveGameObjectToScene(canvas, scene);
                 UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Main/StartMainPanel"), canvas.transform);
             }

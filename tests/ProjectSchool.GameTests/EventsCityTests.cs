@@ -75,5 +75,23 @@ namespace ProjectSchool.GameTests
             Assert.Equal(ProjectSchoolNs.LiveNs.LiveServiceState.Unknown, ProjectSchoolNs.LiveNs.LiveManager.Instance.LiveServiceState);
             Assert.Null(ProjectSchoolNs.LiveNs.LiveManager.Instance.ActiveLiveService);
         }
+
+        [Fact]
+        public void HoveringADlcShowsItsTipWhileItStaysNotOwned() => GameProcess.Run(typeof(EventsCityTests), nameof(DlcTip));
+
+        static void DlcTip()
+        {
+            var menu = Play.StartToMainMenu();
+            var dlc = Assert.Single(menu.Find("DLCBar").GetComponentsInChildren<DLCElementUI>());
+            // the mouse rests on the DLC's entry: its tip shows the name and the poster, and offers no "owned"
+            UnityEngine.InputSystem.Mouse.current.WarpCursorPosition(((UnityEngine.RectTransform)dlc.transform).GetWorldRect().center);
+            Assert.True(Play.Until(() => Object.FindObjectOfType<DLCTips>(), 120));
+            var tips = Object.FindObjectOfType<DLCTips>();
+            Assert.Equal("DLC 1", tips.nameText.text);
+            Assert.NotNull(tips.post.sprite);
+            Assert.False(tips.saleBlock.activeSelf);
+            Assert.False(Singleton<ProjectSchoolNs.DLCNs.DLCManager>.Instance.IsHaveDlc(1));
+            Assert.True(dlc.transform.Find("Buy").gameObject.activeSelf);
+        }
     }
 }
