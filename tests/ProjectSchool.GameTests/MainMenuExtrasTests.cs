@@ -120,6 +120,10 @@ namespace ProjectSchool.GameTests
 
             Click(mods, "ModCreator/Detail/CreateAsset");
             var create = Object.FindObjectOfType<ModAssetCreatePanel>().transform;
+            // what the editor logs as thrown (its preview draws each frame) is kept to be checked
+            var log = new StringWriter();
+            var stderr = System.Console.Error;
+            System.Console.SetError(log);
             create.Find("Types").GetChild(1).GetComponent<SimpleContentUI>().Btn.onClick.Invoke();
             Play.Frames(2);
             var creator = Object.FindObjectOfType<CharacterModAssetCreatorPanel>().transform;
@@ -136,6 +140,9 @@ namespace ProjectSchool.GameTests
             Click(picker, "Confirm");
             var certificate = Assert.Single(creator.Find("Basic/Certificates/Items").GetComponentsInChildren<CertificateUIBlock_small>());
             Assert.Equal(2311, certificate.curData.Id);
+            Assert.Equal(certificate.curData.GetCertificateName(), certificate.tips.OverrideTipsData);
+            System.Console.SetError(stderr);
+            Assert.DoesNotContain("[Exception]", log.ToString());
 
             // the file dialog's pick for its icon, then the confirm saves the asset into the mod
             var png = Path.Combine(Application.persistentDataPath, "lee.png");

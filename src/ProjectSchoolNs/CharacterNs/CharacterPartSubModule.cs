@@ -34,16 +34,36 @@ namespace ProjectSchoolNs.CharacterNs
             return Singleton<CharacterPartModAssetUser>.Instance.CharacterPartGroupDict.TryGetValue(id, out group) && group != null;
         }
 
+        /// <summary>
+        /// An id that the table lacks gives the config's default (false is returned), so a drawer that takes the result
+        /// whatever it returns draws the default.
+        /// </summary>
         public static bool GetHead(long id, out CharacterHeadPart head)
         {
             head = null;
-            return partConfig?.CharacterHeadPartDic != null && partConfig.CharacterHeadPartDic.TryGetValue(id, out head) && head != null;
+            if (partConfig?.CharacterHeadPartDic != null && partConfig.CharacterHeadPartDic.TryGetValue(id, out head) && head != null)
+            {
+                return true;
+            }
+
+            head = partConfig?.defualtCharacterHeadPart;
+            return false;
         }
 
+        /// <summary>
+        /// An id that the table lacks gives the config's default (false is returned), so a drawer that takes the result
+        /// whatever it returns draws the default.
+        /// </summary>
         public static bool GetEye(long id, out CharacterEyeConfig eye)
         {
             eye = null;
-            return partConfig?.CharacterEyeConfigDic != null && partConfig.CharacterEyeConfigDic.TryGetValue(id, out eye) && eye != null;
+            if (partConfig?.CharacterEyeConfigDic != null && partConfig.CharacterEyeConfigDic.TryGetValue(id, out eye) && eye != null)
+            {
+                return true;
+            }
+
+            eye = partConfig?.defualtCharacterEyeConfig;
+            return false;
         }
 
         public static bool GetBrow(long id, out CharacterBrowConfig brow)
@@ -52,10 +72,20 @@ namespace ProjectSchoolNs.CharacterNs
             return partConfig?.CharacterBrowConfigDic != null && partConfig.CharacterBrowConfigDic.TryGetValue(id, out brow) && brow != null;
         }
 
+        /// <summary>
+        /// An id that the table lacks gives the config's default (false is returned), so a drawer that takes the result
+        /// whatever it returns draws the default.
+        /// </summary>
         public static bool GetMouth(long id, out CharacterMouthConfig mouth)
         {
             mouth = null;
-            return partConfig?.CharacterMouthConfigDic != null && partConfig.CharacterMouthConfigDic.TryGetValue(id, out mouth) && mouth != null;
+            if (partConfig?.CharacterMouthConfigDic != null && partConfig.CharacterMouthConfigDic.TryGetValue(id, out mouth) && mouth != null)
+            {
+                return true;
+            }
+
+            mouth = partConfig?.defualtCharacterMouthConfig;
+            return false;
         }
 
         public static bool GetNose(long id, out CharacterNoseConfig nose)
