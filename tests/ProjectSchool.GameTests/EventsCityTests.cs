@@ -9,6 +9,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using ZCharacter = Zennerix.CharacterSystem.CharacterEntity;
 
 namespace ProjectSchool.GameTests
 {
@@ -92,6 +93,41 @@ namespace ProjectSchool.GameTests
             Assert.False(tips.saleBlock.activeSelf);
             Assert.False(Singleton<ProjectSchoolNs.DLCNs.DLCManager>.Instance.IsHaveDlc(1));
             Assert.True(dlc.transform.Find("Buy").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void GreetingsComeDayAfterDayWithTwoStudentsAndABalloon() => GameProcess.Run(typeof(EventsCityTests), nameof(Greetings));
+
+        static void Greetings()
+        {
+            Play.NewGame();
+            var students = new[] { Play.RecruitStudent(), Play.RecruitStudent(), Play.RecruitStudent() };
+            MissionTests.CloseTheMilestones();
+            var circles = Module<ProjectSchoolNs.EventCircleNs.EventCircleModule>.Instance;
+            var played = new System.Collections.Generic.List<(EventCircle.EventCircleInstanceV2 circle, ZCharacter[] actors)>();
+            var stopped = new System.Collections.Generic.List<EventCircle.EventCircleInstanceV2>();
+            circles.OnEventCirclePlay += c => played.Add((c, c.Actors.SelectMany(a => a.agentCharacterList.Keys).ToArray()));
+            circles.OnEventCircleStop += c => stopped.Add(c);
+            var log = new System.IO.StringWriter();
+            var stderr = System.Console.Error;
+            System.Console.SetError(log);
+
+            // a bench is put down; with the clock at ×4 its tick brings greeting after greeting, each with its balloon
+            Play.BuildFurniture(2401, new UnityEngine.Vector3Int(6, 0, 6));
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            var balloons = 0;
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                balloons += played.Count(p => p.circle && p.circle.balloon);
+                return stopped.Count >= 3;
+            }, 3000));
+            System.Console.SetError(stderr);
+            Assert.True(balloons > 0);
+            // each greeting is between two students, and each ends with its stop; none opens its mission twice
+            Assert.All(played, p => Assert.Equal(2, p.actors.Distinct().Count()));
+            Assert.Equal(played.Take(3).Select(p => p.circle), stopped.Take(3));
+            Assert.DoesNotContain("事件圈在未关闭当前任务的情况下开启新任务", log.ToString());
         }
     }
 }
