@@ -96,12 +96,13 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void GreetingsComeDayAfterDayWithTwoStudentsAndABalloon() => GameProcess.Run(typeof(EventsCityTests), nameof(Greetings));
+        public void GreetingsComeOneAfterAnotherWithTwoStudentsAndABalloon() => GameProcess.Run(typeof(EventsCityTests), nameof(Greetings));
 
         static void Greetings()
         {
             Play.NewGame();
-            var students = new[] { Play.RecruitStudent(), Play.RecruitStudent(), Play.RecruitStudent() };
+            // three students come to school
+            for (int i = 0; i < 3; i++) Play.RecruitStudent();
             MissionTests.CloseTheMilestones();
             var circles = Module<ProjectSchoolNs.EventCircleNs.EventCircleModule>.Instance;
             var played = new System.Collections.Generic.List<(EventCircle.EventCircleInstanceV2 circle, ZCharacter[] actors)>();
@@ -115,15 +116,15 @@ namespace ProjectSchool.GameTests
             // a bench is put down; with the clock at ×4 its tick brings greeting after greeting, each with its balloon
             Play.BuildFurniture(2401, new UnityEngine.Vector3Int(6, 0, 6));
             var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
-            var balloons = 0;
+            var balloon = false;
             Assert.True(Play.Until(() =>
             {
                 Play.Click(timeControl, "Speed4");
-                balloons += played.Count(p => p.circle && p.circle.balloon);
+                balloon |= played.Any(p => p.circle && p.circle.balloon);
                 return stopped.Count >= 3;
             }, 3000));
             System.Console.SetError(stderr);
-            Assert.True(balloons > 0);
+            Assert.True(balloon);
             // each greeting is between two students, and each ends with its stop; none opens its mission twice
             Assert.All(played, p => Assert.Equal(2, p.actors.Distinct().Count()));
             Assert.Equal(played.Take(3).Select(p => p.circle), stopped.Take(3));
