@@ -130,5 +130,37 @@ namespace ProjectSchool.GameTests
             Assert.Equal(played.Take(3).Select(p => p.circle), stopped.Take(3));
             Assert.DoesNotContain("事件圈在未关闭当前任务的情况下开启新任务", log.ToString());
         }
+
+        [Fact]
+        public void AStudentPetitionsAndThePrincipalAnswersFromItsBalloon() => GameProcess.Run(typeof(EventsCityTests), nameof(Petition));
+
+        static void Petition()
+        {
+            Play.NewGame();
+            for (int i = 0; i < 2; i++) Play.RecruitStudent();
+            MissionTests.CloseTheMilestones();
+            var missions = Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance;
+            // at nine the school has no student council yet: a student petitions for one, a balloon over the student
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            MessageBalloon balloon = null;
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                balloon = Object.FindObjectsOfType<MessageBalloon>().FirstOrDefault();
+                return balloon;
+            }, 3000));
+            Assert.True(missions.IsOpenedOrActivedMissionById(1101));
+            Play.Click(timeControl, "Pause");
+            // the principal answers it with a click on the balloon: the reward shows the notebook, and with the reward taken the
+            // petition's mission is completed and the notebook is in the school's bag
+            balloon.button.onClick.Invoke();
+            Play.Frames(2);
+            var reward = Object.FindObjectOfType<CommonRewardPanel>();
+            Assert.Equal("请愿通过了！", reward.title.text);
+            Play.Click(reward.transform, "Apply");
+            Play.Frames(2);
+            Assert.True(missions.IsCompletedMission(1101));
+            Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 1);
+        }
     }
 }
