@@ -9,8 +9,8 @@ using TMPro;
 using UnityExtensions.Tween;
 
 /// <summary>
-/// Counts the stage money reward up from zero, then shows the level mark and the confirm button;
-/// the money is added only when the panel closes.
+/// Counts the stage reputation and then money rewards up from zero, then shows the level mark and
+/// the confirm button; both are added only when the panel closes.
 /// </summary>
 public class StageEndPanel : UIPanelBase
 {
@@ -64,11 +64,36 @@ public class StageEndPanel : UIPanelBase
 
     void StartCalculateReputation()
     {
-
+        state = StageEndPanelstate.reputation;
+        var reputation = FrameworkNs.Module<ProjectSchoolNs.RPModule>.Instance.RP;
+        reputationlastSlider.value = reputation;
+        reputationCurrentSlider.value = reputation;
+        showTween.duration = showTime;
+        showTween.normalizedTime = 0;
+        showTween.SetForwardDirectionAndEnabled();
+        reputationCounterTween.normalizedTime = 0;
+        reputationCounterTween.SetForwardDirectionAndEnabled();
     }
 
     void UpdateReputation()
     {
+        // Counted up as the money is below: the reputation is added only when the panel closes.
+        var lp = lerpCurve.Evaluate(progress);
+        int calculateReputation = Mathf.RoundToInt(Mathf.Lerp(0, reward.reputation, lp));
+        if (reputationCounter.text != calculateReputation.ToString())
+        {
+            var reputation = FrameworkNs.Module<ProjectSchoolNs.RPModule>.Instance.RP + calculateReputation;
+            reputationCounter.text = calculateReputation.ToString();
+            reputationFullCounter.text = reputation.ToString();
+            reputationCurrentSlider.value = reputation;
+        }
+        // Once the curve reaches 1 the money is counted next.
+        if (lp >= 1)
+        {
+            reputationCounterTween.normalizedTime = 0;
+            reputationCounterTween.enabled = false;
+            StartCalculateMoney();
+        }
     }
 
     void StartCalculateMoney()
@@ -121,6 +146,7 @@ public class StageEndPanel : UIPanelBase
 
         // The reward is paid on close, so it must not also be paid elsewhere.
         FrameworkNs.Module<SchoolModule>.Instance.AddMoney(reward.money, MoneyUseType.bonus);
+        FrameworkNs.Module<ProjectSchoolNs.RPModule>.Instance.ModifyRP(reward.reputation, stageName.text);
     }
 
     private void Update()
