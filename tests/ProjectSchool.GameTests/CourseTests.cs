@@ -281,7 +281,7 @@ namespace ProjectSchool.GameTests
             // at the semester's exam point the exam mini-game opens its panel with a copy of each student at a desk
             Assert.True(Run(() => game.panel), $"{time.GameDateTime}");
             Assert.True(game.panel.gameObject.activeSelf);
-            Assert.Equal(2, game.ShowStudents.Count);
+            Assert.Equal(cls.ClassMember.MemberCount, game.ShowStudents.Count);
 
             // the player starts it; balloons rise over the students for the exam's seconds and each one clicked scores,
             // then the whistle's box ends it
