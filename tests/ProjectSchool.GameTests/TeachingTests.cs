@@ -27,7 +27,7 @@ namespace ProjectSchool.GameTests
         public void TheExamPassesTheStudentsWithTheMajorsKnowledgeScoresByItsCurveAndSeatsEveryStudent() => GameProcess.Run(typeof(TeachingTests), nameof(Exam));
 
         [Fact]
-        public void TheFirstStageEndsWithItsPanelCountingReputationAndMoneyAndClosesByApply() => GameProcess.Run(typeof(TeachingTests), nameof(StageEnd));
+        public void TheYearsStagesComeAndEndWithTheirPanels() => GameProcess.Run(typeof(TeachingTests), nameof(YearStages));
 
         [Fact]
         public void TheSpeechsResultNamesItsLevelAndEffectAndRaisesTheReputation() => GameProcess.Run(typeof(TeachingTests), nameof(SpeechResult));
@@ -139,32 +139,32 @@ namespace ProjectSchool.GameTests
             Assert.Equal(3, exams.SchoolExamResult.TotalCount);
         }
 
-        static void StageEnd()
+        static void YearStages()
         {
             Play.NewGame();
-            // the first stage asks for a first-grade classroom (money) and two students (reputation)
-            BuildClass(2, 2);
-            MissionTests.CloseTheMilestones();
-
-            // it opens on the year's second day and ends on its fifth with its panel, which counts the reputation, then the money
-            Assert.True(Run(() => Object.FindObjectOfType<StageEndPanel>()), $"{Time.GameDateTime}");
-            var panel = Object.FindObjectOfType<StageEndPanel>();
-            Assert.Equal("第一阶段", panel.stageName.text);
-            var reputation = Module<RPModule>.Instance.RP;
-            Assert.True(Play.Until(() => panel.state == StageEndPanel.StageEndPanelstate.money, 300));
-            Assert.Equal("10", panel.reputationCounter.text);
-            Assert.Equal($"{reputation + 10}", panel.reputationFullCounter.text);
-            Assert.Equal(reputation + 10, panel.reputationCurrentSlider.value);
-            Assert.True(Play.Until(() => panel.applybtn.gameObject.activeSelf, 300));
-            Assert.Equal("500", panel.moneyCounter.text);
-
+            // each month of the year has its stage: the first ends on the year's fifth day, the second opens with the next
+            // month and ends on its fifth day; each stage's panel counts its reputation (10), then its money (500), and
             // Apply closes it and adds both
-            var money = Module<SchoolModule>.Instance.money;
-            Play.Click(panel.transform, "Apply");
-            Play.Frames(2);
-            Assert.False(Object.FindObjectOfType<StageEndPanel>());
-            Assert.Equal(money + 500, Module<SchoolModule>.Instance.money);
-            Assert.Equal(reputation + 10, Module<RPModule>.Instance.RP);
+            foreach (var stage in new[] { "第一阶段", "第二阶段" })
+            {
+                Assert.True(Run(() => Object.FindObjectOfType<StageEndPanel>()), $"{Time.GameDateTime}");
+                var panel = Object.FindObjectOfType<StageEndPanel>();
+                Assert.Equal(stage, panel.stageName.text);
+                var reputation = Module<RPModule>.Instance.RP;
+                Assert.True(Play.Until(() => panel.state == StageEndPanel.StageEndPanelstate.money, 300));
+                Assert.Equal("10", panel.reputationCounter.text);
+                Assert.Equal($"{reputation + 10}", panel.reputationFullCounter.text);
+                Assert.Equal(reputation + 10, panel.reputationCurrentSlider.value);
+                Assert.True(Play.Until(() => panel.applybtn.gameObject.activeSelf, 300));
+                Assert.Equal("500", panel.moneyCounter.text);
+                var money = Module<SchoolModule>.Instance.money;
+                Play.Click(panel.transform, "Apply");
+                Play.Frames(2);
+                Assert.False(Object.FindObjectOfType<StageEndPanel>());
+                Assert.Equal(money + 500, Module<SchoolModule>.Instance.money);
+                Assert.Equal(reputation + 10, Module<RPModule>.Instance.RP);
+            }
+            Assert.Equal(2, Time.Month + 1);
         }
 
         static void SpeechResult()
