@@ -27,7 +27,7 @@ namespace ProjectSchool.GameTests
         public void TheExamPassesTheStudentsWithTheMajorsKnowledgeScoresByItsCurveAndSeatsEveryStudent() => GameProcess.Run(typeof(TeachingTests), nameof(Exam));
 
         [Fact]
-        public void TheYearsStagesComeAndEndWithTheirPanels() => GameProcess.Run(typeof(TeachingTests), nameof(YearStages));
+        public void TheYearsStagesEndWithTheirPanelCountingReputationThenMoneyAndCloseByApply() => GameProcess.Run(typeof(TeachingTests), nameof(YearStages));
 
         [Fact]
         public void TheSpeechsResultNamesItsLevelAndEffectAndRaisesTheReputation() => GameProcess.Run(typeof(TeachingTests), nameof(SpeechResult));
