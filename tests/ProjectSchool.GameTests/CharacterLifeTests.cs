@@ -132,7 +132,7 @@ namespace ProjectSchool.GameTests
         }
 
         // A click on a student opens the inspector with his name, a bar for each need and the satisfaction rows and tip; as his
-        // need to play grows the bar falls, a "Bored" row shows and the tip names his satisfaction's band.
+        // need to play grows the bar falls, a "无聊" (bored) row shows and the tip names his satisfaction's band.
         static void Inspector()
         {
             Play.NewGame();
@@ -152,7 +152,7 @@ namespace ProjectSchool.GameTests
             string[] Rows() => info.Find("Satisfaction/Modifyers").GetComponentsInChildren<SatisfactionModifyerBlockV2>().Select(r => r.modifyerName.text).ToArray();
             var tip = info.Find("Satisfaction/Emote").GetComponent<TipsBlock>();
 
-            Assert.True(Run(() => Rows().Contains("Bored"), 6000), $"{recreation.Value} {string.Join(",", Rows())}");
+            Assert.True(Run(() => Rows().Contains("无聊"), 6000), $"{recreation.Value} {string.Join(",", Rows())}");
             Assert.Equal(recreation.valueToDisplay, recreationBar.value, 2);
             Assert.True(recreationBar.value > 0.3f);
             // the middle band (−30 to 30) of the satisfaction levels
