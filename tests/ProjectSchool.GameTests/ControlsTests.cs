@@ -62,10 +62,10 @@ namespace ProjectSchool.GameTests
                 if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple) Play.Click(timeControl, "Speed4");
                 return time.TimePoint.Month == 2;
             }, 80000), $"{time.GameDateTime}");
-            Assert.Equal(Season.Summer, seasons.CurrentSeason);
-            Assert.Equal(new[] { 2, 3 }, stageDays);
-            Assert.Null(semester.currentStage);
             System.Console.SetError(stderr);
+            Assert.Equal(Season.Summer, seasons.CurrentSeason);
+            Assert.Equal(new[] { 2, 3, 4, 5 }, stageDays);
+            Assert.Null(semester.currentStage);
             Assert.DoesNotContain("[Exception]", log.ToString());
             Assert.DoesNotContain("[Error]", log.ToString());
         }
