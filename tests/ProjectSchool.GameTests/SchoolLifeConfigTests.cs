@@ -1,0 +1,212 @@
+using System;
+using System.IO;
+using System.Linq;
+using FrameworkNs;
+using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.UINs;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace ProjectSchool.GameTests
+{
+    public class SchoolLifeConfigTests
+    {
+        // The clock at the HUD's fastest speed until done (the game sets it back to normal at each day's start).
+        static bool Run(Func<bool> done, int maxFrames = 300000)
+        {
+            var time = Module<TimeModule>.Instance;
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            return Play.Until(() =>
+            {
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple) Play.Click(timeControl, "Speed4");
+                return done();
+            }, maxFrames);
+        }
+
+        [Fact]
+        public void AWeekAtQuadrupleSpeedLogsNoError() => GameProcess.Run(typeof(SchoolLifeConfigTests), nameof(WeekAtQuadrupleSpeed));
+
+        // A new game with a class of two students (CourseTests plays its building and admission) played for a week at the
+        // HUD's fastest speed: the school's life logs no error.
+        static void WeekAtQuadrupleSpeed()
+        {
+            Play.NewGame();
+            var cls = (ProjectSchoolNs.OrganizationalNs.Class)Play.BuildOrganization(6, 2, 2, 3, 3);
+            Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            for (int i = 0; i < 2; i++) Assert.True(cls.ClassMember.SetupCharacter(Play.RecruitStudent()));
+            var time = Module<TimeModule>.Instance;
+            int started = 0;
+            time.OnGameDayStart += day => started++;
+            var log = new StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(log);
+            // the player closes the milestones and plays the month's exam through its boxes and panels
+            var ok = Run(() =>
+            {
+                if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones) Play.Click(milestones.transform, "Close");
+                foreach (var box in UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => b.Title.text == "学生们开始考试了" || b.Title.text == "考试结束"))
+                    box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+                if (UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>() is { } result) Play.Click(result.transform, "Close");
+                if (UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.StudentSourceSummaryPanel>() is { } summary) Play.Click(summary.transform, "Confirm");
+                return started == 7;
+            });
+            Console.SetError(stderr);
+            Assert.True(ok, $"{started} {time.GameDateTime}");
+            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.DoesNotContain("[Error]", log.ToString());
+        }
+
+        [Fact]
+        public void AStrayCatIsAdoptedAndLivesItsDay() => GameProcess.Run(typeof(SchoolLifeConfigTests), nameof(CatAdopted));
+
+        // A stray cat comes to the school while the clock runs; the player adopts it in the mission's box, names it in the
+        // rename panel, and the cat lives on at the school through the next day: it keeps its stroll-and-nap behaviour
+        // and its needs fall.
+        static void CatAdopted()
+        {
+            Play.NewGame();
+            var cats = Module<CharacterModule>.Instance.CatSubModule;
+            var log = new StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(log);
+            var ok = Run(() => cats.RecruitcatList.Count > 0);
+            Console.SetError(stderr);
+            Assert.True(ok, log.ToString());
+            Assert.DoesNotContain("[Exception]", log.ToString());
+            var cat = Assert.Single(cats.RecruitcatList);
+            Assert.Contains(cat, cats.catList);
+            // the boxes queued before the cat's are answered first, one at a time, as they show
+            CommonMessageBox box = null;
+            Assert.True(Play.Until(() =>
+            {
+                var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
+                box = shown.FirstOrDefault(b => b.Title.text == "流浪猫");
+                if (box == null && shown.Length > 0)
+                {
+                    var buttons = shown[0].ButtonRoot.GetComponentsInChildren<Button>();
+                    (buttons.Length > 0 ? buttons[0] : shown[0].CloseButton).onClick.Invoke();
+                }
+                return box != null;
+            }, 1200), string.Join(",", UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Select(b => b.Title.text)));
+            box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+            Play.Frames(2);
+
+            var rename = UnityEngine.Object.FindObjectOfType<CatRenamePanel>();
+            Assert.Same(cat, rename.currentCat);
+            rename.input.text = "橘子";
+            rename.applyBTN.button.onClick.Invoke();
+            Play.Frames(2);
+            Assert.Equal("橘子", cat.CharacterInfo.CharacterName);
+            Assert.Empty(cats.RecruitcatList);
+
+            var time = Module<TimeModule>.Instance;
+            var day = time.GameDateTime.Day;
+            Assert.True(Run(() => time.GameDateTime.Day != day && time.IsGameDayStart, 100000), $"{time.GameDateTime}");
+            Assert.Contains(cat, cats.catList);
+            Assert.Contains(cat.characterBehaviourGroup, b => b.Graph.Id == 4211);
+            Assert.True(cat.TryGetCharacterCustomProperty(CharacterCustomPropertyType.CatPhysiologicalProperty, out CatPhysiologicalProperty needs), "no needs");
+            Assert.True(needs.Sleep < 1, $"{needs.Sleep}");
+        }
+
+        [Fact]
+        public void AFestivalIsChosenAtTheMonthsStartAndEndsWithItsExam() => GameProcess.Run(typeof(SchoolLifeConfigTests), nameof(Festival));
+
+        // Once the advanced research is done (TechnologyClubDispatchTests researches it), the next month's first day offers
+        // the festivals; the player holds one, and at the month's exam it ends with its summary box and its reward.
+        static void Festival()
+        {
+            Play.NewGame();
+            var technology = Module<ProjectSchoolNs.TechnologyModule>.Instance;
+            technology.ForceUnlockTechnology(2301);
+            technology.ForceUnlockTechnology(2302);
+            var festivals = Module<ProjectSchoolNs.FestivalModule>.Instance;
+            Assert.True(festivals.GameFunction.IsUnlock);
+            ProjectSchoolNs.UINs.FestivalSelectPanel panel = null;
+            Assert.True(Run(() => panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.FestivalSelectPanel>()));
+            var time = Module<TimeModule>.Instance;
+            Assert.Equal(1, time.GameDateTime.Day);
+            Assert.Equal("校园文化节", panel.festivalTitleText.text);
+            Play.Click(panel.transform, "Confirm");
+            Play.Frames(2);
+            Assert.Equal(4231, festivals.currentFestival.id);
+            Assert.False(panel);
+
+            // the month's exam, with no students, closes the festival: its summary box, then its reward panel
+            CommonMessageBox end = null;
+            Assert.True(Run(() => (end = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().FirstOrDefault(b => b.Title.text == "节日结束")) != null));
+            Assert.Equal("校园文化节圆满结束了！", end.InfoMessage.text);
+            var gold = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.CurrencyPacket.Gold;
+            end.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+            Play.Frames(2);
+            UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.CommonRewardPanel>().ApplyBtn.onClick.Invoke();
+            Play.Frames(2);
+            Assert.Null(festivals.currentFestival);
+            Assert.Equal(gold + 500, Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.CurrencyPacket.Gold);
+        }
+
+        [Fact]
+        public void TheGraduationPhotoOffersItsPoses() => GameProcess.Run(typeof(SchoolLifeConfigTests), nameof(GraduationPhotoPoses));
+
+        // The graduation photo (EconomyTests.Graduation brings it on through a year's exam) offers its poses beside the
+        // expressions; the player picks one, takes the shot and keeps it.
+        static void GraduationPhotoPoses()
+        {
+            Play.NewGame();
+            Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.OpenGraphMission(5047798412848549956);
+            ProjectSchoolNs.GraduationPhotoPanel panel = null;
+            Assert.True(Play.Until(() => panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.GraduationPhotoPanel>(), 600));
+            var pose = Assert.Single(panel.poseRoot.GetComponentsInChildren<ProjectSchoolNs.CommonButton>());
+            Assert.Equal("站立", pose.buttonText.text);
+            pose.button.onClick.Invoke();
+            Play.Click(panel.transform, "Select/TakePicture");
+            Play.Frames(2);
+            Play.Click(panel.transform, "Mask/Finish");
+            Play.Frames(1);
+            Assert.Single(Module<ProjectSchoolNs.AlbumNs.AlbumModule>.Instance.GraduationPhoto);
+        }
+
+        [Fact]
+        public void AnExamsRewardFollowsItsMultiplier() => GameProcess.Run(typeof(SchoolLifeConfigTests), nameof(ExamReward));
+
+        // A class of two first-years (CourseTests plays its building and admission) sits the month's exam: the gold its passing
+        // students earn is their major's reward, scaled by the game's pace and by the exam reward's multiplier for that pace,
+        // and the school is paid it.
+        static void ExamReward()
+        {
+            Play.NewGame();
+            var cls = (ProjectSchoolNs.OrganizationalNs.Class)Play.BuildOrganization(6, 2, 2, 3, 3);
+            Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            for (int i = 0; i < 2; i++) Assert.True(cls.ClassMember.SetupCharacter(Play.RecruitStudent()));
+            var game = Module<ProjectSchoolNs.ExamNs.ExaminationMiniGameModule>.Instance;
+            Assert.True(Run(() =>
+            {
+                if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones) Play.Click(milestones.transform, "Close");
+                return game.panel;
+            }));
+            Play.Box("学生们开始考试了").ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+            Assert.True(Play.Until(() => !game.isOnExam, 2000));
+            Play.Box("考试结束").ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>(), 600));
+
+            var exams = Module<ProjectSchoolNs.ExamNs.ExaminationModule>.Instance;
+            // each passing student earns its major's pass reward (more when perfect), each near pass the lower one
+            var result = exams.SchoolExamResult;
+            var preset = Module<ProjectSchoolNs.GameModeModule>.Instance.GameStartParameter.Preset;
+            Student Of(ProjectSchoolNs.ExamNs.StudentExamResult r) => (Student)r.character.Job;
+            var earned = result.PassedResults.Sum(r => (r.IsPerfect ? Of(r).studentSource.GetPerfectReward(Of(r).TargetMajor, 1) : Of(r).TargetMajor.GetPassReward(1)).Gold)
+                + result.FailResults.Where(r => r.IsPassDotSix).Sum(r => (Of(r).TargetMajor.reward1Low * preset.ExamRewardFactor).Gold);
+            Assert.True(earned > 0);
+            var speeds = Module<ProjectSchoolNs.ExamNs.GameLoopSpeedModule>.Instance;
+            var multiplier = speeds.Config.ExamRewardMul.GetConfig(Module<ProjectSchoolNs.GameModeModule>.Instance.GameStartParameter.gameLoopSpeed).Gold;
+            var reward = Assert.Single(result.ContributionRewards, r => r.CurrencyType == ProjectSchoolNs.SchoolNs.CurrencyType.Gold);
+            Assert.Equal(Mathf.CeilToInt(earned * speeds.RewardFactor * multiplier), reward.Amount);
+            var gold = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.CurrencyPacket.Gold;
+            Play.Click(UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>().transform, "Close");
+            Play.Frames(1);
+            Play.Click(UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.StudentSourceSummaryPanel>().transform, "Confirm");
+            Assert.True(Play.Until(() => Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.CurrencyPacket.Gold >= gold + reward.Amount, 600));
+        }
+    }
+}
