@@ -124,8 +124,8 @@ namespace ProjectSchool.GameTests
             var festivals = Module<ProjectSchoolNs.FestivalModule>.Instance;
             Assert.True(festivals.GameFunction.IsUnlock);
             ProjectSchoolNs.UINs.FestivalSelectPanel panel = null;
-            Assert.True(Run(() => panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.FestivalSelectPanel>()));
             var time = Module<TimeModule>.Instance;
+            Assert.True(Run(() => panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.FestivalSelectPanel>()), $"{time.GameDateTime}");
             Assert.Equal(1, time.GameDateTime.Day);
             Assert.Equal("校园文化节", panel.festivalTitleText.text);
             Play.Click(panel.transform, "Confirm");
@@ -135,7 +135,8 @@ namespace ProjectSchool.GameTests
 
             // the month's exam, with no students, closes the festival: its summary box, then its reward panel
             CommonMessageBox end = null;
-            Assert.True(Run(() => (end = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().FirstOrDefault(b => b.Title.text == "节日结束")) != null));
+            Assert.True(Run(() => (end = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().FirstOrDefault(b => b.Title.text == "节日结束")) != null),
+                $"{time.GameDateTime} {string.Join(",", UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Select(b => b.Title.text))}");
             Assert.Equal("校园文化节圆满结束了！", end.InfoMessage.text);
             var gold = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.CurrencyPacket.Gold;
             end.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
