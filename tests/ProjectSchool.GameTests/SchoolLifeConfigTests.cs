@@ -135,7 +135,18 @@ namespace ProjectSchool.GameTests
 
             // the month's exam, with no students, closes the festival: its summary box, then its reward panel
             CommonMessageBox end = null;
-            Assert.True(Run(() => (end = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().FirstOrDefault(b => b.Title.text == "节日结束")) != null),
+            // the player answers the boxes that stop the clock before it (an earthquake drill's result, say)
+            Assert.True(Run(() =>
+            {
+                var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
+                end = shown.FirstOrDefault(b => b.Title.text == "节日结束");
+                if (end == null && time.IsTimeLock && shown.Length > 0)
+                {
+                    var buttons = shown[0].ButtonRoot.GetComponentsInChildren<Button>();
+                    (buttons.Length > 0 ? buttons[0] : shown[0].CloseButton).onClick.Invoke();
+                }
+                return end != null;
+            }),
                 $"{time.GameDateTime} {string.Join(",", UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Select(b => b.Title.text))}");
             Assert.Equal("校园文化节圆满结束了！", end.InfoMessage.text);
             var gold = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.CurrencyPacket.Gold;
