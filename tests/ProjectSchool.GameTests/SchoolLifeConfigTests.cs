@@ -103,7 +103,17 @@ namespace ProjectSchool.GameTests
 
             var time = Module<TimeModule>.Instance;
             var day = time.GameDateTime.Day;
-            Assert.True(Run(() => time.GameDateTime.Day != day && time.IsGameDayStart, 100000), $"{time.GameDateTime}");
+            Assert.True(Run(() =>
+            {
+                // a box that stops the clock (an earthquake drill's result, say) is answered
+                var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
+                if (time.IsTimeLock && shown.Length > 0)
+                {
+                    var buttons = shown[0].ButtonRoot.GetComponentsInChildren<Button>();
+                    (buttons.Length > 0 ? buttons[0] : shown[0].CloseButton).onClick.Invoke();
+                }
+                return time.GameDateTime.Day != day && time.IsGameDayStart;
+            }, 100000), $"{time.GameDateTime}");
             Assert.Contains(cat, cats.catList);
             Assert.Contains(cat.characterBehaviourGroup, b => b.Graph.Id == 4211);
             Assert.True(cat.TryGetCharacterCustomProperty(CharacterCustomPropertyType.CatPhysiologicalProperty, out CatPhysiologicalProperty needs), "no needs");
