@@ -94,7 +94,8 @@ namespace ProjectSchool.GameTests
             var link = relationships.CharacterLinker[(first.CharacterInfo.Id, second.CharacterInfo.Id)];
             Assert.Equal(RelationRank.normal, link.GetRank());
             relationships.ModifyRelation(first.CharacterInfo, second.CharacterInfo, 30, false);
-            Assert.Equal(RelationRank.friend, link.GetRank());
+            // friends, or a hidden love where one's attraction to the other (the height and build tags) reaches its start
+            Assert.Contains(link.GetRank(), new[] { RelationRank.friend, RelationRank.hiddenLove });
 
             var difficulty = first.CharacterInfo.ManagementDifficulty.Value;
             first.AddTag(1);

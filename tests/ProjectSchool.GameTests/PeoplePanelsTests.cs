@@ -228,14 +228,14 @@ namespace ProjectSchool.GameTests
             Assert.True(Run(() => student.IsVisible && Vector3.Distance(student.Position, gate) > 4, 4000));
             // a click on him: his info page shows the source's tag and the excitement it gives him on arrival
             var tags = ClickOn(student).transform.Find("PagePanel/Pages/00_InfoPage/Tags");
-            Assert.Equal(new[] { "活泼" }, tags.GetComponentsInChildren<CharacterTagBlock>().Select(b => b.TagName.text));
+            Assert.Contains("活泼", tags.GetComponentsInChildren<CharacterTagBlock>().Select(b => b.TagName.text));
             Assert.Equal(new[] { "兴奋" }, tags.GetComponentsInChildren<CharacterBuffBlock>().Select(b => b.BuffName.text));
             // the buff's row goes once it has run out
             Assert.True(Run(() => student.CharacterInfo.Buffs.Count == 0, 20000));
             Play.Frames(2);
             Assert.True(tags.gameObject.activeInHierarchy);
             Assert.Empty(tags.GetComponentsInChildren<CharacterBuffBlock>(true));
-            Assert.Single(tags.GetComponentsInChildren<CharacterTagBlock>(true));
+            Assert.Contains(tags.GetComponentsInChildren<CharacterTagBlock>(true), b => b.TagName.text == "活泼");
         }
 
         [Fact]

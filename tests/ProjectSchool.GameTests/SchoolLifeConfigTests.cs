@@ -200,7 +200,14 @@ namespace ProjectSchool.GameTests
             Play.NewGame();
             var cls = (ProjectSchoolNs.OrganizationalNs.Class)Play.BuildOrganization(6, 2, 2, 3, 3);
             Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
-            for (int i = 0; i < 2; i++) Assert.True(cls.ClassMember.SetupCharacter(Play.RecruitStudent()));
+            for (int i = 0; i < 2; i++)
+            {
+                var student = Play.RecruitStudent();
+                Assert.True(cls.ClassMember.SetupCharacter(student));
+                // the knowledge its major asks for, as the lessons give it (TeachingTests.Exam plays them)
+                foreach (var category in new[] { ProjectSchoolNs.CourseNs.CategoryType.culture, ProjectSchoolNs.CourseNs.CategoryType.science })
+                    ((Student)student.Job).SecondProperty.AddValueFromType(category, 100);
+            }
             var game = Module<ProjectSchoolNs.ExamNs.ExaminationMiniGameModule>.Instance;
             Assert.True(Run(() =>
             {
