@@ -213,22 +213,32 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void APieceOfMusicIsWrittenSavedAndPlayedInTheEditor() => GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Music));
+        public void APieceOfMusicIsWrittenSavedAndPlayedInTheEditor()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(Music), data);
+            GameProcess.Run(typeof(TechnologyClubDispatchTests), nameof(ReopenMusic), data);
+        }
 
-        static void Music()
+        // the club's room, and a click on it opens its inspector, where the club widget's music button opens the list of scores
+        static CommonMessageBoxMusicCreate OpenMusicList()
         {
             Play.NewGame();
             var room = BuildRoom(8, 6);
-            // a click on the club's room opens its inspector, with the club's widget on its info page
             Play.PointAtFloor(room.MapFacility.Room.Occupy[0]);
             Play.LeftClick();
             Assert.True(ObjectInspectorPanel.Instance.isOpen);
             var clubUI = ObjectInspectorPanel.Instance.GetComponentInChildren<ProjectSchoolNs.UINs.ClubNs.ClubWidgetUIV2>();
-            // the club widget's music button opens the list of scores
             Play.Click(clubUI.transform, "EditMusic");
             Play.Frames(2);
             var list = Object.FindObjectOfType<CommonMessageBoxMusicCreate>();
             Assert.Same(list, UI_Main.Instance.currentState);
+            return list;
+        }
+
+        static void Music()
+        {
+            var list = OpenMusicList();
             Play.Click(list.transform, "CreateMusic");
             Play.Frames(2);
             var name = Object.FindObjectOfType<CommonMessageBox_Rename>();
@@ -246,21 +256,24 @@ namespace ProjectSchool.GameTests
             picker.transform.Find("Instruments").GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Play.Frames(2);
             Assert.True(editor.transform.Find("MusicMap").gameObject.activeSelf);
-            // a note is drawn with the mouse over the first three cells of the lowest row
+            // two notes are drawn with the mouse: two cells from (2, 1), four from (6, 5)
             var area = (RectTransform)editor.transform.Find("MusicMap/ScoreArea");
             var agent = area.GetComponent<UIEventAgent>();
             var rect = area.GetWorldRect();
             var cell = rect.size / new Vector2(ProjectSchoolNs.MusicEditorNs.MusicUtil.MaxTick(ProjectSchoolNs.MusicEditorNs.MusicType.Song), 7);
-            var drag = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-            Mouse.current.WarpCursorPosition(rect.min + cell * 0.5f);
-            Play.Frames(1);
-            agent.OnPointerDown(drag);
-            agent.OnBeginDrag(drag);
-            Mouse.current.WarpCursorPosition(rect.min + cell * new Vector2(2.5f, 0.5f));
-            Play.Frames(1);
-            agent.OnDrag(drag);
-            agent.OnEndDrag(drag);
-            Assert.Equal(1, area.Find("Notes").Cast<Transform>().Count(t => t.gameObject.activeSelf));
+            foreach (var (x, y, length) in new[] { (2, 1, 2), (6, 5, 4) })
+            {
+                var drag = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+                Mouse.current.WarpCursorPosition(rect.min + cell * new Vector2(x + 0.5f, y + 0.5f));
+                Play.Frames(1);
+                agent.OnPointerDown(drag);
+                agent.OnBeginDrag(drag);
+                Mouse.current.WarpCursorPosition(rect.min + cell * new Vector2(x + length - 0.5f, y + 0.5f));
+                Play.Frames(1);
+                agent.OnDrag(drag);
+                agent.OnEndDrag(drag);
+            }
+            Assert.Equal(2, area.Find("Notes").Cast<Transform>().Count(t => t.gameObject.activeSelf));
             // played: the time mark moves along the score
             Play.Click(editor.transform, "Play");
             Assert.True(editor.transform.Find("Pause").gameObject.activeSelf);
@@ -271,11 +284,22 @@ namespace ProjectSchool.GameTests
             Play.Box("确认").transform.Find("Buttons").GetChild(0).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Play.Frames(2);
             Assert.NotSame(editor, UI_Main.Instance.currentState);
-            var score = Module<ProjectSchoolNs.MusicEditorNs.MusicEditorModule>.Instance.MusicScoreDict.Values.Single();
-            var note = score.MusicScoreData.Single().Notes.Single();
-            Assert.Equal(new Vector2Int(0, 0), note.Position);
-            Assert.Equal(3, note.Length);
-            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "MusicScores", score.Id + ".json")));
+            Assert.False(editor.gameObject.activeInHierarchy);
+        }
+
+        // The next game's list shows the saved song; a click opens it in the editor with its two notes.
+        static void ReopenMusic()
+        {
+            var list = OpenMusicList();
+            var song = list.GetComponentsInChildren<MusicElementUI>().Where(e => e.gameObject.activeInHierarchy).ToArray();
+            Assert.Equal("新歌曲", song.Single().transform.Find("Music/Text").GetComponent<TMPro.TMP_Text>().text);
+            Play.Click(song.Single().transform, "Music");
+            Play.Frames(2);
+            var editor = Object.FindObjectOfType<ProjectSchoolNs.UINs.MusicEditorNs.MusicEditPanel>();
+            Assert.Same(editor, UI_Main.Instance.currentState);
+            var notes = editor.transform.Find("MusicMap/ScoreArea/Notes").GetComponentsInChildren<ProjectSchoolNs.UINs.MusicEditorNs.NoteBlock>()
+                .Where(b => b.gameObject.activeSelf).Select(b => (b.data.Position, b.data.Length)).OrderBy(n => n.Position.x);
+            Assert.Equal(new[] { (new Vector2Int(2, 1), 2), (new Vector2Int(6, 5), 4) }, notes);
         }
     }
 }
