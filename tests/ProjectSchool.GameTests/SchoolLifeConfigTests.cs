@@ -181,12 +181,17 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.GraduationPhotoPanel>(), 600));
             var pose = Assert.Single(panel.poseRoot.GetComponentsInChildren<ProjectSchoolNs.CommonButton>());
             Assert.Equal("站立", pose.buttonText.text);
+            Play.Frames(2); // the photo scene starts playing
             pose.button.onClick.Invoke();
+            // the president takes it: the photo scene's president clip plays it from the moment it is chosen
+            Assert.True(Module<ProjectSchoolNs.AlbumNs.AlbumModule>.Instance.currentCS.porperty.TryGetPorpertyValue("PresidentAnimation", out CharacterPlayAnimationBehaviourV2 president));
+            Assert.Equal(Time.unscaledTime, president.startTime);
             Play.Click(panel.transform, "Select/TakePicture");
             Play.Frames(2);
             Play.Click(panel.transform, "Mask/Finish");
             Play.Frames(1);
-            Assert.Single(Module<ProjectSchoolNs.AlbumNs.AlbumModule>.Instance.GraduationPhoto);
+            var photo = Assert.Single(Module<ProjectSchoolNs.AlbumNs.AlbumModule>.Instance.GraduationPhoto);
+            Assert.Equal(4241, ((ProjectSchoolNs.AlbumNs.DataPhoto)photo).GraduationPhotoData.PoseId);
         }
 
         [Fact]
