@@ -34,36 +34,16 @@ namespace ProjectSchoolNs.CharacterNs
             return Singleton<CharacterPartModAssetUser>.Instance.CharacterPartGroupDict.TryGetValue(id, out group) && group != null;
         }
 
-        /// <summary>
-        /// An id that the table lacks gives the config's default (false is returned), so a drawer that takes the result
-        /// whatever it returns draws the default.
-        /// </summary>
         public static bool GetHead(long id, out CharacterHeadPart head)
         {
             head = null;
-            if (partConfig?.CharacterHeadPartDic != null && partConfig.CharacterHeadPartDic.TryGetValue(id, out head) && head != null)
-            {
-                return true;
-            }
-
-            head = partConfig?.defualtCharacterHeadPart;
-            return false;
+            return partConfig?.CharacterHeadPartDic != null && partConfig.CharacterHeadPartDic.TryGetValue(id, out head) && head != null;
         }
 
-        /// <summary>
-        /// An id that the table lacks gives the config's default (false is returned), so a drawer that takes the result
-        /// whatever it returns draws the default.
-        /// </summary>
         public static bool GetEye(long id, out CharacterEyeConfig eye)
         {
             eye = null;
-            if (partConfig?.CharacterEyeConfigDic != null && partConfig.CharacterEyeConfigDic.TryGetValue(id, out eye) && eye != null)
-            {
-                return true;
-            }
-
-            eye = partConfig?.defualtCharacterEyeConfig;
-            return false;
+            return partConfig?.CharacterEyeConfigDic != null && partConfig.CharacterEyeConfigDic.TryGetValue(id, out eye) && eye != null;
         }
 
         public static bool GetBrow(long id, out CharacterBrowConfig brow)
@@ -72,20 +52,10 @@ namespace ProjectSchoolNs.CharacterNs
             return partConfig?.CharacterBrowConfigDic != null && partConfig.CharacterBrowConfigDic.TryGetValue(id, out brow) && brow != null;
         }
 
-        /// <summary>
-        /// An id that the table lacks gives the config's default (false is returned), so a drawer that takes the result
-        /// whatever it returns draws the default.
-        /// </summary>
         public static bool GetMouth(long id, out CharacterMouthConfig mouth)
         {
             mouth = null;
-            if (partConfig?.CharacterMouthConfigDic != null && partConfig.CharacterMouthConfigDic.TryGetValue(id, out mouth) && mouth != null)
-            {
-                return true;
-            }
-
-            mouth = partConfig?.defualtCharacterMouthConfig;
-            return false;
+            return partConfig?.CharacterMouthConfigDic != null && partConfig.CharacterMouthConfigDic.TryGetValue(id, out mouth) && mouth != null;
         }
 
         public static bool GetNose(long id, out CharacterNoseConfig nose)
