@@ -1,6 +1,7 @@
 using System.Linq;
 using FrameworkNs;
 using ProjectSchoolNs;
+using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.SchoolNs;
 using ProjectSchoolNs.TechnologyNs;
 using ProjectSchoolNs.TimeNs;
@@ -15,7 +16,7 @@ namespace ProjectSchool.GameTests
     public class WonderTests
     {
         [Fact]
-        public void TheClockTowerIsUnlockedBuiltStageByStageAndFinished() => GameProcess.Run(typeof(WonderTests), nameof(BuildTheClockTower));
+        public void TheClockTowerIsUnlockedBuiltStageByStageFinishedAndPlaysItsActivity() => GameProcess.Run(typeof(WonderTests), nameof(BuildTheClockTower));
 
         static void BuildTheClockTower()
         {
@@ -23,6 +24,7 @@ namespace ProjectSchool.GameTests
             var hud = UI_Main.Instance;
             var school = Module<SchoolModule>.Instance;
             var wonders = Module<MapModule>.Instance.wonderSubModule;
+            var student = Play.RecruitStudent();
             // the expert research (researched as TechnologyClubDispatchTests plays it) unlocks the clock tower
             Module<TechnologyModule>.Instance.ForceUnlockTechnology(2303);
             Play.Frames(2);
@@ -47,9 +49,10 @@ namespace ProjectSchool.GameTests
             for (int stage = 0; stage < 2; stage++)
             {
                 var box = Play.Box(stage == 0 ? "建设奇观" : "建造完成");
+                money = school.money;
                 box.ButtonRoot.GetComponentsInChildren<CommonButton>()[0].GetComponent<Button>().onClick.Invoke();
                 Assert.True(wonder.isBuilding);
-                Assert.Equal(money - 500 - 1000 * (stage + 1), school.money);
+                Assert.Equal(money - 1000, school.money);
                 Assert.True(Play.Until(() =>
                 {
                     if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
@@ -59,7 +62,7 @@ namespace ProjectSchool.GameTests
             }
             Assert.True(wonder.isWaitingForCompletelyFinished);
 
-            // the build panel closed; a click on the tower opens its inspector, whose button finishes it; the finished wonder offers its activity
+            // the build panel closed; a click on the tower opens its inspector, whose button finishes it; the finished one offers its activity
             Play.Click(panel, "Close");
             Play.Frames(2);
             Play.PointAt(wonder.organization.MapFacility.Room.Occupy[0]);
@@ -71,6 +74,19 @@ namespace ProjectSchool.GameTests
             Assert.True(wonder.isCompletelyFinished);
             var bar = ObjectInspectorPanel.Instance.organizationInspector.GetComponentInChildren<WonderBar>();
             Assert.Equal("钟楼音乐会", bar.activityName.text);
+            Assert.Equal("全体学生文科学识+5", bar.activityDesc.text);
+
+            // once its cooldown has run, its activity is paid for and played: every student gains its knowledge
+            Assert.True(Play.Until(() => bar.ActivityButton.interactable, 3000));
+            float Knowledge() => ((Student)student.Job).Knowledge.Values.Sum(k => k.KnowledgeValue);
+            var knowledge = Knowledge();
+            bar.ActivityButton.onClick.Invoke();
+            var ask = Play.Box("钟楼音乐会");
+            money = school.money;
+            ask.ButtonRoot.GetComponentsInChildren<CommonButton>()[0].GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(money - 500, school.money);
+            Assert.Equal("钟声响彻校园，学生们度过了愉快的一天。", Play.Box("钟楼音乐会结束了").InfoMessage.text);
+            Assert.Equal(knowledge + 5, Knowledge(), 3);
         }
     }
 }
