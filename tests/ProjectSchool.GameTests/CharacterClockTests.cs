@@ -163,15 +163,18 @@ namespace ProjectSchool.GameTests
             var satisfaction = Module<CharacterModule>.Instance.SatisfactionSubModule;
             // the tips the tips handler shows while the cursor rests on each count (its I_Tipsable)
             I_Tipsable students = page.Find("StudentCount").GetComponent<StudentSatisfactionTips>();
-            I_Tipsable teachers = page.Find("TeacherCount").GetComponent<TeacherSatisfactionTips>();
-            Assert.True(students.Tipsable && teachers.Tipsable);
+            Assert.True(students.Tipsable);
             var studentTip = students.GetTipsData().GetComponent<SatisfactionPanelTips_Student>();
-            var teacherTip = teachers.GetTipsData().GetComponent<SatisfactionPanelTips_Staff>();
             Play.Click(TimeControl, "Speed1");
             Assert.True(Play.Until(() => studentTip.StudentSatisfactionText.text != "", 300)); // refreshed each game minute
             Assert.Equal(satisfaction.StudentSatisfactionText, studentTip.StudentSatisfactionText.text);
             Assert.Equal(Zennerix.ResourcesLoader.schoolLoopConfig.SatisfactionLevel[1].GetTitle(), studentTip.StudentSatisfactionText.text);
-            Assert.NotNull(teacherTip);
+            // the teachers' count, the cursor entering it: its tip refreshes and shows the staff's band
+            var teachers = page.Find("TeacherCount");
+            UnityEngine.EventSystems.ExecuteEvents.Execute(teachers.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+            var teacherTip = teachers.GetComponentInChildren<SatisfactionPanelTips_Staff>();
+            Assert.Equal(satisfaction.TeacherSatisfactionText, teacherTip.TeacherSatisfactionText.text);
+            Assert.NotEmpty(teacherTip.TeacherSatisfactionText.text);
         }
     }
 }
