@@ -67,7 +67,7 @@ namespace ProjectSchool.GameTests
         }
 
         /// <summary>The build panel's furniture tab → the furniture's cell → a click on the cell (the ground, or a room's floor); the cancel key to leave. The furniture placed at or beside the cell.</summary>
-        static FurnitureInstance PlaceFurniture(long id, Vector3Int cell, bool inRoom = false)
+        internal static FurnitureInstance PlaceFurniture(long id, Vector3Int cell, bool inRoom = false)
         {
             var hud = UI_Main.Instance;
             Play.ClickTab(hud.MainButtonPanel.transform, "Build");
@@ -92,7 +92,7 @@ namespace ProjectSchool.GameTests
         }
 
         /// <summary>Frames at the HUD's fastest speed (the game sets it back to normal each morning) until done.</summary>
-        static bool Run(Func<bool> done, int maxFrames = 40000)
+        internal static bool Run(Func<bool> done, int maxFrames = 40000)
         {
             var time = Module<TimeModule>.Instance;
             var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
@@ -274,7 +274,7 @@ namespace ProjectSchool.GameTests
             Assert.True(OpenPause().Find("Save").GetComponent<Button>().interactable);
         }
 
-        static Transform OpenPause()
+        internal static Transform OpenPause()
         {
             Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
             return UnityEngine.Object.FindObjectOfType<PauseUIPanel>().transform;
