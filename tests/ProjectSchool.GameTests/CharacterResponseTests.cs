@@ -7,6 +7,7 @@ using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using ProjectSchoolNs.WorldNs;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 using Zennerix.CharacterSystem;
 
@@ -16,6 +17,9 @@ namespace ProjectSchool.GameTests
     {
         [Fact]
         public void AFireBringsTheStaffWithinItsAlertRange() => GameProcess.Run(typeof(CharacterResponseTests), nameof(Fire));
+
+        [Fact]
+        public void InTheThirdPersonViewACharacterNearbyIsOfferedTalkAndTheTalkEnds() => GameProcess.Run(typeof(CharacterResponseTests), nameof(Talk));
 
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
@@ -47,6 +51,63 @@ namespace ProjectSchool.GameTests
                 return fought || !fires.hasFire;
             }, 3000));
             Assert.True(fought, string.Join(" ", staff.Select(c => c.GridPosition)) + $" {fire} {far.Count}");
+        }
+
+        // In the principal's shoes (the HUD's third-person button), the clock paused, the player walks with the keys towards a
+        // student until the target mark picks him; the interact key (F) opens the talk: its bubble and its choices; the
+        // encourage choice ends the talk and gives the view back to walking.
+        static void Talk()
+        {
+            Play.NewGame();
+            var student = Play.RecruitStudent(); // as the recruit page admits him (CharacterTests.Recruit)
+            Play.Frames(30);
+            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Pause");
+            var log = new System.IO.StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(log);
+            try
+            {
+            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/ThirdPerson");
+            Play.Frames(10);
+            var mode = Module<ThirdPersonMode>.Instance;
+            var controller = mode.Controller;
+            // the key whose way (as the camera looks) is nearest the student's, held till he is two steps ahead
+            Key held = Key.None;
+            var found = Play.Until(() =>
+            {
+                if (controller.TalkTarget == student) return true;
+                var to = Quaternion.Inverse(Quaternion.Euler(0, mode.Camera.camera.transform.rotation.eulerAngles.y, 0)) * (student.Position - controller.transform.position);
+                to.y = 0;
+                var key = to.magnitude < 2f ? Key.None : Mathf.Abs(to.x) > Mathf.Abs(to.z) ? (to.x > 0 ? Key.D : Key.A) : (to.z > 0 ? Key.W : Key.S);
+                if (key != held)
+                {
+                    if (held != Key.None) Keyboard.current.Release(held);
+                    if (key != Key.None) Keyboard.current.Press(key);
+                    held = key;
+                }
+                return false;
+            }, 1200);
+            if (held != Key.None) Keyboard.current.Release(held);
+            Play.Frames(1);
+            Assert.True(found, $"{controller.transform.position} {student.Position}");
+
+            Keyboard.current.Press(Key.F);
+            Play.Frames(1);
+            Keyboard.current.Release(Key.F);
+            Play.Frames(2);
+            var title = UI_Main.Instance.ThirdPersonPanel.CharacterTalkTitle;
+            Assert.True(title.gameObject.activeInHierarchy);
+            Assert.Same(student, title.currentCharacter);
+            Assert.True(mode.IsTalkMode);
+            var choices = title.root.GetComponentsInChildren<CommonButton>();
+            Assert.Equal(2, choices.Length); // encourage, leave
+            choices[0].button.onClick.Invoke();
+            Play.Frames(2);
+            Assert.False(mode.IsTalkMode, log.ToString());
+            Assert.Equal(CharacterControllerMode.Normal, controller.mode);
+            Assert.True(!log.ToString().Contains("[Exception]"), log.ToString());
+            }
+            finally { Console.SetError(stderr); }
         }
     }
 }
