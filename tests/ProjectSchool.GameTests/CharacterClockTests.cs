@@ -96,7 +96,8 @@ namespace ProjectSchool.GameTests
         }
 
         // A click on a classroom opens its inspector: the info page shows the room's light, temperature, noise, cleanliness and
-        // beauty; the mouse held over the cleanliness cell shows its tip, the band of the room's cleanliness with its value.
+        // beauty; the mouse held over the cleanliness cell shows its tip, the band of the room's cleanliness with its value; the
+        // page's score rows show what the room's size and furniture add.
         static void Environment()
         {
             Play.NewGame();
@@ -123,6 +124,13 @@ namespace ProjectSchool.GameTests
             Assert.Equal(Framework.I18nMgr.GetText("清洁"), tip.titleText.text);
             Assert.Equal(CommonMiscTable.GetCleanConfig(cleanliness).GetText() + "(" + (cleanliness * 100).ToString("0") + ")", tip.statusText.text);
             Assert.NotEmpty(CommonMiscTable.GetCleanConfig(cleanliness).GetText());
+
+            // the page's score rows: what the room's conditions, leader posts and furniture add to its score
+            var score = inspector.Find("Pages/Info/Score");
+            Assert.True(score.gameObject.activeInHierarchy);
+            var rows = score.GetComponentsInChildren<EnvironmentLevelPointUIElement>().Select(r => r.transform.Find("Name").GetComponent<TMP_Text>().text + r.transform.Find("Score").GetComponent<TMP_Text>().text).ToList();
+            // the 3×3 classroom's size is in its suitable band (+5); the desk is furniture of no extra points
+            Assert.Equal(new[] { Framework.I18nMgr.GetText("适宜") + "+5", Framework.I18nMgr.GetText("专属家具加分") + "0" }, rows);
         }
 
         // The HUD's third-person button puts the player in the principal's shoes: the view follows him from the school's gate and
