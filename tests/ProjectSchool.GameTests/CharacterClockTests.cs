@@ -60,7 +60,7 @@ namespace ProjectSchool.GameTests
 
         // A hard personnel requirement chosen in the new game's settings: a student alone at school, with nothing to eat or drink,
         // grows unhappy until he drops out; the drop-out's box and reminder show, the reminder opens the drop-out list with him,
-        // and he is sent home.
+        // and he walks home through the gate, then leaves the roster.
         static void DropOut()
         {
             var menu = Play.StartToMainMenu();
@@ -83,16 +83,21 @@ namespace ProjectSchool.GameTests
                 return students.DropOutStudentViewList.Contains(student);
             }, 30000), $"{time.GameDateTime} {student.CharacterInfo.Satisfaction} " + string.Join(",", new[] { CharacterCustomPropertyType.HungerProperty, CharacterCustomPropertyType.ThirstyProperty, CharacterCustomPropertyType.RecreationProperty }
                 .Select(t => student.GetCharacterCustomProperty<CommonCharacterConfigProperty_Float>(t, false).Value)));
+            // from here on: whether he has walked a way from where he dropped out, on his way home
+            var start = student.Position;
+            var walked = false;
+            bool Watch() { walked |= student.currentBehaviour?.Graph.Id == 3304 && Vector3.Distance(student.Position, start) > 1f; return true; }
             // the drop-out's box names him
-            Assert.True(Play.Until(() => Object.FindObjectsOfType<CommonSoftMessageBoxV2>().Any(b => b.InfoMessage.text.Contains(Framework.I18nMgr.GetText("学生退学")) && b.InfoMessage.text.Contains(student.Name)), 120));
+            Assert.True(Play.Until(() => Watch() && Object.FindObjectsOfType<CommonSoftMessageBoxV2>().Any(b => b.InfoMessage.text.Contains(Framework.I18nMgr.GetText("学生退学")) && b.InfoMessage.text.Contains(student.Name)), 120));
             var reminder = Object.FindObjectOfType<DropOutStudentReminder>();
-            Assert.True(Play.Until(() => reminder.isActiveAndEnabled && reminder.ShowReminder, 120));
+            Assert.True(Play.Until(() => Watch() && reminder.isActiveAndEnabled && reminder.ShowReminder, 120));
             reminder.GetComponent<Button>().onClick.Invoke();
             var list = Object.FindObjectOfType<DropOutStudentPanel>();
-            Assert.True(Play.Until(() => list.GetComponentsInChildren<TMP_Text>().Any(t => t.text == student.Name), 60));
+            Assert.True(Play.Until(() => Watch() && list.GetComponentsInChildren<TMP_Text>().Any(t => t.text == student.Name), 60));
+            // he walks out (the go-home behaviour, added under its name) and, once home, leaves the roster and his class
+            Assert.True(Play.Until(() => Watch() && !Module<CharacterModule>.Instance.CharacterEntities.ContainsKey(student.Id), 3000), $"{student.Position} {student.currentBehaviour?.Graph.Id}");
+            Assert.True(walked, $"{start} {student.Position}");
             Assert.DoesNotContain(student, students.studentList);
-            // he is sent home: the go-home behaviour, added under its name
-            Assert.Contains(student.characterBehaviourGroup, b => b.Id == 3304);
         }
 
         // A click on a classroom opens its inspector: the info page shows the room's light, temperature, noise, cleanliness and

@@ -304,9 +304,10 @@ namespace ProjectSchoolNs.CharacterNs
                 Module<CharacterModule>.Instance.StarCharacterSubModule.OnCharacterLeave(chracterEntity,
                     StarCharacterSubModule.LeaveReason.resign);
 
-                // The entity is removed from the roster before it is sent home.
-                Owner.RemoveCharacterInstance(chracterEntity);
-                chracterEntity.AddBehaviourGroupByName("回家");
+                // The staff member signs out (so he does not quit again on the way) and walks home; he leaves the roster
+                // once his way home ends.
+                Owner.AttendanceLogout(chracterEntity);
+                chracterEntity.AddBehaviourGroupByName("回家").OnBehaviourFinish += () => Owner.RemoveCharacterInstance(chracterEntity);
             }
 
 

@@ -403,9 +403,10 @@ namespace ProjectSchoolNs.CharacterNs
                 // 更改学生离开类型
                 Module<CharacterModule>.Instance.StarCharacterSubModule.OnCharacterLeave(characterEntity, StarCharacterSubModule.LeaveReason.resign);
                 
-                Owner.RemoveCharacterInstance(characterEntity);
-
-                characterEntity.AddBehaviourGroupByName("回家");
+                // He signs out (so he is not dropped again on the way) and walks home through the gate; he leaves the
+                // roster once his way home ends.
+                Owner.AttendanceLogout(characterEntity);
+                characterEntity.AddBehaviourGroupByName("回家").OnBehaviourFinish += () => Owner.RemoveCharacterInstance(characterEntity);
 
                 // The first dropout in a batch opens a notice box, and later ones edit that same
                 // box's text. Once more than 3 have dropped, only the first three names stay and a
