@@ -24,7 +24,7 @@ namespace ProjectSchool.GameTests
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
         // As CharacterLifeTests.Fire: a classroom in a building, a food counter heating it till it catches fire; here the building
-        // stands away from the gate, where the people wait, nine cells from the counter: beyond half the alert's range (10), within
+        // stands away from the gate, where the people wait, ten cells from the counter: beyond half the alert's range (10), within
         // the range. The fire's alert reaches them: the staff come to put it out, the students run.
         static void Fire()
         {
