@@ -60,7 +60,7 @@ namespace ProjectSchool.GameTests
 
         // A hard personnel requirement chosen in the new game's settings: a student alone at school, with nothing to eat or drink,
         // grows unhappy until he drops out; the drop-out's box and reminder show, the reminder opens the drop-out list with him,
-        // and he is sent home.
+        // and he walks home through the gate, then leaves the roster.
         static void DropOut()
         {
             var menu = Play.StartToMainMenu();
@@ -83,20 +83,26 @@ namespace ProjectSchool.GameTests
                 return students.DropOutStudentViewList.Contains(student);
             }, 30000), $"{time.GameDateTime} {student.CharacterInfo.Satisfaction} " + string.Join(",", new[] { CharacterCustomPropertyType.HungerProperty, CharacterCustomPropertyType.ThirstyProperty, CharacterCustomPropertyType.RecreationProperty }
                 .Select(t => student.GetCharacterCustomProperty<CommonCharacterConfigProperty_Float>(t, false).Value)));
+            // from here on: whether he has walked a way from where he dropped out, on his way home
+            var start = student.Position;
+            var walked = false;
+            bool Watch() { walked |= student.currentBehaviour?.Graph.Id == 3304 && Vector3.Distance(student.Position, start) > 1f; return true; }
             // the drop-out's box names him
-            Assert.True(Play.Until(() => Object.FindObjectsOfType<CommonSoftMessageBoxV2>().Any(b => b.InfoMessage.text.Contains(Framework.I18nMgr.GetText("学生退学")) && b.InfoMessage.text.Contains(student.Name)), 120));
+            Assert.True(Play.Until(() => Watch() && Object.FindObjectsOfType<CommonSoftMessageBoxV2>().Any(b => b.InfoMessage.text.Contains(Framework.I18nMgr.GetText("学生退学")) && b.InfoMessage.text.Contains(student.Name)), 120));
             var reminder = Object.FindObjectOfType<DropOutStudentReminder>();
-            Assert.True(Play.Until(() => reminder.isActiveAndEnabled && reminder.ShowReminder, 120));
+            Assert.True(Play.Until(() => Watch() && reminder.isActiveAndEnabled && reminder.ShowReminder, 120));
             reminder.GetComponent<Button>().onClick.Invoke();
             var list = Object.FindObjectOfType<DropOutStudentPanel>();
-            Assert.True(Play.Until(() => list.GetComponentsInChildren<TMP_Text>().Any(t => t.text == student.Name), 60));
+            Assert.True(Play.Until(() => Watch() && list.GetComponentsInChildren<TMP_Text>().Any(t => t.text == student.Name), 60));
+            // he walks out (the go-home behaviour, added under its name) and, once home, leaves the roster and his class
+            Assert.True(Play.Until(() => Watch() && !Module<CharacterModule>.Instance.CharacterEntities.ContainsKey(student.Id), 3000), $"{student.Position} {student.currentBehaviour?.Graph.Id}");
+            Assert.True(walked, $"{start} {student.Position}");
             Assert.DoesNotContain(student, students.studentList);
-            // he is sent home: the go-home behaviour, added under its name
-            Assert.Contains(student.characterBehaviourGroup, b => b.Id == 3304);
         }
 
         // A click on a classroom opens its inspector: the info page shows the room's light, temperature, noise, cleanliness and
-        // beauty; the mouse held over the cleanliness cell shows its tip, the band of the room's cleanliness with its value.
+        // beauty; the mouse held over the cleanliness cell shows its tip, the band of the room's cleanliness with its value; the
+        // page's score rows show what the room's size and furniture add.
         static void Environment()
         {
             Play.NewGame();
@@ -123,6 +129,13 @@ namespace ProjectSchool.GameTests
             Assert.Equal(Framework.I18nMgr.GetText("清洁"), tip.titleText.text);
             Assert.Equal(CommonMiscTable.GetCleanConfig(cleanliness).GetText() + "(" + (cleanliness * 100).ToString("0") + ")", tip.statusText.text);
             Assert.NotEmpty(CommonMiscTable.GetCleanConfig(cleanliness).GetText());
+
+            // the page's score rows: what the room's conditions, leader posts and furniture add to its score
+            var score = inspector.Find("Pages/Info/Score");
+            Assert.True(score.gameObject.activeInHierarchy);
+            var rows = score.GetComponentsInChildren<EnvironmentLevelPointUIElement>().Select(r => r.transform.Find("Name").GetComponent<TMP_Text>().text + r.transform.Find("Score").GetComponent<TMP_Text>().text).ToList();
+            // the 3×3 classroom's size is in its suitable band (+5); the desk is furniture of no extra points
+            Assert.Equal(new[] { Framework.I18nMgr.GetText("适宜") + "+5", Framework.I18nMgr.GetText("专属家具加分") + "0" }, rows);
         }
 
         // The HUD's third-person button puts the player in the principal's shoes: the view follows him from the school's gate and
@@ -163,15 +176,18 @@ namespace ProjectSchool.GameTests
             var satisfaction = Module<CharacterModule>.Instance.SatisfactionSubModule;
             // the tips the tips handler shows while the cursor rests on each count (its I_Tipsable)
             I_Tipsable students = page.Find("StudentCount").GetComponent<StudentSatisfactionTips>();
-            I_Tipsable teachers = page.Find("TeacherCount").GetComponent<TeacherSatisfactionTips>();
-            Assert.True(students.Tipsable && teachers.Tipsable);
+            Assert.True(students.Tipsable);
             var studentTip = students.GetTipsData().GetComponent<SatisfactionPanelTips_Student>();
-            var teacherTip = teachers.GetTipsData().GetComponent<SatisfactionPanelTips_Staff>();
             Play.Click(TimeControl, "Speed1");
             Assert.True(Play.Until(() => studentTip.StudentSatisfactionText.text != "", 300)); // refreshed each game minute
             Assert.Equal(satisfaction.StudentSatisfactionText, studentTip.StudentSatisfactionText.text);
             Assert.Equal(Zennerix.ResourcesLoader.schoolLoopConfig.SatisfactionLevel[1].GetTitle(), studentTip.StudentSatisfactionText.text);
-            Assert.NotNull(teacherTip);
+            // the teachers' count, the cursor entering it: its tip refreshes and shows the staff's band
+            var teachers = page.Find("TeacherCount");
+            UnityEngine.EventSystems.ExecuteEvents.Execute(teachers.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+            var teacherTip = teachers.GetComponentInChildren<SatisfactionPanelTips_Staff>();
+            Assert.Equal(satisfaction.TeacherSatisfactionText, teacherTip.TeacherSatisfactionText.text);
+            Assert.NotEmpty(teacherTip.TeacherSatisfactionText.text);
         }
     }
 }
