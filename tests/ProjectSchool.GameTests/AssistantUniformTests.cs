@@ -3,6 +3,7 @@ using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
+using UnityEngine;
 using Xunit;
 
 namespace ProjectSchool.GameTests
@@ -24,7 +25,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal("李静", assistant.Name);
             Assert.False(assistant.IsAttendance);
 
-            // the clock run at the HUD's fastest speed into her working hours (from 08:00): she has signed in and walked onto the grounds
+            // the clock run at the HUD's fastest speed into her working hours (from 08:01): she has signed in and stands at her place by the gate
             var time = Module<TimeModule>.Instance;
             var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
             Assert.True(Play.Until(() =>
@@ -34,7 +35,7 @@ namespace ProjectSchool.GameTests
             }, 2000));
             Assert.True(assistant.IsAttendance);
             Assert.True(assistant.IsVisible);
-            Assert.True(assistant.Position.x > -100);
+            Assert.True(Vector3.Distance(new Vector3(14, 0, -12), assistant.Position) < 1);
         }
     }
 }

@@ -193,7 +193,7 @@ namespace ProjectSchool.GameTests
             var store = OrganizationPlayTests.BuildRoom(4, 9, 2, 5);
             Assert.Equal(teachers, Offered(OrganizationPlayTests.ClickRoom(cls), cls.ClassDean).ToHashSet());
             Assert.Equal(teachers, Offered(OrganizationPlayTests.ClickRoom(lab), lab.JobSlotDict.Values.Single()).ToHashSet());
-            Assert.Equal(new[] { clerk }, Offered(OrganizationPlayTests.ClickRoom(store), store.JobSlotDict.Values.Single()));
+            Assert.Equal(new[] { clerk, Module<AssistantModule>.Instance.Assistant }.ToHashSet(), Offered(OrganizationPlayTests.ClickRoom(store), store.JobSlotDict.Values.Single()).ToHashSet());
         }
     }
 }

@@ -66,18 +66,18 @@ namespace ProjectSchool.GameTests
             // Data → overview → Staff: the security guard hired from its recruit button is listed under All and under the guards' tab
             OpenList("Staff");
             Assert.Same(hud.otherStaffPanel, hud.currentState);
-            Assert.Empty(Listed(hud.otherStaffPanel));
+            var assistant = Assert.Single(Listed(hud.otherStaffPanel)); // the principal's assistant
             Play.Click(hud.otherStaffPanel.transform, "Recruit");
             Play.Frames(2);
             market = hud.currentState.transform.Find("OtherStaffRecruitPanel/Page0");
             Play.Click(market, "Confirm");
             Play.Frames(2);
             Play.Click(market.GetComponentsInChildren<StaffRecruitCard>().Single(c => c.isActiveAndEnabled).transform, "Content/Recruit");
-            var guard = Assert.Single(Characters.OtherStaffSubModule.staffList);
+            var guard = Assert.Single(Characters.OtherStaffSubModule.staffList, c => c != assistant);
             OpenList("Staff");
             Play.ClickTab(hud.otherStaffPanel.transform, "Tabs/Security");
             Play.Frames(2);
-            Assert.Equal(new[] { guard }, Listed(hud.otherStaffPanel));
+            Assert.Equal(new[] { assistant, guard }.ToHashSet(), Listed(hud.otherStaffPanel).ToHashSet()); // she is of the default (security) race
         }
 
         /// <summary>A room of the template with its desk, as the organization builder and the furniture tab put them.</summary>
@@ -225,7 +225,7 @@ namespace ProjectSchool.GameTests
             Play.NewGame();
             var student = Play.RecruitStudent(); // as the recruit page admits him (CharacterTests.Recruit)
             var gate = Module<MapModule>.Instance.MaplandSubModule.schoolGates[0].transform.position;
-            Assert.True(Run(() => student.IsVisible && Vector3.Distance(student.Position, gate) > 4, 4000));
+            Assert.True(Run(() => student.IsVisible && Vector3.Distance(student.Position, gate) > 6, 4000));
             // a click on him: his info page shows the source's tag and the excitement it gives him on arrival
             var tags = ClickOn(student).transform.Find("PagePanel/Pages/00_InfoPage/Tags");
             Assert.Contains("活泼", tags.GetComponentsInChildren<CharacterTagBlock>().Select(b => b.TagName.text));
