@@ -138,7 +138,7 @@ namespace ProjectSchool.GameTests
             Play.NewGame();
             var student = Play.RecruitStudent(); // as the recruit page admits him (CharacterTests.Recruit)
             var gate = Module<MapModule>.Instance.MaplandSubModule.schoolGates[0].transform.position;
-            Assert.True(Run(() => student.IsVisible && Vector3.Distance(student.Position, gate) > 4)); // in from the gate
+            Assert.True(Run(() => student.IsVisible && Vector3.Distance(student.Position, gate) > 6)); // in from the gate
             var inspector = ClickOn(student);
             Assert.Same(student, inspector.data);
             var info = inspector.transform.Find("PagePanel/Pages/00_InfoPage");
