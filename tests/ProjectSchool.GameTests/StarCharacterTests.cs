@@ -46,5 +46,40 @@ namespace ProjectSchool.GameTests
             Assert.True(missions.IsCompletedMission(1101));
             Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == (club.TemplateId == 8 ? 2 : 1));
         }
+        [Fact]
+        public void ATeacherWithANewCertificateAsksForARaiseAndTheApprovedRaiseLiftsHerSalary() => GameProcess.Run(typeof(StarCharacterTests), nameof(SalaryPetition));
+
+        static void SalaryPetition()
+        {
+            Play.NewGame();
+            var characters = Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance;
+            var teacher = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());
+            var staff = (ProjectSchoolNs.CharacterNs.Staff)teacher.CharacterInfo.Job;
+            var salary = staff.Salary;
+            // the researcher's certificate (earned by research in EconomyTests) raises the pay she expects
+            staff.UnlockCertificateAndRefresh(2311);
+            // over the next day her wish for more pay grows until, in working hours, she asks for a raise
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            CommonMessageBox box = null;
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                box = Object.FindObjectsOfType<CommonMessageBox>().FirstOrDefault(b => b.Title.text == "加薪");
+                return box;
+            }, 20000));
+            Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsOpenedOrActivedMissionById(1102));
+            Play.Click(timeControl, "Pause");
+            // the principal approves: her salary is set anew from her abilities and certificate, and the petition is done
+            Click(box, "批准");
+            Play.Frames(2);
+            Click(Play.Box("批准加薪"), "确定");
+            Play.Frames(2);
+            Assert.Equal(salary + 100, staff.Salary);
+            Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsCompletedMission(1102));
+        }
+
+        // the button of that text on the message box
+        static void Click(CommonMessageBox box, string text) => box.ButtonRoot.GetComponentsInChildren<UnityEngine.UI.Button>()
+            .First(b => b.GetComponentInChildren<TMPro.TMP_Text>().text == text).onClick.Invoke();
     }
 }
