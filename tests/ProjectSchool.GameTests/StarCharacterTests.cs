@@ -78,6 +78,40 @@ namespace ProjectSchool.GameTests
             Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsCompletedMission(1102));
         }
 
+        [Fact]
+        public void AStudentWhoDroppedOutComesBackToVisitWithAGift() => GameProcess.Run(typeof(StarCharacterTests), nameof(StudentBack));
+
+        static void StudentBack()
+        {
+            Play.NewGame();
+            var student = Play.RecruitStudent();
+            Play.RecruitStudent();
+            MissionTests.CloseTheMilestones();
+            // the player clicks the student, who later drops out (as in CharacterClockTests)
+            Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapSelecterSubModule.SetSelectObject(student);
+            Play.Frames(2);
+            Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance.StudentSubModule.DropOutStudent(student);
+            // the day after next, at ten, the former student comes back to visit and brings the gift that the principal takes
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            CommonMessageBox box = null;
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                var shown = Object.FindObjectsOfType<CommonMessageBox>();
+                box = shown.FirstOrDefault(b => b.Title.text == "校友回访");
+                if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
+                return box;
+            }, 40000));
+            Play.Click(timeControl, "Pause");
+            Assert.StartsWith(student.CharacterInfo.CharacterName + "回来了！", box.InfoMessage.text);
+            Click(box, "欢迎回来");
+            Play.Frames(2);
+            Play.Click(Object.FindObjectOfType<CommonRewardPanel>().transform, "Apply");
+            Play.Frames(2);
+            Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsCompletedMission(1103));
+            Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 3);
+        }
+
         // the button of that text on the message box
         static void Click(CommonMessageBox box, string text) => box.ButtonRoot.GetComponentsInChildren<UnityEngine.UI.Button>()
             .First(b => b.GetComponentInChildren<TMPro.TMP_Text>().text == text).onClick.Invoke();

@@ -280,6 +280,8 @@ namespace UnityEngine
         public bool IsCreated() => m_Created;
         private bool m_Created;
 
+        /// <summary>A render texture asset as the engine loads it (its width and height set from its data).</summary>
+        private RenderTexture() { }
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { m_Width = width; m_Height = height; this.depth = depth; this.format = format; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
