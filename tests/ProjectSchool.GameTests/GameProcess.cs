@@ -216,5 +216,13 @@ namespace ProjectSchool.GameTests
             }
             return Cell();
         }
+
+        /// <summary>A teacher's raise (asked once a certificate lifts the pay she expects) approved, and its thanks closed, where shown.</summary>
+        public static void ApproveARaise()
+        {
+            foreach (var (title, text) in new[] { ("加薪", "批准"), ("批准加薪", "确定") })
+                System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.SelectMany(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text == title ? b.ButtonRoot.GetComponentsInChildren<Button>() : new Button[0]),
+                    b => b.GetComponentInChildren<TMPro.TMP_Text>().text == text)?.onClick.Invoke();
+        }
     }
 }

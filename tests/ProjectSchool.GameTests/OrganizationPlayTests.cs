@@ -343,6 +343,7 @@ namespace ProjectSchool.GameTests
             var technology = Module<TechnologyModule>.Instance;
             Assert.True(Play.Until(() =>
             {
+                Play.ApproveARaise();
                 if (time.SimulationSpeed.Type != ProjectSchoolNs.TimeNs.SimulationSpeedType.Quadruple)
                     Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
                 return technology.CheckIsResearched(2301);

@@ -103,13 +103,48 @@ namespace ProjectSchool.GameTests
                 return box;
             }, 40000));
             Play.Click(timeControl, "Pause");
-            Assert.StartsWith(student.CharacterInfo.CharacterName + "回来了！", box.InfoMessage.text);
+            Assert.Equal(student.CharacterInfo.CharacterName + "回来了！\n当年退学离开的他回来看望大家，说一直怀念在学校的日子。", box.InfoMessage.text);
             Click(box, "欢迎回来");
             Play.Frames(2);
             Play.Click(Object.FindObjectOfType<CommonRewardPanel>().transform, "Apply");
             Play.Frames(2);
             Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsCompletedMission(1103));
             Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 3);
+        }
+
+        [Fact]
+        public void AClubWithoutACoachRemindsThePrincipalThroughAStudent() => GameProcess.Run(typeof(StarCharacterTests), nameof(ConsultantReminder));
+
+        static void ConsultantReminder()
+        {
+            Play.NewGame();
+            for (int i = 0; i < 2; i++) Play.RecruitStudent();
+            MissionTests.CloseTheMilestones();
+            // the clubs' research and the basketball club's room with no coach (as in ClubTests)
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2302);
+            var room = Play.BuildOrganization(8, 6, 2, 3, 3);
+            Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new UnityEngine.Vector3Int(6, 0, 2), default, UnityEngine.Vector3.one);
+            Assert.True(Play.Until(() => room.isEnable, 120));
+            // at two a student asks, from a balloon, for the club's coach
+            var missions = Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance;
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                return missions.IsOpenedOrActivedMissionById(1104);
+            }, 6000));
+            Play.Click(timeControl, "Pause");
+            Assert.True(missions.TryGetOpenedOrActiveMissionById(1104, out var mission));
+            var student = ((Zennerix.MissionSystem.MissionGrph)mission).porperty.GetPorperty("character").value;
+            MessageBalloon balloon = null;
+            Assert.True(Play.Until(() => balloon = Object.FindObjectsOfType<MessageBalloon>().FirstOrDefault(b => b.target == student), 10));
+            balloon.button.onClick.Invoke();
+            Play.Frames(2);
+            var box = Object.FindObjectsOfType<CommonMessageBox>().Single(b => b.Title.text == "社团指导老师");
+            Assert.Equal("我们社团还没有指导老师，希望校长能安排一位老师来指导我们。", box.InfoMessage.text);
+            Click(box, "知道了");
+            Play.Frames(2);
+            Assert.True(missions.IsCompletedMission(1104));
         }
 
         // the button of that text on the message box

@@ -66,6 +66,7 @@ namespace ProjectSchool.GameTests
             var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Play.Until(() =>
             {
+                Play.ApproveARaise();
                 if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
                     Play.Click(timeControl, "Speed4");
                 return technology.CheckIsResearched(2301);
@@ -103,6 +104,7 @@ namespace ProjectSchool.GameTests
             var time = Module<TimeModule>.Instance;
             Assert.True(Play.Until(() =>
             {
+                Play.ApproveARaise();
                 if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
                     Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
                 return technology.CheckIsResearched(2302);
