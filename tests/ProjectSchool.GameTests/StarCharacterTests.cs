@@ -147,6 +147,35 @@ namespace ProjectSchool.GameTests
             Assert.True(missions.IsCompletedMission(1104));
         }
 
+        [Fact]
+        public void AClubRaisedALevelByAMatchNamesItsStar() => GameProcess.Run(typeof(StarCharacterTests), nameof(StarFinder));
+
+        static void StarFinder()
+        {
+            Play.NewGame();
+            // the basketball club with its coach and two members, raised a level by a won match (as ClubTests plays them)
+            var characters = Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance;
+            Module<TechnologyModule>.Instance.ForceUnlockTechnology(2302);
+            var room = Play.BuildOrganization(8, 6, 2, 3, 3);
+            Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new UnityEngine.Vector3Int(6, 0, 2), default, UnityEngine.Vector3.one);
+            Assert.True(Play.Until(() => room.isEnable, 120));
+            Assert.True(Module<ProjectSchoolNs.ClubNs.ClubModule>.Instance.TryGetClub(1, out var club));
+            Assert.True(club.ClubWidget.coachJobSlot.SetupCharacter(characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2())));
+            var members = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
+            foreach (var member in members)
+                Assert.True(club.ClubWidget.memberJobslot.SetupCharacter(member));
+            Play.Frames(5);
+            club.LevelUp();
+            Module<ProjectSchoolNs.ClubNs.ClubModule>.Instance.OnClubMatchLevelUp?.Invoke(club);
+            // the club's strongest member is named its star
+            var box = Play.Box("社团之星");
+            var star = members.OrderByDescending(m => ((ProjectSchoolNs.CharacterNs.Student)m.CharacterInfo.Job).GetClubData(club).ability.power).First();
+            Assert.Equal($"社团升级了！{star.CharacterInfo.Name.GetText()}在比赛中表现最为出色，被推选为社团的明星队员。", box.InfoMessage.text);
+            Click(box, "太好了");
+            Play.Frames(2);
+            Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsCompletedMission(1105));
+        }
+
         // the button of that text on the message box
         static void Click(CommonMessageBox box, string text) => box.ButtonRoot.GetComponentsInChildren<UnityEngine.UI.Button>()
             .First(b => b.GetComponentInChildren<TMPro.TMP_Text>().text == text).onClick.Invoke();
