@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 namespace ProjectSchool.GameTests
 {
     // The star characters' jobs (StarCharacterSubModule): a student's club petition, a teacher's salary petition, a former
-    // student's return.
+    // student's return, the club consultant's reminder and the star finder.
     public class StarCharacterTests
     {
         [Fact]
@@ -46,6 +46,7 @@ namespace ProjectSchool.GameTests
             Assert.True(missions.IsCompletedMission(1101));
             Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == (club.TemplateId == 8 ? 2 : 1));
         }
+
         [Fact]
         public void ATeacherWithANewCertificateAsksForARaiseAndTheApprovedRaiseLiftsHerSalary() => GameProcess.Run(typeof(StarCharacterTests), nameof(SalaryPetition));
 
