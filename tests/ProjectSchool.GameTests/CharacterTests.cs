@@ -22,7 +22,7 @@ namespace ProjectSchool.GameTests
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
         // The recruit panel's market page: its confirm button calls an applicant, whose card's recruit button hires them.
-        static CharacterEntity HireFromMarket(UIPanelBase panel, string page, StaffRecruitSubModuleBase recruit)
+        internal static CharacterEntity HireFromMarket(UIPanelBase panel, string page, StaffRecruitSubModuleBase recruit)
         {
             Play.Frames(1);
             var market = panel.transform.Find(page + "/Page0");
