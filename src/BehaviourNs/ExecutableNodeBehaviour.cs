@@ -42,7 +42,14 @@ namespace BehaviourNs
                 return defaultValue;
             }
 
-            return GetConnectedValue(port.Connection) is T t ? t : defaultValue;
+            var value = GetConnectedValue(port.Connection);
+            // 整数输出（枚举序号、数量）接到浮点输入时按数值读取
+            if (typeof(T) == typeof(float) && value is int or long)
+            {
+                return (T)(object)System.Convert.ToSingle(value);
+            }
+
+            return value is T t ? t : defaultValue;
         }
 
         /// <summary>

@@ -14,13 +14,12 @@ using Xunit;
 
 namespace ProjectSchool.GameTests
 {
-    // Commuting: a car park with its gate, a parking space and a bus stop is built from the build panel and joins the road's
-    // vehicle path; a teacher hired from the market commutes by car, and the suburb's students (whose commuting condition
-    // asks for the bus stop) by bus.
+    // Commuting: a car park with its gate, a parking space and a bus stop is built from the build panel; a teacher hired from
+    // the market drives in and parks, and a student of the suburb (whose commuting condition asks for the bus stop) rides the bus.
     public class CommuteTests
     {
         [Fact]
-        public void ACarParkAndBusStopAreBuiltATeacherCommutesByCarAndTheSuburbsStudentsByBus() => GameProcess.Run(typeof(CommuteTests), nameof(DriveAndRide));
+        public void ATeacherDrivesIntoTheCarParkAndAStudentComesByBus() => GameProcess.Run(typeof(CommuteTests), nameof(DriveAndRide));
 
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
@@ -84,11 +83,32 @@ namespace ProjectSchool.GameTests
             Assert.Equal(Zennerix.CharacterSystem.CommutingType.PrivateCar, teacher.CharacterInfo.CommutingType);
             UI_Main.Instance.PopAllStates();
 
-            // the car park's gate joined its park node to the road, where cars and the bus come from its two ends
+            // the clock runs at the HUD's fastest speed: the bus brings the students along the road to the bus stop, and the
+            // teacher's car drives into the car park and parks in its space
             var vehicles = Module<VehicleModule>.Instance;
-            Assert.Contains(parkingLot.parkNode, vehicles.teacherParkNodes);
-            Assert.Equal(2, vehicles.teacherSpawnNodes.Count);
-            Assert.Equal(10, vehicles.busCapacity);
+            var time = Module<TimeModule>.Instance;
+            Vehicle bus = null, car = null;
+            Assert.True(Play.Until(() =>
+            {
+                bus ??= Object.FindObjectsOfType<Vehicle>().FirstOrDefault(v => v.type == VehicleType.Bus && v.passengers.Intersect(students).Any());
+                if (!car) vehicles.privateCarDict.TryGetValue(teacher, out car);
+                if (UI_Main.Instance.currentState is EndingGoalSelectPanel goals)
+                    goals.goalBlocks[0].toggle.isOn = true;
+                if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
+                    Play.Click(milestones.transform, "Close");
+                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                return bus && bus.parkingSpace != null && car && car.parkingSpace != null;
+            }, 3000));
+            var space = Assert.IsType<ParkingSpace>(car.parkingSpace);
+            Assert.Equal(VehicleType.Teacher, space.type);
+            Assert.Same(parkingLot, space.parkingLot);
+            Assert.Equal(VehicleType.Bus, Assert.IsType<ParkingSpace>(bus.parkingSpace).type);
+
+            // she gets out of her car and walks in to work, and the students get off the bus at the stop
+            var parkedAt = car.transform.position;
+            Assert.True(Play.Until(() => teacher.IsVisible && (teacher.Position - parkedAt).magnitude > 3f, 300));
+            Assert.All(students, s => Assert.True(s.IsVisible));
         }
     }
 }
