@@ -34,6 +34,17 @@ namespace ProjectSchool.GameTests
             Play.LeftClick();
         }
 
+        /// <summary>The HUD's ×4 button, after the popups that a new game's first day brings are answered.</summary>
+        static void Fastest(TimeModule time)
+        {
+            if (UI_Main.Instance.currentState is EndingGoalSelectPanel goals)
+                goals.goalBlocks[0].toggle.isOn = true;
+            if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
+                Play.Click(milestones.transform, "Close");
+            if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+        }
+
         static void DriveAndRide()
         {
             Play.NewGame();
@@ -92,12 +103,7 @@ namespace ProjectSchool.GameTests
             {
                 bus ??= Object.FindObjectsOfType<Vehicle>().FirstOrDefault(v => v.type == VehicleType.Bus && v.passengers.Intersect(students).Any());
                 if (!car) vehicles.privateCarDict.TryGetValue(teacher, out car);
-                if (UI_Main.Instance.currentState is EndingGoalSelectPanel goals)
-                    goals.goalBlocks[0].toggle.isOn = true;
-                if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
-                    Play.Click(milestones.transform, "Close");
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+                Fastest(time);
                 return bus && bus.parkingSpace != null && car && car.parkingSpace != null;
             }, 3000));
             var space = Assert.IsType<ParkingSpace>(car.parkingSpace);
@@ -109,6 +115,15 @@ namespace ProjectSchool.GameTests
             var parkedAt = car.transform.position;
             Assert.True(Play.Until(() => teacher.IsVisible && (teacher.Position - parkedAt).magnitude > 3f, 300));
             Assert.All(students, s => Assert.True(s.IsVisible));
+
+            // after work she walks out of the school, and her car leaves the car park and drives off along the road
+            var drove = false;
+            Assert.True(Play.Until(() =>
+            {
+                Fastest(time);
+                drove |= car && vehicles.teacherSpawnNodes.Contains(car.destNode);
+                return drove && !car && !teacher.IsVisible;
+            }, 12000), $"{time.GameDateTime}");
         }
     }
 }
