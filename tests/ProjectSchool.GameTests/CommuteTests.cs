@@ -15,11 +15,12 @@ using Xunit;
 namespace ProjectSchool.GameTests
 {
     // Commuting: a car park with its gate, a parking space and a bus stop is built from the build panel; a teacher hired from
-    // the market drives in and parks, and a student of the suburb (whose commuting condition asks for the bus stop) rides the bus.
+    // the market drives in, parks and walks in, and drives home after work; the suburb's students (whose commuting condition asks
+    // for the bus stop) ride the bus to the stop.
     public class CommuteTests
     {
         [Fact]
-        public void ATeacherDrivesIntoTheCarParkAndAStudentComesByBus() => GameProcess.Run(typeof(CommuteTests), nameof(DriveAndRide));
+        public void ATeacherDrivesToTheCarParkAndHomeAndTheSuburbsStudentsComeByBus() => GameProcess.Run(typeof(CommuteTests), nameof(DriveAndRide));
 
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
