@@ -14,13 +14,13 @@ using Xunit;
 
 namespace ProjectSchool.GameTests
 {
-    // Commuting: a car park with its gate, a parking space and a bus stop is built from the build panel and joins the road's
-    // vehicle path; a teacher hired from the market commutes by car, and the suburb's students (whose commuting condition
-    // asks for the bus stop) by bus.
+    // Commuting: a car park with its gate, a parking space and a bus stop is built from the build panel; a teacher hired from
+    // the market drives in, parks and walks in, and drives home after work; the suburb's students (whose commuting condition asks
+    // for the bus stop) ride the bus to the stop.
     public class CommuteTests
     {
         [Fact]
-        public void ACarParkAndBusStopAreBuiltATeacherCommutesByCarAndTheSuburbsStudentsByBus() => GameProcess.Run(typeof(CommuteTests), nameof(DriveAndRide));
+        public void ATeacherDrivesToTheCarParkAndHomeAndTheSuburbsStudentsComeByBus() => GameProcess.Run(typeof(CommuteTests), nameof(DriveAndRide));
 
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
@@ -33,6 +33,17 @@ namespace ProjectSchool.GameTests
             Play.FurnitureCell(panel.Find("Tabs/FurnitureBuildPanel"), id).GetComponent<Button>().onClick.Invoke();
             Play.PointAtFloor(cell);
             Play.LeftClick();
+        }
+
+        /// <summary>The HUD's ×4 button, after the popups that a new game's first day brings are answered.</summary>
+        static void Fastest(TimeModule time)
+        {
+            if (UI_Main.Instance.currentState is EndingGoalSelectPanel goals)
+                goals.goalBlocks[0].toggle.isOn = true;
+            if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
+                Play.Click(milestones.transform, "Close");
+            if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
+                Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
         }
 
         static void DriveAndRide()
@@ -84,11 +95,36 @@ namespace ProjectSchool.GameTests
             Assert.Equal(Zennerix.CharacterSystem.CommutingType.PrivateCar, teacher.CharacterInfo.CommutingType);
             UI_Main.Instance.PopAllStates();
 
-            // the car park's gate joined its park node to the road, where cars and the bus come from its two ends
+            // the clock runs at the HUD's fastest speed: the bus brings the students along the road to the bus stop, and the
+            // teacher's car drives into the car park and parks in its space
             var vehicles = Module<VehicleModule>.Instance;
-            Assert.Contains(parkingLot.parkNode, vehicles.teacherParkNodes);
-            Assert.Equal(2, vehicles.teacherSpawnNodes.Count);
-            Assert.Equal(10, vehicles.busCapacity);
+            var time = Module<TimeModule>.Instance;
+            Vehicle bus = null, car = null;
+            Assert.True(Play.Until(() =>
+            {
+                bus ??= Object.FindObjectsOfType<Vehicle>().FirstOrDefault(v => v.type == VehicleType.Bus && v.passengers.Intersect(students).Any());
+                if (!car) vehicles.privateCarDict.TryGetValue(teacher, out car);
+                Fastest(time);
+                return bus && bus.parkingSpace != null && car && car.parkingSpace != null;
+            }, 3000));
+            var space = Assert.IsType<ParkingSpace>(car.parkingSpace);
+            Assert.Equal(VehicleType.Teacher, space.type);
+            Assert.Same(parkingLot, space.parkingLot);
+            Assert.Equal(VehicleType.Bus, Assert.IsType<ParkingSpace>(bus.parkingSpace).type);
+
+            // she gets out of her car and walks in to work, and the students get off the bus at the stop
+            var parkedAt = car.transform.position;
+            Assert.True(Play.Until(() => teacher.IsVisible && (teacher.Position - parkedAt).magnitude > 3f, 300));
+            Assert.All(students, s => Assert.True(s.IsVisible));
+
+            // after work she walks out of the school, and her car leaves the car park and drives off along the road
+            var drove = false;
+            Assert.True(Play.Until(() =>
+            {
+                Fastest(time);
+                drove |= car && vehicles.teacherSpawnNodes.Contains(car.destNode);
+                return drove && !car && !teacher.IsVisible;
+            }, 12000), $"{time.GameDateTime}");
         }
     }
 }
