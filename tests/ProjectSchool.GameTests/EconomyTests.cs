@@ -268,9 +268,9 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void AClassGraduatesAtTheYearsExamAndTheSchoolLevelRises() => GameProcess.Run(typeof(EconomyTests), nameof(Graduation));
 
-        // A third-year class sits the exam that closes the school's year: its student graduates, the graduation challenge
-        // completes, and its reward lifts the school's score past the level's threshold; the next morning its graduates pose for
-        // the graduation photo.
+        // A third-year class sits the exam that closes the school's year: its three students graduate, the graduation challenge
+        // completes once for each, and its reward lifts the school's score past the second level's threshold too; the next
+        // morning its graduates pose for the graduation photo.
         static void Graduation()
         {
             Play.NewGame();
@@ -278,8 +278,9 @@ namespace ProjectSchool.GameTests
             var cls = (Class)Play.BuildOrganization(6, 2, 2, 3, 3);
             cls.ChangeGrade(3);
             Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
-            var student = characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 3, Module<StudentSourcesModule>.Instance.localStudentSource, false));
-            Assert.True(cls.ClassMember.SetupCharacter(student));
+            var students = Enumerable.Range(0, 3).Select(i => characters.StudentRecruitSubModule.RecruitStudent(characters.CharacterGeneratorConfig.GenerateStudentV2(null, 3, Module<StudentSourcesModule>.Instance.localStudentSource, false))).ToArray();
+            Assert.All(students, s => Assert.True(cls.ClassMember.SetupCharacter(s)));
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
 
             // the exam: its mini-game started and ended through its boxes, the result panel and the sources' summary closed
             var time = Module<TimeModule>.Instance;
@@ -299,11 +300,11 @@ namespace ProjectSchool.GameTests
             Play.Click(UnityEngine.Object.FindObjectOfType<StudentSourceSummaryPanel>().transform, "Confirm");
 
             var statistics = Module<ProjectSchoolNs.StatisticsNs.StatisticsModule>.Instance;
-            Assert.True(Play.Until(() => statistics.graduatesCount == 1, 600));
-            Assert.DoesNotContain(student, characters.StudentSubModule.studentList);
-            Assert.Single(characters.StudentSubModule.GraduateAppearanceList);
+            Assert.True(Play.Until(() => statistics.graduatesCount == 3, 600));
+            Assert.All(students, s => Assert.DoesNotContain(s, characters.StudentSubModule.studentList));
+            Assert.Equal(3, characters.StudentSubModule.GraduateAppearanceList.Count);
 
-            // the graduation challenge's reward raises the school's score to the next level
+            // the graduation challenge's reward, once for each graduate, raises the school's score past the next two levels
             var challenges = Module<ProjectSchoolNs.ChallengeNs.ChallengeModule>.Instance;
             Assert.True(challenges.TryGetChallengeInfo(2003, out var graduate));
             Assert.True(graduate.IsCompleted);
@@ -311,15 +312,20 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1, school.schoolLv);
             var lessons = Module<ProjectSchoolNs.CourseNs.LessonModule>.Instance;
             Assert.False(lessons.CheckCourseIsUnlock(1102));
+            Assert.DoesNotContain(school.GetUnlockFurnitures(), f => f.Id == 4);
+            Assert.DoesNotContain(8L, Module<OrganizationModule>.Instance.UnlockOrganizationIds);
             var funds = new List<int>();
             school.onMoneyChange += (count, use) => { if (use == MoneyUseType.bonus) funds.Add(count); };
             challenges.ReceiveRewards(2003);
             Play.Frames(2);
-            Assert.Equal(2, school.schoolLv);
-            // the level's row pays its fund and its unlocks open the second-level courses
-            Assert.Equal(new[] { school.SchoolLoopConfig.lvTable[1].GetBaseFund() }, funds);
-            Assert.True(funds[0] > 0);
+            Assert.Equal(3, school.schoolLv);
+            // each level's row pays its fund and its unlocks open the second-level courses, then the basketball court and the
+            // two clubs' rooms
+            Assert.Equal(new[] { 2000 + 5000 }, funds);
             Assert.True(lessons.CheckCourseIsUnlock(1102) && lessons.CheckCourseIsUnlock(1202));
+            Assert.Contains(school.GetUnlockFurnitures(), f => f.Id == 4);
+            Assert.Contains(8L, Module<OrganizationModule>.Instance.UnlockOrganizationIds);
+            Assert.Contains(9L, Module<OrganizationModule>.Instance.UnlockOrganizationIds);
 
             // the next morning the graduates pose for their photo outside the school: the shot is taken in its panel, kept in
             // the album, and the panel closes with the scene
