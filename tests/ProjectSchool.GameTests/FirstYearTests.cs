@@ -60,8 +60,15 @@ namespace ProjectSchool.GameTests
                 if (Time.GameDateTime.Year > 1 || over) return true;
                 // a panel or box that stops the clock is answered, the others now and then
                 if (++frames % (Time.GameDateTime.Ticks == last ? 10 : 600) == 0) Answer(ref over);
+                // a cutscene that holds the clock is skipped: the cancel key held
                 stopped = Time.GameDateTime.Ticks == last ? stopped + 1 : 0;
-                if (stopped % 1200 == 1199) System.Console.WriteLine($"DIAG {Time.GameDateTime} lock {Time.IsTimeLock} pause {Time.IsTimePause} speed {Time.SimulationSpeed.Type} ui {UI_Main.Instance.currentState} cut {Module<ProjectSchoolNs.CutsceneModule>.Instance.IsInCutScene} boxes {string.Join(",", Object.FindObjectsOfType<CommonMessageBox>().Select(b => b.GetType().Name + ":" + b.Title.text + ":" + b.gameObject.activeInHierarchy))}");
+                if (stopped > 600 && Module<ProjectSchoolNs.CutsceneModule>.Instance.IsInCutScene)
+                {
+                    UnityEngine.InputSystem.Keyboard.current.Press(UnityEngine.InputSystem.Key.Escape);
+                    Play.Frames(120);
+                    UnityEngine.InputSystem.Keyboard.current.Release(UnityEngine.InputSystem.Key.Escape);
+                    stopped = 0;
+                }
                 last = Time.GameDateTime.Ticks;
                 if (town.GetRecruitableStudents().Any() && !Time.IsTimeLock && !Time.IsRest && UI_Main.Instance.currentState == null)
                 {
@@ -153,6 +160,12 @@ namespace ProjectSchool.GameTests
             if (Object.FindObjectOfType<StageEndPanel>() is { } stage && stage.applybtn.gameObject.activeSelf)
                 Play.Click(stage.transform, "Apply");
             if (Object.FindObjectOfType<CatRenamePanel>() is { } rename && rename.isActiveAndEnabled) rename.applyBTN.button.onClick.Invoke();
+            if (Object.FindObjectOfType<GraduationPhotoPanel>() is { } photo && photo.gameObject.activeSelf)
+            {
+                Play.Click(photo.transform, "Select/TakePicture");
+                Play.Frames(2);
+                Play.Click(photo.transform, "Mask/Finish");
+            }
             if (Object.FindObjectOfType<ExamPerformancePanel>() is { } result) Play.Click(result.transform, "Close");
             if (Object.FindObjectOfType<ProjectSchoolNs.StudentSourceSummaryPanel>() is { } summary) Play.Click(summary.transform, "Confirm");
             foreach (var box in Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)))
