@@ -2,7 +2,8 @@ namespace FrameworkNs
 {
     /// <summary>
     /// Which clock a timer counts on: the scaled frame time, the unscaled one, or the game's
-    /// clock (the scaled frame time, which stops when the game is paused).
+    /// clock, which goes on while the speed is paused (the school settings set speed 0 and then
+    /// wait on it, a job slot opens its list after it), so it counts the unscaled frame time.
     /// </summary>
     public enum TimeMode
     {

@@ -125,7 +125,7 @@ namespace FrameworkNs
 
         private static float GetDeltaTime(TimeMode timeMode)
         {
-            return timeMode == TimeMode.Unscale ? Time.unscaledDeltaTime : Time.deltaTime;
+            return timeMode == TimeMode.Scale ? Time.deltaTime : Time.unscaledDeltaTime;
         }
 
         internal void Update()

@@ -55,6 +55,7 @@ namespace ProjectSchool.GameTests
             // Done, the mission plays its cutscene: the camera is taken, then given back when it ends, and the mission completes.
             Assert.True(Play.Until(() => Module<CutsceneModule>.Instance.IsInCutScene, 300));
             Assert.False(Module<CameraModule>.Instance.MainControl.AllowDrag);
+            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Speed1"); // the cutscene plays on the game's clock
             Assert.True(Play.Until(() => missions.IsCompletedMission(1001), 300));
             Assert.False(Module<CutsceneModule>.Instance.IsInCutScene);
             Assert.True(Module<CameraModule>.Instance.MainControl.AllowDrag);
@@ -100,6 +101,7 @@ namespace ProjectSchool.GameTests
 
             // After the tutorial's mission, the ending mission asks for the school's goal.
             UI_Main.Instance.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));
+            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Speed1"); // the tutorial's cutscene plays on the game's clock
             Assert.True(Play.Until(() => UI_Main.Instance.currentState is EndingGoalSelectPanel, 900));
             var select = (EndingGoalSelectPanel)UI_Main.Instance.currentState;
             Assert.Equal("美丽校园", select.goalBlocks[1].titleText.text);

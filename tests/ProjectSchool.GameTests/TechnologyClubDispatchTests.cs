@@ -167,6 +167,8 @@ namespace ProjectSchool.GameTests
             var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Assert.True(Play.Until(() =>
             {
+                if (hud.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
+                    Play.Click(milestones.transform, "Close"); // the ending stage reached on the way shows the milestones
                 if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
                     Play.Click(timeControl, "Speed4");
                 return task.state == DispatchTaskState.WaitForDispose;
