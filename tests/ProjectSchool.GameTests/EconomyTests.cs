@@ -161,8 +161,7 @@ namespace ProjectSchool.GameTests
             var time = Module<TimeModule>.Instance;
             Assert.True(Play.Until(() =>
             {
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
+                Play.RunFastStep();
                 return staff.Certificates.TryGetValue(2311, out var c) && c.State == ProjectSchoolNs.CertificateNs.CertificateState.Unlock;
             }, 40000));
 

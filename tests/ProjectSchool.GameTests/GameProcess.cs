@@ -216,5 +216,14 @@ namespace ProjectSchool.GameTests
             }
             return Cell();
         }
+
+        /// <summary>The clock at the HUD's fastest speed; the milestones that an ending stage reached shows (they hold the clock) are closed as the player does.</summary>
+        public static void RunFastStep()
+        {
+            if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
+                Click(milestones.transform, "Close");
+            if (FrameworkNs.Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.SimulationSpeed.Type != ProjectSchoolNs.TimeNs.SimulationSpeedType.Quadruple)
+                Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+        }
     }
 }

@@ -317,6 +317,7 @@ namespace ProjectSchool.GameTests
             var cls = (Class)BuildRoom(6, 5, 2);
             Seat(ClickRoom(lab), lab.JobSlotDict.Values.Single(), Teacher());
             Seat(ClickRoom(cls), cls.ClassDean, Teacher());
+            Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed1"); // the office's load is counted as the clock runs
             Assert.True(Play.Until(() => root.BearStress.abilitySurplus < 0, 120));
             // the club room's cell is refused with the tip that tells why
             FacilityCells();
@@ -343,8 +344,7 @@ namespace ProjectSchool.GameTests
             var technology = Module<TechnologyModule>.Instance;
             Assert.True(Play.Until(() =>
             {
-                if (time.SimulationSpeed.Type != ProjectSchoolNs.TimeNs.SimulationSpeedType.Quadruple)
-                    Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
+                Play.RunFastStep();
                 return technology.CheckIsResearched(2301);
             }, 40000));
             Play.Click(Object.FindObjectOfType<TechnologyUnlockMessageBox>().transform, "Close");

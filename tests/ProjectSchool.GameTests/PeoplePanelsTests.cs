@@ -127,8 +127,7 @@ namespace ProjectSchool.GameTests
             var time = Module<TimeModule>.Instance;
             Assert.True(Play.Until(() =>
             {
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
+                Play.RunFastStep();
                 return !cultivation.IsCultivating(teacher);
             }, 40000));
             Assert.True(staff.GetAbilityValueFromType(StaffAbilityType.ResearchingAbility) >= ability + plan.Widget.growUp - 0.01f);

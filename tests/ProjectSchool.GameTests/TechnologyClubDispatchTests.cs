@@ -66,8 +66,7 @@ namespace ProjectSchool.GameTests
             var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Play.Until(() =>
             {
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(timeControl, "Speed4");
+                Play.RunFastStep();
                 return technology.CheckIsResearched(2301);
             }, 40000);
             Assert.True(technology.CheckIsResearched(2301));
@@ -103,8 +102,7 @@ namespace ProjectSchool.GameTests
             var time = Module<TimeModule>.Instance;
             Assert.True(Play.Until(() =>
             {
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
+                Play.RunFastStep();
                 return technology.CheckIsResearched(2302);
             }, 40000));
             var box = Object.FindObjectOfType<TechnologyUnlockMessageBox>();
@@ -167,10 +165,7 @@ namespace ProjectSchool.GameTests
             var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Assert.True(Play.Until(() =>
             {
-                if (hud.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
-                    Play.Click(milestones.transform, "Close"); // the ending stage reached on the way shows the milestones
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(timeControl, "Speed4");
+                Play.RunFastStep();
                 return task.state == DispatchTaskState.WaitForDispose;
             }, 20000));
             Assert.Equal(1, task.CurrentStepPointProgress);
