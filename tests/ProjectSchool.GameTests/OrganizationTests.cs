@@ -119,6 +119,7 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             PickInSelectBox(staff);
             Assert.Same(staff, director.GetMember());
+            Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed1"); // the department's rank is counted as the clock runs
             Assert.True(Play.Until(() => department.StarRank == 2, 120));
             // the crew page shows the director's slot with the teacher in it
             Assert.Equal(staff.CharacterInfo.CharacterName, slotUI.CharacterName.text);
