@@ -67,8 +67,7 @@ namespace ProjectSchool.GameTests
             Play.Until(() =>
             {
                 Play.ApproveARaise();
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(timeControl, "Speed4");
+                Play.RunFastStep();
                 return technology.CheckIsResearched(2301);
             }, 40000);
             Assert.True(technology.CheckIsResearched(2301));
@@ -105,8 +104,7 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() =>
             {
                 Play.ApproveARaise();
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
+                Play.RunFastStep();
                 return technology.CheckIsResearched(2302);
             }, 40000));
             var box = Object.FindObjectOfType<TechnologyUnlockMessageBox>();
@@ -169,8 +167,7 @@ namespace ProjectSchool.GameTests
             var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Assert.True(Play.Until(() =>
             {
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(timeControl, "Speed4");
+                Play.RunFastStep();
                 return task.state == DispatchTaskState.WaitForDispose;
             }, 20000));
             Assert.Equal(1, task.CurrentStepPointProgress);
