@@ -248,10 +248,13 @@ namespace ProjectSchool.GameTests
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             var refuged = new System.Collections.Generic.HashSet<CharacterEntity>();
             var money = 0;
-            // the interval counts real time: the clock at normal speed, the forecast warns of it (in the fourth day or so,
-            // before the month's exam stops the clock), then it comes
-            Play.Click(UI_Main.Instance.uiMainPanel.transform.Find("TimeControl"), "Speed1");
-            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.EarthquakeWarning>(), 150000), $"{Module<TimeModule>.Instance.GameDateTime}");
+            // the interval counts the modules' step, which follows game speed (about a week of play): the days run at the
+            // fastest speed, the forecast warns of it, then it comes
+            Assert.True(Play.Until(() =>
+            {
+                Play.RunFastStep();
+                return UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.EarthquakeWarning>();
+            }, 150000), $"{Module<TimeModule>.Instance.GameDateTime}");
             Assert.True(Play.Until(() =>
             {
                 if (!quakes.isEarthquaking) money = Module<SchoolModule>.Instance.money;

@@ -267,6 +267,7 @@ namespace ProjectSchool.GameTests
                 {
                     return true;
                 }
+                Play.AnswerQuakeRating();
                 if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
                 {
                     Play.Click(milestones.transform, "Close");

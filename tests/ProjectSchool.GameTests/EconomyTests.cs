@@ -286,6 +286,7 @@ namespace ProjectSchool.GameTests
             var game = Module<ProjectSchoolNs.ExamNs.ExaminationMiniGameModule>.Instance;
             Assert.True(Play.Until(() =>
             {
+                Play.AnswerQuakeRating();
                 if (!game.panel && time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
                     Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
                 return game.panel;

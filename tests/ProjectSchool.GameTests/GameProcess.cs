@@ -228,10 +228,21 @@ namespace ProjectSchool.GameTests
         /// <summary>The clock at the HUD's fastest speed; the milestones that an ending stage reached shows (they hold the clock) are closed as the player does.</summary>
         public static void RunFastStep()
         {
+            AnswerQuakeRating();
             if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
                 Click(milestones.transform, "Close");
             if (FrameworkNs.Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.SimulationSpeed.Type != ProjectSchoolNs.TimeNs.SimulationSpeedType.Quadruple)
                 Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+        }
+
+        /// <summary>A quake's rating box, once it shows (it holds the boxes queued after it), confirmed as a player closes it to play on.</summary>
+        public static void AnswerQuakeRating()
+        {
+            if (!UIManager.Instance.IsDisplayingMessageBox()) return;
+            var levels = FrameworkNs.Module<ProjectSchoolNs.DisasterNs.DisasterModule>.Instance.EarthquakeModule.Config.evaluationLevels;
+            foreach (var box in UnityEngine.Object.FindObjectsOfType<CommonMessageBox>())
+                if (System.Array.Exists(levels, l => l.nameI18n.GetText() == box.Title.text))
+                    box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
         }
     }
 }

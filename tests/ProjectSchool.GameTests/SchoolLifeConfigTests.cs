@@ -20,6 +20,7 @@ namespace ProjectSchool.GameTests
             var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
             return Play.Until(() =>
             {
+                Play.AnswerQuakeRating();
                 if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple) Play.Click(timeControl, "Speed4");
                 return done();
             }, maxFrames);

@@ -69,6 +69,7 @@ namespace ProjectSchool.GameTests
         {
             if (done())
                 return true;
+            Play.AnswerQuakeRating();
             if (UI_Main.Instance.currentState is EndingGoalSelectPanel goals)
                 goals.goalBlocks[0].toggle.isOn = true;
             if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)

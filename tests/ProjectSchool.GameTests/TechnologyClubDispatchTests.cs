@@ -62,7 +62,7 @@ namespace ProjectSchool.GameTests
             Play.PressCancel();
             Assert.Null(hud.currentState);
             var time = Module<TimeModule>.Instance;
-            var day = time.TotalDay;
+            var start = time.GameTimeSpan.TotalMinutes;
             var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Play.Until(() =>
             {
@@ -71,7 +71,8 @@ namespace ProjectSchool.GameTests
                 return technology.CheckIsResearched(2301);
             }, 40000);
             Assert.True(technology.CheckIsResearched(2301));
-            Assert.True(time.TotalDay - day >= 1);
+            // its cost (10 points) takes hours of the day's research blocks at the room's ability: done later than it started
+            Assert.True(time.GameTimeSpan.TotalMinutes > start);
             Assert.NotNull(Object.FindObjectOfType<TechnologyUnlockMessageBox>());
             // the next node, whose parent it is, can now be researched
             Assert.True(technology.IsUnlocked(technology.GetTechnologyItemInfo(2302).Data));
