@@ -242,7 +242,7 @@ namespace ProjectSchool.GameTests
         // the confirm button of the message box with that title
         static void Confirm(string title)
         {
-            var box = System.Array.Find(Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text == title);
+            var box = Play.Box(title);
             box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
         }
 

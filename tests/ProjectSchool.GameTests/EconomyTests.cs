@@ -291,7 +291,7 @@ namespace ProjectSchool.GameTests
                     Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
                 return game.panel;
             }, 100000), $"{time.GameDateTime}");
-            ClickBoxButton("学生们开始考试了", 0);
+            Play.Box("学生们开始考试了").ButtonRoot.GetComponentsInChildren<UnityEngine.UI.Button>()[0].onClick.Invoke();
             Assert.True(Play.Until(() => !game.isOnExam, 2000));
             ClickBoxButton("考试结束", 0);
             Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>(), 600));

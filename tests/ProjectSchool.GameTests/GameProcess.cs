@@ -175,7 +175,8 @@ namespace ProjectSchool.GameTests
             CommonMessageBox box = null;
             Assert.True(Until(() =>
             {
-                var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>();
+                // the soft boxes (no title, closed by their own timer) are not queued and hold no box back
+                var shown = System.Array.FindAll(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => !(b is CommonSoftMessageBoxV2));
                 box = System.Array.Find(shown, b => b.Title.text == title);
                 if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
                 return box != null;
