@@ -161,8 +161,7 @@ namespace ProjectSchool.GameTests
             var time = Module<TimeModule>.Instance;
             Assert.True(Play.Until(() =>
             {
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
+                Play.RunFastStep();
                 return staff.Certificates.TryGetValue(2311, out var c) && c.State == ProjectSchoolNs.CertificateNs.CertificateState.Unlock;
             }, 40000));
 
@@ -287,11 +286,12 @@ namespace ProjectSchool.GameTests
             var game = Module<ProjectSchoolNs.ExamNs.ExaminationMiniGameModule>.Instance;
             Assert.True(Play.Until(() =>
             {
+                Play.AnswerQuakeRating();
                 if (!game.panel && time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
                     Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
                 return game.panel;
             }, 100000), $"{time.GameDateTime}");
-            ClickBoxButton("学生们开始考试了", 0);
+            Play.Box("学生们开始考试了").ButtonRoot.GetComponentsInChildren<UnityEngine.UI.Button>()[0].onClick.Invoke();
             Assert.True(Play.Until(() => !game.isOnExam, 2000));
             ClickBoxButton("考试结束", 0);
             Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>(), 600));

@@ -175,7 +175,8 @@ namespace ProjectSchool.GameTests
             CommonMessageBox box = null;
             Assert.True(Until(() =>
             {
-                var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>();
+                // the soft boxes (no title, closed by their own timer) are not queued and hold no box back
+                var shown = System.Array.FindAll(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => !(b is CommonSoftMessageBoxV2));
                 box = System.Array.Find(shown, b => b.Title.text == title);
                 if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
                 return box != null;
@@ -223,6 +224,26 @@ namespace ProjectSchool.GameTests
             foreach (var (title, text) in new[] { ("加薪", "批准"), ("批准加薪", "确定") })
                 System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.SelectMany(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text == title ? b.ButtonRoot.GetComponentsInChildren<Button>() : new Button[0]),
                     b => b.GetComponentInChildren<TMPro.TMP_Text>().text == text)?.onClick.Invoke();
+        }
+
+        /// <summary>The clock at the HUD's fastest speed; the milestones that an ending stage reached shows (they hold the clock) are closed as the player does.</summary>
+        public static void RunFastStep()
+        {
+            AnswerQuakeRating();
+            if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
+                Click(milestones.transform, "Close");
+            if (FrameworkNs.Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.SimulationSpeed.Type != ProjectSchoolNs.TimeNs.SimulationSpeedType.Quadruple)
+                Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+        }
+
+        /// <summary>A quake's rating box, once it shows (it holds the boxes queued after it), confirmed as a player closes it to play on.</summary>
+        public static void AnswerQuakeRating()
+        {
+            if (!UIManager.Instance.IsDisplayingMessageBox()) return;
+            var levels = FrameworkNs.Module<ProjectSchoolNs.DisasterNs.DisasterModule>.Instance.EarthquakeModule.Config.evaluationLevels;
+            foreach (var box in UnityEngine.Object.FindObjectsOfType<CommonMessageBox>())
+                if (System.Array.Exists(levels, l => l.nameI18n.GetText() == box.Title.text))
+                    box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
         }
     }
 }

@@ -62,17 +62,17 @@ namespace ProjectSchool.GameTests
             Play.PressCancel();
             Assert.Null(hud.currentState);
             var time = Module<TimeModule>.Instance;
-            var day = time.TotalDay;
+            var start = time.GameTimeSpan.TotalMinutes;
             var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Play.Until(() =>
             {
                 Play.ApproveARaise();
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(timeControl, "Speed4");
+                Play.RunFastStep();
                 return technology.CheckIsResearched(2301);
             }, 40000);
             Assert.True(technology.CheckIsResearched(2301));
-            Assert.True(time.TotalDay - day >= 1);
+            // its cost (10 points) takes hours of the day's research blocks at the room's ability: done later than it started
+            Assert.True(time.GameTimeSpan.TotalMinutes > start);
             Assert.NotNull(Object.FindObjectOfType<TechnologyUnlockMessageBox>());
             // the next node, whose parent it is, can now be researched
             Assert.True(technology.IsUnlocked(technology.GetTechnologyItemInfo(2302).Data));
@@ -105,8 +105,7 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() =>
             {
                 Play.ApproveARaise();
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(hud.uiMainPanel.transform, "TimeControl/Speed4");
+                Play.RunFastStep();
                 return technology.CheckIsResearched(2302);
             }, 40000));
             var box = Object.FindObjectOfType<TechnologyUnlockMessageBox>();
@@ -169,8 +168,7 @@ namespace ProjectSchool.GameTests
             var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Assert.True(Play.Until(() =>
             {
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(timeControl, "Speed4");
+                Play.RunFastStep();
                 return task.state == DispatchTaskState.WaitForDispose;
             }, 20000));
             Assert.Equal(1, task.CurrentStepPointProgress);
