@@ -48,7 +48,7 @@ namespace ProjectSchool.GameTests
             }
         }
 
-        // the clock at the HUD's fastest speed
+        // the clock at the HUD's fastest speed, the boxes on the way closed
         static bool RunUntil(System.Func<bool> done)
         {
             var time = Module<TimeModule>.Instance;
@@ -56,7 +56,12 @@ namespace ProjectSchool.GameTests
             {
                 if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
                     Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
-                return done();
+                if (done())
+                    return true;
+                // the player closes the boxes that show on the way (a quake's rating holds the clock)
+                foreach (var shown in Object.FindObjectsOfType<CommonMessageBox>())
+                    shown.CloseButton.onClick.Invoke();
+                return false;
             }, 60000);
         }
     }
