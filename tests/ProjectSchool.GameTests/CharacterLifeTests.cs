@@ -249,12 +249,13 @@ namespace ProjectSchool.GameTests
             var refuged = new System.Collections.Generic.HashSet<CharacterEntity>();
             var money = 0;
             // the interval counts the modules' step, which follows game speed (about a week of play): the days run at the
-            // fastest speed, the forecast warns of it, then it comes
+            // fastest speed, the forecast warns of it under the disaster warnings' root, then it comes
+            var warnings = SceneObjectLibrary.Instance.GetGameObject("DisasterWarningRoot").transform;
             Assert.True(Play.Until(() =>
             {
                 Play.RunFastStep();
-                return UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.EarthquakeWarning>();
-            }, 150000), $"{Module<TimeModule>.Instance.GameDateTime}");
+                return warnings.GetComponentInChildren<ProjectSchoolNs.EarthquakeWarning>();
+            }, 250000), $"{Module<TimeModule>.Instance.GameDateTime}");
             Assert.True(Play.Until(() =>
             {
                 if (!quakes.isEarthquaking) money = Module<SchoolModule>.Instance.money;

@@ -92,6 +92,8 @@ namespace ProjectSchoolNs.ClubNs.BasketballNs
             }
             if (item.isVisable == false) return;
             if (item == null) return;
+            // A match's throw delay counts on while its panel holds the clock.
+            if (dt == 0 && useUnscaledTime) dt = Time.unscaledDeltaTime;
             if (waitTime > 0)
             {
                 waitTime -= dt;

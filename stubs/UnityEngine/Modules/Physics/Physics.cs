@@ -8,6 +8,9 @@ namespace UnityEngine
 
     public class Collider : Component
     {
+        // every collider made, so that a query looks at colliders alone rather than at every object of the scenes
+        internal static readonly List<Collider> s_All = new List<Collider>();
+        public Collider() { s_All.Add(this); }
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public Component attachedRigidbody => null;
@@ -86,7 +89,8 @@ namespace UnityEngine
         private static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
         {
             bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers != QueryTriggerInteraction.Ignore);
-            foreach (var c in Object.FindObjectsOfType<Collider>())
+            Collider.s_All.RemoveAll(c => c.m_Destroyed);
+            foreach (var c in Collider.s_All.ToArray())
                 if (c.Live && (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger)) yield return c;
         }
 
