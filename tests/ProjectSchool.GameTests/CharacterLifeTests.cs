@@ -235,7 +235,7 @@ namespace ProjectSchool.GameTests
             Assert.Contains(Framework.ArchiveMgr.ArchiveInfos, a => a.FullName == "After the fire");
         }
 
-        // Quakes are on from the new game's start: one comes when its interval (real time) has passed, in the day's hours. The students
+        // Quakes are on from the new game's start: one comes when its interval (of play, at the game's speed) has passed, in the day's hours. The students
         // at school run to open ground and take refuge; saving waits while the ground shakes; the rating that closes it is the
         // one of the share of students who took refuge, and pays its reward.
         static void Earthquake()
@@ -254,8 +254,15 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() =>
             {
                 Play.RunFastStep();
+                // the week's exam and the stage's end, with its panels, hold the clock
+                if (Module<TimeModule>.Instance.IsTimeLock)
+                {
+                    Play.TakeTheExam();
+                    if (UnityEngine.Object.FindObjectOfType<StageEndPanel>() is { } stage && stage.applybtn.gameObject.activeSelf) Play.Click(stage.transform, "Apply");
+                    if (UnityEngine.Object.FindObjectOfType<StudentSourceSummaryPanel>() is { } summary) Play.Click(summary.transform, "Confirm");
+                }
                 return warnings.GetComponentInChildren<ProjectSchoolNs.EarthquakeWarning>();
-            }, 250000), $"{Module<TimeModule>.Instance.GameDateTime}");
+            }, 250000), $"{Module<TimeModule>.Instance.GameDateTime} " + string.Join(",", UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Select(b => b.Title.text)));
             Assert.True(Play.Until(() =>
             {
                 if (!quakes.isEarthquaking) money = Module<SchoolModule>.Instance.money;

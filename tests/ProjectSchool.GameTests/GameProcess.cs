@@ -180,7 +180,7 @@ namespace ProjectSchool.GameTests
                 box = System.Array.Find(shown, b => b.Title.text == title);
                 if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
                 return box != null;
-            }));
+            }), string.Join(",", System.Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text)));
             return box;
         }
 
@@ -226,14 +226,31 @@ namespace ProjectSchool.GameTests
                     b => b.GetComponentInChildren<TMPro.TMP_Text>().text == text)?.onClick.Invoke();
         }
 
-        /// <summary>The clock at the HUD's fastest speed; the milestones that an ending stage reached shows (they hold the clock) are closed as the player does.</summary>
+        /// <summary>The clock at the HUD's fastest speed; the milestones that an ending stage reached shows and a stray cat's box (they hold the clock) are closed as the player does.</summary>
         public static void RunFastStep()
         {
             AnswerQuakeRating();
+            DeclineStrayCat();
             if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
                 Click(milestones.transform, "Close");
             if (FrameworkNs.Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.SimulationSpeed.Type != ProjectSchoolNs.TimeNs.SimulationSpeedType.Quadruple)
                 Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
+        }
+
+        /// <summary>The exam's start and end boxes confirmed and its result panel closed, as the player plays the exam through.</summary>
+        public static void TakeTheExam()
+        {
+            foreach (var box in UnityEngine.Object.FindObjectsOfType<CommonMessageBox>())
+                if (box.Title.text == "学生们开始考试了" || box.Title.text == "考试结束") box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+            if (UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>() is { } result) Click(result.transform, "Close");
+        }
+
+        /// <summary>A stray cat's box (流浪猫), once it shows (it holds the clock and the boxes queued after it), answered 不领养.</summary>
+        public static void DeclineStrayCat()
+        {
+            if (!UIManager.Instance.IsDisplayingMessageBox()) return;
+            foreach (var box in UnityEngine.Object.FindObjectsOfType<CommonMessageBox>())
+                if (box.Title.text == "流浪猫") box.ButtonRoot.GetComponentsInChildren<Button>()[1].onClick.Invoke();
         }
 
         /// <summary>A quake's rating box, once it shows (it holds the boxes queued after it), confirmed as a player closes it to play on.</summary>

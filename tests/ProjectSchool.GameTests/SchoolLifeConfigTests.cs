@@ -47,12 +47,8 @@ namespace ProjectSchool.GameTests
             var ok = Run(() =>
             {
                 if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones) Play.Click(milestones.transform, "Close");
-                foreach (var box in UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => b.Title.text == "学生们开始考试了" || b.Title.text == "考试结束"))
-                    box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
-                // a stray cat's box (it holds the exam's box queued behind it) answered "不领养"
-                foreach (var box in UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => b.Title.text == "流浪猫"))
-                    box.ButtonRoot.GetComponentsInChildren<Button>()[1].onClick.Invoke();
-                if (UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>() is { } result) Play.Click(result.transform, "Close");
+                Play.TakeTheExam();
+                Play.DeclineStrayCat(); // it holds the exam's box queued behind it
                 if (UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.StudentSourceSummaryPanel>() is { } summary) Play.Click(summary.transform, "Confirm");
                 return started == 7;
             });
