@@ -258,8 +258,7 @@ namespace ProjectSchool.GameTests
                 if (Module<TimeModule>.Instance.IsTimeLock)
                 {
                     Play.TakeTheExam();
-                    if (UnityEngine.Object.FindObjectOfType<StageEndPanel>() is { } stage && stage.applybtn.gameObject.activeSelf) Play.Click(stage.transform, "Apply");
-                    if (UnityEngine.Object.FindObjectOfType<StudentSourceSummaryPanel>() is { } summary) Play.Click(summary.transform, "Confirm");
+                    Play.EndTheStage();
                 }
                 return warnings.GetComponentInChildren<ProjectSchoolNs.EarthquakeWarning>();
             }, 250000), $"{Module<TimeModule>.Instance.GameDateTime} " + string.Join(",", UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Select(b => b.Title.text)));

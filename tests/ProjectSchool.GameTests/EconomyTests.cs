@@ -158,7 +158,6 @@ namespace ProjectSchool.GameTests
             Keyboard.current.Press(Key.Escape);
             Play.Frames(1);
             Keyboard.current.Release(Key.Escape);
-            var time = Module<TimeModule>.Instance;
             Assert.True(Play.Until(() =>
             {
                 Play.RunFastStep();

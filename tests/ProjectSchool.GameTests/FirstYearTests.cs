@@ -157,8 +157,7 @@ namespace ProjectSchool.GameTests
                 goals.goalBlocks[0].toggle.isOn = true;
             if (hud.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones)
                 Play.Click(milestones.transform, "Close");
-            if (Object.FindObjectOfType<StageEndPanel>() is { } stage && stage.applybtn.gameObject.activeSelf)
-                Play.Click(stage.transform, "Apply");
+            Play.EndTheStage();
             if (Object.FindObjectOfType<CatRenamePanel>() is { } rename && rename.isActiveAndEnabled) rename.applyBTN.button.onClick.Invoke();
             if (Object.FindObjectOfType<GraduationPhotoPanel>() is { } photo && photo.gameObject.activeSelf)
             {
@@ -167,7 +166,6 @@ namespace ProjectSchool.GameTests
                 Play.Click(photo.transform, "Mask/Finish");
             }
             if (Object.FindObjectOfType<ExamPerformancePanel>() is { } result) Play.Click(result.transform, "Close");
-            if (Object.FindObjectOfType<ProjectSchoolNs.StudentSourceSummaryPanel>() is { } summary) Play.Click(summary.transform, "Confirm");
             foreach (var box in Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)))
             {
                 if (box.Title.text == "废校 游戏结束") { over = true; return; }

@@ -240,17 +240,21 @@ namespace ProjectSchool.GameTests
         /// <summary>The exam's start and end boxes confirmed and its result panel closed, as the player plays the exam through.</summary>
         public static void TakeTheExam()
         {
-            foreach (var box in UnityEngine.Object.FindObjectsOfType<CommonMessageBox>())
-                if (box.Title.text == "学生们开始考试了" || box.Title.text == "考试结束") box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+            AnswerBoxes(title => title == "学生们开始考试了" || title == "考试结束", 0);
             if (UnityEngine.Object.FindObjectOfType<ExamPerformancePanel>() is { } result) Click(result.transform, "Close");
+        }
+
+        /// <summary>A stage's end panel applied once its button shows, and the student sources' summary confirmed (both hold the clock).</summary>
+        public static void EndTheStage()
+        {
+            if (UnityEngine.Object.FindObjectOfType<StageEndPanel>() is { } stage && stage.applybtn.gameObject.activeSelf) Click(stage.transform, "Apply");
+            if (UnityEngine.Object.FindObjectOfType<StudentSourceSummaryPanel>() is { } summary) Click(summary.transform, "Confirm");
         }
 
         /// <summary>A stray cat's box (流浪猫), once it shows (it holds the clock and the boxes queued after it), answered 不领养.</summary>
         public static void DeclineStrayCat()
         {
-            if (!UIManager.Instance.IsDisplayingMessageBox()) return;
-            foreach (var box in UnityEngine.Object.FindObjectsOfType<CommonMessageBox>())
-                if (box.Title.text == "流浪猫") box.ButtonRoot.GetComponentsInChildren<Button>()[1].onClick.Invoke();
+            if (UIManager.Instance.IsDisplayingMessageBox()) AnswerBoxes(title => title == "流浪猫", 1);
         }
 
         /// <summary>A quake's rating box, once it shows (it holds the boxes queued after it), confirmed as a player closes it to play on.</summary>
@@ -258,9 +262,14 @@ namespace ProjectSchool.GameTests
         {
             if (!UIManager.Instance.IsDisplayingMessageBox()) return;
             var levels = FrameworkNs.Module<ProjectSchoolNs.DisasterNs.DisasterModule>.Instance.EarthquakeModule.Config.evaluationLevels;
+            AnswerBoxes(title => System.Array.Exists(levels, l => l.nameI18n.GetText() == title), 0);
+        }
+
+        /// <summary>The button at this index of every shown box whose title matches, clicked.</summary>
+        static void AnswerBoxes(System.Predicate<string> title, int button)
+        {
             foreach (var box in UnityEngine.Object.FindObjectsOfType<CommonMessageBox>())
-                if (System.Array.Exists(levels, l => l.nameI18n.GetText() == box.Title.text))
-                    box.ButtonRoot.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+                if (title(box.Title.text)) box.ButtonRoot.GetComponentsInChildren<Button>()[button].onClick.Invoke();
         }
     }
 }

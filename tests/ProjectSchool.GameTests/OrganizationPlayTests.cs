@@ -340,7 +340,6 @@ namespace ProjectSchool.GameTests
             Assert.True(bar.ResearchingBlock.activeSelf);
             Assert.Equal(Module<TechnologyModule>.Instance.GetTechnologyItemInfo(2301).Data.GetName(), bar.TechnologyName.text);
             UI_Main.Instance.PopAllStates();
-            var time = Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance;
             var technology = Module<TechnologyModule>.Instance;
             Assert.True(Play.Until(() =>
             {

@@ -124,7 +124,6 @@ namespace ProjectSchool.GameTests
             Play.PressCancel();
 
             // the days run at the fastest speed: the plan progresses until the round ends and raises her ability
-            var time = Module<TimeModule>.Instance;
             Assert.True(Play.Until(() =>
             {
                 Play.RunFastStep();

@@ -63,7 +63,6 @@ namespace ProjectSchool.GameTests
             Assert.Null(hud.currentState);
             var time = Module<TimeModule>.Instance;
             var start = time.GameTimeSpan.TotalMinutes;
-            var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Play.Until(() =>
             {
                 Play.ApproveARaise();
@@ -101,7 +100,6 @@ namespace ProjectSchool.GameTests
             // the advanced node is researched over the days; its box shows the furniture it unlocks and is closed
             Play.Click(Block(2302), "Research");
             Play.PressCancel();
-            var time = Module<TimeModule>.Instance;
             Assert.True(Play.Until(() =>
             {
                 Play.ApproveARaise();
@@ -164,8 +162,6 @@ namespace ProjectSchool.GameTests
 
             // the map is closed and the days run: the team travels to the site and meets its event
             Play.PressCancel();
-            var time = Module<TimeModule>.Instance;
-            var timeControl = hud.uiMainPanel.transform.Find("TimeControl");
             Assert.True(Play.Until(() =>
             {
                 Play.RunFastStep();

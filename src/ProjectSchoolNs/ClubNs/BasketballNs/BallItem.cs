@@ -92,8 +92,9 @@ namespace ProjectSchoolNs.ClubNs.BasketballNs
             }
             if (item.isVisable == false) return;
             if (item == null) return;
-            // A match's throw delay counts on while its panel holds the clock.
-            if (dt == 0 && useUnscaledTime) dt = Time.unscaledDeltaTime;
+            // Lets the ball wait and move while the game is paused when unscaled time is allowed, as in a match,
+            // whose panel holds the clock.
+            if (dt == 0 && (allowUnscaleTime || useUnscaledTime)) dt = Time.unscaledDeltaTime;
             if (waitTime > 0)
             {
                 waitTime -= dt;
@@ -105,8 +106,6 @@ namespace ProjectSchoolNs.ClubNs.BasketballNs
             }
 
             if(item.TryGetAttachCharacter(out var ch)) return;
-            // Lets the ball move while the game is paused when unscaled time is allowed.
-            if (dt == 0 && allowUnscaleTime) dt = Time.unscaledDeltaTime;
             var gridPos = WorldNs.TiledMapTransfrom.WorldPosToGridPos(item.position);
             gridPos.y = Mathf.FloorToInt(gridPos.y);
             var worldPos = WorldNs.TiledMapTransfrom.GridPosToworldPos(gridPos);
