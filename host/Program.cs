@@ -38,7 +38,7 @@ namespace ProjectSchoolHost
             return reached ? 0 : 1;
         }
 
-        /// <summary>Builds the start scene: the event system, the framework set-up and the launcher.</summary>
+        /// <summary>Builds the start scene: the event system, the task runner, the framework set-up and the launcher.</summary>
         internal static void Boot()
         {
             EngineLoop.BuildScenes.AddRange(new[] { "Start", "NewWorld", "Main", "Empty" });
@@ -46,6 +46,8 @@ namespace ProjectSchoolHost
             // The project's render pipeline, as the project settings name it.
             UnityEngine.Rendering.GraphicsSettings.renderPipelineAsset = Resources.Load<UnityEngine.Rendering.RenderPipelineAsset>("Settings/UniversalRenderPipelineAsset");
             new GameObject("EventSystem", typeof(EventSystem));
+            // The task runner is kept across scenes: a game's modules clean it when they stop, and message boxes use it in the menus.
+            new GameObject("TaskRunner", typeof(Zennerix.TaskRunner));
             var launcher = new GameObject("GameLauncher").AddComponent<GameLauncher>();
             var setupGo = new GameObject("FrameworkSetup");
             setupGo.SetActive(false);

@@ -29,6 +29,8 @@ namespace ProjectSchool.GameTests
             var output = game.StandardOutput.ReadToEnd();
             game.WaitForExit();
             Assert.True(game.ExitCode == 0, $"{body} failed:\n{error.Result}\n{Tail(output)}");
+            // A job fails on an error or exception that the game logs while it plays.
+            Assert.False(error.Result.Contains("[Error]") || error.Result.Contains("[Exception]"), $"{body} logged errors:\n{error.Result}");
         }
 
         public static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "ps-game-" + Guid.NewGuid().ToString("N"));

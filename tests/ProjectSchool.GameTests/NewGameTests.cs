@@ -35,6 +35,7 @@ namespace ProjectSchool.GameTests
             Assert.All(menu.Find("MainMenu").Cast<Transform>(), b => Assert.False(string.IsNullOrEmpty(Text(b, "Text"))));
             Assert.Equal("新游戏", Text(menu, "MainMenu/NewGame/Text"));
             Assert.Equal(5000, NewGameAt(menu, "Right", "紧张"));
+            Play.Frames(30); // the map's nav mesh rebakes a few frames after the loading
 
             Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
             Assert.Equal("返回主菜单", Text(Object.FindObjectOfType<PauseUIPanel>().transform, "MainMenu/Text"));
