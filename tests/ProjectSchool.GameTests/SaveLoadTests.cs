@@ -2,7 +2,9 @@ using System.Linq;
 using FrameworkNs;
 using ProjectSchoolNs;
 using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.MissionNs;
 using ProjectSchoolNs.SchoolNs;
+using ProjectSchoolNs.SemesterNs;
 using ProjectSchoolNs.TimeNs;
 using ProjectSchoolNs.UINs;
 using TMPro;
@@ -19,6 +21,14 @@ namespace ProjectSchool.GameTests
             var data = GameProcess.NewDataFolder();
             GameProcess.Run(typeof(SaveLoadTests), nameof(SaveOverwriteBackAndLoad), data);
             GameProcess.Run(typeof(SaveLoadTests), nameof(ContinueAfterRestart), data);
+        }
+
+        [Fact]
+        public void AStageSavedOnItsThirdDayEndsOnItsDayAfterALoad()
+        {
+            var data = GameProcess.NewDataFolder();
+            GameProcess.Run(typeof(SaveLoadTests), nameof(SaveDuringTheStage), data);
+            GameProcess.Run(typeof(SaveLoadTests), nameof(LoadAndEndTheStage), data);
         }
 
         static void SaveOverwriteBackAndLoad()
@@ -87,6 +97,57 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
             Assert.Equal("My school", Framework.ArchiveMgr.CurArchive.Info.FullName);
             Assert.Equal(GameStateV2.Gaming, GameManagerV2.Instance.State);
+        }
+
+        // 第一阶段 runs from 1-1-2 to 1-1-5: the game is saved from the pause menu on its third day
+        static void SaveDuringTheStage()
+        {
+            Play.NewGame();
+            Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
+            var time = Module<TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                Play.RunFastStep();
+                return time.GameDateTime.Day == 3 && time.GameDateTime.Hour >= 12;
+            }, 100000));
+            Assert.NotNull(Module<SemesterModule>.Instance.currentStage);
+            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "Save");
+            Play.Click(Object.FindObjectOfType<ArchiveUIPanel>().transform, "NewSave");
+            Play.Click(Object.FindObjectOfType<SaveArchivePanel>().transform, "Confirm");
+            Play.Frames(1);
+        }
+
+        // loaded from the main menu, the stage goes on: it ends on its last day with its panel, which pays its money, and its
+        // mission closes; the build challenge's mission (#1002) runs once, as saved
+        static void LoadAndEndTheStage()
+        {
+            var menu = Play.StartToMainMenu();
+            Play.Click(menu, "MainMenu/LoadGame");
+            var load = Object.FindObjectOfType<ArchiveUIPanel>().transform;
+            Play.Click(load.Find("List/Content").GetChild(0), "");
+            Play.Click(load, "Detail/Load");
+            Assert.True(Play.Until(() => Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
+            var missions = Module<MissionModule>.Instance;
+            var challenge = new System.Collections.Generic.List<long>();
+            missions.GetInstanceIdsById(1002, challenge);
+            Assert.Single(challenge);
+
+            var time = Module<TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                Play.RunFastStep();
+                return Object.FindObjectOfType<StageEndPanel>() || time.GameDateTime.Day > 5;
+            }, 100000));
+            var panel = Object.FindObjectOfType<StageEndPanel>();
+            Assert.NotNull(panel);
+            Assert.Equal((5, 18), (time.GameDateTime.Day, time.GameDateTime.Hour));
+            Assert.Equal("第一阶段", panel.stageName.text);
+            Assert.True(Play.Until(() => panel.applybtn.gameObject.activeSelf, 600));
+            var money = Module<SchoolModule>.Instance.money;
+            Play.Click(panel.transform, "Apply");
+            Assert.Equal(money + int.Parse(panel.moneyCounter.text), Module<SchoolModule>.Instance.money);
+            Assert.False(missions.IsActiveMissionById(1));
         }
 
         /// <summary>Clicks the open message boxes' button whose text is the given one.</summary>

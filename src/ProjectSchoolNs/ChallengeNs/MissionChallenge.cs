@@ -63,9 +63,9 @@ namespace ProjectSchoolNs.ChallengeNs
 
             private void StartMission()
             {
-                // Reuses an already opened mission with this id so a loaded game does not open a
-                // second copy.
-                if (!Module<MissionModule>.Instance.TryGetOpenedMissionById(challenge.MissionId, out mission))
+                // Reuses an already opened or active mission with this id so a loaded game does not
+                // open a second copy.
+                if (!Module<MissionModule>.Instance.TryGetOpenedOrActiveMissionById(challenge.MissionId, out mission))
                 {
                     mission = Module<MissionModule>.Instance.OpenGraphMission(challenge.MissionId);
                 }

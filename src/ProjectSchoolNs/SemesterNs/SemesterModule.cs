@@ -1,5 +1,6 @@
 using System;
 using FrameworkNs;
+using FrameworkNs.ArchiveNs;
 using Zennerix.SemesterSystem;
 using UnityEngine.Timeline;
 using ProjectSchoolNs.TimeNs;
@@ -13,10 +14,22 @@ namespace ProjectSchoolNs.SemesterNs
 {
     /// <summary>
     /// Runs term stages from the active semester timeline: a stage opens on the day a clip starts
-    /// and ends on its last day.
+    /// and ends on its last day. A save keeps the running stage, which a load takes up again.
     /// </summary>
-    public class SemesterModule : Module<SemesterModule>
+    [After(typeof(MissionModule))]
+    public class SemesterModule : Module<SemesterModule>, IArchiveableModule, IArchiveAfterLoadProcessModule
     {
+        [Serializable]
+        [ArchiveDataIdentity("Semester.SemesterData")]
+        class SemesterModuleArchiveData : ArchiveData
+        {
+            /// <summary>
+            /// The running stage's mission instance and its clip's start day; 0 when no stage runs.
+            /// </summary>
+            public long StageInstanceId;
+            public int StageStartDay;
+        }
+
         public Semester currentActiveConfig;
         public SemesterStage currentStage;
         public SemesterStageAssetBase currentAssetBase;
@@ -185,6 +198,37 @@ namespace ProjectSchoolNs.SemesterNs
             currentStage = null;
             currentClip = null;
             currentAssetBase = null;
+        }
+
+        void IArchiveableModule.OnLoadArchive(ArchiveContext archiveContext)
+        {
+        }
+
+        void IArchiveableModule.OnSaveArchive(ArchiveContext archiveContext)
+        {
+            var archiveData = archiveContext.GetData<SemesterModuleArchiveData>();
+            archiveData.StageInstanceId = currentStage != null ? currentStage.InstanceId : 0;
+            archiveData.StageStartDay = currentStage != null ? currentStage.stageStartTime : 0;
+        }
+
+        /// <summary>
+        /// The stage is taken up once the missions are restored: its mission by the saved instance
+        /// id, its clip by the saved start day.
+        /// </summary>
+        void IArchiveAfterLoadProcessModule.OnAfterLoadArchive(ArchiveContext archiveContext)
+        {
+            var archiveData = archiveContext.GetData<SemesterModuleArchiveData>();
+            if (currentActiveConfig == null
+                || !MissionModule.Instance.TryGetOpenedOrActiveMissionByInstanceId(archiveData.StageInstanceId, out var mission)
+                || mission is not SemesterStage stage)
+            {
+                return;
+            }
+
+            (currentAssetBase, currentClip) = SampleSemester(currentActiveConfig, archiveData.StageStartDay);
+            currentStage = stage;
+            currentStage.stageStartTime = (int)currentClip.start;
+            currentStage.stageEndTime = (int)currentClip.end;
         }
     }
 }
