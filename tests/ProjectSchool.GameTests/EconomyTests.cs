@@ -345,6 +345,16 @@ namespace ProjectSchool.GameTests
             Assert.False(album.currentCS);
             Assert.Single(album.GraduationPhoto);
             Assert.Empty(characters.StudentSubModule.GraduateAppearanceList);
+
+            // the HUD's data button opens the school's records, whose album tab shows the term's photo
+            Play.Click(UnityEngine.Object.FindObjectOfType<SchoolInfoPanel>().transform, "Data");
+            Play.Frames(2);
+            Play.ClickTab(UI_Main.Instance.dataPanel.transform, "Tabs/相册");
+            var page = UI_Main.Instance.dataPanel.transform.Find("Pages/相册/Page");
+            Assert.True(page.gameObject.activeInHierarchy);
+            Assert.Equal($"{school.SchoolName}第{album.GraduationPhoto[0].Term}届 毕业留影", page.Find("Title").GetComponent<TextMeshProUGUI>().text);
+            var shower = page.Find("Photo").GetComponent<UnityEngine.UI.RawImage>();
+            Assert.True(Play.Until(() => shower.texture != album.EmptyTexture, 600));
         }
 
         // a room of that organization template dragged out with the organization builder, with those furniture placed in it

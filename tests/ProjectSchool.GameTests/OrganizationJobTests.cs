@@ -39,6 +39,9 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             OrganizationPlayTests.Building();
+            var stderr = System.Console.Error;
+            var log = new System.IO.StringWriter();
+            System.Console.SetError(log);
             var store = OrganizationPlayTests.BuildRoom(4, 2, 3, 5, 5); // a counter for the food, one for the drink
             var module = store.modules.OfType<Zennerix.OrganizationSystem.SchoolStoreModule>().Single();
             // the stock panel that opens once built is finished as it is: the store's inspector opens on its info page
@@ -46,6 +49,9 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             var inspector = ObjectInspectorPanel.Instance.organizationInspector;
             OrganizationPlayTests.Seat(inspector, store.JobSlotDict.Values.Single(), Characters.otherStaffRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateOtherStaff()));
+            // the stock panel and the crew page share the HUD's one drag handler
+            System.Console.SetError(stderr);
+            Assert.DoesNotContain("CommonUIDragHander", log.ToString());
             Play.ClickTab(inspector.transform, "Tabs/InfoTitle");
             Play.Frames(2);
             // a click on the food slot lists the food, a click on the drink slot the drink; the sandwich and the milk are picked
@@ -183,10 +189,14 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             OrganizationPlayTests.Building();
+            var stderr = System.Console.Error;
+            var log = new System.IO.StringWriter();
+            System.Console.SetError(log);
             var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             // the principal is a teacher too
-            var teachers = new[] { OrganizationPlayTests.Teacher(), OrganizationPlayTests.Teacher(), Module<PresidentModule>.Instance.President }.ToHashSet();
+            var dean = OrganizationPlayTests.Teacher();
+            var teachers = new[] { dean, OrganizationPlayTests.Teacher(), Module<PresidentModule>.Instance.President }.ToHashSet();
             var clerk = Characters.otherStaffRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateOtherStaff());
             // the class's head teacher and the research room's researcher are teachers, the store's clerk other staff
             var cls = (Class)OrganizationPlayTests.BuildRoom(6, 2, 3);
@@ -195,6 +205,12 @@ namespace ProjectSchool.GameTests
             Assert.Equal(teachers, Offered(OrganizationPlayTests.ClickRoom(cls), cls.ClassDean).ToHashSet());
             Assert.Equal(teachers, Offered(OrganizationPlayTests.ClickRoom(lab), lab.JobSlotDict.Values.Single()).ToHashSet());
             Assert.Equal(new[] { clerk, Module<AssistantModule>.Instance.Assistant }.ToHashSet(), Offered(OrganizationPlayTests.ClickRoom(store), store.JobSlotDict.Values.Single()).ToHashSet());
+            // back on the class's crew page a teacher is seated as its dean: the pages of the rooms before log no error
+            OrganizationPlayTests.Seat(OrganizationPlayTests.ClickRoom(cls), cls.ClassDean, dean);
+            Play.Frames(2);
+            System.Console.SetError(stderr);
+            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.DoesNotContain("[Error]", log.ToString());
         }
     }
 }

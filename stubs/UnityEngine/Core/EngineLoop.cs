@@ -9,7 +9,8 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     /// <summary>
-    /// The host's handle on the engine: one call of Step runs one frame, in the engine's order: Time advances; the input update (devices' presses and releases); Start for behaviours
+    /// The host's handle on the engine: one call of Step runs one frame, in the engine's order: the objects given to Destroy
+    /// between two frames go; Time advances; the input update (devices' presses and releases); Start for behaviours
     /// not started yet; FixedUpdate (and WaitForFixedUpdate) as many fixed steps as fit; Update; Invoke timers; coroutines
     /// (null, WaitForSeconds, WaitUntil...); scene loads and other AsyncOperations; LateUpdate; WaitForEndOfFrame; then the
     /// objects given to Destroy. Awake/OnEnable/OnDisable/OnDestroy are sent when they happen (AddComponent, SetActive...).
@@ -30,6 +31,9 @@ namespace UnityEngine
         /// <summary>Runs one frame of deltaTime seconds (unscaled; not capped, so Step(5) advances Time.time by 5 x timeScale).</summary>
         public static void Step(float deltaTime)
         {
+            // what a caller gave to Destroy between two frames is gone before this frame's scripts run, as the engine ends
+            // the frame in which it was destroyed: it gets no further Update
+            ProcessDestroys();
             Time.BeginFrame(deltaTime);
             // What a caller changed between two frames is laid out before this frame's scripts run, as the engine
             // lays out what a frame's input changed at that frame's end.
