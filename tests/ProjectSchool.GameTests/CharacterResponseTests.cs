@@ -24,8 +24,8 @@ namespace ProjectSchool.GameTests
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
         // As CharacterLifeTests.Fire: a classroom in a building, a food counter heating it till it catches fire; here the building
-        // stands away from the gate, where the people wait, ten cells from the counter: beyond half the alert's range (10), within
-        // the range. The fire's alert reaches them: the staff come to put it out, the students run.
+        // stands away from the gate, where the people wait, ten cells from the counter: within the alert's box (its range, 20 wide,
+        // in the data). The fire's alert reaches them: the staff come to put it out, the students run.
         static void Fire()
         {
             Play.NewGame();
@@ -54,8 +54,8 @@ namespace ProjectSchool.GameTests
         }
 
         // In the principal's shoes (the HUD's third-person button), the clock paused, the player walks with the keys towards a
-        // student until the target mark picks him; the interact key (F) opens the talk: its bubble and its choices; the
-        // encourage choice ends the talk and gives the view back to walking.
+        // student until the target mark picks him; the interact key (F) opens the talk: its bubble and its choices, the student
+        // standing turned to the principal; the encourage choice ends the talk and his stand, and gives the view back to walking.
         static void Talk()
         {
             Play.NewGame();
@@ -99,13 +99,22 @@ namespace ProjectSchool.GameTests
             Assert.True(title.gameObject.activeInHierarchy);
             Assert.Same(student, title.currentCharacter);
             Assert.True(mode.IsTalkMode);
+            // while they talk the student stands, turned to the principal
+            Assert.True(Characters.CharacterBehaviourSubModule.TryGetBehaviourId("站住看向某人", out var stand));
+            Assert.Equal(stand, student.currentBehaviour?.Graph.Id);
+            var at = student.Position;
+            Play.Frames(120);
+            Assert.True(Vector3.Distance(at, student.Position) < 0.01f, $"{at} {student.Position} {Module<TimeModule>.Instance.IsTimePause}");
+            var yaw = Quaternion.LookRotation(controller.controlCharacter.Position - student.Position, Vector3.up).eulerAngles.y;
+            Assert.True(Mathf.Abs(Mathf.DeltaAngle(student.RotationY, yaw)) < 5f, $"{student.RotationY} {yaw} {Module<TimeModule>.Instance.IsTimePause}");
             var choices = title.root.GetComponentsInChildren<CommonButton>();
             Assert.Equal(2, choices.Length); // encourage, leave
             choices[0].button.onClick.Invoke();
             Play.Frames(2);
             Assert.False(mode.IsTalkMode, log.ToString());
             Assert.Equal(CharacterControllerMode.Normal, controller.mode);
-            Assert.True(!log.ToString().Contains("[Exception]"), log.ToString());
+            Assert.DoesNotContain(student.characterBehaviourGroup, b => b.Graph.Id == stand);
+            Assert.True(!log.ToString().Contains("[Exception]") && !log.ToString().Contains("[Error]"), log.ToString());
             }
             finally { Console.SetError(stderr); }
         }

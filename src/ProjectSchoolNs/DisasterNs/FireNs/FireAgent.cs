@@ -111,8 +111,7 @@ namespace ProjectSchoolNs.DisasterNs.FireNs
 		{
 			this.AlertsCoolDown = module.config.AlertsCoolDownTime;
 			HashSet<CharacterEntity> hashSet = CollectionPool.GetHashSet<CharacterEntity>();
-			// AlertsRange is the alert's reach on each side of the fire (as DiffusionRange is the spread's), so the box is twice it.
-			FrameworkNs.Module<CharacterModule>.Instance.GetNearbyCharacter(this.fireTarget.GetPosition(), new Vector3(module.config.AlertsRange * 2f, 1f, module.config.AlertsRange * 2f), hashSet, -1);
+			FrameworkNs.Module<CharacterModule>.Instance.GetNearbyCharacter(this.fireTarget.GetPosition(), new Vector3(module.config.AlertsRange, 1f, module.config.AlertsRange), hashSet, -1);
 			if (hashSet != null && hashSet.Count > 0)
 			{
 				foreach (CharacterEntity characterEntity in hashSet)
