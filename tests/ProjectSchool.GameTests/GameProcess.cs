@@ -271,5 +271,27 @@ namespace ProjectSchool.GameTests
             foreach (var box in UnityEngine.Object.FindObjectsOfType<CommonMessageBox>())
                 if (title(box.Title.text)) box.ButtonRoot.GetComponentsInChildren<Button>()[button].onClick.Invoke();
         }
+
+        /// <summary>A new save from the pause menu, loaded from the main menu (SaveLoadTests plays each step).</summary>
+        public static void SaveAndLoad()
+        {
+            Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            var pause = UnityEngine.Object.FindObjectOfType<PauseUIPanel>().transform;
+            Click(pause, "Save");
+            Click(UnityEngine.Object.FindObjectOfType<ArchiveUIPanel>().transform, "NewSave");
+            Click(UnityEngine.Object.FindObjectOfType<SaveArchivePanel>().transform, "Confirm");
+            Frames(1);
+            Click(UnityEngine.Object.FindObjectOfType<ArchiveUIPanel>().transform, "Close");
+            Click(pause, "MainMenu");
+            Frames(1);
+            System.Linq.Enumerable.First(System.Linq.Enumerable.SelectMany(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), box => box.GetComponentsInChildren<Button>()),
+                b => b.GetComponentInChildren<TMPro.TMP_Text>()?.text == FrameworkNs.Framework.I18nMgr.GetText("返回")).onClick.Invoke();
+            Assert.True(Until(Program.MainMenuOpen));
+            Click(UnityEngine.Object.FindObjectOfType<StartMainPanel>().transform, "MainMenu/LoadGame");
+            var load = UnityEngine.Object.FindObjectOfType<ArchiveUIPanel>().transform;
+            Click(load.Find("List/Content").GetChild(0), "");
+            Click(load, "Detail/Load");
+            Assert.True(Until(() => FrameworkNs.Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
+        }
     }
 }

@@ -221,6 +221,7 @@ namespace ProjectSchool.GameTests
         static void TagsAndBuffs()
         {
             Play.NewGame();
+            Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke(); // the user agreement's question (SaveLoadTests)
             var student = Play.RecruitStudent(); // as the recruit page admits him (CharacterTests.Recruit)
             var gate = Module<MapModule>.Instance.MaplandSubModule.schoolGates[0].transform.position;
             Assert.True(Run(() => student.IsVisible && Vector3.Distance(student.Position, gate) > 6, 4000));
@@ -234,6 +235,11 @@ namespace ProjectSchool.GameTests
             Assert.True(tags.gameObject.activeInHierarchy);
             Assert.Empty(tags.GetComponentsInChildren<CharacterBuffBlock>(true));
             Assert.Contains(tags.GetComponentsInChildren<CharacterTagBlock>(true), b => b.TagName.text == "活泼");
+            // saved and loaded, he keeps the tag, and its excitement, given at his arrival, does not come again
+            Play.SaveAndLoad();
+            var loaded = Characters.GetCharacterEntity(student.Id);
+            Assert.Contains(loaded.CharacterInfo.Tags.Values, t => t.Tag.TagNameI18n.Value == "活泼");
+            Assert.Empty(loaded.CharacterInfo.Buffs);
         }
 
         [Fact]
@@ -265,23 +271,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal(5001, Suit());
 
             // saved from the pause menu and loaded from the main menu (SaveLoadTests): the choice and the uniform he wears are kept
-            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
-            var pause = Object.FindObjectOfType<PauseUIPanel>().transform;
-            Play.Click(pause, "Save");
-            Play.Click(Object.FindObjectOfType<ArchiveUIPanel>().transform, "NewSave");
-            Play.Click(Object.FindObjectOfType<SaveArchivePanel>().transform, "Confirm");
-            Play.Frames(1);
-            Play.Click(Object.FindObjectOfType<ArchiveUIPanel>().transform, "Close");
-            Play.Click(pause, "MainMenu");
-            Play.Frames(1);
-            Object.FindObjectsOfType<CommonMessageBox>().SelectMany(box => box.GetComponentsInChildren<Button>())
-                .First(b => b.GetComponentInChildren<TMPro.TMP_Text>()?.text == FrameworkNs.Framework.I18nMgr.GetText("返回")).onClick.Invoke();
-            Assert.True(Play.Until(ProjectSchoolHost.Program.MainMenuOpen));
-            Play.Click(Object.FindObjectOfType<StartMainPanel>().transform, "MainMenu/LoadGame");
-            var load = Object.FindObjectOfType<ArchiveUIPanel>().transform;
-            Play.Click(load.Find("List/Content").GetChild(0), "");
-            Play.Click(load, "Detail/Load");
-            Assert.True(Play.Until(() => FrameworkNs.Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
+            Play.SaveAndLoad();
             school = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance;
             Assert.Equal(5001, school.maleSuitID);
             Assert.Equal(5001, school.femaleSuitID);

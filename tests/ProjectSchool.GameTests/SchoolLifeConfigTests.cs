@@ -61,9 +61,9 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void AStrayCatIsAdoptedAndLivesItsDay() => GameProcess.Run(typeof(SchoolLifeConfigTests), nameof(CatAdopted));
 
-        // A stray cat comes to the school while the clock runs; the player adopts it in the mission's box, names it in the
-        // rename panel, and the cat lives on at the school through the next day: it keeps its stroll-and-nap behaviour
-        // and its needs fall.
+        // A stray cat comes to the school while the clock runs, with a name; the player adopts it in the mission's box, renames
+        // it in the rename panel, and the cat lives on at the school into the next day: it walks from where it waited, eats
+        // and sleeps (its hunger and sleep refill).
         static void CatAdopted()
         {
             Play.NewGame();
@@ -95,6 +95,7 @@ namespace ProjectSchool.GameTests
 
             var rename = UnityEngine.Object.FindObjectOfType<CatRenamePanel>();
             Assert.Same(cat, rename.currentCat);
+            Assert.NotEmpty(rename.input.text); // the stray comes with a name from the cats' name list
             rename.input.text = "橘子";
             rename.applyBTN.button.onClick.Invoke();
             Play.Frames(2);
@@ -103,7 +104,11 @@ namespace ProjectSchool.GameTests
 
             var time = Module<TimeModule>.Instance;
             var day = time.GameDateTime.Day;
-            Assert.True(Run(() =>
+            Assert.True(cat.TryGetCharacterCustomProperty(CharacterCustomPropertyType.CatPhysiologicalProperty, out CatPhysiologicalProperty needs), "no needs");
+            var from = cat.Position;
+            var (hunger, sleep) = (needs.Hunger, needs.Sleep);
+            bool walked = false, ate = false, slept = false;
+            Run(() =>
             {
                 // a box that stops the clock (an earthquake drill's result, say) is answered
                 var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
@@ -112,12 +117,14 @@ namespace ProjectSchool.GameTests
                     var buttons = shown[0].ButtonRoot.GetComponentsInChildren<Button>();
                     (buttons.Length > 0 ? buttons[0] : shown[0].CloseButton).onClick.Invoke();
                 }
-                return time.GameDateTime.Day != day && time.IsGameDayStart;
-            }, 100000), $"{time.GameDateTime}");
+                walked |= Vector3.Distance(from, cat.Position) > 2f;
+                ate |= needs.Hunger > hunger;
+                slept |= needs.Sleep > sleep;
+                (hunger, sleep) = (needs.Hunger, needs.Sleep);
+                return walked && ate && slept || time.GameDateTime.Day != day && time.IsGameDayStart;
+            }, 100000);
             Assert.Contains(cat, cats.catList);
-            Assert.Contains(cat.characterBehaviourGroup, b => b.Graph.Id == 4211);
-            Assert.True(cat.TryGetCharacterCustomProperty(CharacterCustomPropertyType.CatPhysiologicalProperty, out CatPhysiologicalProperty needs), "no needs");
-            Assert.True(needs.Sleep < 1, $"{needs.Sleep}");
+            Assert.True(walked && ate && slept, $"{time.GameDateTime} {from} {cat.Position} {walked} {ate} {slept}");
         }
 
         [Fact]

@@ -467,6 +467,10 @@ namespace ProjectSchoolNs.Core.CharacterSystem
             if (buff.buffID == 0)
                 return;
 
+            // While a save is read the buff comes back from it (or has run out), so it is given only once.
+            if (Singleton<GameLoadingManager>.Instance.IsProcessArchive)
+                return;
+
             if (Random.Range(0f, 1f) > Probability)
                 return;
 
