@@ -216,7 +216,7 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void AStudentOfTheLocalSourceIsLivelyAndHisInspectorShowsTheTagAndTheBuffWhileItLasts() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(TagsAndBuffs));
+        public void AStudentOfTheLocalSourceIsLivelyAndHisInspectorShowsTheTagAndTheBuffWhileItLastsNotAgainAfterALoad() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(TagsAndBuffs));
 
         static void TagsAndBuffs()
         {
