@@ -63,7 +63,12 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             var mode = DragRoom(2, Ground - new Vector3Int(1, 0, 1));
-            var facility = mode.currentFacility;
+            ChooseFloor(mode.currentFacility);
+        }
+
+        /// <summary>The first floor chosen for the edited room from its edit tab's ground page.</summary>
+        static void ChooseFloor(MapFacility facility)
+        {
             var panel = UI_Main.Instance.BuildPanel.transform;
             Play.ClickTab(panel, "Tabs/BuildingEditTitle");
             Play.ClickTab(panel, "Tabs/BuildingEditTab/Tabs/GroundTitle");
@@ -117,10 +122,13 @@ namespace ProjectSchool.GameTests
             Module<CharacterModule>.Instance.StudentSubModule.StudentUpgrade(new List<ProjectSchoolNs.ExamNs.StudentExamResult> { new(student, 0) });
             Assert.Equal(2, ((Student)student.Job).Level);
 
-            // a classroom of four cells with its desk, applied: the grade's box asks, and the second grade is chosen
+            // a classroom of four cells, its floor chosen and then its desk placed from the furniture title, applied:
+            // the grade's box asks, and the second grade is chosen
             var mode = DragRoom(6, Ground - new Vector3Int(1, 0, 1));
             var cls = Assert.IsType<Class>(mode.curOrganization);
+            ChooseFloor(mode.currentFacility);
             var panel = UI_Main.Instance.BuildPanel.transform;
+            Assert.True(panel.Find("Tabs/FurnitureTitle").gameObject.activeSelf);
             Play.ClickTab(panel, "Tabs/FurnitureTitle");
             Play.Frames(2);
             Play.FurnitureCell(panel.Find("Tabs/FurnitureBuildPanel"), 2).GetComponent<Button>().onClick.Invoke();
