@@ -80,6 +80,54 @@ namespace ProjectSchool.GameTests
             Assert.Equal(new[] { assistant, guard }.ToHashSet(), Listed(hud.otherStaffPanel).ToHashSet()); // she is of the default (security) race
         }
 
+        /// <summary>Data → overview → Teachers, and the list's recruit button: the teacher market's first page.</summary>
+        static Transform OpenTeacherMarket()
+        {
+            OpenList("Teachers");
+            Play.Click(UI_Main.Instance.staffPanel.transform, "Recruit");
+            Play.Frames(2);
+            return UI_Main.Instance.currentState.transform.Find("TeacherRecruitPanel/Page0");
+        }
+
+        static StaffRecruitCard[] Cards(Transform market) => market.GetComponentsInChildren<StaffRecruitCard>().Where(c => c.isActiveAndEnabled).ToArray();
+
+        [Fact]
+        public void ATeacherIsHiredFromTheMarketAtSchoolLevelThree() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(HireAtLevelThree));
+
+        static void HireAtLevelThree()
+        {
+            Play.NewGame();
+            // the school's score reaches level 3, as the graduation challenge's reward gives it (EconomyTests plays it through)
+            Module<ProjectSchoolNs.SchoolScoreNs.SchoolScoreModule>.Instance.ModifyScore("挑战", 3000);
+            Play.Frames(2);
+            Assert.Equal(3, Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.schoolLv);
+            // the market of the level's generation calls an applicant, and her card hires her
+            var market = OpenTeacherMarket();
+            Play.Click(market, "Confirm");
+            Play.Frames(2);
+            var applicant = Assert.Single(Characters.teacherRecruitSubModule.RecruitableStaffList);
+            Play.Click(Assert.Single(Cards(market)).transform, "Content/Recruit");
+            Assert.Contains(Characters.GetCharacterEntity(applicant.Character.Id), Characters.TeacherSubModule.staffList);
+        }
+
+        [Fact]
+        public void TwoTeacherApplicantsShowDifferentAbilities() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(TwoApplicants));
+
+        static void TwoApplicants()
+        {
+            Play.NewGame();
+            // the market's confirm calls an applicant, and again one in her place: their cards' abilities differ, as
+            // the race's ranges roll them
+            var market = OpenTeacherMarket();
+            string Shown()
+            {
+                Play.Click(market, "Confirm");
+                Play.Frames(2);
+                return string.Join("|", Assert.Single(Cards(market)).GetComponentInChildren<StaffAbilityWidget>().GetComponentsInChildren<CommonPropertyCellV2>().Select(p => p.ValueCounter.text));
+            }
+            Assert.NotEqual(Shown(), Shown());
+        }
+
         /// <summary>A room of the template with its desk, as the organization builder and the furniture tab put them.</summary>
         static Organization Room(long templateId, int at)
         {
@@ -131,6 +179,54 @@ namespace ProjectSchool.GameTests
             }, 40000));
             Assert.True(staff.GetAbilityValueFromType(StaffAbilityType.ResearchingAbility) >= ability + plan.Widget.growUp - 0.01f);
             Play.Box("进修完成");
+        }
+
+        [Fact]
+        public void ATeacherIsSentToManagementTrainingFromTheTeacherListWithItsGainsShown() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(TrainingFromTheList));
+
+        static void TrainingFromTheList()
+        {
+            Play.NewGame();
+            var hud = UI_Main.Instance;
+            Room(2, 6); // the academic office holds the training places
+            var teacher = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2()); // StaffLists hires one
+            var log = new System.IO.StringWriter();
+            var stderr = System.Console.Error;
+            System.Console.SetError(log);
+            // the teacher list's training button opens the plans; a free plan's start button opens the start panel
+            OpenList("Teachers");
+            Play.Click(hud.staffPanel.transform, "Cultivation");
+            Play.Frames(2);
+            var plans = Assert.IsType<CultivationListPanel>(hud.currentState);
+            var row = plans.GetComponentsInChildren<CultivationPlanUI>().First(r => r.GenericData.State == CultivationPlanState.idle);
+            Play.Click(row.transform, "Empty/Start");
+            Play.Frames(2);
+            // its teacher slot opens the select box of teachers, where she is picked
+            var start = Assert.IsType<CultivationStartPanel>(hud.currentState);
+            Play.Click(start.transform, "Teacher");
+            Play.Frames(2);
+            OrganizationTests.PickInSelectBox(teacher);
+            // her management ability is chosen: its gain is shown in the good colour
+            var managing = start.GetComponentsInChildren<CultivationAbilityElement>().Single(e => e.TypeText.text == TextTable.StaffAbilityTypeDicText(StaffAbilityType.ManagingAbility));
+            Assert.Matches("^<color=#[0-9A-F]{6}FF>", managing.UpTxt.text);
+            managing.Toggle.isOn = true;
+            var staff = (Staff)teacher.Job;
+            var ability = staff.GetAbilityValueFromType(StaffAbilityType.ManagingAbility);
+            Play.Click(start.transform, "Confirm");
+            var cultivation = Module<CultivationModule>.Instance;
+            Assert.True(cultivation.TryGetCultivationPlan(teacher.Id, out var plan));
+            Assert.Equal(StaffAbilityType.ManagingAbility, plan.type);
+            Play.PressCancel();
+            // the round ends and raises her management, its rise shown over her head
+            Assert.True(Play.Until(() =>
+            {
+                Play.RunFastStep();
+                return !cultivation.IsCultivating(teacher);
+            }, 40000));
+            System.Console.SetError(stderr);
+            Assert.True(staff.GetAbilityValueFromType(StaffAbilityType.ManagingAbility) > ability);
+            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.DoesNotContain("[Error]", log.ToString());
         }
 
         [Fact]
