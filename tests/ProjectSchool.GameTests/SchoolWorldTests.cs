@@ -110,10 +110,10 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void AStudentLuredByTheArcadeSkipsSchoolAndADispatchBringsHimBack() => GameProcess.Run(typeof(SchoolWorldTests), nameof(Truancy));
+        public void AStudentLuredByTheArcadeSkipsSchoolAndADispatchedGuardBringsHimBack() => GameProcess.Run(typeof(SchoolWorldTests), nameof(Truancy));
 
         // The arcade the player builds lures an idle student out to the internet cafe: past the absence time the HUD's
-        // reminder counts him; a staff member dispatched to the cafe on the city map brings him back.
+        // reminder counts him; a guard dispatched to the cafe on the city map brings him back.
         static void Truancy()
         {
             Play.NewGame();
@@ -136,6 +136,7 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => lab.isEnable, 120));
             var staff = characters.teacherRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateTeacherV2());
             Assert.True(lab.JobSlotDict.Values.First().SetupCharacter(staff));
+            var guard = characters.otherStaffRecruitSubModule.RecruitStaff(characters.CharacterGeneratorConfig.GenerateOtherStaff()); // PeoplePanelsTests hires one
             Module<TechnologyModule>.Instance.ForceUnlockTechnology(2301);
             // the player leaves the build panel and closes the boxes the unlock brings
             Play.PressCancel();
@@ -153,29 +154,41 @@ namespace ProjectSchool.GameTests
             Assert.Equal(truancy.currenteSkipSchoolStudentCount.ToString(), reminder.Counter.text);
             Assert.Equal(ReminderUIPanel.Instance.Root, reminder.transform.parent);
 
-            // the city map: the cafe's bubble opens its dispatch, the researcher is picked and sent
-            Play.ClickTab(hud.MainButtonPanel.transform, "Dispatch");
-            Play.Frames(5);
-            var cafe = hud.dispatchPanel.maps[0].Targets.Single(t => t.name == "InternetCafe");
-            Assert.True(cafe.hasEvent);
-            cafe.bubble.isOn = true;
-            Play.Frames(2);
-            var inspector = cafe.dispatchInspector;
-            Play.Click(inspector.transform, "CharacterSlot/Panel");
-            Play.Frames(2);
-            OrganizationTests.PickInSelectBox(staff);
-            Play.Click(inspector.transform, "Dispatch");
-            var task = Module<ProjectSchoolNs.DispatchNs.DispatchModule>.Instance.taskDic[cafe];
-            Play.PressCancel();
-            Assert.True(RunFast(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.WaitForDispose, 30000));
-            // the team's icon clicked: the students at the cafe are brought back
-            cafe.dispatcherIcon.CurrentBtn.onClick.Invoke();
-            Assert.True(Play.Until(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.End, 200));
-            Object.FindObjectOfType<CommonRewardPanel>().ApplyBtn.onClick.Invoke();
-            Play.Frames(2);
-            Assert.Empty(truancy.StudentPointDic);
-            Assert.Equal(0, truancy.currenteSkipSchoolStudentCount);
-            Assert.True(Play.Until(() => truant.IsVisible, 600));
+            // the city map: the cafe's bubble opens its dispatch, the guard is picked and sent; he leaves the school
+            var log = new System.IO.StringWriter();
+            var stderr = System.Console.Error;
+            System.Console.SetError(log);
+            try
+            {
+                Play.ClickTab(hud.MainButtonPanel.transform, "Dispatch");
+                Play.Frames(5);
+                var cafe = hud.dispatchPanel.maps[0].Targets.Single(t => t.name == "InternetCafe");
+                Assert.True(cafe.hasEvent);
+                cafe.bubble.isOn = true;
+                Play.Frames(2);
+                var inspector = cafe.dispatchInspector;
+                Play.Click(inspector.transform, "CharacterSlot/Panel");
+                Play.Frames(2);
+                OrganizationTests.PickInSelectBox(guard);
+                Play.Click(inspector.transform, "Dispatch");
+                var task = Module<ProjectSchoolNs.DispatchNs.DispatchModule>.Instance.taskDic[cafe];
+                Assert.Equal(new[] { guard }, task.Dispatchers);
+                Assert.True(Play.Until(() => !guard.IsVisible, 600));
+                Play.PressCancel();
+                Assert.True(RunFast(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.WaitForDispose, 30000));
+                // the team's icon clicked: the students at the cafe are brought back, and the team with them
+                cafe.dispatcherIcon.CurrentBtn.onClick.Invoke();
+                Assert.True(Play.Until(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.End, 200));
+                Object.FindObjectOfType<CommonRewardPanel>().ApplyBtn.onClick.Invoke();
+                Play.Frames(2);
+                Assert.Empty(truancy.StudentPointDic);
+                Assert.Equal(0, truancy.currenteSkipSchoolStudentCount);
+                Assert.True(Play.Until(() => truant.IsVisible && guard.IsVisible, 600));
+                Assert.Empty(task.Dispatchers);
+            }
+            finally { System.Console.SetError(stderr); }
+            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.DoesNotContain("[Error]", log.ToString());
         }
     }
 }
