@@ -155,38 +155,35 @@ namespace ProjectSchool.GameTests
             Assert.Equal(ReminderUIPanel.Instance.Root, reminder.transform.parent);
 
             // the city map: the cafe's bubble opens its dispatch, the guard is picked and sent; he leaves the school
+            Play.ClickTab(hud.MainButtonPanel.transform, "Dispatch");
+            Play.Frames(5);
+            var cafe = hud.dispatchPanel.maps[0].Targets.Single(t => t.name == "InternetCafe");
+            Assert.True(cafe.hasEvent);
+            cafe.bubble.isOn = true;
+            Play.Frames(2);
+            var inspector = cafe.dispatchInspector;
+            Play.Click(inspector.transform, "CharacterSlot/Panel");
+            Play.Frames(2);
+            OrganizationTests.PickInSelectBox(guard);
+            Play.Click(inspector.transform, "Dispatch");
+            var task = Module<ProjectSchoolNs.DispatchNs.DispatchModule>.Instance.taskDic[cafe];
+            Assert.Equal(new[] { guard }, task.Dispatchers);
+            Assert.True(Play.Until(() => !guard.IsVisible, 600));
+            Play.PressCancel();
+            Assert.True(RunFast(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.WaitForDispose, 30000));
+            // the team's icon clicked: the students at the cafe are brought back, and the team with them, with no error
             var log = new System.IO.StringWriter();
             var stderr = System.Console.Error;
             System.Console.SetError(log);
-            try
-            {
-                Play.ClickTab(hud.MainButtonPanel.transform, "Dispatch");
-                Play.Frames(5);
-                var cafe = hud.dispatchPanel.maps[0].Targets.Single(t => t.name == "InternetCafe");
-                Assert.True(cafe.hasEvent);
-                cafe.bubble.isOn = true;
-                Play.Frames(2);
-                var inspector = cafe.dispatchInspector;
-                Play.Click(inspector.transform, "CharacterSlot/Panel");
-                Play.Frames(2);
-                OrganizationTests.PickInSelectBox(guard);
-                Play.Click(inspector.transform, "Dispatch");
-                var task = Module<ProjectSchoolNs.DispatchNs.DispatchModule>.Instance.taskDic[cafe];
-                Assert.Equal(new[] { guard }, task.Dispatchers);
-                Assert.True(Play.Until(() => !guard.IsVisible, 600));
-                Play.PressCancel();
-                Assert.True(RunFast(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.WaitForDispose, 30000));
-                // the team's icon clicked: the students at the cafe are brought back, and the team with them
-                cafe.dispatcherIcon.CurrentBtn.onClick.Invoke();
-                Assert.True(Play.Until(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.End, 200));
-                Object.FindObjectOfType<CommonRewardPanel>().ApplyBtn.onClick.Invoke();
-                Play.Frames(2);
-                Assert.Empty(truancy.StudentPointDic);
-                Assert.Equal(0, truancy.currenteSkipSchoolStudentCount);
-                Assert.True(Play.Until(() => truant.IsVisible && guard.IsVisible, 600));
-                Assert.Empty(task.Dispatchers);
-            }
-            finally { System.Console.SetError(stderr); }
+            cafe.dispatcherIcon.CurrentBtn.onClick.Invoke();
+            Assert.True(Play.Until(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.End, 200));
+            Object.FindObjectOfType<CommonRewardPanel>().ApplyBtn.onClick.Invoke();
+            Play.Frames(2);
+            Assert.Empty(truancy.StudentPointDic);
+            Assert.Equal(0, truancy.currenteSkipSchoolStudentCount);
+            Assert.True(Play.Until(() => truant.IsVisible && guard.IsVisible, 600));
+            System.Console.SetError(stderr);
+            Assert.Empty(task.Dispatchers);
             Assert.DoesNotContain("[Exception]", log.ToString());
             Assert.DoesNotContain("[Error]", log.ToString());
         }
