@@ -315,9 +315,20 @@ namespace ProjectSchool.GameTests
             Assert.DoesNotContain(8L, Module<OrganizationModule>.Instance.UnlockOrganizationIds);
             var funds = new List<int>();
             school.onMoneyChange += (count, use) => { if (use == MoneyUseType.bonus) funds.Add(count); };
-            challenges.ReceiveRewards(2003);
-            Play.Frames(2);
+            // the HUD's level button opens the milestones; the graduation challenge's Receive, pressed once the panel takes
+            // input, plays the exp bar and the level-ups, then the panel takes input again and closes
+            if (!(UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel))
+                Play.Click(UI_Main.Instance.transform, "MainUIPanel/SchoolInfoPanel/Level");
+            Assert.True(Play.Until(() => UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel, 30));
+            var milestones = (ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel)UI_Main.Instance.currentState;
+            var input = milestones.GetComponent<CanvasGroup>();
+            Assert.True(Play.Until(() => input.interactable, 600));
+            Play.Click(milestones.DynamicChallengeRoot.GetComponentsInChildren<ProjectSchoolNs.UINs.ChallengeNs.ChallengeElementUI>().Single(e => e.Info == graduate).transform, "Receive");
+            Assert.False(input.interactable);
+            Assert.True(Play.Until(() => input.interactable, 3000));
             Assert.Equal(3, school.schoolLv);
+            Play.Click(milestones.transform, "Close");
+            Play.Frames(2);
             // each level's row pays its fund and its unlocks open the second-level courses, then the basketball court and the
             // two clubs' rooms
             Assert.Equal(new[] { 2000 + 5000 }, funds);

@@ -98,6 +98,9 @@ namespace ProjectSchool.GameTests
             Play.Click(settings.transform, "Confirm");
             Assert.Equal("星光学园", Module<SchoolModule>.Instance.SchoolName);
             Assert.True(Play.Until(() => !settings.sceneSchool.activeSelf, 120));
+            // the settings' preview students leave with the panel, the assistant stays
+            var assistant = Module<AssistantModule>.Instance.Assistant;
+            Assert.Contains(assistant, Module<CharacterModule>.Instance.CharacterEntities.Values);
 
             // After the tutorial's mission, the ending mission asks for the school's goal.
             UI_Main.Instance.MainButtonPanel.transform.Find("Course").GetComponent<TabTitle>().OnPointerClick(new PointerEventData(EventSystem.current));

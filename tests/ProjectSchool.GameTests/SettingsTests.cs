@@ -113,14 +113,19 @@ namespace ProjectSchool.GameTests
             {
                 Play.Click(window, "Pages/Language/Language/Switch/Left");
             }
+            Assert.Equal("新游戏", MainMenuLabel("NewGame"));
             Play.Click(window, "Confirm");
+            Assert.Equal("新遊戲", MainMenuLabel("NewGame"));
         }
 
         static void TextsInTraditionalChinese()
         {
             var window = OpenSettingsFromTheMainMenu();
             Assert.Equal("顯示模式", window.Find("Pages/Graphic/DisplayMode/Title").GetComponent<TMP_Text>().text);
+            Assert.Equal("退出遊戲", MainMenuLabel("Quit"));
         }
+
+        static string MainMenuLabel(string button) => Object.FindObjectOfType<StartMainPanel>().transform.Find("MainMenu/" + button + "/Text").GetComponent<TMP_Text>().text;
 
         [Fact]
         public void ASongChosenFromTheSchoolPageBecomesTheSchoolSongAndTheDefaultOnePlaysAtASpeech()

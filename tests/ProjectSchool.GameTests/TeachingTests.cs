@@ -27,7 +27,7 @@ namespace ProjectSchool.GameTests
         public void TheExamPassesTheStudentsWithTheMajorsKnowledgeScoresByItsCurveAndSeatsEveryStudent() => GameProcess.Run(typeof(TeachingTests), nameof(Exam));
 
         [Fact]
-        public void TheYearsStagesEndWithTheirPanelCountingReputationThenMoneyAndCloseByApply() => GameProcess.Run(typeof(TeachingTests), nameof(YearStages));
+        public void TheYearsStagesEndWithTheirPanelCountingReputationThenMoneyByTheGoalsProgressAndCloseByApply() => GameProcess.Run(typeof(TeachingTests), nameof(YearStages));
 
         [Fact]
         public void TheSpeechsResultNamesItsLevelAndEffectAndRaisesTheReputation() => GameProcess.Run(typeof(TeachingTests), nameof(SpeechResult));
@@ -143,27 +143,33 @@ namespace ProjectSchool.GameTests
         static void YearStages()
         {
             Play.NewGame();
+            // a classroom of the first grade with two students meets the first stage's goals; the second stage asks for two
+            // teachers and four students, and the school has no teacher and two students
+            BuildClass(2, 2);
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             // each month of the year has its stage: the first ends on the year's fifth day, the second opens with the next
-            // month and ends on its fifth day; each stage's panel counts its reputation (10), then its money (500), and
+            // month and ends on its fifth day; each stage's panel counts its reputation, then its money, by its goals'
+            // progress (the milestones past 40% and 90% of each goal), marks the school by its goals' mean progress, and
             // Apply closes it and adds both
-            foreach (var stage in new[] { "第一阶段", "第二阶段" })
+            foreach (var (stage, level, addedReputation, addedMoney) in new[] { ("第一阶段", LevelRank.veryhigh, 10, 500), ("第二阶段", LevelRank.low, 5, 0) })
             {
                 Assert.True(Run(() => Object.FindObjectOfType<StageEndPanel>()), $"{Time.GameDateTime}");
                 var panel = Object.FindObjectOfType<StageEndPanel>();
                 Assert.Equal(stage, panel.stageName.text);
                 var reputation = Module<RPModule>.Instance.RP;
                 Assert.True(Play.Until(() => panel.state == StageEndPanel.StageEndPanelstate.money, 300));
-                Assert.Equal("10", panel.reputationCounter.text);
-                Assert.Equal($"{reputation + 10}", panel.reputationFullCounter.text);
-                Assert.Equal(reputation + 10, panel.reputationCurrentSlider.value);
+                Assert.Equal($"{addedReputation}", panel.reputationCounter.text);
+                Assert.Equal($"{reputation + addedReputation}", panel.reputationFullCounter.text);
+                Assert.Equal(reputation + addedReputation, panel.reputationCurrentSlider.value);
                 Assert.True(Play.Until(() => panel.applybtn.gameObject.activeSelf, 300));
-                Assert.Equal("500", panel.moneyCounter.text);
+                Assert.Equal($"{addedMoney}", panel.moneyCounter.text);
+                Assert.Equal(level, panel.reward.level);
                 var money = Module<SchoolModule>.Instance.money;
                 Play.Click(panel.transform, "Apply");
                 Play.Frames(2);
                 Assert.False(Object.FindObjectOfType<StageEndPanel>());
-                Assert.Equal(money + 500, Module<SchoolModule>.Instance.money);
-                Assert.Equal(reputation + 10, Module<RPModule>.Instance.RP);
+                Assert.Equal(money + addedMoney, Module<SchoolModule>.Instance.money);
+                Assert.Equal(reputation + addedReputation, Module<RPModule>.Instance.RP);
             }
             Assert.Equal(2, Time.Month + 1);
         }

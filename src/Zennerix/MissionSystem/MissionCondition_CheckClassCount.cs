@@ -29,6 +29,7 @@ namespace Zennerix.MissionSystem
         protected override void OnStart()
         {
             base.OnStart();
+            TargetValue = count;
             // Checks before subscribing so classrooms built before the mission started still
             // count.
             CheckCondition();
@@ -60,8 +61,9 @@ namespace Zennerix.MissionSystem
         {
             // Counts every classroom of that grade, so classrooms built before the mission also
             // count toward the goal.
-            return Module<OrganizationModule>.Instance.ClassSubModule.ClassList
-                .Count(c => c.gridLevel == grade) >= count;
+            CurrentValue = Module<OrganizationModule>.Instance.ClassSubModule.ClassList
+                .Count(c => c.gridLevel == grade);
+            return CurrentValue >= count;
         }
     }
 }
