@@ -323,6 +323,8 @@ namespace ProjectSchool.GameTests
             var milestones = (ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel)UI_Main.Instance.currentState;
             var input = milestones.GetComponent<CanvasGroup>();
             Assert.True(Play.Until(() => input.interactable, 600));
+            Play.ClickTab(milestones.transform, "Tabs/Level");
+            Play.Frames(1);
             Play.Click(milestones.DynamicChallengeRoot.GetComponentsInChildren<ProjectSchoolNs.UINs.ChallengeNs.ChallengeElementUI>().Single(e => e.Info == graduate).transform, "Receive");
             Assert.False(input.interactable);
             Assert.True(Play.Until(() => input.interactable, 3000));

@@ -153,7 +153,17 @@ namespace ProjectSchool.GameTests
             // Apply closes it and adds both
             foreach (var (stage, level, addedReputation, addedMoney) in new[] { ("第一阶段", LevelRank.veryhigh, 10, 500), ("第二阶段", LevelRank.low, 5, 0) })
             {
-                Assert.True(Run(() => Object.FindObjectOfType<StageEndPanel>()), $"{Time.GameDateTime}");
+                // the week's exam and the student sources' summary hold the clock
+                Assert.True(Run(() =>
+                {
+                    if (Object.FindObjectOfType<StageEndPanel>()) return true;
+                    if (Time.IsTimeLock)
+                    {
+                        Play.TakeTheExam();
+                        Play.EndTheStage();
+                    }
+                    return false;
+                }), $"{Time.GameDateTime} {UI_Main.Instance.currentState} " + string.Join(",", Object.FindObjectsOfType<CommonMessageBox>().Select(b => b.Title.text)));
                 var panel = Object.FindObjectOfType<StageEndPanel>();
                 Assert.Equal(stage, panel.stageName.text);
                 var reputation = Module<RPModule>.Instance.RP;
