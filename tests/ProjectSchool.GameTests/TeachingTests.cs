@@ -153,12 +153,13 @@ namespace ProjectSchool.GameTests
             // Apply closes it and adds both
             foreach (var (stage, level, addedReputation, addedMoney) in new[] { ("第一阶段", LevelRank.veryhigh, 10, 500), ("第二阶段", LevelRank.low, 5, 0) })
             {
-                // the week's exam and the student sources' summary hold the clock
+                // the week's exam, the student sources' summary and a stray cat's box hold the clock
                 Assert.True(Run(() =>
                 {
                     if (Object.FindObjectOfType<StageEndPanel>()) return true;
                     if (Time.IsTimeLock)
                     {
+                        Play.DeclineStrayCat();
                         Play.TakeTheExam();
                         Play.EndTheStage();
                     }
