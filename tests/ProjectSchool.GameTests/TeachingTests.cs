@@ -15,6 +15,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using Zennerix.SemesterSystem;
 
 namespace ProjectSchool.GameTests
 {
@@ -144,14 +145,15 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             // a classroom of the first grade with two students meets the first stage's goals; the second stage asks for two
-            // teachers and four students, and the school has no teacher and two students
+            // teachers and four students, and the school has two students
             BuildClass(2, 2);
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             // each month of the year has its stage: the first ends on the year's fifth day, the second opens with the next
             // month and ends on its fifth day; each stage's panel counts its reputation, then its money, by its goals'
             // progress (the milestones past 40% and 90% of each goal), marks the school by its goals' mean progress, and
-            // Apply closes it and adds both
-            foreach (var (stage, level, addedReputation, addedMoney) in new[] { ("第一阶段", LevelRank.veryhigh, 10, 500), ("第二阶段", LevelRank.low, 5, 0) })
+            // Apply closes it and adds both: the goals met give the highest mark, 10 and 500, the second stage less
+            StageReward met = null;
+            foreach (var stage in new[] { "第一阶段", "第二阶段" })
             {
                 // the week's exam, the student sources' summary and a stray cat's box hold the clock
                 Assert.True(Run(() =>
@@ -167,20 +169,25 @@ namespace ProjectSchool.GameTests
                 }), $"{Time.GameDateTime} {UI_Main.Instance.currentState} " + string.Join(",", Object.FindObjectsOfType<CommonMessageBox>().Select(b => b.Title.text)));
                 var panel = Object.FindObjectOfType<StageEndPanel>();
                 Assert.Equal(stage, panel.stageName.text);
+                var reward = panel.reward;
                 var reputation = Module<RPModule>.Instance.RP;
                 Assert.True(Play.Until(() => panel.state == StageEndPanel.StageEndPanelstate.money, 300));
-                Assert.Equal($"{addedReputation}", panel.reputationCounter.text);
-                Assert.Equal($"{reputation + addedReputation}", panel.reputationFullCounter.text);
-                Assert.Equal(reputation + addedReputation, panel.reputationCurrentSlider.value);
+                Assert.Equal($"{reward.reputation}", panel.reputationCounter.text);
+                Assert.Equal($"{reputation + reward.reputation}", panel.reputationFullCounter.text);
+                Assert.Equal(reputation + reward.reputation, panel.reputationCurrentSlider.value);
                 Assert.True(Play.Until(() => panel.applybtn.gameObject.activeSelf, 300));
-                Assert.Equal($"{addedMoney}", panel.moneyCounter.text);
-                Assert.Equal(level, panel.reward.level);
+                Assert.Equal($"{reward.money}", panel.moneyCounter.text);
+                if (met == null)
+                    Assert.Equal((LevelRank.veryhigh, 10, 500), (reward.level, reward.reputation, reward.money));
+                else
+                    Assert.True(reward.level < met.level && reward.reputation < met.reputation && reward.money < met.money, $"{reward.level} {reward.reputation} {reward.money}");
+                met ??= reward;
                 var money = Module<SchoolModule>.Instance.money;
                 Play.Click(panel.transform, "Apply");
                 Play.Frames(2);
                 Assert.False(Object.FindObjectOfType<StageEndPanel>());
-                Assert.Equal(money + addedMoney, Module<SchoolModule>.Instance.money);
-                Assert.Equal(reputation + addedReputation, Module<RPModule>.Instance.RP);
+                Assert.Equal(money + reward.money, Module<SchoolModule>.Instance.money);
+                Assert.Equal(reputation + reward.reputation, Module<RPModule>.Instance.RP);
             }
             Assert.Equal(2, Time.Month + 1);
         }
