@@ -33,7 +33,7 @@ namespace ProjectSchoolNs
         }
 
         /// <summary>
-        /// 已在队列中时，is_override 为 true 则重新计时，否则不变
+        /// 已在队列中时不再排入，也不重新计时（各处在条件持续时反复调用，is_override 不改变这一点）
         /// </summary>
         public void AddEvent(DirectorEvent directorEvent, bool is_override = false)
         {
@@ -41,14 +41,9 @@ namespace ProjectSchoolNs
             {
                 return;
             }
-            var pending = pendings.Find(p => p.directorEvent == directorEvent);
-            if (pending == null)
+            if (!pendings.Exists(p => p.directorEvent == directorEvent))
             {
                 pendings.Add(new Pending { directorEvent = directorEvent });
-            }
-            else if (is_override)
-            {
-                pending.time = 0;
             }
         }
 

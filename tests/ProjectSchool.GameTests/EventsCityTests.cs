@@ -162,5 +162,32 @@ namespace ProjectSchool.GameTests
             Assert.True(missions.IsCompletedMission(1101));
             Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 1);
         }
+
+        [Fact]
+        public void APetitionLeftUnansweredEndsWithoutItsReward() => GameProcess.Run(typeof(EventsCityTests), nameof(IgnoredPetition));
+
+        static void IgnoredPetition()
+        {
+            Play.NewGame();
+            for (int i = 0; i < 2; i++) Play.RecruitStudent();
+            MissionTests.CloseTheMilestones();
+            var missions = Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance;
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                return Object.FindObjectsOfType<MessageBalloon>().Any();
+            }, 3000));
+            // nobody clicks the balloon: it goes, and once its time is out the petition ends with no reward and nothing in the bag
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                return !missions.IsActiveMissionById(1101);
+            }, 6000));
+            Play.Frames(2);
+            Assert.Null(Object.FindObjectOfType<CommonRewardPanel>());
+            Assert.False(missions.IsCompletedMission(1101));
+            Assert.DoesNotContain(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 1);
+        }
     }
 }

@@ -35,6 +35,9 @@ namespace ProjectSchool.GameTests
         public void TheMilestonePanelCollectsAChallengesRewardAndPlaysAFinishedEndingStage() => GameProcess.Run(typeof(MissionTests), nameof(MilestoneRewardAndEndingStage));
 
         [Fact]
+        public void TheDirectorRemindsOfAStudentWithoutAClassAnEmptySlotAndAnUnseatedResearch() => GameProcess.Run(typeof(MissionTests), nameof(DirectorEvents));
+
+        [Fact]
         public void AnEventCircleAppearsAtABenchPlaysItsDialogueAndEnds() => GameProcess.Run(typeof(MissionTests), nameof(EventCircleAtABench));
 
         static MissionUIBlock TutorialBlock() => System.Linq.Enumerable.FirstOrDefault(MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionUIBlock>(), b => b.current.MissionId == 1001);
@@ -182,6 +185,39 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => panel.endingPage.goalBlocks[0].totalProgressText.text == "1/2", 300));
         }
 
+        static void DirectorEvents()
+        {
+            Play.NewGame();
+            var opened = new System.Collections.Generic.List<long>();
+            Module<MissionModule>.Instance.OnMissionOpen += m => opened.Add(m.Id);
+            bool RunUntilOpened(long id) => Play.Until(() =>
+            {
+                Play.RunFastStep();
+                return opened.Contains(id);
+            }, 20000);
+            // a student comes to school and is put in no class: the HUD's reminders show its badge
+            Play.RecruitStudent();
+            var noClass = Object.FindObjectOfType<StudentNoClassReminder>();
+            Assert.True(Play.Until(() => noClass.ShowReminder, 60));
+            // a research room (TechnologyClubDispatchTests.Research plays its building) with nobody at its desk: its slot's badge shows
+            var room = Play.BuildOrganization(3, 2, 2, 2, 2);
+            Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(2, 0, 2), default, Vector3.one);
+            Assert.True(Play.Until(() => room.isEnable, 120));
+            var emptySlot = Object.FindObjectOfType<JobSlotNoMemberReminder>();
+            Assert.True(Play.Until(() => emptySlot.ShowReminder, 60));
+            // the clock runs at the fastest speed: after their delay the director opens each badge's mission
+            Assert.True(RunUntilOpened(4203), string.Join(",", opened));
+            Assert.True(RunUntilOpened(4204), string.Join(",", opened));
+            // its research is started from the tree, still with nobody seated: after the delay, its mission
+            var hud = UI_Main.Instance;
+            Play.ClickTab(hud.MainButtonPanel.transform, "Research");
+            Play.Frames(5);
+            var stage = hud.technologyPanel.transform.Find("StageGraph/Content");
+            Play.Click(Enumerable.Range(0, stage.childCount).Select(stage.GetChild).First(b => b.GetComponent<TechnologyElementUI>().GetDataObject() is Zennerix.School.Subject.TechnologyNode n && n.Id == 2301), "Research");
+            Play.PressCancel();
+            Assert.True(RunUntilOpened(4205), string.Join(",", opened));
+        }
+
         static void EventCircleAtABench()
         {
             Play.NewGame();
@@ -207,6 +243,13 @@ namespace ProjectSchool.GameTests
             Assert.All(played.Actors, a => Assert.Contains(Assert.Single(a.agentCharacterList.Keys), students));
             Assert.All(played.Actors, a => Assert.True(Vector3.Distance(a.agentList[0].Character.Position, a.actorPoint.position) < 0.5f));
             Assert.All(students, s => Assert.Same(played, s.currentEventCircle));
+            // A click on its balloon selects it: the inspector shows the greeting's own page, with its two students.
+            played.balloon.button.onClick.Invoke();
+            Play.Frames(2);
+            var inspector = ObjectInspectorPanel.Instance.eventCircleInspecter;
+            Assert.True(inspector.gameObject.activeInHierarchy);
+            Assert.Equal("问候", inspector.transform.Find("TopInfo/Name").GetComponent<TMPro.TMP_Text>().text);
+            Assert.True(students.ToHashSet<object>().SetEquals(inspector.GetComponentsInChildren<CharacterCardV2>().Select(c => c.GetDataObject())));
             // Its mission says the greeting, then the circle ends, lets the students go and is gone.
             Assert.Contains(Object.FindObjectsOfType<CommonSoftMessageBoxV2>(), box => box.InfoMessage.text.EndsWith("问候：</color>早上好！今天也一起加油吧！"));
             Assert.True(Play.Until(() => stopped == played, 600));

@@ -124,10 +124,14 @@ namespace ProjectSchool.GameTests
         public void AFestivalIsChosenAtTheMonthsStartAndEndsWithItsExam() => GameProcess.Run(typeof(SchoolLifeConfigTests), nameof(Festival));
 
         // Once the advanced research is done (TechnologyClubDispatchTests researches it), the next month's first day offers
-        // the festivals; the player holds one, and at the month's exam it ends with its summary box and its reward.
+        // the festivals; the player holds one, and at the month's exam, which a class of two students sits (CourseTests plays
+        // its building and admission), it ends with its summary box and its reward.
         static void Festival()
         {
             Play.NewGame();
+            var cls = (ProjectSchoolNs.OrganizationalNs.Class)Play.BuildOrganization(6, 2, 2, 3, 3);
+            Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
+            for (int i = 0; i < 2; i++) Assert.True(cls.ClassMember.SetupCharacter(Play.RecruitStudent()));
             var technology = Module<ProjectSchoolNs.TechnologyModule>.Instance;
             technology.ForceUnlockTechnology(2301);
             technology.ForceUnlockTechnology(2302);
@@ -135,7 +139,15 @@ namespace ProjectSchool.GameTests
             Assert.True(festivals.GameFunction.IsUnlock);
             ProjectSchoolNs.UINs.FestivalSelectPanel panel = null;
             var time = Module<TimeModule>.Instance;
-            Assert.True(Run(() => panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.FestivalSelectPanel>()), $"{time.GameDateTime}");
+            void CloseMilestones()
+            {
+                if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones) Play.Click(milestones.transform, "Close");
+            }
+            Assert.True(Run(() =>
+            {
+                CloseMilestones();
+                return panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.FestivalSelectPanel>();
+            }), $"{time.GameDateTime}");
             Assert.Equal(1, time.GameDateTime.Day);
             Assert.Equal("校园文化节", panel.festivalTitleText.text);
             Play.Click(panel.transform, "Confirm");
@@ -143,11 +155,13 @@ namespace ProjectSchool.GameTests
             Assert.Equal(4231, festivals.currentFestival.id);
             Assert.False(panel);
 
-            // the month's exam, with no students, closes the festival: its summary box, then its reward panel
+            // the month's exam, played through its boxes and result panel, closes the festival: its summary box, then its reward panel
             CommonMessageBox end = null;
             // the player answers the boxes that stop the clock before it (an earthquake drill's result, say)
             Assert.True(Run(() =>
             {
+                CloseMilestones();
+                Play.TakeTheExam();
                 var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
                 end = shown.FirstOrDefault(b => b.Title.text == "节日结束");
                 if (end == null && time.IsTimeLock && shown.Length > 0)
