@@ -132,6 +132,29 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
+        public void StudentsTalkAtAWaterDispenserWithTheirBalloons() => GameProcess.Run(typeof(EventsCityTests), nameof(Talk));
+
+        static void Talk()
+        {
+            Play.NewGame();
+            for (int i = 0; i < 3; i++) Play.RecruitStudent();
+            MissionTests.CloseTheMilestones();
+            // a water dispenser is put down; with the clock at ×4 its tick brings two students together to talk, each with a
+            // talk balloon saying a line of the talk pool (the default talk's or the reputation's rank's)
+            Play.BuildFurniture(3302, new UnityEngine.Vector3Int(6, 0, 6));
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            TalkBalloon balloon = null;
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                balloon = Object.FindObjectOfType<TalkBalloon>();
+                return balloon;
+            }, 3000));
+            var lines = Module<ProjectSchoolNs.TalkModule>.Instance.TalkPool.SelectMany(t => t.Block.config).SelectMany(c => c.DialogueChapters).SelectMany(c => c.DialogueBlocks).Select(b => b.GetDialogue());
+            Assert.Contains(balloon.text.text, lines);
+        }
+
+        [Fact]
         public void AStudentPetitionsAndThePrincipalAnswersFromItsBalloon() => GameProcess.Run(typeof(EventsCityTests), nameof(Petition));
 
         static void Petition()
