@@ -139,13 +139,17 @@ namespace ProjectSchool.GameTests
             Assert.True(festivals.GameFunction.IsUnlock);
             ProjectSchoolNs.UINs.FestivalSelectPanel panel = null;
             var time = Module<TimeModule>.Instance;
-            void CloseMilestones()
+            // the player closes the milestones and plays the month's exams through their boxes and panels
+            void PlayOn()
             {
                 if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones) Play.Click(milestones.transform, "Close");
+                Play.TakeTheExam();
+                Play.DeclineStrayCat();
+                Play.EndTheStage();
             }
             Assert.True(Run(() =>
             {
-                CloseMilestones();
+                PlayOn();
                 return panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.FestivalSelectPanel>();
             }), $"{time.GameDateTime}");
             Assert.Equal(1, time.GameDateTime.Day);
@@ -155,13 +159,12 @@ namespace ProjectSchool.GameTests
             Assert.Equal(4231, festivals.currentFestival.id);
             Assert.False(panel);
 
-            // the month's exam, played through its boxes and result panel, closes the festival: its summary box, then its reward panel
+            // the month's exam closes the festival: its summary box, then its reward panel
             CommonMessageBox end = null;
             // the player answers the boxes that stop the clock before it (an earthquake drill's result, say)
             Assert.True(Run(() =>
             {
-                CloseMilestones();
-                Play.TakeTheExam();
+                PlayOn();
                 var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
                 end = shown.FirstOrDefault(b => b.Title.text == "节日结束");
                 if (end == null && time.IsTimeLock && shown.Length > 0)
