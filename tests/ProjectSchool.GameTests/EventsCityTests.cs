@@ -132,6 +132,29 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
+        public void StudentsTalkAtAWaterDispenserWithTheirBalloons() => GameProcess.Run(typeof(EventsCityTests), nameof(Talk));
+
+        static void Talk()
+        {
+            Play.NewGame();
+            for (int i = 0; i < 3; i++) Play.RecruitStudent();
+            MissionTests.CloseTheMilestones();
+            // a water dispenser is put down; with the clock at ×4 its tick brings two students together to talk, each with a
+            // talk balloon saying a line of the talk pool (the default talk's or the reputation's rank's)
+            Play.BuildFurniture(3302, new UnityEngine.Vector3Int(6, 0, 6));
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            TalkBalloon balloon = null;
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                balloon = Object.FindObjectOfType<TalkBalloon>();
+                return balloon;
+            }, 3000));
+            var lines = Module<ProjectSchoolNs.TalkModule>.Instance.TalkPool.SelectMany(t => t.Block.config).SelectMany(c => c.DialogueChapters).SelectMany(c => c.DialogueBlocks).Select(b => b.GetDialogue());
+            Assert.Contains(balloon.text.text, lines);
+        }
+
+        [Fact]
         public void AStudentPetitionsAndThePrincipalAnswersFromItsBalloon() => GameProcess.Run(typeof(EventsCityTests), nameof(Petition));
 
         static void Petition()
@@ -161,6 +184,33 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.True(missions.IsCompletedMission(1101));
             Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 1);
+        }
+
+        [Fact]
+        public void APetitionLeftUnansweredEndsWithoutItsReward() => GameProcess.Run(typeof(EventsCityTests), nameof(IgnoredPetition));
+
+        static void IgnoredPetition()
+        {
+            Play.NewGame();
+            for (int i = 0; i < 2; i++) Play.RecruitStudent();
+            MissionTests.CloseTheMilestones();
+            var missions = Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance;
+            var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                return Object.FindObjectsOfType<MessageBalloon>().Any();
+            }, 3000));
+            // nobody clicks the balloon: it goes, and once its time is out the petition ends with no reward and nothing in the bag
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(timeControl, "Speed4");
+                return !missions.IsActiveMissionById(1101);
+            }, 6000));
+            Play.Frames(2);
+            Assert.Null(Object.FindObjectOfType<CommonRewardPanel>());
+            Assert.False(missions.IsCompletedMission(1101));
+            Assert.DoesNotContain(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 1);
         }
     }
 }
