@@ -81,8 +81,7 @@ namespace ProjectSchool.GameTests
             CommonMessageBox box = null;
             Assert.True(Play.Until(() =>
             {
-                // the exam's boxes that PlayOn answered this frame are still there until the frame ends
-                var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2) && b.Title.text != "学生们开始考试了" && b.Title.text != "考试结束").ToArray();
+                var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
                 box = shown.FirstOrDefault(b => b.Title.text == "流浪猫");
                 if (box == null && shown.Length > 0)
                 {
@@ -173,7 +172,8 @@ namespace ProjectSchool.GameTests
             Assert.True(Run(() =>
             {
                 PlayOn();
-                var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
+                // the exam's boxes that PlayOn answered this frame are still there until the frame ends
+                var shown = UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2) && b.Title.text != "学生们开始考试了" && b.Title.text != "考试结束").ToArray();
                 end = shown.FirstOrDefault(b => b.Title.text == "节日结束");
                 if (end == null && time.IsTimeLock && shown.Length > 0)
                 {
