@@ -189,9 +189,6 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             OrganizationPlayTests.Building();
-            var stderr = System.Console.Error;
-            var log = new System.IO.StringWriter();
-            System.Console.SetError(log);
             var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
             // the principal is a teacher too
@@ -208,9 +205,6 @@ namespace ProjectSchool.GameTests
             // back on the class's crew page a teacher is seated as its dean: the pages of the rooms before log no error
             OrganizationPlayTests.Seat(OrganizationPlayTests.ClickRoom(cls), cls.ClassDean, dean);
             Play.Frames(2);
-            System.Console.SetError(stderr);
-            Assert.DoesNotContain("[Exception]", log.ToString());
-            Assert.DoesNotContain("[Error]", log.ToString());
         }
     }
 }

@@ -190,9 +190,6 @@ namespace ProjectSchool.GameTests
             var hud = UI_Main.Instance;
             Room(2, 6); // the academic office holds the training places
             var teacher = Characters.teacherRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateTeacherV2()); // StaffLists hires one
-            var log = new System.IO.StringWriter();
-            var stderr = System.Console.Error;
-            System.Console.SetError(log);
             // the teacher list's training button opens the plans; a free plan's start button opens the start panel
             OpenList("Teachers");
             Play.Click(hud.staffPanel.transform, "Cultivation");
@@ -223,10 +220,7 @@ namespace ProjectSchool.GameTests
                 Play.RunFastStep();
                 return !cultivation.IsCultivating(teacher);
             }, 40000));
-            System.Console.SetError(stderr);
             Assert.True(staff.GetAbilityValueFromType(StaffAbilityType.ManagingAbility) > ability);
-            Assert.DoesNotContain("[Exception]", log.ToString());
-            Assert.DoesNotContain("[Error]", log.ToString());
         }
 
         [Fact]

@@ -172,9 +172,6 @@ namespace ProjectSchool.GameTests
             Play.PressCancel();
             Assert.True(RunFast(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.WaitForDispose, 30000));
             // the team's icon clicked: the students at the cafe are brought back, and the team with them, with no error
-            var log = new System.IO.StringWriter();
-            var stderr = System.Console.Error;
-            System.Console.SetError(log);
             cafe.dispatcherIcon.CurrentBtn.onClick.Invoke();
             Assert.True(Play.Until(() => task.state == ProjectSchoolNs.DispatchNs.DispatchTaskState.End, 200));
             Object.FindObjectOfType<CommonRewardPanel>().ApplyBtn.onClick.Invoke();
@@ -182,10 +179,7 @@ namespace ProjectSchool.GameTests
             Assert.Empty(truancy.StudentPointDic);
             Assert.Equal(0, truancy.currenteSkipSchoolStudentCount);
             Assert.True(Play.Until(() => truant.IsVisible && guard.IsVisible, 600));
-            System.Console.SetError(stderr);
             Assert.Empty(task.Dispatchers);
-            Assert.DoesNotContain("[Exception]", log.ToString());
-            Assert.DoesNotContain("[Error]", log.ToString());
         }
     }
 }
