@@ -38,6 +38,9 @@ namespace ProjectSchool.GameTests
         public void TheDirectorRemindsOfAStudentWithoutAClassAnEmptySlotAndAnUnseatedResearch() => GameProcess.Run(typeof(MissionTests), nameof(DirectorEvents));
 
         [Fact]
+        public void TheReputationFallsAndRisesWithTheStudentsNeedsSwappingItsTalkAndTakingBackItsLowestRanksEvent() => GameProcess.Run(typeof(MissionTests), nameof(Reputation));
+
+        [Fact]
         public void AnEventCircleAppearsAtABenchPlaysItsDialogueAndEnds() => GameProcess.Run(typeof(MissionTests), nameof(EventCircleAtABench));
 
         static MissionUIBlock TutorialBlock() => System.Linq.Enumerable.FirstOrDefault(MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionUIBlock>(), b => b.current.MissionId == 1001);
@@ -219,6 +222,43 @@ namespace ProjectSchool.GameTests
             Play.Click(Enumerable.Range(0, stage.childCount).Select(stage.GetChild).First(b => b.GetComponent<TechnologyElementUI>().GetDataObject() is Zennerix.School.Subject.TechnologyNode n && n.Id == 2301), "Research");
             Play.PressCancel();
             Assert.True(RunUntilOpened(4205), string.Join(",", opened));
+        }
+
+        // Eight students in a school with nothing to eat or drink: the reputation, their average satisfaction, falls a rank at
+        // a time as they grow hungry and thirsty, and rises a rank whenever a need passes; each rank's talk block takes the
+        // last one's place. At the lowest rank its director event is queued, and taken back when the rank rises before its
+        // delay: the event's tip (4207) comes only once the rank has stayed lowest for the whole delay.
+        static void Reputation()
+        {
+            Play.NewGame();
+            for (int i = 0; i < 8; i++) Play.RecruitStudent();
+            CloseTheMilestones();
+            var influence = Module<ProjectSchoolNs.InfluenceNs.InfluenceModule>.Instance;
+            var config = influence.Config;
+            var blocks = new[] { config.talkByInfluenceVeryBad, config.talkByInfluenceBad, config.talkByInfluenceNormal, config.talkByInfluenceGood, config.talkByInfluenceVeryGood };
+            TalkModule.TalkBlock Talk() => Assert.Single(Module<TalkModule>.Instance.TalkPool, t => blocks.Contains(t.Block)).Block;
+            Assert.Same(config.talkByInfluenceNormal, Talk());
+            var opened = new System.Collections.Generic.List<long>();
+            Module<MissionModule>.Instance.OnMissionOpen += m => opened.Add(m.Id);
+            var time = Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance;
+            var rank = influence.InfluenceRank;
+            float fell = 0;
+            int risesBeforeTheDelay = 0;
+            Assert.True(Play.Until(() =>
+            {
+                Play.RunFastStep();
+                if (influence.InfluenceRank != rank)
+                {
+                    Assert.Same(blocks[(int)influence.InfluenceRank], Talk());
+                    if (influence.InfluenceRank == LevelRank.verylow) fell = time.totalTime;
+                    else if (rank == LevelRank.verylow && time.totalTime - fell < config.directorEventBad.Delay) risesBeforeTheDelay++;
+                    rank = influence.InfluenceRank;
+                }
+                return opened.Contains(4207);
+            }, 40000), $"{time.GameDateTime} {rank}");
+            Assert.Equal(LevelRank.verylow, influence.InfluenceRank);
+            Assert.True(time.totalTime - fell >= config.directorEventBad.Delay, $"{time.totalTime} {fell}");
+            Assert.True(risesBeforeTheDelay > 0);
         }
 
         static void EventCircleAtABench()
