@@ -279,18 +279,31 @@ namespace ProjectSchool.GameTests
         /// <summary>A new save from the pause menu, loaded from the main menu (SaveLoadTests plays each step).</summary>
         public static void SaveAndLoad()
         {
-            Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
-            var pause = UnityEngine.Object.FindObjectOfType<PauseUIPanel>().transform;
-            Click(pause, "Save");
-            Click(UnityEngine.Object.FindObjectOfType<ArchiveUIPanel>().transform, "NewSave");
-            Click(UnityEngine.Object.FindObjectOfType<SaveArchivePanel>().transform, "Confirm");
-            Frames(1);
+            var pause = SaveFromThePauseMenu();
             Click(UnityEngine.Object.FindObjectOfType<ArchiveUIPanel>().transform, "Close");
             Click(pause, "MainMenu");
             Frames(1);
             System.Linq.Enumerable.First(System.Linq.Enumerable.SelectMany(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), box => box.GetComponentsInChildren<Button>()),
                 b => b.GetComponentInChildren<TMPro.TMP_Text>()?.text == FrameworkNs.Framework.I18nMgr.GetText("返回")).onClick.Invoke();
             Assert.True(Until(Program.MainMenuOpen));
+            LoadTheFirstSave();
+        }
+
+        /// <summary>The pause menu's save list saves the game as a new save under the name its dialog offers; the list and the pause menu stay open.</summary>
+        public static Transform SaveFromThePauseMenu()
+        {
+            Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            var pause = UnityEngine.Object.FindObjectOfType<PauseUIPanel>().transform;
+            Click(pause, "Save");
+            Click(UnityEngine.Object.FindObjectOfType<ArchiveUIPanel>().transform, "NewSave");
+            Click(UnityEngine.Object.FindObjectOfType<SaveArchivePanel>().transform, "Confirm");
+            Frames(1);
+            return pause;
+        }
+
+        /// <summary>The main menu's load list: its first save loaded, and frames until the game has loaded.</summary>
+        public static void LoadTheFirstSave()
+        {
             Click(UnityEngine.Object.FindObjectOfType<StartMainPanel>().transform, "MainMenu/LoadGame");
             var load = UnityEngine.Object.FindObjectOfType<ArchiveUIPanel>().transform;
             Click(load.Find("List/Content").GetChild(0), "");

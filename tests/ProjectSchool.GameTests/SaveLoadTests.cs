@@ -111,23 +111,15 @@ namespace ProjectSchool.GameTests
                 return time.GameDateTime.Day == 3 && time.GameDateTime.Hour >= 12;
             }, 100000));
             Assert.NotNull(Module<SemesterModule>.Instance.currentStage);
-            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
-            Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "Save");
-            Play.Click(Object.FindObjectOfType<ArchiveUIPanel>().transform, "NewSave");
-            Play.Click(Object.FindObjectOfType<SaveArchivePanel>().transform, "Confirm");
-            Play.Frames(1);
+            Play.SaveFromThePauseMenu();
         }
 
         // loaded from the main menu, the stage goes on: it ends on its last day with its panel, which pays its money, and its
         // mission closes; the build challenge's mission (#1002) runs once, as saved
         static void LoadAndEndTheStage()
         {
-            var menu = Play.StartToMainMenu();
-            Play.Click(menu, "MainMenu/LoadGame");
-            var load = Object.FindObjectOfType<ArchiveUIPanel>().transform;
-            Play.Click(load.Find("List/Content").GetChild(0), "");
-            Play.Click(load, "Detail/Load");
-            Assert.True(Play.Until(() => Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
+            Play.StartToMainMenu();
+            Play.LoadTheFirstSave();
             var missions = Module<MissionModule>.Instance;
             var challenge = new System.Collections.Generic.List<long>();
             missions.GetInstanceIdsById(1002, challenge);
