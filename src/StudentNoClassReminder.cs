@@ -61,8 +61,8 @@ public class StudentNoClassReminder : ReminderUIBase
 		if (studentNoClass > 0)
 		{
 			ShowReminder = true;
-			// Overrides any existing director event of this kind on every check while students
-			// lack a class.
+			// Queues this director event on every check while students lack a class; one
+			// already queued keeps its wait.
 			Module<EventDirectorModule>.Instance.AddEvent(directorEvent, is_override: true);
 		}
 		else

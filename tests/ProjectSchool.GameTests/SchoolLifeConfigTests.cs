@@ -146,19 +146,18 @@ namespace ProjectSchool.GameTests
             Assert.True(festivals.GameFunction.IsUnlock);
             ProjectSchoolNs.UINs.FestivalSelectPanel panel = null;
             var time = Module<TimeModule>.Instance;
-            // the player closes the milestones and plays the month's exams through their boxes and panels
+            // the player plays on at the fastest speed and takes the month's exams through their boxes and panels
             void PlayOn()
             {
-                if (UI_Main.Instance.currentState is ProjectSchoolNs.UINs.ChallengeNs.MileStonePanel milestones) Play.Click(milestones.transform, "Close");
+                Play.RunFastStep();
                 Play.TakeTheExam();
-                Play.DeclineStrayCat();
                 Play.EndTheStage();
             }
-            Assert.True(Run(() =>
+            Assert.True(Play.Until(() =>
             {
                 PlayOn();
                 return panel = UnityEngine.Object.FindObjectOfType<ProjectSchoolNs.UINs.FestivalSelectPanel>();
-            }), $"{time.GameDateTime}");
+            }, 300000), $"{time.GameDateTime}");
             Assert.Equal(1, time.GameDateTime.Day);
             Assert.Equal("校园文化节", panel.festivalTitleText.text);
             Play.Click(panel.transform, "Confirm");
@@ -169,7 +168,7 @@ namespace ProjectSchool.GameTests
             // the month's exam closes the festival: its summary box, then its reward panel
             CommonMessageBox end = null;
             // the player answers the boxes that stop the clock before it (an earthquake drill's result, say)
-            Assert.True(Run(() =>
+            Assert.True(Play.Until(() =>
             {
                 PlayOn();
                 // the exam's boxes that PlayOn answered this frame are still there until the frame ends
@@ -181,7 +180,7 @@ namespace ProjectSchool.GameTests
                     (buttons.Length > 0 ? buttons[0] : shown[0].CloseButton).onClick.Invoke();
                 }
                 return end != null;
-            }),
+            }, 300000),
                 $"{time.GameDateTime} {string.Join(",", UnityEngine.Object.FindObjectsOfType<CommonMessageBox>().Select(b => b.Title.text))}");
             Assert.Equal("校园文化节圆满结束了！", end.InfoMessage.text);
             var gold = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.CurrencyPacket.Gold;
