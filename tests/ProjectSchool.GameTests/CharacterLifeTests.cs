@@ -334,7 +334,7 @@ namespace ProjectSchool.GameTests
             bool Arrived(StaffRecruitSubModuleBase market) => market.RecruitableStaffList.Except(before).Any();
             Assert.True(Run(() => Arrived(teachers) && Arrived(staff), 6000));
             Console.SetError(stderr);
-            Assert.DoesNotContain("[Exception]", log.ToString());
+            GameProcess.AssertNoErrors(log.ToString());
         }
     }
 }

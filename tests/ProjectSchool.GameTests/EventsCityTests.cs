@@ -128,7 +128,7 @@ namespace ProjectSchool.GameTests
             // each greeting is between two students, and each ends with its stop; none opens its mission twice
             Assert.All(played, p => Assert.Equal(2, p.actors.Distinct().Count()));
             Assert.Equal(played.Take(3).Select(p => p.circle), stopped.Take(3));
-            Assert.DoesNotContain("事件圈在未关闭当前任务的情况下开启新任务", log.ToString());
+            GameProcess.AssertNoErrors(log.ToString());
         }
 
         [Fact]

@@ -29,10 +29,18 @@ namespace ProjectSchool.GameTests
             var output = game.StandardOutput.ReadToEnd();
             game.WaitForExit();
             Assert.True(game.ExitCode == 0, $"{body} failed:\n{error.Result}\n{Tail(output)}");
-            // A job fails on an error or exception that the game logs while it plays. A quake that comes during an exam waits
-            // for its end, and the exam logs the quake it holds back (ExaminationMiniGameModule's Interrupt): that is play.
-            var errors = error.Result.Replace("[Error] 正在发生地震，无法进行建造相关的操作", "");
-            Assert.False(errors.Contains("[Error]") || errors.Contains("[Exception]"), $"{body} logged errors:\n{error.Result}");
+            AssertNoErrors(error.Result);
+        }
+
+        /// <summary>
+        /// A job fails on an error or exception that the game logs while it plays (a test that keeps the game's error output
+        /// itself checks what it kept here). A quake that comes during an exam waits for its end, and the exam logs the quake
+        /// it holds back (ExaminationMiniGameModule's Interrupt): that is play.
+        /// </summary>
+        public static void AssertNoErrors(string log)
+        {
+            var errors = log.Replace("[Error] 正在发生地震，无法进行建造相关的操作", "");
+            Assert.False(errors.Contains("[Error]") || errors.Contains("[Exception]"), $"logged errors:\n{log}");
         }
 
         public static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "ps-game-" + Guid.NewGuid().ToString("N"));

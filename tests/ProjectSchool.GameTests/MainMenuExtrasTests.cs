@@ -120,7 +120,7 @@ namespace ProjectSchool.GameTests
 
             Click(mods, "ModCreator/Detail/CreateAsset");
             var create = Object.FindObjectOfType<ModAssetCreatePanel>().transform;
-            // what the editor logs as thrown (its preview draws each frame) is kept to be checked
+            // what the editor logs (its preview draws each frame) is kept to be checked
             var log = new StringWriter();
             var stderr = System.Console.Error;
             System.Console.SetError(log);
@@ -142,7 +142,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal(2311, certificate.curData.Id);
             Assert.Equal(certificate.curData.GetCertificateName(), certificate.tips.OverrideTipsData);
             System.Console.SetError(stderr);
-            Assert.DoesNotContain("[Exception]", log.ToString());
+            GameProcess.AssertNoErrors(log.ToString());
 
             // the file dialog's pick for its icon, then the confirm saves the asset into the mod
             var png = Path.Combine(Application.persistentDataPath, "lee.png");

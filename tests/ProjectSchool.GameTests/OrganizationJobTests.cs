@@ -51,7 +51,7 @@ namespace ProjectSchool.GameTests
             OrganizationPlayTests.Seat(inspector, store.JobSlotDict.Values.Single(), Characters.otherStaffRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateOtherStaff()));
             // the stock panel and the crew page share the HUD's one drag handler
             System.Console.SetError(stderr);
-            Assert.DoesNotContain("CommonUIDragHander", log.ToString());
+            GameProcess.AssertNoErrors(log.ToString());
             Play.ClickTab(inspector.transform, "Tabs/InfoTitle");
             Play.Frames(2);
             // a click on the food slot lists the food, a click on the drink slot the drink; the sandwich and the milk are picked

@@ -74,7 +74,7 @@ namespace ProjectSchool.GameTests
             var ok = Run(() => cats.RecruitcatList.Count > 0);
             Console.SetError(stderr);
             Assert.True(ok, log.ToString());
-            Assert.DoesNotContain("[Exception]", log.ToString());
+            GameProcess.AssertNoErrors(log.ToString());
             var cat = Assert.Single(cats.RecruitcatList);
             Assert.Contains(cat, cats.catList);
             // the boxes queued before the cat's are answered first, one at a time, as they show

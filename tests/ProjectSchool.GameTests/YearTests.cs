@@ -50,7 +50,7 @@ namespace ProjectSchool.GameTests
         }
 
         // Continue from the main menu after a restart loads the morning: the letters are in the mailbox with their reminders on
-        // the HUD, and the day's start on the loaded students logs no exception.
+        // the HUD, and the day's start on the loaded students logs no error.
         static void ContinueTheMorning()
         {
             var errors = new StringWriter();
@@ -61,7 +61,7 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => Framework.ArchiveMgr.IsLoadedArchive && !GameLoadingManager.Instance.IsLoading));
             Play.Frames(10);
             Console.SetError(console);
-            Assert.True(!errors.ToString().Contains("Exception"), errors.ToString());
+            GameProcess.AssertNoErrors(errors.ToString());
 
             var letters = File.ReadAllLines(Path.Combine(Application.persistentDataPath, "letters.txt")).Select(line => line.Split('\t')).ToArray();
             var forces = Module<OtherForcesModule>.Instance;
