@@ -29,7 +29,7 @@ namespace ProjectSchool.GameTests
             var output = game.StandardOutput.ReadToEnd();
             game.WaitForExit();
             Assert.True(game.ExitCode == 0, $"{body} failed:\n{error.Result}\n{Tail(output)}");
-            AssertNoErrors(error.Result);
+            AssertNoErrors(error.Result, body);
         }
 
         /// <summary>
@@ -37,10 +37,10 @@ namespace ProjectSchool.GameTests
         /// itself checks what it kept here). A quake that comes during an exam waits for its end, and the exam logs the quake
         /// it holds back (ExaminationMiniGameModule's Interrupt): that is play.
         /// </summary>
-        public static void AssertNoErrors(string log)
+        public static void AssertNoErrors(string log, string body = "")
         {
             var errors = log.Replace("[Error] 正在发生地震，无法进行建造相关的操作", "");
-            Assert.False(errors.Contains("[Error]") || errors.Contains("[Exception]"), $"logged errors:\n{log}");
+            Assert.False(errors.Contains("[Error]") || errors.Contains("[Exception]"), $"{body} logged errors:\n{log}");
         }
 
         public static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "ps-game-" + Guid.NewGuid().ToString("N"));
