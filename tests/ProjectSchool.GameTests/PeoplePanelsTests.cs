@@ -325,8 +325,12 @@ namespace ProjectSchool.GameTests
             Assert.True(tags.gameObject.activeInHierarchy);
             Assert.Empty(tags.GetComponentsInChildren<CharacterBuffBlock>(true));
             Assert.Contains(tags.GetComponentsInChildren<CharacterTagBlock>(true), b => b.TagName.text == "活泼");
-            // saved and loaded, he keeps the tag, and its excitement, given at his arrival, does not come again
+            // saved and loaded, he keeps the tag, and its excitement, given at his arrival, does not come again; each of the
+            // school's people (he, the principal and the assistant) has the tags he had when it was saved
+            string Tags() => string.Join(";", Characters.CharacterEntities.Values.OrderBy(c => c.Id).Select(c => c.Id + ":" + string.Join(",", c.CharacterInfo.Tags.Keys.OrderBy(t => t))));
+            var tagsSaved = Tags();
             Play.SaveAndLoad();
+            Assert.Equal(tagsSaved, Tags());
             var loaded = Characters.GetCharacterEntity(student.Id);
             Assert.Contains(loaded.CharacterInfo.Tags.Values, t => t.Tag.TagNameI18n.Value == "活泼");
             Assert.Empty(loaded.CharacterInfo.Buffs);

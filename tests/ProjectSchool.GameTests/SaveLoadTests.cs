@@ -99,11 +99,13 @@ namespace ProjectSchool.GameTests
             Assert.Equal(GameStateV2.Gaming, GameManagerV2.Instance.State);
         }
 
-        // 第一阶段 runs from 1-1-2 to 1-1-5: the game is saved from the pause menu on its third day
+        // 第一阶段 runs from 1-1-2 to 1-1-5 and asks for a classroom of the first grade and two students: the game is saved from
+        // the pause menu on its third day, with one student and no classroom
         static void SaveDuringTheStage()
         {
             Play.NewGame();
             Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
+            Play.RecruitStudent();
             var time = Module<TimeModule>.Instance;
             Assert.True(Play.Until(() =>
             {
@@ -114,12 +116,20 @@ namespace ProjectSchool.GameTests
             Play.SaveFromThePauseMenu();
         }
 
-        // loaded from the main menu, the stage goes on: it ends on its last day with its panel, which pays its money, and its
-        // mission closes; the build challenge's mission (#1002) runs once, as saved
+        // loaded from the main menu, the stage goes on: its goals keep their targets and count the classroom and the second
+        // student added after the load; it ends on its last day with its panel, which pays what the same school gets without a
+        // load (TeachingTests.YearStages), and its mission closes; the build challenge's mission (#1002) runs once, as saved
         static void LoadAndEndTheStage()
         {
             Play.StartToMainMenu();
             Play.LoadTheFirstSave();
+            string[] Goals() => Object.FindObjectsOfType<MissionSystem.MissionConditionUIBlock>().Select(b => b.conditionname.text).ToArray();
+            Assert.Contains("学生数量达到2人(1/2)", Goals());
+            Assert.Contains("建造1个1年级教室(0/1)", Goals());
+            TeachingTests.BuildClass(2, 1);
+            Play.Frames(2);
+            Assert.Contains("学生数量达到2人(2/2)", Goals());
+            Assert.Contains("建造1个1年级教室(1/1)", Goals());
             var missions = Module<MissionModule>.Instance;
             var challenge = new System.Collections.Generic.List<long>();
             missions.GetInstanceIdsById(1002, challenge);
@@ -136,6 +146,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal((5, 18), (time.GameDateTime.Day, time.GameDateTime.Hour));
             Assert.Equal("第一阶段", panel.stageName.text);
             Assert.True(Play.Until(() => panel.applybtn.gameObject.activeSelf, 600));
+            Assert.Equal((LevelRank.veryhigh, 10, 500), (panel.reward.level, panel.reward.reputation, panel.reward.money));
             var money = Module<SchoolModule>.Instance.money;
             Play.Click(panel.transform, "Apply");
             Assert.Equal(money + int.Parse(panel.moneyCounter.text), Module<SchoolModule>.Instance.money);

@@ -37,7 +37,7 @@ namespace ProjectSchool.GameTests
         static TimeModule Time => Module<TimeModule>.Instance;
 
         // a classroom built from its template (as OrganizationBuilder does) with its desk and students in the class
-        static Class BuildClass(int x, int students)
+        internal static Class BuildClass(int x, int students)
         {
             var cls = (Class)Play.BuildOrganization(6, x, 2, 3, 3);
             Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(x + 1, 0, 3), default, Vector3.one);

@@ -286,6 +286,7 @@ namespace Zennerix.MissionSystem
             base.OnWriteToStateData();
             NodeStateData.SetValue("CurrentValue", currentValue);
             NodeStateData.SetValue("IsTrue", IsTrue);
+            NodeStateData.SetValue("isRunning", isRunning);
         }
 
         protected override void OnReadFromStateData()
@@ -293,6 +294,18 @@ namespace Zennerix.MissionSystem
             base.OnReadFromStateData();
             currentValue = NodeStateData.GetValue("CurrentValue", currentValue);
             IsTrue = NodeStateData.GetValue("IsTrue", IsTrue);
+        }
+
+        /// <summary>
+        /// 读档不执行 OnStart：运行中的条件在此重新启动，取回目标值和监听（同 DayInvoke）
+        /// </summary>
+        protected override void OnAfterReadFromStateData()
+        {
+            base.OnAfterReadFromStateData();
+            if (NodeStateData.GetValue("isRunning", false))
+            {
+                StartCondition();
+            }
         }
     }
 }
