@@ -94,7 +94,7 @@ namespace ProjectSchoolNs
 
             var porperty = new DynamicPorperty();
             var reward = Module<CharacterModule>.Instance.StarCharacterSubModule.config.StudentCouncilReward;
-            porperty.TryAdd("ClubName", $"{org.GetName()}");
+            porperty.TryAdd("ClubName", $"{org.GetOrganizationTemplateName()}");
             porperty.TryAdd("Club", org);
             porperty.TryAdd("ClubType", org.BuildFacility.facility.facilityType.FacilityTypeID);
             porperty.TryAdd("clubMessage", Framework.I18nMgr.GetText("")); //学生会成员都是为了帮助老师和同学解决疑难杂症
@@ -180,7 +180,7 @@ namespace ProjectSchoolNs
 
                 var reward = targetClub.ClubConfig.createClubReward;
 
-                porperty.TryAdd("ClubName", $"{org.GetName()}");
+                porperty.TryAdd("ClubName", $"{org.GetOrganizationTemplateName()}");
                 porperty.TryAdd("Club", org);
                 porperty.TryAdd("ClubType", org.BuildFacility.facility.facilityType.FacilityTypeID);
                 porperty.TryAdd("clubMessage", targetClub.ClubConfig.petitionText.GetText());

@@ -174,9 +174,12 @@ namespace ProjectSchool.GameTests
             }, 3000));
             Assert.True(missions.IsOpenedOrActivedMissionById(1101));
             Play.Click(timeControl, "Pause");
-            // the principal answers it with a click on the balloon: the reward shows the notebook, and with the reward taken the
-            // petition's mission is completed and the notebook is in the school's bag
+            // the principal answers it with a click on the balloon: the petition's box names the council's room, agreed to the
+            // reward shows the notebook, and with the reward taken the petition's mission is completed and the notebook is in
+            // the school's bag
             balloon.button.onClick.Invoke();
+            Play.Frames(2);
+            Play.Box("社团活动室").ButtonRoot.GetComponentInChildren<Button>().onClick.Invoke();
             Play.Frames(2);
             var reward = Object.FindObjectOfType<CommonRewardPanel>();
             Assert.Equal("请愿通过了！", reward.title.text);
@@ -201,11 +204,12 @@ namespace ProjectSchool.GameTests
                 Play.Click(timeControl, "Speed4");
                 return Object.FindObjectsOfType<MessageBalloon>().Any();
             }, 3000));
-            // nobody clicks the balloon: it goes, and once its time is out the petition ends with no reward and nothing in the bag
+            // nobody clicks the balloon: it goes, and once its time is out the petition ends, leaves the opened missions (none
+            // of 1101 is left to be saved or found by its id) with no reward and nothing in the bag
             Assert.True(Play.Until(() =>
             {
                 Play.Click(timeControl, "Speed4");
-                return !missions.IsActiveMissionById(1101);
+                return !missions.IsOpenedOrActivedMissionById(1101);
             }, 6000));
             Play.Frames(2);
             Assert.Null(Object.FindObjectOfType<CommonRewardPanel>());

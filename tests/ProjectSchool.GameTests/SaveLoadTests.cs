@@ -139,7 +139,7 @@ namespace ProjectSchool.GameTests
             var money = Module<SchoolModule>.Instance.money;
             Play.Click(panel.transform, "Apply");
             Assert.Equal(money + int.Parse(panel.moneyCounter.text), Module<SchoolModule>.Instance.money);
-            Assert.False(missions.IsActiveMissionById(1));
+            Assert.False(missions.IsOpenedOrActivedMissionById(1));
         }
 
         /// <summary>Clicks the open message boxes' button whose text is the given one.</summary>

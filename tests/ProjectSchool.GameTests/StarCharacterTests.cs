@@ -37,8 +37,14 @@ namespace ProjectSchool.GameTests
             Assert.True(missions.TryGetOpenedOrActiveMissionById(1101, out var mission));
             var club = Assert.IsAssignableFrom<ProjectSchoolNs.OrganizationalNs.Organization>(((Zennerix.MissionSystem.MissionGrph)mission).porperty.GetPorperty("Club").value);
             Assert.Contains(club.TemplateId, new long[] { 8, 9 });
-            // a click on the balloon answers it: the reward panel shows the club's reward, taken it is in the school's bag
+            // a click on the balloon answers it: the petition's box shows the club's name and the student's words, agreed to the
+            // reward panel shows the club's reward, taken it is in the school's bag
             balloon.button.onClick.Invoke();
+            Play.Frames(2);
+            var words = Play.Box(club.GetOrganizationTemplateName());
+            Assert.Equal(club.TemplateId == 8 ? "篮球社" : "音乐社", words.Title.text);
+            Assert.Equal(club.TemplateId == 8 ? "我们想成立篮球社，一起在球场上挥洒汗水！" : "我们想成立音乐社，用歌声和乐器让校园更热闹！", words.InfoMessage.text);
+            Click(words, "同意");
             Play.Frames(2);
             var reward = Object.FindObjectOfType<CommonRewardPanel>();
             Play.Click(reward.transform, "Apply");
@@ -80,7 +86,7 @@ namespace ProjectSchool.GameTests
         }
 
         [Fact]
-        public void AStudentWhoDroppedOutComesBackToVisitWithAGift() => GameProcess.Run(typeof(StarCharacterTests), nameof(StudentBack));
+        public void AStudentWhoDroppedOutComesBackToVisitWithAGiftAndStaysToTeach() => GameProcess.Run(typeof(StarCharacterTests), nameof(StudentBack));
 
         static void StudentBack()
         {
@@ -105,8 +111,13 @@ namespace ProjectSchool.GameTests
             }, 40000));
             Play.Click(timeControl, "Pause");
             Assert.Equal(student.CharacterInfo.CharacterName + "回来了！\n当年退学离开的他回来看望大家，说一直怀念在学校的日子。", box.InfoMessage.text);
-            Click(box, "欢迎回来");
+            // the principal asks him to stay and teach: he is hired as a teacher under his own name, with the alumnus' tag, and
+            // his gift is still taken
+            Click(box, "留校任教");
             Play.Frames(2);
+            var teacher = Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance.characterList
+                .Single(c => c.CharacterInfo.Job is ProjectSchoolNs.CharacterNs.Teacher && c.CharacterInfo.CharacterName == student.CharacterInfo.CharacterName);
+            Assert.True(teacher.CharacterInfo.Tags.ContainsKey(4276));
             Play.Click(Object.FindObjectOfType<CommonRewardPanel>().transform, "Apply");
             Play.Frames(2);
             Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsCompletedMission(1103));

@@ -555,6 +555,24 @@ namespace ProjectSchoolNs.MissionNs
             }
         }
 
+        /// <summary>
+        /// Ends a mission that is given up rather than closed (a petition left unanswered): it is
+        /// deactivated and leaves the opened ones as a closed one does, but, as on unload, it is
+        /// released without Close, so no close events are raised, nothing it pays on close is paid
+        /// and its id is not marked completed.
+        /// </summary>
+        public void EndMission(IMission mission)
+        {
+            DeactiveMission(mission, MissionDeactiveType.Normal);
+            if (!openedMissions.Remove(mission.InstanceId))
+            {
+                return;
+            }
+            instanceIdDict[mission.Id].Remove(mission.InstanceId);
+            mission.State = MissionState.Closed;
+            mission.Release();
+        }
+
         public void CloseMissionById(long missionId)
         {
             if (!TryGetOpenedOrActiveMissionById(missionId, out IMission mission))

@@ -185,14 +185,14 @@ namespace ProjectSchoolNs.SemesterNs
                 return;
             }
 
-            // Rewards are paid only if the stage is still active, but it is deactivated either
-            // way.
+            // Rewards are paid only if the stage is still active, but it is closed either way
+            // (deactivated first when active), so it leaves the opened missions.
             if (currentStage.IsActive)
             {
                 currentStage.CalculateStageReward();
             }
 
-            MissionModule.Instance.DeactiveMission(currentStage, MissionDeactiveType.Normal);
+            MissionModule.Instance.CloseMission(currentStage);
 
             // Clearing all three fields lets the next day start check open a new stage.
             currentStage = null;

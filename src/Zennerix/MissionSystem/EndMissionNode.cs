@@ -10,8 +10,9 @@ namespace Zennerix.MissionSystem
 	{
 		protected override void OnAction(string port, ref NodeStateType state)
 		{
-			// Closes the mission that owns this node as a normal end.
-			FrameworkNs.Module<MissionModule>.Instance.DeactiveMission(CurrentMission, MissionDeactiveType.Normal);
+			// Ends the mission that owns this node without closing it: it leaves the opened ones
+			// with no close events and no close rewards.
+			FrameworkNs.Module<MissionModule>.Instance.EndMission(CurrentMission);
 		}
 	}
 }
