@@ -81,6 +81,11 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.NotSame(panel, UI_Main.Instance.currentState);
             Assert.Equal(chosen.Id, Suit());
+            // a newcomer of his sex seated in the class afterwards wears it too
+            Zennerix.CharacterSystem.CharacterEntity newcomer;
+            do newcomer = Play.RecruitStudent(); while (newcomer.CharacterInfo.Sex != student.CharacterInfo.Sex);
+            Assert.True(cls.ClassMember.SetupCharacter(newcomer));
+            Assert.Equal(chosen.Id, newcomer.CharacterInfo.Appearance.Suit);
 
             // the school's settings confirmed (PeoplePanelsTests.Uniform): the school's uniform leaves him in his class's
             Play.Click(UI_Main.Instance.transform, "MainUIPanel/SchoolInfoPanel/Data");
@@ -91,6 +96,9 @@ namespace ProjectSchool.GameTests
             Play.Click(settings.transform, "Confirm");
             Assert.True(Play.Until(() => !settings.sceneSchool.activeSelf, 120));
             Assert.Equal(chosen.Id, Suit());
+            // saved and loaded, both still wear it
+            Play.SaveAndLoad();
+            Assert.All(new[] { student, newcomer }, c => Assert.Equal(chosen.Id, Module<CharacterModule>.Instance.GetCharacterEntity(c.Id).CharacterInfo.Appearance.Suit));
         }
     }
 }

@@ -5,6 +5,7 @@ namespace ProjectSchoolNs.OrganizationalNs
 	using FrameworkNs;
 	using FrameworkNs.UtilitiesNs;
 	using Zennerix.CharacterSystem;
+	using ProjectSchoolNs.CharacterNs;
 	using ProjectSchoolNs.UINs;
 	using UnityEngine;
 
@@ -22,6 +23,29 @@ namespace ProjectSchoolNs.OrganizationalNs
 		[NonSerialized] public ClothConfig maleConfig;
 
 		[NonSerialized] public ClothConfig femaleConfig;
+
+		/// <summary>
+		/// Whoever is seated in the class, also when its students are seated again after a load, wears its uniform.
+		/// </summary>
+		protected override void OnInit()
+		{
+			((Class)organization).ClassMember.OnAddCharacter += Dress;
+		}
+
+		/// <summary>
+		/// Once the class has its own uniform, a student of it who may change clothes puts on the one of his sex.
+		/// </summary>
+		public void Dress(CharacterEntity entity)
+		{
+			var character = entity.CharacterInfo;
+			if (!hasChanged || !character.CanChangeClothes())
+			{
+				return;
+			}
+
+			var config = character.Sex == Sex.female ? femaleConfig : maleConfig;
+			character.Appearance = config.ApplyToAppearance(character.Appearance);
+		}
 
 		public override void GetInspectorWidgetProviders(List<IInspectorWidgetProvider> inspectorWidgetProviders)
 		{

@@ -91,14 +91,7 @@ namespace Zennerix.OrganizationSystem
 
             foreach (CharacterEntity entity in ((Class)uniformWidget.organization).GetAllStudents())
             {
-                var character = entity.CharacterInfo;
-                if (!character.CanChangeClothes())
-                {
-                    continue;
-                }
-
-                var config = character.Sex == Sex.female ? uniformWidget.femaleConfig : uniformWidget.maleConfig;
-                character.Appearance = config.ApplyToAppearance(character.Appearance);
+                uniformWidget.Dress(entity);
             }
         }
     }
