@@ -139,19 +139,28 @@ namespace ProjectSchool.GameTests
             Play.NewGame();
             for (int i = 0; i < 3; i++) Play.RecruitStudent();
             MissionTests.CloseTheMilestones();
-            // a water dispenser is put down; with the clock at ×4 its tick brings two students together to talk, each with a
-            // talk balloon saying a line of the talk pool (the default talk's or the reputation's rank's)
-            Play.BuildFurniture(3302, new UnityEngine.Vector3Int(6, 0, 6));
+            // a water dispenser is put down; with the clock at ×4 its tick brings two students together to talk, each talk
+            // with a talk balloon over each of the two saying a line of the script it drew from the talk pool (the default
+            // talk's, the reputation's rank's or the season's, which the draws by this spot often give); five talks are checked
+            Play.BuildFurniture(3302, new UnityEngine.Vector3Int(10, 0, 6));
             var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
-            TalkBalloon balloon = null;
+            var played = new System.Collections.Generic.List<EventCircle.EventCircleInstanceV2>();
+            Module<ProjectSchoolNs.EventCircleNs.EventCircleModule>.Instance.OnEventCirclePlay += played.Add;
+            var talks = 0;
             Assert.True(Play.Until(() =>
             {
                 Play.Click(timeControl, "Speed4");
-                balloon = Object.FindObjectOfType<TalkBalloon>();
-                return balloon;
+                var balloons = Object.FindObjectsOfType<TalkBalloon>();
+                foreach (var talk in played)
+                {
+                    Assert.True(talk.porperty.TryGetPorpertyValue("剧本", out ProjectSchoolNs.DialogueNs.DialogueConfig script));
+                    var lines = script.DialogueChapters.SelectMany(c => c.DialogueBlocks).Select(b => b.GetDialogue()).ToArray();
+                    Assert.All(talk.Actors.SelectMany(a => a.agentCharacterList.Keys), speaker => Assert.Contains(balloons, b => b.target == speaker && lines.Contains(b.text.text)));
+                }
+                talks += played.Count;
+                played.Clear();
+                return talks >= 5;
             }, 3000));
-            var lines = Module<ProjectSchoolNs.TalkModule>.Instance.TalkPool.SelectMany(t => t.Block.config).SelectMany(c => c.DialogueChapters).SelectMany(c => c.DialogueBlocks).Select(b => b.GetDialogue());
-            Assert.Contains(balloon.text.text, lines);
         }
 
         [Fact]
