@@ -368,6 +368,13 @@ namespace ProjectSchool.GameTests
             Assert.Equal($"{school.SchoolName}第{album.GraduationPhoto[0].Term}届 毕业留影", page.Find("Title").GetComponent<TextMeshProUGUI>().text);
             var shower = page.Find("Photo").GetComponent<UnityEngine.UI.RawImage>();
             Assert.True(Play.Until(() => shower.texture != album.EmptyTexture, 600));
+            // opened again, the album lists one title for its one photo, and that title is the one selected
+            Play.ClickTab(UI_Main.Instance.dataPanel.transform, "Tabs/概览");
+            Play.ClickTab(UI_Main.Instance.dataPanel.transform, "Tabs/相册");
+            Play.Frames(1);
+            var titles = UI_Main.Instance.dataPanel.transform.Find("Pages/相册/Graduation").GetComponent<TabControl>();
+            var title = Assert.Single(titles.TabTitles);
+            Assert.True(title && title == titles.GetCurrentSelectTab());
         }
 
         // a room of that organization template dragged out with the organization builder, with those furniture placed in it

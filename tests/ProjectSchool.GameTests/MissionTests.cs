@@ -286,11 +286,13 @@ namespace ProjectSchool.GameTests
             Assert.All(played.Actors, a => Assert.Contains(Assert.Single(a.agentCharacterList.Keys), students));
             Assert.All(played.Actors, a => Assert.True(Vector3.Distance(a.agentList[0].Character.Position, a.actorPoint.position) < 0.5f));
             Assert.All(students, s => Assert.Same(played, s.currentEventCircle));
-            // A click on its balloon selects it: the inspector shows the greeting's own page, with its two students.
+            // A click on its balloon selects it: the inspector shows the greeting's own page, with its two students, and not the
+            // character inspector beside it.
             played.balloon.button.onClick.Invoke();
             Play.Frames(2);
             var inspector = ObjectInspectorPanel.Instance.eventCircleInspecter;
             Assert.True(inspector.gameObject.activeInHierarchy);
+            Assert.False(ObjectInspectorPanel.Instance.characterInspecter.gameObject.activeInHierarchy);
             Assert.Equal("问候", inspector.transform.Find("TopInfo/Name").GetComponent<TMPro.TMP_Text>().text);
             Assert.True(students.ToHashSet<object>().SetEquals(inspector.GetComponentsInChildren<CharacterCardV2>().Select(c => c.GetDataObject())));
             // Its mission says the greeting, then the circle ends, lets the students go and is gone.

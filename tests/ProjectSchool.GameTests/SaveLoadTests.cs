@@ -68,7 +68,14 @@ namespace ProjectSchool.GameTests
             var date = Module<TimeModule>.Instance.GameDateTime.Ticks;
             var characters = Module<CharacterModule>.Instance.CharacterEntities.Count;
 
-            Play.Click(pause, "MainMenu");
+            // the game is left with a room's inspector open
+            Play.Click(pause, "Continue");
+            var room = Play.BuildOrganization(3, 2, 2, 2, 2);
+            Play.PointAtFloor(room.MapFacility.Room.Occupy[0]);
+            Play.LeftClick();
+            Assert.True(ObjectInspectorPanel.Instance.organizationInspector.gameObject.activeInHierarchy);
+            Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
+            Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "MainMenu");
             Play.Frames(1);
             ClickMessageBox(Framework.I18nMgr.GetText("返回"));
             Assert.True(Play.Until(ProjectSchoolHost.Program.MainMenuOpen));

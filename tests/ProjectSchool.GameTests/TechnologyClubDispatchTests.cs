@@ -248,8 +248,10 @@ namespace ProjectSchool.GameTests
             Play.Click(editor.transform, "InstrumentCreate/CreateInstrument");
             Play.Frames(2);
             var picker = Object.FindObjectOfType<CommonMessageBoxMusicInstrumentsSelect>();
-            // the picker lists the piano after its hidden template button
-            picker.transform.Find("Instruments").GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            // the picker shows one button for each instrument, the piano's, and not its template
+            var piano = Assert.Single(picker.transform.Find("Instruments").GetComponentsInChildren<UnityEngine.UI.Button>());
+            Assert.Equal("钢琴", piano.GetComponentInChildren<TMPro.TMP_Text>().text);
+            piano.onClick.Invoke();
             Play.Frames(2);
             Assert.True(editor.transform.Find("MusicMap").gameObject.activeSelf);
             // two notes are drawn with the mouse: two cells from (2, 1), four from (6, 5)

@@ -36,11 +36,16 @@ namespace FrameworkNs.UINs
         }
 
         /// <summary>
-        /// New elements are copies of prefab under root.
+        /// New elements are copies of prefab under root; a template that stands among root's
+        /// children is hidden, so that only the copies show.
         /// </summary>
         public SimpleElementContainer(T prefab, Transform root)
             : this(_ => UnityEngine.Object.Instantiate(prefab, root))
         {
+            if (prefab.transform.parent == root)
+            {
+                prefab.gameObject.SetActive(false);
+            }
         }
 
         /// <summary>

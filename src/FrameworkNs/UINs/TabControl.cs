@@ -86,6 +86,8 @@ namespace FrameworkNs.UINs
                 title.transform.SetParent(TabTitleContainer, false);
             }
             title.Control = this;
+            // a title destroyed or taken out of its parent (as DestroyAllChild does before destroying) leaves the control
+            tabTitles.RemoveAll(t => !t || !t.transform.parent);
             if (!tabTitles.Contains(title))
             {
                 tabTitles.Add(title);
