@@ -200,6 +200,8 @@ namespace ProjectSchool.GameTests
             var lab = OrganizationPlayTests.BuildRoom(3, 6, 2);
             var store = OrganizationPlayTests.BuildRoom(4, 9, 2, 5);
             Assert.Equal(teachers, Offered(OrganizationPlayTests.ClickRoom(cls), cls.ClassDean).ToHashSet());
+            // the box's cards tell the three apart by their names
+            Assert.Equal(3, Object.FindObjectOfType<ProjectSchoolNs.UINs.CharacterNs.CharacterSelectBoxV2>().GetComponentsInChildren<CharacterCardV2>().Select(c => c.nameText.text).Distinct().Count());
             Assert.Equal(teachers, Offered(OrganizationPlayTests.ClickRoom(lab), lab.JobSlotDict.Values.Single()).ToHashSet());
             Assert.Equal(new[] { clerk, Module<AssistantModule>.Instance.Assistant }.ToHashSet(), Offered(OrganizationPlayTests.ClickRoom(store), store.JobSlotDict.Values.Single()).ToHashSet());
             // back on the class's crew page a teacher is seated as its dean: the pages of the rooms before log no error

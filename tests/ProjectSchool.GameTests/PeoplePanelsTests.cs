@@ -161,28 +161,33 @@ namespace ProjectSchool.GameTests
             Assert.Equal("去进修(0/2)", item.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text);
             item.GetComponent<Button>().onClick.Invoke();
             Play.Frames(2);
-            // the start panel, on her research ability, starts one round
+            // the start panel, on her research ability, starts two rounds (its count's add button, then confirm)
             var start = Assert.IsType<CultivationStartPanel>(hud.currentState);
             var staff = (Staff)teacher.Job;
             var ability = staff.GetAbilityValueFromType(StaffAbilityType.ResearchingAbility);
+            start.transform.Find("Count/Add").GetComponent<ButtonOnLongPress>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
             Play.Click(start.transform, "Confirm");
             var cultivation = Module<CultivationModule>.Instance;
             Assert.True(cultivation.TryGetCultivationPlan(teacher.Id, out var plan));
             Assert.Equal(CultivationPlanState.cultivating, plan.State);
             Play.PressCancel();
+            // the school's money is spent (as BuildModeTests spends it) to less than a round's fee
+            var school = Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance;
+            school.AddMoney(-plan.moneyCost - 1 - school.money, ProjectSchoolNs.SchoolNs.MoneyUseType.other);
 
-            // the days run at the fastest speed: the plan progresses until the round ends and raises her ability
+            // the days run at the fastest speed: the plan progresses until the round ends and raises her ability; the
+            // second round is refused for money, and the finish box tells so in a visible colour
             Assert.True(Play.Until(() =>
             {
                 Play.RunFastStep();
                 return !cultivation.IsCultivating(teacher);
             }, 40000));
             Assert.True(staff.GetAbilityValueFromType(StaffAbilityType.ResearchingAbility) >= ability + plan.Widget.growUp - 0.01f);
-            Play.Box("进修完成");
+            Assert.Matches("<color #[0-9A-F]{6}FF>资金不足无法继续进修</color>", Play.Box("进修完成").InfoMessage.text);
         }
 
         [Fact]
-        public void ATeacherIsSentToManagementTrainingFromTheTeacherListWithItsGainsShown() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(TrainingFromTheList));
+        public void ATeacherIsSentToTeachingTrainingFromTheTeacherListWithItsGainsShown() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(TrainingFromTheList));
 
         static void TrainingFromTheList()
         {
@@ -203,24 +208,26 @@ namespace ProjectSchool.GameTests
             Play.Click(start.transform, "Teacher");
             Play.Frames(2);
             OrganizationTests.PickInSelectBox(teacher);
-            // her management ability is chosen: its gain is shown in the good colour
-            var managing = start.GetComponentsInChildren<CultivationAbilityElement>().Single(e => e.TypeText.text == TextTable.StaffAbilityTypeDicText(StaffAbilityType.ManagingAbility));
-            Assert.Matches("^<color=#[0-9A-F]{6}FF>", managing.UpTxt.text);
-            managing.Toggle.isOn = true;
+            // her teaching ability, the first, is chosen: its gain is shown in the good colour
+            var teaching = start.GetComponentsInChildren<CultivationAbilityElement>().Single(e => e.TypeText.text == TextTable.StaffAbilityTypeDicText(StaffAbilityType.TeachingAbility));
+            Assert.True(teaching.Toggle.isOn);
+            Assert.Matches("^<color=#[0-9A-F]{6}FF>", teaching.UpTxt.text);
             var staff = (Staff)teacher.Job;
-            var ability = staff.GetAbilityValueFromType(StaffAbilityType.ManagingAbility);
+            var ability = staff.GetAbilityValueFromType(StaffAbilityType.TeachingAbility);
             Play.Click(start.transform, "Confirm");
             var cultivation = Module<CultivationModule>.Instance;
             Assert.True(cultivation.TryGetCultivationPlan(teacher.Id, out var plan));
-            Assert.Equal(StaffAbilityType.ManagingAbility, plan.type);
+            Assert.Equal(StaffAbilityType.TeachingAbility, plan.type);
             Play.PressCancel();
-            // the round ends and raises her management, its rise shown over her head
+            // the round ends and raises her teaching, its rise shown over her head by the teaching icon
             Assert.True(Play.Until(() =>
             {
                 Play.RunFastStep();
                 return !cultivation.IsCultivating(teacher);
             }, 40000));
-            Assert.True(staff.GetAbilityValueFromType(StaffAbilityType.ManagingAbility) > ability);
+            Assert.True(staff.GetAbilityValueFromType(StaffAbilityType.TeachingAbility) > ability);
+            var icon = Zennerix.ResourcesLoader.sceneIconConfig.SceneIconElementNameDic["TeachingAbility"].guid;
+            Assert.Contains(Module<SceneIconModule>.Instance.groupList, g => g is SceneIconElementGroup s && s.Contents.Length > 0 && s.Contents[0].elementGuid == icon);
         }
 
         [Fact]
@@ -239,6 +246,15 @@ namespace ProjectSchool.GameTests
             Assert.True(page.gameObject.activeInHierarchy);
             var row = Assert.Single(page.GetComponentsInChildren<DataScheduleBlock>(), r => r.NameText.text == cls.GetOrganizationTemplateName());
             Assert.NotEmpty(row.RootRect.GetComponentsInChildren<ScheduleEventBlock>());
+            // the pin stands at the day's time (from six o'clock) and moves on with it once the clock runs
+            var pin = page.GetComponent<SchedulePanel>().timepin;
+            var x = pin.localPosition.x;
+            Assert.Equal(Mathf.Max(0, Module<TimeModule>.Instance.DayTime - 360) * 1.5f, x);
+            Assert.True(Play.Until(() =>
+            {
+                Play.RunFastStep();
+                return pin.localPosition.x > x;
+            }));
         }
 
         /// <summary>The game paused, the camera panned until the cursor is on the floor where the character stands, a left click.</summary>
