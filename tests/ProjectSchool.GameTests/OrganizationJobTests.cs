@@ -191,17 +191,17 @@ namespace ProjectSchool.GameTests
             OrganizationPlayTests.Building();
             var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
-            // the principal is a teacher too
+            // five teachers and the principal, who is a teacher too: a page of the select box
             var dean = OrganizationPlayTests.Teacher();
-            var teachers = new[] { dean, OrganizationPlayTests.Teacher(), Module<PresidentModule>.Instance.President }.ToHashSet();
+            var teachers = Enumerable.Range(0, 4).Select(_ => OrganizationPlayTests.Teacher()).Append(dean).Append(Module<PresidentModule>.Instance.President).ToHashSet();
             var clerk = Characters.otherStaffRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateOtherStaff());
             // the class's head teacher and the research room's researcher are teachers, the store's clerk other staff
             var cls = (Class)OrganizationPlayTests.BuildRoom(6, 2, 3);
             var lab = OrganizationPlayTests.BuildRoom(3, 6, 2);
             var store = OrganizationPlayTests.BuildRoom(4, 9, 2, 5);
             Assert.Equal(teachers, Offered(OrganizationPlayTests.ClickRoom(cls), cls.ClassDean).ToHashSet());
-            // the box's cards tell the three apart by their names
-            Assert.Equal(3, Object.FindObjectOfType<ProjectSchoolNs.UINs.CharacterNs.CharacterSelectBoxV2>().GetComponentsInChildren<CharacterCardV2>().Select(c => c.nameText.text).Distinct().Count());
+            // the box's cards tell them apart by their names
+            Assert.Equal(teachers.Count, Object.FindObjectOfType<ProjectSchoolNs.UINs.CharacterNs.CharacterSelectBoxV2>().GetComponentsInChildren<CharacterCardV2>().Select(c => c.nameText.text).Distinct().Count());
             Assert.Equal(teachers, Offered(OrganizationPlayTests.ClickRoom(lab), lab.JobSlotDict.Values.Single()).ToHashSet());
             Assert.Equal(new[] { clerk, Module<AssistantModule>.Instance.Assistant }.ToHashSet(), Offered(OrganizationPlayTests.ClickRoom(store), store.JobSlotDict.Values.Single()).ToHashSet());
             // back on the class's crew page a teacher is seated as its dean: the pages of the rooms before log no error
