@@ -73,7 +73,7 @@ namespace MissionSystem
 
         /// <summary>
         /// Replaces the base behaviour: no progress ratio and no update tips for stage rows, only
-        /// the done tween.
+        /// the done tween and the refreshed text and reward.
         /// </summary>
         public override void OnValueChanged()
         {
@@ -90,6 +90,8 @@ namespace MissionSystem
             {
                 OnTrueTween.SetBackDirectionAndEnabled();
             }
+
+            OnConditionCheck();
         }
 
         public override void OnConditionCheck()

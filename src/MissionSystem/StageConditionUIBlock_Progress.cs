@@ -123,6 +123,8 @@ namespace MissionSystem
             {
                 OnTrueTween.SetBackDirectionAndEnabled();
             }
+
+            OnConditionCheck();
         }
 
         public override void OnConditionCheck()

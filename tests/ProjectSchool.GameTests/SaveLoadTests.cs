@@ -99,37 +99,45 @@ namespace ProjectSchool.GameTests
             Assert.Equal(GameStateV2.Gaming, GameManagerV2.Instance.State);
         }
 
-        // 第一阶段 runs from 1-1-2 to 1-1-5 and asks for a classroom of the first grade and two students: the game is saved from
-        // the pause menu on its third day, with one student and no classroom
+        // 第一阶段 runs from 1-1-2 to 1-1-5 and asks for a classroom of the first grade and two students, as its block in the
+        // mission window shows from its start; a student is recruited, and the game is saved from the pause menu on its third
+        // day, with one student and no classroom
         static void SaveDuringTheStage()
         {
             Play.NewGame();
             Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke();
-            Play.RecruitStudent();
             var time = Module<TimeModule>.Instance;
+            Assert.True(Play.Until(() =>
+            {
+                Play.RunFastStep();
+                return Module<SemesterModule>.Instance.currentStage != null;
+            }, 100000));
+            Assert.Equal(new[] { "建造1个1年级教室(0/1)", "学生数量达到2人(0/2)" }, StageGoals());
+            Play.RecruitStudent();
             Assert.True(Play.Until(() =>
             {
                 Play.RunFastStep();
                 return time.GameDateTime.Day == 3 && time.GameDateTime.Hour >= 12;
             }, 100000));
             Assert.NotNull(Module<SemesterModule>.Instance.currentStage);
+            Assert.Equal(new[] { "建造1个1年级教室(0/1)", "学生数量达到2人(1/2)" }, StageGoals());
             Play.SaveFromThePauseMenu();
         }
 
-        // loaded from the main menu, the stage goes on: its goals keep their targets and count the classroom and the second
+        /// <summary>The goals' rows in the stage's block of the mission window, in its order.</summary>
+        static string[] StageGoals() => Object.FindObjectsOfType<MissionSystem.StageUIBlock>().Single().ConditionLinker.Values.Select(b => b.conditionname.text).ToArray();
+
+        // loaded from the main menu, the stage goes on in its block: its goals keep their targets and count the classroom and the second
         // student added after the load; it ends on its last day with its panel, which pays what the same school gets without a
         // load (TeachingTests.YearStages), and its mission closes; the build challenge's mission (#1002) runs once, as saved
         static void LoadAndEndTheStage()
         {
             Play.StartToMainMenu();
             Play.LoadTheFirstSave();
-            string[] Goals() => Object.FindObjectsOfType<MissionSystem.MissionConditionUIBlock>().Select(b => b.conditionname.text).ToArray();
-            Assert.Contains("学生数量达到2人(1/2)", Goals());
-            Assert.Contains("建造1个1年级教室(0/1)", Goals());
+            Assert.Equal(new[] { "建造1个1年级教室(0/1)", "学生数量达到2人(1/2)" }, StageGoals());
             TeachingTests.BuildClass(2, 1);
             Play.Frames(2);
-            Assert.Contains("学生数量达到2人(2/2)", Goals());
-            Assert.Contains("建造1个1年级教室(1/1)", Goals());
+            Assert.Equal(new[] { "建造1个1年级教室(1/1)", "学生数量达到2人(2/2)" }, StageGoals());
             var missions = Module<MissionModule>.Instance;
             var challenge = new System.Collections.Generic.List<long>();
             missions.GetInstanceIdsById(1002, challenge);

@@ -38,6 +38,7 @@ namespace Zennerix.MissionSystem
 
         private int currentValue;
         private bool isRunning;
+        private bool isRestarting;
 
         /// <summary>
         /// 当前值，变化时派发 OnProgressChanged
@@ -126,6 +127,8 @@ namespace Zennerix.MissionSystem
 
             isRunning = true;
             OnStart();
+            // 目标值在 OnStart 中才设置：通知启动前建好的界面行刷新（阶段栏在任务打开时先于条件启动建好）
+            OnProgressChanged?.Invoke();
             CheckIsCompleted();
         }
 
@@ -175,7 +178,7 @@ namespace Zennerix.MissionSystem
         protected void CheckIsCompleted()
         {
             var isTrue = CheckIsTrue();
-            if (isTrue == IsTrue)
+            if (isRestarting || isTrue == IsTrue)
             {
                 return;
             }
@@ -297,14 +300,19 @@ namespace Zennerix.MissionSystem
         }
 
         /// <summary>
-        /// 读档不执行 OnStart：运行中的条件在此重新启动，取回目标值和监听（同 DayInvoke）
+        /// 读档不执行 OnStart：运行中的条件在此重新启动，取回目标值和监听（同 DayInvoke）；
+        /// OnStart 会清零计数、重取基准，启动中不判断满足，启动后再读回存档的计数和基准
         /// </summary>
         protected override void OnAfterReadFromStateData()
         {
             base.OnAfterReadFromStateData();
             if (NodeStateData.GetValue("isRunning", false))
             {
+                isRestarting = true;
                 StartCondition();
+                OnReadFromStateData();
+                isRestarting = false;
+                CheckIsCompleted();
             }
         }
     }

@@ -103,7 +103,7 @@ namespace Zennerix.MissionSystem
 				FrameworkNs.Module<ProjectSchoolNs.EventCircleNs.EventCircleModule>.Instance.OnEndEvent += OnEndEvent;
 				break;
 			}
-			// Progress restarts at zero on every start; only TargetValue is written to state data.
+			// Progress restarts at zero on every start; after a load ConditionNode puts the saved count back.
 			CurrentValue = 0;
 			// Read after subscribing, so the target comes from the connected input when one exists
 			// and from count otherwise.
@@ -258,8 +258,8 @@ namespace Zennerix.MissionSystem
 		}
 
 		/// <summary>
-		/// Only the target is stored; a configured count is kept across save and load even if the
-		/// input later changes.
+		/// The target is stored with the count (ConditionNode stores the count); a configured count
+		/// is kept across save and load even if the input later changes.
 		/// </summary>
 		protected override void OnWriteToStateData()
 		{

@@ -93,6 +93,19 @@ namespace Zennerix.MissionSystem
             // built.
             CurrentValue = startCount - Module<MapModule>.Instance.MapFurnitureSubModule.GetFurnitureTypeCount(FurnitureType);
         }
+
+        // The baseline is saved, so removals before a load still count after it.
+        protected override void OnWriteToStateData()
+        {
+            base.OnWriteToStateData();
+            NodeStateData.SetValue("startCount", startCount);
+        }
+
+        protected override void OnReadFromStateData()
+        {
+            base.OnReadFromStateData();
+            startCount = NodeStateData.GetValue("startCount", startCount);
+        }
     }
 
 

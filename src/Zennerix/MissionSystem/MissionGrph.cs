@@ -202,7 +202,7 @@ namespace Zennerix.MissionSystem
                         IsActive = true;
                         // An active mission has no UI block after loading, so one is created here,
                         // as StartMission would do.
-                        UIelement = MissionWindow.Instance.CreateMissionBlock(this);
+                        UIelement = CreateUIBlock();
                         break;
                 }
             }
