@@ -21,6 +21,9 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void InTheThirdPersonViewACharacterNearbyIsOfferedTalkAndTheTalkEnds() => GameProcess.Run(typeof(CharacterResponseTests), nameof(Talk));
 
+        [Fact]
+        public void IdleStudentsWanderOverTheSchool() => GameProcess.Run(typeof(CharacterResponseTests), nameof(Wander));
+
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
         // As CharacterLifeTests.Fire: a classroom in a building, a food counter heating it till it catches fire; here the building
@@ -117,6 +120,23 @@ namespace ProjectSchool.GameTests
             Assert.True(!log.ToString().Contains("[Exception]") && !log.ToString().Contains("[Error]"), log.ToString());
             }
             finally { Console.SetError(stderr); }
+        }
+
+        // Four students with nothing to do, at school a game hour, wander to places of the school: at one moment they stand on
+        // at least three cells of the school's land, and the one third person's mark picks is not the only one it could.
+        static void Wander()
+        {
+            Play.NewGame();
+            UnityEngine.Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke(); // the user agreement's question, declined
+            var students = Enumerable.Range(0, 4).Select(_ => Play.RecruitStudent()).ToList();
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
+            var time = Module<TimeModule>.Instance;
+            var at = time.GameDateTime.AddHours(1);
+            Assert.True(CharacterLifeTests.Run(() => time.GameDateTime >= at && students.All(s => s.IsVisible)), $"{time.GameDateTime}");
+            var land = Module<MapModule>.Instance.MaplandSubModule;
+            Assert.True(CharacterLifeTests.Run(() => students.Where(s => s.IsVisible && land.CheckPointIsHold(s.GridPosition))
+                .Select(s => new Vector2Int(s.GridPosition.x, s.GridPosition.z)).Distinct().Count() >= 3, 3000),
+                string.Join(" ", students.Select(s => s.GridPosition)));
         }
     }
 }
