@@ -123,7 +123,7 @@ namespace ProjectSchool.GameTests
         }
 
         // Four students with nothing to do, at school a game hour, wander to places of the school: at one moment they stand on
-        // at least three cells of the school's land, and the one third person's mark picks is not the only one it could.
+        // at least three cells of the school's land (not stacked on one cell, where third person's mark could pick only one).
         static void Wander()
         {
             Play.NewGame();

@@ -62,8 +62,8 @@ namespace ProjectSchool.GameTests
         public void AStrayCatIsAdoptedAndLivesItsDay() => GameProcess.Run(typeof(SchoolLifeConfigTests), nameof(CatAdopted));
 
         // A stray cat comes to the school while the clock runs, with a name; the player adopts it in the mission's box, renames
-        // it in the rename panel, and the cat lives on at the school into the next day: it walks from where it waited, eats
-        // and sleeps (its hunger and sleep refill).
+        // it in the rename panel, and the cat lives on at the school into the next day: it walks from where it waited, eats,
+        // sleeps, plays and relieves itself (each need refills in the branch its thinking chose for it).
         static void CatAdopted()
         {
             Play.NewGame();
@@ -106,8 +106,8 @@ namespace ProjectSchool.GameTests
             var day = time.GameDateTime.Day;
             Assert.True(cat.TryGetCharacterCustomProperty(CharacterCustomPropertyType.CatPhysiologicalProperty, out CatPhysiologicalProperty needs), "no needs");
             var from = cat.Position;
-            var (hunger, sleep) = (needs.Hunger, needs.Sleep);
-            bool walked = false, ate = false, slept = false;
+            var (hunger, sleep, fun, bowels) = (needs.Hunger, needs.Sleep, needs.Entertainment, needs.Intestinal);
+            bool walked = false, ate = false, slept = false, played = false, pooed = false;
             Run(() =>
             {
                 // a box that stops the clock (an earthquake drill's result, say) is answered
@@ -120,11 +120,13 @@ namespace ProjectSchool.GameTests
                 walked |= Vector3.Distance(from, cat.Position) > 2f;
                 ate |= needs.Hunger > hunger;
                 slept |= needs.Sleep > sleep;
-                (hunger, sleep) = (needs.Hunger, needs.Sleep);
-                return walked && ate && slept || time.GameDateTime.Day != day && time.IsGameDayStart;
+                played |= needs.Entertainment > fun;
+                pooed |= needs.Intestinal > bowels;
+                (hunger, sleep, fun, bowels) = (needs.Hunger, needs.Sleep, needs.Entertainment, needs.Intestinal);
+                return walked && ate && slept && played && pooed || time.GameDateTime.Day != day && time.IsGameDayStart;
             }, 100000);
             Assert.Contains(cat, cats.catList);
-            Assert.True(walked && ate && slept, $"{time.GameDateTime} {from} {cat.Position} {walked} {ate} {slept}");
+            Assert.True(walked && ate && slept && played && pooed, $"{time.GameDateTime} {from} {cat.Position} {walked} {ate} {slept} {played} {pooed}");
         }
 
         [Fact]
