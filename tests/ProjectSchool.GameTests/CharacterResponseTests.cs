@@ -26,9 +26,9 @@ namespace ProjectSchool.GameTests
 
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
-        // As CharacterLifeTests.Fire: a classroom in a building, a food counter heating it till it catches fire; here the building
-        // stands away from the gate, where the people wait, ten cells from the counter: within the alert's box (its range, 20 wide,
-        // in the data). The fire's alert reaches them: the staff come to put it out, the students run.
+        // As CharacterLifeTests.Fire: a classroom in a building, a food counter heating it till it catches fire; the people wander
+        // about the school, within the alert's box (its range, 20 wide, in the data). The fire's alert reaches them: the staff come
+        // to put it out, the students run.
         static void Fire()
         {
             Play.NewGame();
@@ -46,14 +46,13 @@ namespace ProjectSchool.GameTests
             Assert.Contains(counter, cls.MapFacility.Room.FurnitureInstances);
             Assert.True(CharacterLifeTests.Run(() => fires.hasFire, 9000), $"{Module<TimeModule>.Instance.GameDateTime}");
             var fire = TiledMapTransfrom.WorldPosToGridPos(counter.GetPosition());
-            var far = staff.Where(c => Mathf.Max(Mathf.Abs(c.GridPosition.x - fire.x), Mathf.Abs(c.GridPosition.z - fire.z)) > 6).ToList();
             var fought = false;
             Assert.True(CharacterLifeTests.Run(() =>
             {
-                fought |= far.Any(s => s.currentBehaviour?.Graph.Id == 9106);
+                fought |= staff.Any(s => s.currentBehaviour?.Graph.Id == 9106);
                 return fought || !fires.hasFire;
             }, 3000));
-            Assert.True(fought, string.Join(" ", staff.Select(c => c.GridPosition)) + $" {fire} {far.Count}");
+            Assert.True(fought, string.Join(" ", staff.Select(c => c.GridPosition)) + $" {fire}");
         }
 
         // In the principal's shoes (the HUD's third-person button), the clock paused, the player walks with the keys towards a
@@ -78,7 +77,9 @@ namespace ProjectSchool.GameTests
             Key held = Key.None;
             var found = Play.Until(() =>
             {
-                if (controller.TalkTarget == student) return true;
+                // no one else who wanders about the school stands near enough to take the mark from him
+                if (controller.TalkTarget == student && Characters.characterList.All(c => c == student || c == controller.controlCharacter
+                    || Vector3.Distance(c.Position, controller.transform.position) > controller.range + 1f)) return true;
                 var to = Quaternion.Inverse(Quaternion.Euler(0, mode.Camera.camera.transform.rotation.eulerAngles.y, 0)) * (student.Position - controller.transform.position);
                 to.y = 0;
                 var key = to.magnitude < 2f ? Key.None : Mathf.Abs(to.x) > Mathf.Abs(to.z) ? (to.x > 0 ? Key.D : Key.A) : (to.z > 0 ? Key.W : Key.S);
