@@ -127,8 +127,8 @@ namespace ProjectSchool.GameTests
             var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
             Assert.All(students, s => Assert.True(cls.ClassMember.SetupCharacter(s)));
             MissionTests.CloseTheMilestones();
-            // the arcade, unlocked at the start, is bought from the build panel and set down where idle students gather
-            var gather = TiledMapTransfrom.WorldPosToGridPosToVector3Int(new Vector3(6, 0, 6)); // the wanderers' point
+            // the arcade, unlocked at the start, is bought from the build panel and set down in the school, where idle students wander by
+            var gather = TiledMapTransfrom.WorldPosToGridPosToVector3Int(new Vector3(6, 0, 6));
             Assert.Equal(4402, Play.BuildFurniture(4402, gather + new Vector3Int(1, 0, 1)).furniture.Id);
             // a research room with its researcher, and dispatch unlocked, as TechnologyClubDispatchTests.Dispatch sets them up
             var lab = Play.BuildOrganization(3, 10, 2, 2, 2);
