@@ -21,11 +21,14 @@ namespace ProjectSchool.GameTests
         [Fact]
         public void InTheThirdPersonViewACharacterNearbyIsOfferedTalkAndTheTalkEnds() => GameProcess.Run(typeof(CharacterResponseTests), nameof(Talk));
 
+        [Fact]
+        public void IdleStudentsWanderOverTheSchool() => GameProcess.Run(typeof(CharacterResponseTests), nameof(Wander));
+
         static CharacterModule Characters => Module<CharacterModule>.Instance;
 
-        // As CharacterLifeTests.Fire: a classroom in a building, a food counter heating it till it catches fire; here the building
-        // stands away from the gate, where the people wait, ten cells from the counter: within the alert's box (its range, 20 wide,
-        // in the data). The fire's alert reaches them: the staff come to put it out, the students run.
+        // As CharacterLifeTests.Fire: a classroom in a building, a food counter heating it till it catches fire; the people wander
+        // about the school, within the alert's box (its range, 20 wide, in the data). The fire's alert reaches them: the staff come
+        // to put it out, the students run.
         static void Fire()
         {
             Play.NewGame();
@@ -43,14 +46,13 @@ namespace ProjectSchool.GameTests
             Assert.Contains(counter, cls.MapFacility.Room.FurnitureInstances);
             Assert.True(CharacterLifeTests.Run(() => fires.hasFire, 9000), $"{Module<TimeModule>.Instance.GameDateTime}");
             var fire = TiledMapTransfrom.WorldPosToGridPos(counter.GetPosition());
-            var far = staff.Where(c => Mathf.Max(Mathf.Abs(c.GridPosition.x - fire.x), Mathf.Abs(c.GridPosition.z - fire.z)) > 6).ToList();
             var fought = false;
             Assert.True(CharacterLifeTests.Run(() =>
             {
-                fought |= far.Any(s => s.currentBehaviour?.Graph.Id == 9106);
+                fought |= staff.Any(s => s.currentBehaviour?.Graph.Id == 9106);
                 return fought || !fires.hasFire;
             }, 3000));
-            Assert.True(fought, string.Join(" ", staff.Select(c => c.GridPosition)) + $" {fire} {far.Count}");
+            Assert.True(fought, string.Join(" ", staff.Select(c => c.GridPosition)) + $" {fire}");
         }
 
         // In the principal's shoes (the HUD's third-person button), the clock paused, the player walks with the keys towards a
@@ -75,7 +77,9 @@ namespace ProjectSchool.GameTests
             Key held = Key.None;
             var found = Play.Until(() =>
             {
-                if (controller.TalkTarget == student) return true;
+                // no one else who wanders about the school stands near enough to take the mark from him
+                if (controller.TalkTarget == student && Characters.characterList.All(c => c == student || c == controller.controlCharacter
+                    || Vector3.Distance(c.Position, controller.transform.position) > controller.range + 1f)) return true;
                 var to = Quaternion.Inverse(Quaternion.Euler(0, mode.Camera.camera.transform.rotation.eulerAngles.y, 0)) * (student.Position - controller.transform.position);
                 to.y = 0;
                 var key = to.magnitude < 2f ? Key.None : Mathf.Abs(to.x) > Mathf.Abs(to.z) ? (to.x > 0 ? Key.D : Key.A) : (to.z > 0 ? Key.W : Key.S);
@@ -117,6 +121,23 @@ namespace ProjectSchool.GameTests
             Assert.True(!log.ToString().Contains("[Exception]") && !log.ToString().Contains("[Error]"), log.ToString());
             }
             finally { Console.SetError(stderr); }
+        }
+
+        // Four students with nothing to do, at school a game hour, wander to places of the school: at one moment they stand on
+        // at least three cells of the school's land (not stacked on one cell, where third person's mark could pick only one).
+        static void Wander()
+        {
+            Play.NewGame();
+            UnityEngine.Object.FindObjectOfType<CommonMessageBox>().CloseButton.onClick.Invoke(); // the user agreement's question, declined
+            var students = Enumerable.Range(0, 4).Select(_ => Play.RecruitStudent()).ToList();
+            MissionTests.CloseTheMilestones(); // two students reach the first ending stage
+            var time = Module<TimeModule>.Instance;
+            var at = time.GameDateTime.AddHours(1);
+            Assert.True(CharacterLifeTests.Run(() => time.GameDateTime >= at && students.All(s => s.IsVisible)), $"{time.GameDateTime}");
+            var land = Module<MapModule>.Instance.MaplandSubModule;
+            Assert.True(CharacterLifeTests.Run(() => students.Where(s => s.IsVisible && land.CheckPointIsHold(s.GridPosition))
+                .Select(s => new Vector2Int(s.GridPosition.x, s.GridPosition.z)).Distinct().Count() >= 3, 3000),
+                string.Join(" ", students.Select(s => s.GridPosition)));
         }
     }
 }
