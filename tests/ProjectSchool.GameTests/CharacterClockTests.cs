@@ -150,7 +150,7 @@ namespace ProjectSchool.GameTests
             Play.Click(UI_Main.Instance.transform, "RightBottomPanel/ThirdPerson");
             Play.Frames(10);
             System.Console.SetError(stderr);
-            Assert.True(!log.ToString().Contains("[Exception]") && !log.ToString().Contains("[Error]"), log.ToString());
+            GameProcess.AssertNoErrors(log.ToString());
             Assert.True(mode.isEnable);
             var panel = UI_Main.Instance.ThirdPersonPanel;
             Assert.True(panel.gameObject.activeInHierarchy);

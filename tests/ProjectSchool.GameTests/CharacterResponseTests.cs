@@ -118,7 +118,7 @@ namespace ProjectSchool.GameTests
             Assert.False(mode.IsTalkMode, log.ToString());
             Assert.Equal(CharacterControllerMode.Normal, controller.mode);
             Assert.DoesNotContain(student.characterBehaviourGroup, b => b.Graph.Id == stand);
-            Assert.True(!log.ToString().Contains("[Exception]") && !log.ToString().Contains("[Error]"), log.ToString());
+            GameProcess.AssertNoErrors(log.ToString());
             }
             finally { Console.SetError(stderr); }
         }

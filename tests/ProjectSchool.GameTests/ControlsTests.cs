@@ -66,8 +66,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal(Season.Summer, seasons.CurrentSeason);
             Assert.Equal(new[] { 2, 3, 4, 5 }, stageDays);
             Assert.Null(semester.currentStage);
-            Assert.DoesNotContain("[Exception]", log.ToString());
-            Assert.DoesNotContain("[Error]", log.ToString());
+            GameProcess.AssertNoErrors(log.ToString());
         }
 
         [Fact]

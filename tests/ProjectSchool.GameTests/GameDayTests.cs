@@ -48,8 +48,7 @@ namespace ProjectSchool.GameTests
             Assert.Equal(1, Module<ExaminationModule>.Instance.ExamCount);
             Assert.False(time.IsTimeLock);
             Console.SetError(stderr);
-            Assert.DoesNotContain("[Exception]", log.ToString());
-            Assert.DoesNotContain("[Error]", log.ToString());
+            GameProcess.AssertNoErrors(log.ToString());
         }
     }
 }

@@ -54,8 +54,7 @@ namespace ProjectSchool.GameTests
             });
             Console.SetError(stderr);
             Assert.True(ok, $"{started} {time.GameDateTime}");
-            Assert.DoesNotContain("[Exception]", log.ToString());
-            Assert.DoesNotContain("[Error]", log.ToString());
+            GameProcess.AssertNoErrors(log.ToString());
         }
 
         [Fact]
