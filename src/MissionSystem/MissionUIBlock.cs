@@ -126,6 +126,19 @@ namespace MissionSystem
             current = mission;
             missionTitle.text = mission.GetMissionName();
             EnableTween.SetForwardDirectionAndEnabled();
+            AddShownConditions();
+
+            UpdateTimeRemaing(0);
+            // Adds a handler on every call, so setting data twice shows the countdown tip through
+            // two handlers.
+            timeAgent.GetTips += GetTimeRenaingTips;
+        }
+
+        /// <summary>
+        /// A row for each condition of the enabled groups that show in the mission window.
+        /// </summary>
+        protected void AddShownConditions()
+        {
             foreach (var conditionnodeV in current.ConditionGroupDic)
             {
                 if (conditionnodeV.Value.Enable)
@@ -139,11 +152,6 @@ namespace MissionSystem
                     }
                 }
             }
-
-            UpdateTimeRemaing(0);
-            // Adds a handler on every call, so setting data twice shows the countdown tip through
-            // two handlers.
-            timeAgent.GetTips += GetTimeRenaingTips;
         }
 
         private GameObject GetTimeRenaingTips()

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using FrameworkNs;
 using Fenbemex;
 using Zennerix;
@@ -32,17 +31,7 @@ namespace MissionSystem
             current = stage;
             EnableTween.SetForwardDirectionAndEnabled();
             RefreshTime();
-            // 阶段栏列出启用且在任务窗口显示的条件组的条件，同 MissionUIBlock.SetData
-            var conditions = new List<ConditionNode>();
-            foreach (var group in stage.ConditionGroupDic.Values)
-            {
-                if (group.Enable && group.ShowInMissionWindow)
-                {
-                    group.GetConditions(conditions);
-                }
-            }
-
-            conditions.ForEach(AddCondition);
+            AddShownConditions();
         }
 
         private void OnEnable()

@@ -141,17 +141,19 @@ namespace UnityEngine
                     foreach (var c in g.m_Components.ToArray())
                         if (g.activeInHierarchy) WakeUp(c);
             }
-            else
-            {
-                var tree = new List<GameObject>();
-                go.Collect(tree, false);
-                foreach (var g in tree)
-                    foreach (var c in g.m_Components.ToArray())
-                    {
-                        Deactivate(c);
-                        if (c is MonoBehaviour mb) Coroutines.Stop(mb, co => true);
-                    }
-            }
+            else DisableTree(go);
+        }
+        // the active part of a hierarchy that is turned off or destroyed: OnDisable on each behaviour, its coroutines stopped
+        internal static void DisableTree(GameObject go)
+        {
+            var tree = new List<GameObject>();
+            go.Collect(tree, false);
+            foreach (var g in tree)
+                foreach (var c in g.m_Components.ToArray())
+                {
+                    Deactivate(c);
+                    if (c is MonoBehaviour mb) Coroutines.Stop(mb, co => true);
+                }
         }
         static void WakeUp(Component c)
         {

@@ -159,19 +159,16 @@ namespace UnityEngine
 
         // ---- destruction ----
         // as the engine does, every component of a destroyed hierarchy gets OnDisable before any of them gets OnDestroy
-        internal void DisableTree()
-        {
-            if (!activeInHierarchy) return;
-            var tree = new List<GameObject>();
-            Collect(tree, false);
-            foreach (var g in tree)
-                foreach (var c in g.m_Components.ToArray()) EngineLoop.Deactivate(c);
-        }
         internal override void DestroyNow()
         {
             if (m_Destroyed) return;
-            DisableTree();
-            foreach (var ch in transform.m_Children.ToArray()) ch.gameObject.DestroyNow();
+            if (activeInHierarchy) EngineLoop.DisableTree(this);
+            DestroyTree();
+        }
+        void DestroyTree()
+        {
+            if (m_Destroyed) return;
+            foreach (var ch in transform.m_Children.ToArray()) ch.gameObject.DestroyTree();
             foreach (var c in m_Components.ToArray()) EngineLoop.Destroyed(c);
             var t = transform;
             t.Siblings?.Remove(t); t.m_Parent = null;
