@@ -33,7 +33,7 @@ namespace ProjectSchool.GameTests
         public void AStoreWithoutItsFurnitureIsNotApplied() => GameProcess.Run(typeof(BuildPanelTests), nameof(ApplyAStoreWithoutFurniture));
 
         [Fact]
-        public void ANewClassIsAppliedWithItsGradeChosen() => GameProcess.Run(typeof(BuildPanelTests), nameof(ApplyAClassOfTheSecondGrade));
+        public void ANewClassIsAppliedWithItsGradeChosenThenTheMissionWindowShowsTheStagesGoalsAgain() => GameProcess.Run(typeof(BuildPanelTests), nameof(ApplyAClassOfTheSecondGrade));
 
         static readonly Vector3Int Ground = new Vector3Int(5, 0, 5);
 
@@ -140,6 +140,31 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             Assert.False(mode.isEditing);
             Assert.Equal(2, cls.gridLevel);
+
+            // the cancel key stops the tool, closes the build panel, then the room's inspector: the mission window, hidden
+            // since the building tool opened the new building's inspector, shows again; the first stage, opened the next day,
+            // lists its goals in it (a class of the second grade is not the first grade's), and the info toggle hides and
+            // shows it
+            var window = MissionSystem.MissionWindow.Instance;
+            var group = window.GetComponent<CanvasGroup>();
+            bool Shown() => window.gameObject.activeInHierarchy && group.alpha == 1 && group.blocksRaycasts;
+            for (int i = 0; i < 3; i++)
+                Play.PressCancel();
+            Assert.False(ObjectInspectorPanel.Instance.isOpen);
+            Assert.True(Play.Until(Shown, 60));
+            Assert.True(Play.Until(() =>
+            {
+                Play.RunFastStep();
+                return Module<ProjectSchoolNs.SemesterNs.SemesterModule>.Instance.currentStage != null;
+            }, 100000));
+            Assert.True(Shown());
+            Assert.Equal(new[] { "建造1个1年级教室(0/1)", "学生数量达到2人(1/2)" },
+                window.MissionRoot.GetComponentsInChildren<MissionSystem.StageUIBlock>().Single().ConditionLinker.Values.Select(r => r.conditionname.text));
+            var toggle = UI_Main.Instance.UIRightSSM.InfoWindow.transform.Find("Toggle").GetComponent<Toggle>();
+            toggle.isOn = false;
+            Assert.True(Play.Until(() => window.gameObject.activeInHierarchy && group.alpha == 0 && !group.blocksRaycasts, 60));
+            toggle.isOn = true;
+            Assert.True(Play.Until(Shown, 60));
         }
 
         static void CloseTheBuildPanel()
