@@ -91,6 +91,12 @@ namespace ProjectSchool.GameTests
 
         static StaffRecruitCard[] Cards(Transform market) => market.GetComponentsInChildren<StaffRecruitCard>().Where(c => c.isActiveAndEnabled).ToArray();
 
+        /// <summary>The abilities that the card shows.</summary>
+        static int[] Abilities(StaffRecruitCard card) => card.GetComponentInChildren<StaffAbilityWidget>().GetComponentsInChildren<CommonPropertyCellV2>().Select(p => int.Parse(p.ValueCounter.text)).ToArray();
+
+        /// <summary>The school level that the card's mark asks for.</summary>
+        static string LevelMark(StaffRecruitCard card) => card.transform.Find("Content/SchoolLevel").GetComponent<TipsBlock>().OverrideTipsData;
+
         [Fact]
         public void ATeacherIsHiredFromTheMarketAtSchoolLevelThree() => GameProcess.Run(typeof(PeoplePanelsTests), nameof(HireAtLevelThree));
 
@@ -108,6 +114,34 @@ namespace ProjectSchool.GameTests
             var applicant = Assert.Single(Characters.teacherRecruitSubModule.RecruitableStaffList);
             Play.Click(Assert.Single(Cards(market)).transform, "Content/Recruit");
             Assert.Contains(Characters.GetCharacterEntity(applicant.Character.Id), Characters.TeacherSubModule.staffList);
+            // the applications that come as the days run are of the level's own row: the newest teacher's and staff member's
+            // abilities are above the second row's 200 and within the third's 300, and their cards' mark reads level 3 (the
+            // staff's first-morning applicants, of the music and performance types that the rows lack, are of the default race)
+            UI_Main.Instance.PopAllStates();
+            var applications = new[] { Characters.teacherRecruitSubModule.RecruitableStaffList, Characters.otherStaffRecruitSubModule.RecruitableStaffList };
+            Assert.True(Play.Until(() =>
+            {
+                Play.RunFastStep();
+                return Module<TimeModule>.Instance.TotalDay > 0;
+            }, 20000));
+            var morning = applications.Select(a => a.LastOrDefault()).ToArray();
+            Assert.True(Play.Until(() =>
+            {
+                Play.RunFastStep();
+                return applications.All(a => a.Any() && !morning.Contains(a.Last()));
+            }, 20000));
+            foreach (var (list, recruit, newest) in new[] { ("Teachers", "TeacherRecruitPanel", applications[0].Last()), ("Staff", "OtherStaffRecruitPanel", applications[1].Last()) })
+            {
+                OpenList(list);
+                Play.Click(UI_Main.Instance.currentState.transform, "Recruit");
+                Play.Frames(2);
+                var panel = UI_Main.Instance.currentState.transform.Find(recruit);
+                Play.ClickTab(panel, "Markets/Applications");
+                Play.Frames(2);
+                var card = Cards(panel.Find("Applications")).Single(c => c.GenericData.RecruitableCharacter == newest);
+                Assert.All(Abilities(card), a => Assert.InRange(a, 201, 300));
+                Assert.Equal("需要学校等级3才可招募", LevelMark(card));
+            }
         }
 
         [Fact]
@@ -123,7 +157,11 @@ namespace ProjectSchool.GameTests
             {
                 Play.Click(market, "Confirm");
                 Play.Frames(2);
-                return string.Join("|", Assert.Single(Cards(market)).GetComponentInChildren<StaffAbilityWidget>().GetComponentsInChildren<CommonPropertyCellV2>().Select(p => p.ValueCounter.text));
+                // a level-1 school's applicant: her abilities are within the first row's 100 and her card's mark reads level 1
+                var card = Assert.Single(Cards(market));
+                Assert.All(Abilities(card), a => Assert.InRange(a, 1, 100));
+                Assert.Equal("需要学校等级1才可招募", LevelMark(card));
+                return string.Join("|", Abilities(card));
             }
             Assert.NotEqual(Shown(), Shown());
         }
