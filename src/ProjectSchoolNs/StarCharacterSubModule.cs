@@ -746,10 +746,11 @@ namespace ProjectSchoolNs
                 }
             }
             TeacherRaceConfig staffRaceConfig = null;
-            // A power of -1 picks a race from the current school level's generation table; any
-            // other value is used as an index into the recruit markets.
+            // A power of -1 picks a race from the generation row above the school level's own (the
+            // level's row is schoolLv - 1, so level 3 reads the fourth row); any other value is used
+            // as an index into the recruit markets.
             if (power == -1)
-                staffRaceConfig = (Module<CharacterModule>.Instance.teacherRecruitSubModule.recruitConfig.GenerationLevels[Module<SchoolModule>.Instance.schoolLv - 1] as StaffGenerationLevel<TeacherRaceConfig>).races.GetRandomOne();
+                staffRaceConfig = (Module<CharacterModule>.Instance.teacherRecruitSubModule.recruitConfig.GenerationLevels[Module<SchoolModule>.Instance.schoolLv] as StaffGenerationLevel<TeacherRaceConfig>).races.GetRandomOne();
             else
                 staffRaceConfig = (TeacherRaceConfig)Module<CharacterModule>.Instance.teacherRecruitSubModule.markets[power].config.pool.GetRandomOne();
 
