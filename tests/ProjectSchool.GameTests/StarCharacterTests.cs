@@ -94,6 +94,10 @@ namespace ProjectSchool.GameTests
             var student = Play.RecruitStudent();
             Play.RecruitStudent();
             MissionTests.CloseTheMilestones();
+            // the school's score reaches level 3, as the graduation challenge's reward gives it (EconomyTests plays it through)
+            Module<ProjectSchoolNs.SchoolScoreNs.SchoolScoreModule>.Instance.ModifyScore("挑战", 3000);
+            Play.Frames(2);
+            Assert.Equal(3, Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.schoolLv);
             // the player clicks the student, who later drops out (as in CharacterClockTests)
             Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapSelecterSubModule.SetSelectObject(student);
             Play.Frames(2);
@@ -111,13 +115,14 @@ namespace ProjectSchool.GameTests
             }, 40000));
             Play.Click(timeControl, "Pause");
             Assert.Equal(student.CharacterInfo.CharacterName + "回来了！\n当年退学离开的他回来看望大家，说一直怀念在学校的日子。", box.InfoMessage.text);
-            // the principal asks him to stay and teach: he is hired as a teacher under his own name, with the alumnus' tag, and
-            // his gift is still taken
+            // the principal asks him to stay and teach: he is hired as a teacher under his own name, with the alumnus' tag and
+            // a race from the generation row above the school's level (the fourth, at level 3), and his gift is still taken
             Click(box, "留校任教");
             Play.Frames(2);
             var teacher = Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance.characterList
                 .Single(c => c.CharacterInfo.Job is ProjectSchoolNs.CharacterNs.Teacher && c.CharacterInfo.CharacterName == student.CharacterInfo.CharacterName);
             Assert.True(teacher.CharacterInfo.Tags.ContainsKey(4276));
+            Assert.Equal(4, ((ProjectSchoolNs.CharacterNs.Teacher)teacher.CharacterInfo.Job).Race.Rank);
             Play.Click(Object.FindObjectOfType<CommonRewardPanel>().transform, "Apply");
             Play.Frames(2);
             Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsCompletedMission(1103));
