@@ -151,22 +151,27 @@ namespace ProjectSchool.GameTests
             // each month of the year has its stage: the first ends on the year's fifth day, the second opens with the next
             // month and ends on its fifth day; each stage's panel counts its reputation, then its money, by its goals'
             // progress (the milestones past 40% and 90% of each goal), marks the school by its goals' mean progress, and
-            // Apply closes it and adds both: the goals met give the highest mark, 10 and 500, the second stage less
+            // Apply closes it and adds both: the goals met give the highest mark, 10 and 500, the second stage less;
+            // each stage opens with its block in the mission window (shown or not), and the block leaves it as the stage ends
             StageReward met = null;
+            // the week's exam, the student sources' summary and a stray cat's box hold the clock
+            bool Held()
+            {
+                if (Time.IsTimeLock)
+                {
+                    Play.DeclineStrayCat();
+                    Play.TakeTheExam();
+                    Play.EndTheStage();
+                }
+                return false;
+            }
+            string[] Blocks() => MissionSystem.MissionWindow.Instance.MissionRoot.GetComponentsInChildren<MissionSystem.StageUIBlock>(true).Select(b => b.missionTitle.text).ToArray();
             foreach (var stage in new[] { "第一阶段", "第二阶段" })
             {
-                // the week's exam, the student sources' summary and a stray cat's box hold the clock
-                Assert.True(Run(() =>
-                {
-                    if (Object.FindObjectOfType<StageEndPanel>()) return true;
-                    if (Time.IsTimeLock)
-                    {
-                        Play.DeclineStrayCat();
-                        Play.TakeTheExam();
-                        Play.EndTheStage();
-                    }
-                    return false;
-                }), $"{Time.GameDateTime} {UI_Main.Instance.currentState} " + string.Join(",", Object.FindObjectsOfType<CommonMessageBox>().Select(b => b.Title.text)));
+                Assert.True(Run(() => Blocks().Contains(stage) || Held()), $"{Time.GameDateTime}");
+                Assert.Equal(new[] { stage }, Blocks());
+                Assert.True(Run(() => Object.FindObjectOfType<StageEndPanel>() || Held()),
+                    $"{Time.GameDateTime} {UI_Main.Instance.currentState} " + string.Join(",", Object.FindObjectsOfType<CommonMessageBox>().Select(b => b.Title.text)));
                 var panel = Object.FindObjectOfType<StageEndPanel>();
                 Assert.Equal(stage, panel.stageName.text);
                 var reward = panel.reward;
@@ -188,6 +193,7 @@ namespace ProjectSchool.GameTests
                 Assert.False(Object.FindObjectOfType<StageEndPanel>());
                 Assert.Equal(money + reward.money, Module<SchoolModule>.Instance.money);
                 Assert.Equal(reputation + reward.reputation, Module<RPModule>.Instance.RP);
+                Assert.Empty(Blocks());
             }
             Assert.Equal(2, Time.Month + 1);
         }

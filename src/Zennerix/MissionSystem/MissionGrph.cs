@@ -364,8 +364,8 @@ namespace Zennerix.MissionSystem
             return MissionWindow.Instance.CreateMissionBlock(this);
         }
         /// <summary>
-        /// Calling this while inactive does nothing. Semester missions skip destroying the UI block
-        /// on end.
+        /// Calling this while inactive does nothing. A semester mission's block leaves the mission
+        /// window at once, with no end tween.
         /// </summary>
         protected void EndMission(MissionDeactiveType missionDeactiveType = MissionDeactiveType.Succeed)
         {
@@ -380,11 +380,15 @@ namespace Zennerix.MissionSystem
                 {
                     UIelement.Destory(missionDeactiveType);    
                 }
+                else
+                {
+                    MissionWindow.Instance.DestroyMissionBlock(UIelement);
+                }
             OnMissionEnd?.Invoke();
         }
         /// <summary>
         /// Closing an active mission hides its groups from the mission window first, then removes
-        /// its UI block unless it is a semester mission.
+        /// its UI block (a semester mission's at once).
         /// </summary>
         protected void CloseMission()
         {
@@ -399,6 +403,10 @@ namespace Zennerix.MissionSystem
                 if (!isSemesterMission)
                 {
                     UIelement.Destory(MissionDeactiveType.Succeed);
+                }
+                else
+                {
+                    MissionWindow.Instance.DestroyMissionBlock(UIelement);
                 }
             }
             foreach (var item in this.ConditionGroupDic)
