@@ -107,7 +107,7 @@ namespace ProjectSchool.GameTests
             Module<ProjectSchoolNs.SchoolScoreNs.SchoolScoreModule>.Instance.ModifyScore("挑战", 3000);
             Play.Frames(2);
             Assert.Equal(3, Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.schoolLv);
-            // the market of the level's generation calls an applicant, and her card hires her
+            // the market calls an applicant from its own pool (rank 1 at every level), and her card hires her
             var market = OpenTeacherMarket();
             Play.Click(market, "Confirm");
             Play.Frames(2);
