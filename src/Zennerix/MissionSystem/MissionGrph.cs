@@ -388,7 +388,7 @@ namespace Zennerix.MissionSystem
         }
         /// <summary>
         /// Closing an active mission hides its groups from the mission window first, then removes
-        /// its UI block (a semester mission's at once).
+        /// its UI block unless it is a semester mission.
         /// </summary>
         protected void CloseMission()
         {
@@ -403,10 +403,6 @@ namespace Zennerix.MissionSystem
                 if (!isSemesterMission)
                 {
                     UIelement.Destory(MissionDeactiveType.Succeed);
-                }
-                else
-                {
-                    MissionWindow.Instance.DestroyMissionBlock(UIelement);
                 }
             }
             foreach (var item in this.ConditionGroupDic)
