@@ -174,8 +174,8 @@ namespace ProjectSchoolNs
             yield return InitManager(TaskSequenceNs.TaskSequenceManager.Instance);
             yield return InitManager(GameAssetManager.Instance);
             yield return InitManager(UserAgreementNs.UserAgreementManager.Instance);
-            yield return InitManager(UIManager.Instance);
             yield return InitManager(GameSettingManager.Instance);
+            yield return InitManager(UIManager.Instance);
             yield return InitManager(InputManager.Instance);
             yield return InitManager(FocusManager.Instance);
             yield return InitManager(CursorManager.Instance);

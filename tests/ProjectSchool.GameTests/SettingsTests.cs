@@ -30,7 +30,7 @@ namespace ProjectSchool.GameTests
     public class SettingsTests
     {
         [Fact]
-        public void VolumeAndVSyncAppliedInTheSettingsWindowAreKeptAfterARestartAndShownFromThePauseMenu()
+        public void VolumeVSyncAndUIScaleAppliedInTheSettingsWindowAreKeptAfterARestartAndShownFromThePauseMenu()
         {
             var data = GameProcess.NewDataFolder();
             GameProcess.Run(typeof(SettingsTests), nameof(ChangeVolumeAndVSync), data);
@@ -44,9 +44,21 @@ namespace ProjectSchool.GameTests
             window.Find("Pages/Audio/GlobalVolume/Slider").GetComponent<Slider>().value = 0.3f;
             SelectTab(window, "Graphic");
             Play.Click(window, "Pages/Graphic/VSync/Switch/Left");
+            SelectTab(window, "Game");
+            Play.Click(window, "Pages/Game/UIScale/Switch/Right");
+            Assert.Equal("大", window.Find("Pages/Game/UIScale/Switch/Text").GetComponent<TextMeshProUGUI>().text);
             Play.Click(window, "Confirm");
             Assert.Equal(0.3f, Settings.AudioSettings.MainVolume.RawValue);
             Assert.Equal(0, QualitySettings.vSyncCount);
+            // 大 lays the UI out for a smaller screen, so it shows larger; the main menu has the static root alone
+            Assert.Equal(new Vector2(1664, 936), UIManager.Instance.StaticUIRoot.GetComponent<CanvasScaler>().referenceResolution);
+        }
+
+        // In a game both roots' canvases follow the setting
+        static void AssertUIRootsReferenceResolution(Vector2 resolution)
+        {
+            Assert.Equal(resolution, UIManager.Instance.StaticUIRoot.GetComponent<CanvasScaler>().referenceResolution);
+            Assert.Equal(resolution, UIManager.Instance.DynamicUIRoot.GetComponent<CanvasScaler>().referenceResolution);
         }
 
         // After the restart, in a game: Escape opens the pause menu, and its Setting button the settings window.
@@ -61,6 +73,12 @@ namespace ProjectSchool.GameTests
             Assert.Equal(0.3f, Settings.AudioSettings.MainVolume.RawValue);
             Assert.Equal(0, QualitySettings.vSyncCount);
             Assert.Equal(0.3f, window.Find("Pages/Audio/GlobalVolume/Slider").GetComponent<Slider>().value);
+            AssertUIRootsReferenceResolution(new Vector2(1664, 936));
+            SelectTab(window, "Game");
+            Play.Click(window, "Pages/Game/UIScale/Switch/Left");
+            Play.Click(window, "Pages/Game/UIScale/Switch/Left");
+            Play.Click(window, "Confirm");
+            AssertUIRootsReferenceResolution(new Vector2(2560, 1440));
         }
 
         [Fact]

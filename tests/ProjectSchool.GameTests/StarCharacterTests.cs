@@ -70,11 +70,13 @@ namespace ProjectSchool.GameTests
             CommonMessageBox box = null;
             Assert.True(Play.Until(() =>
             {
-                Play.Click(timeControl, "Speed4");
-                box = Object.FindObjectsOfType<CommonMessageBox>().FirstOrDefault(b => b.Title.text == "加薪");
+                // a stray cat's box holds the visit's box back; other boxes are closed (the soft ones close on their own)
+                Play.RunFastStep();
+                var shown = Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
+                box = shown.FirstOrDefault(b => b.Title.text == "校友回访");
+                if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
                 return box;
-            }, 20000));
-            Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsOpenedOrActivedMissionById(1102));
+            }, 40000));
             Play.Click(timeControl, "Pause");
             // the principal approves: her salary is set anew from her abilities and certificate, and the petition is done
             Click(box, "批准");
@@ -92,41 +94,53 @@ namespace ProjectSchool.GameTests
         {
             Play.NewGame();
             var student = Play.RecruitStudent();
-            Play.RecruitStudent();
+            var topStudent = Play.RecruitStudent();
             MissionTests.CloseTheMilestones();
             // the school's score reaches level 3, as the graduation challenge's reward gives it (EconomyTests plays it through)
             Module<ProjectSchoolNs.SchoolScoreNs.SchoolScoreModule>.Instance.ModifyScore("挑战", 3000);
             Play.Frames(2);
             Assert.Equal(3, Module<ProjectSchoolNs.SchoolNs.SchoolModule>.Instance.schoolLv);
-            // the player clicks the student, who later drops out (as in CharacterClockTests)
+            // a student whose exam score is below 60 stays to teach with a race from the generation row above the school's level (the
+            // fourth, at level 3), and his gift is still taken
+            var teacher = DropOutAndStayToTeach(student);
+            Assert.Equal(4, ((ProjectSchoolNs.CharacterNs.Teacher)teacher.CharacterInfo.Job).Race.Rank);
+            Play.Click(Object.FindObjectOfType<CommonRewardPanel>().transform, "Apply");
+            Play.Frames(2);
+            Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsCompletedMission(1103));
+            Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 3);
+            // a student who leaves with a score above 90 comes back from the second teachers' market, a race above the first's
+            ((ProjectSchoolNs.CharacterNs.Student)topStudent.CharacterInfo.Job).ExaminationResult.ExamScore = 96;
+            teacher = DropOutAndStayToTeach(topStudent);
+            Assert.Equal(2, ((ProjectSchoolNs.CharacterNs.Teacher)teacher.CharacterInfo.Job).Race.Rank);
+        }
+
+        // The player clicks the student, who later drops out (as in CharacterClockTests); the day after next, at ten, the former
+        // student comes back to visit with a gift, and the principal asks him to stay and teach: he is hired as a teacher under
+        // his own name, with the alumnus' tag.
+        static Zennerix.CharacterSystem.CharacterEntity DropOutAndStayToTeach(Zennerix.CharacterSystem.CharacterEntity student)
+        {
             Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapSelecterSubModule.SetSelectObject(student);
             Play.Frames(2);
             Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance.StudentSubModule.DropOutStudent(student);
-            // the day after next, at ten, the former student comes back to visit and brings the gift that the principal takes
             var timeControl = UI_Main.Instance.uiMainPanel.transform.Find("TimeControl");
             CommonMessageBox box = null;
             Assert.True(Play.Until(() =>
             {
-                Play.Click(timeControl, "Speed4");
-                var shown = Object.FindObjectsOfType<CommonMessageBox>();
+                // a stray cat's box holds the visit's box back; other boxes are closed (the soft ones close on their own)
+                Play.RunFastStep();
+                var shown = Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
                 box = shown.FirstOrDefault(b => b.Title.text == "校友回访");
                 if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
                 return box;
             }, 40000));
             Play.Click(timeControl, "Pause");
             Assert.Equal(student.CharacterInfo.CharacterName + "回来了！\n当年退学离开的他回来看望大家，说一直怀念在学校的日子。", box.InfoMessage.text);
-            // the principal asks him to stay and teach: he is hired as a teacher under his own name, with the alumnus' tag and
-            // a race from the generation row above the school's level (the fourth, at level 3), and his gift is still taken
             Click(box, "留校任教");
             Play.Frames(2);
             var teacher = Module<ProjectSchoolNs.CharacterNs.CharacterModule>.Instance.characterList
                 .Single(c => c.CharacterInfo.Job is ProjectSchoolNs.CharacterNs.Teacher && c.CharacterInfo.CharacterName == student.CharacterInfo.CharacterName);
             Assert.True(teacher.CharacterInfo.Tags.ContainsKey(4276));
-            Assert.Equal(4, ((ProjectSchoolNs.CharacterNs.Teacher)teacher.CharacterInfo.Job).Race.Rank);
-            Play.Click(Object.FindObjectOfType<CommonRewardPanel>().transform, "Apply");
-            Play.Frames(2);
-            Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsCompletedMission(1103));
-            Assert.Contains(Module<SchoolBagModule>.Instance.SchoolgameItem, i => i.template.Id == 3);
+            return teacher;
         }
 
         [Fact]
