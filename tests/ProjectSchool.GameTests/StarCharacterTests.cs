@@ -70,13 +70,11 @@ namespace ProjectSchool.GameTests
             CommonMessageBox box = null;
             Assert.True(Play.Until(() =>
             {
-                // a stray cat's box holds the visit's box back; other boxes are closed (the soft ones close on their own)
-                Play.RunFastStep();
-                var shown = Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
-                box = shown.FirstOrDefault(b => b.Title.text == "校友回访");
-                if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
+                Play.Click(timeControl, "Speed4");
+                box = Object.FindObjectsOfType<CommonMessageBox>().FirstOrDefault(b => b.Title.text == "加薪");
                 return box;
-            }, 40000));
+            }, 20000));
+            Assert.True(Module<ProjectSchoolNs.MissionNs.MissionModule>.Instance.IsOpenedOrActivedMissionById(1102));
             Play.Click(timeControl, "Pause");
             // the principal approves: her salary is set anew from her abilities and certificate, and the petition is done
             Click(box, "批准");
