@@ -185,14 +185,17 @@ namespace ProjectSchool.GameTests
         public static CommonMessageBox Box(string title)
         {
             CommonMessageBox box = null;
-            Assert.True(Until(() =>
-            {
-                // the soft boxes (no title, closed by their own timer) are not queued and hold no box back
-                var shown = System.Array.FindAll(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => !(b is CommonSoftMessageBoxV2));
-                box = System.Array.Find(shown, b => b.Title.text == title);
-                if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
-                return box != null;
-            }), string.Join(",", System.Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text)));
+            Assert.True(Until(() => (box = ShownBox(title)) != null), string.Join(",", System.Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => b.Title.text)));
+            return box;
+        }
+
+        /// <summary>The shown message box of that title, or null while another is shown before it, which the player closes.</summary>
+        public static CommonMessageBox ShownBox(string title)
+        {
+            // the soft boxes (no title, closed by their own timer) are not queued and hold no box back
+            var shown = System.Array.FindAll(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), b => !(b is CommonSoftMessageBoxV2));
+            var box = System.Array.Find(shown, b => b.Title.text == title);
+            if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
             return box;
         }
 

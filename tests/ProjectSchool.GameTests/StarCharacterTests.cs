@@ -124,12 +124,9 @@ namespace ProjectSchool.GameTests
             CommonMessageBox box = null;
             Assert.True(Play.Until(() =>
             {
-                // a stray cat's box holds the visit's box back; other boxes are closed (the soft ones close on their own)
+                // a stray cat's box holds the visit's box back; the other boxes before it are closed
                 Play.RunFastStep();
-                var shown = Object.FindObjectsOfType<CommonMessageBox>().Where(b => !(b is CommonSoftMessageBoxV2)).ToArray();
-                box = shown.FirstOrDefault(b => b.Title.text == "校友回访");
-                if (box == null && shown.Length > 0) shown[0].CloseButton.onClick.Invoke();
-                return box;
+                return box = Play.ShownBox("校友回访");
             }, 40000));
             Play.Click(timeControl, "Pause");
             Assert.Equal(student.CharacterInfo.CharacterName + "回来了！\n当年退学离开的他回来看望大家，说一直怀念在学校的日子。", box.InfoMessage.text);
