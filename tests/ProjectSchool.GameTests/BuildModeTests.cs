@@ -129,6 +129,8 @@ namespace ProjectSchool.GameTests
             Assert.Null(map.GetArea(new Vector3Int(9, 0, 8)));
             Play.Click(UI_Main.Instance.UITopSSM.BuildingEditePad.transform, "Apply");
             Play.Frames(2);
+            // leaving the building mode brings back the HUD's status panel (clock, time buttons), its top state
+            Assert.True(UI_Main.Instance.uiMainPanel.gameObject.activeInHierarchy);
 
             var building = BuildBuilding();
 

@@ -30,7 +30,7 @@ namespace ProjectSchool.GameTests
         public void AWeekAtQuadrupleSpeedLogsNoError() => GameProcess.Run(typeof(SchoolLifeConfigTests), nameof(WeekAtQuadrupleSpeed));
 
         // A new game with a class of two students (CourseTests plays its building and admission) played for a week at the
-        // HUD's fastest speed: the school's life logs no error.
+        // HUD's fastest speed: the school's life logs no error, and the HUD's clock and time keys work after the month's exam.
         static void WeekAtQuadrupleSpeed()
         {
             Play.NewGame();
@@ -55,6 +55,15 @@ namespace ProjectSchool.GameTests
             Console.SetError(stderr);
             Assert.True(ok, $"{started} {time.GameDateTime}");
             GameProcess.AssertNoErrors(log.ToString());
+            // after the exam the HUD's status panel is back: its clock reads on, and Space pauses and resumes the clock
+            Assert.True(UI_Main.Instance.uiMainPanel.gameObject.activeInHierarchy);
+            var clock = UI_Main.Instance.uiMainPanel.transform.Find("Clock/Time").GetComponent<TMPro.TMP_Text>();
+            var shown = clock.text;
+            Assert.True(Play.Until(() => clock.text != shown), shown);
+            BuildModeTests.Tap(UnityEngine.InputSystem.Key.Space);
+            Assert.Equal(SimulationSpeedType.NoSpeed, time.SimulationSpeed.Type);
+            BuildModeTests.Tap(UnityEngine.InputSystem.Key.Space);
+            Assert.NotEqual(SimulationSpeedType.NoSpeed, time.SimulationSpeed.Type);
         }
 
         [Fact]
