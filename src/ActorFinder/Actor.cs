@@ -290,7 +290,7 @@ namespace ActorFinder
         {
             if (Character == null) return;
             var curBehaviour = Character.currentBehaviour;
-            if (curBehaviour.Id == actor.recruitBehaviourId)
+            if (curBehaviour != null && curBehaviour.Id == actor.recruitBehaviourId)
             {
                 Character.RemoveBehaviour(curBehaviour);
             }
