@@ -433,8 +433,11 @@ public abstract class AreaBuilder : BaseBuilder, IBuilderPlaceObject
     {
         if (Module<MapBuildModule>.Instance.MapBuildMouseHelper.IsCommonCancel())
         {
+            isStartPlaceObject = false;
             isMouseDown = false;
             state = BuildState.StartBuild;
+            pointsToModify.Clear();
+            RefreshNeedCheckState();
             return;
         }
 
