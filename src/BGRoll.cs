@@ -8,14 +8,17 @@ public class BGRoll : MonoBehaviour
     public Material mat;
     public Vector2 offset;
     public  float Speed;
+    private bool ownsCopy;
     private void Start()
     {
         // Works on a copy so the shared asset is not modified; OnDestroy frees this copy.
         mat = new Material(mat);
+        ownsCopy = true;
     }
     private void OnDestroy()
     {
-        DestroyImmediate(mat, true);
+        if (ownsCopy)
+            DestroyImmediate(mat, true);
     }
     // Update is called once per frame
     private void Update()
