@@ -105,14 +105,23 @@ public class BackGroundManager : SingletonMonoBehaviour<BackGroundManager>
         // The handler is declared first so the delegate can unsubscribe itself, which makes the
         // callback fire only once.
         UnityAction onArrived = null;
+        UnityAction onCancelled = null;
         onArrived = delegate ()
         {
             tween.onForwardArrived -= onArrived;
+            tween.onBackArrived -= onCancelled;
             callback();
+        };
+        // Arriving back first means the open was undone, so the pending callback is dropped.
+        onCancelled = delegate ()
+        {
+            tween.onForwardArrived -= onArrived;
+            tween.onBackArrived -= onCancelled;
         };
         // Subscribed after the tween starts; each open call with a callback adds its own one-shot
         // handler, so two quick calls fire both on arrival.
         tween.onForwardArrived += onArrived;
+        tween.onBackArrived += onCancelled;
     }
     /// <summary>
     /// Closing plays the tween backwards, so the callback waits for the back arrival and not the
@@ -148,12 +157,20 @@ public class BackGroundManager : SingletonMonoBehaviour<BackGroundManager>
         }
         var tween = BlackScreen;
         UnityAction onArrived = null;
+        UnityAction onCancelled = null;
         onArrived = delegate ()
         {
             tween.onForwardArrived -= onArrived;
+            tween.onBackArrived -= onCancelled;
             callback();
         };
+        onCancelled = delegate ()
+        {
+            tween.onForwardArrived -= onArrived;
+            tween.onBackArrived -= onCancelled;
+        };
         tween.onForwardArrived += onArrived;
+        tween.onBackArrived += onCancelled;
     }
     /// <summary>
     /// Same one-shot pattern as CloseBG, applied to the black screen.
@@ -188,12 +205,20 @@ public class BackGroundManager : SingletonMonoBehaviour<BackGroundManager>
         }
         var tween = WhiteScreen;
         UnityAction onArrived = null;
+        UnityAction onCancelled = null;
         onArrived = delegate ()
         {
             tween.onForwardArrived -= onArrived;
+            tween.onBackArrived -= onCancelled;
             callback();
         };
+        onCancelled = delegate ()
+        {
+            tween.onForwardArrived -= onArrived;
+            tween.onBackArrived -= onCancelled;
+        };
         tween.onForwardArrived += onArrived;
+        tween.onBackArrived += onCancelled;
     }
     /// <summary>
     /// Same one-shot pattern as CloseBG, applied to the white screen.
@@ -228,12 +253,20 @@ public class BackGroundManager : SingletonMonoBehaviour<BackGroundManager>
         }
         var tween = FilmBorder;
         UnityAction onArrived = null;
+        UnityAction onCancelled = null;
         onArrived = delegate ()
         {
             tween.onForwardArrived -= onArrived;
+            tween.onBackArrived -= onCancelled;
             callback();
         };
+        onCancelled = delegate ()
+        {
+            tween.onForwardArrived -= onArrived;
+            tween.onBackArrived -= onCancelled;
+        };
         tween.onForwardArrived += onArrived;
+        tween.onBackArrived += onCancelled;
     }
     /// <summary>
     /// Same one-shot pattern as CloseBG, applied to the film border.
