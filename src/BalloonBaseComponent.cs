@@ -80,7 +80,7 @@ public abstract class BalloonBaseComponent : MonoBehaviour
         }
         // World targets are raised by height and converted to screen space; targets already in UI
         // space are used as they are.
-        if (!target.IsUIPos && PixelPerfactHelper.mainPixCamera)
+        if ((target == null || !target.IsUIPos) && PixelPerfactHelper.mainPixCamera)
         {
             transform.position = PixelPerfactHelper.WorldPosToRealScreenPos(pos + Vector3.up * height);
         }
@@ -89,8 +89,11 @@ public abstract class BalloonBaseComponent : MonoBehaviour
             transform.position = pos;
         }
 
-        // Reads target with no null check, so a non-following balloon with a null target throws
-        // here.
+        // A non-following balloon with a null target skips the floor check.
+        if (target == null)
+        {
+            return;
+        }
         var gridPos = TiledMapTransfrom.WorldPosToGridPosToInt3(target.GetPosition());
         if(gridPos.y!= Module<MapModule>.Instance.FloorViewSubModule.CurrentFloor)  
         {
