@@ -41,6 +41,11 @@ public class BatchFurnitureDrawer : SingletonMonoBehaviour<BatchFurnitureDrawer>
         // Only one furniture type is shown at a time; earlier configs and materials are destroyed
         // first.
         ClearData();
+        if (furnitureInstances.Count > dataBuffer.count)
+        {
+            dataBuffer.Release();
+            dataBuffer = new ComputeBuffer(furnitureInstances.Count, 4*4);
+        }
         //获得家具本体的drawconfig
         MeshFilter[] meshFilters = furniture.prefab.GetComponentsInChildren<MeshFilter>();
         var renderes = furniture.prefab.GetComponentsInChildren<MeshRenderer>();
