@@ -9,6 +9,10 @@ public class BirdParty : MonoBehaviour
     /// 用于绘制全体的_BirdRenderer
     /// </summary>
     public static GPUInstanceDrawerV2 BirdRenderer;
+    /// <summary>
+    /// Number of parties currently using BirdRenderer
+    /// </summary>
+    private static int partyCount;
     public Mesh birdMesh;
     public Material BirdMat;
     public int Count;
@@ -99,6 +103,7 @@ public class BirdParty : MonoBehaviour
             BirdRenderer.MaxCount = 10000;
             BirdRenderer.Inlt(birdMesh, BirdMat);
         }
+        partyCount++;
         this.birdList = new List<Bird>();
         for (int i = 0; i < Count; i++)
         {
@@ -286,13 +291,15 @@ public class BirdParty : MonoBehaviour
     {
         if (BirdRenderer == null)
             return;
-        // Releasing the shared renderer here also stops drawing for birds of any other party still
-        // using it.
-        BirdRenderer.Release();
         foreach (var bird in this.birdList)
         {
             BirdRenderer.PartList.Remove(bird);
         }
+        partyCount--;
+        // The shared renderer is released only when the last party using it is destroyed.
+        if (partyCount > 0)
+            return;
+        BirdRenderer.Release();
         BirdRenderer = null;
     }
 
