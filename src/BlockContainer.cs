@@ -22,14 +22,14 @@ using UnityExtensions.Tween;
 public class BlockContainer : CommonUIElement, BlockContainer.IBlockContainerHandler, IListViewGroupCell
 {
     /// <summary>
-    /// Handler that stores fold state in the view-data group; IsFolded maps directly to
+    /// Handler that stores fold state in the view-data group; IsFolded is the inverse of
     /// data.IsOpen.
     /// </summary>
     public class TableBoxBlockContainerHandler : BlockContainer.IBlockContainerHandler
     {
         IViewDataGroup<CharacterEntity, CharacterEntityGroupContext> data;
 
-        public bool IsFolded { get => data.IsOpen; set => data.IsOpen = value; }
+        public bool IsFolded { get => !data.IsOpen; set => data.IsOpen = !value; }
 
         public void ClickAppoint(Button sender)
         {
@@ -159,6 +159,10 @@ public class BlockContainer : CommonUIElement, BlockContainer.IBlockContainerHan
         {
             SceneObjectLibrary.RemoveAliasEntities(aliasEntities, clickAgent.gameObject);
         }
+        if (CurrentGroup != null)
+        {
+            CurrentGroup.onElementChanged -= RefreshData;
+        }
     }
     private void OnClickAgent()
     {
@@ -169,11 +173,14 @@ public class BlockContainer : CommonUIElement, BlockContainer.IBlockContainerHan
         blockContainerHandler.ClickAll();
     }
     /// <summary>
-    /// Every call adds RefreshData to onElementChanged again without removing it, so re-binding
-    /// refreshes several times.
+    /// Each call moves the RefreshData subscription from the previous group to the new one.
     /// </summary>
     public void SetData(I_ElementGroup group, Func<object, CommonUIElement> onBuilduIElement, Func<IComparer<object>> GetComparison = null, string AliasEntities = "")
     {
+        if (CurrentGroup != null)
+        {
+            CurrentGroup.onElementChanged -= RefreshData;
+        }
         CurrentGroup = group;
         this.onBuilduIElement = onBuilduIElement;
         this.GetComparison = GetComparison;
@@ -331,8 +338,8 @@ public class BlockContainer : CommonUIElement, BlockContainer.IBlockContainerHan
             // The icon is hidden when the context has no sprite.
             icon.gameObject.SetActive(icon.sprite);
         }
-        // For this data, IsOpen is passed as the folded value, matching IsFolded in the handler.
-        UpdateToggleArrow(data.IsOpen);
+        // For this data, the folded value is the inverse of IsOpen, matching IsFolded in the handler.
+        UpdateToggleArrow(!data.IsOpen);
         GrioupName.text = data.Context.Name + "(" + Framework.I18nMgr.GetFormartText("{0}人", "{0}人", count) + ")";
     }
 }
