@@ -186,11 +186,12 @@ public class BuildingBuilder : AreaBuilder
                 // Iterates backwards because points are removed from the list in place; only
                 // points whose existing style differs from the current one stay in the list and
                 // get charged.
+                var owner = (Building)area;
                 for (int i = points.Count - 1; i >= 0; i--)
                 {
                     var point = points[i];
                     // 从该设施移除点，添加到建筑区
-                    if (currentBuilding.replaceDict.TryGetValue(point, out var bs))
+                    if (owner.replaceDict.TryGetValue(point, out var bs))
                     {
                         bs.RemoveReplacePoint(point);
                         // A point already taken by another site's replacement refunds that site's
@@ -199,7 +200,7 @@ public class BuildingBuilder : AreaBuilder
                         UI_BuildMode_BuildingModePanel.instance.RegisterChangedBuildingSite(bs);
                     }
 
-                    if (currentBuilding.styleDict.TryGetValue(point, out var style) && style == currentBuildingStyle)
+                    if (owner.styleDict.TryGetValue(point, out var style) && style == currentBuildingStyle)
                     {
                         points.RemoveAt(i);
                     }
