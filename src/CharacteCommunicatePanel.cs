@@ -60,6 +60,7 @@ public class CharacteCommunicatePanel : SerializedMonoBehaviour
             return;
         }
 
+        gameObject.SetActive(true);
         if (currentCharacter!=character)
         {
             currentCharacter = character;
