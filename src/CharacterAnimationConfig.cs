@@ -77,10 +77,10 @@ public class CharacterAnimationConfig : ScriptableObject
 
             if (range < 0)
             {
-                // Negative time is wrapped into one positive cycle. The modulus here is in frames
-                // × 30 × speed, not seconds, so it is a different unit from range.
-                range %= length * 30 * speed;
-                range += length * 30 * speed;
+                // Negative time is wrapped into one positive cycle. The modulus here is the cycle
+                // length in seconds, the same unit as range.
+                range %= length / (30f * speed);
+                range += length / (30f * speed);
             }
 
             if (isLoop)
@@ -112,9 +112,9 @@ public class CharacterAnimationConfig : ScriptableObject
 
             if (type == AnimationType.PerKey)
             {
-                // PerKey maps the step index through KeyFrame. An index equal to Length is out of
-                // range.
-                keyFrame = KeyFrame[keyFrame];
+                // PerKey maps the step index through KeyFrame. An index equal to Length is held at
+                // the last key.
+                keyFrame = KeyFrame[Mathf.Min(keyFrame, KeyFrame.Length - 1)];
             }
 
             return keyFrame;
