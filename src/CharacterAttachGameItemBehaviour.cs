@@ -25,7 +25,7 @@ public class CharacterAttachGameItemBehaviour : CustomBehaviour
         }
 
         // Destroys items from an earlier play first, so replaying never stacks duplicates; the
-        // list itself is not emptied here.
+        // list is emptied as well.
         ClearGameItemTemp();
 
         currentEventCircle = currentGameObject.GetComponent<EventCircleInstanceV2>();
@@ -104,6 +104,7 @@ public class CharacterAttachGameItemBehaviour : CustomBehaviour
             {
                 v.DestroySelf();
             }
+            GameItemTemp.Clear();
         }
     }
 
