@@ -45,12 +45,6 @@ public class CharacterBagWidgetV2: UIInfoWidget<Character>
             commutingIcon.sprite = config.icon;
             commutingText.text = config.text.GetText();
         }
-        // Without a bag this returns before Refresh, so the family and money shown are not updated
-        // and the handlers are not bound again.
-        if (curcharacter.BagItem == null)
-        {
-            return;
-        }
         Refresh();
         OnEnable();
     }
@@ -109,7 +103,7 @@ public class CharacterBagWidgetV2: UIInfoWidget<Character>
         pocketMoneyText.text = "￥" + curcharacter.CharacterInfo.Money;
         // itemStacks is one list refreshed in place, and the container reads it through
         // GetCharacterBagItem.
-        ProjectSchoolNs.GameItemNs.GameItemModule.Instance.RefreshItemStacks(curcharacter.BagItem,itemStacks);
+        ProjectSchoolNs.GameItemNs.GameItemModule.Instance.RefreshItemStacks(curcharacter.BagItem ?? new List<GameItemInstance>(),itemStacks);
         studentBag.SetData(GetCharacterBagItem);
         studentBag.OnRightDelectClick -= OnRightClickBagElement;
         studentBag.OnRightDelectClick += OnRightClickBagElement;
@@ -149,6 +143,7 @@ public class CharacterBagWidgetV2: UIInfoWidget<Character>
                 Module<SchoolBagModule>.Instance.AddItem(scope.Collection);
                 Module<SchoolBagModule>.Instance.NotifyConfiscateItem(scope.Collection);
                 curcharacter.AddBehaviourGroupById(5275069235454329385);
+                Refresh();
             }
         }
     }
