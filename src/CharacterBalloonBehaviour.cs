@@ -76,7 +76,7 @@ public class CharacterBalloonBehaviour : CustomBehaviour
                 {
                     BalloonParameter p = new BalloonParameter();
                     // Fake actors are followed through the agent, real ones through the character.
-                    p.Target = currentEventCircle.useFakeActor ? v as I_FollowableTarget : v.Character as I_FollowableTarget;
+                    p.Target = currentEventCircle != null && currentEventCircle.useFakeActor ? v as I_FollowableTarget : v.Character as I_FollowableTarget;
                     p.Follow = clipAsset.follow;
                     p.StayTime = clipAsset.lifeTime;
                     p.Key = clipAsset.BalloonUIKey;
@@ -149,7 +149,7 @@ public class CharacterBalloonBehaviour : CustomBehaviour
         // director is sent back to the clip start, which holds the scene.
         if (clipAsset.PauseOnBalloonOpen && Mathf.Approximately((float)time, (float)clip.duration))
         {
-            if (Application.isPlaying && !isConfirm)
+            if (Application.isPlaying && !isConfirm && currentEventCircle != null)
             {
                 currentEventCircle.director.time = clip.start;
                 currentEventCircle.director.Evaluate();
