@@ -37,6 +37,7 @@ namespace CharacterBehaviour
 					// With Probability 0.3, a roll of 0.5 returns here and the buff is not added.
 					if (Random.Range(0, 1f) > Node.Probability)
 					{
+						End();
 						return;
 					}
 
