@@ -33,10 +33,10 @@ namespace CharacterBehaviour
 				var tag = GetInputValue<Tag>(nameof(AddCharacterTagNode.tag), Node.tag);
 				if (tag != null)
 				{
-					// A roll above Probability returns before End, so the node does not finish on
-					// this start.
+					// A roll above Probability ends the node without adding the tag.
 					if (Random.Range(0, 1f) > Node.Probability)
 					{
+						End();
 						return;
 					}
 
