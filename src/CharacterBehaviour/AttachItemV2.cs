@@ -30,6 +30,7 @@ namespace CharacterBehaviour
 			owner = 1 << 3
 		}
 
+		[Input]
 		public Empty inNode;
 
 		[Output(connectionType = ConnectionType.Override)]
