@@ -123,12 +123,11 @@ namespace CharacterBehaviour
             }
 
             /// <summary>
-            /// Despite its name, this re-applies the copied state when the graph behaviour
-            /// finishes.
+            /// Clears the special status when the graph behaviour finishes.
             /// </summary>
             void RemoveState()
             {
-                CharacterEntity?.SetSpecialStatus(currentState);
+                CharacterEntity?.SetSpecialStatus(null);
             }
 
             protected override void OnUpdate()
