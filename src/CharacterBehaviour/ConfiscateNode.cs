@@ -38,6 +38,7 @@ namespace CharacterBehaviour
                                                                       , nearbyCharactersPool.Collection
                                                                       , 10);
 
+                    OutPutNodeName = nameof(outFail);
                     foreach (var nb in nearbyCharactersPool.Collection)
                     {
                         if (nb.Job is Student)
