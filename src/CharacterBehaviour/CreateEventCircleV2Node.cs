@@ -222,7 +222,7 @@ namespace CharacterBehaviour
                     currentInstance.priority = (int)(this.CharacterBehaviourGraphBehaviour.Priority + 1);
                 }
 
-                currentInstance.SetData(place, getActor, sources.ToArray());
+                currentInstance.SetData(place, getActor, sources?.ToArray());
                 currentInstance.transform.position = this.CharacterEntity.Position;
                 currentInstance.gameObject.SetActive(true);
                 // When the node does not end on create and the create output is unconnected, it
@@ -236,12 +236,12 @@ namespace CharacterBehaviour
 
             protected override void OnUpdate()
             {
-                // Failure ends the step here, but the ended-state check below still reads
-                // currentInstance, which is null in the first case.
+                // Failure ends the step here and returns before the ended-state check below.
                 if (currentInstance == null || currentInstance.isDestroy || currentInstance.state == EventCircleState.canceled || currentInstance.state == EventCircleState.fail)
                 {
                     OutPutNodeName = nameof(Node.outOnEventCircleFailed);
                     End();
+                    return;
                 }
 
                 if (currentInstance.state == EventCircleState.ended)
