@@ -50,9 +50,10 @@ namespace CharacterBehaviour
             
             protected override void OnStart()
             {
-                // With no templates configured, the node returns without calling End.
+                // With no templates configured, the node ends without searching.
                 if(Node.itemTemplete.Length==0)
                 {
+                    End();
                     return;
                 }
                 var temp = GetInputValue<GameItem>("item", Node.itemTemplete[0]);
