@@ -61,10 +61,10 @@ namespace CharacterBehaviour
                                     {
                                         foreach (FurnitureInstance instance in tempList)
                                         {
-                                            // When interactiveSlot is null the comparison is
-                                            // false, so the else branch runs and indexing it would
-                                            // throw.
-                                            if (instance.interactiveSlot?.Length < 1)
+                                            // A null or empty interactiveSlot is reported here, so
+                                            // the else branch only runs when there is a slot to
+                                            // index.
+                                            if (instance.interactiveSlot == null || instance.interactiveSlot.Length < 1)
                                             {
                                                 Debug.LogError("课程服务所需家具没有交互点 " + instance.furniture.name, instance.Furnitureinstance);
                                             }
