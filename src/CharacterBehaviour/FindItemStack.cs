@@ -96,6 +96,7 @@ namespace CharacterBehaviour
                                 // The path runs from the stack to the character; its length is the
                                 // distance used for ranking.
                                 Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.NavMeshSubModule.CalculatePath(checkPoint, CharacterEntity.Position, tempPath, -1);
+                                if (tempPath.status != NavMeshPathStatus.PathComplete) continue;
 
                                 currentDistance += tempPath.CalculateLength();
 
