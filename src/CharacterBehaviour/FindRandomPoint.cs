@@ -78,9 +78,8 @@ namespace CharacterBehaviour{
                     var memory = GetMemoryValue(Node.specifiedRoomKey, (MapFacility)null);
 
                     if (memory != null){
-                        // An empty room ends as not found. A null Room skips this check, and the
-                        // Occupy access below then fails.
-                        if (memory.Room?.Occupy is { Count: 0 }){
+                        // An empty room ends as not found. A null Room also ends as not found.
+                        if (memory.Room?.Occupy == null || memory.Room.Occupy.Count == 0){
                             End();
                             return;
                         }
