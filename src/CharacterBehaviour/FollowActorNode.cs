@@ -115,7 +115,7 @@ namespace CharacterBehaviour
                     // 10 and a DeltaTime of 0.02 give 0.2 units. MoveTowards never overshoots the
                     // target.
                     lerp = Vector3.MoveTowards(start, end, DeltaTime * speed);
-                    CharacterEntity.SetRotation(Mathf.Lerp(CharacterEntity.RotationY, Quaternion.LookRotation(end - start, Vector3.up).eulerAngles.y,
+                    CharacterEntity.SetRotation(Mathf.LerpAngle(CharacterEntity.RotationY, Quaternion.LookRotation(end - start, Vector3.up).eulerAngles.y,
                         DeltaTime * Node.LerpRotSpeed));
                     CharacterEntity.animationMode = AnimationMode.AutoUpdate;
                     CharacterEntity.animationID = animation.Animation;
@@ -124,7 +124,7 @@ namespace CharacterBehaviour
                 {
                     CharacterEntity.animationMode = AnimationMode.UseStaticKey;
                     lerp = Vector3.MoveTowards(start, end, DeltaTime * speed);
-                    CharacterEntity.SetRotation(Mathf.Lerp(CharacterEntity.RotationY, actor.agentList[id].rotationY, DeltaTime * Node.LerpRotSpeed));
+                    CharacterEntity.SetRotation(Mathf.LerpAngle(CharacterEntity.RotationY, actor.agentList[id].rotationY, DeltaTime * Node.LerpRotSpeed));
                     CharacterEntity.animationStaticKey = actor.agentList[id].animationKey;
                 }
 
