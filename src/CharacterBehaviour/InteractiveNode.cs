@@ -112,14 +112,15 @@ namespace CharacterBehaviour
 					// A missing target fails the node at once and leaves through
 					// outOnInteractiveFailed.
 					curTarget = GetMemoryValue<IInteractable>(Node.InteractableTargetMemoryKey, null);
-					if (curTarget.IsNull())
+					if (curTarget.IsNull() && Node.entryType != EntryType.useInput)
 					{
 						Failed = true;
 						End();
 						return;
 					}
 					finishIntractive = false;
-					interactiveType = curTarget.InteractiveType;
+					if (!curTarget.IsNull())
+						interactiveType = curTarget.InteractiveType;
 					//如果空闲, 找空闲的位置.
 					if(Node.findIdle)
 					{
@@ -158,6 +159,13 @@ namespace CharacterBehaviour
 						// effect in this mode and the entry name is empty.
 						case EntryType.useInput: curTarget =  GetInputValue<IInteractable>("inputSlot", null);inputName=""; break;
 					}
+					if (curTarget.IsNull())
+					{
+						Failed = true;
+						End();
+						return;
+					}
+					interactiveType = curTarget.InteractiveType;
 					System.Text.StringBuilder onceData = null;
 					// Any slot the character still holds from an earlier interaction is released
 					// first, so a character never hosts two slots at once.
@@ -226,7 +234,9 @@ namespace CharacterBehaviour
 					// The sub-behaviour only ticks while this character is first in the slot's
 					// list and the slot is in use, so a character pushed out of the slot keeps
 					// waiting.
-					if(CharacterEntity.Hosting.curSlot.CurrentCharacter[0].character == CharacterEntity && CharacterEntity.Hosting.curSlot.inUse)
+					if(state == NodeBehaviourState.Underway && CharacterEntity.Hosting != null && CharacterEntity.Hosting.curSlot != null
+						&& CharacterEntity.Hosting.curSlot.CurrentCharacter.Count > 0
+						&& CharacterEntity.Hosting.curSlot.CurrentCharacter[0].character == CharacterEntity && CharacterEntity.Hosting.curSlot.inUse)
 						{
 							subBehaviour?.Update();
 						}
@@ -276,7 +286,7 @@ namespace CharacterBehaviour
 			{
 					subBehaviour?.End();
 					subBehaviour = null;
-				if (Node.canOverridePriority && GetInputValue<bool>("resetPriorityOnEnd", Node.resetPriorityOnEnd))
+				if (Node.canOverridePriority && !Failed && GetInputValue<bool>("resetPriorityOnEnd", Node.resetPriorityOnEnd))
 				{
 					CharacterBehaviourGraphBehaviour.Priority = originalPriority;
 				}
