@@ -44,6 +44,7 @@ namespace CharacterBehaviour
 			}
 			protected override void OnStart()
 			{
+				progress = 0f;
 				{
 					switch (Node.lookAtType)
 					{
