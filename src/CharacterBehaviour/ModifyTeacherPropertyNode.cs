@@ -38,12 +38,11 @@ public class ModifyTeacherPropertyNode : ProjectSchoolNs.CharacterNs.BehaviourNs
     public class ModifyTeacherPropertyNodeBehaviour : ProjectSchoolNs.CharacterNs.BehaviourNs.GenericCharacterBehaviourFlowNodeBehaviour<ModifyTeacherPropertyNode>
     {
         float time;
-        float lastTime;
+        // -1 marks "no earlier day time recorded", so the first useDeltaTime pass only stores
+        // the time; it is kept across starts so later runs can use it.
+        float lastTime = -1;
         protected override void OnStart()
         {
-            // -1 marks "no earlier day time recorded", so the first useDeltaTime pass only stores
-            // the time.
-            lastTime = -1;
             time = 0;
             OnUpdate();
         }
