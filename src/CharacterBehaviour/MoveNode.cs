@@ -90,6 +90,7 @@ namespace CharacterBehaviour
             {
                 // Each re-plan starts a fresh path from its first corner.
                 currentCorner = 0;
+                currentFacility = null;
                 // Stays at negative infinity when a type finds no target, as with a furniture
                 // whose instance is missing.
                 targetPos = Vector3.negativeInfinity;
@@ -97,6 +98,7 @@ namespace CharacterBehaviour
                 // the move and reports not arrived.
                 if (destnationType != DestinationType.StaticPosition && !CharacterBehaviourGraphBehaviour.Memory.ContainPorperty(destnationKey))
                 {
+                    isArrive = false;
                     End();
                     return;
                 }
