@@ -82,12 +82,15 @@ namespace CharacterBehaviour
                 // Negative infinity marks "no position found". A case that cannot resolve its
                 // target leaves this value and still registers the quest with it.
                 targetPos = Vector3.negativeInfinity;
-                // A static position needs no memory entry. Every other kind ends the node at once
-                // when the key is absent from memory.
-                if (destnationType != DestinationType.StaticPosition)
+                this.currentFacility = null;
+                // A static position, or a character given by the targetCharacter input, needs no
+                // memory entry. Every other kind ends the node at once when the key is absent from memory.
+                if (destnationType != DestinationType.StaticPosition
+                    && !(destnationType == DestinationType.Character && TryGetInputValue("targetCharacter", out global::Zennerix.CharacterSystem.CharacterEntity _)))
                 {
                     if (CharacterBehaviourGraphBehaviour.Memory.ContainPorperty(destnationKey) == false)
                     {
+                        isArrive = false;
                         End();
                         return;
                     }
@@ -96,6 +99,10 @@ namespace CharacterBehaviour
                 {
                     case DestinationType.GameObject:
                         GameObject obj = GetMemoryValue<GameObject>(destnationKey);
+                        if (!obj)
+                        {
+                            break;
+                        }
                         // NavTargetBounds gives a random point inside its bounds. Without it, the
                         // integer Range(-1, 1) returns only -1 or 0, so the offset shifts the
                         // point by up to one unit on the negative side.
@@ -197,8 +204,8 @@ namespace CharacterBehaviour
                         break;
                 }
 
-                // currentFacility is a field and keeps its value from earlier runs, so a facility
-                // from a past call can still pass its room here.
+                // currentFacility is cleared at the start of each call, so only a facility found
+                // in this call passes its room here.
                 if (currentFacility != null)
                 {
                     Module<MoveModule>.Instance.RegisterQuest(CharacterEntity, targetPos, this, destnationType, isRun, currentFacility.Room);
@@ -297,6 +304,10 @@ namespace CharacterBehaviour
             protected override void OnUpdate()
             {
                 //路径动画更新
+                if (animationStateController == null)
+                {
+                    return;
+                }
                 var status = animationStateController.Status;
                 var delta = CharacterBehaviourGraphBehaviour.DeltaTime;
                 var unscaledDeltaTime = CharacterBehaviourGraphBehaviour.UnscaleDeltaTime;
