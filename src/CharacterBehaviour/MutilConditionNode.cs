@@ -40,13 +40,13 @@ namespace CharacterBehaviour
             }
             protected override void OnStart()
             {
-                // Every port is read with the same "istrue" name, and only the element at index i
+                // Each port is read by its dynamic list name "istrue i", and only the element at index i
                 // is passed as a fallback. An empty array gives AND true, Or false and NOT false.
                 bool value = true;
                 bool orValue = false;
                 for (int i = 0; i < Node.istrue.Length; i++)
                 {
-                    if (!GetInputValue("istrue", Node.istrue[i]))
+                    if (!GetInputValue("istrue " + i, Node.istrue[i]))
                     {
                         value = false;
                     }
