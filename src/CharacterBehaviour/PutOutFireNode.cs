@@ -121,8 +121,9 @@ namespace CharacterBehaviour
                 var b = false;
                 foreach (var item in fires)
                 {
+                    if (item == null) continue;
                     item.fireIntensity-=CurPutOutEfficiency * DeltaTime;
-                    if (item != null || !item.IsDestroy)
+                    if (!item.IsDestroy)
                     {
                         b = true;
                     }
