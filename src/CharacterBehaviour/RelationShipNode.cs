@@ -18,6 +18,7 @@ namespace CharacterBehaviour
         [Output(ShowBackingValue.Never, connectionType = ConnectionType.Override)]
         public Empty outNode;
 
+        [Input(ShowBackingValue.Never, ConnectionType.Override)]
         public bool targetCharacter;
         [FormerlySerializedAs("vlaue")] public float ModifyValue;
         public bool useAttraction;
