@@ -112,7 +112,10 @@ namespace CharacterBehaviour
                                 }
                                 case CourseDisplayType.UseEventCircle:
                                 {
-                                    lesson.CourseEventCircleInstance.AddActor("teacher",lesson.Teacher,-1);
+                                    if (lesson.CourseEventCircleInstance != null)
+                                    {
+                                        lesson.CourseEventCircleInstance.AddActor("teacher",lesson.Teacher,-1);
+                                    }
                                     break;
                                 }
                                 default:
