@@ -122,8 +122,8 @@ namespace CharacterBehaviour
                 foreach (var actorData in circleInstance ? circleInstance.Actors : circle.Actors)
                 {
                     var characterList = data.GetOrAddNew(actorData.actornName);
-                    // The loop always runs to the maximum count, not the minimum, for each actor
-                    // role.
+                    // The loop tries to fill up to the maximum count, not the minimum, for each
+                    // actor role.
                     for (int i = 0; i < actorData.minMaxCount.y; i++)
                     {
                         CharacterEntity character = null;
@@ -144,10 +144,10 @@ namespace CharacterBehaviour
                                     character = GetInputValue<CharacterEntity>("friend");
                                     if (character == null)
                                     {
-                                        // Once a role's minimum is met, a missing extra actor uses
-                                        // up an attempt but does not end the whole try.
+                                        // Once a role's minimum is met, a missing extra actor ends
+                                        // this role but does not end the whole try.
                                         if (characterList.Count >= actorData.minMaxCount.x)
-                                            continue;
+                                            break;
 
                                         return false;
                                     }
@@ -161,6 +161,8 @@ namespace CharacterBehaviour
                                 break;
                         }
 
+                        if (character == null)
+                            break;
                         if (circleInstance)
                             actorData.TryAddActor(character);
                         characterList.Add(character);
