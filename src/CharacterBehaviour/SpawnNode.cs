@@ -83,7 +83,7 @@ namespace CharacterBehaviour
                     }
 
                     // With no open area, no request is sent, IsSpawn stays false and the node
-                    // waits in OnUpdate.
+                    // waits in OnUpdate, where the areas are checked again.
                     if (spawnAreaList.HasItem)
                     {
                         curArea = spawnAreaList.Collection[CydaLin.Kit.GetRandomRange(0, spawnAreaList.Collection.Count)];
@@ -99,6 +99,10 @@ namespace CharacterBehaviour
                 if (IsSpawn)
                 {
                     End();
+                }
+                else if (curArea == null)
+                {
+                    OnStart();
                 }
             }
 
