@@ -154,9 +154,9 @@ namespace CharacterBehaviour
                             vehicle.transform.forward = controller.parkNode.linkDict.Values.First().direction;
                         }
                         vehicle.SetDestination(Helpers2.Extensions.Random(Module<VehicleModule>.Instance.teacherSpawnNodes));
-                        // No navigate-fail handler is hooked here, so this trip ends only when the
-                        // car is reached.
+                        // The trip ends when the car is reached or when navigation fails.
                         vehicle.onReach += OnReach;
+                        vehicle.onNavigateFail += OnNavigateFail;
                         
                         CharacterEntity.SetVisable(false);
 
@@ -175,6 +175,7 @@ namespace CharacterBehaviour
                     return;
 
                 vehicle.onReach -= OnReach;
+                vehicle.onNavigateFail -= OnNavigateFail;
                 
                 switch (Node.destType)
                 {
