@@ -29,17 +29,16 @@ public class CharacterCard_Student_jobStatus_Club : CharacterCardV2
 		if (curCharacter != null)
 		{
 			Module<TimeModule>.Instance.TaskSubModule.FiveMinutesEvent.RemoveListener(RefreshData);
+			CharacterName.text = curCharacter.CharacterInfo.CharacterName;
+			this.icon.sprite = character.CharacterInfo.Icon;
 		}
-
-		CharacterName.text = curCharacter.CharacterInfo.CharacterName;
-		this.icon.sprite = character.CharacterInfo.Icon;
 
 		// The card refreshes every five in-game minutes while it is alive. The listener is removed
 		// in OnDestroy.
 		Module<TimeModule>.Instance.TaskSubModule.FiveMinutesEvent.AddListener(RefreshData);
 		RefreshData();
 
-		if (iconBg != null && character.Job.JobType == CharacterJobType.student)
+		if (iconBg != null && character != null && character.Job.JobType == CharacterJobType.student)
 		{
 			iconBg.color =
 				ColorPlatteUtil.GetGradeColor(((Student) curCharacter.Job).Level);
@@ -79,11 +78,14 @@ public class CharacterCard_Student_jobStatus_Club : CharacterCardV2
 			}
 
 			float power = 0;
-			// This cast assumes the character is a student, and the viewed club may be null here.
-			StudentClubData data = (curCharacter.Job as Student).GetClubData(viewClub);
-			if (data.ability != null)
+			// Only students have club data; the viewed club may be null here.
+			if (curCharacter.Job is Student curStudent)
 			{
-				power = data.ability.power;
+				StudentClubData data = curStudent.GetClubData(viewClub);
+				if (data.ability != null)
+				{
+					power = data.ability.power;
+				}
 			}
 
 			this.clubScore.text = power.ToString();
