@@ -22,7 +22,7 @@ public class CharacterConditionGroup : ConditionnGroup
 
         // This starting value matters only for groups of two or more, where it decides the result
         // when no child short-circuits.
-        result.IsPassed = ConditionCheckType == ConditionCheckType.AND ? true : false;
+        result.IsPassed = ConditionCheckType == ConditionCheckType.Or ? false : true;
 
         if (conditionContext.CheckObject == null)
         {
@@ -51,6 +51,10 @@ public class CharacterConditionGroup : ConditionnGroup
         {
             foreach (CharacterCondition condition in characterCondition)
             {
+                if (condition == null)
+                {
+                    continue;
+                }
 
                 var conditionResult = context.Result;
                 condition.CheckCondition(entity, conditionResult);
