@@ -78,6 +78,7 @@ public class CharacterDialogBehaviour : CustomBehaviour
     {
         // Reset first so any early return leaves ProcessFrame doing nothing.
         dalogueBlocks = new DialogueBlock[0];
+        curTime = Convert.ToSingle(playable.GetTime());
         currentEventCircle = currentGameObject.GetComponent<EventCircleInstanceV2>();
         currentActor = null;
         if (currentEventCircle == null)
