@@ -37,13 +37,16 @@ using static ProjectSchoolNs.AssetNs.SpriteTable;
                 characterIcon.sprite = data.Icon;
             }
 
-            // The condition checks name or age, but only name is assigned inside it.
-            if (name != null || age != null)
+            // Name and age are each set only when their text is assigned.
+            if (name != null)
             {
                 name.text = data.CharacterName;
             }
             // Age text is the number followed by a localized suffix.
-            age.text = data.Age + FrameworkNs.Framework.I18nMgr.GetText("岁");
+            if (age != null)
+            {
+                age.text = data.Age + FrameworkNs.Framework.I18nMgr.GetText("岁");
+            }
             if (sexBG != null)
             {
                 sexBG.sprite = data.Job.portraitBG;
