@@ -110,7 +110,10 @@ public class CharacterInteractBehavior : CustomBehaviour
     public override void OnBehaviourPlay(Playable playable, FrameData info)
     {
         base.OnBehaviourPlay(playable, info);
-        // Clears seated entries so replaying the clip claims slots again from scratch.
+        // Releases and clears seated entries so replaying the clip claims slots again from scratch.
+        foreach (var (_, character, interactiveSlot, __) in list)
+            interactiveSlot.EndInTimeline(character);
         list.Clear();
+        curTime = Convert.ToSingle(playable.GetTime());
     }
 }
