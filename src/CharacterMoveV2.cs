@@ -44,8 +44,7 @@ public class CharacterMoveBehaviourV2 : CustomBehaviour
         if (preUpdateTime < 0.99f)
         {
             var next = currentGameObject.transform.localToWorldMatrix.MultiplyPoint(clipAsset.path.GetPointInPaths(preUpdateTime + 0.01f));
-            // ResvrseDir flips only the forward-looking heading; the end-of-path heading is
-            // unchanged.
+            // ResvrseDir flips the heading here and at the end of the path.
             if (clipAsset.ResvrseDir)
                 q = Quaternion.LookRotation(pos - next, Vector3.up);
             else
@@ -55,7 +54,10 @@ public class CharacterMoveBehaviourV2 : CustomBehaviour
         else
         {
             var lastPos = currentGameObject.transform.localToWorldMatrix.MultiplyPoint(clipAsset.path.GetPointInPaths(preUpdateTime - 0.01f));
-            q = Quaternion.LookRotation(pos - lastPos, Vector3.up);
+            if (clipAsset.ResvrseDir)
+                q = Quaternion.LookRotation(lastPos - pos, Vector3.up);
+            else
+                q = Quaternion.LookRotation(pos - lastPos, Vector3.up);
         }
 
         var key = clipAsset.animationId.animationConfig.CalcutaleAnimationKey(0, clipAsset.animationId.Speed, time, clipAsset.animationId.reverse,  clipAsset.animationId.Offset);
@@ -97,9 +99,12 @@ public class CharacterMoveBehaviourV2 : CustomBehaviour
             else
                 q = Quaternion.LookRotation(nextPos - pos, Vector3.up);
 
-            // Assumes currentActor is not null when ForceSetCharacterPositionOnStart is set.
-            currentActor.actorPoint.position = pos;
-            currentActor.actorPoint.rotation = q;
+            // Only applied when an actor is bound.
+            if (currentActor != null)
+            {
+                currentActor.actorPoint.position = pos;
+                currentActor.actorPoint.rotation = q;
+            }
         }
     }
 
