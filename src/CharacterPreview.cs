@@ -158,6 +158,7 @@ public class CharacterPreview : SerializedMonoBehaviour
     //cat
     private int AnimationKey;
     private Vector4 RootMotionOffset;
+    [SerializeField]
     private CatTypePart catTypePart;
 
     public bool UseRootMotion;
