@@ -61,9 +61,8 @@ public class CharacterSubjectProgressWidgetV2 : DataUIBase<Character>
         }
 
         gameObject.SetActive(true);
-        // This is checked before the pooled panels are filled, so it reflects the child count left
-        // from the previous refresh.
-        nullObject.SetActive(subjectProgressRoot.childCount == 0);
+        // The placeholder shows only when the student has no knowledge entries.
+        nullObject.SetActive(student.Knowledge.Count == 0);
 
         if (characterSubjectProgressPanels is null)
         {
