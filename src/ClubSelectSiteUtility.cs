@@ -42,9 +42,8 @@ public static class ClubSelectSiteUtility
         CommonButton.NewConfigPositive(Framework.I18nMgr.GetText("确定"), ConfirmSelectBox),
         new CommonButton.CommonButtonConfig(Framework.I18nMgr.GetText("取消"))
         };
-        // The positive button is gated by whether any court furniture can be built, not by whether
-        // anything is selected.
-        buttons[1].CanInteract = CheckCanBuildFurniture;
+        // The new-build button is gated by whether any court furniture can be built.
+        buttons[0].CanInteract = CheckCanBuildFurniture;
         var baseBox = ProjectSchoolNs.UINs.CommonMessageBox.NewBox(
             Framework.I18nMgr.GetText("选择场地")
             , null, (Sprite)null
