@@ -93,8 +93,9 @@ public class ConditionContext : IPoolObject
         {
             resultPool = new ObjectPool<ConditionResult>(() => new ConditionResult(), null, null, null);
         }
-        // The result is not taken here; ResultScope.Result takes one lazily on first access.
-        return new ResultScope(this);
+        // The result is taken here: a scope held in a using block is read-only, so a result taken
+        // later would only land in a copy.
+        return TakeResultScope(out _);
     }
 
     /// <summary>
