@@ -34,7 +34,7 @@ public class CustomPropertiesTips : UIPanelBase
         }
         else
         {
-            Value.text = (100f * (float)CurProperty.Value).ToString() + "%";
+            Value.text = (100f * System.Convert.ToSingle(CurProperty.Value)).ToString() + "%";
         }
     }
 }
