@@ -281,7 +281,7 @@ public static class DynamicObjectFactory
         public object CreateNewInstance(params object[] args)
         {
             // 查找合适的构造函数
-            var constructors = targetType.GetConstructors(defaultLookup);
+            var constructors = targetType.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             foreach (var constructor in constructors)
             {
                 var methodParams = constructor.GetParameters();
