@@ -685,9 +685,9 @@ namespace EventCircle {
             onStartPlay?.Invoke();
             OnStartPlay?.Invoke();
             Module<EventCircleModule>.Instance.NotifyEventCirclePlay(this);
-            // When Clips is not empty, a mission takes precedence over the clips. Only Clips[0] is
-            // played.
-            if (Clips.Count > 0) {
+            // A mission takes precedence over the clips. Only Clips[0] is played. With neither,
+            // the director plays its own asset.
+            if (this.mission != null || Clips.Count > 0) {
                 if (this.mission != null) {
                     if (RuntimeMission) {
                         Log.ELogger?.LogError("事件圈在未关闭当前任务的情况下开启新任务:" + this.mission.name);
@@ -832,11 +832,13 @@ namespace EventCircle {
         }
 
         public virtual void Stop() {
-            // Stop runs at most once per cycle. Sleep, ended and fail return early, so reputation
-            // is not applied twice.
+            // Stop runs at most once per cycle. Sleep, ended, fail, canceled and coolDown return
+            // early, so reputation is not applied twice.
             if (state == EventCircleState.sleep ||
                 state == EventCircleState.ended ||
-                state == EventCircleState.fail) {
+                state == EventCircleState.fail ||
+                state == EventCircleState.canceled ||
+                state == EventCircleState.coolDown) {
                 return;
             }
 
