@@ -108,19 +108,20 @@ namespace EventCircle
             if (loopFinishEvent)
             {
                 // Restarts the clip for the next pass. With loopTime 3, OnPlayFinish fires after
-                // the third pass, but passes keep restarting. With loopTime 0, OnPlayFinish never
+                // the third pass and no further pass starts. With loopTime 0, OnPlayFinish never
                 // fires.
                 TryActionConnectNode(nameof(OnLoop));
-                currentEventCircle.director.Play();
-                currentEventCircle.OnEndPlay += OnEndPlay;
                 loopCounter++;
                 if (loopTime > 0)
                 {
                     if (loopCounter >= loopTime)
                     {
                         TryActionConnectNode(nameof(OnPlayFinish));
+                        return;
                     }
                 }
+                currentEventCircle.director.Play();
+                currentEventCircle.OnEndPlay += OnEndPlay;
             }
             else if (wrapMode == DirectorWrapMode.None)
             {
