@@ -21,7 +21,8 @@ public class EventCircleActorLayoutBehaviour : CustomBehaviour
     /// </summary>
     public override void ProcessFrame(Playable playable, FrameData info, object playerData)
     {
-        currentActor.overwrideLayout = clipAsset.layout;
+        if (currentActor != null)
+            currentActor.overwrideLayout = clipAsset.layout;
     }
 
     public override void OnBehaviourPlay(Playable playable, FrameData info)
