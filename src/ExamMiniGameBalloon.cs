@@ -57,10 +57,7 @@ public class ExamMiniGameBalloon : BalloonBaseComponent, IPointerClickHandler
 
         // Order of phases: forward arrival shows the text tween, the text tween ending runs Hide,
         // and arriving back destroys the balloon.
-        StartEndtweenplayer.onBackArrived += () =>
-        {
-            DestroyBalloon();
-        };
+        StartEndtweenplayer.onBackArrived += DestroyBalloon;
         StartEndtweenplayer.onForwardArrived += ShowText;
         // The text tween's duration is the hold time, so the balloon stays fully shown for
         // stayTime seconds.
@@ -105,8 +102,8 @@ public class ExamMiniGameBalloon : BalloonBaseComponent, IPointerClickHandler
 
     public override void DestroyBalloon()
     {
-        StartEndtweenplayer.onForwardArrived -= DestroyBalloon;
-        StartEndtweenplayer.onBackArrived -= ShowText;
+        StartEndtweenplayer.onBackArrived -= DestroyBalloon;
+        StartEndtweenplayer.onForwardArrived -= ShowText;
         ShowTexttweenPlayer.onForwardArrived -= Hide;
         // Recycling waits 2 seconds in the balloon's own time mode, so with scaled time a paused
         // game delays removal.
