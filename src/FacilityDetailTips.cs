@@ -139,9 +139,10 @@ public class FacilityDetailTips : MonoBehaviour
 
         if (sourcesRoot != null)
         {
+            Helpers.DestroyAllChild(sourcesRoot);
             if (confg.templeteOrganization != null && confg.templeteOrganization.sources !=null)
             {
-                // Each call parents one more sources block and never removes the earlier ones.
+                // Each call removes the earlier sources blocks and parents a new one.
                 confg.templeteOrganization.sources.GetSourcesUIBlock().transform.SetParent(sourcesRoot);       
             }
         }
