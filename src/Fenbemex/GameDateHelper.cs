@@ -12,7 +12,7 @@ namespace Fenbemex
         /// </summary>
         public static string GameTimeSpanToString(GameTimeSpan timeSpan)
         {
-            if (timeSpan.Hours == 0)
+            if (timeSpan.Days == 0 && timeSpan.Hours == 0)
                 return String.Format("{0:00}:{1:00}", timeSpan.Minutes, timeSpan.Seconds);
             else if (timeSpan.Days == 0)
                 return String.Format("{0:00}:{1:00}", timeSpan.Hours, timeSpan.Minutes);
