@@ -89,6 +89,7 @@ namespace FrameworkNs.MiniGameNs.Dispatch
             // through the task.
             this.CurrentTask.DipstchProgress = this;
             this.savingState = BaseDipstchProgress.SavingState.InProgress;
+            this.Progress = 0f;
             this.AddUpdateCallback();
             // The first step keeps CurrentStepPoint where it is; every later travel step moves it
             // on by one, so InitStep reads the next leg's EventPoints entry.
