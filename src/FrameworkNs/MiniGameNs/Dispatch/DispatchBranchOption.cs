@@ -78,11 +78,15 @@ namespace FrameworkNs.MiniGameNs.Dispatch
             CalculateResults();
 
             // This loop walks options again rather than optionNodes, so a missing option node here
-            // is dereferenced rather than skipped.
+            // is skipped as well.
             for (int i = 0; i < options.Length; i++)
             {
                 string portName = $"{nameof(options)} {i}";
                 var node = GetPort(portName)?.Connection?.node as DispatchOptionNodeV2;
+                if (!node)
+                {
+                    continue;
+                }
 
                 string text = node.textI18n.GetText();
                 node.optionDataV2.deltaHP = (int)node.fixedDeltaHP;
@@ -211,9 +215,9 @@ namespace FrameworkNs.MiniGameNs.Dispatch
                 var nextNode = node.ports["onSelect"]?.Connection?.node;
                 if (nextNode)
                 {
-                    // visited is not cleared between options here, so a second option whose
-                    // onSelect target was already recorded makes Add throw a duplicate-key
-                    // exception.
+                    // visited and queue are cleared per option, so earlier walks do not carry over.
+                    visited.Clear();
+                    queue.Clear();
                     visited.Add(nextNode, null);
                     queue.Enqueue(nextNode);
                     node.fixedDeltaHP = 0;
@@ -422,9 +426,8 @@ namespace FrameworkNs.MiniGameNs.Dispatch
                                         if (!visited.ContainsKey(con))
                                         {
                                             queue.Enqueue(con);
+                                            visited[con] = port;
                                         }
-
-                                        visited[con] = port;
                                     }
                                 }
                                 break;
