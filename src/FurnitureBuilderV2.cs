@@ -627,7 +627,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                 list.Add(CheckSchoolBoundary.Instance);
             }
             bool flag = this.buildFurniture.BuildConditionV2.CheckStateFromMapData(vector3Int, this.Dir, this.log, list, null, this.IgnoreFloor);
-            if (flag)
+            if (flag && this.CareMoney)
             {
                 // The cost adds up along the row. With 1000 money and a price of 300, spots 1 to 3
                 // pass and spot 4 fails on a total of 1200. Any later spot also fails because the
