@@ -15,7 +15,7 @@ public class FurnitureConditionGroup : ConditionnGroup
     /// </summary>
     public override void CheckCondition(ConditionContext conditionContext, ConditionResult result)
     {
-        result.IsPassed = ConditionCheckType == ConditionCheckType.AND ? true : false;
+        result.IsPassed = (ConditionCheckType == ConditionCheckType.AND || ConditionCheckType == ConditionCheckType.NOT) ? true : false;
 
         if (conditionContext.CheckObject == null)
         {
