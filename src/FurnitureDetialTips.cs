@@ -60,10 +60,10 @@ public class FurnitureDetialTips : UIPanelBase
             elementContainer = new SimpleElementContainer<SimpleContentUI>(CreateElement);
         }
 
+        Helpers.DestroyAllChild(sourcesRoot);
         if (confg.sources != null)
         {
-            // Each call parents another sources block under sourcesRoot without clearing the
-            // earlier ones.
+            // Each call clears sourcesRoot and parents the current sources block under it.
             confg.sources.GetSourcesUIBlock().transform.SetParent(sourcesRoot);
         }
 
