@@ -25,9 +25,6 @@ public static class FurnitureDrawUtility
                 component.transform.ResetTRS();
 
                 MeshFilter[] meshFilters = component.GetComponentsInChildren<MeshFilter>();
-                // Filters and renderers are paired by index, which assumes every MeshFilter has a
-                // MeshRenderer in the same order.
-                MeshRenderer[] meshRends = component.GetComponentsInChildren<MeshRenderer>();
 
                 for (int index = 0; index < meshFilters.Length; index++)
                 {
@@ -36,11 +33,15 @@ public static class FurnitureDrawUtility
                         continue;
 
 
+                    // Each MeshFilter's renderer is read from the same GameObject as the filter.
+                    MeshRenderer meshRend = meshFilters[index].GetComponent<MeshRenderer>();
+                    if (meshRend == null)
+                        continue;
                     ObjectDrawPart objectPart = new();
                     objectPart.mesh = meshFilters[index].sharedMesh;
                     // A copy of the material, so shader replacement and instancing do not change
                     // the shared asset; one copy is made per part.
-                    objectPart.mat = new Material(meshRends[index].sharedMaterial);
+                    objectPart.mat = new Material(meshRend.sharedMaterial);
                     if (replaceShaderConfig.TryReplaceShader(objectPart.mat.shader, out Shader result))
                         objectPart.mat.shader = result;
                     objectPart.mat.enableInstancing = true;
