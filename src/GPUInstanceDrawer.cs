@@ -412,9 +412,9 @@ public class GPUInstanceDrawer : SerializedMonoBehaviour
 		{
 			// Argument buffer used by DrawMeshInstancedIndirect.
 			args[0] = (uint)mesh.GetIndexCount(0);
-			// This uses the full list count rather than the clamped count. If the list is longer
-			// than MaxCount, the draw asks for more instances than were uploaded.
-			args[1] = (uint)InstanceObjectList.Count;
+			// This uses the clamped count, so the draw never asks for more instances than were
+			// uploaded.
+			args[1] = (uint)count;
 			args[2] = (uint)mesh.GetIndexStart(0);
 			args[3] = (uint)mesh.GetBaseVertex(0);
 		}
