@@ -190,7 +190,7 @@ public static class GameMathTools
                 courseBlockProperty.AddValue(deltaTime * courseBlockProperty.FinalValueRate);
                 // The icon shows only when the block value crosses a whole unit in this tick, and
                 // only for visible students.
-                if (Mathf.FloorToInt(courseBlockProperty.Value - previous) * 100 > 0 && student.IsVisible)
+                if (IntegerPartChange(previous, courseBlockProperty.Value) > 0 && student.IsVisible)
                 {
                     SceneIconElementGroup.CreateSingleIconAndBG(type.ToString(), "ProhibitionSymbol", student,
                         "event:/Receiving/StudentsBlockSign", default);
@@ -278,6 +278,11 @@ public static class GameMathTools
                 // the student studies.
                 var courseTemp =
                     Module<LessonModule>.Instance.GetStudentStudyCategoryCourse(studentJob, type);
+                if (courseTemp == null)
+                {
+                    continue;
+                }
+
                 var subjectProgress = studentJob.GetKnowledgeProgress(courseTemp);
                 var lastProgressValue = subjectProgress.Progress;
                 var knowledgeSurplus = studentJob.AddKnowledgeAndShowIcon(courseTemp, knowledgePerSec);
