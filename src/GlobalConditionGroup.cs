@@ -9,7 +9,7 @@ public class GlobalConditionGroup : ConditionnGroup
     public GlobalCondition[] characterCondition;
     public override void CheckCondition(ConditionContext conditionContext, ConditionResult result)
     {
-        result.IsPassed = ConditionCheckType == ConditionCheckType.AND ? true : false;
+        result.IsPassed = ConditionCheckType == ConditionCheckType.AND || ConditionCheckType == ConditionCheckType.NOT ? true : false;
 
         if (characterCondition == null||characterCondition.Length==0)
         {
