@@ -44,17 +44,18 @@ public class GroundDetialTips : UIPanelBase
         // The sprite index comes from the generative rule at the origin cell, and its x is given
         // to the shader as _index.
         var pos = confg.sprite[Zennerix.Map.Object.GroundGenerativeRule.GetSpriteID(confg, Vector3Int.zero)];
+        var copy = new Material(icon.material);
         if (material)
         {
             
-            // Each call makes a new material copy, so the old one is destroyed first to avoid
-            // leaking one per call.
+            // Each call makes a new material copy, so the old one is destroyed once the copy is
+            // made to avoid leaking one per call.
             DestroyImmediate(material, true);
             material = null;
         }
 
         // A copy keeps _index changes off the shared material used by other images.
-        icon.material = material = new Material(icon.material);
+        icon.material = material = copy;
         icon.material.SetInt(Offset, pos.x);
         nameText.text         = confg.GetGroundName();
         descText.text         = confg.GetGroundComments();
