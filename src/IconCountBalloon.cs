@@ -76,8 +76,8 @@ public class IconCountBalloon : BalloonBaseComponent, IPointerClickHandler
 
     public override void DestroyBalloon()
     {
-        StartEndtweenplayer.onForwardArrived -= DestroyBalloon;
-        StartEndtweenplayer.onBackArrived -= ShowText;
+        StartEndtweenplayer.onBackArrived -= DestroyBalloon;
+        StartEndtweenplayer.onForwardArrived -= ShowText;
         ShowTexttweenPlayer.onForwardArrived -= Hide;
 
         Module<UIBalloonSystem>.Instance.RecycleUIBalloon(key, gameObject);
