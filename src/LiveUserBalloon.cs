@@ -73,8 +73,9 @@ public class LiveUserBalloon : BalloonBaseComponent, IEventListener
     protected override void SetData(ProjectSchoolNs.I_FollowableTarget parent, bool follow, float stayTime, bool useUnscaleMode, string key, string data1, string data2, string data3, string audio, Color bgColor = default)
     {
         base.SetData(parent, follow, stayTime, useUnscaleMode, key, data1, data2, data3, audio, default);
-        // Each call adds another listener, so calling SetData again on a reused balloon makes one
-        // click fire OnButtonClick more than once.
+        // The listener is removed before it is added, so a reused balloon fires OnButtonClick once
+        // per click.
+        button.onClick.RemoveListener(OnButtonClick);
         button.onClick.AddListener(OnButtonClick);
         if (Singleton<LiveManager>.Instance.ActiveLiveService != null)
         {
