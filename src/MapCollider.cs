@@ -39,6 +39,11 @@ public class MapCollider : MonoBehaviour
     public float roomHeight = 0.02f;
 
     /// <summary>
+    /// Road structures whose boxes are currently in the octree.
+    /// </summary>
+    private readonly List<ProcedureStructure> addedProcedureStructures = new List<ProcedureStructure>();
+
+    /// <summary>
     /// Cached delegate so Sort does not allocate a new one on every pick.
     /// </summary>
     private static Comparison<(BoundsOctreeNode<I_SelectableOctreeAgent>.OctreeObject, float)> tempListSortComparison = TempListSortMethod;
@@ -78,7 +83,7 @@ public class MapCollider : MonoBehaviour
         tempList.Clear();
         // The octree stores local-space boxes, so the ray is moved into map-local space before the
         // query; hit points are moved back to world space below.
-        var localRay = new Ray(TiledMapTransfrom.worldTolocal.MultiplyPoint(ray.origin), TiledMapTransfrom.worldTolocal.MultiplyPoint(ray.direction));
+        var localRay = new Ray(TiledMapTransfrom.worldTolocal.MultiplyPoint(ray.origin), TiledMapTransfrom.worldTolocal.MultiplyVector(ray.direction));
         dataOctree.GetColliding(tempList, localRay, maxDistance);
         wallDir = FourDirAxis.None;
         // 有碰撞的物体
@@ -413,6 +418,7 @@ public class MapCollider : MonoBehaviour
         RemoveProcedureStructure();
         foreach (var procedureStructure in Module<MapModule>.Instance.ProcedureStructureSubModule.structureList)
         {
+            addedProcedureStructures.Add(procedureStructure);
             foreach (var pos in procedureStructure.Occupy)
             {
                 var bounds = new Bounds
@@ -427,10 +433,11 @@ public class MapCollider : MonoBehaviour
 
     public void RemoveProcedureStructure()
     {
-        foreach (var procedureStructure in Module<MapModule>.Instance.ProcedureStructureSubModule.structureList)
+        foreach (var procedureStructure in addedProcedureStructures)
         {
             dataOctree.Remove(procedureStructure, true);
         }
+        addedProcedureStructures.Clear();
     }
 
     /// <summary>
