@@ -393,13 +393,13 @@ public class MapObjectDeleter : BaseBuilder, ProjectSchoolNs.BuildNs.IBuilderDel
                     }),
                     CommonButton.NewConfig(Framework.I18nMgr.GetText("卖出"), () =>
                     {
-                        this.DeleteFurnitureUncheck(currentFurniture, false, keepDelect, playAudio);
+                        this.DeleteFurnitureUncheck(currentFurniture, true, keepDelect, playAudio);
                     })
                 });
             return;
         }
 
-        // Only this path passes costMoney true; every confirmation path above passes false.
+        // This path and the sell option above pass costMoney true; the other confirmation paths pass false.
         this.DeleteFurnitureUncheck(currentFurniture, true, keepDelect, playAudio);
     }
 
