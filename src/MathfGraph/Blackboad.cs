@@ -485,8 +485,8 @@ namespace MathfGraph
 
                         break;
                     case nameof(outCharacterGroup):
-                        // Returns the dictionary itself, not a list of its keys.
-                        return actor.agentCharacterList;
+                        // Returns a list of the dictionary's keys.
+                        return actor.agentCharacterList.Keys.ToList();
                     case nameof(count):
                         return actor.agentCharacterList.Count;
                 }
