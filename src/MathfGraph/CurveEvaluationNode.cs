@@ -39,10 +39,10 @@ namespace MathfGraph
                     {
                         // With inverseLerp set, lerpFactor is treated as a value and mapped back
                         // to 0..1 between the two curves, clamped at the ends.
-                        return Mathf.InverseLerp(minMax.x, minMax.y, lerpFactor);
+                        return Mathf.InverseLerp(minMax.x, minMax.y, GetInputValue(nameof(lerpFactor), lerpFactor));
                     }
 
-                    return Mathf.Lerp(minMax.x, minMax.y, lerpFactor);
+                    return Mathf.Lerp(minMax.x, minMax.y, GetInputValue(nameof(lerpFactor), lerpFactor));
                 default:
                     // Constant and random-between-constants modes produce null.
                     return null;
