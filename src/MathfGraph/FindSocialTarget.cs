@@ -266,10 +266,10 @@ namespace MathfGraph
             }
 
             // Stores a random open area in graph memory under the key and returns the key; with no
-            // key set nothing is picked and an empty string is returned.
-            if (!string.IsNullOrEmpty(node.saveMemory))
+            // key set, or no open area, nothing is picked and an empty string is returned.
+            if (!string.IsNullOrEmpty(node.saveMemory) && list.Count > 0)
             {
-                // Assumes at least one open area exists; with an empty list this indexing fails.
+                // At least one open area exists here, so the random index is in range.
                 nodeOperator.GetMemory()
                        .SetPorperty(node.saveMemory, list[CydaLin.Kit.GetRandomRange(0, list.Count)]);
                 return node.saveMemory;
