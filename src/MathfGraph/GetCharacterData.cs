@@ -226,14 +226,15 @@ namespace MathfGraph
                             // For teacher ability only teachers count, so non-teachers, whose
                             // value is null, stay out of the maths.
                             var entities = node.dataType == ValueType.TeacherAbilityType ? characterEntity.Where(c => c.Job is Teacher) : characterEntity;
+                            // If the list holds characters but no teachers, the maths is skipped and
+                            // every calculateType gives 0.
+                            if (entities.Any())
                             switch (node.calculateType)
                             {
                                 case CalculateType.Sum:
                                     resultValue = entities.Sum(c => System.Convert.ToSingle(GetCharacterPorperty(node, c, node.dataType)));
                                     break;
                                 case CalculateType.Average:
-                                    // If the list holds characters but no teachers, Average, Max
-                                    // and Min throw on the empty sequence; only Sum gives 0.
                                     resultValue = entities.Average(c => System.Convert.ToSingle(GetCharacterPorperty(node, c, node.dataType)));
                                     break;
                                 case CalculateType.Max:
