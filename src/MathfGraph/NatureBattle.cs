@@ -31,7 +31,7 @@ namespace MathfGraph
             // Returns -1 when either character is missing, so callers can tell it from a real
             // result.
             if (character1 == null || character2 == null)
-                return -1;
+                return -1f;
             Vector2 naturePro1 = character1.CharacterInfo.NaturePro;
             Vector2 naturePro2 = character2.CharacterInfo.NaturePro;
             // Only the y output of the intersection is returned; the other outputs are discarded.
