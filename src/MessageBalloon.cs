@@ -251,8 +251,8 @@ public class MessageBalloon : BalloonBaseComponent
     {
         if (StartEndtweenplayer)
         {
-            StartEndtweenplayer.onForwardArrived -= DestroyBalloon;
-            StartEndtweenplayer.onBackArrived -= ShowText;
+            StartEndtweenplayer.onBackArrived -= DestroyBalloon;
+            StartEndtweenplayer.onForwardArrived -= ShowText;
         }
 
         if (ShowTexttweenPlayer)
