@@ -137,11 +137,12 @@ namespace MissionSystem
             // 设置状态与进度
             progress = conditionNode.GetProgress();
             conditionState.isOn = conditionNode.IsTrue;
-            // Only a change to a non-zero value raises a tip; lastprogress is updated in Update,
-            // not here, so this and Update may both report the same change.
+            // Only a change to a non-zero value raises a tip; lastprogress is updated here as well
+            // as in Update, so each change is reported once.
             if (lastprogress != progress && progress != 0)
             {
                 MissionWindow.Instance.missionUpdateTips.AddTips(conditionNode, lastprogress, progress);
+                lastprogress = progress;
             }
         }
 
