@@ -40,6 +40,7 @@ namespace MissionSystem
             // removed.
             missionConditionList.Remove(current);
             current = null;
+            missionToggleTween.normalizedTime = 0f;
         }
         
         void Update()
