@@ -322,7 +322,7 @@ public class NodeContainer : CommonGraphBlock, IPointerEnterHandler, IPointerExi
         //判断当前是否为拖拽目标位置
         var isTargetPosition = false;
 
-        if (targetPlaceholder && TryGetContainer(eventData, out var parentSubContainer, out var tempParentContainer))
+        if (targetPlaceholder && TryGetContainer(eventData, out var parentSubContainer, out tempParentContainer))
         {
             refresh |= targetPlaceholder.transform.parent != tempParentContainer.ChildRoot;
             targetPlaceholder.transform.SetParent(tempParentContainer.ChildRoot, false);
