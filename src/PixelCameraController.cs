@@ -166,6 +166,8 @@ public class PixelCameraController : MonoBehaviour, IMainCameraControl, IEventSe
     }
     void OnZoomView(int arg2)
     {
+        if (Module<CameraModule>.Instance.MainControl != this) return;
+        if (!allowZoom) return;
         // Negative input raises the zoom value and positive lowers it, the same direction as the
         // scroll wheel in Update.
         if (arg2 < 0)
@@ -528,9 +530,9 @@ public class PixelCameraController : MonoBehaviour, IMainCameraControl, IEventSe
     private void SetRotation(bool _UseLerp, float _lerpSpeed = 5f)
     {
         StartRotate = cameraRotateAgent.rotation;
-        // Whole turns are counted in units of the last table angle, not 360. Example with 8 angles
-        // of 45: state 9 gives 1 turn times 315 plus 45.
-        float y = Mathf.FloorToInt((float)cameraRoateState.x / rotationAngleHorizontal.Length) * rotationAngleHorizontal[^1];
+        // Whole turns are counted in units of 360. Example with 8 angles
+        // of 45: state 9 gives 1 turn times 360 plus 45.
+        float y = Mathf.FloorToInt((float)cameraRoateState.x / rotationAngleHorizontal.Length) * 360f;
         // Repeat maps negative states into the table too, so -1 picks the last angle.
         var index = Mathf.RoundToInt(Mathf.Repeat(cameraRoateState.x, rotationAngleHorizontal.Length));
         y += rotationAngleHorizontal[index];
