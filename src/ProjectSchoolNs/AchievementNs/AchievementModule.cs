@@ -230,6 +230,33 @@ namespace ProjectSchoolNs.AchievementNs
                 
                 achievedIds.Add(activeAchievement.Id);
                 GetAchievement(activeAchievement);
+                ActivateUnlockedDependents();
+            }
+        }
+
+        /// <summary>
+        /// Adds to the eligible list every achievement whose prerequisites are now all unlocked.
+        /// </summary>
+        private void ActivateUnlockedDependents()
+        {
+            foreach (var config in achievementConfigDict.Values)
+            {
+                if (achievedIds.Contains(config.Id) || activeIds.Contains(config.Id)) continue;
+                if (!config.BeforeIds.IsNotNullOrEmpty()) continue;
+                bool isValid = true;
+                for (int k = 0; k < config.BeforeIds.Length; k++)
+                {
+                    if (!achievedIds.Contains(config.BeforeIds[k]))
+                    {
+                        isValid = false;
+                        break;
+                    }
+                }
+                if (isValid)
+                {
+                    activeAchievements.Add(config);
+                    activeIds.Add(config.Id);
+                }
             }
         }
 
