@@ -441,9 +441,8 @@ namespace ProjectSchoolNs.AlbumNs
                     Module<MapModule>.Instance.SeasonModule.SetSeason(currentSeason);
                 });
 
-                // This line dereferences Weater directly, unlike CreateGraduationPhotoData, which
-                // falls back to 0 when Weater is null.
-                var currentWeather = Module<TennkiModule>.Instance.Weater.weather;
+                // Like CreateGraduationPhotoData, this falls back to 0 when Weater is null.
+                var currentWeather = Module<TennkiModule>.Instance.Weater?.weather ?? 0;
                 Module<TennkiModule>.Instance.SetWeather(graduationPhotoData.Weather, true);
                 using var weatherAction = new ActionScope(() =>
                 {
@@ -475,6 +474,9 @@ namespace ProjectSchoolNs.AlbumNs
                 texture2D.ReadPixels(new Rect(0, 0, 960, 540), 0, 0);
 
                 RenderTexture.active = null;
+
+                renderTexture.Release();
+                UnityEngine.Object.Destroy(renderTexture);
 
                 texture2D.Apply();
 
