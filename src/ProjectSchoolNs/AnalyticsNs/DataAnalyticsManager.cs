@@ -136,6 +136,7 @@ namespace ProjectSchoolNs.AnalyticsNs
                     // opts in to nothing.
                     AnalyticsService.Instance.ProvideOptInConsent(consentIdentifier, true);
                 }
+                IsAgree = true;
             }
             catch (ConsentCheckException)
             {
@@ -149,6 +150,7 @@ namespace ProjectSchoolNs.AnalyticsNs
         private void DenyConsents()
         {
             stateId++;
+            IsAgree = false;
             try
             {
                 AnalyticsService.Instance.OptOut();
