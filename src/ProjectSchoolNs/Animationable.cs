@@ -140,10 +140,14 @@ namespace ProjectSchoolNs
 
                         if (stateConfig.setNextState)
                         {
-                            // currentTime is not reset, so the next state starts at once with time
-                            // already past.
+                            // currentTime is reset, so the next state starts from its first part.
                             currentState = stateConfig.NextIndex;
                             LoopCount = 0;
+                            currentTime = 0;
+                        }
+                        else
+                        {
+                            currentState = AnimationState.Count;
                         }
                     }
                 }
@@ -158,6 +162,11 @@ namespace ProjectSchoolNs
                     {
                         currentState = stateConfig.NextIndex;
                         LoopCount = 0;
+                        currentTime = 0;
+                    }
+                    else
+                    {
+                        currentState = AnimationState.Count;
                     }
                 }
             }
