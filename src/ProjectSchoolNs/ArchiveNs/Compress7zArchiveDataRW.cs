@@ -216,6 +216,14 @@ namespace ProjectSchoolNs.ArchiveNs
         {
             List<DataBlock> dataBlocks = new List<DataBlock>();
             dataBlockGroup.GetAllDataBlocks(dataBlocks);
+            byte[] previousFileBytes = null;
+            try
+            {
+                previousFileBytes = archiveFileAccessor.LoadFileBytes(dataBlockGroup.ArchiveUniqueName + archiveFileEx);
+            }
+            catch (Exception)
+            {
+            }
             archiveFileAccessor.DeleteFile(dataBlockGroup.ArchiveUniqueName + archiveFileEx);
 
             byte[] fileBytes = null;
@@ -248,7 +256,19 @@ namespace ProjectSchoolNs.ArchiveNs
                 }
                 fileBytes = ms.ToArray();
             }
-            archiveFileAccessor.WriteFile(dataBlockGroup.ArchiveUniqueName + archiveFileEx, fileBytes);
+            try
+            {
+                archiveFileAccessor.WriteFile(dataBlockGroup.ArchiveUniqueName + archiveFileEx, fileBytes);
+            }
+            catch (Exception)
+            {
+                if (previousFileBytes != null)
+                {
+                    archiveFileAccessor.DeleteFile(dataBlockGroup.ArchiveUniqueName + archiveFileEx);
+                    archiveFileAccessor.WriteFile(dataBlockGroup.ArchiveUniqueName + archiveFileEx, previousFileBytes);
+                }
+                throw;
+            }
         }
     }
 } 
