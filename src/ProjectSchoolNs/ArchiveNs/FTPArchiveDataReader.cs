@@ -58,7 +58,11 @@ namespace ProjectSchoolNs.ArchiveNs
                         list.RemoveAt(list.Count - 1);
                         DataBlockGroup dataBlockGroup = new DataBlockGroup(archiveName);
                         dataBlockGroups.Add(dataBlockGroup);
-                        this.Preload(archiveName, new RequestCallback(Download));
+                        this.Preload(archiveName, new RequestCallback(Download, error =>
+                        {
+                            Debug.LogError(error);
+                            Download();
+                        }));
                     }
                     else
                     {
@@ -118,9 +122,9 @@ namespace ProjectSchoolNs.ArchiveNs
             request.Method = WebRequestMethods.Ftp.DownloadFile;
             request.GetResponseAsync().ContinueWith(t =>
             {
-                var response = (FtpWebResponse)t.Result;
                 try
                 {
+                    var response = (FtpWebResponse)t.Result;
                     // 获取响应流
                     using (Stream responseStream = response.GetResponseStream())
                     {
