@@ -325,6 +325,7 @@ namespace ProjectSchoolNs
                 var rd = new AucitionRank();
                 rd.element = element;
                 rd.isCurrent = false;
+                rd.isWaiver = WaiverList.Contains(element);
 
                 if (element != CurrentSchoolAucitionData)
                 {
@@ -341,9 +342,13 @@ namespace ProjectSchoolNs
                 aucitionRank.Add(rd);
             }
 
-            // Sorted in descending order by price. Tie order depends on List.Sort, which is not
-            // stable.
-            aucitionRank.Sort((a, b) => { return b.price.CompareTo(a.price); });
+            // Waived entries go last; the rest are sorted in descending order by price. Tie order
+            // depends on List.Sort, which is not stable.
+            aucitionRank.Sort((a, b) =>
+            {
+                if (a.isWaiver != b.isWaiver) return a.isWaiver.CompareTo(b.isWaiver);
+                return b.price.CompareTo(a.price);
+            });
             for (int i = 0; i < aucitionRank.Count; i++)
             {
                 // Ranks are 0-based here, with the winner at 0.
@@ -400,10 +405,10 @@ namespace ProjectSchoolNs
 
         void CancelAnnounce()
         {
-            // Bidding 0 goes through the setter's floor, so OurPrice becomes currentMaxPrice
-            // rather than 0. The winner is then decided with this value against freshly rolled
-            // rival bids.
-            OurPrice = 0;
+            // Giving up marks the player's entry as waived with a bid of 0, bypassing the
+            // setter's floor. The winner is then decided among freshly rolled rival bids.
+            WaiverList.Add(CurrentSchoolAucitionData);
+            _ourPrice = 0;
             CalcutalePrice();
             ShowAnnouncementPage();
             RoundPage.ClosePanel();
