@@ -43,6 +43,7 @@ namespace ProjectSchoolNs
             // panel starts at 0, so at rank 0 the index becomes -1.
             if (data.rank <= 3)
             {
+                rankIcon.gameObject.SetActive(true);
                 rankIcon.sprite = SpriteTable.GetSprite(string.Format("I_rank_middle_0{0}", data.rank - 1));
                 rankText.color = Color.white;
             }
