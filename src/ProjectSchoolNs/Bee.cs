@@ -178,6 +178,7 @@ namespace ProjectSchoolNs
                     }             
                 }
                 state = State.die;
+                currentStateTime = 0;
                 return;
             }
 
