@@ -22,6 +22,7 @@ namespace ProjectSchoolNs
 
         public bool isPointerDown;
         public bool longPressTriggered;
+        private bool longPressFired;
         /// <summary>
         /// Unscaled time, so long presses still work while the game is paused (timeScale 0).
         /// </summary>
@@ -45,6 +46,7 @@ namespace ProjectSchoolNs
                     // Moving the start back means the next firing comes after stepTime. Example:
                     // threshold 0.5, step 0.05, fires at 0.5s then about every 0.05s.
                     timePressStarted = (Time.unscaledTime - (durationThreshold - stepTime));
+                    longPressFired = true;
                     onLongPress.Invoke();
                 }
             }
@@ -58,6 +60,7 @@ namespace ProjectSchoolNs
             timePressStarted = Time.unscaledTime;
             isPointerDown = true;
             longPressTriggered = false;
+            longPressFired = false;
         }
 
         public void OnPointerUp(PointerEventData eventData)
@@ -83,7 +86,7 @@ namespace ProjectSchoolNs
             if (selectable && !selectable.interactable)
                 return;
 
-            if (!longPressTriggered)
+            if (!longPressFired)
             {
                 onClick.Invoke();
             }
