@@ -121,6 +121,7 @@ namespace ProjectSchoolNs.ChallengeNs
             for (int i = 0; i < challengeInfos.Count; i++)
             {
                 var info = challengeInfos[i];
+                if (info == null) continue;
                 // Paying a reward can change the level; the level is read before and after the
                 // payment.
                 var preLevel = Module<SchoolModule>.Instance.schoolLv;
