@@ -16,9 +16,9 @@ namespace ProjectSchoolNs.ChallengeNs
         [SerializeField] protected int startLevel = 0;
         [SerializeField] protected TLevelConfig[] levelConfigs;
         /// <summary>最小等级</summary>
-        public int MinLevel => startLevel;
+        public int MinLevel => startLevel == 0 ? 1 : startLevel;
         /// <summary>最大等级</summary>
-        public int MaxLevel => startLevel + (levelConfigs?.Length ?? 0) - 1;
+        public int MaxLevel => MinLevel + (levelConfigs?.Length ?? 0) - 1;
         /// <summary>
         /// For example with start 2 and three configs, levels 2 to 4 are valid.
         /// </summary>
