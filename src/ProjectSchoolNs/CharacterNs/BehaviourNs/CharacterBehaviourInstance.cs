@@ -343,7 +343,7 @@ namespace ProjectSchoolNs.CharacterNs.BehaviourNs
 
         /// <summary>
         /// Both node lists are cleared, so Init must run again before the instance is used. The
-        /// resettable and setup lists are left untouched.
+        /// resettable and setup lists are cleared as well.
         /// </summary>
         public void Release()
         {
@@ -357,6 +357,8 @@ namespace ProjectSchoolNs.CharacterNs.BehaviourNs
 
             nodeBehaviours.Clear();
             nodeBehaviourMap.Clear();
+            resettableNodeBehaviours.Clear();
+            characterBehaviorSetupFlowNodeBehaviours.Clear();
         }
 
         /// <summary>
@@ -390,6 +392,11 @@ namespace ProjectSchoolNs.CharacterNs.BehaviourNs
                 if (nodeBehaviour is IResettableNodeBehaviour resettableNodeBehaviour)
                 {
                     resettableNodeBehaviours.Add(resettableNodeBehaviour);
+                }
+
+                if (nodeBehaviour is ICharacterBehaviorSetupFlowNodeBehaviour setupFlowNodeBehaviour)
+                {
+                    characterBehaviorSetupFlowNodeBehaviours.Add(setupFlowNodeBehaviour);
                 }
 
                 if (nodeBehaviour is IBootableNodeBehaviour bootableNodeBehaviour)
