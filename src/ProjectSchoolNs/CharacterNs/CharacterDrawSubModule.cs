@@ -257,6 +257,7 @@ namespace ProjectSchoolNs.CharacterNs
             var local = Module<CameraModule>.Instance.MainControl.Zoom < 3;
             foreach (var item in _drawList)
             {
+                offset = item.Hosting != null && item.Hosting.curSlot != null ? item.Hosting.curSlot.GetOffset : defualtOffset;
                 DrawCharacterAppearanceV2(
                     item.CharacterInfo.FinalAppearance,
                     item.Position,
@@ -347,8 +348,8 @@ namespace ProjectSchoolNs.CharacterNs
 
         /// <summary>
         /// Same as DrawCharacterAppearance, with a hat added. DrawHead must come before DrawHair,
-        /// because hair replaces customData2 (the skin colour) with the hair colour. The hat and
-        /// attachments that follow inherit the hair colour.
+        /// because hair replaces customData2 (the skin colour) with the hair colour. A hat not
+        /// already drawn with the cloth, and the attachments that follow, inherit the hair colour.
         /// </summary>
         public static void DrawCharacterAppearanceV2(Appearance item, Vector4 pos, Vector4 rotation, int animation,
             Emote emote, bool detial)
@@ -362,7 +363,10 @@ namespace ProjectSchoolNs.CharacterNs
             {
                 DrawHead(ref item, emote, detial);
                 DrawHair(ref item);
-                DrawHat(ref item);
+                if (item.Suit > 0)
+                {
+                    DrawHat(ref item);
+                }
                 if (detial)
                 {
                     DrawAttachment(ref item);
@@ -494,14 +498,14 @@ namespace ProjectSchoolNs.CharacterNs
         }
 
         /// <summary>
-        /// headPart is used whatever GetHead returns. The eye and mouth are drawn only in detail
-        /// mode.
+        /// A head id that is not found draws no head, eye or mouth. The eye and mouth are drawn
+        /// only in detail mode.
         /// </summary>
         private static void DrawHead(ref Appearance appearance, Emote emote = Emote.Normal, bool detial = false)
         {
             if (!CanDrawHead) return;
 
-            CharacterPartSubModule.GetHead(appearance.Head, out CharacterHeadPart headPart);
+            if (!CharacterPartSubModule.GetHead(appearance.Head, out CharacterHeadPart headPart)) return;
             AddPartNoDrawer(headPart.Head, pos, key, customData, customData2, customData3, rot);
 
             if (!detial) return;
