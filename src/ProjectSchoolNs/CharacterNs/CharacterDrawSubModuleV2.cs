@@ -134,7 +134,7 @@ namespace ProjectSchoolNs.CharacterNs
             {
                 AddPart(tempHeadPart.Head, pos, key, customData, customData2, rot);
             }
-            if (detial)
+            if (detial && tempHeadPart != null)
             {
                 int id = 0;
                 if (CharacterPartSubModule.GetEye(appearance.Eye, out var tempEyeConfig))
