@@ -348,9 +348,9 @@ namespace ProjectSchoolNs.CharacterNs
 
         {
             var m = new Mesh();
-            // Baking with scale applied keeps the vertices in the renderer's local space, in the
+            // Baking without scale keeps the vertices in the renderer's local space, in the
             // same space as the bind pose computed below.
-            rendere.BakeMesh(m, true);
+            rendere.BakeMesh(m, false);
 
             var originalBoneWeights = rendere.sharedMesh.boneWeights;
             var newBoneWeights = new BoneWeight[originalBoneWeights.Length];
