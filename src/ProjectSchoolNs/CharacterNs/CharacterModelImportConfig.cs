@@ -22,7 +22,7 @@ namespace ProjectSchoolNs.CharacterNs
             {
                 if (item.name.EndsWith("Head"))
                 {
-                    HeadHeight = BonePrefab.transform.InverseTransformDirection(item.position).y;
+                    HeadHeight = BonePrefab.transform.InverseTransformPoint(item.position).y;
                 }
             }
         }
