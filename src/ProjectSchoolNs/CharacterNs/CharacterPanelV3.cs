@@ -228,11 +228,14 @@ namespace ProjectSchoolNs.CharacterNs
                     }
                 }
             }
-            foreach (var pair in CurrentConfig.ComparePairs)
+            if (CurrentConfig)
             {
-                if (pair.CharacterCompare is CharacterCompare_MeetCertificate)
+                foreach (var pair in CurrentConfig.ComparePairs)
                 {
-                    pair.Btn.gameObject.SetActive(true);
+                    if (pair.CharacterCompare is CharacterCompare_MeetCertificate)
+                    {
+                        pair.Btn.gameObject.SetActive(true);
+                    }
                 }
             }
         }
