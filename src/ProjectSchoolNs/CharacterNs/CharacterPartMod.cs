@@ -65,7 +65,7 @@ namespace ProjectSchoolNs.CharacterNs
             {
                 foreach (var part in PartItems)
                 {
-                    if (part.CharacterPart != null)
+                    if (part?.CharacterPart != null)
                     {
                         yield return part;
                     }
@@ -80,7 +80,7 @@ namespace ProjectSchoolNs.CharacterNs
             {
                 foreach (var item in PartItems)
                 {
-                    if (item.CharacterPart != null)
+                    if (item?.CharacterPart != null)
                     {
                         yield return item.CharacterPart;
                     }
@@ -180,7 +180,7 @@ namespace ProjectSchoolNs.CharacterNs
                 true, true, true);
             foreach (var partItem in PartItems)
             {
-                partItem.OnLoadedGameObject(processedGo);
+                partItem?.OnLoadedGameObject(processedGo);
             }
 
             // Clears the allocations before the unloader is destroyed, so destroying it does not
@@ -201,7 +201,7 @@ namespace ProjectSchoolNs.CharacterNs
             {
                 foreach (var partItem in partItems)
                 {
-                    partItem.Dispose();
+                    partItem?.Dispose();
                 }
 
                 partItems = null;
