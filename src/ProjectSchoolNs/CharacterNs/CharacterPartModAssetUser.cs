@@ -225,18 +225,18 @@ namespace ProjectSchoolNs.CharacterNs
                     64, atlas.SpecularMap.GetPixels());
                 foreach (var part in modAssets.GetValidParts())
                 {
-                    part.TextureOffset = currentOffset;
+                    part.TextureOffset = allOffset;
                 }
 
                 if (modAssets.CharacterPartGroup != null)
                 {
-                    modAssets.CharacterPartGroup.TextureOffset = currentOffset;
+                    modAssets.CharacterPartGroup.TextureOffset = allOffset;
                 }
 
                 currentOffset++;
                 allOffset++;
                 // Stops at 64 cells, 8x8, per 512x512 sheet. TextureOffset is the cell index
-                // within a sheet, so offset 0 repeats on every sheet.
+                // across all sheets, so offset / 64 gives the sheet.
                 if (currentOffset >= 64)
                 {
                     texArray.Add(assets);
