@@ -436,6 +436,8 @@ namespace ProjectSchoolNs.CharacterNs
                         character.SetJob(student);
                         student.Level = recruitableCharacterStudentItem.Level;
                         recruitableCharacterStudentItem.race.Load(student);
+                        if (conditionsR.TryGetValue(recruitableCharacterStudentItem.Condition, out var savedCondition))
+                            character.condition = savedCondition;
                         if (recruitableCharacterStudentItem.tagData!=null)
                         {
                             for (int i = 0; i < recruitableCharacterStudentItem.tagData.Length; i++)
