@@ -278,8 +278,8 @@ namespace ProjectSchoolNs.CharacterNs.MassesNs
         private static void WriteJob(MassesItem_PO massesItem_PO, CharacterEntity entity, Masses masses)
         {
             ProfessionItemEx.WriteJob(massesItem_PO, entity, masses);
-            // masses.config must be non-null here, otherwise saving throws.
-            massesItem_PO.configID = masses.config.id;
+            // A missing masses.config is written as the default id.
+            massesItem_PO.configID = masses.config?.id ?? 0;
         }
 
         private void ReadJob(Masses masses, MassesItem_PO massesItem)
