@@ -24,10 +24,9 @@ namespace ProjectSchoolNs.CharacterNs
 		public CharacterBehaviour.Empty outOnEndWaite;
 
 		/// <summary>
-		/// Never assigned in the code shown, so it keeps its default of false unless set some other
-		/// way.
+		/// Set in the inspector; when false (the default) the category list is used.
 		/// </summary>
-		private bool useCourseList;
+		[SerializeField] private bool useCourseList;
 
 		protected override ICharacterBehaviorNodeBehaviour OnCreateBehaviour(
 			ICharacterBehaviourGraphBehaviour characterBehaviourGraphBehaviour)
