@@ -41,6 +41,7 @@ namespace ProjectSchoolNs.CharacterNs
         {
             base.OnUnload();
             tmpCharacterEntity[0] = null;
+            npcCharacterEntities.Clear();
             npcMaps.Clear();
         }
 
