@@ -35,7 +35,12 @@ namespace ProjectSchoolNs.CharacterNs.PropertyNs
                     return 0;
                 }
 
-                var initValue = UnityEngine.Random.Range(definition.InitRange.x, definition.InitRange.y);
+                var initValue = Mathf.Clamp(UnityEngine.Random.Range(definition.InitRange.x, definition.InitRange.y), def.Range.x, def.Range.y);
+
+                if (def.IsInt)
+                {
+                    initValue = Mathf.RoundToInt(initValue);
+                }
     
                 items[id] = new ExtendedPropertyItem(id, initValue);
     
@@ -92,7 +97,12 @@ namespace ProjectSchoolNs.CharacterNs.PropertyNs
                     return 0;
                 }
 
-                var initValue = UnityEngine.Random.Range(definition.InitRange.x, definition.InitRange.y);
+                var initValue = Mathf.Clamp(UnityEngine.Random.Range(definition.InitRange.x, definition.InitRange.y), def.Range.x, def.Range.y);
+
+                if (def.IsInt)
+                {
+                    initValue = Mathf.RoundToInt(initValue);
+                }
     
                 items[id] = new ExtendedPropertyItem(id, initValue);
     
