@@ -224,14 +224,14 @@ namespace ProjectSchool.GameTests
             Assert.True(RunUntilOpened(4205), string.Join(",", opened));
         }
 
-        // Eight students in a school with nothing to eat or drink: the reputation, their average satisfaction, falls a rank at
+        // Sixteen students in a school with nothing to eat or drink: the reputation, the school's average satisfaction, falls a rank at
         // a time as they grow hungry and thirsty, and rises a rank whenever a need passes; each rank's talk block takes the
         // last one's place. At the lowest rank its director event is queued, and taken back when the rank rises before its
         // delay: the event's tip (4207) comes only once the rank has stayed lowest for the whole delay.
         static void Reputation()
         {
             Play.NewGame();
-            for (int i = 0; i < 8; i++) Play.RecruitStudent();
+            for (int i = 0; i < 16; i++) Play.RecruitStudent();
             CloseTheMilestones();
             var influence = Module<ProjectSchoolNs.InfluenceNs.InfluenceModule>.Instance;
             var config = influence.Config;

@@ -63,9 +63,9 @@ namespace ProjectSchoolNs.CharacterNs.SatisfactionNs
 		{
 			get
 			{
-				// The divisor counts students and teachers only, while TotalEmployeeSatisfaction
-				// also includes other staff.
+				// The divisor counts students, teachers and other staff, matching the totals.
 				int cnt = Module<CharacterModule>.Instance.StudentSubModule.studentList.Count + Module<CharacterModule>.Instance.TeacherSubModule.teacherList.Count;
+				cnt += Module<CharacterModule>.Instance.OtherStaffSubModule.staffList.Count;
 				if (cnt != 0)
 				{
 					return (TotalEmployeeSatisfaction + TotalStudentSatisfaction) / cnt;
@@ -501,9 +501,9 @@ namespace ProjectSchoolNs.CharacterNs.SatisfactionNs
 			{
 				characters.Remove(character); 
 			}
-			// Removing the id from changedGuid means this id will not trigger an event recheck on
-			// the next flush.
-			changedGuid.Remove(id);
+			// Adding the id to changedGuid means this id will trigger an event recheck on the
+			// next flush.
+			changedGuid.Add(id);
 			modifyerIsChanged = true;
 		}
 		
