@@ -281,16 +281,16 @@ namespace ProjectSchoolNs.CharacterNs
                 switch (type)
                 {
                     case CategoryType.science:
-                        this.Science += value;
+                        this.Science = value;
                         break;
                     case CategoryType.culture:
-                        this.Culture += value;
+                        this.Culture = value;
                         break;
                     case CategoryType.sports:
-                        this.Sports += value;
+                        this.Sports = value;
                         break;
                     case CategoryType.arts:
-                        this.Arts += value;
+                        this.Arts = value;
                         break;
                 }
             }
@@ -327,16 +327,16 @@ namespace ProjectSchoolNs.CharacterNs
                 switch (type)
                 {
                     case 0:
-                        this.Science += value;
+                        this.Science = value;
                         break;
                     case 1:
-                        this.Culture += value;
+                        this.Culture = value;
                         break;
                     case 2:
-                        this.Sports += value;
+                        this.Sports = value;
                         break;
                     case 3:
-                        this.Arts += value;
+                        this.Arts = value;
                         break;
                 }
             }
