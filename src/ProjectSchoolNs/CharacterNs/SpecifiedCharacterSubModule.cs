@@ -191,12 +191,13 @@ namespace ProjectSchoolNs.CharacterNs
         }
 
         /// <summary>
-        /// Only the name-keyed lists are cleared. The id lookups keep their entries.
+        /// Only the name-keyed lists and the new-game queue are cleared. The id lookups keep their entries.
         /// </summary>
         protected override void OnUnload()
         {
             CharacterEntityList.Clear();
             CharacterList.Clear();
+            newGameToAdd.Clear();
             base.OnUnload();
         }
 
