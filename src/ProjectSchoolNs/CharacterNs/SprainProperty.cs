@@ -55,15 +55,14 @@ namespace ProjectSchoolNs.CharacterNs
 
         public void CalcAnimation(List<CharacterAnimationStateWeight> characterStateAnimationWeights)
         {
-            // Above the threshold the first branch wins, so disabled2 plays only when the range
-            // maximum is at or below the threshold.
-            if (this.value > this.SatisfactionThreshold)
-            {
-                CharacterAnimationStateConfigElementUtil.AddStateByValue(characterStateAnimationWeights, CharacterAnimationState.disabled1, 1);
-            }
-            else if (this.value >= this.config.propertyRange.y)
+            // At the range maximum disabled2 plays; otherwise above the threshold disabled1 plays.
+            if (this.value >= this.config.propertyRange.y)
             {
                 CharacterAnimationStateConfigElementUtil.AddStateByValue(characterStateAnimationWeights, CharacterAnimationState.disabled2, 1);
+            }
+            else if (this.value > this.SatisfactionThreshold)
+            {
+                CharacterAnimationStateConfigElementUtil.AddStateByValue(characterStateAnimationWeights, CharacterAnimationState.disabled1, 1);
             }
         }
     }
