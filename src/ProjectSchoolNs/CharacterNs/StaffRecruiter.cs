@@ -532,7 +532,7 @@ namespace ProjectSchoolNs.CharacterNs
                 // about races/(races+great). Once a notable candidate is picked, every remaining
                 // slot in this batch uses regular races, so at most one notable candidate per
                 // batch.
-                if (pickSpecific || UnityEngine.Random.Range(0, racesWeightSum + greatConfigSum) <= racesWeightSum)
+                if (pickSpecific || fisrtTeacher || UnityEngine.Random.Range(0, racesWeightSum + greatConfigSum) <= racesWeightSum)
                 {
                     List<RandomListItem<T>> list = generationLevel.races;
                     if (fisrtTeacher)
