@@ -266,14 +266,14 @@ namespace ProjectSchoolNs.CharacterNs
         public float AddKnowledge(long courseId, float knowledgeValue, bool syncProperty = true, bool notifyChanged = true)
         {
             if (knowledgeValue <= 0f) return 0f;
-            // The first gain for a course returns before the sync step, and so does a gain on a
-            // course under capacity; SecondProperty is only resynced here when the course was
-            // already full and nothing was added.
+            // SecondProperty is resynced after every gain, or after none, when syncProperty is
+            // set.
+            float added = 0f;
             if (!Knowledge.TryGetValue(courseId, out var progress))
             {
                 progress = new SubjectProgress(courseId, knowledgeValue);
                 Knowledge[courseId] = progress;
-                return progress.KnowledgeValue;
+                added = progress.KnowledgeValue;
             }
             else
             {
@@ -284,14 +284,14 @@ namespace ProjectSchoolNs.CharacterNs
                 {
                     float oldValue = progress.KnowledgeValue;
                     progress.AddKnowledgeValue(knowledgeValue);
-                    return progress.KnowledgeValue - oldValue;
+                    added = progress.KnowledgeValue - oldValue;
                 }
             }
             if (syncProperty)
             {
                 SyncSecondProperty(notifyChanged);
             }
-            return 0f;
+            return added;
         }
 
         public float AddKnowledgeAndShowIcon(Course course, float knowledgeValue)
@@ -384,14 +384,14 @@ namespace ProjectSchoolNs.CharacterNs
         public float AddKnowledge(Course course, float knowledgeValue, bool syncProperty = true, bool notifyChanged = true)
         {
             if (knowledgeValue <= 0f) return 0f;
-            // The first gain for a course returns before the sync step, and so does a gain on a
-            // course under capacity; SecondProperty is only resynced here when the course was
-            // already full and nothing was added.
+            // SecondProperty is resynced after every gain, or after none, when syncProperty is
+            // set.
+            float added = 0f;
             if (!Knowledge.TryGetValue(course.Id, out var progress))
             {
                 progress = new SubjectProgress(course, knowledgeValue);
                 Knowledge[course.Id] = progress;
-                return progress.KnowledgeValue;
+                added = progress.KnowledgeValue;
             }
             else
             {
@@ -399,14 +399,14 @@ namespace ProjectSchoolNs.CharacterNs
                 {
                     float oldValue = progress.KnowledgeValue;
                     progress.AddKnowledgeValue(knowledgeValue);
-                    return progress.KnowledgeValue - oldValue;
+                    added = progress.KnowledgeValue - oldValue;
                 }
             }
             if (syncProperty)
             {
                 SyncSecondProperty(notifyChanged);
             }
-            return 0f;
+            return added;
         }
 
         public bool AddKnowledge(List<CourseIdValuePair> modifyList, bool showIcon = true)
