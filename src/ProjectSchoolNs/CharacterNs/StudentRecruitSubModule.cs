@@ -626,9 +626,10 @@ namespace ProjectSchoolNs.CharacterNs
 
                 character.AddTag(tag.tag);
 
-                // appearance must hold at least count entries. When both gendered configs are set,
-                // the result is overwritten below by the appearance for the student's sex.
-                character.Appearance = appearance[i];
+                // appearance must hold at least count entries unless both gendered configs are set,
+                // in which case the appearance for the student's sex is generated below instead.
+                if (maleappearance == null || femaleappearance == null)
+                    character.Appearance = appearance[i];
 
                 if (maleappearance != null && femaleappearance != null)
                 {
