@@ -934,6 +934,8 @@ namespace ProjectSchoolNs.CharacterNs
 
         void IArchiveableModule.OnLoadArchive(ArchiveContext archiveContext)
         {
+            GraduateAppearanceList.Clear();
+            majorCompleteDict.Clear();
             if (archiveContext.IsNewArchive)
             {
                 return;
