@@ -56,15 +56,15 @@ namespace ProjectSchoolNs.CharacterNs
 
         protected override void UpdateValue(float deltaTime)
         {
-            // Non-staff lose this trait; a null job passes this check, yet the next line
-            // dereferences the job.
+            // Non-staff lose this trait; a null job passes this check and is treated as having
+            // no job slot.
             if (this.characterEntity.CharacterInfo.Job != null && (this.characterEntity.CharacterInfo.Job as Staff) == null)
             {
                 this.isDestroy = true;
                 return;
             }
 
-            Zennerix.OrganizationSystem.JobSlot jobSlot = this.characterEntity.CharacterInfo.Job.MainJobSlot;
+            Zennerix.OrganizationSystem.JobSlot jobSlot = this.characterEntity.CharacterInfo.Job?.MainJobSlot;
 
             // A missing WorkStress trait means a neutral factor of 1.
             if (this.characterEntity.TryGetCharacterCustomProperty(CharacterCustomPropertyType.WorkStress, out WorkStress WS))
