@@ -51,6 +51,10 @@ namespace ProjectSchoolNs
         // 填装，填入
         public override void SetData(object data)
         {
+            if (character != null && character.Job is Staff previousStaff)
+            {
+                previousStaff.onsalaryChanged -= RefreshSalary;
+            }
             // Base setup runs before the type checks, so it always sees the raw object that was
             // passed in.
             base.SetData(data);
