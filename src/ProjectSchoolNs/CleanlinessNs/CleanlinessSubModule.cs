@@ -226,6 +226,10 @@ namespace ProjectSchoolNs.CleanlinessNs
             // stored as a 3D texture of 64x8 with depth 64.
             readBackData = new float[x * y * z];
             SetDataList = new Dictionary<Vector3Int, CleanData>(x * y * z);
+            if (CleanlinessLayout)
+            {
+                DestroyImmediate(CleanlinessLayout, true);
+            }
             CleanlinessLayout = new RenderTexture(x, y, 0, RenderTextureFormat.ARGBFloat);
             // Random write is required because the SetCleanlinessData kernel writes into this
             // texture.
