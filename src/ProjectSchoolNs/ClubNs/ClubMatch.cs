@@ -247,6 +247,8 @@ namespace ProjectSchoolNs.ClubNs
             club.ApplyFurniturePO();
 
             win = scores.x > scores.y;
+            if (rival == null)
+                return;
             // The reward is cloned before the club's recommend point bonus is added, so the
             // rival's stored reward stays unchanged.
             var reward = rival.GetReward(win).Clone();
