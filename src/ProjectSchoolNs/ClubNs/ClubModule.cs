@@ -514,10 +514,14 @@ namespace ProjectSchoolNs.ClubNs
 
         public void ShutdownClubWidget(ClubWidget clubWidget)
         {
-            // This removes from clubDict by the organization template id, while the other lookups
-            // key clubDict by config.id. The club is dropped from the dictionary before Shutdown
-            // runs.
-            if (!clubDict.Remove(clubWidget.organization.TemplateId, out var club))
+            // The club is found by the config.id through the organization template id, as the
+            // other lookups do; it stays in clubDict, so a rebuilt widget registers with it again.
+            if (!organizationClubConfigDict.TryGetValue(clubWidget.organization.TemplateId, out var config))
+            {
+                return;
+            }
+
+            if (!clubDict.TryGetValue(config.id, out var club))
             {
                 return;
             }
