@@ -184,15 +184,13 @@ namespace ProjectSchoolNs.ClubNs
         /// </summary>
         public ValueTuple<int, int> GetLevel(float v, float[] levels)
         {
-            int maxLevel = levels.Length;
+            // At most five tiers, as many as the level ranks and colours show; a longer table
+            // still rates the value, and a value past its fourth threshold gets the fifth tier.
+            int maxLevel = Mathf.Min(levels.Length, 5);
             // An empty or single-entry table always reports (1,1) and ignores the value.
             if (maxLevel <= 1)
             {
                 return new ValueTuple<int, int>(1, 1);
-            }
-            else if (maxLevel >= 6)
-            {
-                return new ValueTuple<int, int>(5, 5);
             }
             int level = 1;
             for(int i = 0; i < levels.Length; i++)
@@ -214,14 +212,10 @@ namespace ProjectSchoolNs.ClubNs
         /// </summary>
         public ValueTuple<int, int> GetLevel(int v, int[] levels)
         {
-            int maxLevel = levels.Length;
+            int maxLevel = Mathf.Min(levels.Length, 5);
             if (maxLevel <= 1)
             {
                 return new ValueTuple<int, int>(1, 1);
-            }
-            else if (maxLevel >= 6)
-            {
-                return new ValueTuple<int, int>(5, 5);
             }
             int level = 1;
             for (int i = 0; i < levels.Length; i++)
