@@ -655,10 +655,11 @@ namespace ProjectSchoolNs.ClubNs
         // 初始化默认历史赛区数据
         protected virtual void InitDefaultMatchSchools(MatchSpot spot)
         {
-            // Fake rival schools are taken from configs whose spot equals the club level, not this
-            // spot's index. One school is drawn per score range until the ids run out. Friendly
+            // Fake rival schools are taken from configs whose spot equals this spot's index. One
+            // school is drawn per score range until the ids run out. Friendly
             // schools then overwrite the ids at their one-based rank, which needs sorting first.
             spot.schools.Clear();
+            var spotEnum = (MatchSpotEnum)Array.IndexOf(Spots, spot);
 
             using (CollectionPool.GetCollectionScope<List<long>>(out var tempIdCache))
             {
@@ -667,7 +668,7 @@ namespace ProjectSchoolNs.ClubNs
                     var fakeSchoolRanks = clubConfig.fakeSchoolRanks;
                     foreach (var element in fakeSchoolRanks)
                     {
-                        if (element.spot == (MatchSpotEnum)this.Level)
+                        if (element.spot == spotEnum)
                         {
                             tempIdCache.Add(element.schoolID);
                         }
@@ -693,7 +694,7 @@ namespace ProjectSchoolNs.ClubNs
                 foreach (var element in this.clubConfig.friendlySchoolRanks)
                 {
                     // 覆盖临时数据
-                    if (element.spot == (MatchSpotEnum)Level && spot.schools.TryGetValue(element.rank - 1, out var value2))
+                    if (element.spot == spotEnum && spot.schools.TryGetValue(element.rank - 1, out var value2))
                     {
                         // 将院校指定为好友院校
                         value2.schoolID = element.schoolID;
