@@ -81,7 +81,7 @@ namespace ProjectSchoolNs.ClubNs.CustomNs
         {
             if (eventCircleInstance)
             {
-                Object.Destroy(eventCircleInstance);
+                Object.Destroy(eventCircleInstance.gameObject);
                 eventCircleInstance = null;
             }
             Game = null;
