@@ -85,12 +85,13 @@ namespace ProjectSchoolNs.ClubNs.MusicClubNs
                     continue;
 
                 var musicScoreCategory = GetMusicScoreCategory(musicScore);
-                // A runtime whose category changed is unregistered but left in the variable, so it
-                // is reused below rather than rebuilt.
+                // A runtime whose category changed is unregistered and cleared from the variable, so
+                // it is rebuilt below with the new category.
                 if (strategyCategoryRuntimes.Remove(musicScore.Id, out var musicScoreCategoryRuntime)
                     && musicScoreCategory != musicScoreCategoryRuntime.StrategyCategory)
                 {
                     Module<ClubModule>.Instance.UnregisterStrategyCategoryRuntime(musicScoreCategoryRuntime);
+                    musicScoreCategoryRuntime = null;
                 }
 
                 if (musicScoreCategoryRuntime == null)
@@ -112,10 +113,11 @@ namespace ProjectSchoolNs.ClubNs.MusicClubNs
             strategyCategoryRuntimes.Clear();
 
             using var table2 = CollectionPool.GetCollectionScope(out List<IClubStrategyCategoryRuntime> list);
-            // Runtimes already in StrategyCategoryRuntimes are kept, and new ones are added only
-            // when their Id is not there yet.
+            // Runtimes already in StrategyCategoryRuntimes are kept unless they are score runtimes
+            // no longer current, and new ones are added only when their Id is not there yet.
             if (StrategyCategoryRuntimes != null)
-                list.AddRange(StrategyCategoryRuntimes);
+                list.AddRange(StrategyCategoryRuntimes.Where(t => t is not MusicClubStrategyCategoryRuntime runtime
+                    || this.strategyCategoryRuntimes.ContainsValue(runtime)));
             
             foreach (var (id, musicScoreCategoryRuntime) in this.strategyCategoryRuntimes)
             {
