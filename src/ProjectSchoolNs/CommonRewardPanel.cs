@@ -192,6 +192,7 @@ namespace ProjectSchoolNs
                                 unlockItem.item.CreateUIItem(unlockItemContainer);
                                 break;
                             case UnlockFurnitureEvent unlockFurniture:
+                                ItemRoot.SetActive(true);
                                 unlockFurniture.CreateUIItem(ItemContainer);
                                 break;
                             default:
