@@ -39,6 +39,8 @@ namespace ProjectSchoolNs
         
         void Awake()
         {
+            if (selectMaxIndex == -1 && Selections != null)
+                selectMaxIndex = Selections.Length - 1;
             SetSelection(CurrentSelection, false);
         }
 
