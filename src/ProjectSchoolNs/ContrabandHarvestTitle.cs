@@ -160,6 +160,10 @@ namespace ProjectSchoolNs
         }
         private void OnDestroy()
         {
+            if (securityDoor)
+            {
+                securityDoor.OnHarvestChanged -= RefreshData;
+            }
             onDestroy?.Invoke();
         }
     }
