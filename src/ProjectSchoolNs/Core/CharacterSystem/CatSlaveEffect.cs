@@ -11,12 +11,16 @@ namespace ProjectSchoolNs.Core.CharacterSystem
         public override void OnTick(Zennerix.CharacterSystem.CharacterEntity character)
         {
             if (character.Job is not CharacterNs.Teacher teacher) return;
-            modifier ??= new MathFloatPropertyModifier()
+            if (modifier == null)
             {
-                Type = MathFloatPropertyModifier.MathType.Add
-            };
-            teacher.TeachingAbility.RegisterModifier(modifier);
+                modifier = new MathFloatPropertyModifier()
+                {
+                    Type = MathFloatPropertyModifier.MathType.Add
+                };
+                teacher.TeachingAbility.RegisterModifier(modifier);
+            }
             OnCatListChange();
+            Module<CharacterNs.CharacterModule>.Instance.CatSubModule.onCatListChange -= OnCatListChange;
             Module<CharacterNs.CharacterModule>.Instance.CatSubModule.onCatListChange += OnCatListChange;
         }
 
@@ -24,6 +28,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
         {
             if (character.Job is not CharacterNs.Teacher teacher) return;
             teacher.TeachingAbility.UnregisterModifier(modifier);
+            modifier = null;
             Module<CharacterNs.CharacterModule>.Instance.CatSubModule.onCatListChange -= OnCatListChange;
         }
         private void OnCatListChange()
