@@ -47,9 +47,10 @@ namespace ProjectSchoolNs.Core.CharacterSystem
 
         public override void OnTick(CharacterEntity character)
         {
-            // Only the first tick registers the multiplier. Later ticks return here, so the rate
-            // is applied once no matter how often OnTick runs.
-            if (floatPropertyModifier != null) return;
+            // Only the first tick that finds the property registers the multiplier. Later ticks
+            // return here, so the rate is applied once no matter how often OnTick runs.
+            if (floatPropertyModifier != null
+                || !character.TryGetCharacterCustomProperty(propertyType, out CharacterNs.ICharacterCustomProperty cProperty)) return;
 
             floatPropertyModifier = new MathFloatPropertyModifier()
             {
@@ -57,19 +58,18 @@ namespace ProjectSchoolNs.Core.CharacterSystem
                 Value = rate
             };
             
-            if (character.TryGetCharacterCustomProperty(propertyType, out CharacterNs.ICharacterCustomProperty cProperty))
-                cProperty.SelfValueRateFactor.RegisterModifier(floatPropertyModifier);
+            cProperty.SelfValueRateFactor.RegisterModifier(floatPropertyModifier);
         }
 
         public override void OnEnd(CharacterEntity character)
         {
-            // No modifier exists if OnTick never ran, so there is nothing to unregister. The field
-            // is not reset, so after OnEnd a later OnTick returns early and does not register
-            // again.
+            // No modifier exists if no tick registered one, so there is nothing to unregister. The field
+            // is reset, so after OnEnd a later OnTick registers again.
             if (floatPropertyModifier == null) return;
 
             if (character.TryGetCharacterCustomProperty(propertyType, out CharacterNs.ICharacterCustomProperty cProperty))
                 cProperty.SelfValueRateFactor.UnregisterModifier(floatPropertyModifier);
+            floatPropertyModifier = null;
         }
 
         public override string GetInfo()
@@ -276,8 +276,9 @@ namespace ProjectSchoolNs.Core.CharacterSystem
         public override void OnTick(CharacterEntity character)
         {
             this.character = character;
-            // This handler is added on every tick without removing it first, so repeated ticks
-            // stack handlers. OnEnd removes only one of them.
+            // The handler is removed before it is added, so repeated ticks leave exactly one
+            // handler attached, which OnEnd removes.
+            character.CharacterInfo.OnSatisfactionChanged -= Check;
             character.CharacterInfo.OnSatisfactionChanged += Check;
         }
 
@@ -340,6 +341,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
         public override void OnTick(CharacterEntity character)
         {
             this.character = character;
+            character.CharacterInfo.OnSatisfactionChanged -= Check;
             character.CharacterInfo.OnSatisfactionChanged += Check;
         }
 
@@ -587,8 +589,10 @@ namespace ProjectSchoolNs.Core.CharacterSystem
 
         public override void OnTick(CharacterEntity character)
         {
-            // A new modifier is created on every tick, so OnEnd only unregisters the one from the
-            // latest tick. The fractional part of value is truncated, so 2.9 adds 2.
+            // A new modifier replaces the previous one on every tick, so OnEnd unregisters the one
+            // from the latest tick. The fractional part of value is truncated, so 2.9 adds 2.
+            if (modifier != null)
+                character.GetOrCreateServiceUsageProperty(servideID).UnregisterModifier(modifier);
             modifier = new MathIntPropertyModifier()
             {
                 Type = MathIntPropertyModifier.MathType.Add,
