@@ -110,7 +110,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
             float delta = Mathf.Abs(r - value);
             if (delta < 1)
             {
-                return value + Mathf.Sign(r - value);
+                return delta == 0 ? value : value + Mathf.Sign(r - value);
             }
             else
             {
