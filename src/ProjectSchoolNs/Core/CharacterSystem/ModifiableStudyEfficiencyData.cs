@@ -40,9 +40,8 @@ namespace ProjectSchoolNs.Core.CharacterSystem
 
         public override string GetValueText()
         {
-            // The shown number comes from the base value field, not from Value; a factor of 1.2
-            // there reads "120%".
-            return (this.value * 100).ToString() + "%";
+            // The shown number comes from Value, the applied factor; a factor of 1.2 reads "120%".
+            return (Value * 100).ToString() + "%";
         }
 
         public override Sprite GetIcon()
