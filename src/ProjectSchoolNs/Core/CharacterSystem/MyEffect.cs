@@ -122,7 +122,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
         public override void OnEnd(CharacterEntity character)
         {
             base.OnEnd(character);
-            HandleAll(false);
+            SetOrg(org, false);
         }
 
         void OnRoomAddFurniture(FurnitureInstance furniture) => HandleFurniture(furniture, true);
@@ -282,6 +282,12 @@ namespace ProjectSchoolNs.Core.CharacterSystem
 
         public override void OnEnd(CharacterEntity character)
         {
+            if (awa)
+            {
+                SetOrg(awa, false);
+                awa = null;
+            }
+
             if (profession == null)
             {
                 return;
@@ -416,6 +422,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
     public class BuildingPriceEffect : RegulatorUnderlingEffect
     {
         private MathFloatPropertyModifier modifier;
+        private bool isRegistered;
 
         /// <summary>
         /// The modifier is created without a Value, so its amount is set only by the subordinate
@@ -428,13 +435,18 @@ namespace ProjectSchoolNs.Core.CharacterSystem
                 Type = MathFloatPropertyModifier.MathType.Addition,
             };
 
-            Module<MapModule>.Instance.BuildingSubModule.deltaPriceProperty.RegisterModifier(modifier);
+            if (!isRegistered)
+            {
+                isRegistered = true;
+                Module<MapModule>.Instance.BuildingSubModule.deltaPriceProperty.RegisterModifier(modifier);
+            }
             base.OnTick(character);
         }
 
         public override void OnEnd(CharacterEntity character)
         {
             Module<MapModule>.Instance.BuildingSubModule.deltaPriceProperty.UnregisterModifier(modifier);
+            isRegistered = false;
             base.OnEnd(character);
         }
 
@@ -453,6 +465,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
     {
         public bool all;
         public PlaceableBase.UIPanelType type;
+        private bool isRegistered;
         
         private MathFloatPropertyModifier modifier;
 
@@ -463,18 +476,22 @@ namespace ProjectSchoolNs.Core.CharacterSystem
                 Type = MathFloatPropertyModifier.MathType.Addition,
             };
 
-            if (all)
+            if (!isRegistered)
             {
-                foreach (var value in Module<MapModule>.Instance.MapFurnitureSubModule.deltaPriceDict.Values)
+                isRegistered = true;
+                if (all)
                 {
-                    value.RegisterModifier(modifier);
+                    foreach (var value in Module<MapModule>.Instance.MapFurnitureSubModule.deltaPriceDict.Values)
+                    {
+                        value.RegisterModifier(modifier);
+                    }
                 }
-            }
-            else
-            {
-                var dict = Module<MapModule>.Instance.MapFurnitureSubModule.deltaPriceDict;
-                // A panel type with no entry in the dictionary is skipped instead of throwing.
-                dict.GetValueOrDefault(type)?.RegisterModifier(modifier);
+                else
+                {
+                    var dict = Module<MapModule>.Instance.MapFurnitureSubModule.deltaPriceDict;
+                    // A panel type with no entry in the dictionary is skipped instead of throwing.
+                    dict.GetValueOrDefault(type)?.RegisterModifier(modifier);
+                }
             }
             
             base.OnTick(character);
@@ -494,6 +511,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
                 var dict = Module<MapModule>.Instance.MapFurnitureSubModule.deltaPriceDict;
                 dict.GetValueOrDefault(type)?.UnregisterModifier(modifier);
             }
+            isRegistered = false;
             
             base.OnEnd(character);
         }
@@ -514,6 +532,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
         public bool all;
         [FacilitySelector]
         public long[] faciliies;
+        private bool isRegistered;
 
         private MathFloatPropertyModifier modifier;
 
@@ -524,18 +543,22 @@ namespace ProjectSchoolNs.Core.CharacterSystem
                 Type = MathFloatPropertyModifier.MathType.Addition,
             };
 
-            if (all)
+            if (!isRegistered)
             {
-                Module<MapModule>.Instance.FacilitySubModule.globalDeltaPriceProperty.RegisterModifier(modifier);
-            }
-            else if (faciliies != null)
-            {
-                foreach (var facility in faciliies)
+                isRegistered = true;
+                if (all)
                 {
-                    // GetOrAddNew creates the per-facility price property if it is missing, so the
-                    // modifier is attached even before that facility has any entry.
-                    var v = Module<MapModule>.Instance.FacilitySubModule.deltaPriceDict.GetOrAddNew(facility);
-                    v.RegisterModifier(modifier);
+                    Module<MapModule>.Instance.FacilitySubModule.globalDeltaPriceProperty.RegisterModifier(modifier);
+                }
+                else if (faciliies != null)
+                {
+                    foreach (var facility in faciliies)
+                    {
+                        // GetOrAddNew creates the per-facility price property if it is missing, so the
+                        // modifier is attached even before that facility has any entry.
+                        var v = Module<MapModule>.Instance.FacilitySubModule.deltaPriceDict.GetOrAddNew(facility);
+                        v.RegisterModifier(modifier);
+                    }
                 }
             }
 
@@ -556,6 +579,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
                     v.UnregisterModifier(modifier);
                 }
             }
+            isRegistered = false;
 
             base.OnEnd(character);
         }
