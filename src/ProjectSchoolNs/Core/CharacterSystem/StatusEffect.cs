@@ -19,7 +19,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
 
         public override string GetInfo()
         {
-            return tickeffect.getEventMessage();
+            return tickeffect != null ? tickeffect.getEventMessage() : null;
         }
 
         public override Sprite GetIcon()
@@ -58,18 +58,18 @@ namespace ProjectSchoolNs.Core.CharacterSystem
         private CharacterEntity character;
 
         /// <summary>
-        /// Subscribes on every tick without unsubscribing first, so repeated ticks add duplicate
-        /// handlers and one exam runs the roll more than once.
+        /// Subscribes on every tick after unsubscribing first, so repeated ticks keep a single
+        /// handler and one exam runs the roll once.
         /// </summary>
         public override void OnTick(CharacterEntity character)
         {
             this.character = character;
+            Module<ExaminationModule>.Instance.OnExamCompletedBeforeSave -= OnExamEnd;
             Module<ExaminationModule>.Instance.OnExamCompletedBeforeSave += OnExamEnd;
         }
 
         /// <summary>
-        /// One removal drops only one subscription, so extra handlers from repeated ticks stay
-        /// attached.
+        /// Removes the single subscription kept by the ticks.
         /// </summary>
         public override void OnEnd(CharacterEntity character)
         {
