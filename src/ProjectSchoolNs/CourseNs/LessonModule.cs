@@ -2813,6 +2813,7 @@ namespace ProjectSchoolNs.CourseNs
                 float maxValue = float.MinValue;
                 CategoryType maxValue1 = CategoryType.science;
                 int index = NormalCategoryIndex2SlotIndex(res.Count);
+                Array.Clear(ints, 0, ints.Length);
                 foreach (var curClass in checkList)
                 {
                     if (!TryGetClassLessonPlanFromClass(curClass, out ClassLessonPlan classLessonPlan))
