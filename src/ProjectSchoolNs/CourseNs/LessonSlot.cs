@@ -92,6 +92,10 @@ namespace ProjectSchoolNs.CourseNs
                 {
                     this.CheckToStopLesson();
                 }
+                if (this.designatedCourse != null)
+                {
+                    Module<LessonModule>.Instance.RecycleCourse(this.designatedCourse);
+                }
                 this.isSet = true;
                 this.isCategory = false;
                 this.designatedCourse = course;
@@ -115,7 +119,7 @@ namespace ProjectSchoolNs.CourseNs
             /// </summary>
             public void SetCategory(CategoryType categoryType, bool checkToStartLesson = false)
             {
-                if (this.isSet && this.categoryType == categoryType)
+                if (this.isSet && this.isCategory && this.categoryType == categoryType)
                 {
                     return;
                 }
@@ -448,7 +452,8 @@ namespace ProjectSchoolNs.CourseNs
                 }
                 if (!simpleLessonSlot.IsSet)
                 {
-                    this.SetDefault(false, true, false);
+                    this.SetDefault(true, true, checkToStartLesson);
+                    return;
                 }
                 this.CheckToStopLesson();
                 this.isSet = simpleLessonSlot.IsSet;
