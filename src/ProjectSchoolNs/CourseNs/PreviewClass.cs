@@ -123,7 +123,7 @@ namespace ProjectSchoolNs.CourseNs
             // Picks the first course in the category the class has not yet finished, or null when
             // all are done.
             var course = GetCategoryCourseByClass(lessonSlotLayer.CategoryType);
-            if (!CheckCanSart(lessonSlotLayer, course))
+            if (course == null || !CheckCanSart(lessonSlotLayer, course))
             {
                 return;
             }
@@ -224,6 +224,7 @@ namespace ProjectSchoolNs.CourseNs
         {
             var courseList = Module<LessonModule>.Instance.GetCourseListFromCatgory(categoryType);
             if (courseList == null || courseList.Count == 0) return null;
+            StartIndex = 0;
             // Once the cursor has passed every course of the category, nothing is left to teach.
             if (StartIndex >= courseList.Count)
             {
