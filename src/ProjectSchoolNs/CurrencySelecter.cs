@@ -32,8 +32,10 @@ namespace ProjectSchoolNs
             this.maxValue = maxValue;
             this.current = currentValue;
             pointHander.SetData(currentValue, OnValueChanged, GetMinMaxValue);
-            // Listeners are added again on each SetData call.
+            // Listeners are replaced on each SetData call so each is registered once.
+            apply.onClick.RemoveListener(Apply);
             apply.onClick.AddListener(Apply);
+            cancel.onClick.RemoveListener(Cancel);
             cancel.onClick.AddListener(Cancel);
         }
 
