@@ -235,7 +235,7 @@ namespace ProjectSchoolNs
             {
                 Module<CameraModule>.Instance.MainControl.Transform.position = EndCameraPos;
                 Module<CameraModule>.Instance.MainControl.Transform.rotation = Quaternion.identity;
-                Module<CameraModule>.Instance.MainControl.Camera.transform.position = Vector3.zero;
+                Module<CameraModule>.Instance.MainControl.Camera.transform.localPosition = Vector3.zero;
                 Module<CameraModule>.Instance.MainControl.SetCameraRotate(EndCameraRotState);
                 Module<CameraModule>.Instance.MainControl.Zoom = EndCameraZoon;
                 // This cast requires the main control to be a PixelCameraController, or it throws.
