@@ -266,10 +266,11 @@ namespace ProjectSchoolNs.DisasterNs.EarthquakeNs
                 currentMagnitude = TargetMagnitude * config.MagnitudeCurve.Evaluate(progress / duration);
                 camera = (PixelCameraController)Module<CameraModule>.Instance.MainControl;
                 camera.pixelCamera.offset = new Vector3(0, noise * currentMagnitude * config.shakeSize, 0);
-                // Alerts and damage still run once more on the frame that ends the quake.
+                // Alerts and damage do not run on the frame that ends the quake.
                 if (progress >= duration)
                 {
                     EndEarthquake();
+                    return;
                 }
 
                 UpdateAlert(dt);
