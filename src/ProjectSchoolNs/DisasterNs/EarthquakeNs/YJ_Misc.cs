@@ -726,7 +726,10 @@ namespace ProjectSchoolNs.CutSceneNs
             // While the game clock is paused the timeline is not evaluated, so the cutscene stops
             // with it.
             if (Module<TimeModule>.Instance.IsTimePause) return;
+            playableDirector.time += Time.deltaTime;
             playableDirector.Evaluate();
+            if (playableDirector.extrapolationMode == DirectorWrapMode.None && playableDirector.time >= playableDirector.duration)
+                playableDirector.Stop();
         }
 
 
