@@ -174,14 +174,13 @@ namespace ProjectSchoolNs.DispatchNs
                 return;
             }
 
-            // Only the first task belonging to the removed class is broken; returning right away
-            // also avoids iterating taskDic after it has been changed.
-            foreach (var (dispatchTarget, dispatchTask) in taskDic)
+            // Every task belonging to the removed class is broken; a copy of taskDic is iterated
+            // so removing tasks does not change the collection being walked.
+            foreach (var (dispatchTarget, dispatchTask) in taskDic.ToList())
             {
                 if (dispatchTask._class == curClass)
                 {
                     BreakDispatchV2(dispatchTarget, dispatchTask);
-                    return;
                 }
             }
         }
