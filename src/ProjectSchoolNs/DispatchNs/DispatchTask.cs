@@ -228,7 +228,7 @@ namespace ProjectSchoolNs.DispatchNs
                     Dispatchers.RemoveAll(ce => ce == null);
                     // The class is not checked here because SetClass only runs after the map has
                     // loaded.
-                    if (ValidateMembers(false))
+                    if (Dispatchers.Count > 0 && ValidateMembers(false))
                     {
                         state = DispatchTaskState.Dispatching;
                         point.currentActiveTask = this;
@@ -254,8 +254,7 @@ namespace ProjectSchoolNs.DispatchNs
                                 Module<DispatchModule>.Instance.allDispatchers.Add(item);
                             }
                         }
-                        // If no one is left in the team after the null members are removed, this
-                        // line throws.
+                        // The team is not empty here, because an empty team is rejected above.
                         point.dispatcherIcon.portraitImage.sprite = Dispatchers[0].CharacterInfo.Icon;
                         // The resume call comes last so the task is fully registered before
                         // progress continues.
