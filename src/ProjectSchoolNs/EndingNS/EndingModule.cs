@@ -240,6 +240,16 @@ namespace ProjectSchoolNs.EndingNS
                     {
                         progress = stages.Length;
                     }
+                    if (!finished)
+                    {
+                        foreach (var task in currentStage.tasks)
+                        {
+                            if (task.task.resetOnStart)
+                            {
+                                task.progress = 0;
+                            }
+                        }
+                    }
                     // The panel may have been closed before the callback; progress is still
                     // updated.
                     if (!panel)
@@ -258,13 +268,6 @@ namespace ProjectSchoolNs.EndingNS
                     else
                     {
                         panel.endingPage.StartNewStage(currentStage);
-                        foreach (var task in currentStage.tasks)
-                        {
-                            if (task.task.resetOnStart)
-                            {
-                                task.progress = 0;
-                            }
-                        }
                     }
 
                 });
