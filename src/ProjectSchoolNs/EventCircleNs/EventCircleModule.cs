@@ -354,7 +354,7 @@ namespace ProjectSchoolNs.EventCircleNs
 
         /// <summary>
         /// Returns the nearest instance within range; a range of 0 or less means no limit. Passing
-        /// FindisFull as true skips every instance, so this always returns null in that case.
+        /// FindisFull as true lets full instances be picked as well.
         /// </summary>
         public EventCircle.EventCircleInstanceV2 FindEventCircle(long id, bool FindisFull, Vector3 startWorldPos,
             float range = -1)
@@ -365,7 +365,7 @@ namespace ProjectSchoolNs.EventCircleNs
                 EventCircle.EventCircleInstanceV2 finalPick = null;
                 foreach (var item in EventCircleDic[id])
                 {
-                    if (item.isFull || FindisFull)
+                    if (item.isFull && !FindisFull)
                     {
                         continue;
                     }
@@ -397,8 +397,8 @@ namespace ProjectSchoolNs.EventCircleNs
         }
 
         /// <summary>
-        /// Unlike FindEventCircle, FindisFull as true lets full instances be picked as well,
-        /// instead of excluding all of them.
+        /// As in FindEventCircle, FindisFull as true lets full instances be picked as well,
+        /// instead of excluding them.
         /// </summary>
         public EventCircle.EventCircleInstanceV2 FindEventCircleByType(EventCircle.EventCircleType type,
             bool FindisFull, Vector3 startWorldPos, float range = -1)
