@@ -18,13 +18,15 @@ namespace ProjectSchoolNs
         public List<CharacterEntity> member;
 
         /// <summary>
-        /// Each call adds click listeners again. The Evidence button starts disabled until Refresh
+        /// Each call sets the click listeners once. The Evidence button starts disabled until Refresh
         /// sees at least one member.
         /// </summary>
         public void SetData(SecurityProblems securityProblems)
         {
             EvidenceBtn.interactable = false;
+            EvidenceBtn.onClick.RemoveListener(Evidence);
             EvidenceBtn.onClick.AddListener(Evidence);
+            AbortBtn.onClick.RemoveListener(Abort);
             AbortBtn.onClick.AddListener(Abort);
             this.securityProblems = securityProblems;
             AbortBtn.gameObject.SetActive(this.securityProblems.state == SecurityProblems.State.evidencing);
