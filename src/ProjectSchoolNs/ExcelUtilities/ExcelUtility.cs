@@ -155,8 +155,12 @@ namespace ProjectSchoolNs.ExcelUtilities
 
         public override void Write(object item, IDictionary<string, object> dict)
         {
-            // If the nested object is null, child attributes call GetValue on null and throw.
+            // A null nested object is written as a freshly created one, so every child column stays present.
             var val = field.GetValue(item);
+            if (val == null)
+            {
+                val = System.Activator.CreateInstance(field.FieldType, true);
+            }
             foreach (var epa in epas)
             {
                 epa.Write(val, dict);
