@@ -34,9 +34,9 @@ public class CharacterCustomPropertiesBlockV2 : MonoBehaviour, I_Tipsable
         }
         else
         {
-            // For properties that are not float configs, Value is cast to float and the cast must
-            // succeed.
-            slider.value = (float)CurProperty.Value;
+            // For properties that are not float configs, Value is converted to float, so an int
+            // value shows too.
+            slider.value = System.Convert.ToSingle(CurProperty.Value);
         }
     }
 
