@@ -110,6 +110,7 @@ public class CharacterPlayAnimationBehaviourV2 : CustomBehaviour
         // The event circle must be set before the base call so currentActor can be resolved.
         currentEventCircle = currentGameObject.GetComponent<EventCircle.EventCircleInstanceV2>();
         base.OnBehaviourPlay(playable, info);
+        curTime = Convert.ToSingle(playable.GetTime());
         if (currentActor != null)
         {
             if (currentActor.agentList == null)
