@@ -61,6 +61,7 @@ public class GroundDetialTips : UIPanelBase
         descText.text         = confg.GetGroundComments();
         moneyText.text        = "￥" + confg.GetBuyPrice+ " /" +Framework.I18nMgr.GetText("格");
 
+        Helpers.DestroyAllChild(sourcesRoot);
         if (confg.sources != null)
             confg.sources.GetSourcesUIBlock().transform.SetParent(sourcesRoot);
     }
