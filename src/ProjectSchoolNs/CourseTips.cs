@@ -95,9 +95,10 @@ namespace ProjectSchoolNs
                 courseValueModifyerShower.SetData(data.LessonSlotLayer);
             }
 
+            Helpers.DestroyAllChild(this.sourcesRoot);
             if (data.Course.sources != null)
             {
-                // Moves the sources block under this tooltip each refresh.
+                // Moves the sources block under this tooltip each refresh, after removing the old one.
                 data.Course.sources.GetSourcesUIBlock().transform.SetParent(this.sourcesRoot);
             }
             if (Module<LessonModule>.Instance.CheckCourseIsUnlock(course))
