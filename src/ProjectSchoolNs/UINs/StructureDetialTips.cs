@@ -22,10 +22,10 @@ namespace ProjectSchoolNs.UINs
             nameText.text = style.nameI18n.GetText();
             descText.text = style.descriptionI18n.GetText();
             moneyText.text = "￥" + style.GetBuyPrice;
+            Helpers.DestroyAllChild(sourcesRoot);
             if(style.sources != null)
             {
-                // The sources block is reparented under sourcesRoot; calling this again adds
-                // another block.
+                // The sources block is reparented under sourcesRoot, which is cleared first.
                 var ui = style.sources.GetSourcesUIBlock();
                 ui.transform.SetParent(sourcesRoot);
             }
