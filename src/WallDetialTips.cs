@@ -31,10 +31,10 @@ public class WallDetialTips : UIPanelBase
         icon.material.SetInt(Offset, data.textureOffset);
         nameText.text = data.WallName.GetText();
         descText.text = data.WallDes.GetText();
+        Helpers.DestroyAllChild(sourcesRoot);
         if (data.sources != null)
         {
-            // The sources block is added under sourcesRoot each time; nothing here removes earlier
-            // blocks.
+            // Earlier sources blocks are removed above, so only the current one is shown.
             data.sources.GetSourcesUIBlock().transform.SetParent(sourcesRoot);
         }
     }
