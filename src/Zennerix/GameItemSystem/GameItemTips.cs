@@ -65,10 +65,10 @@ namespace Zennerix.GameItemSystem
             Info.text = currentItem.template.GetComments();
             contrabandTag.gameObject.SetActive(currentItem.template.isContraband);
 
+            Helpers.DestroyAllChild(sourcesRoot);
             if (currentItem.template.sources != null)
             {
-                // The sources block is moved under sourcesRoot; these SetData calls never clear
-                // earlier blocks.
+                // The sources block is moved under sourcesRoot, which is cleared first.
                 var uiBlock = currentItem.template.sources.GetSourcesUIBlock();
                 uiBlock.transform.SetParent(sourcesRoot);
             }
