@@ -199,8 +199,8 @@ public class TalkBalloon : BalloonBaseComponent, IPointerClickHandler
 
     public override void DestroyBalloon()
     {
-        StartEndtweenplayer.onForwardArrived -= DestroyBalloon;
-        StartEndtweenplayer.onBackArrived -= ShowText;
+        StartEndtweenplayer.onBackArrived -= DestroyBalloon;
+        StartEndtweenplayer.onForwardArrived -= ShowText;
         ShowTexttweenPlayer.onForwardArrived -= Hide;
 
         Module<UIBalloonSystem>.Instance.RecycleUIBalloon(key, gameObject);
