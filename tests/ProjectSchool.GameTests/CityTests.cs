@@ -18,6 +18,9 @@ namespace ProjectSchool.GameTests
         public void ALeasedPlotIsAuctionedToItsEnd() => GameProcess.Run(typeof(CityTests), nameof(Auction));
 
         [Fact]
+        public void APlotWhoseAuctionTheSchoolGivesUpGoesToTheRival() => GameProcess.Run(typeof(CityTests), nameof(AuctionGivenUp));
+
+        [Fact]
         public void ASecurityProblemComesAndIsInvestigatedAndReported() => GameProcess.Run(typeof(CityTests), nameof(SecurityProblem));
 
         /// <summary>The clock runs until the day starts and the city's plots open; a click on the plot at the cell opens its inspector.</summary>
@@ -73,6 +76,25 @@ namespace ProjectSchool.GameTests
             ClickFirstButton(Play.Box(block.blockName.GetText()));
             Assert.Same(farm, block.currentContent);
             Assert.Equal(OutsideBlock.BlockState.building, block.state);
+        }
+
+        static void AuctionGivenUp()
+        {
+            Play.NewGame();
+            var block = Module<MapModule>.Instance.OutSideBlockSubModule.blocks[0];
+            var inspector = InspectPlot(block, new Vector3Int(20, 0, 4));
+            inspector.buttonGroup.GetComponentInChildren<AucitionBlockWidgetUI>().OpenAuctionPanelBtn.onClick.Invoke();
+            Play.Frames(2);
+            var panel = Object.FindObjectOfType<AucitionPanel>().transform;
+            Play.Click(panel, "StartPage/Start");
+            // the school leads the first round with 2000, then gives up in the second: the rival wins the plot
+            panel.Find("RoundPage/Input/Price").GetComponent<TMPro.TMP_InputField>().text = "2000";
+            Play.Click(panel, "RoundPage/Buttons/Apply");
+            Play.Click(panel, "RoundPage/Next/NextStep");
+            Play.Click(panel, "RoundPage/Buttons/Cancel");
+            ClickFirstButton(Play.Box(Framework.I18nMgr.GetText("要放弃竞拍吗")));
+            ClickFirstButton(Play.Box(Framework.I18nMgr.GetText("可惜...竞标失败")));
+            Assert.NotSame(Module<MapModule>.Instance.OutSideBlockSubModule.config.AucitionContent, block.currentContent);
         }
 
         static void SecurityProblem()
