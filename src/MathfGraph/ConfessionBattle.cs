@@ -38,7 +38,7 @@ namespace MathfGraph
             {
                 // -1 marks a missing character; a real score can also be negative, so callers
                 // cannot rely on -1 alone.
-                return -1;
+                return -1f;
             }
 
             var character1Relation = 0f;
