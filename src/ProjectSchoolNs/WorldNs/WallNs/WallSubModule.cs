@@ -333,6 +333,10 @@ namespace ProjectSchoolNs.WorldNs.WallNs
         {
             // The cut layout is a 3D integer texture with one texel per map cell, x by y by
             // mapSize.z deep. Compute kernels write it through random access.
+            if (wallCutLayout)
+            {
+                UnityEngine.Object.DestroyImmediate(wallCutLayout, true);
+            }
             wallCutLayout = new RenderTexture(mapSize.x, mapSize.y, 0, RenderTextureFormat.ARGBInt)
             {
                 enableRandomWrite = true, dimension = UnityEngine.Rendering.TextureDimension.Tex3D, volumeDepth = mapSize.z
