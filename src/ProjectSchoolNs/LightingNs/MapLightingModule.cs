@@ -158,6 +158,16 @@ namespace ProjectSchoolNs.LightingNs
             //监听
             Module<MapModule>.Instance.OnStructureStateChanged += AddSetDataList;
           
+            if (MapStateLayout)
+            {
+                UnityEngine.Object.DestroyImmediate(MapStateLayout, true);
+            }
+
+            if (LightingIntensityMap)
+            {
+                UnityEngine.Object.DestroyImmediate(LightingIntensityMap, true);
+            }
+
             MapStateLayout = new RenderTexture(Module<MapModule>.Instance.MapSize.x,
                 Module<MapModule>.Instance.MapSize.y,
                 0, RenderTextureFormat.ARGBFloat) //使用ToRGBA8Unorm会导致地图光照闪烁，不知道为什么
