@@ -370,13 +370,13 @@ namespace ProjectSchoolNs
 
             Module<CameraModule>.Instance.UnregisterControl(Module<CutsceneModule>.Instance.CutsceneCameraControl);
 
-            // Camera rig is placed at EndCameraPos with no rotation and the camera at the origin
+            // Camera rig is placed at EndCameraPos with no rotation and the camera zeroed inside it
             // before rotation state and zoom are applied.
             if (SetEndCamera)
             {
                 Module<CameraModule>.Instance.MainControl.Transform.position = EndCameraPos;
                 Module<CameraModule>.Instance.MainControl.Transform.rotation = Quaternion.identity;
-                Module<CameraModule>.Instance.MainControl.Camera.transform.position = Vector3.zero;
+                Module<CameraModule>.Instance.MainControl.Camera.transform.localPosition = Vector3.zero;
 
                 Module<CameraModule>.Instance.MainControl.SetCameraRotate(EndCameraRotState);
                 Module<CameraModule>.Instance.MainControl.Zoom = EndCameraZoon;
