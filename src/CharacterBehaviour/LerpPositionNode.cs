@@ -102,10 +102,10 @@ namespace CharacterBehaviour
 						break;
 					case LerpState.rotate:
 						rotateProgress += DeltaTime * Node.rotateSpeed;
-						// Lerping from the current yaw each frame eases in, and it ends exactly at
-						// targetDir once rotateProgress reaches 1. Angles are not wrapped, so 350
-						// to 10 turns the long way.
-						CharacterEntity.SetRotation(Mathf.Lerp(CharacterEntity.RotationY, targetDir, rotateProgress));
+						// Lerping from the current yaw each frame eases in, and it ends at targetDir
+						// once rotateProgress reaches 1. Angles are wrapped, so 350 to 10 turns the
+						// short way.
+						CharacterEntity.SetRotation(Mathf.LerpAngle(CharacterEntity.RotationY, targetDir, rotateProgress));
 						if (rotateProgress >= 1)
 						{
 							isArrive = true;
