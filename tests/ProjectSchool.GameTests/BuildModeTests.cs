@@ -127,6 +127,22 @@ namespace ProjectSchool.GameTests
             Drag(from, to);
             Assert.True(site.isEmpty);
             Assert.Null(map.GetArea(new Vector3Int(9, 0, 8)));
+            // back in the add mode, a drag cancelled with the right button, then a click where it stopped: that one cell is added, not
+            // the cancelled drag; the remove mode takes it away again
+            RightClick();
+            Play.PointAt(from);
+            Mouse.current.leftButton.Press();
+            Play.Frames(2);
+            Play.PointAt(to);
+            RightClick();
+            Mouse.current.leftButton.Release();
+            Play.Frames(2);
+            Play.LeftClick();
+            Assert.Null(map.GetArea(from));
+            Assert.Same(site, map.GetArea(to));
+            RightClick();
+            Play.LeftClick();
+            Assert.True(site.isEmpty);
             Play.Click(UI_Main.Instance.UITopSSM.BuildingEditePad.transform, "Apply");
             Play.Frames(2);
             // leaving the building mode brings back the HUD's status panel (clock, time buttons), its top state
