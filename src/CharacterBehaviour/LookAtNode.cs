@@ -102,7 +102,7 @@ namespace CharacterBehaviour
 				// With Duration 0.5 the turn takes half a second; a zero Duration finishes on the
 				// first update.
 				progress += DeltaTime / Node.Duration;
-				CharacterEntity.SetRotation(Mathf.Lerp(CharacterEntity.RotationY, TargetRoation, progress));
+				CharacterEntity.SetRotation(Mathf.LerpAngle(CharacterEntity.RotationY, TargetRoation, progress));
 				if (progress >= 1)
 				{
 					End();
