@@ -70,7 +70,7 @@ public class CharacterMoveBehaviourV2 : CustomBehaviour
             {
                 // In edit mode or with a fake actor every agent is keyed; in play only waiting
                 // agents are.
-                if (currentEventCircle.useFakeActor || agent.state == ActorFinder.ActorCharacterAgentState.waiting || !Application.isPlaying)
+                if (currentEventCircle != null && currentEventCircle.useFakeActor || agent.state == ActorFinder.ActorCharacterAgentState.waiting || !Application.isPlaying)
                 {
                     agent.animationKey = key;
 
