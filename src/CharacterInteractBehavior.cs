@@ -29,7 +29,7 @@ public class CharacterInteractBehavior : CustomBehaviour
         var clip = this.clip.asset as CharacterInteract;
         // Without a place or its furniture map there is nothing to seat anyone at, so the whole
         // frame is skipped, including animation updates.
-        if (clip == null || currentEventCircle.place?.furnitures == null) return;
+        if (clip == null || currentEventCircle == null || currentEventCircle.place?.furnitures == null) return;
         if (currentActor?.agentList != null)
         {
             currentEventCircle.place.furnitures.TryGetValue(clip.slotType, out var targets);
