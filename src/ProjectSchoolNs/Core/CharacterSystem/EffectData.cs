@@ -483,6 +483,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
     public class ModifyMoveSpeedEffect : EffectData
     {
         MathFloatPropertyModifier modifier;
+        private bool isRegistered;
 
         public override Sprite GetIcon()
         {
@@ -509,15 +510,20 @@ namespace ProjectSchoolNs.Core.CharacterSystem
             // The value is refreshed from value on every call.
             InitModifier();
             character.MoveSpeedFactor.UnregisterModifier(modifier);
+            isRegistered = false;
         }
 
         public override void OnTick(CharacterEntity character)
         {
             InitModifier();
             var speed = character.MoveSpeedFactor.Value;
-            // The same modifier instance is registered on every tick, so whether repeated ticks
-            // stack depends on RegisterModifier handling duplicates.
-            character.MoveSpeedFactor.RegisterModifier(modifier);
+            // The modifier is registered on the first tick only, so repeated ticks don't stack
+            // and OnEnd's single unregister removes it.
+            if (!isRegistered)
+            {
+                isRegistered = true;
+                character.MoveSpeedFactor.RegisterModifier(modifier);
+            }
         }
     }
 
@@ -906,6 +912,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
         public GlobalModifierType type;
 
         MathFloatPropertyModifier modifier;
+        private bool isRegistered;
 
         public override void OnTick(CharacterEntity character)
         {
@@ -915,12 +922,17 @@ namespace ProjectSchoolNs.Core.CharacterSystem
                 Value = value,
             };
 
-            GetProperty()?.RegisterModifier(modifier);
+            if (!isRegistered)
+            {
+                isRegistered = true;
+                GetProperty()?.RegisterModifier(modifier);
+            }
         }
         
         public override void OnEnd(CharacterEntity character)
         {
             GetProperty()?.UnregisterModifier(modifier);
+            isRegistered = false;
         }
 
         private Property<float> GetProperty()
@@ -950,6 +962,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
         public WorldNs.PlaceableBase.UIPanelType type;
 
         MathFloatPropertyModifier modifier;
+        private bool isRegistered;
 
         public override void OnTick(CharacterEntity character)
         {
@@ -960,7 +973,11 @@ namespace ProjectSchoolNs.Core.CharacterSystem
             };
 
             // Panel types without an entry in priceFactorDict are skipped silently.
-            Module<WorldNs.MapModule>.Instance.MapFurnitureSubModule.priceFactorDict.GetValueOrDefault(type)?.RegisterModifier(modifier);
+            if (!isRegistered)
+            {
+                isRegistered = true;
+                Module<WorldNs.MapModule>.Instance.MapFurnitureSubModule.priceFactorDict.GetValueOrDefault(type)?.RegisterModifier(modifier);
+            }
         }
 
 
@@ -968,6 +985,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
         public override void OnEnd(CharacterEntity character)
         {
             Module<WorldNs.MapModule>.Instance.MapFurnitureSubModule.priceFactorDict.GetValueOrDefault(type)?.UnregisterModifier(modifier);
+            isRegistered = false;
         }
 
         public override string GetInfo()
