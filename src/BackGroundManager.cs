@@ -101,9 +101,14 @@ public class BackGroundManager : SingletonMonoBehaviour<BackGroundManager>
         {
             return;
         }
-        var tween = BG;
-        // The handler is declared first so the delegate can unsubscribe itself, which makes the
-        // callback fire only once.
+        CallOnceOnOpen(BG, callback);
+    }
+    /// <summary>
+    /// Calls back once when the tween arrives forward. The handler is declared first so the
+    /// delegate can unsubscribe itself, which makes the callback fire only once.
+    /// </summary>
+    private static void CallOnceOnOpen(TweenPlayer tween, Action callback)
+    {
         UnityAction onArrived = null;
         UnityAction onCancelled = null;
         onArrived = delegate ()
@@ -155,22 +160,7 @@ public class BackGroundManager : SingletonMonoBehaviour<BackGroundManager>
         {
             return;
         }
-        var tween = BlackScreen;
-        UnityAction onArrived = null;
-        UnityAction onCancelled = null;
-        onArrived = delegate ()
-        {
-            tween.onForwardArrived -= onArrived;
-            tween.onBackArrived -= onCancelled;
-            callback();
-        };
-        onCancelled = delegate ()
-        {
-            tween.onForwardArrived -= onArrived;
-            tween.onBackArrived -= onCancelled;
-        };
-        tween.onForwardArrived += onArrived;
-        tween.onBackArrived += onCancelled;
+        CallOnceOnOpen(BlackScreen, callback);
     }
     /// <summary>
     /// Same one-shot pattern as CloseBG, applied to the black screen.
@@ -203,22 +193,7 @@ public class BackGroundManager : SingletonMonoBehaviour<BackGroundManager>
         {
             return;
         }
-        var tween = WhiteScreen;
-        UnityAction onArrived = null;
-        UnityAction onCancelled = null;
-        onArrived = delegate ()
-        {
-            tween.onForwardArrived -= onArrived;
-            tween.onBackArrived -= onCancelled;
-            callback();
-        };
-        onCancelled = delegate ()
-        {
-            tween.onForwardArrived -= onArrived;
-            tween.onBackArrived -= onCancelled;
-        };
-        tween.onForwardArrived += onArrived;
-        tween.onBackArrived += onCancelled;
+        CallOnceOnOpen(WhiteScreen, callback);
     }
     /// <summary>
     /// Same one-shot pattern as CloseBG, applied to the white screen.
@@ -251,22 +226,7 @@ public class BackGroundManager : SingletonMonoBehaviour<BackGroundManager>
         {
             return;
         }
-        var tween = FilmBorder;
-        UnityAction onArrived = null;
-        UnityAction onCancelled = null;
-        onArrived = delegate ()
-        {
-            tween.onForwardArrived -= onArrived;
-            tween.onBackArrived -= onCancelled;
-            callback();
-        };
-        onCancelled = delegate ()
-        {
-            tween.onForwardArrived -= onArrived;
-            tween.onBackArrived -= onCancelled;
-        };
-        tween.onForwardArrived += onArrived;
-        tween.onBackArrived += onCancelled;
+        CallOnceOnOpen(FilmBorder, callback);
     }
     /// <summary>
     /// Same one-shot pattern as CloseBG, applied to the film border.
