@@ -144,20 +144,7 @@ namespace ProjectSchoolNs.AchievementNs
                 {
                     continue;
                 }
-                bool isValid = true;
-                if (achievementConfig.BeforeIds.IsNotNullOrEmpty())
-                {
-                    for (int i = 0; i < achievementConfig.BeforeIds.Length; i++)
-                    {
-                        long previousId = achievementConfig.BeforeIds[i];
-                        if (!achievedIds.Contains(previousId))
-                        {
-                            isValid = false;
-                            break;
-                        }
-                    }
-                }
-                if (isValid)
+                if (PreviousUnlocked(achievementConfig))
                 {
                     activeAchievements.Add(achievementConfig);
                     activeIds.Add(achievementConfig.Id);
@@ -243,21 +230,30 @@ namespace ProjectSchoolNs.AchievementNs
             {
                 if (achievedIds.Contains(config.Id) || activeIds.Contains(config.Id)) continue;
                 if (!config.BeforeIds.IsNotNullOrEmpty()) continue;
-                bool isValid = true;
-                for (int k = 0; k < config.BeforeIds.Length; k++)
-                {
-                    if (!achievedIds.Contains(config.BeforeIds[k]))
-                    {
-                        isValid = false;
-                        break;
-                    }
-                }
-                if (isValid)
+                if (PreviousUnlocked(config))
                 {
                     activeAchievements.Add(config);
                     activeIds.Add(config.Id);
                 }
             }
+        }
+
+        /// <summary>
+        /// True when every id in BeforeIds is unlocked; a null or empty BeforeIds has none to wait for.
+        /// </summary>
+        private bool PreviousUnlocked(AchievementConfig config)
+        {
+            if (config.BeforeIds.IsNotNullOrEmpty())
+            {
+                for (int i = 0; i < config.BeforeIds.Length; i++)
+                {
+                    if (!achievedIds.Contains(config.BeforeIds[i]))
+                    {
+                        return false;
+                    }
+                }
+            }
+            return true;
         }
 
         /// <summary>
