@@ -35,12 +35,7 @@ namespace ProjectSchoolNs.CharacterNs.PropertyNs
                     return 0;
                 }
 
-                var initValue = Mathf.Clamp(UnityEngine.Random.Range(definition.InitRange.x, definition.InitRange.y), def.Range.x, def.Range.y);
-
-                if (def.IsInt)
-                {
-                    initValue = Mathf.RoundToInt(initValue);
-                }
+                var initValue = InRange(def, UnityEngine.Random.Range(definition.InitRange.x, definition.InitRange.y));
     
                 items[id] = new ExtendedPropertyItem(id, initValue);
     
@@ -60,16 +55,7 @@ namespace ProjectSchoolNs.CharacterNs.PropertyNs
                     items[id] = item = new ExtendedPropertyItem(id);
                 }
 
-                // Clamp runs before rounding, so an int property with range (0, 10) given 10.6
-                // becomes 10, and 3.5 becomes 4 under Mathf.RoundToInt's banker's rounding.
-                value = Mathf.Clamp(value, def.Range.x, def.Range.y);
-
-                if (def.IsInt)
-                {
-                    value = Mathf.RoundToInt(value);
-                }
-
-                item.Value = value;
+                item.Value = InRange(def, value);
             }
         }
 
@@ -97,12 +83,7 @@ namespace ProjectSchoolNs.CharacterNs.PropertyNs
                     return 0;
                 }
 
-                var initValue = Mathf.Clamp(UnityEngine.Random.Range(definition.InitRange.x, definition.InitRange.y), def.Range.x, def.Range.y);
-
-                if (def.IsInt)
-                {
-                    initValue = Mathf.RoundToInt(initValue);
-                }
+                var initValue = InRange(def, UnityEngine.Random.Range(definition.InitRange.x, definition.InitRange.y));
     
                 items[id] = new ExtendedPropertyItem(id, initValue);
     
@@ -122,15 +103,24 @@ namespace ProjectSchoolNs.CharacterNs.PropertyNs
                     items[id] = item = new ExtendedPropertyItem(id);
                 }
 
-                value = Mathf.Clamp(value, def.Range.x, def.Range.y);
-
-                if (def.IsInt)
-                {
-                    value = Mathf.RoundToInt(value);
-                }
-
-                item.Value = value;
+                item.Value = InRange(def, value);
             }
+        }
+
+        /// <summary>
+        /// Clamp runs before rounding, so an int property with range (0, 10) given 10.6
+        /// becomes 10, and 3.5 becomes 4 under Mathf.RoundToInt's banker's rounding.
+        /// </summary>
+        private static float InRange(IExtendedPropertyDefinition def, float value)
+        {
+            value = Mathf.Clamp(value, def.Range.x, def.Range.y);
+
+            if (def.IsInt)
+            {
+                value = Mathf.RoundToInt(value);
+            }
+
+            return value;
         }
 
         public ExtendedProperty(Character character)
