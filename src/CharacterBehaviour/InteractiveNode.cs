@@ -119,8 +119,6 @@ namespace CharacterBehaviour
 						return;
 					}
 					finishIntractive = false;
-					if (!curTarget.IsNull())
-						interactiveType = curTarget.InteractiveType;
 					//如果空闲, 找空闲的位置.
 					if(Node.findIdle)
 					{
