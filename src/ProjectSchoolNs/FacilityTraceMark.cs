@@ -33,7 +33,7 @@ namespace ProjectSchoolNs
                 List<I_traceMark> marks = new List<I_traceMark>();
                 foreach (var mark in markDic[key])
                 {
-                    if (mark != null)
+                    if (ObjectUtility.IsNotNull(mark))
                     {
                         marks.Add(mark);
                     }
