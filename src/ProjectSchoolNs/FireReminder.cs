@@ -57,13 +57,12 @@ namespace ProjectSchoolNs
 
         public override GameObject GetTipsData()
         {
-            if (Module<EventCircleModule>.Instance.EventCircleTypeDic.TryGetValue(EventCircle.EventCircleType.bully, out var value2) && value2.Count > 0)
+            if (Module<DisasterModule>.Instance.FireModule.hasFire)
             {
                 return TipsUtility.GetTextTips(
                     Framework.I18nMgr.GetFormartText(
                         "发生火灾", 
-                        "失火了！",  
-                        value2.Count
+                        "失火了！"
                         )
                     );
             }
