@@ -14,7 +14,7 @@ namespace ProjectSchoolNs.FocusNs
         [SerializeReference]
         protected ButtonInvokeHandle buttonInvokeHandle;
 
-        [SerializeReference]
+        [SerializeField]
         protected bool DisableWhenNoninteractive;
 
         [SerializeField]
