@@ -85,7 +85,10 @@ namespace ProjectSchoolNs.FocusNs
 
         protected virtual void OnSubContainerActive(bool fromStack)
         {
-            SingletonSubContainer.Set(singletonLayer, this);
+            if (useSingleton)
+            {
+                SingletonSubContainer.Set(singletonLayer, this);
+            }
         }
 
         /// <summary>
