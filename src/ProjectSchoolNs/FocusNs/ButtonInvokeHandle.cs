@@ -202,7 +202,7 @@ namespace ProjectSchoolNs.FocusNs
         }
 
         /// <summary>
-        /// Down and up bubble up the hierarchy, but click is sent only to the root itself.
+        /// Down, up, click and submit all bubble up the hierarchy from the root.
         /// </summary>
         public override void Trigger(PointerEventData pointerEventData)
         {
@@ -229,7 +229,7 @@ namespace ProjectSchoolNs.FocusNs
             }
             else
             {
-                ExecuteEvents.Execute(root, pointerEventData, ExecuteEvents.pointerClickHandler);
+                ExecuteEvents.ExecuteHierarchy(root, pointerEventData, ExecuteEvents.pointerClickHandler);
             }
         }
 
