@@ -320,7 +320,7 @@ namespace ProjectSchoolNs.FocusNs
 
         private void OnDeleteClick()
         {
-            if (!curCourseSlotFE)
+            if (!curCourseSlotFE || curCourseSlotFE.Type == CourseSlotFE.SlotType.Day)
             {
                 return;
             }
