@@ -119,6 +119,9 @@ namespace ProjectSchoolNs.FocusNs
                     ((IFocusElementContainerController)commonFEC).FocusFirst();
                 }
 
+                // The binds were shut down on disable, so they are set up again for the focused slot.
+                UpdateController();
+
                 // In place mode, focus jumps to the first active empty slot. The early return
                 // skips nothing, since this is the method's last step.
                 switch (editMode)
