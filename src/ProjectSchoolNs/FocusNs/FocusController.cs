@@ -156,10 +156,8 @@ namespace ProjectSchoolNs.FocusNs
             {
                 return;
             }
-            if (focusSubContainer == null)
-            {
-                focusSubContainer = FocusUtil.GetFocusSubContainer(transform);
-            }
+            // The parent changed, so the container is looked up again for the new hierarchy.
+            focusSubContainer = FocusUtil.GetFocusSubContainer(transform);
             FocusUtil.DelayRegisterController(this, focusSubContainer);
         }
 
