@@ -179,6 +179,7 @@ namespace ProjectSchoolNs.FocusNs
             m_EnableCalled = true;
 
             ReFindParent();
+            OnCanvasGroupChanged();
         }
 
         protected virtual void OnDisable()
