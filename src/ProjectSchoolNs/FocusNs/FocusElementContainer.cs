@@ -466,7 +466,7 @@ namespace ProjectSchoolNs.FocusNs
 
                     if (currentFocusElement != null)
                     {
-                        ExecuteEvents.Execute(currentFocusElement.gameObject, pointerEventData, ExecuteEvents.pointerExitHandler);
+                        ExecuteEvents.Execute(currentFocusElement.gameObject, pointerEventData, ExecuteEvents.pointerEnterHandler);
                     }
 
                     break;
@@ -504,7 +504,7 @@ namespace ProjectSchoolNs.FocusNs
 
                     if (currentFocusElement != null)
                     {
-                        ExecuteEvents.Execute(currentFocusElement.gameObject, pointerEventData, ExecuteEvents.pointerExitHandler);
+                        ExecuteEvents.Execute(currentFocusElement.gameObject, pointerEventData, ExecuteEvents.pointerEnterHandler);
                     }
 
                     if (currentFocusElement != null)
