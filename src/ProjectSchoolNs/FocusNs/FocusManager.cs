@@ -432,7 +432,6 @@ namespace ProjectSchoolNs.FocusNs
                 FocusUtil.GetFocusElements(currentFocusTarget.FocusGameObject, result);
                 foreach (var fe in result)
                 {
-                    fe.IsFocused = false;
                     FocusUtil.GetFocusControllers(fe, focusControllers, true);
                 }
             
