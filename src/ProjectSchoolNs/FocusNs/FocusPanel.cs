@@ -43,6 +43,7 @@ namespace ProjectSchoolNs.FocusNs
         private bool openOnOtherGo;
         [SerializeField]
         private GameObject bindGo;
+        private FocusActiveNotify activeNotify;
         /// <summary>
         /// The hook is made once, so bindGo must be assigned before Awake. Assigning it later is
         /// not observed.
@@ -55,7 +56,17 @@ namespace ProjectSchoolNs.FocusNs
                 {
                     var notify = FocusActiveNotify.GetOrAdd(bindGo.transform);
                     notify.OnActiveStateChanged += OnActiveStateChanged;
+                    activeNotify = notify;
                 }
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (activeNotify != null)
+            {
+                activeNotify.OnActiveStateChanged -= OnActiveStateChanged;
+                activeNotify = null;
             }
         }
 
