@@ -26,8 +26,8 @@ namespace ProjectSchoolNs.FocusNs
 
         protected virtual void OnEnable()
         {
-            // Lookups only fill empty references, so after reparenting the earlier root and parent
-            // are kept.
+            // Lookups only fill empty references; OnTransformParentChanged refreshes them after
+            // reparenting.
             if (focusContainer == null)
             {
                 focusContainer = FocusUtil.GetFocusContainer(this.transform);
@@ -66,15 +66,9 @@ namespace ProjectSchoolNs.FocusNs
 
         protected virtual void OnTransformParentChanged()
         {
-            if (focusContainer == null)
-            {
-                focusContainer = FocusUtil.GetFocusContainer(this.transform);
-            }
+            focusContainer = FocusUtil.GetFocusContainer(this.transform);
 
-            if (focusSubContainer == null)
-            {
-                focusSubContainer = FocusUtil.GetFocusSubContainerInParent(this.transform);
-            }
+            focusSubContainer = FocusUtil.GetFocusSubContainerInParent(this.transform);
 
             if (Application.isPlaying && isActiveAndEnabled && RegisterSubContainerOnActivation)
             {
