@@ -271,8 +271,8 @@ namespace ProjectSchoolNs.FocusNs
 
         protected override bool FocusTarget(FocusElement focusElement)
         {
-            // Matches by position in the GetAllCells list, not by cell.Index, so the index given
-            // to CheckAndActive is a list position.
+            // Finds the cell in the GetAllCells list and passes its data index (cell.Index) to
+            // CheckAndActive.
             var cell = focusElement.GetComponentInParent<IListViewCell>();
             if (cell.IsNull())
             {
@@ -290,7 +290,7 @@ namespace ProjectSchoolNs.FocusNs
                         continue;
                     }
 
-                    return this.CheckAndActive(i);
+                    return this.CheckAndActive(focusElements[i].Index);
                 }
 
                 return false;
