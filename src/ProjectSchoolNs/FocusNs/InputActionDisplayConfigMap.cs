@@ -49,6 +49,7 @@ namespace ProjectSchoolNs.FocusNs
 		public void RefreshInputActionDisplayItems(InputDeviceType inputDeviceType)
 		{
 			var oldConfig = this.inputActionDeviceDisplayConfig;
+			this.inputActionDeviceDisplayConfig = null;
 			foreach (var inputActionDeviceDisplayConfig in this.inputActionDisplayConfig.DisplayConfigs)
 			{
 				if (inputActionDeviceDisplayConfig.InputDeviceType == inputDeviceType)
