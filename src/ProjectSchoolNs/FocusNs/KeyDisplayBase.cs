@@ -119,6 +119,13 @@ namespace ProjectSchoolNs.FocusNs
         public void RefreshDisplay()
         {
             KeyDisplayElementUtil.Recycle(this.keyDisplayElements);
+            foreach (var go in privateKeyDisplayElements)
+            {
+                if (go)
+                {
+                    go.SetActive(false);
+                }
+            }
             privateKeyDisplayElements.Clear();
             try
             {
