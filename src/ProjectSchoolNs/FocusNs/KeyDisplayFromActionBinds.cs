@@ -63,8 +63,8 @@ namespace ProjectSchoolNs.FocusNs
 
         protected virtual void OnFocusDeviceChanged()
         {
-            // Rebuilds from the stored holder and drops the flag, since flag defaults to null.
-            SetData(actionBindHolder);
+            // Rebuilds from the stored holder and keeps the current flag.
+            SetData(actionBindHolder, flag);
         }
 
         public void SetData(in IActionBindHolder actionBindHolder, in string flag = null)
