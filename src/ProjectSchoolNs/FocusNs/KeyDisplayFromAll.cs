@@ -55,8 +55,8 @@ namespace ProjectSchoolNs.FocusNs
 
         private void OnDisable()
         {
-            //禁用后,如果修改,就让管理器持有这个Handle,到下一次绑定的时候,再让他接受
-            InputManager.Instance.OnInputBindChanged += OnInputBindChanged;
+            //禁用后取消监听,激活时重新监听并刷新
+            InputManager.Instance.OnInputBindChanged -= OnInputBindChanged;
         }
 
         private void Update()
