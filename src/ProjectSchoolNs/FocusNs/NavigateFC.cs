@@ -55,17 +55,17 @@ namespace ProjectSchoolNs.FocusNs
         }
 
         /// <summary>
-        /// Each direction is usable only while its handle is active and interactable; a null handle
-        /// throws here, although the trigger path checks for null.
+        /// Each direction is usable only while its handle is assigned, active and interactable; a null
+        /// handle makes that direction unusable, matching the trigger path.
         /// </summary>
         private bool CanUseFunc(bool isPositive)
         {
             if (!isPositive)
             {
-                return negativeButtonInvokeHandle.Active && negativeButtonInvokeHandle.IsInteractable();
+                return negativeButtonInvokeHandle != null && negativeButtonInvokeHandle.Active && negativeButtonInvokeHandle.IsInteractable();
             }
             
-            return positiveButtonInvokeHandle.Active && positiveButtonInvokeHandle.IsInteractable();
+            return positiveButtonInvokeHandle != null && positiveButtonInvokeHandle.Active && positiveButtonInvokeHandle.IsInteractable();
         }
 
         protected override void OnEnableController()
