@@ -442,6 +442,8 @@ namespace ProjectSchoolNs.FocusNs
                 }
                 case EditMode.Drag:
                 {
+                    UpdateDragModeFocusElements();
+
                     if (activeActionBindHandles.Add(placeABH))
                     {
                         placeABH.Setup();
