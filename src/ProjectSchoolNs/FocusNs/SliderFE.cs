@@ -79,6 +79,12 @@ namespace ProjectSchoolNs.FocusNs
 
 		void OnTrigger(AxisEventArgs eventargs)
 		{
+			// The sub container bind can outlive a disable, so input is ignored while disabled.
+			if (!isActiveAndEnabled)
+			{
+				return;
+			}
+
 			switch (selectableComponent.direction)
 			{
 				case Slider.Direction.LeftToRight:
