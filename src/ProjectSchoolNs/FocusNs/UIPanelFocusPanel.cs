@@ -22,12 +22,12 @@ namespace ProjectSchoolNs.FocusNs
         private FocusContainerSubLayerType subLayerType = FocusContainerSubLayerType.Middle0;
 
         /// <summary>
-        /// The setter ignores the given value and always clears the flag.
+        /// The setter stores the given value as the flag.
         /// </summary>
         public bool AutoLayer
         {
             get => autoLayer;
-            set => autoLayer = false;
+            set => autoLayer = value;
         }
 
         public FocusContainerLayerType LayerType
