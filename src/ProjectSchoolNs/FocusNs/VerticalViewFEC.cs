@@ -255,8 +255,8 @@ namespace ProjectSchoolNs.FocusNs
         }
 
         /// <summary>
-        /// Finds which cell holds the element. The match is by position in GetAllCells, and that
-        /// position is what gets passed on as a data index.
+        /// Finds which cell holds the element. The match is found in GetAllCells, and that cell's
+        /// data index is what gets passed on.
         /// </summary>
         protected override bool FocusTarget(FocusElement focusElement)
         {
@@ -272,7 +272,7 @@ namespace ProjectSchoolNs.FocusNs
             {
                 if (cells[i] == cell)
                 {
-                    return CheckAndActive(i);
+                    return CheckAndActive(cells[i].Index);
                 }
             }
             return false;
