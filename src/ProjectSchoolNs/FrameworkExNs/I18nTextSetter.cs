@@ -32,7 +32,7 @@ namespace ProjectSchoolNs.FrameworkExNs
 		{
 			defineLanguage = language.ToDefineLanguage();
 
-			setters.ForEach(setter => { setter.OnLanguageChanged(); });
+			setters.ToList().ForEach(setter => { setter.OnLanguageChanged(); });
 
 		}
 
