@@ -37,8 +37,8 @@ namespace ProjectSchoolNs
         }
 
         /// <summary>
-        /// In self mode a higher level keeps the object visible at lower quality; at Low only level
-        /// 2 shows, unlike the other thresholds.
+        /// In self mode a higher level keeps the object visible at lower quality; each lower quality
+        /// step raises the level needed by one.
         /// </summary>
         void Referesh(SettingNs.GraphicSettings.VegetationQualityType curConfig)
         {
@@ -54,7 +54,7 @@ namespace ProjectSchoolNs
                             gameObject.SetActive(level > 3);
                             break;
                         case SettingNs.GraphicSettings.VegetationQualityType.Low:
-                            gameObject.SetActive(level == 2);
+                            gameObject.SetActive(level > 2);
                             break;
                         case SettingNs.GraphicSettings.VegetationQualityType.Middle:
                             gameObject.SetActive(level > 1);
