@@ -436,14 +436,14 @@ namespace ProjectSchoolNs.GPUInstanceNs
         public GEOPartV2 tempPart;
 
         /// <summary>
-        /// Converts an older selector. It copies that selector's version, so the cache counts as
-        /// fresh until the config version changes.
+        /// Converts an older selector. Its cached version is set to differ from the config's, so
+        /// the first read of part resolves the range.
         /// </summary>
         public GEOPartSelecterV2(in GEOPartSelecter element)
         {
             Config = element.config;
             Start = element.Start;
-            version = element.version;
+            version = Config != null ? Config.version - 1 : element.version;
             End = element.End;
             UseRange = element.useRange;
             tempPart = new GEOPartV2();
