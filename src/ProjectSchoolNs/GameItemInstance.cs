@@ -352,6 +352,7 @@ namespace ProjectSchoolNs
         {
             bool done = false;
             // With duplicate names, the last matching hold style is used.
+            if (this.template.HoldStyle != null)
             foreach (var hs in this.template.HoldStyle)
             {
                 if (hs.name == holdStyle)
@@ -538,6 +539,7 @@ namespace ProjectSchoolNs
         public void SetHoldStyle(string holdStyle)
         {
             bool done = false;
+            if (template.HoldStyle != null)
             foreach (var hs in template.HoldStyle)
             {
                 if (hs.name == holdStyle)
