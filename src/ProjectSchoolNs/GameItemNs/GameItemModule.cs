@@ -876,15 +876,14 @@ namespace ProjectSchoolNs.GameItemNs
 				return Module<ClothModule>.Instance.unlockSet.Contains(group);
 			}
 
-			// Manager-function items are checked before saleable here, which is the reverse of the
-			// order in UnlockItem. A template with both flags is stored in the saleable set but
-			// looked up in the manager set.
-			if (gameItem.isManagerFunction)
+			// Saleable items are checked before manager-function items, matching the order in
+			// UnlockItem.
+			if (gameItem.saleable)
 			{
-				return unlockedManagermentCoreItems.Contains(gameItem.Id);
+				return unlockedSaleableItems.Contains(gameItem.Id);
 			}
 
-			return gameItem.saleable && unlockedSaleableItems.Contains(gameItem.Id);
+			return gameItem.isManagerFunction && unlockedManagermentCoreItems.Contains(gameItem.Id);
 		}
 
 		public GameItemBlock CreateUIItem(long gameItemId, Transform root, string templete = "")
@@ -952,6 +951,7 @@ namespace ProjectSchoolNs.GameItemNs
     			}
                 var instance = new GameItemInstance(item.InstanceId, gameItem, item.Position, item.Rotation);
 				instance.isVisable = item.visable;
+				instance.ManufactureDate = item.ManufactureDate;
 				instance.currentHoldStyle.bone              = item.currentHoldStyle.bone;
 				instance.currentHoldStyle.positionOffset    = item.currentHoldStyle.positionOffset;
 				instance.currentHoldStyle.rotateOffset      = item.currentHoldStyle.rotateOffset;
