@@ -34,8 +34,8 @@ namespace ProjectSchoolNs
         }
         
         /// <summary>
-        /// Restores items by instance id. Ids not found in the item list, or past the slot count,
-        /// leave the slot empty.
+        /// Restores items by instance id. Ids not found in the item list, or past the slot count
+        /// without canOverload, leave the slot empty.
         /// </summary>
         public override void LoadPO(string str)
         {
@@ -51,10 +51,11 @@ namespace ProjectSchoolNs
                 {
                     for (int i = 0; i < po.dataList.Length; i++)
                     {
-                        if (i < itemsSlot.Count)
+                        if (i < itemsSlot.Count || canOverload)
                         {
                             GameItemInstance item = null;
                             Module<GameItemModule>.Instance.ItemList.TryGetValue(po.dataList[i], out item);
+                            items[i] = item;
                             if (item != null)
                             {
                                 items[i] = item;
