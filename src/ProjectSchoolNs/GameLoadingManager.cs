@@ -186,6 +186,7 @@ namespace ProjectSchoolNs
             // Looked up first so a bad id fails before IsLoading is set or any event fires.
             var sceneName = sceneNameDict[moduleScene];
 
+            archiveLoadedInLoading = false;
             IsLoading = true;
             loadingProgressGroup.ResetProgress();
             OnLoadingStateChanged?.Invoke(this, CreateEventArgs());
@@ -283,6 +284,7 @@ namespace ProjectSchoolNs
             OnArchiveLoad?.Invoke();
             yield return FrameworkNs.Framework.ModuleMgr.LoadModuleArchiveAsync(FrameworkNs.Framework.ArchiveMgr.CurArchive);
             OnArchiveLoaded?.Invoke();
+            archiveLoadedInLoading = true;
             IsProcessArchive = false;
             // Adds a short timed fill of the PostLoad handle so the bar is seen to reach the end.
             yield return Wait();
@@ -403,17 +405,19 @@ namespace ProjectSchoolNs
 
         private float loadGameTime;
 
+        private bool archiveLoadedInLoading;
+
 
 
 
 
         /// <summary>
-        /// During loading the action is queued on OnArchiveLoaded and removes itself after one run;
+        /// During loading, until the archive has loaded, the action is queued on OnArchiveLoaded and removes itself after one run;
         /// otherwise it runs at once. Exceptions are logged in both cases.
         /// </summary>
         public void LoadCompletedInvoke(Action action)
         {
-            if (IsLoadingOrProcessArchive)
+            if (IsProcessArchive || (IsLoading && !archiveLoadedInLoading))
             {
                 void Action()
                 {
