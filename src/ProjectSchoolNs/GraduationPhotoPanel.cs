@@ -89,6 +89,7 @@ namespace ProjectSchoolNs
         void ShowPhoto()
         {
             mask.SetActive(true);
+            photoShower.gameObject.SetActive(true);
             photoShower.normalizedTime = 0;
             photoShower.SetForwardDirectionAndEnabled();
         }
