@@ -188,12 +188,13 @@ namespace ProjectSchoolNs
                     break;
                 case State.rest:
                     // restSpeed is likewise the rest duration in seconds.
+                    float restProgressBefore = progress;
                     progress += dt / restSpeed;
                     // From 0.3 of the rest onward this block runs every frame until progress
-                    // reaches 1, so the behaviour may be added many times during one rest.
+                    // reaches 1; the behaviour is added only in the frame that crosses 0.3.
                     if(progress>=0.3)
                     {
-                        if (NextTarget is InteractiveSlot slot)
+                        if (restProgressBefore < 0.3 && NextTarget is InteractiveSlot slot)
                         {
                             if (addNearCharacter&&UnityEngine.Random.Range(0f,1f)<=probability)
                             {
