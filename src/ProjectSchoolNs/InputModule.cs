@@ -151,8 +151,8 @@ namespace ProjectSchoolNs
             else if (dynamicBind.RotateObjectRight.WasPressedThisFrame()) OnRotateObject?.Invoke(true);
             
             //楼层控制
-            if (dynamicBind.FloorDown.IsPressed()) OnControlFloor?.Invoke(false);
-            else if (dynamicBind.FloorUp.IsPressed()) OnControlFloor?.Invoke(true);
+            if (dynamicBind.FloorDown.WasPressedThisFrame()) OnControlFloor?.Invoke(false);
+            else if (dynamicBind.FloorUp.WasPressedThisFrame()) OnControlFloor?.Invoke(true);
 
             //时间控制
             if (staticBind.SwitchTimeMode.WasPressedThisFrame()) OnControlTime?.Invoke(0);
