@@ -179,6 +179,7 @@ namespace ProjectSchoolNs.InputNs.ActionBindNs
                 // On Start the delta equals the value, since the previous value is treated as
                 // zero.
                 eventArgs.DeltaValue = this.value;
+                this.oldValue = this.value;
                 this.actionBind.InternalTriggerEvent(eventArgs);
             }
 
@@ -191,6 +192,7 @@ namespace ProjectSchoolNs.InputNs.ActionBindNs
                 // Sent every frame while held, so with no stick change between frames the delta
                 // stays (0,0) while Value keeps the last reading.
                 eventArgs.DeltaValue = this.value - this.oldValue;
+                this.oldValue = this.value;
                 this.actionBind.InternalTriggerEvent(eventArgs);
             }
 
