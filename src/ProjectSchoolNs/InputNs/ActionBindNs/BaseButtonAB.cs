@@ -221,6 +221,8 @@ namespace ProjectSchoolNs.InputNs.ActionBindNs
                 //交互无效则忽略
                 if (Time.unscaledTime - startListenTime > clickThresholdTime && buttonState.userTypes.Contains(InteractionHandlerType.LongPress))
                 {
+                    OnCanceled?.Invoke();
+                    OnStateChanged?.Invoke(false);
                     return;
                 }
 
