@@ -62,6 +62,8 @@ namespace ProjectSchoolNs.InputNs.ActionBindNs
                         // at most 0.
                         navigateArgs.Value = -Mathf.Abs(value);
                         actionBind.InternalTriggerEvent(navigateArgs);
+                        isPassedNegative = false;
+                        return;
                     }
                     else
                     {
@@ -93,6 +95,8 @@ namespace ProjectSchoolNs.InputNs.ActionBindNs
                         navigateArgs.TriggerCount = 1;
                         navigateArgs.Value = Mathf.Abs(value);
                         actionBind.InternalTriggerEvent(navigateArgs);
+                        isPassedPositive = false;
+                        return;
                     }
                     else
                     {
