@@ -112,7 +112,7 @@ namespace ProjectSchoolNs.InputNs.ActionBindNs
             // listeners always see Start first.
             eventArgs.Type = isStarted ? FreeNavEventArgs.EventType.Running : FreeNavEventArgs.EventType.Start;
 
-            // isStarted is set only here, so OnStarted alone does not begin the Running updates.
+            // isStarted is set here as well as in OnStarted, so Running updates begin either way.
             isStarted = true;
             value = newValue;
 
@@ -138,6 +138,7 @@ namespace ProjectSchoolNs.InputNs.ActionBindNs
             // (0.5, 0) gives delta (0.5, 0).
             eventArgs.DeltaValue = value;
             eventArgs.Type = FreeNavEventArgs.EventType.Start;
+            isStarted = true;
             InternalTriggerEvent(eventArgs);
         }
 
