@@ -136,6 +136,13 @@ namespace ProjectSchoolNs
         {
             base.OnEnd();
             organization.MapFacility.Room.OnFurnitureListChanged -= RefreshData;
+            if (slots != null)
+            {
+                foreach (var item in slots)
+                {
+                    item.OnPayMoney -= OnTakeMoney;
+                }
+            }
         }
 
         /// <summary>
