@@ -14,8 +14,8 @@ namespace ProjectSchoolNs
         public bool horizontal;
 
         /// <summary>
-        /// This is the first ILayoutElement found on this GameObject, which can be this component
-        /// itself and would then recurse.
+        /// This is the first ILayoutElement found on this GameObject other than this component
+        /// itself.
         /// </summary>
         ILayoutElement target;
         ILayoutElement Target
@@ -24,7 +24,14 @@ namespace ProjectSchoolNs
             {
                 if (target == null)
                 {
-                    target = GetComponent<ILayoutElement>();
+                    foreach (var element in GetComponents<ILayoutElement>())
+                    {
+                        if (!ReferenceEquals(element, this))
+                        {
+                            target = element;
+                            break;
+                        }
+                    }
                 }
                 return target;
             }
