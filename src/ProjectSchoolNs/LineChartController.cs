@@ -66,6 +66,7 @@ namespace ProjectSchoolNs
                 // Clamp keeps the window start at 0 or later; when total is at most RangeSize this
                 // pins offset to 0 or higher, and the next line caps it at 0.
                 offset = Mathf.Max(RangeSize - total, offset);
+                offset = Mathf.Min(offset, 0);
                 Refresh();
             }
             else if (Input.GetKeyDown(KeyCode.RightBracket))
