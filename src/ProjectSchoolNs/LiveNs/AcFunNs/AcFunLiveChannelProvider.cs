@@ -139,7 +139,7 @@ namespace ProjectSchoolNs.LiveNs.AcFunNs
             // failures in a row, then the disconnect is reported.
             while (!await client.Start())
             {
-                if (retry >= 3) break;
+                if (retry >= 3 || client == null) break;
 
                 if (retry > 0)
                 {
