@@ -104,7 +104,23 @@ namespace ProjectSchoolNs.LiveNs.BiliNs
             State = LiveState.Connecting;
             BApi.isTestEnv = false;
 
-            var startInfo = JsonConvert.DeserializeObject<AppStartInfo>(await BApi.StartInteractivePlay(code, appId));
+            AppStartInfo startInfo;
+            try
+            {
+                startInfo = JsonConvert.DeserializeObject<AppStartInfo>(await BApi.StartInteractivePlay(code, appId));
+            }
+            catch (Exception ex)
+            {
+                Debug.LogException(ex);
+                startInfo = null;
+            }
+
+            if (startInfo == null)
+            {
+                State = LiveState.Unknown;
+                LiveMgr.Instance.TriggerDisconnect();
+                return;
+            }
 
             // A nonzero code means the start request failed; state is reset so Connect can be
             // retried with a new code.
