@@ -50,9 +50,9 @@ namespace ProjectSchoolNs.LoansNs
         public int RepaymentAmount { get; private set; }
 
         /// <summary>
-        /// This subtracts days from weeks, so the result mixes units.
+        /// Repayment days are converted to weeks at five repayment days per week.
         /// </summary>
-        public float WeeksRemaining => loansPlan.weekCount - DaysOfRepayment;
+        public float WeeksRemaining => loansPlan.weekCount - DaysOfRepayment / 5f;
 
         public int RemainingRepaymentAmount => loansPlan.TotalRepayment - RepaymentAmount;
        
