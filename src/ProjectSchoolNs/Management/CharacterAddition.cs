@@ -22,7 +22,7 @@ namespace ProjectSchoolNs.Management
     /// slots, applies the effect to their current members, and follows later hires and firings.
     /// </summary>
     [Serializable]
-    public abstract class CharacterAddition : ManagementCoreInstance
+    public abstract class CharacterAddition : ManagementCoreInstance, ISerializationCallbackReceiver
     {
         [Obsolete]
         [SerializeField, HideInInspector]
@@ -314,9 +314,9 @@ namespace ProjectSchoolNs.Management
         {
             base.AddCharacterEffect(obj);
 
-            // When satisfactionLevels is set, satValue is ignored. A character whose family type
+            // When satisfactionLevels has entries, satValue is ignored. A character whose family type
             // has no entry gets no modifier, and only the first matching entry is used.
-            if (satisfactionLevels != null)
+            if (satisfactionLevels != null && satisfactionLevels.Length > 0)
             {
                 foreach (var item in satisfactionLevels)
                 {
