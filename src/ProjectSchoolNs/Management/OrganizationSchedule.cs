@@ -24,9 +24,12 @@ namespace ProjectSchoolNs.Management
     {
         public Schedule schedule;
 
+        [NonSerialized] private int enabledCount;
+
         public override void EnableEffect(OrganizationBase obj)
         {
             base.EnableEffect(obj);
+            enabledCount++;
 
             // This branch tests the managing organization held in the field, not the child passed
             // in, so it runs once for each child.
@@ -39,8 +42,9 @@ namespace ProjectSchoolNs.Management
         public override void DisableEffect(OrganizationBase obj)
         {
             base.DisableEffect(obj);
+            if (enabledCount > 0) enabledCount--;
 
-            if (organization is CommonOrganization cc)
+            if (enabledCount == 0 && organization is CommonOrganization cc)
             {
                 // The schedule is restored from the organization template looked up by TemplateId,
                 // not from a value saved at enable time.
