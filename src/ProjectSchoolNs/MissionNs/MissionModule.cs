@@ -137,6 +137,7 @@ namespace ProjectSchoolNs.MissionNs
                 }
             }
             activedMissions.Clear( );
+            instanceIdDict.Clear();
 
             // Unloading must come before the provider is recycled, and the base call comes last.
             UnloadAllMissionAssets();
@@ -735,6 +736,7 @@ namespace ProjectSchoolNs.MissionNs
                     {
                         case MissionState.Opened:
                         case MissionState.Actived:
+                        case MissionState.Deactived:
                             break;
                         default:
                             continue;
@@ -773,6 +775,7 @@ namespace ProjectSchoolNs.MissionNs
                     switch (missionGraphStateData.State)
                     {
                         case MissionState.Opened:
+                        case MissionState.Deactived:
                             openedMissions.Add(mission.InstanceId, mission);
                             break;
                         case MissionState.Actived:
