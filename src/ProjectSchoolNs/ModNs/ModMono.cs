@@ -37,7 +37,14 @@ namespace ProjectSchoolNs.ModNs
             InitGameModules();
             foreach ((var gameModuleType, GameModuleItem gameModuleItem) in gameModuleItems)
             {
-                gameModuleItem.GameModule.OnCreate(gameModuleItem.ModContext);
+                try
+                {
+                    gameModuleItem.GameModule.OnCreate(gameModuleItem.ModContext);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
         }
 
@@ -117,6 +124,7 @@ namespace ProjectSchoolNs.ModNs
             gameModuleItem.ModContext = modContext;
             gameModuleItem.GameModule = gameModule;
             gameModuleItems[moduleType] = gameModuleItem;
+            Singleton<ModManager>.Instance.GameContext.ModuleContext.GameModules[moduleType] = gameModule;
             try
             {
                 gameModule.OnCreate(modContext);
