@@ -188,10 +188,9 @@ namespace ProjectSchoolNs
             {
                 // The turn rate is 80 degrees per second times speed, so at speed 1 a 90 degree
                 // turn takes about 1.1 s.
-                characterEntity.SetRotation(Mathf.MoveTowards(characterEntity.RotationY, path.targetRot, 80f * deltaTime * speed));
-                // This is a plain difference, so 359 against 0 counts as far apart and relies on
-                // MoveTowards closing the gap.
-                if (Mathf.Abs(path.targetRot - characterEntity.RotationY) >= 5f)
+                characterEntity.SetRotation(Mathf.MoveTowardsAngle(characterEntity.RotationY, path.targetRot, 80f * deltaTime * speed));
+                // This is the shortest-arc difference, so 359 against 0 counts as 1 degree apart.
+                if (Mathf.Abs(Mathf.DeltaAngle(characterEntity.RotationY, path.targetRot)) >= 5f)
                     return MoveQuestState.rotating;
 
                 RemoveQuest(owner);
@@ -235,7 +234,7 @@ namespace ProjectSchoolNs
                     path.positionIsRight = true;
                     if (path.targetRot >= 0)
                     {
-                        if (Mathf.Abs(path.targetRot - characterEntity.RotationY) >= 5f)
+                        if (Mathf.Abs(Mathf.DeltaAngle(characterEntity.RotationY, path.targetRot)) >= 5f)
                             return MoveQuestState.rotating;
                     }
 
