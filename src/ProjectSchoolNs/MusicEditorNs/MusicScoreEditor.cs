@@ -89,13 +89,15 @@ namespace ProjectSchoolNs.MusicEditorNs
         public InstrumentalScoreEditor AddInstrumentalScoreEditor(InstrumentalConfig instrumentalConfig)
         {
             InstrumentalScoreEditor instrumentalScoreEditor = new InstrumentalScoreEditor(instrumentalConfig);
-            instrumentalScoreEditors.Add(instrumentalScoreEditor);
+            lock (instrumentalScoreEditors)
+                instrumentalScoreEditors.Add(instrumentalScoreEditor);
             return instrumentalScoreEditor;
         }
 
         public void RemoveInstrumentalScoreEditor(InstrumentalScoreEditor instrumentalScoreEditor)
         {
-            instrumentalScoreEditors.Remove(instrumentalScoreEditor);
+            lock (instrumentalScoreEditors)
+                instrumentalScoreEditors.Remove(instrumentalScoreEditor);
         }
 
         /// <summary>
@@ -285,13 +287,19 @@ namespace ProjectSchoolNs.MusicEditorNs
         {
             lock (eventInstanceDict)
             {
-                foreach (var instrumentalScoreEditor in instrumentalScoreEditors)
+                InstrumentalScoreEditor[] editors;
+                lock (instrumentalScoreEditors)
+                    editors = instrumentalScoreEditors.ToArray();
+                foreach (var instrumentalScoreEditor in editors)
                 {
                     if (instrumentalScoreEditor.IsMute)
                         continue;
 
                     InstrumentalConfig config = instrumentalScoreEditor.Config;
-                    if (instrumentalScoreEditor.ColNotes.TryGetValue(tick, out var notes))
+                    List<Note>? notes;
+                    lock (instrumentalScoreEditor.ColNotes)
+                        notes = instrumentalScoreEditor.ColNotes.TryGetValue(tick, out var colNotes) ? colNotes.ToList() : null;
+                    if (notes != null)
                     {
                         foreach (var note in notes)
                         {
@@ -368,10 +376,13 @@ namespace ProjectSchoolNs.MusicEditorNs
         {
             musicName = raw.MusicName;
             bpm = raw.BPM;
-            instrumentalScoreEditors.Clear();
-            foreach (var instrumentalScore in raw.MusicScoreData)
+            lock (instrumentalScoreEditors)
             {
-                instrumentalScoreEditors.Add(new InstrumentalScoreEditor(instrumentalScore));
+                instrumentalScoreEditors.Clear();
+                foreach (var instrumentalScore in raw.MusicScoreData)
+                {
+                    instrumentalScoreEditors.Add(new InstrumentalScoreEditor(instrumentalScore));
+                }
             }
         }
     }
@@ -451,13 +462,16 @@ namespace ProjectSchoolNs.MusicEditorNs
 
         public void AddNote(Note note)
         {
-            if (colNotes.TryGetValue(note.Position.x, out var notes) == false)
+            lock (colNotes)
             {
-                notes = new List<Note>();
-                colNotes[note.Position.x] = notes;
-            }
+                if (colNotes.TryGetValue(note.Position.x, out var notes) == false)
+                {
+                    notes = new List<Note>();
+                    colNotes[note.Position.x] = notes;
+                }
 
-            notes.Add(note);
+                notes.Add(note);
+            }
         }
 
         /// <summary>
@@ -478,22 +492,26 @@ namespace ProjectSchoolNs.MusicEditorNs
         {
             isMute = raw.IsMute;
 
-            colNotes.Clear();
-            foreach (var note in raw.Notes)
+            lock (colNotes)
             {
-                if (colNotes.TryGetValue(note.Position.x, out var col) == false)
+                colNotes.Clear();
+                foreach (var note in raw.Notes)
                 {
-                    col = new List<Note>();
-                    colNotes[note.Position.x] = col;
-                }
+                    if (colNotes.TryGetValue(note.Position.x, out var col) == false)
+                    {
+                        col = new List<Note>();
+                        colNotes[note.Position.x] = col;
+                    }
 
-                col.Add(note);
+                    col.Add(note);
+                }
             }
         }
 
         public void RemoveAllNotes()
         {
-            colNotes.Clear();
+            lock (colNotes)
+                colNotes.Clear();
         }
 
         /// <summary>
@@ -501,12 +519,15 @@ namespace ProjectSchoolNs.MusicEditorNs
         /// </summary>
         public void RemoveNote(Note note)
         {
-            if (colNotes.TryGetValue(note.Position.x, out var notes) == false)
-                return;
-            if (notes.Remove(note) == false)
-                return;
-            if (notes.Count <= 0)
-                colNotes.Remove(note.Position.x);
+            lock (colNotes)
+            {
+                if (colNotes.TryGetValue(note.Position.x, out var notes) == false)
+                    return;
+                if (notes.Remove(note) == false)
+                    return;
+                if (notes.Count <= 0)
+                    colNotes.Remove(note.Position.x);
+            }
         }
     }
 
