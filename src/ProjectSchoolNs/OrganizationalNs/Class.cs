@@ -632,7 +632,10 @@ namespace ProjectSchoolNs.OrganizationalNs
             }
 
             this.SetSlotCondition();
-            this.MapFacility.RefreshFacilityData();
+            if (this.MapFacility != null)
+            {
+                this.MapFacility.RefreshFacilityData();
+            }
 
             // Only a class showing the default grade icon needs an icon update, because that icon
             // depends on the grade.
