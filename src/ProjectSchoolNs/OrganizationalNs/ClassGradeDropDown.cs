@@ -74,11 +74,10 @@ namespace ProjectSchoolNs.OrganizationalNs
                 // Reverts the visible choice; the new grade only applies after the dialog
                 // confirms.
                 dropdown.SetValueWithoutNotify(currentGradeIndex);
-                // An existing dialog is reopened instead of stacking another.
+                // An existing dialog is replaced by one for the new selection instead of stacking another.
                 if (dialog)
                 {
-                    dialog.OpenPanel();
-                    return;
+                    dialog.DestoryPanel();
                 }
 
                 int newGrade = grades[i];
