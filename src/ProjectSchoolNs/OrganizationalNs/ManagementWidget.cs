@@ -369,11 +369,12 @@ namespace ProjectSchoolNs.OrganizationalNs
 
 				if (active.item != null)
 				{
-					// When a slot holds an item, only its id is saved and function instance state
-					// is not written.
+					// When a slot holds an item, its id is saved alongside the function instance
+					// state.
 					po.itemId[i] = active.item.Id;
 				}
-				else if (active.instanceDatas != null)
+
+				if (active.instanceDatas != null)
 				{
 					po.slot[i].funcations = new string[active.instanceDatas.Count];
 					po.slot[i].types = new string[active.instanceDatas.Count];
