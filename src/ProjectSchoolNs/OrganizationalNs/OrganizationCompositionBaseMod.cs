@@ -252,7 +252,7 @@ namespace ProjectSchoolNs.OrganizationalNs
     {
         public const string TypeString = "Organization";
 
-        public sealed class Creator : ModAssetCreatorTSM<OrganizationCompositionModAsset>
+        public sealed class Creator : OrganizationCompositionBaseModAsset<OrganizationCompositionModData>.Creator<OrganizationCompositionModAsset>
         {
             public override string AssetType => TypeString;
 
