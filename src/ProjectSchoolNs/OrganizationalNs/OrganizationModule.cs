@@ -264,7 +264,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             }
 
             // If both the id and guid arrays are null, unlockIds stays null here.
-            foreach (var organizationId in unlockIds)
+            foreach (var organizationId in unlockIds ?? Array.Empty<long>())
             {
                 unlockOrganizationIds.Add(organizationId);
                 if (TryGetOrganizationTemplete(organizationId, out Organization organization))
@@ -686,6 +686,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             unlockfacility.Clear();
             organizationBases.Clear();
             organizations.Clear();
+            organizationsTempleteLink.Clear();
             jobSlotDict.Clear();
 
             dynamicAssetProvider?.ReleaseAll();
