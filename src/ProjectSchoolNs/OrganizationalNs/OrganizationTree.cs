@@ -58,7 +58,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             {
                 // Each holder of "any organization" goes under the root and adopts every
                 // non-holder still without a parent; only the first such holder gets them.
-                if(org.ChildHoldAnyOrganization&&dict.TryGetValue(org, out var parentNode))
+                if(org!=null&&org.ChildHoldAnyOrganization&&dict.TryGetValue(org, out var parentNode))
                 {
                     parentNode.Parent = root;
                     root.Childs.Add(parentNode);
@@ -80,7 +80,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             {
                 // Second pass: explicit ChildHoldOrganizations ids re-parent nodes one level below
                 // their holder.
-                if (!org.ChildHoldAnyOrganization && dict.TryGetValue(org, out var parentNode) && org.ChildHoldOrganizations!=null)
+                if (org != null && !org.ChildHoldAnyOrganization && dict.TryGetValue(org, out var parentNode) && org.ChildHoldOrganizations!=null)
                 {
                     foreach (var holdId in org.ChildHoldOrganizations)
                     {
@@ -109,7 +109,7 @@ namespace ProjectSchoolNs.OrganizationalNs
         private void OutputTreeHelper(OrganizationTreeNode node,StringBuilder sb)
         {
             // One dash per depth level; the root at -1 makes an empty string prefix.
-            sb.Append(new string('-',node.Depth));
+            if (node.Depth > 0) sb.Append(new string('-',node.Depth));
             sb.Append(node.Organization.name);
             sb.Append("\n");
             foreach (var childNode in node.Childs)
