@@ -110,7 +110,7 @@ namespace ProjectSchoolNs.OrganizationalNs
 				using var charactors = CollectionPool.GetCollectionScope<List<CharacterEntity>>(out var students);
 				for (var j = i + 1; j < commonOrganization.JobSlots.Count; ++j)
 				{
-					students.AddRange(jobSlot.GetMembers());
+					students.AddRange(commonOrganization.JobSlots[j].GetMembers());
 				}
 
 				foreach (var student in Module<CharacterModule>.Instance.StudentSubModule.studentList)
