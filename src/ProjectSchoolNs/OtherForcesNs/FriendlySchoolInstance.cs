@@ -195,9 +195,8 @@ namespace ProjectSchoolNs.OtherForcesNs
                         junior = Mathf.CeilToInt(temp.scources.currentLevel.totalCount * stake.stake);
 
                     this.studentCount += (int)(junior * (config.studentCountMul));
-                    // Multiplies by the running studentCount total, not by this source's share, so
-                    // sources listed later add more score.
-                    score += FrameworkNs.Module<OtherForcesModule>.Instance.config.scoreByStudentScources.Evaluate(temp.scources.targetMajor.difficulty) * studentCount;
+                    // Multiplies by this source's own share of students.
+                    score += FrameworkNs.Module<OtherForcesModule>.Instance.config.scoreByStudentScources.Evaluate(temp.scources.targetMajor.difficulty) * (int)(junior * (config.studentCountMul));
                 }
             }
 
@@ -383,8 +382,8 @@ namespace ProjectSchoolNs.OtherForcesNs
             {
                 var VARIABLE = investors[i];
 
-                // These rewritten entries go into investors, but the weights below are read from
-                // OtherSchoolStudentScourcesDatas, so the changes do not feed the share.
+                // These rewritten entries go into investors, and the weights below are read from
+                // investors, so the changes feed the share.
                 if(site.zone?.studentSource && VARIABLE.scources == site.zone.studentSource.source)
                     investors[i] = new OtherSchoolStudentScourcesData()
                     {
@@ -405,18 +404,18 @@ namespace ProjectSchoolNs.OtherForcesNs
                     };
                 }
 
-                Investmentintersting += OtherSchoolStudentScourcesDatas[VARIABLE.scources].Investintersting;
+                Investmentintersting += investors[i].Investintersting;
             }
 
 
             for (int i = 0; i < investors.Count; i++)
             {
                 var VARIABLE = investors[i];
-                if (OtherSchoolStudentScourcesDatas[VARIABLE.scources].Investintersting != 0f &&
+                if (VARIABLE.Investintersting != 0f &&
                     Investmentintersting != 0 && i <= neededSSCount
                    )
                 {
-                    var data = OtherSchoolStudentScourcesDatas[VARIABLE.scources];
+                    var data = VARIABLE;
                     // Share of this day's budget. With weights 3 and 1 and an investment of 100,
                     // the sources get 75 and 25.
                     var share = (data.Investintersting) / (Investmentintersting);
