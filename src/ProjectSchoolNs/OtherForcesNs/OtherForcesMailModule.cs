@@ -61,6 +61,7 @@ namespace ProjectSchoolNs.OtherForcesNs
             Module<OtherForcesModule>.Instance.onEnemyKickedOutStudentSource -= OnEnemyKickedOutStudentSource;
             Module<OtherForcesModule>.Instance.onEnemyHurtPlayerStudentSource -= OnEnemyHurtPlayerStudentSource;
             Module<OtherForcesModule>.Instance.onPlayerHurtEnemyStudentSource -= OnPlayerHurtEnemyStudentSource;
+            Module<TechnologyModule>.Instance.OnMainLevelChanged -= OnPlayerTechLevelChanged;
             base.OnUnload();
         }
 
