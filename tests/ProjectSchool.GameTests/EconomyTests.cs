@@ -255,7 +255,8 @@ namespace ProjectSchool.GameTests
             reminder.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Play.Frames(1);
             var box = UnityEngine.Object.FindObjectOfType<FriendlySchoolMailMessage>();
-            Assert.Equal("我校的学生向贵校的学生问好。", box.transform.Find("Info").GetComponent<TextMeshProUGUI>().text);
+            // the school has gone ahead of the rival since the start: its letter is the rank letter for a rival left behind
+            Assert.Equal("贵校这次领先了，我校不会认输。", box.transform.Find("Info").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal("来自对手学校", box.transform.Find("School/Name").GetComponent<TextMeshProUGUI>().text);
             Assert.False(Module<ProjectSchoolNs.MailNs.MailModule>.Instance.TryGetMail(mailId, out ProjectSchoolNs.OtherForcesNs.FriendlySchoolMail _));
             Assert.Empty(forces.FriendlySchoolMailReminders);

@@ -453,6 +453,12 @@ namespace ProjectSchoolNs.OtherForcesNs
             {
                 case FriendlySchool friendlySchool:
                 {
+                    // A school that already has an instance keeps it.
+                    if (friendlySchoolDic.ContainsKey(friendlySchool.Id))
+                    {
+                        break;
+                    }
+
                     var instance = new FriendlySchoolInstance(friendlySchool);
                     friendlySchoolList.Add(instance);
                     friendlySchoolDic.Add(friendlySchool.Id, instance);
@@ -584,7 +590,7 @@ namespace ProjectSchoolNs.OtherForcesNs
                 {
                     // When the position changes, the timer starts again. A tie (State 0) is marked
                     // as already shown, so ties never send mail.
-                    instance.InfluenceChangeStatus.DisplayMessage = instance.InfluenceChangeStatus.State == 0;
+                    instance.InfluenceChangeStatus.DisplayMessage = state == 0;
                     instance.InfluenceChangeStatus.State = state;
                     instance.InfluenceChangeStatus.ChangedTicks = TimeModule.Instance.GameDateTime.Ticks;
                     isUp = true;
@@ -981,6 +987,7 @@ namespace ProjectSchoolNs.OtherForcesNs
                 element.secondProperty = instance.secondProperty;
                 element.Visable = instance.visable;
                 element.isDestroy = instance.isDestory;
+                element.FriendlyInfluenceChangeStatus = instance.InfluenceChangeStatus;
                 element.currency = instance.CurrencyPacket;
                 element.teacherList = new List<long>();
                 foreach (var t in instance.teachers)
