@@ -364,8 +364,9 @@ namespace ProjectSchoolNs
         /// </summary>
         private void CollectOurSchoolRescources()
         {
-            // A fresh resource set is created on each collect. The offer list passed in is reused.
+            // A fresh resource set and offer list are created on each collect.
             ourRescourcelist = new HashSet<Tradable>();
+            ourTradableItemList = new HashSet<Tradable>();
             CollectCurrency(true, ourRescourcelist, ourTradableItemList, Module<SchoolModule>.Instance.CurrencyPacket);
             CollectTradableStudent(true, ourRescourcelist, ourTradableItemList, Module<CharacterModule>.Instance.StudentSubModule.studentList);
             CollectTradableItem(true, ourRescourcelist, ourTradableItemList, Module<SchoolBagModule>.Instance.SchoolgameItem);
@@ -374,6 +375,7 @@ namespace ProjectSchoolNs
         private void CollectTargetSchoolRescources()
         {
             targetRescourcelist = new HashSet<Tradable>();
+            targetTradableItemList = new HashSet<Tradable>();
             CollectCurrency(false, targetRescourcelist, targetTradableItemList, targetschool.CurrencyPacket);
             CollectTradableTeacher(false, targetRescourcelist, targetTradableItemList, targetschool.teachers);
             CollectTradableItem(false, targetRescourcelist, targetTradableItemList, targetschool.items);
