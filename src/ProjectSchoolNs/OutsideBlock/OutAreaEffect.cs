@@ -213,11 +213,12 @@ namespace ProjectSchoolNs.OutsideBlock
         public override void OnDayStart()
         {
             base.OnDayStart();
+            todayIsTrigger = false;
         }
 
         /// <summary>
-        /// Set once the event fires and never cleared in this class, so the event fires at most
-        /// once for each effect instance.
+        /// Set once the event fires and cleared at day start, so the event fires at most
+        /// once per in-game day.
         /// </summary>
         bool todayIsTrigger = false;
         public override void OnUpdate(float dt)
