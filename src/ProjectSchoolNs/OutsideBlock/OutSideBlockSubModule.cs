@@ -102,9 +102,9 @@ namespace ProjectSchoolNs.OutsideBlock
                 {
                     if (blocks[i])
                     {
-                        // A save written without content stores id 0, which throws here unless a
-                        // content with id 0 is listed.
-                        this.blocks[i].LoadContent(ContentDict[mapPO.outSideBlock_PO.blocks[i].contentID],
+                        // A save written without content stores id 0; an id that is not listed
+                        // falls back to the empty content.
+                        this.blocks[i].LoadContent(ContentDict.TryGetValue(mapPO.outSideBlock_PO.blocks[i].contentID, out var savedContent) ? savedContent : config.emptyContent,
                             mapPO.outSideBlock_PO.blocks[i].remaining);
                         
                         blocks[i].porperty.ReadBySVD(mapPO.outSideBlock_PO.blocks[i].SerializeValueDict, i.ToString());
@@ -117,6 +117,7 @@ namespace ProjectSchoolNs.OutsideBlock
                 for (int i = 0; i < blocks.Count; i++)
                 {
                     // A map with no saved plot data starts every plot on the empty content.
+                    if (!blocks[i]) continue;
                     this.blocks[i].LoadContent(content, content.duration);
                     this.blocks[i].porperty = new Zennerix.Common.DynamicPorperty();
                 }
@@ -142,10 +143,14 @@ namespace ProjectSchoolNs.OutsideBlock
                     variable.porperty?.WriteToSVD(po.SerializeValueDict, localCount.ToString());
 
                     mapPO.outSideBlock_PO.blocks.Add(po);
-                    // Counts only saved plots, so a missing plot moves every later index down and
-                    // breaks the index match on load.
-                    localCount++;
                 }
+                else
+                {
+                    // A missing plot keeps an empty entry so later plots keep their list index.
+                    mapPO.outSideBlock_PO.blocks.Add(new OutsideBlockItem_PO());
+                }
+                // Counts every plot, so each save entry matches its plot's index on load.
+                localCount++;
             }
         }
     }
