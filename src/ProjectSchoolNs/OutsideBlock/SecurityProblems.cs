@@ -293,6 +293,7 @@ namespace ProjectSchoolNs.OutsideBlock
             {
                 transform = parient.transform;
             }
+            IsInforming.value = true;
             InformCircleInstance = Module<EventCircleModule>.Instance.CreateEventCircleFromCharacterList(InformCircle, actors);
             InformCircleInstance.SetPosition(new Vector3(-40.14f, 0, 26.36f));
             InformCircleInstance.porperty.SetPorperty("targetPos", transform.position);
