@@ -74,6 +74,7 @@ namespace ProjectSchoolNs
                     CurrentFurniture.dir);
                 bound.Add(w);
             }
+            render.gameObject.SetActive(true);
             render.UpdateInstance();
         }
 
