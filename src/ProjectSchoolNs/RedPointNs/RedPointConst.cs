@@ -263,7 +263,7 @@ namespace ProjectSchoolNs.RedPointNs
         /// 主ID
         /// 楼层 课程 没有教室
         /// </summary>   
-        public const string ClassSchedule_S_C_S_F = "ClassSchedule.S.{0}.{1}.Facility.NoFacility";
+        public const string ClassSchedule_S_C_S_F = "ClassSchedule.S.{0}.{1}.Facility";
         
         /// <summary>
         /// 主ID
