@@ -119,7 +119,10 @@ namespace ProjectSchoolNs
         private void Awake()
         {
             InltLayout();
-            RefereshLayoutTexture();
+            if (data != null && layout)
+            {
+                RefereshLayoutTexture();
+            }
             if (Module<MapModule>.Instance != null)
             {
                 Module<MapModule>.Instance.SeasonModule.OnSeasonChanged -= OnSeasonChanged;
@@ -154,7 +157,10 @@ namespace ProjectSchoolNs
 
         private void OnSeasonChanged(Season currentSeason)
         {
-            RefereshLayoutTexture();
+            if (data != null && layout)
+            {
+                RefereshLayoutTexture();
+            }
         }
 
         /// <summary>
