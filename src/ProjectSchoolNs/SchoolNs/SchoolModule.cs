@@ -791,17 +791,20 @@ namespace ProjectSchoolNs.SchoolNs
 
         public void RelockBuildingStyle(int buildingStyle, bool currentGroup)
         {
-            // The id is removed as given, before any mapping, so with currentGroup it removes the
-            // class id rather than the mapped style id, while the source is cleared on the mapped
-            // style.
-            unlockBuildingStyles.Remove(buildingStyle);
+            // With currentGroup the class id is mapped to the style of the current group, whose
+            // source is cleared and whose id is removed.
             if (currentGroup)
             {
                 var newStyle = BuildingStyleTable.globalConfig.GetStyleOfCurrentGroup(buildingStyle);
                 if (newStyle != null)
                 {
+                    buildingStyle = newStyle.ID;
                     newStyle.sources = null;
                 }
+            }
+            if (unlockBuildingStyles.Remove(buildingStyle))
+            {
+                unlockBuildingStyleDirtyFlag.SetDirty();
             }
         }
 
@@ -1228,6 +1231,13 @@ namespace ProjectSchoolNs.SchoolNs
             {
                 var i = schoolModuleArchiveData.UnlockWall[k];
                 UnlockWall(i, false);
+            }
+            if (schoolModuleArchiveData.unlockprocedureStructure != null)
+            {
+                for (int k = 0; k < schoolModuleArchiveData.unlockprocedureStructure.Length; k++)
+                {
+                    UnlockProcedureStructure(schoolModuleArchiveData.unlockprocedureStructure[k], false);
+                }
             }
             // Building styles are added directly, without group mapping, dirty flag or red points.
             unlockBuildingStyles.AddRange(schoolModuleArchiveData.UnlockBuildingStyles);
