@@ -403,13 +403,19 @@ namespace ProjectSchoolNs
                 }
                 if (valueOrNullable is SpeechStateTransition transition2)
                 {
+                    var targetID = transition2.target == 0 ? this.studentState.id : transition2.target;
+                    bool clipWillPlay = Module<SpeechModule>.Instance.stateDict.TryGetValue(targetID, out SpeechState targetState) &&
+                        targetState.clip != null && this.eventCircle.Clips.Contains(targetState.clip);
                     this.SetStudentState(transition2.target, true);
                     this.ModifyAtmosphere(transition2.deltaAtmosphere, true);
                     // The student reaction is played by SetStudentState, so the next step waits
                     // for that clip to stop.
-                    director.stopped -= this.OnEndPlayStudent;
-                    director.stopped += this.OnEndPlayStudent;
-                    return;
+                    if (clipWillPlay)
+                    {
+                        director.stopped -= this.OnEndPlayStudent;
+                        director.stopped += this.OnEndPlayStudent;
+                        return;
+                    }
                 }
             }
             // With no matching transition, moves on right away on the same director.
@@ -484,8 +490,11 @@ namespace ProjectSchoolNs
             if (index < this.stageBlocks.Length - 1)
             {
                 // Skips hidden stages.
-                do index++; while (!this.stageBlocks[index].gameObject.activeSelf);
-                this.currentStageBlock = this.stageBlocks[index];
+                do index++; while (index < this.stageBlocks.Length && !this.stageBlocks[index].gameObject.activeSelf);
+                if (index < this.stageBlocks.Length)
+                {
+                    this.currentStageBlock = this.stageBlocks[index];
+                }
             }
         }
         void Clear()
