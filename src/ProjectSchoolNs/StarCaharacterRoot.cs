@@ -21,9 +21,15 @@ namespace ProjectSchoolNs
 
         void Awake()
         {
-            // Subscribed without unsubscribing, and nothing fills the list until the first mark
-            // change.
+            // Subscribed here and unsubscribed on destroy; the list is filled once right away.
             Module<CharacterModule>.Instance.StarCharacterSubModule.OnCharacterMarkChanged +=
+                RefreshData;
+            RefreshData();
+        }
+
+        void OnDestroy()
+        {
+            Module<CharacterModule>.Instance.StarCharacterSubModule.OnCharacterMarkChanged -=
                 RefreshData;
         }
 
