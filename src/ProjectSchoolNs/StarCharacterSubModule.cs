@@ -113,6 +113,8 @@ namespace ProjectSchoolNs
             // the mission opened.
             mission.OnMissionClose += () =>
             {
+                if (reward == null)
+                    return;
                 foreach (var item in reward)
                 {
                     Module<SchoolBagModule>.Instance.AddItem(item.gameitem, item.count);
@@ -195,6 +197,8 @@ namespace ProjectSchoolNs
 
                 mission.OnMissionClose += () =>
                 {
+                    if (reward == null)
+                        return;
                     foreach (var item in reward)
                     {
                         Module<SchoolBagModule>.Instance.AddItem(item.gameitem, item.count);
@@ -321,9 +325,9 @@ namespace ProjectSchoolNs
             if (org == null)
                 return;
 
-            // The cast binds to power before the multiplication, so the fraction is dropped first;
-            // power 0.87 becomes 0 and then 0, while power 2.5 becomes 2 and then 200.
-            var starPowerInt = (int)((Student)star.CharacterInfo.Job).GetClubData(club).ability.power * 100;
+            // Power is multiplied by 100 before the cast, so power 0.87 becomes 87 and power 2.5
+            // becomes 250.
+            var starPowerInt = (int)(((Student)star.CharacterInfo.Job).GetClubData(club).ability.power * 100);
             porperty.TryAdd("ClubName", $"{org.GetName()}");
             porperty.TryAdd("Club", org);
             porperty.TryAdd("ClubType", org.BuildFacility.facility.facilityType.FacilityTypeID);
