@@ -77,13 +77,15 @@ namespace ProjectSchoolNs.StatisticsNs
                 }
             }
             // Counts only organizations that are OrganizationalNs.Class.
-            Module<OrganizationalNs.OrganizationModule>.Instance.OnBuildNewOrganization += (org =>
+            Module<OrganizationalNs.OrganizationModule>.Instance.OnBuildNewOrganization += HandleBuildNewOrganization;
+        }
+
+        private void HandleBuildNewOrganization(object org)
+        {
+            if (org is OrganizationalNs.Class)
             {
-                if (org is OrganizationalNs.Class)
-                {
-                    buildClassCount++;
-                }
-            });
+                buildClassCount++;
+            }
         }
 
         protected override void OnStart()
@@ -96,6 +98,8 @@ namespace ProjectSchoolNs.StatisticsNs
         protected override void OnUnload()
         {
             ShutdownStatisticians();
+
+            Module<OrganizationalNs.OrganizationModule>.Instance.OnBuildNewOrganization -= HandleBuildNewOrganization;
 
             base.OnUnload();
         }
