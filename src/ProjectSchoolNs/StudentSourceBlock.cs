@@ -45,11 +45,13 @@ namespace ProjectSchoolNs
             siteNameTMP.text = studentSource.config.siteNameI18n.GetText();
             RaceIcon.sprite = studentSource.config.characterPost;
             studentCountText.text = $"+{studentSource.playerTotalStudentCount}人/周";
-            // Listeners are added on every call without removing earlier ones, so calling SetData
-            // again stacks the handlers.
+            // Earlier runtime listeners are removed first and the close callback is reassigned,
+            // so calling SetData again replaces the handlers.
+            inspectButton.onClick.RemoveAllListeners();
+            resumeButton.onClick.RemoveAllListeners();
             inspectButton.onClick.AddListener(studentSource.OpenInspector);
             resumeButton.onClick.AddListener(Resume);
-            closeButton.button.onClick.AddListener(() =>
+            closeButton.OnClick = () =>
             {
                 // Asks for confirmation before pausing. Only the confirm button calls
                 // PauseRecruiting.
@@ -60,7 +62,7 @@ namespace ProjectSchoolNs
                     CommonButton.NewConfirmConfigNegative(studentSource.PauseRecruiting),
                     CommonButton.NewCancelConfig()
                 });        
-            });
+            };
             pieChart.ClearData();
             pieChart.series.GetSerie(0).name = I18nMgr.GetText("生源比例");
             var colors = new List<Color32>();
