@@ -206,12 +206,19 @@ namespace ProjectSchoolNs.Subgraph
                     // output
                     if (ports.TryGetValue(portName, out var portOutput) && portOutput.IsConnected)
                     {
-                        port.Disconnect(connectTo);
+                        var innerConns = port.GetConnections();
+                        foreach (var c in innerConns)
+                        {
+                            port.Disconnect(c);
+                        }
                         var conns = portOutput.GetConnections();
                         foreach (var p in conns)
                         {
                             p.Disconnect(portOutput);
-                            p.Connect(connectTo);
+                            foreach (var c in innerConns)
+                            {
+                                p.Connect(c);
+                            }
                         }
                     }
                     else
