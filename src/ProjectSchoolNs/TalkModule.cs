@@ -87,8 +87,8 @@ namespace ProjectSchoolNs
         {
 	        // Blocks with no dialogue lines never enter the draw.
 	        if (current.Block.config == null || current.Block.config.Length <= 0) return;
-	        // A block with jobMask 0 accepts every job; otherwise a block whose mask equals the
-	        // all value after intersection is skipped.
+	        // A block with jobMask 0 accepts every job; otherwise a block sharing no job with the
+	        // request (an intersection equal to all, which is 0) is skipped.
 	        if (jobMask != null
 	            && current.Block.jobMask != 0
 	            && (current.Block.jobMask & jobMask) == CharacterJobType.all)
