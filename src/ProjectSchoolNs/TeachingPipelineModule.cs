@@ -142,6 +142,9 @@ namespace ProjectSchoolNs
             var archiveData = archiveContext.GetData<TeachingPipelineModuleArchiveData>();
             if (archiveData == null) return;
 
+            pipelines.Clear();
+            pipelineDict.Clear();
+
             if (!string.IsNullOrWhiteSpace(archiveData.pipelineData))
             {
                 // PopulateObject appends into the existing list rather than replacing it.
@@ -151,6 +154,13 @@ namespace ProjectSchoolNs
             // Deserialized entries may come back null; removing them keeps the per-frame indexing
             // and saves free of null pipelines.
             pipelines.RemoveAll(p => p == null);
+            foreach (var loadedPipeline in pipelines)
+            {
+                if (loadedPipeline.studentSource != null)
+                {
+                    pipelineDict.TryAdd(loadedPipeline.studentSource, loadedPipeline);
+                }
+            }
             TeachingPipeline.SetDefaultState(archiveData.IsUnlockTeachingPipeline, true);
 
             // Saves already at the latest version need no upgrades.
