@@ -88,6 +88,9 @@ namespace ProjectSchoolNs
             // loaded saves alike. Notifications are suppressed at this point because the UI is not
             // yet ready. On a loaded save, the stored states then overwrite whatever this step
             // set.
+            this.currentTechnologyItemInfo = null;
+            this.mainLevel = 0;
+            this.firstDayInLevel = 0;
             foreach (long initialTechnologyId in Module<GameModeModule>.Instance.CurGameModeConfig.initialTechnologies)
                 this.ForceUnlockTechnology(initialTechnologyId, false, false, false);
             if (archiveContext.IsNewArchive)
@@ -232,6 +235,7 @@ namespace ProjectSchoolNs
                 this.RegisterTechnologyNodes(subTechnologyGraph);
             this.RefreshUnlockState(false);
             var track = this.TechnologyConfig.schedule.GetOutputTracks().FirstTWithGC<ScheduleTrack>();
+            this.dailyResearchTime = 0;
             foreach (var clip in track.GetClips())
             {
                 var time = (clip.asset as ScheduleBlockAsset);
@@ -248,8 +252,8 @@ namespace ProjectSchoolNs
         protected override void OnUnload()
         {
             // Only the item and widget tables are cleared here. The stage tables, the function
-            // blocks and dailyResearchTime are kept, so dailyResearchTime adds up again on the
-            // next OnLoad.
+            // blocks and dailyResearchTime are kept; OnLoad resets dailyResearchTime before
+            // summing it again.
             this.technologyItemInfos.Clear();
             this.researchWidgets.Clear();
             base.OnUnload();
@@ -967,7 +971,7 @@ namespace ProjectSchoolNs
             // The fallback icon comes from the first unlocked organization, or else the first
             // building style, or else the first subject. If nothing matches, a default sprite is
             // returned.
-            if (technologyNode.unlockContent.UnlockOrganizationIds != null && technologyNode.unlockContent.UnlockOrganizationIds.Length > 0)
+            if (technologyNode.unlockContent?.UnlockOrganizationIds != null && technologyNode.unlockContent.UnlockOrganizationIds.Length > 0)
             {
                 long organizationId = technologyNode.unlockContent.UnlockOrganizationIds[0];
                 if (Module<OrganizationModule>.Instance.TryGetOrganizationTemplete(organizationId, out OrganizationBase organizationBase))
@@ -978,12 +982,12 @@ namespace ProjectSchoolNs
                     }
                 }
             }
-            else if (technologyNode.unlockContent.UnlockBuildingStyle != null && technologyNode.unlockContent.UnlockBuildingStyle.Length > 0)
+            else if (technologyNode.unlockContent?.UnlockBuildingStyle != null && technologyNode.unlockContent.UnlockBuildingStyle.Length > 0)
             {
                 int style = technologyNode.unlockContent.UnlockBuildingStyle[0];
                 return BuildingSubModule.GetBuildingStyleById(style).icon;
             }
-            else if ((technologyNode.unlockContent.UnlockSubject != null) && (technologyNode.unlockContent.UnlockSubject.Length > 0))
+            else if ((technologyNode.unlockContent?.UnlockSubject != null) && (technologyNode.unlockContent.UnlockSubject.Length > 0))
             {
                 long subject = technologyNode.unlockContent.UnlockSubject[0];
                 if (subject != 0)
