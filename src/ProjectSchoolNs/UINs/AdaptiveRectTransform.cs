@@ -143,9 +143,8 @@ namespace ProjectSchoolNs.UINs
 		/// </summary>
 		private void UpdateArrow(Rect self, Rect target, Vector2 pos, Vector2 radio)
 		{
-			// Both the width and the height use radio.x, so the two axes are assumed to scale
-			// equally.
-			var canvasSize = new Rect(0, 0, Screen.width * radio.x, Screen.height * radio.x);
+			// Screen bounds, in the same screen units as the rects and positions.
+			var canvasSize = new Rect(0, 0, Screen.width, Screen.height);
 			var arrowSize = arrowRectTransform ? arrowRectTransform.sizeDelta * 0.5f : Vector2.zero;
 			arrowSize = arrowSize * radio;
 			// The arrow's range on each axis runs between the facing edges of the popup and the
