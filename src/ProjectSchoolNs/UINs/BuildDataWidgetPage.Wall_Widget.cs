@@ -17,6 +17,8 @@ namespace ProjectSchoolNs.UINs
 
         static private readonly int Offset = Shader.PropertyToID("_index");
 
+        private Material iconMaterial;
+
         private void Awake()
         {
             if (button) button.onClick.AddListener(SelectCell);
@@ -46,10 +48,14 @@ namespace ProjectSchoolNs.UINs
 
             Empty.gameObject.SetActive(false);
 
-            // A new material copy is made on every refresh, built from the one the icon currently
-            // holds.
-            icon.material = new Material(icon.material);
-            icon.material.SetInt(Offset, data.textureOffset);
+            // A material copy is made on the first refresh, built from the one the icon currently
+            // holds, and reused afterwards.
+            if (iconMaterial == null)
+            {
+                iconMaterial = new Material(icon.material);
+                icon.material = iconMaterial;
+            }
+            iconMaterial.SetInt(Offset, data.textureOffset);
         }
 
         protected override bool Tipsable => true;
