@@ -107,11 +107,14 @@ public class ChallengeElementUI : MonoBehaviour, IDataWidget<ChallengeInfo>
         var progressValue = info.GetProgress();
 
         progress.fillAmount = progressValue;
-        // Claimed entries hide the button and title. RefreshUI never turns the title back on, so a
-        // reused widget keeps it hidden.
+        // Claimed entries hide the button and title; unclaimed entries show the title again.
         if(info.received)
         {
             RefreshReceiveState();
+        }
+        else
+        {
+            title.gameObject.SetActive(true);
         }
     }
 
