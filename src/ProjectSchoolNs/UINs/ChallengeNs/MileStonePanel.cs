@@ -395,6 +395,8 @@ namespace ProjectSchoolNs.UINs.ChallengeNs
                     {
                         waitDataRefreshCallback++;
                         previewChallengeInfo.ChallengeInfo = challengeInfo;
+                        previewChallengeInfo.CompletedCount = challengeInfo.CompletedCount;
+                        previewChallengeInfo.ChallengeReward = challengeInfo.Reward;
                         previewChallengeInfo.ChallengeElementUI.ChangeData(challengeInfo);
                         Singleton<AudioManager>.Instance.PlayOneShot("event:/UI/LevelUp/TiaozhanRefresh");
                     }
