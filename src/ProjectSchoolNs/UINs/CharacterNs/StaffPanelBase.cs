@@ -290,9 +290,9 @@ namespace ProjectSchoolNs.UINs.CharacterNs
                 foreach (var (_, jobSlot) in o.JobSlotDict)
                 {
                     if (jobSlot.SuitableGroupType != SuitableGroupType.All && jobSlot.SuitableGroupType != SuitableGroupType.Teachers) continue;
-                    // A slot needs an offer condition that passes for this character. A slot with
-                    // no condition is always skipped.
-                    if (jobSlot.GetOfferCondition() == null || !jobSlot.GetOfferCondition().CheckCondition(c).Item1) continue;
+                    // A slot with an offer condition is listed only if it passes for this
+                    // character. A slot with no condition is always allowed.
+                    if (jobSlot.GetOfferCondition() != null && !jobSlot.GetOfferCondition().CheckCondition(c).Item1) continue;
                     if(!staff.HasCertificateFunctions(jobSlot.certificateNeeded))continue;
                     
                     // 满员时不显示
