@@ -48,6 +48,8 @@ namespace ProjectSchoolNs.UINs
         /// </summary>
         public void SetCourt(IClubCourt court)
         {
+            if (CurCourt != null)
+                CurCourt.OnStrategyCategoryRuntimeChange -= OnStrategyCategoryRuntimeChanged;
             CurCourt = court;
             court.OnStrategyCategoryRuntimeChange -= OnStrategyCategoryRuntimeChanged;
             court.OnStrategyCategoryRuntimeChange += OnStrategyCategoryRuntimeChanged;
