@@ -215,8 +215,8 @@ namespace ProjectSchoolNs.UINs.ClubNs
                     {
                         hs.Add(true);
                         hs.Add(true);
-                        // Ties add no votes, leaving hs empty; the track loop and the judgment
-                        // step then index past its end.
+                        // Ties add no votes, but never get here: a tied match runs on past its
+                        // time until a team leads.
                         hs.Add(b == 0);
                     }
                     else if (b > a)
@@ -235,7 +235,7 @@ namespace ProjectSchoolNs.UINs.ClubNs
                     {
                         int group = i / 4;
                         int isA = (i % 4) / 2;
-                        characterTracks[i].muted = (isA == 0) == hs[group];
+                        characterTracks[i].muted = (isA == 0) != hs[group];
                     }
 
                     state = State.Judgment;
