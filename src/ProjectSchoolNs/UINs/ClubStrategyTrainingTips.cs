@@ -113,7 +113,7 @@ namespace ProjectSchoolNs.UINs
                     foreach (var con in jobDefinition.PAC)
                     {
                         scope.TakeOne()
-                            .SetData(con, member.Student.CharacterEntity.CharacterInfo);   
+                            .SetData(con, member?.Student.CharacterEntity.CharacterInfo);   
                     }
                 }
                 else
