@@ -238,7 +238,16 @@ namespace ProjectSchoolNs.UINs
                 // The static temp points are shared by all planners, so they are cleared before
                 // the new set is built.
                 ClubFormationPlaner.temppoints.Clear();
+                foreach (var oldPlaner in planerDic.Values)
+                {
+                    Destroy(oldPlaner);
+                }
                 planerDic.Clear();
+                foreach (var oldCourtTitle in courtTitles)
+                {
+                    Helpers.DestroySelf(oldCourtTitle.gameObject);
+                }
+                courtTitles.Clear();
                 foreach (var court in club.ClubWidget.Courts)
                 {
                     // A new planner component is added to this object each time this runs.
