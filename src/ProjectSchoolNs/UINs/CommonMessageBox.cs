@@ -394,7 +394,8 @@ namespace ProjectSchoolNs.UINs
 			Transform obj = ((Component)commonButton).transform;
 			obj.SetParent(buttonRoot, false);
 			obj.localScale = Vector3.one;
-			// Replaces any click action from the config with destroying the box.
+			// The config's own click action runs from the config; the button's OnClick only
+			// destroys the box.
 			commonButton.OnClick = DestoryPanel;
 			return commonButton;
 		}
