@@ -113,8 +113,8 @@ namespace ProjectSchoolNs.UINs
             // Rounds down for display, so 99.9 shows as "99".
             ValueCounter.text = Mathf.FloorToInt(value).ToString("0");
 
-            // With a lastValue of zero the counter is turned on but its text and color stay as
-            // they were.
+            // With a lastValue of zero the counter shows the zero change in the current value's
+            // color.
             if (lastValue.HasValue)
             {
                 lastValueCounter.gameObject.SetActive(true);
@@ -128,6 +128,11 @@ namespace ProjectSchoolNs.UINs
                 {
                     lastValueCounter.text = lastValue.Value.ToString(format);
                     lastValueCounter.color = ColorPlatteUtil.GlobalTable.KeyColor_bad;
+                }
+                else
+                {
+                    lastValueCounter.text = lastValue.Value.ToString(format);
+                    lastValueCounter.color = ValueCounter.color;
                 }
             }
 
