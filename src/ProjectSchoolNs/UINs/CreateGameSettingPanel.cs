@@ -258,11 +258,11 @@ namespace ProjectSchoolNs.UINs
             });
             
             var language = LanguageUtility.ToDefineLanguage(Framework.I18nMgr.CurrentLanguage);
-            if (language == DefineLanguage.ChineseSimplified ||
-                language == DefineLanguage.ChineseTraditional)
+            if ((language == DefineLanguage.ChineseSimplified ||
+                 language == DefineLanguage.ChineseTraditional) && maps.Length > 1)
             {
                 // For Chinese the first two maps swap places, so a different map is the default;
-                // needs at least two maps.
+                // only done when there are at least two maps.
                 maps.Swap(0, 1);
             }
 
@@ -322,8 +322,8 @@ namespace ProjectSchoolNs.UINs
 
             GameLoopSpeed[] speedArray = EnumUtility.GetEnumValues<GameLoopSpeed>();
             string[] speedTextArray = speedArray.Select(TextTable.GetGameLoopSpeedText).ToArray();
-            // The upper bound comes from the difficulty text count, not from speedTextArray.
-            gameLoopSpeedSelect.SetData(speedTextArray, 0, 0, difficultyTextArray.Length - 2);
+            // The upper bound comes from speedTextArray, so every speed can be picked.
+            gameLoopSpeedSelect.SetData(speedTextArray, 0, 0, speedTextArray.Length - 1);
             gameLoopSpeedSelect.SetSelection(0, true);
             gameLoopSpeedSelectTips.getTipsObject = GetLoopSpeedTips;
         }
