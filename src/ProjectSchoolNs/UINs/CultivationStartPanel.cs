@@ -63,8 +63,8 @@ namespace ProjectSchoolNs.UINs
                 types[i].Toggle.group = toggleGroup;
             }
 
-            // The pool is built once here, so staff who start cultivating while the panel object
-            // stays alive still show up until Awake runs again.
+            // The pool is built here and rebuilt each time it is requested, so staff who start
+            // cultivating while the panel object stays alive are left out.
             RefreshStaffs();
         }
 
@@ -123,6 +123,7 @@ namespace ProjectSchoolNs.UINs
 
         private List<CharacterEntity> GetStaffs()
         {
+            RefreshStaffs();
             return staffs;
         }
 
@@ -163,9 +164,9 @@ namespace ProjectSchoolNs.UINs
                 {
                     if (this.staff.abilityDict.ContainsKey(lastSelectAbilityType))
                     {
-                        // Indexing by the enum value assumes the toggle order matches the
-                        // StaffAbilityType order.
-                        types[(int)lastSelectAbilityType].Select();
+                        // The element index follows the shown ability order, which skips
+                        // CultivatingAbility.
+                        types[GetAbilityElementIndex(lastSelectAbilityType)].Select();
                     }
                     else
                     {
@@ -181,6 +182,18 @@ namespace ProjectSchoolNs.UINs
             RefreshAbilities(true); //隐藏通过更新时判断
             RefreshInfo();
             RefreshCost();
+        }
+
+        private int GetAbilityElementIndex(StaffAbilityType type)
+        {
+            int i = 0;
+            foreach (var (orderedType, _) in staff.GetAbilitysInOrder())
+            {
+                if (orderedType == StaffAbilityType.CultivatingAbility) continue;
+                if (orderedType == type) return i;
+                i++;
+            }
+            return 0;
         }
 
         /// <summary>
