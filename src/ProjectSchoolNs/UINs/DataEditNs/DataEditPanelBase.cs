@@ -77,6 +77,10 @@ namespace ProjectSchoolNs.UINs.DataEditNs
         public void ResetEditWithTag(string tag)
         {
             baseWidgetContainer.ResetEditWithTag(data, tag);
+
+            baseWidgetContainer.UpdateState();
+
+            UpdateCanConfirm();
         }
 
         public BaseWidgetContainer.Handle<TWidget>? TakeHandle<TWidget>(TWidget widget) where TWidget : BaseWidget
