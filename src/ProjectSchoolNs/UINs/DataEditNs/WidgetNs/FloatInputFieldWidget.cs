@@ -19,6 +19,15 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
             base.Awake();
             inputField.contentType = TMP_InputField.ContentType.DecimalNumber;
             inputField.onValueChanged.AddListener(ValueChanged);
+            inputField.onEndEdit.AddListener(EndEdit);
+        }
+
+        private void EndEdit(string arg0)
+        {
+            if (float.TryParse(arg0, out float temValue) && temValue < min)
+            {
+                inputField.text = min.ToString();
+            }
         }
 
         private void ValueChanged(string arg0)
@@ -26,7 +35,12 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
             if (float.TryParse(arg0, out float temValue))
             {
                 // Out-of-range input is clamped and written back silently, e.g. with range 0..10
-                // typing "15" shows "10" and stores 10.
+                // typing "15" shows "10" and stores 10. Values below the minimum may still be
+                // partially typed, so they are raised to the minimum when editing ends.
+                if (temValue < min)
+                {
+                    return;
+                }
                 if (temValue > max || temValue < min)
                 {
                     temValue = Math.Clamp(temValue, min, max);
