@@ -167,6 +167,7 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
 
             void DoCanAdd()
             {
+                if (!this.addBtn) return;
                 if (canAdd is Func<List<TData>, bool> t1)
                 {
                     // A canAdd of a different TData type is ignored and the button is left
