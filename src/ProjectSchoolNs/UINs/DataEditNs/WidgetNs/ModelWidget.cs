@@ -265,6 +265,8 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
             }
 
             modelPath = newPath;
+            modelLoader?.Dispose();
+            modelLoader = null;
             state = LoadState.Loading;
             LoadModel();
 
