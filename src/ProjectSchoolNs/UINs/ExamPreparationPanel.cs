@@ -151,10 +151,10 @@ namespace ProjectSchoolNs.UINs
                 }
             }
 
-            // Unlike the pass count, this line does not guard against a null result.
-            int totalCount = result.TotalCount;
+            // Like the pass count, this line guards against a null result.
+            int totalCount = result?.TotalCount ?? 0;
 
-            if (sampleSlider)
+            if (sampleSlider && result != null)
             {
                 sampleSlider.value = Module<ExaminationModule>.Instance.PerformanceSchoolExamResult.MajorProgress;
                 sampleSlider.TargetValue = 0.6f;
