@@ -134,8 +134,8 @@ namespace ProjectSchool.GameTests
             var score = inspector.Find("Pages/Info/Score");
             Assert.True(score.gameObject.activeInHierarchy);
             var rows = score.GetComponentsInChildren<EnvironmentLevelPointUIElement>().Select(r => r.transform.Find("Name").GetComponent<TMP_Text>().text + r.transform.Find("Score").GetComponent<TMP_Text>().text).ToList();
-            // the 3×3 classroom's size is in its suitable band (+5); the desk is furniture of no extra points
-            Assert.Equal(new[] { Framework.I18nMgr.GetText("适宜") + "+5", Framework.I18nMgr.GetText("专属家具加分") + "0" }, rows);
+            // the 3×3 classroom's size is in its suitable band (+5); its leader post is empty (0); the desk is furniture of no extra points
+            Assert.Equal(new[] { Framework.I18nMgr.GetText("适宜") + "+5", Framework.I18nMgr.GetText("评分项目缺少职员", "缺少职员") + "0", Framework.I18nMgr.GetText("专属家具加分") + "0" }, rows);
         }
 
         // The HUD's third-person button puts the player in the principal's shoes: the view follows him from the school's gate and

@@ -229,6 +229,8 @@ namespace ProjectSchoolNs.UINs
                                 : ColorHelper.ReplateA(ColorPlatteUtil.GlobalTable.KeyColorImage_bad, 0.4f);
                         eData.GetTips = null;
                     }
+
+                    datas.Add(eData);
                 }
             }
 
