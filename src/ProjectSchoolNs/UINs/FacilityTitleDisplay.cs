@@ -73,10 +73,11 @@ namespace ProjectSchoolNs.UINs
                 SceneObjectLibrary.RemoveAliasEntities(alias, gameObject);
             }
 
+            redPointFullNames.Clear();
             if (organization != null)
             {
-                // These names are appended and never cleared, so calling SetData again on the same
-                // display adds duplicates.
+                // The names are cleared first, so calling SetData again on the same display does
+                // not add duplicates.
                 redPointFullNames.Add($"Organization.State.{organization.Id}");
                 if (organization is Class)
                 {
@@ -120,7 +121,7 @@ namespace ProjectSchoolNs.UINs
 
         public virtual void RefreshFacilityIcon()
         {
-            facilityIcon.sprite = mapFacility.Owner.GetIcon(false);
+            facilityIcon.sprite = mapFacility.Owner != null ? mapFacility.Owner.GetIcon(false) : null;
         }
 
 
