@@ -615,7 +615,9 @@ namespace ProjectSchoolNs.UINs
                 : null;
             RefreshDatas();
             BuildDropDown(true);
-            // The requested tab can be hidden because the previous filter left it with no pieces.
+            RefreshFilterDatas();
+            RefreshTabActiveState();
+            // The requested tab can be hidden because the current filter leaves it with no pieces.
             // In that case the page falls back to the all tab.
             var switchTo = panelType == UIPanelType.all ? allType : types[(int)panelType];
             if (!switchTo.gameObject.activeSelf)
@@ -631,7 +633,7 @@ namespace ProjectSchoolNs.UINs
             {
                 tabControl.SelectTab(switchTo);
             }
-            // The active state is checked against the old tab visibility before this refresh runs.
+            // The active state is refreshed again once the selected tab has been applied.
             RefreshTabActiveState();
         }
 
