@@ -74,6 +74,7 @@ namespace ProjectSchoolNs.UINs.GraphNs
                 return;
             }
             linkList.Clear();
+            SetVerticesDirty();
         }
 
         protected override void OnPopulateMesh(VertexHelper vh)
