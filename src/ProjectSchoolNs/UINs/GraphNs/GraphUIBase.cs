@@ -54,6 +54,7 @@ public abstract class GraphUIBase<TGraphProvider, TGraphElementUI> : DataUIBase<
 
     private bool lineDirty = false;
     private bool blockStateDirty = false;
+    private readonly Vector3[] worldCorners = new Vector3[4];
 
     /// <summary>
     /// The listener is only added here, so changing AutoUpdateByScrollRect after Awake has no
@@ -257,7 +258,11 @@ public abstract class GraphUIBase<TGraphProvider, TGraphElementUI> : DataUIBase<
         {
             // Bounds are in the viewport's local space, so x from 0 to viewport width is the
             // visible span. Only the horizontal axis is tested.
-            var localBound = RectTransformUtility.CalculateRelativeRectTransformBounds(viewport, graphElementUI.transform as RectTransform);
+            // Built from the widget's own corners so a turned-off widget still has real bounds.
+            ((RectTransform)graphElementUI.transform).GetWorldCorners(worldCorners);
+            var localBound = new Bounds(viewport.InverseTransformPoint(worldCorners[0]), Vector3.zero);
+            for (int i = 1; i < worldCorners.Length; i++)
+                localBound.Encapsulate(viewport.InverseTransformPoint(worldCorners[i]));
 
             // Touching an edge counts as hidden: a widget whose right edge is exactly at 0 is
             // turned off.
