@@ -27,7 +27,7 @@ namespace ProjectSchoolNs.UINs.GraphNs
         /// <param name="collection"></param>
         public void GetParentElements(ICollection<IGraphElement> collection)
         {
-            // Requires input ports named "parent" and "child" on the node; a missing port gives
+            // Requires an input port named "parent" and an output port named "child" on the node; a missing port gives
             // null and a NullReferenceException here.
             var port = this.Node.GetInputPort("parent");
             if (!port.IsConnected)
@@ -54,9 +54,9 @@ namespace ProjectSchoolNs.UINs.GraphNs
         /// <param name="collection"></param>
         public void GetChildElements(ICollection<IGraphElement> collection)
         {
-            // Reads an input port, the same direction as parents, so the node must declare "child"
-            // as an input.
-            var port = this.Node.GetInputPort("child");
+            // Reads an output port, the opposite direction to parents, so the node must declare "child"
+            // as an output.
+            var port = this.Node.GetOutputPort("child");
             if (!port.IsConnected)
             {
                 return;
