@@ -178,12 +178,11 @@ namespace ProjectSchoolNs.UINs
                     // listed.
                     if (item.Value && Module<MissionModule>.Instance.TryGetMissionGrphAsset((long)(item.Key), out MissionGrph missionGrph))
                     {
-                        // If no SpeechTopicNode exists, firstNode is null and the condition access
-                        // that follows it will throw. The later truthiness check comes after that
-                        // access.
+                        // If no SpeechTopicNode exists, firstNode is null and the graph is skipped.
+                        // The truthiness check comes before the condition access.
                         SpeechTopicNode firstNode = missionGrph.nodes.FirstT<SpeechTopicNode>();
                         // 首节点的条件.jpg
-                        if (firstNode.condition == null || firstNode.condition.IsPassed())
+                        if (firstNode && (firstNode.condition == null || firstNode.condition.IsPassed()))
                         {
                             if (firstNode && firstNode.topic != null)
                             {
