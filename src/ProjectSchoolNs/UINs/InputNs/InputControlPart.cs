@@ -47,6 +47,8 @@ namespace ProjectSchoolNs.UINs.InputNs
         /// </summary>
         private InputActionRebindInfo curInputActionRebindInfo;
 
+        private InputActionRebindingExtensions.RebindingOperation curRebindOperation;
+
         private SettingWindow settingWindow;
 
         /// <summary>
@@ -139,6 +141,7 @@ namespace ProjectSchoolNs.UINs.InputNs
                 if (curInputActionRebindInfo == inputActionRebindInfo)
                     return;
                 curInputActionRebindInfo.InputBindElement.SetWaitInputState(false);
+                curRebindOperation?.Cancel();
             }
             
             curInputActionRebindInfo = inputActionRebindInfo;
@@ -150,7 +153,7 @@ namespace ProjectSchoolNs.UINs.InputNs
             // Captured before the rebind starts so that OnCancel can restore it.
             InputBinding originalBinding = curInputActionRebindInfo.InputActionInstance.bindings[bindingIndex];
             
-            curInputActionRebindInfo.InputActionInstance.PerformInteractiveRebinding()
+            curRebindOperation = curInputActionRebindInfo.InputActionInstance.PerformInteractiveRebinding()
                 .OnApplyBinding((c, path) =>
                 {
                     // An empty path cancels the rebind instead of applying a blank binding.
@@ -208,7 +211,8 @@ namespace ProjectSchoolNs.UINs.InputNs
                                 return;
                             }
 
-                            rebindInfo.InputActionInstance.ApplyBindingOverride(bindingIndex, "<Keyboard>/");
+                            rebindInfo.InputActionInstance.ApplyBindingOverride(
+                                rebindInfo.InputActionInstance.GetBindingIndex(InputBinding.MaskByGroup("KeyboardMouse")), "<Keyboard>/");
                             
                             // 被覆盖的按键修改状态
                             modifyList.Add(rebindInfo.InputActionConfig.ActionType);
@@ -257,10 +261,12 @@ namespace ProjectSchoolNs.UINs.InputNs
                 curInputActionRebindInfo.InputBindElement.SetWaitInputState(false);
             }
             curInputActionRebindInfo = null;
+            curRebindOperation = null;
         }
 
         private void OnDisable()
         {
+            curRebindOperation?.Cancel();
             CancelRebind();
         }
 
