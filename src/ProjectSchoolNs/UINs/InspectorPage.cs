@@ -156,15 +156,14 @@ namespace ProjectSchoolNs.UINs
 
             void Apply()
             {
-                // Red point names come only from providers new to the page, each counted once,
+                // Red point names come from every provider in the new set, each counted once,
                 // plus from every inspector widget, with empty names dropped.
                 using var hashSetScope1 = CollectionPool.GetHashSetScope<IInspectorWidgetProvider>(out var handledInspectorWidgetProviders);
                 using var hashSetScope2 = CollectionPool.GetHashSetScope<string>(out var redPointFullNames);
 
                 foreach (var inspectorWidgetProvider in newInspectorWidgetProviders)
                 {
-                    if (!inspectorPage.inspectorWidgetProviders.Contains(inspectorWidgetProvider) &&
-                        handledInspectorWidgetProviders.Add(inspectorWidgetProvider))
+                    if (handledInspectorWidgetProviders.Add(inspectorWidgetProvider))
                     {
                         if (inspectorWidgetProvider.RedPointFullNames is not null)
                         {
