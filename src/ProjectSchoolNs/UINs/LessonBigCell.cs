@@ -97,8 +97,8 @@ namespace ProjectSchoolNs.UINs
 
             if(sourcesMark!=null)
             {
-                sourcesMark.gameObject.SetActive(courseCard.Course.sources!=null);
-                if(courseCard.Course.sources!=null)
+                sourcesMark.gameObject.SetActive(courseCard.Course && courseCard.Course.sources!=null);
+                if(courseCard.Course && courseCard.Course.sources!=null)
                 {
                     sourcesMark.sprite = courseCard.Course.sources.GetIcon;
                 }
@@ -156,17 +156,14 @@ namespace ProjectSchoolNs.UINs
         public void RefreshNumber()
         {
             // A negative count hides the number and keeps the card clickable. Zero or more shows
-            // the number, and zero also disables the button. A positive count leaves the button's
-            // interactable state as it was.
+            // the number, and zero also disables the button. A positive count makes the button
+            // interactable again.
             if (courseCard.Count >= 0)
             {
                 courseCountGo.SetActive(true);
                 courseCount.text = courseCard.Count.ToString();
 
-                if (courseCard.Count <= 0)
-                {
-                    clickBtn.interactable = false;
-                }
+                clickBtn.interactable = courseCard.Count > 0;
             }
             else
             {
