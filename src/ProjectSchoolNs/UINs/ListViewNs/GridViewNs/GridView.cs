@@ -91,7 +91,10 @@ namespace ProjectSchoolNs.UINs.ListViewNs.GridViewNs
 
                 // Searches again over the unfiltered items, since the view itself only holds the
                 // current matches.
-                UpdateContents(rawItems);
+                if (rawItems != null)
+                {
+                    UpdateContents(rawItems);
+                }
             }
             else
             {
