@@ -191,9 +191,9 @@ namespace ProjectSchool.GameTests
             OrganizationPlayTests.Building();
             var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
             MissionTests.CloseTheMilestones(); // two students reach the first ending stage
-            // five teachers and the principal, who is a teacher too: a page of the select box
+            // four teachers and the principal, who is a teacher too, under their group's title row: a page of the select box
             var dean = OrganizationPlayTests.Teacher();
-            var teachers = Enumerable.Range(0, 4).Select(_ => OrganizationPlayTests.Teacher()).Append(dean).Append(Module<PresidentModule>.Instance.President).ToHashSet();
+            var teachers = Enumerable.Range(0, 3).Select(_ => OrganizationPlayTests.Teacher()).Append(dean).Append(Module<PresidentModule>.Instance.President).ToHashSet();
             var clerk = Characters.otherStaffRecruitSubModule.RecruitStaff(Characters.CharacterGeneratorConfig.GenerateOtherStaff());
             // the class's head teacher and the research room's researcher are teachers, the store's clerk other staff
             var cls = (Class)OrganizationPlayTests.BuildRoom(6, 2, 3);

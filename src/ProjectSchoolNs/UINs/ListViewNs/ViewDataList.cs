@@ -64,15 +64,14 @@ namespace ProjectSchoolNs.UINs.ListViewNs
                     continue;
                 }
 
-                // Only this mode puts the group's own header row into the list; the index below is
-                // still consumed for other visible modes, so list positions and Index values can
-                // differ.
-                if (viewDataGroup.DisplayMode == GroupDisplayMode.Display_But_HideData)
+                // Every visible group but a DataVisible one puts its own header row into the list
+                // and takes an index for it, so list positions match Index values.
+                viewDataGroup.Index = index;
+                if (viewDataGroup.DisplayMode != GroupDisplayMode.DataVisible)
                 {
                     datas.Add(viewDataGroup);
+                    index++;
                 }
-
-                viewDataGroup.Index = index++;
                 // Rebuilt each pass so group selection matches the current item indexes.
                 viewDataGroup.ViewDataIndex.Clear();
                 // DataVisible shows items even when the group is closed.
