@@ -33,9 +33,9 @@ namespace ProjectSchoolNs.UINs {
             // Cleared first so a reused card does not show the previous viewer's icon while the
             // new one loads.
             icon.sprite = null;
-            // The callback may arrive after the card has been rebound to another user and would
-            // then set that user's icon.
-            user.RequestIcon(sprite => { icon.sprite = sprite; });
+            // The callback may arrive after the card has been rebound to another user, in which
+            // case it is ignored.
+            user.RequestIcon(sprite => { if (this.user == user) icon.sprite = sprite; });
         }
     }
 }
