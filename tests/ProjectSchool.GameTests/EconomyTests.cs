@@ -44,7 +44,7 @@ namespace ProjectSchool.GameTests
             Assert.True(plan.AlreadyBorrowed);
             Assert.Equal(money + plan.Plan.Count, school.money);
             Assert.EndsWith($"借款：</color>已到账￥{plan.Plan.Count}", UnityEngine.Object.FindObjectsOfType<CommonSoftMessageBoxV2>().Last().InfoMessage.text);
-            Assert.Equal($"待还￥{plan.Plan.TotalRepayment}", block.Find("Repaid").GetComponent<TMP_Text>().text);
+            Assert.Equal("已还0天", block.Find("Repaid").GetComponent<TMP_Text>().text);
             Assert.Equal(plan.Plan.Count, Module<DataModule>.Instance.today.totalIn);
             // today's row opens the day's ledger: the loan in its group
             Play.Click(page, $"Week/Day{Module<TimeModule>.Instance.Day}/Detail");

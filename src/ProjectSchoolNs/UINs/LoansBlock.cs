@@ -124,7 +124,7 @@ namespace ProjectSchoolNs.UINs
             // "15%".
             loansInterest.text = ((loanInfo.interest - 1) * 100).ToString("0") + "%";
             weeksOfRepayment.gameObject.SetActive(data.AlreadyBorrowed);
-            weeksOfRepayment.text = "已还天数".I18NF(data.RemainingRepaymentAmount.ToString());
+            weeksOfRepayment.text = "已还天数".I18NF(data.DaysOfRepayment.ToString());
             total.text = "￥" + loanInfo.TotalRepayment.ToString();
 
             if (!data.AlreadyBorrowed && Module<SchoolModule>.Instance.schoolLv >= loanInfo.unlockLv)
