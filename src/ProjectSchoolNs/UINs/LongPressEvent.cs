@@ -107,10 +107,11 @@ namespace ProjectSchoolNs.UINs
             ProcessPress();
             if (duration >= LongPressDuration)
             {
-                // Success is followed straight away by EndPress, but pointerDown stays set, so
-                // later frames keep reporting progress until release.
+                // Success is followed straight away by EndPress, and the press is then cleared so
+                // nothing more is raised until the next pointer down.
                 SucceedPress();
                 EndPress();
+                ResetValue();
             }
         }
 
