@@ -33,8 +33,7 @@ namespace ProjectSchoolNs.UINs.ModNs
         protected override void Awake()
         {
             base.Awake();
-            // The buttons are optional in the prefab. Note that later code uses addBtn without a
-            // null check.
+            // The buttons are optional in the prefab.
             if (addBtn)
                 addBtn.onClick.AddListener(OnClickAdd);
             if (templateBtn)
@@ -249,7 +248,8 @@ namespace ProjectSchoolNs.UINs.ModNs
 
             // Adding is blocked only in complete-character mode once one part exists. In normal
             // mode the button always stays enabled.
-            addBtn.interactable = !data.SerializeData.IsCompleteCharacter || partConfigEditSubPanels.Count == 0;
+            if (addBtn)
+                addBtn.interactable = !data.SerializeData.IsCompleteCharacter || partConfigEditSubPanels.Count == 0;
             UpdateCanConfirm();
         }
 
@@ -323,7 +323,8 @@ namespace ProjectSchoolNs.UINs.ModNs
             Destroy(configEdit.gameObject);
 
             data.PartConfigs.Remove(obj);
-            addBtn.interactable = !data.SerializeData.IsCompleteCharacter || partConfigEditSubPanels.Count == 0;
+            if (addBtn)
+                addBtn.interactable = !data.SerializeData.IsCompleteCharacter || partConfigEditSubPanels.Count == 0;
             UpdateCanConfirm();
         }
         protected override void OnResetEdit()
