@@ -235,6 +235,7 @@ namespace ProjectSchoolNs.UINs.ModNs
             }
             // Cleared so EditClubStrategyCategory treats the selected category as new and rebuilds
             // the scene, even if it matches the old value.
+            ClubStrategyCategoryProxy selectCategory = currentEdit;
             currentEdit = null;
             if (selectTab == null)
             {
@@ -242,8 +243,8 @@ namespace ProjectSchoolNs.UINs.ModNs
             }
             else if (tabControl.GetCurrentSelectTab() == selectTab)
             {
-                // currentEdit is null here, so this passes null rather than the selected category.
-                EditClubStrategyCategory(currentEdit);
+                // The tab is already selected, so no OnOpened fires; edit the selected category directly.
+                EditClubStrategyCategory(selectCategory);
             }
             else
             {
