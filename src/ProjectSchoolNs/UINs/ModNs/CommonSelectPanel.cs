@@ -191,7 +191,10 @@ namespace ProjectSchoolNs.UINs.ModNs
             });
             gridView.UpdateContents(items);
             // This overload never shows the selected count.
-            selectCountRoot.SetActive(false);
+            if (selectCountRoot)
+            {
+                selectCountRoot.SetActive(false);
+            }
             // Subclasses are told about the starting selection even if it is not in contents.
             OnSelectItem(currentSelect);
         }
