@@ -75,7 +75,7 @@ namespace ProjectSchoolNs.UINs.ModNs
         private void ShowEmptyModPanel()
         {
             emptyModPanel.SetActive(true);
-            emptyModPanel.gameObject.SetActive(false);
+            ModDetailPanel.gameObject.SetActive(false);
         }
     }
 }
