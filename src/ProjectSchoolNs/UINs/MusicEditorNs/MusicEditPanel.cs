@@ -660,6 +660,8 @@ namespace ProjectSchoolNs.UINs.MusicEditorNs
             // the preview is not recycled here; the next RefreshMap's RecycleAll takes it back.
             if (!dragMark || !dragMark.gameObject.activeSelf)
             {
+                draging = false;
+                dragMark = null;
                 return;
             }
 
