@@ -186,10 +186,11 @@ namespace ProjectSchoolNs.UINs
             int idx = 0;
             // This ordering must match the one in RefreshClassList so the index lines up with the
             // tab. If the class is not in the list, idx ends past the last tab. Broken classes are
-            // counted here but get no tab in RefreshClassList, so a broken class before the target
-            // shifts the index.
+            // skipped here because they get no tab in RefreshClassList.
             foreach (var @class in Module<OrganizationModule>.Instance.ClassSubModule.ClassList.OrderBy(t=> (ulong)t.gridLevel * 100ul + t.InstanceNumber))
             {
+                if (@class.isBroken)
+                    continue;
                 if (@class == curClass)
                     break;
                 idx++;
