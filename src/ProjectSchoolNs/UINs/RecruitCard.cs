@@ -60,7 +60,10 @@ namespace ProjectSchoolNs.UINs
                 conditionBlock.SetState(pass);
             }
             // A card without a condition passes by default and is gated only by the price check.
-            recruitBtn.interactable = pass && CheckCanRecruit();
+            if (recruitBtn)
+            {
+                recruitBtn.interactable = pass && CheckCanRecruit();
+            }
         }
 
         protected abstract void OnClickDelete();
