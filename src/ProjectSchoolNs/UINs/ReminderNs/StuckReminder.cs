@@ -23,6 +23,11 @@ namespace ProjectSchoolNs.UINs.ReminderNs
             Module<MoveModule>.Instance.onUpdateStuck += UpdateStuck;
         }
 
+        private void OnDestroy()
+        {
+            Module<MoveModule>.Instance.onUpdateStuck -= UpdateStuck;
+        }
+
         private void UpdateStuck()
         {
             counter.text = Module<MoveModule>.Instance.stuckCharacters.Count.ToString();
