@@ -29,6 +29,11 @@ namespace ProjectSchoolNs.UINs.ReminderNs
             Module<CharacterModule>.Instance.commutingSubModule.onCheckDormitory += Refresh;
         }
 
+        private void OnDestroy()
+        {
+            Module<CharacterModule>.Instance.commutingSubModule.onCheckDormitory -= Refresh;
+        }
+
         public override void DestoryTipsData(GameObject destoryObject)
         {
             Helpers.DestroySelf(destoryObject);
