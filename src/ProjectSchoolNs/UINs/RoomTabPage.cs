@@ -268,7 +268,13 @@ namespace ProjectSchoolNs.UINs
             }
             else
             {
-                RefreshBlueprints();
+                var currentTab = tabControl.GetCurrentSelectTab();
+                if (currentTab)
+                {
+                    // 强制刷新
+                    currentTab.IsOn = false;
+                    currentTab.SelectTab();
+                }
             }
         }
 
