@@ -153,8 +153,7 @@ namespace ProjectSchoolNs.UINs
 
         private void Awake()
         {
-            // This handler is never removed in the shown code; the isOpen guard is what keeps it
-            // inert.
+            // This handler is removed in OnDestroy; while closed, the isOpen guard keeps it inert.
             Module<SchoolBagModule>.Instance.onBagItemChanged += OnSelectChanged;
         }
 
@@ -162,6 +161,7 @@ namespace ProjectSchoolNs.UINs
         {
             // Set before the base teardown so no item function runs on a panel being destroyed.
             isDestroy = true;
+            Module<SchoolBagModule>.Instance.onBagItemChanged -= OnSelectChanged;
             base.OnDestroy();
             OnClose?.Invoke();
         }
