@@ -57,6 +57,7 @@ namespace ProjectSchoolNs.UINs
             // hide the icon and grey out the number.
             if (rank <= 3)
             {
+                rankIcon.gameObject.SetActive(true);
                 rankIcon.sprite = SpriteTable.GetSprite($"I_rank_middle_0{data.Rank - 1}");
                 rankText.color = Color.white;
             }
