@@ -237,9 +237,10 @@ namespace ProjectSchoolNs.UINs
                 }
                 //统计供服务的数量
                 CurCount = 0;
-                // The null-conditional operators can yield null here, and the foreach then throws
-                // on a null list.
+                // The null-conditional operators can yield null here, and the foreach is then
+                // skipped.
                 var furnitureList = provider.organization.MapFacility?.Room?.FurnitureInstances;
+                if (furnitureList != null)
                 foreach (var item in furnitureList)
                 {
                     //只找供这个图层服务的提供者
