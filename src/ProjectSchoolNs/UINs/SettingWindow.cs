@@ -118,15 +118,18 @@ namespace ProjectSchoolNs.UINs
         }
 
         /// <summary>
-        /// Runs whenever the tab changes; the part being left is notified, but nothing happens on
+        /// Runs whenever the tab changes; the part being left is notified, but no part is notified on
         /// the first selection while lastTabPage is still null.
         /// </summary>
         private void OnSelectChanged()
         {
             RefreshResetBtn();
-            if (tabControl.GetCurrentSelectTab().TabPage == lastTabPage) return;
-            if (lastTabPage == null) return;
-            var part = lastTabPage.GetComponent<ISettingWindowPart>();
+            var currentTabPage = tabControl.GetCurrentSelectTab().TabPage;
+            if (currentTabPage == lastTabPage) return;
+            var previousTabPage = lastTabPage;
+            lastTabPage = currentTabPage;
+            if (previousTabPage == null) return;
+            var part = previousTabPage.GetComponent<ISettingWindowPart>();
             if (ObjectUtility.IsNotNull(part))
             {
                 part.OnSwitchPart();
