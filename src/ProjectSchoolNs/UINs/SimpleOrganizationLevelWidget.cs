@@ -42,14 +42,15 @@ namespace ProjectSchoolNs.UINs
                 return;
             newData.OnScoreChanged += RefreshUI;
             newData.OnStarRankChanged += RefreshUI;
-            // The oldData field is never assigned here, so the facility handler of a previous
-            // organization stays attached. The new facility's handler is added without a null
-            // check on MapFacility.
+            // The oldData field holds the previously bound organization, so its facility handler
+            // is removed before the new facility's handler is added.
             if (oldData && oldData.MapFacility != null)
             {
                 oldData.MapFacility.OnOpenStateChanged -= SetState;
             }
-            newData.MapFacility.OnOpenStateChanged += SetState;
+            if (newData.MapFacility != null)
+                newData.MapFacility.OnOpenStateChanged += SetState;
+            oldData = newData;
         }
         private void SetState(bool open)
         {
