@@ -156,8 +156,8 @@ namespace ProjectSchoolNs.UINs
         }
 
         /// <summary>
-        /// Pool priority: OnGetCharacterPool, then OnGetCharacters, then teachers filtered by
-        /// OfferCondition. Without a condition the full teacher group is returned, including the
+        /// Pool priority: OnGetCharacterPool, then OnGetCharacters, then the suitableGroupType group filtered by
+        /// OfferCondition. Without a condition the full group is returned, including the
         /// current character; with one, the current character is excluded.
         /// </summary>
         protected virtual List<CharacterEntity> GetCharacterPool()
@@ -176,11 +176,11 @@ namespace ProjectSchoolNs.UINs
             ConditionnGroup condition = OfferCondition.Condition;
             if (condition == null)
             {
-                return CharacterFinder.GetSuitableGroup(SuitableGroupType.Teachers);
+                return CharacterFinder.GetSuitableGroup(suitableGroupType);
             }
 
             var result = new List<Zennerix.CharacterSystem.CharacterEntity>();
-            foreach (var chara in CharacterFinder.GetSuitableGroup(SuitableGroupType.Teachers))
+            foreach (var chara in CharacterFinder.GetSuitableGroup(suitableGroupType))
             {
                 if (currentCharacter == chara)
                     continue;
