@@ -144,10 +144,10 @@ namespace ProjectSchoolNs.UINs
 			{
 				// If no market is unlocked validIndex stays -1 and is passed to SelectTab as is.
 				this.tabControl.SelectTab(validIndex);	
+				currentTab = this.tabControl.GetCurrentSelectTab() as StaffMarketTab;
 			}
 
-			// The list is rebuilt from the market of the tab read at the top, not from any tab
-			// selected just above.
+			// The list is rebuilt from the market of the currently selected tab.
 			this.recruitableCharacters.Clear();
 			var list=this.subModule.RecruitableStaffList.Where(t =>t.marketIndex == currentTab.marketIndex);
 			this.recruitableCharacters.AddRange(list
