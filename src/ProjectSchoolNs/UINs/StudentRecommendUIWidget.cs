@@ -106,7 +106,8 @@ namespace ProjectSchoolNs.UINs
                     if (delta > 0)
                     {
                         nextLevelNeeded = Mathf.CeilToInt(delta);
-                        progressElements[i].currentTag.SetActive(true);
+                        if (progressElements[i].currentTag)
+                            progressElements[i].currentTag.SetActive(true);
                     }
                 }
             }
