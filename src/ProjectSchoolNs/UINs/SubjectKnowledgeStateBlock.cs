@@ -24,7 +24,10 @@ namespace ProjectSchoolNs.UINs
             subjectName.text = Framework.I18nMgr.GetFormartText("x学识点获取不足", "{0}学识点获取不足", TextTable.GlobalTable.CategoryDicI18n[category].GetText());
             gameObject.SetActive(false);
             stateIcon.gameObject.SetActive(false);
-            stateBG.color = ColorPlatteUtil.GlobalTable.BlockBGColor_badColor;
+            if (stateBG)
+            {
+                stateBG.color = ColorPlatteUtil.GlobalTable.BlockBGColor_badColor;
+            }
         }
 
         /// <summary>
