@@ -43,7 +43,7 @@ namespace ProjectSchoolNs.UINs.TableBoxNs
 
             /// <summary>
             /// Pairs without a button or comparer do nothing here, and their flags stay null, so
-            /// HideComparer or SelectCompare would then throw.
+            /// SelectCompare would then throw.
             /// </summary>
             public void Init(CommonTableBoxTitleWidget commonTableBoxTitleWidget)
             {
@@ -85,8 +85,16 @@ namespace ProjectSchoolNs.UINs.TableBoxNs
 
             public void HideComparer()
             {
-                upFlag.SetActive(false);
-                downFlag.SetActive(false);
+                if (upFlag)
+                {
+                    upFlag.SetActive(false);
+                }
+
+                if (downFlag)
+                {
+                    downFlag.SetActive(false);
+                }
+
                 isHide = true;
             }
         }
