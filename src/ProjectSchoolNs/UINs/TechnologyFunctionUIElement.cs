@@ -43,6 +43,8 @@ namespace ProjectSchoolNs.UINs
 
         public void SetData(TechnologyFunction function)
         {
+            this.function = function;
+
             // Unknown ids leave the previous icon and star in place.
             if (!Module<TechnologyModule>.Instance.functionBlocks.TryGetValue(function.id, out var result))
             {
