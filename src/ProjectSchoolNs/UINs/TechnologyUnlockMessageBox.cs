@@ -98,12 +98,8 @@ namespace ProjectSchoolNs.UINs
                 }
             }
 
-            // The root is activated only by the placeable branch, so it is hidden here when no
-            // block of any kind was added.
-            if (count == 0)
-            {
-                rewardRoot.gameObject.SetActive(false);
-            }
+            // The root is shown when any block of any kind was added, and hidden otherwise.
+            rewardRoot.gameObject.SetActive(count > 0);
         }
 
         protected override void OnProcessButton(System.Collections.Generic.IList<CommonButton.CommonButtonConfig> buttonConfig)
