@@ -271,6 +271,7 @@ namespace ProjectSchoolNs.UINs
                 var i_tipsable = provider.GetTipsable();
                 if (i_tipsable is { Tipsable: true })
                 {
+                    pos = Singleton<FocusManager>.Instance.FocusCursorUI.FreeFocusCursorControl.Visible ? (Vector3)Singleton<FocusManager>.Instance.FocusCursorUI.FreeFocusCursorControl.CorsorPos : targetGameObject.transform.position;
                     tipsable = i_tipsable;
                     return true;
                 }
