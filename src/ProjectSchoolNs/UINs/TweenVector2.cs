@@ -11,7 +11,7 @@ namespace ProjectSchoolNs.UINs
     [Serializable]
     public class TweenVector2 : TweenVector2<RectTransform>
     {
-        private RectTransform rectTransform;
+        private RectTransform rectTransform => target;
 
         public override Vector2 current
         {
