@@ -270,6 +270,7 @@ namespace ProjectSchoolNs.UINs
                 }
             }
             uiPanel.OnClose();
+            uiPanel.OnDestroyPanel();
         }
 
         #endregion
@@ -564,8 +565,12 @@ namespace ProjectSchoolNs.UINs
                 return;
             }
 
-            // A missing PanelPath gives an empty or null key here without an early return.
+            // A null PanelPath gives a null key and returns early; an empty one gives an empty key.
             var uiPanelName = Path.GetFileNameWithoutExtension(uiPanelContext.PanelPath);
+            if (uiPanelName == null)
+            {
+                return;
+            }
             // A name that is already cached is not re-registered, and its layer registration is
             // skipped as well.
             if (uiPanelDict.ContainsKey(uiPanelName))
