@@ -421,10 +421,10 @@ namespace ProjectSchoolNs.UINs
 
         public (bool, string) GetPutable(IReadOnlyList<IPutableComponent> contents)
         {
-            if (contents.Count > 0)
+            if (contents.Count > 0 && !(isLock != null && isLock()))
             {
-                // Any GameItemInstance is accepted here; the widget check runs only on selection
-                // from the list.
+                // Any GameItemInstance is accepted here; the widget check runs on selection from
+                // the list and when the item is put.
                 var cc = contents[0].GetDataObject() as GameItemInstance;
                 if (cc != null)
                 {
@@ -438,7 +438,7 @@ namespace ProjectSchoolNs.UINs
         void ICommonUIElementSlot.PutData(IPutableComponent contents)
         {
             var cc = contents.GetDataObject() as GameItemInstance;
-            if (cc != null)
+            if (cc != null && !(isLock != null && isLock()) && managementWidget.CheckItemCanSet(cc.template))
             {
                 //重定向类型
                 OnGameitemChanged?.Invoke(cc);
