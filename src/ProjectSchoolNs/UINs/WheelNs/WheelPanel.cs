@@ -321,7 +321,7 @@ namespace ProjectSchoolNs.UINs.WheelNs
                 }
                 else
                 {
-                    if (progress >= 1)
+                    if (progress >= 1 && wheelElements.Count > 0)
                     {
                         arrowTrans.gameObject.SetActive(true);
                         // The position inside the sector is mapped to an entry index. Example:
@@ -350,7 +350,7 @@ namespace ProjectSchoolNs.UINs.WheelNs
                     progressAngle += 360;
                 }
 
-                if (progress >= 1)
+                if (progress >= 1 && wheelElements.Count > 0)
                 {
                     arrowTrans.gameObject.SetActive(true);
                     // Shifting by half a slice centres each slice on its entry's direction.
@@ -445,7 +445,7 @@ namespace ProjectSchoolNs.UINs.WheelNs
                 return;
             }
 
-            lastSelectTime = selectTime;
+            lastSelectTime = Time.unscaledTime;
             lastFocusElement = focusElement;
             if (focusElement)
             {
