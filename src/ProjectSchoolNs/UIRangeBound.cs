@@ -28,12 +28,12 @@ namespace ProjectSchoolNs
         {
             if (rectTransform == null)
                 rectTransform = transform.GetComponent<RectTransform>();
-            // North and south labels use the rect's width and height, and east and west use them
-            // too, in the opposite pairing. Each opposite pair of edges shows one dimension.
+            // North and south labels use the rect's width, and east and west use its height.
+            // Each opposite pair of edges shows one dimension.
             Nt.text = ((float)rectTransform.sizeDelta.x).ToString("0");
-            St.text = ((float)rectTransform.sizeDelta.y).ToString("0");
+            St.text = ((float)rectTransform.sizeDelta.x).ToString("0");
             Et.text = ((float)rectTransform.sizeDelta.y).ToString("0");
-            Wt.text = ((float)rectTransform.sizeDelta.x).ToString("0");
+            Wt.text = ((float)rectTransform.sizeDelta.y).ToString("0");
             Vector3 facedir = Vector3.zero;
             if (Module<CameraModule>.Instance != null)
             {
@@ -54,10 +54,10 @@ namespace ProjectSchoolNs
             facedir.y = 0;
             // An edge marker shows when its direction, mapped by the map transform, does not point
             // against the camera's view. A zero vector, as in edit mode, shows every marker.
-            Ngo.SetActive(Vector3.Dot(facedir, TiledMapTransfrom.localToWorld.MultiplyPoint(Ndir)) >= 0);
-            Ego.SetActive(Vector3.Dot(facedir, TiledMapTransfrom.localToWorld.MultiplyPoint(Edir)) >= 0);
-            Sgo.SetActive(Vector3.Dot(facedir, TiledMapTransfrom.localToWorld.MultiplyPoint(Sdir)) >= 0);
-            Wgo.SetActive(Vector3.Dot(facedir, TiledMapTransfrom.localToWorld.MultiplyPoint(Wdir)) >= 0);
+            Ngo.SetActive(Vector3.Dot(facedir, TiledMapTransfrom.localToWorld.MultiplyVector(Ndir)) >= 0);
+            Ego.SetActive(Vector3.Dot(facedir, TiledMapTransfrom.localToWorld.MultiplyVector(Edir)) >= 0);
+            Sgo.SetActive(Vector3.Dot(facedir, TiledMapTransfrom.localToWorld.MultiplyVector(Sdir)) >= 0);
+            Wgo.SetActive(Vector3.Dot(facedir, TiledMapTransfrom.localToWorld.MultiplyVector(Wdir)) >= 0);
         }
     }
 }
