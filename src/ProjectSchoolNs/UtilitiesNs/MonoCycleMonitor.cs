@@ -78,7 +78,7 @@ namespace ProjectSchoolNs.UtilitiesNs
 
         private void OnAnimatorIK(int layerIndex)
         {
-            LogStackTrace(default, layerIndex);
+            LogStackTrace(nameof(OnAnimatorIK), layerIndex);
         }
 
         private void OnAnimatorMove()
@@ -88,17 +88,18 @@ namespace ProjectSchoolNs.UtilitiesNs
 
         private void OnRenderImage(RenderTexture source, RenderTexture destination)
         {
-            LogStackTrace(default, source, destination);
+            LogStackTrace(nameof(OnRenderImage), source, destination);
+            Graphics.Blit(source, destination);
         }
 
         private void OnApplicationFocus(bool hasFocus)
         {
-            LogStackTrace(default, hasFocus);
+            LogStackTrace(nameof(OnApplicationFocus), hasFocus);
         }
 
         private void OnApplicationPause(bool pauseStatus)
         {
-            LogStackTrace(default, pauseStatus);
+            LogStackTrace(nameof(OnApplicationPause), pauseStatus);
         }
 
         private void OnApplicationQuit()
@@ -112,7 +113,7 @@ namespace ProjectSchoolNs.UtilitiesNs
         /// </summary>
         private void OnAudioFilterRead(float[] data, int channels)
         {
-            LogStackTrace(default, data, channels);
+            LogStackTrace(nameof(OnAudioFilterRead), data, channels);
         }
 
         private void OnBecameInvisible()
@@ -142,32 +143,32 @@ namespace ProjectSchoolNs.UtilitiesNs
 
         private void OnCollisionEnter(Collision other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnCollisionEnter), other);
         }
 
         private void OnCollisionEnter2D(Collision2D other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnCollisionEnter2D), other);
         }
 
         private void OnCollisionExit(Collision other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnCollisionExit), other);
         }
 
         private void OnCollisionExit2D(Collision2D other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnCollisionExit2D), other);
         }
 
         private void OnCollisionStay(Collision other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnCollisionStay), other);
         }
 
         private void OnCollisionStay2D(Collision2D other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnCollisionStay2D), other);
         }
 
         private void OnConnectedToServer()
@@ -177,7 +178,7 @@ namespace ProjectSchoolNs.UtilitiesNs
 
         private void OnControllerColliderHit(ControllerColliderHit hit)
         {
-            LogStackTrace(default, hit);
+            LogStackTrace(nameof(OnControllerColliderHit), hit);
         }
 
         private void OnDidApplyAnimationProperties()
@@ -200,12 +201,12 @@ namespace ProjectSchoolNs.UtilitiesNs
 
         private void OnJointBreak(float breakForce)
         {
-            LogStackTrace(default, breakForce);
+            LogStackTrace(nameof(OnJointBreak), breakForce);
         }
 
         private void OnJointBreak2D(Joint2D brokenJoint)
         {
-            LogStackTrace(default, brokenJoint);
+            LogStackTrace(nameof(OnJointBreak2D), brokenJoint);
         }
 
         private void OnMouseDown()
@@ -245,7 +246,7 @@ namespace ProjectSchoolNs.UtilitiesNs
 
         private void OnParticleCollision(GameObject other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnParticleCollision), other);
         }
 
         private void OnParticleSystemStopped()
@@ -305,32 +306,32 @@ namespace ProjectSchoolNs.UtilitiesNs
 
         private void OnTriggerEnter(Collider other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnTriggerEnter), other);
         }
 
         private void OnTriggerEnter2D(Collider2D other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnTriggerEnter2D), other);
         }
 
         private void OnTriggerExit(Collider other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnTriggerExit), other);
         }
 
         private void OnTriggerExit2D(Collider2D other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnTriggerExit2D), other);
         }
 
         private void OnTriggerStay(Collider other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnTriggerStay), other);
         }
 
         private void OnTriggerStay2D(Collider2D other)
         {
-            LogStackTrace(default, other);
+            LogStackTrace(nameof(OnTriggerStay2D), other);
         }
 
         private void OnValidate()
