@@ -213,7 +213,7 @@ namespace ProjectSchoolNs
             //躲避行人
             if (!isforcePass&&CheckIsBlocked())
             {
-                blockTime += dt;
+                blockTime += dt + waitTime;
 
                 // After 5 seconds of accumulated blocking the car forces its way through, so two
                 // blocked cars cannot wait forever.
