@@ -226,6 +226,7 @@ namespace ProjectSchoolNs
         public void RemoveVehicle(Vehicle vehicle)
         {
             vehicles.Remove(vehicle);
+            passerBys.Remove(vehicle);
             colliderDict.Remove(vehicle.carCollider);
             // Clearing the reference lets GetBus create a new bus later.
             if (vehicle == bus) bus = null;
