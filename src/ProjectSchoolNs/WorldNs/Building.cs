@@ -667,8 +667,8 @@ namespace ProjectSchoolNs.WorldNs
         public void SetHoles(ICollection<Vector3Int> pointsBelow, OtherFloorPart source, bool add = true)
         {
             // The static sets below are shared by every building and cleared on each call. Calls
-            // must not overlap, and the delayed NavMesh task reads floorsToRebakeNavmesh only
-            // after it has been cleared and filled again.
+            // must not overlap, and the delayed NavMesh task reads its own copy of
+            // floorsToRebakeNavmesh taken when the task is scheduled.
             if (pointsBelow.Count == 0) return;
             roomsToGenGround.Clear();
             roomsToGenMapCollider.Clear();
@@ -760,9 +760,10 @@ namespace ProjectSchoolNs.WorldNs
             }
             // The NavMesh rebake runs about 0.1 s later and only once per storey. Storeys are
             // collected by y in the set, so ten holes on one floor trigger one rebake.
+            var floorsToRebake = floorsToRebakeNavmesh.ToArray();
             TaskRunner.Instance.RunDelayTask(0.1f, true, () =>
             {
-                foreach (int floor in floorsToRebakeNavmesh)
+                foreach (int floor in floorsToRebake)
                 {
                     MapModule.Instance.NavMeshSubModule.UpdateNavMesh(floor, false);
                 }
