@@ -483,6 +483,7 @@ namespace ProjectSchoolNs.WorldNs {
             // Set before removal so that releasing the old building keeps its furniture for the
             // new buildings.
             old.noRemoveFurnitureInRelease = true;
+            var oldHoles = old.manualHoles.ToArray();
             RemoveBuilding(old);
 
             // 连线
@@ -539,6 +540,14 @@ namespace ProjectSchoolNs.WorldNs {
                     // A room goes to the building owning its first cell; an empty room or an
                     // unmatched cell leaves it null.
                     room.ParientBuilding = occupy2Building.GetValueOrDefault(room.Occupy.FirstOrDefault());
+                }
+            }
+
+            foreach (var newBuilding in newBuildingList) {
+                var holes = oldHoles.Where(h =>
+                    occupy2Building.GetValueOrDefault(h + Vector3Int.down) == newBuilding).ToArray();
+                if (holes.Length > 0) {
+                    newBuilding.SetHolesFromAbove(holes, true);
                 }
             }
         }
