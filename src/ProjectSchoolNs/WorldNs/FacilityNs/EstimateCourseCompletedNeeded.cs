@@ -45,6 +45,11 @@ public class EstimateCourseCompletedNeeded : FacilityOpenConditions
     public override void OnEnd()
     {
         this.currentFacility.OnOpenStateChanged -= this.OnOpenStateChanged;
+        if (this.currentFacility.organization is Class cls &&
+            Module<LessonModule>.Instance.TryGetClassLessonPlanFromClass(cls, out var lessonPlan))
+        {
+            lessonPlan.CourseState.OnAbnormalMemberChanged -= this.Check;
+        }
     }
 
     protected override CheckConditionResult CheckCondition()
