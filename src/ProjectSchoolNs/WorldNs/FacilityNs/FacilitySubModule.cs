@@ -248,7 +248,7 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
 
         /// <summary>
         /// Each release is wrapped so one failing facility does not stop the rest from being
-        /// released. The type and template sets are not cleared here.
+        /// released. The type and template sets are cleared here as well.
         /// </summary>
         protected override void OnUnload()
         {
@@ -266,6 +266,8 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
 
             mapFacilities.Clear();
             roomMapFacilityDict.Clear();
+            templateMapFacilities.Clear();
+            mapFacilitiyTypes.Clear();
             base.OnUnload();
             // Blueprints are destroyed but the dictionary keeps the now-destroyed references.
             foreach (var t in playerBlueprintDict.Values)
