@@ -249,6 +249,11 @@ namespace ProjectSchoolNs.WorldNs
                 dynamicAssetProvider.Register(floor.GroundLayout);
             }
 
+            if (underground != null)
+            {
+                GameObject.DestroyImmediate(underground);
+            }
+
             underground = ObjectTable.GetGameObjectDataInstance("Underground", Owner.MapRootTrans, false);
             underground.transform.localPosition = new Vector3(0, -2.5f, 0);
             underground.GetComponent<MeshFilter>().sharedMesh = groundMesh;
@@ -294,8 +299,8 @@ namespace ProjectSchoolNs.WorldNs
 
         private void GenGroundMesh(Vector3Int mapSize)
         {
-            // The mesh is built once, so a later map of a different size keeps the first size.
-            if (groundMesh != null) return;
+            // The mesh is reused while the map size stays the same, and rebuilt when it changes.
+            if (groundMesh != null && groundMesh.bounds.size == new Vector3(mapSize.x, 0, mapSize.z)) return;
             groundMesh = GroundMeshGen(new Vector2Int(mapSize.x, mapSize.z));
         }
 
