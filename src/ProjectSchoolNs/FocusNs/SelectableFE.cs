@@ -164,12 +164,8 @@ namespace ProjectSchoolNs.FocusNs
 				return;
 			}
 
-			// focusSubContainer is only looked up when null, so after a move it still refers to
-			// the container found first.
-			if (focusSubContainer == null)
-			{
-				focusSubContainer = FocusUtil.GetFocusSubContainer(transform);
-			}
+			// The parent changed, so the container is looked up again for the new hierarchy.
+			focusSubContainer = FocusUtil.GetFocusSubContainer(transform);
 
 			if (!registerControllerOnActivation)
 			{
