@@ -353,6 +353,13 @@ namespace ProjectSchool.GameTests
             Play.Click(photo, "Select/TakePicture");
             Play.Frames(2);
             Assert.True(photo.Find("Mask").gameObject.activeSelf);
+            // reset, the shot taken again shows its photo
+            Play.Click(photo, "Mask/Reset");
+            Play.Frames(1);
+            Assert.False(photo.Find("Mask").gameObject.activeSelf);
+            Play.Click(photo, "Select/TakePicture");
+            Play.Frames(2);
+            Assert.True(photo.Find("Mask/Photo").gameObject.activeInHierarchy);
             Play.Click(photo, "Mask/Finish");
             Play.Frames(1);
             Assert.False(photo.gameObject.activeSelf);
