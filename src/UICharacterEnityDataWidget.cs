@@ -378,6 +378,11 @@ public class UICharacterEnityDataWidget : UIInfoWidget<Character>
         CancelApplyName("");
     }
 
+    private void OnDestroy()
+    {
+        Module<CharacterModule>.Instance.StarCharacterSubModule.OnCharacterMarkChanged -= RefreshMarkState;
+    }
+
     private void Focous()
     {
         // Focusing is skipped while the entity is not visible.
