@@ -145,6 +145,10 @@ namespace ProjectSchool.GameTests
             Play.Frames(2);
             var grades = inspector.GetComponentInChildren<TMPro.TMP_Dropdown>();
             Assert.Equal(3, grades.options.Count);
+            // the second grade picked first, then the third while its change box is still open: the box confirms the third
+            grades.OnPointerClick(new PointerEventData(EventSystem.current));
+            grades.transform.Find("Dropdown List").GetComponentsInChildren<UnityEngine.UI.Toggle>()[1].isOn = true;
+            Play.Frames(2);
             grades.OnPointerClick(new PointerEventData(EventSystem.current));
             grades.transform.Find("Dropdown List").GetComponentsInChildren<UnityEngine.UI.Toggle>()[2].isOn = true;
             Play.Frames(2);
