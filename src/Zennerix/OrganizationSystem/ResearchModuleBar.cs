@@ -163,7 +163,7 @@ namespace Zennerix.OrganizationSystem
 
             UnlockDataContent unlockContent = technologyNode.unlockContent;
             // 如果存在可解锁的组织，则返回首个组织的图标
-            if (unlockContent.UnlockOrganizationIds != null && unlockContent.UnlockOrganizationIds.Length > 0)
+            if (unlockContent?.UnlockOrganizationIds != null && unlockContent.UnlockOrganizationIds.Length > 0)
             {
                 long organizationId = unlockContent.UnlockOrganizationIds[0];
                 if (Module<OrganizationModule>.Instance.TryGetOrganizationTemplete(
@@ -178,13 +178,13 @@ namespace Zennerix.OrganizationSystem
                 }
             }
             // 如果存在可解锁的装饰，则返回首个装饰的图标
-            else if (unlockContent.UnlockBuildingStyle != null && unlockContent.UnlockBuildingStyle.Length > 0)
+            else if (unlockContent?.UnlockBuildingStyle != null && unlockContent.UnlockBuildingStyle.Length > 0)
             {
                 var buildingStyle = BuildingSubModule.GetBuildingStyleById(unlockContent.UnlockBuildingStyle[0]);
                 return buildingStyle.icon;
             }
             // 如果存在可解锁的课程，则返回首个课程的图标
-            else if (unlockContent.UnlockSubject != null && unlockContent.UnlockSubject.Length > 0)
+            else if (unlockContent?.UnlockSubject != null && unlockContent.UnlockSubject.Length > 0)
             {
                 Course course;
                 Module<LessonModule>.Instance.TryGetCourse(unlockContent.UnlockSubject[0], out course);
