@@ -22,6 +22,15 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
             base.Awake();
             this.inputField.contentType = TMP_InputField.ContentType.IntegerNumber;
             this.inputField.onValueChanged.AddListener(ValueChanged);
+            this.inputField.onEndEdit.AddListener(EndEdit);
+        }
+
+        private void EndEdit(string arg0)
+        {
+            if (int.TryParse(arg0, out var v) && v < min)
+            {
+                this.inputField.text = min.ToString();
+            }
         }
 
         private void ValueChanged(string arg0)
@@ -29,7 +38,12 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
             if (int.TryParse(arg0, out var v))
             {
                 // For example, with min 1 and max 5, typing 9 stores 5 and rewrites the text to
-                // "5".
+                // "5". Values below the minimum may still be partially typed, so they are raised
+                // to the minimum when editing ends.
+                if (v < min)
+                {
+                    return;
+                }
                 if (v > max || v < min)
                 {
                     v = Math.Clamp(v, min, max);
