@@ -31,6 +31,16 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
             this.minInputField.onValueChanged.AddListener(OnMinValueChanged);
             this.maxInputField.contentType = TMP_InputField.ContentType.IntegerNumber;
             this.maxInputField.onValueChanged.AddListener(OnMaxValueChanged);
+            this.minInputField.onEndEdit.AddListener(arg0 => EndEdit(this.minInputField, arg0));
+            this.maxInputField.onEndEdit.AddListener(arg0 => EndEdit(this.maxInputField, arg0));
+        }
+
+        private void EndEdit(TMP_InputField inputField, string arg0)
+        {
+            if (int.TryParse(arg0, out var v) && v < minLimit)
+            {
+                inputField.text = minLimit.ToString();
+            }
         }
 
         private void OnMinValueChanged(string arg0)
@@ -38,7 +48,12 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
             if (int.TryParse(arg0, out var newMinValue))
             {
                 // Out-of-range input is clamped and written back silently. For example, with
-                // limits 0..10, typing 25 shows 10.
+                // limits 0..10, typing 25 shows 10. Values below the lower limit may still be
+                // partially typed, so they are raised to it when editing ends.
+                if (newMinValue < minLimit)
+                {
+                    return;
+                }
                 if (newMinValue > maxLimit || newMinValue < minLimit)
                 {
                     newMinValue = Math.Clamp(newMinValue, minLimit, maxLimit);
@@ -65,6 +80,10 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
         {
             if (int.TryParse(arg0, out var newMaxValue))
             {
+                if (newMaxValue < minLimit)
+                {
+                    return;
+                }
                 if (newMaxValue > maxLimit || newMaxValue < minLimit)
                 {
                     newMaxValue = Math.Clamp(newMaxValue, minLimit, maxLimit);
