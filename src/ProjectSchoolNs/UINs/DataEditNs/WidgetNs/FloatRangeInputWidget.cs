@@ -22,6 +22,20 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
             minInputField.onValueChanged.AddListener(OnMinValueChanged);
             maxInputField.contentType = TMP_InputField.ContentType.DecimalNumber;
             maxInputField.onValueChanged.AddListener(OnMaxValueChanged);
+            minInputField.onEndEdit.AddListener(arg0 => EndEdit(minInputField, arg0));
+            maxInputField.onEndEdit.AddListener(arg0 => EndEdit(maxInputField, arg0));
+        }
+
+        /// <summary>
+        /// Values below the lower limit may still be partially typed, so they are raised to it
+        /// when editing ends.
+        /// </summary>
+        private void EndEdit(TMP_InputField inputField, string arg0)
+        {
+            if (float.TryParse(arg0, out float temValue) && temValue < minLimit)
+            {
+                inputField.text = minLimit.ToString();
+            }
         }
 
         /// <summary>
@@ -32,6 +46,10 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
         {
             if (float.TryParse(arg0, out float temValue))
             {
+                if (temValue < minLimit)
+                {
+                    return;
+                }
                 if (temValue > maxLimit || temValue < minLimit)
                 {
                     temValue = Math.Clamp(temValue, minLimit, maxLimit);
@@ -59,6 +77,10 @@ namespace ProjectSchoolNs.UINs.DataEditNs.WidgetNs
         {
             if (float.TryParse(arg0, out float temValue))
             {
+                if (temValue < minLimit)
+                {
+                    return;
+                }
                 if (temValue > maxLimit || temValue < minLimit)
                 {
                     temValue = Math.Clamp(temValue, minLimit, maxLimit);
