@@ -12,6 +12,7 @@ public class WallDetialTips : UIPanelBase
     public TextMeshProUGUI nameText;
     public TextMeshProUGUI descText;
     public Transform sourcesRoot;
+    private Material material;
     public void SetData(Wall data)
     {
         // ID -1 is the "restore default" entry: only a name, with no icon and no description.
@@ -26,9 +27,14 @@ public class WallDetialTips : UIPanelBase
         descText.gameObject.SetActive(true);
         icon.gameObject.SetActive(true);
         // The material is copied so setting _index on it does not change other images that share
-        // the original. A new copy is made on every call.
-        icon.material = new Material(icon.material);
-        icon.material.SetInt(Offset, data.textureOffset);
+        // the original. The copy is made on the first call, reused afterwards and destroyed with
+        // the tips.
+        if (!material)
+        {
+            material = new Material(icon.material);
+            icon.material = material;
+        }
+        material.SetInt(Offset, data.textureOffset);
         nameText.text = data.WallName.GetText();
         descText.text = data.WallDes.GetText();
         Helpers.DestroyAllChild(sourcesRoot);
@@ -37,5 +43,15 @@ public class WallDetialTips : UIPanelBase
             // Earlier sources blocks are removed above, so only the current one is shown.
             data.sources.GetSourcesUIBlock().transform.SetParent(sourcesRoot);
         }
+    }
+
+    protected override void OnDestroy()
+    {
+        if (material)
+        {
+            Destroy(material);
+            material = null;
+        }
+        base.OnDestroy();
     }
 }
