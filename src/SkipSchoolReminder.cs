@@ -13,10 +13,14 @@ public class SkipSchoolReminder : ReminderUIBase
 
 	public void Start()
 	{
-		// Not unsubscribed anywhere in this class.
 		Module<SkipSchoolModule>.Instance.OnSkipStudentCountChanged += Check;
 		ShowReminder = false;
 		Check();
+	}
+
+	private void OnDestroy()
+	{
+		Module<SkipSchoolModule>.Instance.OnSkipStudentCountChanged -= Check;
 	}
 
 	public override void Check()
