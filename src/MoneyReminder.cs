@@ -17,6 +17,11 @@ public class MoneyReminder : ReminderUIBase
 		ShowReminder = false;
 	}
 
+	private void OnDestroy()
+	{
+		Module<SchoolModule>.Instance.onMoneyChange -= OnMoneyChanged;
+	}
+
 	private void OnMoneyChanged(int Count, MoneyUseType useType)
 	{
 		Check();
