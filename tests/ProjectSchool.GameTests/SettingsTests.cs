@@ -95,12 +95,17 @@ namespace ProjectSchool.GameTests
             SelectTab(window, "Input");
             var element = window.Find("Pages/Input/Keyboard/Groups").GetComponentsInChildren<InputBindElement>()
                 .Single(e => e.transform.Find("Name").GetComponent<TMP_Text>().text == "二倍速");
+            // a key first clicked on another action and then on this one goes to this one alone
+            var other = window.Find("Pages/Input/Keyboard/Groups").GetComponentsInChildren<InputBindElement>()
+                .Single(e => e.transform.Find("Name").GetComponent<TMP_Text>().text == "一倍速");
+            other.transform.Find("Key").GetComponent<CButton>().OnPointerClick(new PointerEventData(EventSystem.current));
             element.transform.Find("Key").GetComponent<CButton>().OnPointerClick(new PointerEventData(EventSystem.current));
             Keyboard.current.Press(Key.T);
             Play.Frames(1);
             Keyboard.current.Release(Key.T);
             Play.Frames(1);
             Assert.Equal("t", element.transform.Find("Key/Text").GetComponent<TMP_Text>().text);
+            Assert.Equal("1", other.transform.Find("Key/Text").GetComponent<TMP_Text>().text);
             Play.Click(window, "Confirm");
         }
 
