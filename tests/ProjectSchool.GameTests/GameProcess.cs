@@ -225,12 +225,18 @@ namespace ProjectSchool.GameTests
         public static FurnitureUIWidget FurnitureCell(Transform tab, long id)
         {
             FurnitureUIWidget Cell() => System.Linq.Enumerable.SingleOrDefault(tab.GetComponentsInChildren<FurnitureUIWidget>(), w => w.GenericData.furniture?.Id == id);
-            for (int i = 0; i < 10 && !Cell(); i++)
+            WheelUntil(tab, () => Cell());
+            return Cell();
+        }
+
+        /// <summary>The mouse wheel turned down over the list under root, one step a frame, until shown holds (ten steps at most).</summary>
+        public static void WheelUntil(Transform root, Func<bool> shown)
+        {
+            for (int i = 0; i < 10 && !shown(); i++)
             {
-                tab.GetComponentInChildren<FancyScrollView.Scroller>().OnScroll(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { scrollDelta = new Vector2(0, -1) });
+                root.GetComponentInChildren<FancyScrollView.Scroller>().OnScroll(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { scrollDelta = new Vector2(0, -1) });
                 Frames(1);
             }
-            return Cell();
         }
 
         /// <summary>A teacher's raise (asked once a certificate lifts the pay she expects) approved, and its thanks closed, where shown.</summary>

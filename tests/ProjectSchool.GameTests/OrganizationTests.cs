@@ -38,11 +38,7 @@ namespace ProjectSchool.GameTests
             var box = Object.FindObjectOfType<CharacterSelectBoxV2>();
             Assert.NotNull(box);
             // the mouse wheel turned over the box until the card is in view: the groups' title rows take places too
-            for (int i = 0; i < 10 && !box.GetComponentsInChildren<CharacterCardV2>().Any(c => c.curCharacter == character); i++)
-            {
-                box.GetComponentInChildren<FancyScrollView.Scroller>().OnScroll(new PointerEventData(EventSystem.current) { scrollDelta = new Vector2(0, -1) });
-                Play.Frames(1);
-            }
+            Play.WheelUntil(box.transform, () => box.GetComponentsInChildren<CharacterCardV2>().Any(c => c.curCharacter == character));
             var card = box.GetComponentsInChildren<CharacterCardV2>().Single(c => c.curCharacter == character);
             card.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             Play.Frames(2);
