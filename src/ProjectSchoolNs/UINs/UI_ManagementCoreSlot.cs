@@ -65,6 +65,7 @@ namespace ProjectSchoolNs.UINs
 
         private ManagementWidget managementWidget;
         public Func<bool> isLock;
+        private bool IsLocked => isLock != null && isLock();
         /// <summary>
         /// Left click opens the item list; right click empties the slot and then opens the list.
         /// </summary>
@@ -211,7 +212,7 @@ namespace ProjectSchoolNs.UINs
 
             // A locked slot hides everything but the lock icon and stops here, before the item or
             // empty state is drawn.
-            if (isLock != null && isLock())
+            if (IsLocked)
             {
                 lockIcon.SetActive(true);
                 emptyIcon.SetActive(false);
@@ -421,7 +422,7 @@ namespace ProjectSchoolNs.UINs
 
         public (bool, string) GetPutable(IReadOnlyList<IPutableComponent> contents)
         {
-            if (contents.Count > 0 && !(isLock != null && isLock()))
+            if (contents.Count > 0 && !IsLocked)
             {
                 // Any GameItemInstance is accepted here; the widget check runs on selection from
                 // the list and when the item is put.
@@ -438,7 +439,7 @@ namespace ProjectSchoolNs.UINs
         void ICommonUIElementSlot.PutData(IPutableComponent contents)
         {
             var cc = contents.GetDataObject() as GameItemInstance;
-            if (cc != null && !(isLock != null && isLock()) && managementWidget.CheckItemCanSet(cc.template))
+            if (cc != null && !IsLocked && managementWidget.CheckItemCanSet(cc.template))
             {
                 //重定向类型
                 OnGameitemChanged?.Invoke(cc);
