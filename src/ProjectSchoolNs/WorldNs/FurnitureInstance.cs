@@ -515,7 +515,6 @@ namespace ProjectSchoolNs.WorldNs
                         slots = new List<InteractiveSlot>();
                         Module<MapModule>.Instance.MapFurnitureSubModule.SlotDic[slot.Type.InteractiveSlotTypeID] = slots;
                     }
-                    slots.Add(slot);
                     slot.OwnerFurniture = this;
                     // The slot index is the position in the GetComponentsInChildren order, so it
                     // depends on the prefab hierarchy.
@@ -1710,9 +1709,8 @@ namespace ProjectSchoolNs.WorldNs
                 bounds = new Bounds(_worldPos, Vector3.zero);
                 foreach (Bounds b in boundsList)
                 {
-                    // The child bounds are offset by the grid world position, e.g. a centre of
-                    // (0,1,0) at anchor world (4,0,6) becomes (4,1,6).
-                    bounds.Encapsulate(new Bounds(b.center + _worldPos, b.size));
+                    // The child bounds are already in world space and are merged as they are.
+                    bounds.Encapsulate(b);
                 }
             }
             else
