@@ -150,6 +150,10 @@ namespace ProjectSchoolNs.WorldNs.FurnitureNs
                     UnityEngine.Object.Destroy(monoConvert);
                 }
             }
+            else
+            {
+                Data.prefab = prefab;
+            }
 
             if (convertMonos != null)
             {
