@@ -164,6 +164,7 @@ namespace ProjectSchoolNs.WorldNs
         public void Reset()
         {
             source = null;
+            distance = float.MaxValue;
             previous = -1;
             iterated = false;
             specialState = SpecialBlockState.none;
