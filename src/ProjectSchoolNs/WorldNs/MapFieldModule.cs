@@ -42,6 +42,7 @@ public class MapFieldModule : MapSubModule, IUpdatable
     internal bool smooth;
     private bool isDisplaying;
     private Task task;
+    private MapFieldLayer updatingLayer;
 
     private UnityEngine.Rendering.Universal.ScriptableRendererFeature feature;
 
@@ -197,7 +198,7 @@ public class MapFieldModule : MapSubModule, IUpdatable
         }
         else
         {
-            if (needUpdate) return;
+            if (needUpdate || (task != null && !task.IsCompleted)) return;
         }
 
         // 临时改颜色
@@ -388,6 +389,8 @@ public class MapFieldModule : MapSubModule, IUpdatable
             // Only one background update runs at a time; the dirty flag stays set until it is
             // picked up.
             if (task != null && !task.IsCompleted) return;
+            updatingLayer = currentDisplayLayer;
+            needUpdate = false;
             task = Task.Run(UpdateLayersActually);
         }
 
@@ -412,19 +415,19 @@ public class MapFieldModule : MapSubModule, IUpdatable
     /// </summary>
     private void UpdateLayersActually()
     {
-        if (currentDisplayLayer is RangeFieldLayer) return;
+        var layer = updatingLayer;
+        if (layer is RangeFieldLayer) return;
         InitLazy();
 
-        needUpdate = false;
         tempSourceRooms.Clear();
         // tempSourceRooms collects each room that holds a source once, whether the source is
         // furniture itself or a store slot's owner furniture.
-        foreach (var source in layerSources[currentDisplayLayer.Id])
+        foreach (var source in layerSources[layer.Id])
         {
             var furnitureInstance = source as FurnitureInstance;
             furnitureInstance ??= (source as SchoolStoreItemSlot)?.interactiveSlot.OwnerFurniture;
 
-            if (currentDisplayLayer is FacilityService)
+            if (layer is FacilityService)
             {
                 if (furnitureInstance?.Owner is Room r)
                 {
@@ -433,16 +436,16 @@ public class MapFieldModule : MapSubModule, IUpdatable
             }
         }
 
-        serviceLayerRuntime.Update(layerSources[currentDisplayLayer.Id], currentDisplayLayer);
+        serviceLayerRuntime.Update(layerSources[layer.Id], layer);
         needUpdateDisplay = true;
     }
 
     /// <summary>
-    /// The group counts are the map size divided by eight, with at least two per axis. A 20x4x20
-    /// map dispatches 2x2x2 groups.
+    /// The group counts are the map size divided by eight and rounded up, with at least two per
+    /// axis. A 20x4x20 map dispatches 3x2x3 groups.
     /// </summary>
-    private Vector3Int numthreads => new(Mathf.Max(Module<MapModule>.Instance.MapSize.x / 8, 2), Mathf.Max(Module<MapModule>.Instance.MapSize.y / 8, 2),
-        Mathf.Max(Module<MapModule>.Instance.MapSize.z / 8, 2));
+    private Vector3Int numthreads => new(Mathf.Max((Module<MapModule>.Instance.MapSize.x + 7) / 8, 2), Mathf.Max((Module<MapModule>.Instance.MapSize.y + 7) / 8, 2),
+        Mathf.Max((Module<MapModule>.Instance.MapSize.z + 7) / 8, 2));
 
     private MapFieldModuleConfig config;
     private UnityEngine.Texture3D FacilityRangeTexture;
