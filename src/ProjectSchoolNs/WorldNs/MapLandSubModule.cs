@@ -104,7 +104,7 @@ namespace ProjectSchoolNs.WorldNs
             {
                 for (int i = schoolGates.Count - 1; i >= 0; i--)
                 {
-                    UnityEngine.Object.Destroy(schoolGates[i]);
+                    UnityEngine.Object.Destroy(schoolGates[i].gameObject);
                 }
             }
 
