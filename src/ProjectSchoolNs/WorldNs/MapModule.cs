@@ -604,7 +604,7 @@ namespace ProjectSchoolNs.WorldNs
                 return false;
             }
             area = this.areaSubModule.GetArea(data.GetAreaUnsafe(pos.x, pos.y, pos.z));
-            return true;
+            return area != null;
         }
         /// <summary>
         /// 获取方块内的区域，如果Pos处于地图边界外，则返回null
@@ -1232,7 +1232,13 @@ namespace ProjectSchoolNs.WorldNs
             }
             else
             {
-                OnLoadMapCompelete += action;
+                Action handler = null;
+                handler = () =>
+                {
+                    OnLoadMapCompelete -= handler;
+                    action?.Invoke();
+                };
+                OnLoadMapCompelete += handler;
             }
         }
         #endregion
