@@ -163,8 +163,8 @@ namespace ProjectSchoolNs.WorldNs.MapNs
         public void ProcessData()
         {//使用具有代表性的数据
             complicatedIndex = 0;
-            // A null array becomes one default block so data[0] can be read.
-            if (data == null) data = new MapStateBlockV2[1];
+            // A null or empty array becomes one default block so data[0] can be read.
+            if (data == null || data.Length == 0) data = new MapStateBlockV2[1];
             var max = MapStateBlockV2.GetComplexity(data[0]);
             for (int i = 0; i < data.Length; i++)
             {
