@@ -238,7 +238,7 @@ namespace ProjectSchoolNs.WorldNs.MapNs
             //第二等于设施id
             if (mapFacility?.Facility.facilityType == (FacilityTypeSelector)FacilityType ||
                  //当建筑设施类型中组织id符合该block时，该类型为例外
-                Module<OrganizationModule>.Instance.TryGetOrganizationTemplete(mapFacility?.organization.TemplateId ??0,out OrganizationBase organizationBase)&& organizationBase.sources is ModNs.MModActuator)  
+                Module<OrganizationModule>.Instance.TryGetOrganizationTemplete(mapFacility?.organization?.TemplateId ??0,out OrganizationBase organizationBase)&& organizationBase.sources is ModNs.MModActuator)  
             {
                 return true;
             }
