@@ -384,8 +384,6 @@ namespace ProjectSchoolNs.WorldNs
                 {
                     UpdateNavMesh(floor, false, true);
                 }
-
-                dirtyNavmeshFloor.Clear();
             }
         }
 
