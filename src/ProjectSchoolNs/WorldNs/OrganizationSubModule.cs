@@ -15,6 +15,23 @@ namespace ProjectSchoolNs.WorldNs
     /// </summary>
     public class OrganizationSubModule : MapSubModule
     {
+        private List<Organization> pendingBrokenOrgs;
+
+        private void BreakPendingOrgs()
+        {
+            Module<MapModule>.Instance.OnLoadMapCompelete -= BreakPendingOrgs;
+            var orgs = pendingBrokenOrgs;
+            pendingBrokenOrgs = null;
+            if (orgs == null)
+            {
+                return;
+            }
+            foreach (var org in orgs)
+            {
+                org.Break();
+            }
+        }
+
         protected override void OnLoadFromMapPO(Map_PO mapPO)
         {
             base.OnLoadFromMapPO(mapPO);
@@ -114,15 +131,11 @@ namespace ProjectSchoolNs.WorldNs
             }
 
 
-            // Broken state is applied only after the whole map has loaded. The handler is added on
-            // every load and never removed here.
-            Module<MapModule>.Instance.OnLoadMapCompelete += () =>
-            {
-                foreach (var org in brokenOrgs)
-                {
-                    org.Break();
-                }
-            };
+            // Broken state is applied only after the whole map has loaded. The handler is
+            // subscribed once at a time and removes itself when it runs.
+            pendingBrokenOrgs = brokenOrgs;
+            Module<MapModule>.Instance.OnLoadMapCompelete -= BreakPendingOrgs;
+            Module<MapModule>.Instance.OnLoadMapCompelete += BreakPendingOrgs;
 
             //创立完成后，设置parent
             foreach (var item in organizationPO.Organizations)
