@@ -149,7 +149,11 @@ namespace ProjectSchoolNs.WorldNs
             if (below)
                 SetStack(below, null);
             if (above)
+            {
                 SetStack(null, above);
+                SetStack(this, null);
+            }
+            below = null;
         }
 
         /// <summary>
