@@ -96,7 +96,7 @@ namespace ProjectSchoolNs.WorldNs
         {
             get
             {
-                return Mathf.Max(1, (int)(BuyPrice * Module<GameModeModule>.Instance.GameStartParameter.Preset.BuyValueFactor * (Module<MapModule>.Instance.MapFurnitureSubModule.priceFactorDict.GetValueOrDefault(uIPanelType)?.Value ?? 1) + (Module<MapModule>.Instance.MapFurnitureSubModule.deltaPriceDict.GetValueOrDefault(uIPanelType)?.Value) ?? 0));
+                return Mathf.Max(1, (int)(BuyPrice * Module<GameModeModule>.Instance.GameStartParameter.Preset.BuyValueFactor * (Module<MapModule>.Instance.MapFurnitureSubModule.priceFactorDict.GetValueOrDefault(uIPanelType)?.Value ?? 1) + (Module<MapModule>.Instance.MapFurnitureSubModule.deltaPriceDict.GetValueOrDefault(uIPanelType)?.Value ?? 0)));
             }
         }
 
