@@ -125,6 +125,7 @@ namespace ProjectSchoolNs.WorldNs
                 return;
             RemoveRoomFurniture(room, costMoney);
             room.Release();
+            Owner.AreaSubModule.UnregisterArea(room);
         }
 
         public void RefreshAllRoomDisplay()
