@@ -18,11 +18,13 @@ namespace ProjectSchoolNs.WorldNs
         public Transform P3;
         public Transform P4;
         private NavMeshLinkInstance link = new();
+        private bool floorStageAdded;
 
         protected override void OnInit()
         {
             base.OnInit();
             Module<MapModule>.Instance.FloorViewSubModule.GetFloorManager(CurrentFurniture.pos.y).Navmesh.OnPostProcessingBuildSourse += AddFloorStage;
+            floorStageAdded = true;
             Vector3 pos = P4.transform.position;
             // Puts P4 on the underground ground height, whatever its height in the prefab.
             pos.y = Module<MapModule>.Instance.FloorViewSubModule.undergroundGroundHeight;
@@ -62,6 +64,7 @@ namespace ProjectSchoolNs.WorldNs
         public override void OnFurnitureDestory()
         {
             Module<MapModule>.Instance.FloorViewSubModule.GetFloorManager(CurrentFurniture.pos.y).Navmesh.OnPostProcessingBuildSourse -= AddFloorStage;
+            floorStageAdded = false;
             base.OnFurnitureDestory();
             RemoveLink();
         }
@@ -82,7 +85,13 @@ namespace ProjectSchoolNs.WorldNs
         private void OnDestroy()
         {
             // Also runs when the object dies without going through furniture destroy; RemoveLink
-            // checks valid, so a second call does nothing.
+            // checks valid, so a second call does nothing. The floor stage handler is also dropped
+            // if it is still attached.
+            if (floorStageAdded)
+            {
+                Module<MapModule>.Instance.FloorViewSubModule.GetFloorManager(CurrentFurniture.pos.y).Navmesh.OnPostProcessingBuildSourse -= AddFloorStage;
+                floorStageAdded = false;
+            }
             RemoveLink();
         }
     }
