@@ -98,7 +98,7 @@ namespace ProjectSchoolNs.WorldNs.WallNs
             base.OnLoadFromMapPO(mapPO);
             // Saved id mappings must be restored before GenWallTexture or any lookup runs, so that
             // mod walls keep the ids that saved rooms refer to.
-            InitWallModAssets(mapPO.Wall);
+            InitWallModAssets(mapPO.Wall ?? new Wall_PO());
             ThridPersionMode = false;
         }
 
