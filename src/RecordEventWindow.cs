@@ -78,24 +78,39 @@ public class RecordEventWindow : UIPanelBase
         table.SetData(() => { return SingletonMonoBehaviour<GameEventRecorder>.Instance.recordEventList.Count; },
             OnBuildElement,
             onDestoryElement);
-        SingletonMonoBehaviour<GameEventRecorder>.Instance.OnStartRecord += () => {
-            StateIcon.sprite = RecordIcon;
-            stateText.text = "录制中";
-        };
-        SingletonMonoBehaviour<GameEventRecorder>.Instance.OnStopRecord += () => {
-            StateIcon.sprite = StopIconIcon;
-            stateText.text = "暂停";
-        };
-        // Every change to the recorded list rebuilds the whole table.
-        SingletonMonoBehaviour<GameEventRecorder>.Instance.OnListChanged += () => {
-            table.RefreshTable();
-        };
+    }
+
+    private void HandleStartRecord()
+    {
+        StateIcon.sprite = RecordIcon;
+        stateText.text = "录制中";
+    }
+
+    private void HandleStopRecord()
+    {
+        StateIcon.sprite = StopIconIcon;
+        stateText.text = "暂停";
+    }
+
+    // Every change to the recorded list rebuilds the whole table.
+    private void HandleListChanged()
+    {
+        table.RefreshTable();
+    }
+
+    protected override void OnEnable()
+    {
+        base.OnEnable();
+        SingletonMonoBehaviour<GameEventRecorder>.Instance.OnStartRecord += HandleStartRecord;
+        SingletonMonoBehaviour<GameEventRecorder>.Instance.OnStopRecord += HandleStopRecord;
+        SingletonMonoBehaviour<GameEventRecorder>.Instance.OnListChanged += HandleListChanged;
     }
 
     private void OnDisable()
     {
-        SingletonMonoBehaviour<GameEventRecorder>.Instance.OnStartRecord -= () => { };
-        SingletonMonoBehaviour<GameEventRecorder>.Instance.OnStopRecord -= () => { };
+        SingletonMonoBehaviour<GameEventRecorder>.Instance.OnStartRecord -= HandleStartRecord;
+        SingletonMonoBehaviour<GameEventRecorder>.Instance.OnStopRecord -= HandleStopRecord;
+        SingletonMonoBehaviour<GameEventRecorder>.Instance.OnListChanged -= HandleListChanged;
     }
 
 
