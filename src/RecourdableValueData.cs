@@ -137,9 +137,9 @@ public class RecourdableValueData : Recourdable
             result = foot.Item2;
         }
 
-        // If both sides land on the same sample because Time matches it exactly, Range is 0 and
-        // the division gives NaN.
-        if (!float.IsNaN(head.Item2) && !float.IsNaN(foot.Item2))
+        // If both sides land on the same sample because Time matches it exactly, that sample's
+        // value is kept and no interpolation is done.
+        if (!float.IsNaN(head.Item2) && !float.IsNaN(foot.Item2) && foot.Item1 > head.Item1)
         {
             float Range = foot.Item1 - head.Item1;
             Range = (Time - head.Item1) / Range;
