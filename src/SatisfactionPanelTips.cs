@@ -136,8 +136,9 @@ public class SatisfactionPanelTips : UIPanelBase
                         }
 
                         ui.SetData(config.GetReason(-1), "", source, color);
-                        // Reused rows may already have a listener, so one row can get more than
-                        // one click handler after several refreshes.
+                        // Reused rows may already have a listener, so it is cleared before the
+                        // click handler is added.
+                        ui.btn.onClick.RemoveAllListeners();
                         ui.btn.onClick.AddListener(() =>
                         {
                             TraceSatisfactionModifyer(id);
