@@ -118,8 +118,9 @@ public class SatisfactionPanelTips_Staff : UIPanelBase
 
                     cell.SetData(config.GetReason(), "", desc_value, color_value);
 
-                    // Listener is added on every refresh to a reused cell, so repeated refreshes
-                    // stack more handlers on the same button.
+                    // Listeners from an earlier refresh are cleared before adding, so a reused
+                    // cell holds one handler for its current cause.
+                    cell.btn.onClick.RemoveAllListeners();
                     cell.btn.onClick.AddListener((() => { TraceSatisfactionModifyer(id); }));
                     cell.transform.SetParent(SatisfactionModifyerRoot);
                 }
