@@ -117,8 +117,8 @@ public class SatisfactionPanelTips_Student : UIPanelBase
 
                     cell.SetData(config.GetReason(), "", desc_value, color_value);
 
-                    // Listener is added on each minute refresh to a reused cell, so handlers build
-                    // up on the button over time.
+                    // Earlier listeners on the reused cell are cleared before this row's one is added.
+                    cell.btn.onClick.RemoveAllListeners();
                     cell.btn.onClick.AddListener((() => { TraceSatisfactionModifyer(id); }));
                 }
             }
