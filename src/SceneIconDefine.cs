@@ -58,6 +58,18 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
 
     }
 
+    private void RecalcContentWidth()
+    {
+        totalContentWidth = 0;
+        foreach (var pic in Contents)
+        {
+            var page = (SceneIconElement)pic.elementGuid;
+            if (page == null)
+                continue;
+            totalContentWidth += page.data.z;
+        }
+    }
+
     /// <summary>
     /// A keepTime below zero makes the group stay in the keep state until Hide is called from
     /// outside (see isInfiniteKeep in Inlt).
@@ -178,8 +190,8 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
 
     
     /// <summary>
-    /// This rebuilds the same block layout as CreateSlider in place; totalContentWidth is not
-    /// recomputed, so centring relies on the width summed at Inlt.
+    /// This rebuilds the same block layout as CreateSlider in place; totalContentWidth is
+    /// recomputed from the new contents.
     /// </summary>
     public static SceneIconElementGroup UpdateSlider(SceneIconElementGroup curGroup, string iconName, Vector2 currentAndMax, int width, Func<float, Color> getColorByProgress = null)
     {
@@ -223,6 +235,7 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
         }
 
         curGroup.Contents = subConfig;
+        curGroup.RecalcContentWidth();
         return curGroup;
     }
 
@@ -249,10 +262,9 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
 
         var data = progressConfig.SceneIconElement.data;
         // data.x is advanced into a strip of frames by progress times the frame count in data.y,
-        // and data.y is then set to 1 to show one frame. Example: data.x 10, data.y 8, progress
-        // 0.5 gives frame 14. Progress 1 lands one frame past the last; UpdateProgress uses data.y
-        // - 1 instead.
-        data.x += (int)(progress * data.y);
+        // minus one, and data.y is then set to 1 to show one frame. Example: data.x 10, data.y 8,
+        // progress 0.5 gives frame 13. Progress 1 lands on the last frame, as in UpdateProgress.
+        data.x += (int)(progress * (data.y - 1));
         data.y = 1;
         progressConfig.RepData = data;
         subConfig[indexer++] = progressConfig;
@@ -286,8 +298,7 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
         var progressConfig = SubElementConfig.Create(progressIconName, progressColor);
 
         var data = progressConfig.SceneIconElement.data;
-        // This scales by data.y - 1, so progress 1 stops on the last frame; with the same input,
-        // Create and Update can therefore show different frames.
+        // This scales by data.y - 1, so progress 1 stops on the last frame, as in CreateProgress.
         data.x += (int)(progress * (data.y - 1));
         data.y = 1;
         progressConfig.RepData = data;
@@ -299,6 +310,7 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
 
         curGroup.BGGuid = group;
         curGroup.Contents = subConfig;
+        curGroup.RecalcContentWidth();
         return curGroup;
     }
 
@@ -343,9 +355,8 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
     {
         if (string.IsNullOrWhiteSpace(iconName))
             return;
-        // Unlike CreateIconCount, totalContentWidth is not updated here, so a change in digit
-        // count shifts the centring until Inlt runs again, and Inlt returns early once isInit is
-        // set.
+        // totalContentWidth is recomputed for the new contents, so a change in digit count keeps
+        // the centring right.
         var loca = showSign ? Count.ToString("+#;-#;") : Count.ToString("");
         var subConfig = new SubElementConfig[loca.Length + 1];
         subConfig[0] = SubElementConfig.Create(iconName, Color.white);
@@ -367,6 +378,7 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
         }
 
         group.Contents = subConfig;
+        group.RecalcContentWidth();
     }
 
     public static SceneIconElementGroup CreateMutlipleIconCount(IReadOnlyList<string> iconNames, IReadOnlyList<float> Counts, I_FollowableTarget target = null, string audioOverWride = null, Func<float, Color> getColor = null, Vector3 transformOffset = default, float keeptime = 1, bool inltAndShow = true)
