@@ -363,14 +363,13 @@ public class Event_AutoDistributionTeacherJob : GameEvent
     public override void Invoke()
     {
         var jobSlots = CollectionPool.GetCollection<LinkedList<JobSlot>>();
-        // The loop stops at the first slot with no members, so at most one slot is collected.
+        // Every slot with no members is collected.
         foreach (var item in Module<OrganizationModule>.Instance.JobSlotDict)
         {
             var slot = item.Value;
             if (slot.GetMembers().Count <= 0)
             {
                 jobSlots.AddLast(slot);
-                break;
             }
         }
 
@@ -381,8 +380,9 @@ public class Event_AutoDistributionTeacherJob : GameEvent
                 break;
             }
 
-            // Every teacher is set up on that same first slot, one after another.
+            // Each teacher is set up on the next empty slot, one after another.
             jobSlots.First.Value.SetupCharacter(item);
+            jobSlots.RemoveFirst();
         }
 
         CollectionPool.Recycle(jobSlots);
