@@ -62,6 +62,7 @@ public class SchoolGate : MonoBehaviour {
     private void OnDestroy() {
         Module<TimeModule>.Instance.OnEndRest -= OnEndRest;
         Module<TimeModule>.Instance.OnGameDayEnd -= OnDayEnd;
+        Module<SchoolModule>.Instance.onChangeSchoolName -= ChengeName;
     }
 
     private void OnEndRest(int day) {
