@@ -30,6 +30,7 @@ public class SchoolRankBlock : CommonUIElement
         this.schoolName.text = currentRank.SchoolName;
         this.RankText.text = (rank + 1).ToString();
 
+        rankIcon.gameObject.SetActive(true);
         if (rank == 0)
         {
             rankIcon.sprite = SpriteTable.GetSprite("I_Common_icon_rank1");
