@@ -69,6 +69,11 @@ public class SchoolStoreBar : MonoBehaviour
     
     private void OnEnable()
     {
+        if (CurrentSchoolStore != null)
+        {
+            CurrentSchoolStore.onItemChange -= RefreshList;
+            CurrentSchoolStore.onItemChange += RefreshList;
+        }
         RefreshList();
     }
     private void OnDisable()
