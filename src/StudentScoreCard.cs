@@ -49,6 +49,7 @@ public class StudentScoreCard : CharacterCardV2
         CharacterName.text = curCharacter.CharacterInfo.CharacterName;
         //科目
         Tuple.OnSecondPropertyChanged += RefreshData;
+        RefreshData();
 
         if(sexBG != null)
         {
