@@ -43,6 +43,9 @@ public class StudentStateCard : CharacterCardV2
         {
             curCharacter.CharacterInfo.OnSatisfactionChanged -= RefreshData;
             curCharacter.CharacterInfo.OnStressChanged -= RefreshData;
+            Module<TimeModule>.Instance.TaskSubModule.FiveMinutesEvent.RemoveListener(RefreshData);
+            (curCharacter.Job as Student).OnPraiseStudent -= RefreshData;
+            (curCharacter.Job as Student).OnPunishStudent -= RefreshData;
         }
         curCharacter = character;
         // The same handlers are removed from the new character before they are added below, so
@@ -54,6 +57,8 @@ public class StudentStateCard : CharacterCardV2
             (curCharacter.Job as Student).OnPraiseStudent -= RefreshData;
             (curCharacter.Job as Student).OnPunishStudent -= RefreshData;
         }
+        if (curCharacter == null)
+            return;
         CharacterName.text = curCharacter.CharacterInfo.CharacterName;
         icon.sprite = character.CharacterInfo.Icon;
         // RefreshData is driven by satisfaction changes, the five-minute tick, and praise and
