@@ -32,7 +32,10 @@ public class TeacherJobStatusCard : StaffCard
         curCharacter = character;
         CharacterName.text = curCharacter.CharacterInfo.CharacterName;
 
-        curCharacter.CharacterInfo.OnBasePropertyChanged += RefreshData;
+        if (isActiveAndEnabled)
+        {
+            curCharacter.CharacterInfo.OnBasePropertyChanged += RefreshData;
+        }
         icon.sprite = character.CharacterInfo.Icon;
 
         RefreshData();
