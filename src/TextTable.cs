@@ -972,8 +972,8 @@ public class TextTable : SerializedScriptableObject, FrameworkNs.ConfigNs.IConfi
     /// <returns></returns>
     public static string SetRichTextColor(Color color, string data)
     {
-        // Uses the form "<color #RRGGBBAA>" with a space rather than "=".
-        return "<color #" + ColorUtility.ToHtmlStringRGBA(color) + ">" + data + "</color>";
+        // Uses the form "<color=#RRGGBBAA>".
+        return "<color=#" + ColorUtility.ToHtmlStringRGBA(color) + ">" + data + "</color>";
     }
     #endregion
 

@@ -221,7 +221,7 @@ namespace ProjectSchool.GameTests
                 return !cultivation.IsCultivating(teacher);
             }, 40000));
             Assert.True(staff.GetAbilityValueFromType(StaffAbilityType.ResearchingAbility) >= ability + plan.Widget.growUp - 0.01f);
-            Assert.Matches("<color #[0-9A-F]{6}FF>资金不足无法继续进修</color>", Play.Box("进修完成").InfoMessage.text);
+            Assert.Matches("<color=#[0-9A-F]{6}FF>资金不足无法继续进修</color>", Play.Box("进修完成").InfoMessage.text);
         }
 
         [Fact]
