@@ -82,7 +82,7 @@ public class TimeLineLoopBehaviour : CustomBehaviour
         }
 
         // Once passed, every frame jumps to the clip end so playback leaves the clip.
-        if (isPass)
+        if (isPass && currentEventCircle != null)
         {
             currentEventCircle.director.time = clip.end;
             currentEventCircle.director.Evaluate();
