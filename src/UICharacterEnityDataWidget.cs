@@ -102,7 +102,11 @@ public class UICharacterEnityDataWidget : UIInfoWidget<Character>
         // Cycles backwards through people of the same job kind and wraps from the first entry to
         // the last. If the current person is not in the list, IndexOf gives -1, which drops to -2
         // and wraps to the last entry.
-        List<CharacterEntity> li = GetCharacterList();
+        List<CharacterEntity> li = characterEntity != null ? GetCharacterList() : null;
+        if (li == null || li.Count == 0)
+        {
+            return;
+        }
         int n = li.IndexOf(characterEntity);
         n--;
         if (n < 0)
@@ -169,7 +173,11 @@ public class UICharacterEnityDataWidget : UIInfoWidget<Character>
     /// </summary>
     private void ChangeNextCharacter()
     {
-        List<CharacterEntity> li = GetCharacterList();
+        List<CharacterEntity> li = characterEntity != null ? GetCharacterList() : null;
+        if (li == null || li.Count == 0)
+        {
+            return;
+        }
 
         int n = li.IndexOf(characterEntity);
 
@@ -454,6 +462,12 @@ public class UICharacterEnityDataWidget : UIInfoWidget<Character>
         // While followed, the button is always clickable so the follow can be removed. While not
         // followed, it is enabled only if the follow limit has not been reached, and the tooltip
         // says why.
+        if (characterEntity == null)
+        {
+            Mark_btn.interactable = false;
+            return;
+        }
+
         if (characterEntity.isMark)
         {
             MarkIcon.gameObject.SetActive(false);
