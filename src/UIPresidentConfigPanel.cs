@@ -175,7 +175,7 @@ public class UIPresidentConfigPanel : UIPanelBase
 		appearance.Head = currentAppearance.head[0].Item1.Id;
 		president.CharacterInfo.Appearance = appearance;
 		president.CharacterInfo.Name.Key = "";
-		president.CharacterInfo.Name.Value = createCharacterConfig.presidentName;
+		president.CharacterInfo.Name.Value = nameChanged ? presidentNameInputField.text : createCharacterConfig.presidentName;
 		president.SetPosition(new Vector3(-0.3f, 0.51f, -1.5f));
 		// Runs before the attachment toggles are rebuilt, so it uses the decorate1 list for the
 		// current sex.
