@@ -828,15 +828,17 @@ public class UI_BuildMode_OrganizationModePanel : UI_BuildMode_BasePanel, IEvent
         if (!curOrganization.MapFacility.HaveNecessaryProblem) return true;
         else
         {
-            // Without the required-furniture widget the check passes, so apply is not blocked by a
-            // missing inspector page.
+            // Without the required-furniture widget no blocks are highlighted, but apply is still
+            // blocked while problems remain.
             var panel = ObjectInspectorPanel.Instance.organizationInspector.GetCurrentPage()?.Widgets?.FirstT<UIOrganizationNecessaryFurnitureWidget>();
-            if (panel == null) return true;
 
 
-            foreach (var block in panel.currentBlocks)
+            if (panel != null)
             {
-                if (block.Data.IsTrue == false) block.Highlight();
+                foreach (var block in panel.currentBlocks)
+                {
+                    if (block.Data.IsTrue == false) block.Highlight();
+                }
             }
 
             var tips = GetApplyTipsText();
