@@ -117,8 +117,8 @@ public class UI_CharacterSlot_Mutiply : SerializedMonoBehaviour, IPointerClickHa
     }
 
     public void OnRightClickTable(PointerEventData eventData) {
-        // The menu is offered only when the group has members.
-        if (CharacterGroup().Count > 0)
+        // The menu is offered only when editing is allowed and the group has members.
+        if (allowEdit && CharacterGroup().Count > 0)
             CommonUIMenu.NewMenu(FrameworkNs.Framework.I18nMgr.GetText("清空", null), new[] {
                 CommonUIMenu.CommonUIMenuElement.NewCommonUIMenuElement("congeIcon", FrameworkNs.Framework.I18nMgr.GetText("移除全部", null),
                     () => {
@@ -335,26 +335,27 @@ public class UI_CharacterSlot_Mutiply : SerializedMonoBehaviour, IPointerClickHa
     }
 
     /// <summary>
-    /// Adds run before removals, and both use onAdd so the limit still applies. With a limit of 3,
-    /// a full group and a target that swaps one member, the new member is refused because the old
-    /// one has not been removed yet.
+    /// Removals run before adds, and adds use onAdd so the limit still applies. With a limit of 3,
+    /// a full group and a target that swaps one member, the old member is removed first so the
+    /// new one fits.
     /// </summary>
     private void OnApplyEdit(List<CharacterEntity> original, List<CharacterEntity> target) {
         using (CollectionPool.Scope<List<CharacterEntity>> scope = CollectionPool.GetCollectionScope<List<CharacterEntity>>()) {
             var standby = CharacterGroup();
 
+            // The group is copied to an array because OnRemove changes it during the loop.
+            foreach (CharacterEntity characterEntity in standby.ToArray()) {
+                if (!target.Contains(characterEntity))
+                    OnRemove.Invoke(characterEntity);
+            }
+
+            standby = CharacterGroup();
             foreach (CharacterEntity characterEntity in target) {
                 if (!standby.Contains(characterEntity)) {
                     if (onAdd(characterEntity)) {
                         scope.Collection.Add(characterEntity);
                     }
                 }
-            }
-
-            // The group is copied to an array because OnRemove changes it during the loop.
-            foreach (CharacterEntity characterEntity in standby.ToArray()) {
-                if (!target.Contains(characterEntity))
-                    OnRemove.Invoke(characterEntity);
             }
 
 
