@@ -97,7 +97,7 @@ public class UI_GameItemSlot : CommonUIElement,ICommonUIElementSlot
 
     public override object GetDataObject()
     {
-        return gameItem;
+        return gameItem?.Invoke();
     }
 
     [NonSerialized]
