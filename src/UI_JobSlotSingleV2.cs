@@ -632,6 +632,7 @@ public class UI_JobSlotSingleV2 : CommonUIElement, ICommonUIElementSlot
     /// </summary>
     private void Update()
     {
+        if (currentJobSlot == null) return;
         RefreshCharacterData();
     }
 
