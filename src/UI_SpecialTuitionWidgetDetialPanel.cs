@@ -30,11 +30,19 @@ public class UI_SpecialTuitionWidgetDetialPanel : UI_ProcessWidgetDetialPanel
     public override void SetData(ProcesserWidget currentWidget)
     {
         base.SetData(currentWidget);
+        if (currentSpecialTuitionWidget != null)
+        {
+            currentSpecialTuitionWidget.onStateChanged -= CheckStateChange;
+        }
         currentSpecialTuitionWidget = (SpecialTuitionWidget)currentWidget;
         
         if (currentSpecialTuitionWidget.teacher != null)
         {
             teacher = currentSpecialTuitionWidget.teacher;
+        }
+        else
+        {
+            teacher = null;
         }
         if (currentSpecialTuitionWidget.students != null)
         {
@@ -42,7 +50,7 @@ public class UI_SpecialTuitionWidgetDetialPanel : UI_ProcessWidgetDetialPanel
             // unchanged until the process starts.
             students = new List<CharacterEntity>(currentSpecialTuitionWidget.students);
         }
-        else if (students == null)
+        else
         {
             students = new List<CharacterEntity>();
         }
@@ -59,8 +67,8 @@ public class UI_SpecialTuitionWidgetDetialPanel : UI_ProcessWidgetDetialPanel
         Module<TimeModule>.Instance.OnGameDayStart += OnGameDayStateChanged;
         Module<TimeModule>.Instance.OnGameDayEnd += OnGameDayStateChanged;
         
-        // Unlike the day events, this handler is added without a prior removal, so it is removed
-        // only in ClosePanel.
+        // This handler is removed from the previously shown widget before being added, and again
+        // in ClosePanel.
         currentSpecialTuitionWidget.onStateChanged += CheckStateChange;
 
         
