@@ -35,8 +35,8 @@ public class CharacterPlayAnimationByActorBehaviour : CustomBehaviour
         {
             currentActor.GenAgentList();
         }
-        // Falls back to null when the property is absent; ProcessFrame reads its Length without
-        // checking.
+        // Falls back to null when the property is absent; ProcessFrame then treats every agent as
+        // having no id.
         animationIDs = currentEventCircle.porperty.GetPorpertyValue<int[]>(clipAsset.PropertyName, null);
     }
     public override void ProcessFrame(Playable playable, FrameData info, object playerData)
@@ -49,7 +49,7 @@ public class CharacterPlayAnimationByActorBehaviour : CustomBehaviour
             return;
         foreach (var agent in currentActor.agentList)
         {
-            if (agent.index < animationIDs.Length)
+            if (animationIDs != null && agent.index < animationIDs.Length)
             {
                 var index = animationIDs[agent.index];
                 if (index != -1)
