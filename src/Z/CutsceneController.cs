@@ -243,7 +243,7 @@ namespace Z
                     }
                 }
 
-                if (_autoBindCinemachineBrain)
+                if (_autoBindCinemachineBrain && CutsceneModule.Instance != null)
                 {
                     //绑定主相机
                     CinemachineBrain cinemachineBrain = CutsceneModule.Instance.CutsceneCameraControl.CinemachineBrain;
