@@ -145,10 +145,12 @@ namespace Zennerix.CharacterSystem
                 appearance.Coat = part.Id;
             if (part.partMask == PartMask.hat)
                 appearance.Hat = part.Id;
-            // For decorate parts, Attachment must already be non-null here. Unlike AddAttachment,
-            // this does not create the list.
+            // For decorate parts, the Attachment list is created here when it is still null.
             if (part.partMask == PartMask.decorate)
+            {
+                appearance.Attachment ??= new List<long>();
                 appearance.Attachment.CheckAndAdd(part.Id);
+            }
         }
 
         public static void SetSuit(ref this Appearance appearance, CharacterPartGroup group)
@@ -162,6 +164,7 @@ namespace Zennerix.CharacterSystem
                 {
                     appearance.SetCloth(part);
                 }
+                appearance.Suit = group.Id;
             }
         }
 
@@ -177,6 +180,7 @@ namespace Zennerix.CharacterSystem
                     {
                         appearance.SetCloth(part);
                     }
+                    appearance.Suit = suitId;
                 }
             }
         }
