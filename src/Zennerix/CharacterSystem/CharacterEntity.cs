@@ -1472,7 +1472,7 @@ namespace Zennerix.CharacterSystem
             // A null mark falls back to the job's default mark, which is shown with no timeout.
             if (mark == null)
             {
-                characterMark = (SceneIconElementGroup)this.Job.GetDefualtMark()?.CopyGroup();
+                characterMark = (SceneIconElementGroup)this.Job?.GetDefualtMark()?.CopyGroup();
                 if (characterMark != null)
                 {
                     this.characterMark.keepTime = -1;
