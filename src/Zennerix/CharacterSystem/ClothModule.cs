@@ -26,6 +26,10 @@ namespace Zennerix.CharacterSystem
         {
             base.OnUnload();
             unlockPart.Clear();
+            hat.Clear();
+            upper.Clear();
+            lower.Clear();
+            shoe.Clear();
             unlockSet.Clear();
         }
 
