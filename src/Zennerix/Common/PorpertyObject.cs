@@ -88,6 +88,7 @@ namespace Zennerix.Common {
                     _porpertyTypeLink.Add(typeof(CommonOrganization), PorpertyType.Organization);
                     _porpertyTypeLink.Add(typeof(Course), PorpertyType.Course);
                     _porpertyTypeLink.Add(typeof(Lesson), PorpertyType.Lesson);
+                    _porpertyTypeLink.Add(typeof(GameItem), PorpertyType.GameItem);
 
                     _porpertyTypeLink.Add(typeof(MissionGrph), PorpertyType.Mission);
                     _porpertyTypeLink.Add(typeof(CharacterBehaviourGroupV2), PorpertyType.CharacterBehaviour);
@@ -561,7 +562,7 @@ namespace Zennerix.Common {
                     int.TryParse(data2[2], out index);
                     // Gives the slot only when the index is in range and the slot there still has
                     // the saved type id. A slot that has moved or changed gives null.
-                    if (index >= 0 && furniture.interactiveSlot.Length > index && furniture.interactiveSlot[index].Type.InteractiveSlotTypeID == type) {
+                    if (furniture != null && index >= 0 && furniture.interactiveSlot.Length > index && furniture.interactiveSlot[index].Type.InteractiveSlotTypeID == type) {
                         return furniture.interactiveSlot[index];
                     }
                     return null;
