@@ -346,8 +346,8 @@ namespace Zennerix.CommonUI
             }
         }
         /// <summary>
-        /// Like the interactable check, but triggered by visibility and still choosing by
-        /// interactable only.
+        /// Like the interactable check, but triggered by visibility and choosing a page that is
+        /// both interactable and visible.
         /// </summary>
         internal void VisableCheck()
         {
@@ -355,7 +355,7 @@ namespace Zennerix.CommonUI
             {
                 foreach (var p in Pages)
                 {
-                    if (p.interactable)
+                    if (p.interactable && p.visable)
                     {
                         SetPage(p);
                     }
@@ -582,6 +582,7 @@ namespace Zennerix.CommonUI
             {
                 Pages.Insert(index, page);
             }
+            page.parent = this;
             GenPanelTag();
             RePutPanel();
         }
