@@ -421,7 +421,8 @@ namespace Zennerix.CommonUI
             {
                 foreach (ICommonUIElement element in list)
                 {
-                    tableElement.Add(element);
+                    if (!tableElement.Contains(element))
+                        tableElement.Add(element);
                 }
             }
             // The parent is added after its sub elements.
@@ -663,7 +664,11 @@ namespace Zennerix.CommonUI
                     {
                         foreach (var element1 in list)
                         {
-                            SelectElementList.Add(element1);
+                            if (!SelectElementList.Contains(element1))
+                            {
+                                SelectElementList.Add(element1);
+                                element1.OnSelect();
+                            }
                         }
                     }
                     element.OnSelect();
