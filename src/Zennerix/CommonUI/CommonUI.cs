@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -110,7 +111,7 @@ namespace Zennerix.CommonUI
         }
 
         /// <summary>
-        /// Two elements count as equal when their hashes match or when both refer to the same data
+        /// Two elements count as equal when they are the same instance or when both refer to the same data
         /// object by reference.
         /// </summary>
         public override bool Equals(object obj)
@@ -119,7 +120,7 @@ namespace Zennerix.CommonUI
             {
                 return false;
             }
-            if (obj.GetHashCode() == GetHashCode())
+            if (ReferenceEquals(obj, this))
             {
                 return true;
             }
@@ -135,7 +136,8 @@ namespace Zennerix.CommonUI
         }
         public override int GetHashCode()
         {
-            return 624022166 + base.GetHashCode();
+            var data = GetDataObject();
+            return 624022166 + (data == null ? 0 : RuntimeHelpers.GetHashCode(data));
         }
         public virtual void OnSelect()
         {
