@@ -218,7 +218,7 @@ namespace Zennerix.DispatchSystem
                 newRank = rival.rank;
 
                 // Dropping down: the number of schools passed is the total in the levels strictly
-                // between the two spots, plus the schools below the rival's rank in the new spot.
+                // between the two spots, plus the schools above the rival's rank in the new spot.
                 // The value is negated to mean a fall.
                 if (player.spotLevel > rival.spotLevel)
                 {
@@ -235,7 +235,7 @@ namespace Zennerix.DispatchSystem
                         rankChangeNumber += spots[i].schools.Count;
                     }
 
-                    rankChangeNumber += newSpot.schools.Count - newRank;
+                    rankChangeNumber += newRank;
 
                     rankChangeNumber *= -1;
                 }
