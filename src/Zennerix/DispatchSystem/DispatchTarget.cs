@@ -302,9 +302,8 @@ namespace Zennerix.DispatchSystem
             {
                 //第一次自动生成
                 path ??= new List<Vector3>();
-                // The home position is added in world space, while the step points use local
-                // space.
-                path.Add(map.GetComponentInChildren<DispatchHomePoint>().transform.position);
+                // The home position and the step points are both added in local space.
+                path.Add(parent.transform.InverseTransformPoint(map.GetComponentInChildren<DispatchHomePoint>().transform.position));
                 foreach (var target in eventPoints)
                     path.Add(parent.transform.InverseTransformPoint(target.transform.position));
                 //不用着急结算插座点
@@ -538,7 +537,8 @@ namespace Zennerix.DispatchSystem
                 }
             }
             //隐藏
-            bubble.gameObject.SetActive(!Module<DispatchModule>.Instance.ShowStudentScouresinvestor);
+            if (Module<DispatchModule>.Instance.ShowStudentScouresinvestor)
+                bubble.gameObject.SetActive(false);
             if (school !=null && school.isDestory)
             {
 
