@@ -357,7 +357,7 @@ namespace Zennerix.DispatchSystem
                 hpFill.fillAmount = 1;
             }
 
-            SetButton(!isOnGo);
+            SetButton(true);
 
             //计时 
             if (currentSelect.hasEvent && currentSelect.HasDeadline)
