@@ -35,16 +35,23 @@ namespace Zennerix.DispatchSystem
 
         public void SetData(StudentSourceInstance studentSource)
         {
+            if (this.studentSource != null) this.studentSource.onStakeChange -= RefreshChart;
             this.studentSource = studentSource;
             pieChart.ClearData();
             // 生源比例
             pieChart.series.GetSerie(0).name = Framework.I18nMgr.GetText("生源比例");
-            // The handler is only ever added here, so calling SetData more than once makes the
-            // chart refresh several times per change.
+            // The handler is moved from the previous source to this one, so it is registered once.
             studentSource.onStakeChange += RefreshChart;
             RefreshChart();
+            agent.GetTips -= GetTipsData;
             agent.GetTips += GetTipsData;
+            agent.DestoryTips -= DestoryTipsData;
             agent.DestoryTips += DestoryTipsData;
+        }
+
+        void OnDestroy()
+        {
+            if (studentSource != null) studentSource.onStakeChange -= RefreshChart;
         }
 
         void OnEnable()
