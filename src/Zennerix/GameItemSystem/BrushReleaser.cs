@@ -100,7 +100,8 @@ namespace Zennerix.GameItemSystem
         /// </summary>
         public void Release()
         {
-            if (currentaffect.DestoryItemOnUse)
+            bool destroyOnUse = currentaffect.DestoryItemOnUse;
+            if (destroyOnUse)
             {
                 item.DestroySelf();
             }
@@ -117,6 +118,34 @@ namespace Zennerix.GameItemSystem
             }
             
             OnReleaceItem?.Invoke(item);
+
+            // A spent item hands the tool to the next bag item of the same template, else ends it.
+            if (destroyOnUse)
+            {
+                var next = Module<SchoolBagModule>.Instance.SchoolgameItem.Find(i =>
+                    i.template.Id == item.template.Id);
+                BrushEffect nextEffect = null;
+                if (next != null)
+                {
+                    foreach (var fun in next.template.FuncationOnPresidentBag)
+                    {
+                        if (fun is BrushEffect b)
+                        {
+                            nextEffect = b;
+                            break;
+                        }
+                    }
+                }
+
+                if (nextEffect != null)
+                {
+                    SetEffect(nextEffect, next);
+                }
+                else
+                {
+                    StopBuild();
+                }
+            }
         }
 
         protected override void StopBuildInternal()
