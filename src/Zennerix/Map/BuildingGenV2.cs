@@ -199,6 +199,8 @@ namespace Zennerix.Map
                 {
                     if (!isLeft)
                         tempLine.stateE = CornerState._out;
+                    else
+                        tempLine.stateS = CornerState._out;
                     return Current;
                 }
 
@@ -207,6 +209,8 @@ namespace Zennerix.Map
                 {
                     if (!isLeft)
                         tempLine.stateE = CornerState._in;
+                    else
+                        tempLine.stateS = CornerState._in;
                     return Current;
                 }
 
@@ -216,6 +220,8 @@ namespace Zennerix.Map
                 {
                     if (!isLeft)
                         tempLine.stateE = CornerState.none;
+                    else
+                        tempLine.stateS = CornerState.none;
                     return Current;
                 }
 
@@ -223,6 +229,8 @@ namespace Zennerix.Map
                 {
                     if (!isLeft)
                         tempLine.stateE = CornerState.none;
+                    else
+                        tempLine.stateS = CornerState.none;
                     return Current;
                 }
 
@@ -261,9 +269,9 @@ namespace Zennerix.Map
                     }
                     if (CheckIsEdge(occupy[m], i))//判斷是否在邊緣上
                     {
-                        // This line indexes style directly, so this path needs a style entry for
-                        // every occupy index.
-                        tempLine.Style = style[m];
+                        // With a style list, this path needs a style entry for every occupy
+                        // index; without one, style 0 is used.
+                        tempLine.Style = style != null ? style[m] : 0;
                         tempLine.dir = (FourDirIndex)i;
                         tempLine.topEmpty = !occupy.Contains(occupy[m] + Vector3Int.up);
                         // Ground-floor cells never count as open below.
