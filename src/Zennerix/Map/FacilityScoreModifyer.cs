@@ -69,7 +69,7 @@ namespace Zennerix.Map
             // the furniture itself.
             var set = PlaceFinder.PointSearch(furniture.pos, maxSearchRadius);
             var ICollection = FrameworkNs.PoolNs.CollectionPool.GetHashSet<FurnitureInstance>();
-            bool has = facility != null;
+            bool has = false;
             foreach (var point in set)
             { MapModule.Instance.AddAllFurniture(point, ICollection); }
             foreach (var item in ICollection)
