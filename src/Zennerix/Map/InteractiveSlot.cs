@@ -424,9 +424,9 @@ namespace Zennerix.Map
                 Transform waitTrans = self;
                 if (Lineofpoint is {Count: > 0})
                 {
-                    int value = i - 1;
-                    // Queue member i waits at point i-1. Anyone beyond the last point shares that
-                    // last point.
+                    int value = Lineofpoint.Count - i;
+                    // Queue member i waits at point Count-i, counting back from the point nearest
+                    // the slot. Anyone beyond the first point shares that first point.
                     int waitIndex = Mathf.Clamp(value, 0, Lineofpoint.Count - 1);
                     waitTrans = Lineofpoint[waitIndex];
                 }
