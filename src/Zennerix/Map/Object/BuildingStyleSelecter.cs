@@ -50,9 +50,9 @@ namespace Zennerix.Map.Object
         {
             get
             {
-                // Indexing styleDic throws for a missing key, unlike V2, which checks ContainsKey.
+                // Checks ContainsKey before indexing styleDic, as V2 does.
                 if (buildingId >= 0)
-                    if (BuildingSubModule.styleDic[buildingId])
+                    if (BuildingSubModule.styleDic.ContainsKey(buildingId) && BuildingSubModule.styleDic[buildingId])
                         return BuildingSubModule.GetBuildingStyleById(buildingId);
                 return null;
             }
