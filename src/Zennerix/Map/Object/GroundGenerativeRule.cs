@@ -86,11 +86,14 @@ namespace Zennerix.Map.Object
             public override int GetSpriteId(in Vector3Int pos, in Vector2Int spriteSize)
             {
                 // Seeding from the position makes each tile's choice repeatable across redraws.
-                // This resets Unity's shared random state, so later Random calls elsewhere become
-                // predictable.
+                // Unity's shared random state is saved and restored around this, so other Random
+                // calls are unaffected.
+                UnityEngine.Random.State savedState = UnityEngine.Random.state;
                 UnityEngine.Random.InitState(1993 * pos.x + 192 * pos.y + 1248 * pos.z);
                 // About 1 in 20 tiles gets sprite 1. Range(0,20) excludes 20.
-                return UnityEngine.Random.Range(0, 20) != 0 ? 0 : 1;
+                int id = UnityEngine.Random.Range(0, 20) != 0 ? 0 : 1;
+                UnityEngine.Random.state = savedState;
+                return id;
             }
         }
 
@@ -101,10 +104,13 @@ namespace Zennerix.Map.Object
             public override int GetSpriteId(in Vector3Int pos, in Vector2Int spriteSize)
             {
                 //获取贴图
+                UnityEngine.Random.State savedState = UnityEngine.Random.state;
                 UnityEngine.Random.InitState(1993 * pos.x + 192 * pos.y + 1248 * pos.z);
                 // Range(-10,4) gives -10..3 and negatives clamp to 0, so sprite 0 has 11 of 14
                 // chances and sprites 1 to 3 have 1 each.
-                return Mathf.Max(UnityEngine.Random.Range(-10, 4), 0);
+                int id = Mathf.Max(UnityEngine.Random.Range(-10, 4), 0);
+                UnityEngine.Random.state = savedState;
+                return id;
             }
         }
 
