@@ -75,9 +75,9 @@ namespace Zennerix.Map.Object
                 }
                 // The XZ canvas lies in its own x/y plane, so its position.y maps to world z.
                 Vector3 p1 = new Vector3(Sampling_Min_XZ.position.x, Sampling_Min_Y.position.y, Sampling_Min_XZ.position.y);
-                // Bounds takes a size, and p1 is used as the centre here.
+                // Bounds takes a size, and the centre is p1 plus half that size.
                 Vector3 p2 = new Vector3(Sampling_Max_XZ.position.x, Sampling_Max_Y.position.y, Sampling_Max_XZ.position.y) - p1;
-                t.Bounds = new Bounds(p1, p2);
+                t.Bounds = new Bounds(p1 + p2 * 0.5f, p2);
                 // Throws InvalidCastException if a block's Data is not of type T.
                 t.Data =  (T)item.Data;
                 col.Add(t);
