@@ -170,7 +170,7 @@ namespace Zennerix.MissionSystem
                     // before the link is activated.
                     inst.OnBehaviourFinish += () =>
                     {
-                        balloon.DestroyBalloon();
+                        balloon?.DestroyBalloon();
                         balloon = null;
                         Activate("onBehaviourChange");
                     };
