@@ -43,12 +43,12 @@ namespace Zennerix.MissionSystem
         public MissionActionLink[] TriggerCheckPoint;
         public string[] TriggerCheckPointName;
         /// <summary>
-        /// While a child graph is running, every port call is ignored, so the trigger cannot open a
-        /// second child and the checkpoint ports do nothing.
+        /// While a child graph is running, the trigger port is ignored, so it cannot open a
+        /// second child, and the checkpoint ports pass on to the running child.
         /// </summary>
         protected override void OnAction(string port, ref NodeStateType state)
         {
-            if (state == NodeStateType.Running)
+            if (state == NodeStateType.Running && port == "trigger")
             {
                 return;
             }
@@ -91,9 +91,12 @@ namespace Zennerix.MissionSystem
                 {
                     onMissionClose();
                 }
-                // The state is set after the close check. If the child closed right away, this
-                // line sets Running again after onMissionClose had reset NodeStateData to WaitRun.
-                state = NodeStateType.Running;
+                // The state is set only when the child is still open, so a child that closed right
+                // away leaves the node able to run again.
+                else
+                {
+                    state = NodeStateType.Running;
+                }
             }
             else
             {
@@ -103,7 +106,7 @@ namespace Zennerix.MissionSystem
                 {
                     var indexStr = Regex.Replace(port, "[^0-9]+", "");
                     var index = int.Parse(indexStr);
-                    missionInstance.InvokCheckPoint(TriggerCheckPointName[index]);
+                    missionInstance?.InvokCheckPoint(TriggerCheckPointName[index]);
                 }
             }
         }
