@@ -27,7 +27,7 @@ namespace Zennerix.MissionSystem
         {
             if (useInteactiveSlot)
                 {
-                // When the key exists but its list is null or empty, no port is activated at all.
+                // When the key exists but its list is null or empty, it counts as no furniture.
                 if (FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.SlotDic.ContainsKey(Furniture.InteractiveSlotTypeID))
                 {
                     if (FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance.MapFurnitureSubModule.SlotDic.GetValueOrDefault(Furniture.InteractiveSlotTypeID) != null)
@@ -38,6 +38,8 @@ namespace Zennerix.MissionSystem
                             return;
                         }
                     }
+                    TryActionConnectNode("dontHaveThisFurniture");
+                    return;
                 }
                 else
                 {
