@@ -36,9 +36,10 @@ namespace Zennerix.MissionSystem
 
         protected override void OnInitNode()
         {
-            // The dictionary is cleared but effects are not, and both are shared with the mission
+            // The dictionary and the effects are both cleared, and both are shared with the mission
             // under fixed keys.
             items.Clear();
+            effects.Clear();
             CurrentMission.porperty.SetPorperty("item list", items);
             CurrentMission.porperty.SetPorperty("effect list", effects);
         }
