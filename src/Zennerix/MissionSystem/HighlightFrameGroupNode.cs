@@ -81,6 +81,7 @@ namespace Zennerix.MissionSystem
 			{
 				group.OnClean -= OnClean;
 			}
+			group = null;
 			TryActionConnectNode("OnClearHeightFrame");
 		}
 		protected override void OnReadFromStateData()
