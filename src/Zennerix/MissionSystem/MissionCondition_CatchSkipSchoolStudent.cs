@@ -21,6 +21,7 @@ namespace Zennerix.MissionSystem
         protected override void OnStart()
         {
             base.OnStart();
+            TargetValue = targetCatchCount;
             // Each removal from the truant module counts as one student brought back, with no
             // check of which student it was.
             Module<SkipSchoolModule>.Instance.OnRemoveStudent += IncrementAndCheck;
