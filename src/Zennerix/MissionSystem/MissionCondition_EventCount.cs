@@ -105,6 +105,7 @@ namespace Zennerix.MissionSystem
 			}
 			// Progress restarts at zero on every start; after a load ConditionNode puts the saved count back.
 			CurrentValue = 0;
+			characterSet.Clear();
 			// Read after subscribing, so the target comes from the connected input when one exists
 			// and from count otherwise.
 			TargetValue = (int)GetInputValue("count", count);
