@@ -66,6 +66,7 @@ namespace Zennerix.MissionSystem
                     count++;
                 }
             }
+            CheckCondition();
         }
 
         /// <summary>
