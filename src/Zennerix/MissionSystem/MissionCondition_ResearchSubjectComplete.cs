@@ -16,6 +16,7 @@ namespace Zennerix.MissionSystem
         public bool anySubject;
         [TechnologySelecter]
         public long specifiedTechId;
+        private bool anyResearchFinished;
 
         protected override string OnGetMissionText()
         {
@@ -60,8 +61,8 @@ namespace Zennerix.MissionSystem
             EventHelper.Register<TechnologyLogicEvent, ResearchStateChangedEA>(this,
                 TechnologyLogicEvent.OnResearchStateChanged
                 , OnResearchStateChanged);
-            // Initial check means anySubject completes immediately at start, since it sets
-            // progress to 1 unconditionally.
+            // Initial check; anySubject only completes once a research finishes after start.
+            anyResearchFinished = false;
             CheckCondition();
         }
 
@@ -71,6 +72,7 @@ namespace Zennerix.MissionSystem
             {
                 return;
             }
+            anyResearchFinished = true;
             CheckCondition();
         }
         protected override void OnEnd()
@@ -95,7 +97,10 @@ namespace Zennerix.MissionSystem
             base.OnCheckCondition();
             if (anySubject)
             {
-                CurrentValue = 1;
+                if (anyResearchFinished)
+                {
+                    CurrentValue = 1;
+                }
             }
             else
             {
