@@ -73,9 +73,8 @@ namespace Zennerix.MissionSystem
                     if(grade == 1) Complete();
                     break;
                 case Step.AllGrades:
-                    // grade - 1 indexes classes, so grade 3 checks classes[2]; every flag in that
-                    // grade must be set.
-                    if(pipeline.classes[grade - 1].All(c => c))
+                    // classes[0..2] hold grades 1-3; each grade must have at least one class.
+                    if(pipeline.classes.All(g => g.Any(c => c)))
                         Complete();
                     break;
                 default:
