@@ -14,8 +14,9 @@ namespace Zennerix.MissionSystem
         public bool isDio;
         protected override void OnAction(string portName, ref NodeStateType state)
         {
-            // The GUID must resolve; there is no null check before the assignment.
+            // If the GUID does not resolve to an entity, the assignment is skipped.
             var entity = FrameworkNs.Module<CharacterModule>.Instance.SpecifiedCharacterSubModule.GetCharacterEntity(NPCGUID);
+            if (entity == null) return;
             entity.isDio = isDio;
         }
 
