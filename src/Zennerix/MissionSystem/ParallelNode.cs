@@ -50,8 +50,8 @@ namespace Zennerix.MissionSystem
         {
             foreach (var item in DynamicPorts)
             {
-                if (item.IsConnected)
-                    (item.Connection.node as I_MissionAction).Action(item.Connection.fieldName);
+                foreach (var connection in item.GetConnections())
+                    (connection.node as I_MissionAction).Action(connection.fieldName);
             }
         }
     }
