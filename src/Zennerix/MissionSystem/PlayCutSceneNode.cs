@@ -69,6 +69,7 @@ namespace Zennerix.MissionSystem
 
         protected override void OnAction(string portName, ref NodeStateType state)
         {
+            isFinish = false;
             // A connected input overrides the serialized prefab.
             this.CutSceneObject = GetInputValue<CutSceneV2>("CutSceneObject", this.CutSceneObject);
             // Position and rotation default to the prefab's own transform unless an input is
@@ -114,7 +115,7 @@ namespace Zennerix.MissionSystem
         }
 
         /// <summary>
-        /// Runs at most once per node instance, because isFinish is never reset.
+        /// Runs at most once per activation, because isFinish is reset only in OnAction.
         /// </summary>
         public void PlayFinish()
         {
