@@ -25,6 +25,8 @@ namespace Zennerix.MissionSystem
             if (!map)
                 return;
             var find = map.Targets.FirstOrDefault(t => t.name == target);
+            if (find == null)
+                return;
             find.IsVisable = visible;
         }
     }
