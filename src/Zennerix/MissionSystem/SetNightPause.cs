@@ -11,9 +11,9 @@ namespace Zennerix.MissionSystem
 
         protected override void OnAction(string portName, ref NodeStateType state)
         {
-            // The input fallback is false, not the isPause field, so an unconnected port clears
-            // BreakRest.
-            var pause = GetInputValue("isPause", false);
+            // The input fallback is the isPause field, so an unconnected port applies the
+            // configured value to BreakRest.
+            var pause = GetInputValue("isPause", isPause);
             FrameworkNs.Module<ProjectSchoolNs.TimeNs.TimeModule>.Instance.BreakRest = pause;
         }
     }
