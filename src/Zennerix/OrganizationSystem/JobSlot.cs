@@ -236,7 +236,7 @@ namespace Zennerix.OrganizationSystem
 			// Only a change from the previous state raises an event, updates incapableJobSlots and
 			// refreshes red points. Members who are not staff are ignored, and an empty slot
 			// counts as capable.
-			bool isAbilityCapable = this.isAbilityCapable;
+			bool isAbilityCapable = !Module<OrganizationModule>.Instance.incapableJobSlots.Contains(this);
 			this.isAbilityCapable = true;
 			foreach (CharacterEntity characterEntity in this.GetMembers())
 			{
