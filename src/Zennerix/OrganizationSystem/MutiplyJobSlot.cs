@@ -123,11 +123,9 @@ namespace Zennerix.OrganizationSystem
                     for (int i = characters.Count - 1; i >= dynamicCapacity; i--)
                     {
                         var characterEntity = characters[i];
-                        // This path skips OnRemove, so schedule behaviours and the satisfaction
-                        // modifier are not cleared here.
-                        UnlinkJob(characterEntity);
+                        // OnRemove also clears schedule behaviours and the satisfaction modifier.
+                        OnRemove(characterEntity);
                         characters.RemoveAt(i);
-                        OnFireCharacter?.Invoke(characterEntity);
                     }
                     OnMemberChanged?.Invoke();
                     //存在必须但没有职员的职位
