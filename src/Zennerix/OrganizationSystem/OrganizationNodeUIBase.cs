@@ -71,6 +71,7 @@ namespace Zennerix.OrganizationSystem
         public GameObject foldRedPoint;
         public ManagementCoreElement[] ManagementCoreSlotIcon;
         private ManagementWidget curWidget;
+        private bool slotTipsBound;
 
         /// <summary>
         /// Reused buffer that CalculateGiveStress fills on each Update, so no modifier is allocated
@@ -268,11 +269,15 @@ namespace Zennerix.OrganizationSystem
                     // subscription.
                     curWidget.onItemChange -= SetManagementCoreData;
                     curWidget.onItemChange += SetManagementCoreData;
-                    // Assumes at least three slot elements. These tip lambdas are added again on
-                    // every SetData and are never removed.
-                    ManagementCoreSlotIcon[0].agent.GetTips += () => GetTips(0);
-                    ManagementCoreSlotIcon[1].agent.GetTips += () => GetTips(1);
-                    ManagementCoreSlotIcon[2].agent.GetTips += () => GetTips(2);
+                    // Assumes at least three slot elements. These tip lambdas are added once per
+                    // card and read curWidget when called.
+                    if (!slotTipsBound)
+                    {
+                        slotTipsBound = true;
+                        ManagementCoreSlotIcon[0].agent.GetTips += () => GetTips(0);
+                        ManagementCoreSlotIcon[1].agent.GetTips += () => GetTips(1);
+                        ManagementCoreSlotIcon[2].agent.GetTips += () => GetTips(2);
+                    }
                     SetManagementCoreData();
                 }
             }
