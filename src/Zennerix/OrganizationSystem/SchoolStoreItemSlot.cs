@@ -63,6 +63,7 @@ namespace Zennerix.OrganizationSystem
             }
 
             item = null;
+            RefreshSlotAndService();
         }
 
         public void SetInteractiveSlot(InteractiveSlot interactiveSlot)
