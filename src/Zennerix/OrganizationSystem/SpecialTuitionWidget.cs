@@ -212,10 +212,10 @@ namespace Zennerix.OrganizationSystem
 
         void ISerializationCallbackReceiver.OnAfterDeserialize()
         {
-            if (TeacherBehaviourId != 0 && teacherBehaviour != Guid.Empty)
+            if (TeacherBehaviourId == 0 && teacherBehaviour != Guid.Empty)
                 TeacherBehaviourId = FrameworkNs.UtilitiesNs.Utilities.ConvertGuid2Int64(teacherBehaviour);
 
-            if (StudentBehaviourId != 0 && studentBehaviour != Guid.Empty)
+            if (StudentBehaviourId == 0 && studentBehaviour != Guid.Empty)
                 StudentBehaviourId = FrameworkNs.UtilitiesNs.Utilities.ConvertGuid2Int64(studentBehaviour);
         }
     }
