@@ -146,8 +146,8 @@ namespace Zennerix.OrganizationSystem
         public virtual void ResetProcess()
         {
             state = State.reseting;
-            // This clears the facility's override state, and ProcesserState is not put back here.
-            organization.MapFacility.SetOverrideState(null);
+            // This sets the facility's override state back to ProcesserState.
+            organization.MapFacility.SetOverrideState(facilityState);
             state = State.idle;
         }
 
