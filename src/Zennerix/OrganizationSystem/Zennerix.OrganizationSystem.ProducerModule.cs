@@ -183,7 +183,10 @@ namespace Zennerix.OrganizationSystem
                 {
                     CommonButton.NewConfirmConfig(() =>
                     {
-                        RemoveActually(index);
+                        if (process == currentProduct)
+                            RemoveActually(-1);
+                        else if (queue.Contains(process))
+                            RemoveActually(queue.IndexOf(process));
                     }),
                     CommonButton.NewCancelConfig(),
                 }, false, () => { ProducerWidgetUI?.SelectBox?.Enable(); },
