@@ -52,14 +52,13 @@ namespace Zennerix.Procedural
                         pointsDic.Add(point, true);
                     }
                 }
-                // Walls are only built inside this loop, so an empty mask list produces an empty
-                // mesh. A cell is tested once per mask, so it can emit its walls more than once
-                // when several masks leave it out.
-                foreach (var mask in excludeMask)//第一部分：踢除阵列的遮罩到达的部分
+                // Each cell is tested once against all masks and emits its walls only when no
+                // mask contains it.
+                foreach (var point in GridPoint)//第一部分：踢除阵列的遮罩到达的部分
                 {
-                    foreach (var point in GridPoint)
+                    if (!excludeMask.Any(mask => mask.Contains(point)))
                     {
-                        if (!mask.Contains(point) && !excludPoint.Contains(point))
+                        if (!excludPoint.Contains(point))
                         {
                             foreach (var dir in DirToolKit.FourDir)
                             {
