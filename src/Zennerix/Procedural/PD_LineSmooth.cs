@@ -24,7 +24,8 @@ namespace Zennerix.Procedural
             }
             data.Clear();
             data.indexFormat = (IndexFormat.UInt32);
-            // The Line input must be connected, since mesh is dereferenced without a null check.
+            // An unconnected Line input leaves the output mesh empty.
+            if (mesh == null) return;
             // Mesh.vertices returns a copy, so the input mesh is never changed.
             Vector3[] vertices = mesh.vertices;
             Vector3[] normals = mesh.normals;
