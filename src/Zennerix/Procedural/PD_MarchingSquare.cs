@@ -74,7 +74,7 @@ namespace Zennerix.Procedural
                 tiled[i] = GetInputValue("tiled " + i, tiled[i]);
             }
 
-            GridPoint = GetInputValue<List<Vector3Int>>("GridPoint");
+            GridPoint = GetInputValue("GridPoint", GridPoint);
 
             ScaledGridPointList.Clear();
             foreach (var item in GridPoint)
