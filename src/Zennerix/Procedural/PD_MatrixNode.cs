@@ -47,7 +47,7 @@ namespace Zennerix.Procedural
                 // MultiplyVector, which has no translation and is not renormalized, so a scaling
                 // matrix changes their length.
                 verts[i] = matrix.MultiplyPoint(verts[i]);
-                if (normals != null)
+                if (normals != null && i < normals.Length)
                 {
                     normals[i] = matrix.MultiplyVector(normals[i]);
                 }
