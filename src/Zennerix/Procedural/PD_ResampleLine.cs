@@ -30,8 +30,17 @@ namespace Zennerix.Procedural
         {
             base.ProcessData();
 
-            data = GetInputValue<Mesh>("inputData");
-            if (data == null)
+            Mesh source = GetInputValue<Mesh>("inputData");
+            if (source == null)
+            {
+                source = new Mesh();
+                if (Singleton<DynamicAssetManager>.HasInstance)
+                {
+                    Singleton<DynamicAssetManager>.Instance.GlobalDynamicAssetProvider.Register(source);
+                }
+            }
+
+            if (data == null || data == source)
             {
                 data = new Mesh();
                 if (Singleton<DynamicAssetManager>.HasInstance)
@@ -50,7 +59,7 @@ namespace Zennerix.Procedural
 
             // The indices of submesh 0 are read in order as the path, one segment per consecutive
             // index pair.
-            int[] indes = data.GetIndices(0);
+            int[] indes = source.GetIndices(0);
             //生成新的线段的路径
             //记录当前已经完成到的长度
             float currentDistance = 0;
@@ -60,8 +69,8 @@ namespace Zennerix.Procedural
 
             for (int i = 0; i < indes.Length - 1; i++)
             {
-                Vector3 position1 = data.vertices[indes[i]];
-                Vector3 position2 = data.vertices[indes[i + 1]];
+                Vector3 position1 = source.vertices[indes[i]];
+                Vector3 position2 = source.vertices[indes[i + 1]];
                 float distance = Vector3.Distance(position1, position2);
                 final += distance;
                 //循环插入点
