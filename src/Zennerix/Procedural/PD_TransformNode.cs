@@ -51,7 +51,7 @@ namespace Zennerix.Procedural
             for (int i = 0; i < v.Length; i++)
             {
                 v[i] = matrix.MultiplyPoint(v[i]);
-                if (n != null)
+                if (n != null && i < n.Length)
                 {
                     // Normals are rotated and scaled but not renormalized, so non-uniform or
                     // non-unit Scale changes their length.
