@@ -18,7 +18,7 @@ namespace Zennerix.Procedural
 
         public Vector3 TransformPosition;
         public Vector3 TransformRotation;
-        public float TransformScale;
+        public float TransformScale = 1f;
 
         /// <summary>
         /// 执行数据过程
