@@ -106,7 +106,7 @@ namespace Zennerix.Procedural
             ConerStateTable[0b11111010][1] = (FourDirAxis.PositiveZ, true);
             ConerStateTable[0b11101011] = new (FourDirAxis, bool)[2];
             ConerStateTable[0b11101011][0] = (FourDirAxis.NegativeZ, false);
-            ConerStateTable[0b11101011][1] = (FourDirAxis.None, false);
+            ConerStateTable[0b11101011][1] = (FourDirAxis.NegativeX, true);
             ConerStateTable[0b11111001] = new (FourDirAxis, bool)[2];
             ConerStateTable[0b11111001][0] = (FourDirAxis.NegativeZ, false);
             ConerStateTable[0b11111001][1] = (FourDirAxis.NegativeX, false);
