@@ -33,8 +33,9 @@ namespace Zennerix.Procedural {
 
 			materialID = GetInputValue<int>("materialID", materialID);
 			// The whole batch is scaled by the largest style id that is registered; ids missing
-			// from styleDic are ignored here and skipped in the loop below. Max throws if none of
-			// the ids is registered.
+			// from styleDic are ignored here and skipped in the loop below. A batch in which none of
+			// the ids is registered produces nothing.
+			if (!_inputData.InstanceObjects.Any(io => ProjectSchoolNs.WorldNs.BuildingSubModule.styleDic.ContainsKey((int)io.CustomData.x))) return;
 			var maxStyleId = (int)_inputData.InstanceObjects.Where(io => ProjectSchoolNs.WorldNs.BuildingSubModule.styleDic.ContainsKey((int)io.CustomData.x))
 				.Max(io => io.CustomData.x);
 			var styleData = ProjectSchoolNs.WorldNs.BuildingSubModule.GetBuildingStyleById(maxStyleId);
