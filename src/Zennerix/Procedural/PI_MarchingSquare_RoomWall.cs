@@ -56,8 +56,10 @@ namespace Zennerix.Procedural {
 				}
 				else {
 					var wallConfig = FrameworkNs.Module<ProjectSchoolNs.WorldNs.MapModule>.Instance?.WallSubModule.Config.WallDataTable;
-					if (curDataId >= wallConfig.wallList.Count) continue;
-					textureOffset = wallConfig.wallList[curDataId].textureOffset;
+					if (wallConfig != null) {
+						if (curDataId >= wallConfig.wallList.Count) continue;
+						textureOffset = wallConfig.wallList[curDataId].textureOffset;
+					}
 				}
 				// latis indexes middleTiled directly, so the array must cover every case value,
 				// from 0 to 15.
