@@ -116,8 +116,8 @@ namespace Zennerix.Procedural {
 					var newobj = CreateObject();
 					float rotationOffset = 0;
 					// The simplified mode folds the 16 cases into fewer base models plus a Y
-					// rotation taken from mapping. Only the middle piece gets the rotation, while
-					// the ground and top pieces use the remapped case without it.
+					// rotation taken from mapping. The middle, ground and top pieces all get the
+					// same rotation for the remapped case.
 					if (simplified) {
 						var id = latis;
 						if(id >= 0 && id < 16) {
@@ -139,6 +139,7 @@ namespace Zennerix.Procedural {
 						newobj.GeoCfg.x = GroundTiled[latis].part.GeoRange.x;
 						newobj.GeoCfg.y = GroundTiled[latis].part.GeoRange.y;
 						newobj.ControlID = GroundTiled[latis].part.ControlID;
+						newobj.rotCfg = new Vector4(0, rotationOffset, 0);
 						data.InstanceObjects.Add(newobj);
 					}
 
@@ -148,6 +149,7 @@ namespace Zennerix.Procedural {
 						newobj.GeoCfg.x = topTiled[latis].part.GeoRange.x;
 						newobj.GeoCfg.y = topTiled[latis].part.GeoRange.y;
 						newobj.ControlID = topTiled[latis].part.ControlID;
+						newobj.rotCfg = new Vector4(0, rotationOffset, 0);
 						data.InstanceObjects.Add(newobj);
 					}
 					
