@@ -58,7 +58,11 @@ namespace Zennerix.Procedural
 
         private void OnEnable()
         {
-            if (!mesh)
+            if (asset != null && asset.type == ProceduralGraph.ProceduralType.gpuinstance)
+            {
+                UpdateInstance();
+            }
+            else if (!mesh || mesh.vertexCount == 0)
             {
                 UpdateMesh();
             }
@@ -66,6 +70,11 @@ namespace Zennerix.Procedural
 
         private void OnDisable()
         {
+            foreach (var item in instanceData.InstanceObjects)
+            {
+                item.RemoveFromRenderer();
+            }
+            instanceData.InstanceObjects.Clear();
         }
 
         public void UpdateMesh()
