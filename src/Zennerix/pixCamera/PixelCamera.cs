@@ -97,7 +97,7 @@ namespace Zennerix.pixCamera
             {
                 // A factor of unscaled delta × 10 eases about 16% per frame at 60 fps, so the
                 // camera moves even while paused.
-                float newValue = Mathf.Lerp(cameraComponent.transform.localPosition.z, CameraZoonConfig[Zoom].distance, Time.unscaledDeltaTime * 10);
+                float newValue = Mathf.Lerp(cameraComponent.transform.localPosition.z - offset.z, CameraZoonConfig[Zoom].distance, Time.unscaledDeltaTime * 10);
                 cameraComponent.nearClipPlane = Mathf.Lerp(cameraComponent.nearClipPlane, CameraZoonConfig[Zoom].CameraNear, Time.unscaledDeltaTime * 10);
                 cameraComponent.farClipPlane = Mathf.Lerp(cameraComponent.farClipPlane, CameraZoonConfig[Zoom].CameraFar, Time.unscaledDeltaTime * 10);
 
