@@ -133,8 +133,7 @@ namespace ProjectSchoolNs.UINs
 
         public override object GetDataObject()
         {
-            // Returns the getter delegate, not the item itself.
-            return gameItem;
+            return gameItem?.Invoke();
         }
 
         /// <summary>
