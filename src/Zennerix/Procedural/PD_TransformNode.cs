@@ -37,7 +37,7 @@ namespace Zennerix.Procedural
             base.ProcessData();
 
             // Edits the input mesh object directly rather than a copy.
-            data = GetInputValue<Mesh>("inputData");
+            data = GetInputValue<Mesh>("inputData", data);
             // Each parameter can come from a connected port, falling back to the inspector value.
             Position = GetInputValue(nameof(Position), Position);
             Rotation = GetInputValue(nameof(Rotation), Rotation);
