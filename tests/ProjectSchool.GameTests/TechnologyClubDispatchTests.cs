@@ -159,6 +159,9 @@ namespace ProjectSchool.GameTests
             Play.Click(inspector.transform, "Dispatch");
             var task = dispatch.taskDic[park];
             Assert.Equal(new[] { staff }, task.Dispatchers);
+            // the running dispatch keeps its cancel button in the inspector
+            Play.Frames(2);
+            Assert.True(inspector.DispatchBtn.gameObject.activeSelf);
 
             // the map is closed and the days run: the team travels to the site and meets its event
             Play.PressCancel();
