@@ -22,7 +22,7 @@ public class CharacterConditionGroup : ConditionnGroup
 
         // This starting value matters only for groups of two or more, where it decides the result
         // when no child short-circuits.
-        result.IsPassed = ConditionCheckType == ConditionCheckType.Or ? false : true;
+        result.IsPassed = StartsPassed;
 
         if (conditionContext.CheckObject == null)
         {

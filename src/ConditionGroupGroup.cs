@@ -14,7 +14,7 @@ public class ConditionGroupGroup : ConditionnGroup
     /// </summary>
     public override void CheckCondition(ConditionContext conditionContext, ConditionResult result)
     {
-        result.IsPassed = ConditionCheckType == ConditionCheckType.AND || ConditionCheckType == ConditionCheckType.NOT;
+        result.IsPassed = StartsPassed;
 
         // One scoped result is reused for every child, since each child overwrites IsPassed before
         // it is read.

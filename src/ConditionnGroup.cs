@@ -11,6 +11,11 @@ public abstract class ConditionnGroup : I_Condition
     public ConditionCheckType ConditionCheckType;
 
     /// <summary>
+    /// A group's result before its children are checked: AND and NOT pass, Or fails.
+    /// </summary>
+    protected bool StartsPassed => ConditionCheckType != ConditionCheckType.Or;
+
+    /// <summary>
     /// Implementations must set IsPassed and may append reasons to conditionResult.Sb.
     /// </summary>
     public abstract void CheckCondition(ConditionContext conditionContext, ConditionResult conditionResult);

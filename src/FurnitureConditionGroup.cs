@@ -15,7 +15,7 @@ public class FurnitureConditionGroup : ConditionnGroup
     /// </summary>
     public override void CheckCondition(ConditionContext conditionContext, ConditionResult result)
     {
-        result.IsPassed = (ConditionCheckType == ConditionCheckType.AND || ConditionCheckType == ConditionCheckType.NOT) ? true : false;
+        result.IsPassed = StartsPassed;
 
         if (conditionContext.CheckObject == null)
         {

@@ -9,7 +9,7 @@ public class GlobalConditionGroup : ConditionnGroup
     public GlobalCondition[] characterCondition;
     public override void CheckCondition(ConditionContext conditionContext, ConditionResult result)
     {
-        result.IsPassed = ConditionCheckType == ConditionCheckType.AND || ConditionCheckType == ConditionCheckType.NOT ? true : false;
+        result.IsPassed = StartsPassed;
 
         if (characterCondition == null||characterCondition.Length==0)
         {
