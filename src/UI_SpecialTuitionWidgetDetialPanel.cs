@@ -36,14 +36,7 @@ public class UI_SpecialTuitionWidgetDetialPanel : UI_ProcessWidgetDetialPanel
         }
         currentSpecialTuitionWidget = (SpecialTuitionWidget)currentWidget;
         
-        if (currentSpecialTuitionWidget.teacher != null)
-        {
-            teacher = currentSpecialTuitionWidget.teacher;
-        }
-        else
-        {
-            teacher = null;
-        }
+        teacher = currentSpecialTuitionWidget.teacher;
         if (currentSpecialTuitionWidget.students != null)
         {
             // Copies the list so that adding or removing in the panel leaves the widget's own list
