@@ -119,10 +119,7 @@ namespace ProjectSchoolNs
         private void Awake()
         {
             InltLayout();
-            if (data != null && layout)
-            {
-                RefereshLayoutTexture();
-            }
+            RefereshLayoutTexture();
             if (Module<MapModule>.Instance != null)
             {
                 Module<MapModule>.Instance.SeasonModule.OnSeasonChanged -= OnSeasonChanged;
@@ -157,18 +154,21 @@ namespace ProjectSchoolNs
 
         private void OnSeasonChanged(Season currentSeason)
         {
-            if (data != null && layout)
-            {
-                RefereshLayoutTexture();
-            }
+            RefereshLayoutTexture();
         }
 
         /// <summary>
         /// Rebuilds every cell from the stored ground ids so season art is updated; Apply uploads
-        /// the finished texture to the GPU once, after all writes.
+        /// the finished texture to the GPU once, after all writes. A part without data has no
+        /// layout, and nothing is refreshed.
         /// </summary>
         public void RefereshLayoutTexture()
         {
+            if (data == null || !layout)
+            {
+                return;
+            }
+
             for (int i = 0; i < data.dataSize.x; i++)
             {
                 for (int j = 0; j < data.dataSize.y; j++)
@@ -208,8 +208,8 @@ namespace ProjectSchoolNs
             var material = new Material(matTemplete);
             rander.sharedMaterial =material;
             materialsCaches.Add(material);
-            // With no data the material is still replaced, but no layout is built, so calling
-            // RefereshLayoutTexture afterwards would fail.
+            // With no data the material is still replaced, but no layout is built, so
+            // RefereshLayoutTexture afterwards does nothing.
             if (data == null)
             {
                 return;
