@@ -31,15 +31,6 @@ namespace Zennerix.Procedural
             base.ProcessData();
 
             Mesh source = GetInputValue<Mesh>("inputData");
-            if (source == null)
-            {
-                source = new Mesh();
-                if (Singleton<DynamicAssetManager>.HasInstance)
-                {
-                    Singleton<DynamicAssetManager>.Instance.GlobalDynamicAssetProvider.Register(source);
-                }
-            }
-
             if (data == null || data == source)
             {
                 data = new Mesh();
@@ -58,8 +49,8 @@ namespace Zennerix.Procedural
             List<Vector3> vertices = new List<Vector3>();
 
             // The indices of submesh 0 are read in order as the path, one segment per consecutive
-            // index pair.
-            int[] indes = source.GetIndices(0);
+            // index pair. An unconnected input gives an empty path.
+            int[] indes = source ? source.GetIndices(0) : new int[0];
             //生成新的线段的路径
             //记录当前已经完成到的长度
             float currentDistance = 0;
