@@ -35,9 +35,9 @@ namespace Zennerix.Procedural {
 			// The whole batch is scaled by the largest style id that is registered; ids missing
 			// from styleDic are ignored here and skipped in the loop below. A batch in which none of
 			// the ids is registered produces nothing.
-			if (!_inputData.InstanceObjects.Any(io => ProjectSchoolNs.WorldNs.BuildingSubModule.styleDic.ContainsKey((int)io.CustomData.x))) return;
-			var maxStyleId = (int)_inputData.InstanceObjects.Where(io => ProjectSchoolNs.WorldNs.BuildingSubModule.styleDic.ContainsKey((int)io.CustomData.x))
-				.Max(io => io.CustomData.x);
+			var registered = _inputData.InstanceObjects.Where(io => ProjectSchoolNs.WorldNs.BuildingSubModule.styleDic.ContainsKey((int)io.CustomData.x));
+			if (!registered.Any()) return;
+			var maxStyleId = (int)registered.Max(io => io.CustomData.x);
 			var styleData = ProjectSchoolNs.WorldNs.BuildingSubModule.GetBuildingStyleById(maxStyleId);
 			Vector3 size;
 			Vector3 offset;
