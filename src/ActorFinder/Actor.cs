@@ -1,340 +1,569 @@
+using EventCircle;
+using FrameworkNs;
+using FrameworkNs.UtilitiesNs;
+using Zennerix.CharacterSystem;
+using Zennerix.Map;
+using ProjectSchoolNs;
+using ProjectSchoolNs.CharacterNs;
+using ProjectSchoolNs.EventCircleNs;
+using ProjectSchoolNs.TimeNs;
+using ProjectSchoolNs.WorldNs;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Playables;
-using ProjectSchoolNs.CharacterNs.BehaviourNs;
-using ProjectSchoolNs;
-using ProjectSchoolNs.CharacterNs;
-using FrameworkNs;
-using Zennerix.CharacterSystem;
-using ProjectSchoolNs.WorldNs;
-using FrameworkNs.PoolNs;
+using UnityExtensions;
 
 namespace ActorFinder
 {
     /// <summary>
-    /// 寻找演员的组件化参数
+    /// Holds one role in an event circle: which characters may fill it, how many (minMaxCount.x
+    /// needed, minMaxCount.y slots), where they stand, and the agents that track each recruited
+    /// character.
     /// </summary>
-    [Serializable]
-    public class FindActorByCondition : I_ActorFindConfig
+    [OdinSerializeFlag]
+    public class Actor : I_HavePriority, ISerializationCallbackReceiver
     {
-        public ConditionSelecter condition;
-        public SuitableGroupType suitableGroupType;
-        public Vector2Int defualtFindCountRange;
-        /// <summary>
-        /// A count of -1 means a random count from defualtFindCountRange. Unity's integer
-        /// Random.Range excludes the max, so (2,5) gives 2 to 4.
-        /// </summary>
-        public HashSet<CharacterEntity> GetActorList(int count = -1, Vector3 position = default)
-        {
-            if (count == -1)
-            {
-                count = UnityEngine.Random.Range(defualtFindCountRange.x, defualtFindCountRange.y);
-            }
-            else
-            {
-                count = count;
-            }
-            return CharacterFinder.FindCharacterHash(count, (CharacterConditionGroup)condition.Condition, suitableGroupType);
-        }
-    }
-    [Serializable]
-    public class FindActorByLocationAndCondition : I_ActorFindConfig
-    {
+        [NonSerialized]
+        public EventCircleInstanceV2 currentEventCircle;//当前事件圈
+        [I18nText]
+        public string actornName;//角色名字
+        [UniqueId]
+        public string actornNameI18n;
+        public bool canNotFind;
+        public ConditionSelecter condition;//角色要求
+        public bool priorityNeeded;//是否需要角色优先级
+        public Vector2Int minMaxCount = new Vector2Int(1,1);//角色数量
         public Vector3 FindRange;
-        public ConditionSelecter condition;
-        public Vector2Int defualtFindCountRange;
-        public HashSet<CharacterEntity> GetActorList(int count = -1, Vector3 position = default)
+        public I_ActorFindConfig actorFindConfig;
+        public bool IsOverwridePriority;
+        public float overwridePriority;
+        public Transform actorPoint;
+        public ActorLocator locator;
+        public ActorLayout layout;//角色位置
+        public ActorLayout overwrideLayout;//覆盖角色位置
+        public ActorLayout getLayout
         {
-            if (count == -1)
-            {
-                count = UnityEngine.Random.Range(defualtFindCountRange.x, defualtFindCountRange.y);
-            }
-            else
-            {
-                count = count;
-            }
-            var nearby = new HashSet<CharacterEntity>();
-            Module<CharacterModule>.Instance.GetNearbyCharacter(position, FindRange, nearby, count);
-            var result = new HashSet<CharacterEntity>();
-            foreach (var item in nearby)
-            {
-                // With no condition, keeps every nearby character that has a job and is not a Cat.
-                // Otherwise it keeps only those that pass the condition.
-                if ((condition.Condition == null && item.Job != null && item.Job is not Cat) || (condition.Condition != null && (condition.Condition as I_Condition).CheckCondition(item).Item1))
+            get {
+                if (overwrideLayout != null)
                 {
-                    result.Add(item);
+                    return overwrideLayout;
+                }
+                else
+                {
+                    return layout;
+                }
+            }
+        }//获取角色位置
+
+        /// <summary>
+        /// Falls back to the event circle's priority, so currentEventCircle must be set unless the
+        /// override is on.
+        /// </summary>
+        public float Priority
+        {
+            get {
+                if (IsOverwridePriority)
+                {
+                    return overwridePriority;
+                }
+                else
+                {
+                    return currentEventCircle.priority;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Unlike Priority, this interface view reports 0 rather than the circle's priority when no
+        /// override is set; setting it writes the override value but does not turn the override on.
+        /// </summary>
+        float I_HavePriority.priority
+        {
+            get {
+                if (IsOverwridePriority)
+                {
+                    return overwridePriority;
+                }
+                else
+                {
+                    return 0;
+                }
+            }
+            set { overwridePriority = value; }
+        }
+
+        /// <summary>
+        /// A character is recruited only if its current behaviour's priority is below this; for
+        /// example, priority 5 gives 6, so a behaviour at 5 can still be taken over.
+        /// </summary>
+        public float behaviourPriority => Priority + 1;
+
+        public bool forceSetDio;
+        public CharacterPreview[] preview;//角色预览
+
+        [Obsolete("废弃")]
+        [HideInInspector, SerializeField]
+        private Guid recruitBehaviour;
+        [Obsolete("废弃")]
+        [HideInInspector, SerializeField]
+        private Guid waiteBehaviour;
+        [ProjectSchoolNs.CharacterNs.CharacterBehaviourSelecter]
+        public long recruitBehaviourId;//招募行为
+        [ProjectSchoolNs.CharacterNs.CharacterBehaviourSelecter]
+        public long waiteBehaviourId;//等待行为
+        [NonSerialized]
+        public bool AllinPosition;//是否所有角色都在位置上
+        [NonSerialized] public List<ActorCharacterAgent> agentList;
+        [NonSerialized] public Dictionary<CharacterEntity, ActorCharacterAgent> agentCharacterList;
+        /// <summary>
+        /// Each new instance gets a random colour to tell actors apart.
+        /// </summary>
+        public Color keyColor = new Color(UnityEngine.Random.Range(0f,1f), UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f));
+
+        public int characterCount
+        {
+            get;private set;
+        }
+
+        [NonSerialized, HideInInspector]
+        public Action<Actor, CharacterEntity> OnActorAdd;
+
+        [NonSerialized, HideInInspector]
+        public Action<Actor, CharacterEntity> OnActorLeave;
+        /// <summary>
+        /// Creates one agent per maximum slot (minMaxCount.y), each knowing its index. Calling it
+        /// again drops all existing agents and their characters without releasing them.
+        /// </summary>
+        public void GenAgentList()
+        {
+            agentList = new List<ActorCharacterAgent>();
+            agentCharacterList = new Dictionary<CharacterEntity, ActorCharacterAgent>();
+            for(int i = 0; i < minMaxCount.y; i++)
+            {
+                agentList.Add(new ActorCharacterAgent(this, i));
+            }
+        }
+
+        /// <summary>
+        /// The agents must exist before Locate and before any TryAddActor, which indexes agentList.
+        /// </summary>
+        public void InltActor(EventCircleInstanceV2 currentEventCircle)
+        {
+            GenAgentList();
+            if(layout!=null)
+            {
+                layout.circle = currentEventCircle;
+                layout.curentActor = this;
+            }
+            Locate();
+        }
+
+        public void Locate()
+        {
+            locator?.Locate(this);
+        }
+
+        /// <summary>
+        /// Puts the character in the first empty agent slot. Returns false on null, on a busy
+        /// character with too high a priority, or when every slot is taken.
+        /// </summary>
+        public bool TryAddActor(CharacterEntity character)
+        {
+            if (character==null)
+            {
+                return false;
+            }
+            // Fake-actor circles skip the priority test and the blacklist, circle and dio
+            // bookkeeping below.
+            if(!currentEventCircle.useFakeActor)
+            {
+                if (character.currentBehaviour?.Priority >= behaviourPriority)
+                {
+                    return false;
+                }
+            }
+
+            if (agentCharacterList == null)
+            {
+                agentCharacterList = new Dictionary<CharacterEntity, ActorCharacterAgent>();
+            }
+            var result = false;
+
+            // characterCount is rebuilt during this loop, so it counts every occupied slot,
+            // including the one just filled.
+            characterCount = 0;
+            for (int i = 0; i < agentList.Count; i++)
+            {
+                if (!result && agentList[i].Character == null)
+                {
+                    agentList[i].Character = character;
+                    agentList[i].RecruitActor();
+
+                    if (!currentEventCircle.useFakeActor)
+                    {
+                        agentList[i].CheckState();
+
+                        if (Module<EventCircleModule>.Instance != null)
+                        {
+                            // Marks the character as claimed by this actor so that other actors in
+                            // FindActor can compare priorities before taking it.
+                            Module<EventCircleModule>.Instance.blackList[character] = this;
+                        }
+                        character.currentEventCircle = currentEventCircle;
+                        if (agentCharacterList.ContainsKey(character))
+                        {
+                            continue;
+                        }
+                        agentCharacterList[character] = agentList[i];
+
+                        // The character's previous isDio is kept on the agent so that RelaseAgent
+                        // can restore it.
+                        if (forceSetDio)
+                        {
+                            agentList[i].tempIsDio = character.isDio;
+                            character.isDio = true;
+                        }
+                    }
+
+                    OnActorAdd?.Invoke(this, character);
+                    result = true;
+                }
+                if (agentList[i].Character != null)
+                {
+                    characterCount++;
                 }
             }
             return result;
         }
-    }
-    [Serializable]
-    public class CreateMassesNPC : I_ActorFindConfig
-    {
-        public ProjectSchoolNs.CharacterNs.MassesNs.MassesConfig config;
-        public Vector2Int defualtFindCountRange;
-        public HashSet<CharacterEntity> GetActorList(int count = -1, Vector3 position = default)
+
+        /// <summary>
+        /// Same as the other overload, but only fills the given slot index and fails if it is out
+        /// of range or taken. It does not update characterCount; call UpdateCharacterCount
+        /// afterwards.
+        /// </summary>
+        public bool TryAddActor(CharacterEntity character,int index)
         {
-            if (count == -1)
+            if (character == null)
             {
-                count = UnityEngine.Random.Range(defualtFindCountRange.x, defualtFindCountRange.y);
+                return false;
+            }
+            if (!currentEventCircle.useFakeActor)
+            {
+                if (character.currentBehaviour?.Priority >= behaviourPriority)
+                {
+                    return false;
+                }
+            }
+
+            if (agentCharacterList == null)
+            {
+                agentCharacterList = new Dictionary<CharacterEntity, ActorCharacterAgent>();
+            }
+
+            if (agentList.TryGetValue(index, out var agent) && agent.Character==null)
+            {
+                agent.Character = character;
+                agent.RecruitActor();
+                if (!currentEventCircle.useFakeActor)
+                {
+                    agent.CheckState();
+
+                    if (Module<EventCircleModule>.Instance != null)
+                    {
+                        Module<EventCircleModule>.Instance.blackList[character] = this;
+                    }
+                    character.currentEventCircle = currentEventCircle;
+                    // Add throws if the character is already mapped to another agent of this
+                    // actor.
+                    agentCharacterList.Add(character, agent);
+
+                    if (forceSetDio)
+                    {
+                        agent.tempIsDio = character.isDio;
+                        character.isDio = true;
+                    }
+                }
+
+                OnActorAdd?.Invoke(this, character);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Recruits until the maximum count is reached, either from the custom find config or from
+        /// characters within FindRange of actorPoint. Characters claimed by the same circle, or by
+        /// an actor of equal or higher priority, are skipped.
+        /// </summary>
+        public void FindActor()
+        {
+            HashSet<CharacterEntity> characters = new HashSet<CharacterEntity>();
+
+            if (actorFindConfig != null)
+            {
+                // The config's own selection replaces the condition and job filters used in the
+                // range search below.
+                characters = actorFindConfig.GetActorList(minMaxCount.y, actorPoint.position);
+
+                foreach (var character in characters)
+                {
+                    if (Module<EventCircleModule>.Instance!=null)
+                    {
+                        if (Module<EventCircleModule>.Instance.blackList.TryGetValue(character, out var other))
+                        {
+                            if (currentEventCircle == other.currentEventCircle || this.Priority <= other.Priority)
+                            {
+                                continue; // 如果已在同一事件圈或其他角色优先级更高，跳过
+                            }
+                        }
+                    }
+
+                    if (this.priorityNeeded)
+                    {
+                        if (character.currentBehaviour == null || character.currentBehaviour.Priority >= this.Priority)
+                        {
+                            continue; // 如果角色优先级不低于当前角色，跳过
+                        }
+                    }
+
+                    TryAddActor(character); // 将角色添加到当前角色的agent列表中
+                    if (characterCount >= minMaxCount.y)
+                    {
+                        break; // 如果当前角色已满，跳出循环
+                    }
+                }
             }
             else
             {
-                count = count;
+                // This branch assumes the EventCircleModule instance exists, unlike the config
+                // branch above.
+                Module<CharacterModule>.Instance.GetNearbyCharacter(actorPoint.position, FindRange, characters, -1);
+
+                foreach (var character in characters)
+                {
+                    if (Module<EventCircleModule>.Instance.blackList.TryGetValue(character, out var other))
+                    {
+                        if (currentEventCircle == other.currentEventCircle || this.Priority <= other.Priority)
+                        {
+                            continue; // 如果已在同一事件圈或其他角色优先级更高，跳过
+                        }
+                    }
+
+                    // With no condition set, characters without a job or with a Cat job are never
+                    // recruited.
+                    if (condition.Condition == null && (character.Job == null || character.Job is Cat))
+                    {
+                        continue; // 如果没有条件且角色没有职业或是猫，跳过
+                    }
+
+                    if (condition.Condition != null && !condition.Condition.CheckCondition(character).Item1)
+                    {
+                        continue; // 如果角色不符合条件，跳过
+                    }
+
+                    if (this.priorityNeeded)
+                    { 
+                        if (    character.currentBehaviour == null 
+                            ||  character.currentBehaviour.Priority >= this.Priority)
+                        {
+                            continue; // 如果角色优先级不低于当前角色，跳过
+                        }
+                    
+                    }
+
+                    TryAddActor(character); // 将角色添加到当前角色的agent列表中
+                    if (characterCount >= minMaxCount.y)
+                    {
+                        break; // 如果当前角色已满，跳出循环
+                    }
+                }
             }
-            // Spawns new masses characters at the given position rather than finding existing
-            // ones.
-            return new(Module<CharacterModule>.Instance.MassesSubModule.AddMassesCharacter(count, config, position));
+        }
+
+        public void ForceSetActorOK()
+        {
+            foreach (var agent in agentList)
+            {
+                agent.ForceSetActorAgentOK();
+            }
+        }
+        private float recruitingcoolDown = 0;
+
+        /// <summary>
+        /// Called every frame. It retries recruiting at most every 2 game seconds while slots are
+        /// free, then refreshes agent states and releases blocked agents.
+        /// </summary>
+        public void Update()
+        {
+            recruitingcoolDown += Module<TimeModule>.Instance.GameDeltaTime;
+            if (!canNotFind)
+            {
+                if (recruitingcoolDown > 2 && characterCount < minMaxCount.y)
+                {
+                    FindActor();
+                    recruitingcoolDown = 0;
+                }
+            }
+            var waitingcout = 0;
+            for (int i = agentList.Count - 1; i >= 0; i--)
+            {
+                agentList[i].CheckState();
+                if (agentList[i].state==ActorCharacterAgentState.waiting)
+                {
+                    waitingcout++;
+                }
+            }
+            // Ready once at least the minimum count is waiting. With minMaxCount.x at 0, this is
+            // true even with nobody recruited.
+            AllinPosition = waitingcout >= minMaxCount.x;
+            // Release runs in a separate pass, after AllinPosition has been decided from the
+            // states of this frame.
+            for (int i = agentList.Count - 1; i >= 0; i--)
+            {
+                if (agentList[i].state == ActorCharacterAgentState.block)
+                {
+                    RelaseAgent(agentList[i]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Does nothing for an empty agent. It restores isDio before the agent is cleared and
+        /// decrements characterCount.
+        /// </summary>
+        public void RelaseAgent(ActorCharacterAgent agent)
+        {
+            CharacterEntity character = agent.Character;
+            if (character == null)
+            {
+                return;
+            }
+
+            if (!currentEventCircle.useFakeActor)
+            {
+                if (forceSetDio)
+                {
+                    character.isDio = agent.tempIsDio;
+                }
+            }
+
+            if (character != null)
+            {
+                agentCharacterList.Remove(character);
+                agent.Relase();
+
+                characterCount--;
+                OnActorLeave?.Invoke(this, character);
+            }
+        }
+
+        public void RelaseAllAgent()
+        {
+            for (int i = agentList.Count - 1; i >= 0; i--)
+            {
+                RelaseAgent(agentList[i]);
+            }
+            AllinPosition = false;
+        }
+
+        public void DestroyActor()
+        {
+            RelaseAllAgent();
+        }
+        public void OnBeforeSerialize()
+        {
+        }
+
+        /// <summary>
+        /// Migrates the obsolete Guid behaviour fields into the long ids, only when the id is still
+        /// unset.
+        /// </summary>
+        public void OnAfterDeserialize()
+        {
+            if (recruitBehaviourId == 0)
+            {
+                if (recruitBehaviour != Guid.Empty)
+                {
+                    recruitBehaviourId = recruitBehaviour.ConvertGuid2Int64();
+                }
+            }
+            if (waiteBehaviourId == 0)
+            {
+                if (waiteBehaviour != Guid.Empty)
+                {
+                    waiteBehaviourId = waiteBehaviour.ConvertGuid2Int64();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Recounts occupied slots from scratch; it gives 0 when the agent list has not been
+        /// generated.
+        /// </summary>
+        public void UpdateCharacterCount()
+        {
+            characterCount = 0;
+            if (agentList ==null)
+            {
+                return;
+            }
+            var count = 0;
+            for (int i = agentList.Count - 1;i>=0; i--)
+            {
+                if (agentList[i].Character != null)
+                {
+                    count++;
+                }
+            }
+            characterCount = count;
         }
     }
-    /// <summary>
-    /// 演员和黑板提供的任务信息连接的接口
-    /// </summary>
-    [Serializable]
-    public class ActorCharacterAgent : I_FollowableTarget
+
+    [OdinSerializeFlag]
+    public abstract class ActorLocator
     {
-        public Actor actor;
-        public int index;
-        public ActorCharacterAgentState state;
-        CharacterEntity character;
-        bool setFakeTarget;
-        public Appearance Appearance;
-        public Emote emote;
-        /// <summary>
-        /// While the fake target is on, the followable proxy moves from the old character to the
-        /// new one. Only the bound character then follows this agent.
-        /// </summary>
-        public CharacterEntity Character
-        {
-            get => character;
-            set
-            {
-                if (character == value) return;
-                if (setFakeTarget && character != null)
-                {
-                    IHasFollowableProxy oldProxyHolder = character;
-                    if (oldProxyHolder != null) oldProxyHolder.Proxy = null;
-                }
-                character = value; if (setFakeTarget && character != null)
-                {
-                    IHasFollowableProxy newProxyHolder = character;
-                    if (newProxyHolder != null) newProxyHolder.Proxy = new DefaultFollowableProxy(this);
-                }
-            }
-        }
+        public abstract void Locate(Actor actor);
+    }
 
-        /// <summary>
-        /// Turning the flag on or off adds or clears the proxy on the current character right away.
-        /// </summary>
-        public bool SetFakeTarget
+    /// <summary>
+    /// Snaps actorPoint to the slot with index id among the place's furniture of the selected type;
+    /// it leaves actorPoint unchanged if the slot is absent.
+    /// </summary>
+    [OdinSerializeFlag]
+    public class InteractiveSlotLocator: ActorLocator
+    {
+        public InteractiveSlotSelector type;
+        public int id;
+        public override void Locate(Actor actor)
         {
-            get => setFakeTarget;
-            set
+            var circle = actor.currentEventCircle;
+            if (circle && circle.place?.furnitures != null && circle.place.furnitures.TryGetValue(type, out InteractiveSlot[] slots) && slots.Length > id)
             {
-                if (setFakeTarget == value) return;
-                setFakeTarget = value;
-                IHasFollowableProxy proxyHolder = character;
-                if (proxyHolder != null) proxyHolder.Proxy = setFakeTarget ? new DefaultFollowableProxy(this) : null;
+                actor.actorPoint.SetPositionAndRotation(slots[id].transform.position, slots[id].transform.rotation);
             }
         }
-        /// <summary>
-        /// With no actor, returns identity at the origin. With a layout, uses slot index's point,
-        /// where w is yaw in degrees. That point is relative to actorPoint unless the layout gives
-        /// world positions.
-        /// </summary>
-        public Matrix4x4 AgentTransform
+    }
+
+    /// <summary>
+    /// Snaps actorPoint to the nearest slot of the type within range of its current position, if
+    /// one is found.
+    /// </summary>
+    [OdinSerializeFlag]
+    public class FindInteractiveSlotLocator : ActorLocator
+    {
+        public InteractiveSlotSelector type;
+        public float range = 2;
+        public override void Locate(Actor actor)
         {
-            get
-            {
-                if (actor == null) return Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one);
-                if (actor.getLayout == null)
-                {
-                    if (actor.actorPoint == null) return Matrix4x4.identity;
-                    return actor.actorPoint.localToWorldMatrix;
-                }
-                else
-                {
-                    if (actor.actorPoint == null) return Matrix4x4.identity;
-                    // The layout is given the character before the query, so the slot point can
-                    // depend on it.
-                    actor.getLayout.character = Character;
-                    var p = actor.getLayout.GetlocalPoint(index);
-                    var matrix = Matrix4x4.TRS(p.ToVector3(), Quaternion.Euler(0, p.w, 0), Vector3.one);
-                    if (actor.getLayout.IsWorldPos)
-                    {
-                        return matrix;
-                    }
-                    else
-                    {
-                        return Matrix4x4.TRS(actor.actorPoint.position, actor.actorPoint.rotation, Vector3.one) * matrix;
-                    }
-                }
-            }
-        }
-        Vector3 _position;
-        public bool tempIsDio;
-        public bool useStaticTransform;
-        public Vector3 StaticPosition;
-        public float StaticRotation;
-        public Vector4 Offset;
-        public int animationKey;
-        public float animationStartTime;
-        public ActorCharacterAgent(Actor actor, int index)
-        {
-            this.actor = actor;
-            this.index = index;
-            this.state = ActorCharacterAgentState.empty;
-        }
-        /// <summary>
-        /// Appearance and emote are always captured, even for fake actors. Behaviours are added
-        /// only for real actors.
-        /// </summary>
-        public void RecruitActor()
-        {
-            Appearance = Character.CharacterInfo.Appearance;
-            emote = Character.GetEmote();
-            if (actor.currentEventCircle.useFakeActor)
+            if (!actor.currentEventCircle)
             {
                 return;
-            }
-            // These memory keys are read back by CheckState and Relase ("CurrentActor",
-            // "TargetPoint", "TargetDir").
-            CharacterBehaviour.MemoryLink[] memoryLinks = new CharacterBehaviour.MemoryLink[]{
-            new (position, "TargetPoint"),
-            new (index, "ID"),
-            new (rotationY, "TargetDir"),
-            new (actor, "CurrentActor"),
-            new (actor.currentEventCircle,"EventCircle"),
-        };
-            Character.AddBehaviourGroupById(actor.recruitBehaviourId, memoryLinks, -1, actor.behaviourPriority);
-        }
-        //动态位置
-        public Vector3 position
-        {
-            get
+            }                
+            InteractiveSlot interactiveSlot = Module<MapModule>.Instance.MapFurnitureSubModule.FindInteractiveSlotByTypeAndPos(type,actor.actorPoint.position,range);
+            if (interactiveSlot != default)
             {
-                if (useStaticTransform) return StaticPosition;
-                return AgentTransform.GetPosition() + Offset.ToVector3();
+                actor.actorPoint.SetPositionAndRotation(interactiveSlot.transform.position, interactiveSlot.transform.rotation);
             }
-        }
-        //动态朝向
-        public float rotationY
-        {
-            get
-            {
-                if (useStaticTransform) return StaticRotation;
-                return AgentTransform.rotation.eulerAngles.y + Offset.w;
-            }
-        }
-
-        public void ActorWaitting()
-        {
-            CharacterBehaviour.MemoryLink[] memoryLinks = new CharacterBehaviour.MemoryLink[]{
-            new (position, "TargetPoint"),
-            new (index, "ID"),
-            new (rotationY, "TargetDir"),
-            new (actor, "CurrentActor"),
-            new (actor.currentEventCircle,"EventCircle"),
-        };
-            Character.AddBehaviourGroupById(actor.waiteBehaviourId, memoryLinks, -1, actor.behaviourPriority);
-        }
-        /// <summary>
-        /// State is block when the character's current behaviour does not belong to this actor.
-        /// </summary>
-        public void CheckState()
-        {
-            if (Character == null)
-            {
-                state = ActorCharacterAgentState.empty;
-                return;
-            }
-            if (actor.currentEventCircle.useFakeActor)
-            {
-                return;
-            }
-            var curBehaviour = Character.currentBehaviour;
-            if (curBehaviour == null || !curBehaviour.Memory.ContainPorperty("CurrentActor") || curBehaviour.Memory.GetPorpertyValue("CurrentActor") != actor)
-            {
-                state = ActorCharacterAgentState.block;
-                return;
-            }
-            if (curBehaviour.Id == actor.recruitBehaviourId)
-            {
-                //变换坐标
-                state = ActorCharacterAgentState.moving;
-                // The target is refreshed on each check, so a moving layout or offset is followed
-                // while walking.
-                curBehaviour.Memory.SetPorperty("TargetPoint", position);
-                curBehaviour.Memory.SetPorperty("TargetDir", rotationY);
-
-                // Once the recruit behaviour reaches its wait node, it is swapped for the waiting
-                // behaviour.
-                if (curBehaviour.CurrentNodeBehaviour is CharacterBehaviour.WaiteNode.WaiteNodeBehaviour)
-                {
-                    Character.RemoveBehaviour(curBehaviour);
-                    ActorWaitting();
-                }
-            }
-            else if (curBehaviour.Id == actor.waiteBehaviourId)
-            {
-                state = ActorCharacterAgentState.waiting;
-            }
-
-        }
-        /// <summary>
-        /// Skips walking: the character is placed at the slot directly and then set to wait.
-        /// </summary>
-        public void ForceSetActorAgentOK()
-        {
-            if (Character == null) return;
-            var curBehaviour = Character.currentBehaviour;
-            if (curBehaviour != null && curBehaviour.Id == actor.recruitBehaviourId)
-            {
-                Character.RemoveBehaviour(curBehaviour);
-            }
-            Character.SetPosition(position);
-            Character.SetRotation(rotationY);
-            ActorWaitting();
-        }
-        /// <summary>
-        /// Detaches the character from this actor. Character is cleared last because every step
-        /// above reads it.
-        /// </summary>
-        public void Relase()
-        {
-            //每次出问题就把自己当前行为取消
-            if (Character.currentEventCircle == actor.currentEventCircle)
-            {
-                Character.currentEventCircle = null;
-            }
-            Character.TrySetAnimation(0);
-            Offset = Vector4.zero;
-            //不需要恢复角色状态
-            using (CollectionEx.ToPoolListScope(Character.characterBehaviourGroup, out var list))
-            foreach (var item in list)
-            {
-                if(item.Memory.ContainPorperty("CurrentActor"))
-                {
-                    if(item.Memory.GetPorpertyValue("CurrentActor")==actor)
-                    {
-                        item.Break();
-                    }
-                }
-            }
-            var moduleInst = Module<ProjectSchoolNs.EventCircleNs.EventCircleModule>.Instance;
-            // The blacklist entry is removed only when it names this actor.
-            if (moduleInst.blackList.TryGetValue(Character,out var blackActor)&&blackActor==actor)
-            {
-                moduleInst.blackList.Remove(Character);
-            }
-            state = ActorCharacterAgentState.empty;
-            Character = null;
-        }
-        public Vector3 GetPosition()
-        {
-            return position;
         }
     }
 }
