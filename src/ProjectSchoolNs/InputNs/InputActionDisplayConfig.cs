@@ -1,99 +1,52 @@
-using System;
-using FrameworkNs;
 using FrameworkNs.ConfigNs;
 using ProjectSchoolNs.FocusNs;
-using FrameworkNs.UtilitiesNs;
-using ProjectSchoolNs.InputNs.ActionBindNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.InputNs
 {
     /// <summary>
-    /// Key-icon table for one device type, optionally limited to one runtime platform.
+    /// Root display config: per-device tables plus the prefab names used to build key hints.
     /// </summary>
-    [CreateAssetMenu(menuName = "DataTable/System/InputActionDeviceDisplayConfig",
-        fileName = "InputActionDeviceDisplayConfig")]
-    public class InputActionDeviceDisplayConfig : ScriptableObject
+    [CreateAssetMenu(menuName = "DataTable/System/InputActionDisplayConfig",
+        fileName = "InputActionDisplayConfig")]
+    public class InputActionDisplayConfig : ScriptableObject, IConfig
     {
-        public Optional<RuntimePlatform> Platform;
+        public InputActionDeviceDisplayConfig[] DisplayConfigs;
 
-        public InputDeviceType InputDeviceType;
+        public InputControlPathDisplayItem[] InputActionPathDisplayItems;
 
-        public InputActionDisplayItem[] InputActionDisplayItems;
+        public string DefaultABPrefab = "KeyDisplayElement";
 
-        public InputControlPathDisplayItem[] InputControlPathDisplayItems;
+        public string ButtonABPrefab = "KeyDisplayElementFromButtonAB";
 
-        public AxisDirectionDisplayItem[] AxisDirectionDisplayItems;
-
-        public NavigateDisplayItem[] NavigateDisplayItems;
-
-        public TMPro.TMP_SpriteAsset emojiTable;
-    }
-
-    [Serializable]
-    public class InputActionDisplayItem
-    {
-        [InputActionReferences]
-        public string ActionPath;
-
-        public Sprite Sprite;
-    }
-
-    [Serializable]
-    public class InputControlPathDisplayItem
-    {
-        [InputControlPath]
-        public string ControlPath;
-
-        public InputName inputName;
-
-        public Sprite Sprite;
-    }
-
-    [Serializable]
-    public class AxisDirectionDisplayItem
-    {
-        public AxisActionType NavActionType;
-
-        public InputName inputName_H;
-        public Sprite HorizontalSprite;
-
-        public InputName inputName_V;
-        public Sprite VerticalSprite;
-        
-        public InputName inputName;
-        public Sprite FullSprite;
+        public string FreeNavABPrefab = "KeyDisplayElement";
 
         /// <summary>
-        /// Returns the sprite for the asked direction, and null for any direction without a case
-        /// here, so callers must handle null.
+        /// One entry per axis display slot; the array length is expected to match the count of
+        /// those slots, so keep it in step with the type it indexes.
         /// </summary>
-        public Sprite this[CheckDirectionType checkDirectionType]
+        public KeyDisplayType[] AxisDisplayTypes = new[]
         {
-            get
-            {
-                switch (checkDirectionType)
-                {
-                    case CheckDirectionType.Horizontal:
-                        return HorizontalSprite;
-                    case CheckDirectionType.Vertical:
-                        return VerticalSprite;
-                    case CheckDirectionType.Full:
-                        return FullSprite;
-                    default:
-                        return null;
-                }
-            }
-        }
-    }
+            new KeyDisplayType("KeyDisplayElement"),
+            new KeyDisplayType("KeyDisplayElement"),
+            new KeyDisplayType("KeyDisplayElement"),
+            new KeyDisplayType("KeyDisplayElement"),
+        };
 
-    [Serializable]
-    public class NavigateDisplayItem
-    {
-        public NavigateKeyType NavigateKeyType;
-
-        public Sprite Sprite;
-
-        public InputName inputName;
+        /// <summary>
+        /// Nine entries, one per navigate display slot; keep the count matching what indexes it.
+        /// </summary>
+        public KeyDisplayType[] NavigateDisplayTypes = new[]
+        {
+            new KeyDisplayType("KeyDisplayElement"),
+            new KeyDisplayType("KeyDisplayElement"),
+            new KeyDisplayType("KeyDisplayElement"),
+            new KeyDisplayType("KeyDisplayElement"),
+            new KeyDisplayType("KeyDisplayElement"),
+            new KeyDisplayType("KeyDisplayElement"),
+            new KeyDisplayType("KeyDisplayElement"),
+            new KeyDisplayType("KeyDisplayElement"),
+            new KeyDisplayType("KeyDisplayElement"),
+        };
     }
 }
