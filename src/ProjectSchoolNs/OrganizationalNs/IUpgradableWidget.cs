@@ -1,19 +1,12 @@
+using UnityEngine;
+
 namespace ProjectSchoolNs.OrganizationalNs
 {
     /// <summary>
-    /// Routes the untyped SetUpgrade to the typed one; configs of any other type are ignored
-    /// without error.
+    /// Applies an upgrade config to a widget.
     /// </summary>
-    public interface IUpgradableWidget<in T> : IUpgradableWidget where T : IUpgradeConfig
+    public interface IUpgradableWidget
     {
-        void SetUpgrade(T upgradeConfig);
-
-        void IUpgradableWidget.SetUpgrade(IUpgradeConfig upgradeConfig)
-        {
-            if (upgradeConfig is T config)
-            {
-                SetUpgrade(config);
-            }
-        }
+        void SetUpgrade(IUpgradeConfig upgradeConfig);
     }
 }
