@@ -1,18 +1,15 @@
+using UnityEngine;
+
 namespace ProjectSchoolNs.UINs.GraphNs
 {
-    /// <summary>
-    /// 表示节点元素
-    /// </summary>
-    public interface IGraphElementUI<T> : IGraphElementUI where T : IGraphElement
+    public interface IGraphElementUI
     {
-        void SetData(T graphElement);
-
+        IGraphElement GraphElement { get; }
         /// <summary>
-        /// Casts to T and throws InvalidCastException if the element is of another type.
+        /// Separate input and output anchors, both exposed as Transforms.
         /// </summary>
-        void IGraphElementUI.SetData(IGraphElement graphElement)
-        {
-            this.SetData((T)graphElement);
-        }
+        Transform InDock { get; }
+        Transform OutDock { get; }
+        void SetData(IGraphElement graphElement);
     }
 }
