@@ -1,20 +1,24 @@
-using FrameworkNs.UINs;
 using Zennerix.CommonUI;
-using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace ProjectSchoolNs.UINs.ListViewNs
 {
-    /// <summary>
-    /// A typed cell. The untyped Data is routed to the typed Data through a default implementation.
-    /// </summary>
-    public interface IListViewCell<TItemData> : IListViewCell, IPutableComponent
+    // 被ListView管理的抽象接口
+    public interface IListViewCell : IPutableComponent
     {
-        TItemData Data { get; }
-        /// <summary>
-        /// Non-generic callers get the same value, boxed as object.
-        /// </summary>
-        object IListViewCell.Data => Data;
+        int Index { get; set; }
+        bool IsVisible { get; }
+        object Data { get; }
+        ListViewContext Context { get; }
 
-        void UpdateContent(TItemData itemData);
+        void Initialize();
+        void SetContext(ListViewContext listViewContext);
+        void SetVisible(bool isVisible);
+        /// <summary>
+        /// Data arrives untyped; the cell must cast it to its own item type.
+        /// </summary>
+        void UpdateContent(object itemData);
+        void UpdatePosition(float position);
+        void SelectCell();
     }
 }
