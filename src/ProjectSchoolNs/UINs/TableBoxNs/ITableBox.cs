@@ -1,21 +1,42 @@
-using System;
 using System.Collections.Generic;
-using FrameworkNs.UINs;
 using ProjectSchoolNs.UINs.ListViewNs;
 using UnityEngine;
 
 namespace ProjectSchoolNs.UINs.TableBoxNs
 {
     /// <summary>
-    /// Typed table box. Its typed ListView also serves the untyped ITableBox.ListView through a
-    /// default interface implementation.
+    /// Split out so a comparer can hold a table box through UpdateFilter alone.
     /// </summary>
-    public interface ITableBox<TData> : ITableBox, IComparableTableBox
+    public interface IComparableTableBox
     {
-        new IListView<IViewData<TData>> ListView { get; }
-        void UpdateData(IReadOnlyList<TData> datas, bool refreshTable);
+        void UpdateFilter(IDataComparerTBSCW dataComparerTbscw);
+    }
 
-        event Action<IReadOnlyList<TData>> OnSelectItems;
-        IListView ITableBox.ListView => ListView;
+    public interface ITableBox : IComparableTableBox
+    {
+        bool UseBigStyleButton { get; }
+        /// <summary>
+        /// Settable at runtime, unlike the read-only UseBigStyleButton.
+        /// </summary>
+        bool AllowDrag { get; set; }
+
+        RectTransform StyleButtonRoot { get; }
+        RectTransform StyleContentRoot { get; }
+
+        IReadOnlyList<ITableBoxStyle> TableBoxStyles { get; }
+        IListView ListView { get; }
+
+        void Init(IReadOnlyList<string> styleNames);
+        
+        TableBoxTitleContext TitleContext { get; set; }
+
+        void UpdateTitle();
+        void UpdateTitle(string title);
+
+        void SelectStyle(ITableBoxStyle tableBoxStyle);
+
+        void RefreshTable();
+
+        bool ShowAllBtn { get; set; }
     }
 }
