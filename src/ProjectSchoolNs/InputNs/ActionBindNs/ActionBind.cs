@@ -1,160 +1,187 @@
-using UnityEngine;
+using System.Collections.Generic;
+using FrameworkNs.PoolNs;
+using UnityEngine.InputSystem;
 
 namespace ProjectSchoolNs.InputNs.ActionBindNs
 {
     /// <summary>
-    /// 泛型协议绑定基类
-    /// 它定义了协议需要实现的基础功能，如添加和移除事件回调、生命周期函数等。
+    /// 动作绑定接口
     /// </summary>
-    /// <typeparam name="TEventArgs">事件回调泛型参数</typeparam>
-    public abstract class ActionBind<TEventArgs> : ActionBind where TEventArgs : InputActionEventArgs, new()
+    public abstract class ActionBind : IPoolObject
     {
         /// <summary>
-        /// 触发回调事件
+        /// 输入控制器
         /// </summary>
-        public delegate void TriggerEvent(TEventArgs eventArgs);
+        protected PlayerInputControl playerInputControl;
 
         /// <summary>
-        /// 触发后调用的事件
+        /// 是否已初始化
         /// </summary>
-        public event TriggerEvent OnTrigger;
+        protected bool isInited;
 
         /// <summary>
-        /// 添加回调函数，当事件触发后会调用添加的回调函数
+        /// 是否已绑定
         /// </summary>
-        /// <param name="callback">要添加的回调函数</param>
-        /// <returns></returns>
-        public ActionBind<TEventArgs> SetCallback(TriggerEvent callback)
+        protected bool isEnabled;
+
+        /// <inheritdoc cref="ActionDescriptionInfo"/>
+        protected ActionDescriptionInfo actionDescriptionInfo;
+
+        /// <summary>
+        /// 当初始化时
+        /// </summary>
+        protected abstract void OnInit();
+
+        /// <summary>
+        /// 获取输入动作
+        /// </summary>
+        /// <param name="inputActions"></param>
+        public abstract void GetInputActions(ICollection<InputAction> inputActions);
+
+        /// <summary>
+        /// 当绑定时
+        /// </summary>
+        protected abstract void OnEnable();
+
+        /// <summary>
+        /// 当解绑时
+        /// </summary>
+        protected abstract void OnDisable();
+
+        /// <summary>
+        /// 是否已绑定
+        /// </summary>
+        public bool IsEnabled => isEnabled;
+
+        /// <inheritdoc />
+        public bool IsInteractable => isInteractable;
+
+        /// <summary>
+        /// 是否可以显示
+        /// </summary>
+        public virtual bool CanDisplay => true;
+
+        /// <summary>
+        /// 优先级
+        /// </summary>
+        public float Priority { get; set; }
+
+        /// <summary>
+        /// 过滤标志
+        /// </summary>
+        public string Flag { get; set; }
+
+        /// <summary>
+        /// 是否可交互
+        /// </summary>
+        protected bool isInteractable = true;
+
+        protected ActionBind()
         {
-            // Subscriptions stack: adding the same callback twice makes it run twice per trigger,
-            // and returning this lets calls chain.
-            this.OnTrigger += callback;
+            // Runs in the base constructor, before derived fields are initialised, so the default
+            // priority must not depend on them.
+            this.Priority = ActionBindUtil.GetActionBindDefaultPriority(this);
+        }
+
+        /// <inheritdoc cref="ActionDescriptionInfo"/>
+        public ActionDescriptionInfo ActionDescriptionInfo => actionDescriptionInfo;
+
+        /// <inheritdoc cref="PlayerInputControl"/>
+        public void SetInputControl(PlayerInputControl playerInputControl)
+        {
+            this.playerInputControl = playerInputControl;
+        }
+
+        /// <summary>
+        /// 设置自身描述信息
+        /// </summary>
+        /// <param name="actionDescriptionInfo"></param>
+        /// <returns></returns>
+        public ActionBind SetDescription(ActionDescriptionInfo actionDescriptionInfo)
+        {
+            this.actionDescriptionInfo = actionDescriptionInfo;
+            return this;
+        }
+        
+        /// <summary>
+        /// 设置动作是否可交互
+        /// </summary>
+        /// <param name="isInteractable"></param>
+        /// <returns></returns>
+        public ActionBind SetInteractable(bool isInteractable)
+        {
+            this.isInteractable = isInteractable;
             return this;
         }
 
         /// <summary>
-        /// 移除回调函数
+        /// 绑定动作
         /// </summary>
-        /// <param name="callback">要移除的回调函数</param>
-        /// <returns></returns>
-        public ActionBind<TEventArgs> UnsetCallback(TriggerEvent callback)
+        public void Enable()
         {
-            // Removes one subscription of the callback; removing one never added does nothing.
-            this.OnTrigger -= callback;
-            return this;
-        }
-
-
-        /// <summary>
-        /// 内部函数，用于给子类调用
-        /// </summary>
-        /// <param name="eventArgs"></param>
-        protected void InternalTriggerEvent(TEventArgs eventArgs)
-        {
-            // With no subscribers the trigger is dropped silently.
-            this.OnTrigger?.Invoke(eventArgs);
-        }
-
-
-        /// <summary>
-        /// 创建事件参数
-        /// </summary>
-        /// <returns></returns>
-        protected virtual TEventArgs CreateEventArgs()
-        {
-            // Subclasses may override to hand out prepared or derived argument objects; each
-            // trigger asks for a fresh one.
-            return new TEventArgs();
-        }
-    }
-
-
-    /// <summary>
-    /// 协议绑定的泛型基类
-    /// </summary>
-    /// <typeparam name="TActionBind">协议绑定类型本身，用于传递给 IActionBindInteractionHandler 的泛型参数</typeparam>
-    /// <typeparam name="TEventArgs">事件回调参数泛型</typeparam>
-    public abstract class ActionBind<TActionBind, TEventArgs> : ActionBind<TEventArgs> 
-        where TEventArgs : InputActionEventArgs, new()
-    {
-        /// <summary>
-        /// 交互处理器
-        /// </summary>
-        private IActionBindInteractionHandler<TActionBind> handler;
-
-        /// <summary>
-        /// 获取交互处理器
-        /// </summary>
-        public IActionBindInteractionHandler<TActionBind> Handler => this.handler;
-
-        /// <summary>
-        /// 设置交互处理器
-        /// </summary>
-        /// <param name="handler">交互处理器</param>
-        /// <returns></returns>
-        public virtual ActionBind<TActionBind, TEventArgs> SetHandler(IActionBindInteractionHandler<TActionBind> handler)
-        {
-            // InitActionBind runs right away, so a handler set before enable already knows its
-            // bind when Setup runs.
-            this.handler = handler;
-            handler.InitActionBind(this);
-            return this;
-        }
-
-
-
-        protected sealed override void OnEnable()
-        {
-            // The default handler is only fetched when none was set explicitly, so a handler set
-            // via SetHandler always wins.
-            if (this.handler == null && this.TryGetDefaultInteractionHandler(out this.handler))
+            // OnInit runs once per lifetime and again only after a pool recycle resets isInited.
+            if (!isInited)
             {
-                this.handler.InitActionBind(this);
+                isInited = true;
+                OnInit();
             }
 
-            // Without any handler, enabling the bind subscribes to nothing and no events fire.
-            if (this.handler == null)
+            if (isEnabled)
             {
                 return;
             }
-            this.handler.Setup();
-        }
 
-        protected sealed override void OnDisable()
-        {
-            if (this.handler == null)
-            {
-                return;
-            }
-            // Shutdown is paired with Setup, so a handler's input subscriptions are removed every
-            // time the bind is disabled.
-            this.handler.Shutdown();
-        }
-
-        protected override void OnUpdate(float deltaTime)
-        {
-            base.OnUpdate(deltaTime);
-            // Forwarded every frame; the handler itself ignores updates until Setup has run.
-            this.handler?.Update(deltaTime);
-
+            isEnabled = true;
+            OnEnable();
         }
 
         /// <summary>
-        /// 尝试获取默认的交互处理器
+        /// 解绑绑定动作
         /// </summary>
-        /// <param name="interactionHandler">交互处理器</param>
-        /// <returns>如果得到了处理器则返回 true，否则返回 false</returns>
-        protected virtual bool TryGetDefaultInteractionHandler(out IActionBindInteractionHandler<TActionBind> interactionHandler)
+        public void Disable()
         {
-            interactionHandler = null;
-            return false;
+            // Idempotent, so repeated Disable calls from shutdown and pruning do not call
+            // OnDisable twice.
+            if (!isEnabled)
+            {
+                return;
+            }
+
+            isEnabled = false;
+            OnDisable();
         }
 
-        protected override void Reset()
+        /// <inheritdoc cref="OnUpdate"/>
+        public void Update(float deltaTime)
         {
-            base.Reset();
-            // Dropping the handler means the next enable falls back to the default handler again.
-            this.handler = null;
+            OnUpdate(deltaTime);
+        }
+        
+        /// <summary>
+        /// 当更新时
+        /// </summary>
+        /// <param name="deltaTime"></param>
+        protected virtual void OnUpdate(float deltaTime)
+        {
+        }
+
+        /// <summary>
+        /// 重置
+        /// </summary>
+        protected virtual void Reset()
+        {
+            // Only the init flag is reset; isEnabled is left unchanged, so callers should disable
+            // before recycling.
+            isInited = false;
+        }
+
+        void IPoolObject.OnTake()
+        {
+        }
+
+        void IPoolObject.OnRecycle()
+        {
+            Reset();
         }
     }
 }
