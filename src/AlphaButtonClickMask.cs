@@ -16,7 +16,7 @@ public class AlphaButtonClickMask : MonoBehaviour, ICanvasRaycastFilter
     {
         this._image = base.GetComponent<Image>();
         Texture2D texture = this._image.sprite.texture;
-        bool flag = false;
+        bool textureUnreadable = false;
         if (texture != null)
         {
             try
@@ -26,14 +26,14 @@ public class AlphaButtonClickMask : MonoBehaviour, ICanvasRaycastFilter
             catch (UnityException exception)
             {
                 Debug.LogError(exception.Message);
-                flag = true;
+                textureUnreadable = true;
             }
         }
         else
         {
-            flag = true;
+            textureUnreadable = true;
         }
-        if (flag)
+        if (textureUnreadable)
         {
             Debug.LogError("This script need an Image with a readbale Texture2D to work.");
         }
@@ -46,10 +46,10 @@ public class AlphaButtonClickMask : MonoBehaviour, ICanvasRaycastFilter
         Vector2 pivot = this._image.rectTransform.pivot;
         // Adds the pivot to get a 0–1 position in the rect. For example, pivot 0.5 and local x -50
         // over width 200 gives 0.25.
-        Vector2 vector3 = new Vector2(pivot.x + (local.x / this._image.rectTransform.rect.width), pivot.y + (local.y / this._image.rectTransform.rect.height));
+        Vector2 rectPosition = new Vector2(pivot.x + (local.x / this._image.rectTransform.rect.width), pivot.y + (local.y / this._image.rectTransform.rect.height));
         // Maps that position into the sprite's pixel rect inside its texture, then divides by the
         // texture size to get UVs.
-        Vector2 textureCoord = new Vector2(this._image.sprite.rect.x + (vector3.x * this._image.sprite.rect.width), this._image.sprite.rect.y + (vector3.y * this._image.sprite.rect.height));
+        Vector2 textureCoord = new Vector2(this._image.sprite.rect.x + (rectPosition.x * this._image.sprite.rect.width), this._image.sprite.rect.y + (rectPosition.y * this._image.sprite.rect.height));
         textureCoord.x /= this._image.sprite.texture.width;
         textureCoord.y /= this._image.sprite.texture.height;
         return (this._image.sprite.texture.GetPixelBilinear(textureCoord.x, textureCoord.y).a > 0.1f);
