@@ -101,13 +101,13 @@ public abstract class BaseBuilder : MonoBehaviour, IFunctionTipsProvider
                 return;
             }
 
-            int num = 0;
+            int attemptCount = 0;
             // Stops the active builders, up to six attempts; if one still remains, the start is
             // logged as an error and abandoned.
             while (GlobalToolsModule.instance.currentBuilderType != 0)
             {
                 GlobalToolsModule.instance.StopActiveBuilder();
-                if (num++ >= 5)
+                if (attemptCount++ >= 5)
                 {
                     Log.Logger.LogError(GetType().Name + " 错误");
                     return;
