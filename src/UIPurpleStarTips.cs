@@ -23,8 +23,8 @@ public class UIPurpleStarTips : MonoBehaviour
 	/// </summary>
 	public void RefreshData()
 	{
-		int num = Module<SchoolModule>.Instance.purpleStar;
-		currentScore.text = num.ToString();
+		int starCount = Module<SchoolModule>.Instance.purpleStar;
+		currentScore.text = starCount.ToString();
 		buildingScore.text = Module<SchoolModule>.Instance.purpleStar_Building.ToString();
 		outsideScore.text = Module<SchoolModule>.Instance.purpleStar_Outside.ToString();
 		facilityScore.text = Module<SchoolModule>.Instance.purpleStar_Facility.ToString();
