@@ -22,11 +22,11 @@ public class UIToggleGroupCtr : MonoBehaviour
             // Copies the loop index so each listener reports its own position, not the final value
             // of i.
             var index = i;
-            toggles[i].onValueChanged.AddListener((bool flag) =>
+            toggles[i].onValueChanged.AddListener((bool isOn) =>
             {
                 // Only the toggle turning on raises OnSelect; the one turning off in the same
                 // switch is ignored.
-                if(flag)
+                if(isOn)
                 OnSelect.Invoke(index);
             });
         }
