@@ -41,10 +41,10 @@ public static class TipsUtility
     public static GameObject GetTextTips(this string data)
     {
         // The instance is created with no parent transform and needs a TextTips component.
-        var obj = ObjectTable.GetUIDataInstance("TextTips", UILayer.MiddleUI,null);
-        obj.GetComponent<TextTips>().SetData(data);
+        var tips = ObjectTable.GetUIDataInstance("TextTips", UILayer.MiddleUI,null);
+        tips.GetComponent<TextTips>().SetData(data);
 
-        return obj;
+        return tips;
     }
 
 
