@@ -44,20 +44,20 @@ public class CharacterSatisfactionWidgetV2 : UIInfoWidget<Character>
     public RectTransform poolRoot;
 
 
-    void RecycleElement(SatisfactionModifyerBlockV2 obj)
+    void RecycleElement(SatisfactionModifyerBlockV2 element)
     {
-        obj.transform.SetParent(poolRoot);
-        obj.gameObject.SetActive(false);
+        element.transform.SetParent(poolRoot);
+        element.gameObject.SetActive(false);
     }
 
     SatisfactionModifyerBlockV2 CreateElement()
     {
-        var obj = Zennerix.ObjectTable.GetUIDataInstanceComponment<SatisfactionModifyerBlockV2>("SatisfactionModifyerBlockV2",UILayer.MiddleUI);
-        obj.transform.SetParent(transform);
-        obj.gameObject.SetActive(false);
-        obj.transform.localScale = UnityEngine.Vector3.one;
+        var element = Zennerix.ObjectTable.GetUIDataInstanceComponment<SatisfactionModifyerBlockV2>("SatisfactionModifyerBlockV2",UILayer.MiddleUI);
+        element.transform.SetParent(transform);
+        element.gameObject.SetActive(false);
+        element.transform.localScale = UnityEngine.Vector3.one;
 
-        return obj;
+        return element;
     }
 
     public Color warning;
