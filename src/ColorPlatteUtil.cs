@@ -623,9 +623,9 @@ public class ColorPlatteUtil : SerializedScriptableObject
 	/// </summary>
 	public static Color GetSatisfactionRankColor(float value)
 	{
-		int num = Mathf.FloorToInt((value + 100f) / 40f);
+		int rankIndex = Mathf.FloorToInt((value + 100f) / 40f);
 		// The clamp keeps values outside the expected range from indexing past either end.
-		return GlobalTable.MainColor[Mathf.Clamp(num, 0, GlobalTable.MainColor.Length - 1)];
+		return GlobalTable.MainColor[Mathf.Clamp(rankIndex, 0, GlobalTable.MainColor.Length - 1)];
 	}
 
 	public static Color GetSatisfactionRankColor(LevelRank levelRank)
