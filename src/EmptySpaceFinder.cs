@@ -32,9 +32,9 @@ public static class EmptySpaceFinder
         {
             if (point.y == level && Module<MapModule>.Instance.GetFurniture(point,FurnitureSlot.ground)==null)
             {
-                Vector2Int p2 = new Vector2Int(point.x, point.z);
-                min = Vector2Int.Min(min, p2);
-                max = Vector2Int.Max(max, p2);
+                Vector2Int cell = new Vector2Int(point.x, point.z);
+                min = Vector2Int.Min(min, cell);
+                max = Vector2Int.Max(max, cell);
                 points.Add(new Vector2Int(point.x, point.z));
             }
         }
@@ -47,23 +47,23 @@ public static class EmptySpaceFinder
         }
 
         // One bit per cell, row-major, set when the cell is free on this level.
-        var array = new System.Collections.BitArray(size.x * size.y);
+        var freeCells = new System.Collections.BitArray(size.x * size.y);
         foreach (var point in points)
         {
             var p = new Vector2Int(point.x - min.x, point.y - min.y);
-            array[p.x + p.y * size.x] = true;
+            freeCells[p.x + p.y * size.x] = true;
         }
         // Candidates sort by distance to nearPoint shifted by half the space size, so the
         // rectangle's centre lands near it.
-        var nearPoint2 = new Vector2Int(nearPoint.x, nearPoint.z) + spaceSize / 2;
-        points.Sort((left, right) => Vector2.Distance(left, nearPoint2).CompareTo(Vector2.Distance(right, nearPoint2)));
+        var sortCenter = new Vector2Int(nearPoint.x, nearPoint.z) + spaceSize / 2;
+        points.Sort((left, right) => Vector2.Distance(left, sortCenter).CompareTo(Vector2.Distance(right, sortCenter)));
         foreach (var point in points)
         {
             var f = point;
             var t = point - min;
             // Skips corners too close to max for the space to fit inside the bounds.
-            var size2 = max - point + Vector2Int.one;
-            if (size2.x < spaceSize.x || size2.y < spaceSize.y)
+            var spaceToMax = max - point + Vector2Int.one;
+            if (spaceToMax.x < spaceSize.x || spaceToMax.y < spaceSize.y)
             {
                 continue;
             }
@@ -73,7 +73,7 @@ public static class EmptySpaceFinder
             {
                 for (int j = 0; j < spaceSize.y; j++)
                 {
-                    if (array[t.x + i + ((t.y + j) * size.x)] == false)
+                    if (freeCells[t.x + i + ((t.y + j) * size.x)] == false)
                     {
                         found = false;
                         // This break leaves only the inner loop; the outer loop keeps checking,
