@@ -108,12 +108,12 @@ public class FurnitureReplacer : BaseFurnitureBuilder, IBuilderReplacerObject
             IsBatch = false;
         }
 
-        var obj = Module<MapModule>.Instance.MapCollider.RaycastOctree(
+        var hovered = Module<MapModule>.Instance.MapCollider.RaycastOctree(
             Module<MapModule>.Instance.MapInputSubModule.mouseRay, 200, raycastLayer,CheckAirPoint, out _, out _);
 
         // Hovering anything other than a lower-level piece of the same furniture type switches to
         // the normal furniture builder with the same item.
-        if (obj is FurnitureInstance fi)
+        if (hovered is FurnitureInstance fi)
         {
             if (fi.PlaceableBase.FurnitureType == NewFurniture.FurnitureType &&
                 fi.PlaceableBase.Level < NewFurniture.Level)
