@@ -393,15 +393,15 @@ public class NodeContainer : CommonGraphBlock, IPointerEnterHandler, IPointerExi
         parentSubContainer = null;
         tempParentContainer = null;
 
-        var obj = eventData.pointerCurrentRaycast.gameObject;
+        var hitObject = eventData.pointerCurrentRaycast.gameObject;
 
         //如果没有碰撞到对象
-        if (!obj)
+        if (!hitObject)
         {
             return false;
         }
         //如果碰撞对象是一个子容器
-        if (obj.TryGetComponent(out parentSubContainer))
+        if (hitObject.TryGetComponent(out parentSubContainer))
         {
             if (!parentSubContainer.organization)
             {
@@ -413,7 +413,7 @@ public class NodeContainer : CommonGraphBlock, IPointerEnterHandler, IPointerExi
                 return false;
             }
         }
-        else if (obj.TryGetComponent<OrganizationNodeFE>(out var fe))
+        else if (hitObject.TryGetComponent<OrganizationNodeFE>(out var fe))
         {
             //如果碰撞元素是组织节点fe
             if (!fe.Parent)
