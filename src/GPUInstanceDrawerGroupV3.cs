@@ -116,9 +116,9 @@ public class GPUInstanceDrawerGroupV3
         {
             foreach (var bucket in drawer.Buckets())
             {
-                foreach (var obj in bucket.objects)
+                foreach (var instancingObject in bucket.objects)
                 {
-                    obj.renderList = null;
+                    instancingObject.renderList = null;
                 }
                 bucket.objects.Clear();
             }
@@ -136,9 +136,9 @@ public class GPUInstanceDrawerGroupV3
             }
             foreach (var bucket in drawer.Buckets())
             {
-                foreach (var obj in bucket.objects)
+                foreach (var instancingObject in bucket.objects)
                 {
-                    GPUInstanceDrawerGroup.AddInstanceObject(obj.ToInstanceObject(), group);
+                    GPUInstanceDrawerGroup.AddInstanceObject(instancingObject.ToInstanceObject(), group);
                 }
             }
         }
