@@ -38,14 +38,14 @@ public class NotFireNeeded : FacilityOpenConditions
 
     protected override CheckConditionResult CheckCondition()
     {
-        var num = 0;
+        var fireCount = 0;
         foreach (var instance in currentFacility.Room.FurnitureInstances)
         {
             // Fires are keyed by furniture instance, so this counts burning pieces inside this
             // room only.
             if (module.fires.ContainsKey(instance))
             {
-                num++;
+                fireCount++;
             }
         }
 
@@ -53,7 +53,7 @@ public class NotFireNeeded : FacilityOpenConditions
         if (currentFacility.Owner)
         {
             var asset = Module<OrganizationModule>.Instance.GetConfig<OrganizationModuleConfig>().FireSchedule;
-            if (num > 0)
+            if (fireCount > 0)
             {
                 // Replaces the schedule only if the fire schedule is not already active, so
                 // repeated checks do not restart it.
@@ -76,8 +76,8 @@ public class NotFireNeeded : FacilityOpenConditions
         }
 
         // Shows as a 0/1 or 1/1 flag, where 1 means no fire.
-        var preValue = new Vector2Int(num > 0 ? 0 : 1, 1);
-        return new CheckConditionResult(num <= 0, preValue);
+        var preValue = new Vector2Int(fireCount > 0 ? 0 : 1, 1);
+        return new CheckConditionResult(fireCount <= 0, preValue);
     }
 
     protected override Sprite OnGetIcon()
@@ -87,16 +87,16 @@ public class NotFireNeeded : FacilityOpenConditions
 
     protected override string OnGetMessage()
     {
-        int num = 0;
+        int fireCount = 0;
         foreach (var instance in currentFacility.Room.FurnitureInstances)
         {
             if (module.fires.ContainsKey(instance))
             {
-                num++;
+                fireCount++;
             }
         }
 
-        return I18nMgr.GetText("紧急事态：火灾") + string.Format("({0})", num);
+        return I18nMgr.GetText("紧急事态：火灾") + string.Format("({0})", fireCount);
     }
 
     protected override string OnGetTips()
