@@ -519,8 +519,8 @@ public class OrganizationBuilder : AreaBuilder
 				// One smoke puff is spawned per five cells, with integer division. For example, 14
 				// cells give 2 puffs, and rooms under 5 cells give none. Positions are random
 				// cells and may repeat.
-				int num = room.Occupy.Count / 5;
-				for (int i = 0; i < num; i++)
+				int smokeCount = room.Occupy.Count / 5;
+				for (int i = 0; i < smokeCount; i++)
 				{
 					GlobalToolsModule.mapObjectDeleter.pool.Spawn("Smoke").transform.position = TiledMapTransfrom.GridPosToworldPos(room.Occupy[UnityEngine.Random.Range(0, room.Occupy.Count)]);
 				}
