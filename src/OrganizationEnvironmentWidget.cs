@@ -162,9 +162,9 @@ public class OrganizationEnvironmentWidget : ProjectSchoolNs.UINs.DataUIBase<Pro
 		if (beautifulNeeded != null)
 		{
 			((UnityEngine.Component)Beauty).gameObject.SetActive(true);
-			ProjectSchoolNs.UINs.LevelSliderData<int> levelSliderData2 = beautifulNeeded.GetLevelSliderData();
-			((UnityEngine.UI.Graphic)Beauty).color = levelSliderData2.CurrentItemData.BgColor;
-			((UnityEngine.UI.Graphic)BeautyCounter).color = levelSliderData2.CurrentItemData.ContentColor;
+			ProjectSchoolNs.UINs.LevelSliderData<int> beautySliderData = beautifulNeeded.GetLevelSliderData();
+			((UnityEngine.UI.Graphic)Beauty).color = beautySliderData.CurrentItemData.BgColor;
+			((UnityEngine.UI.Graphic)BeautyCounter).color = beautySliderData.CurrentItemData.ContentColor;
 			((TMPro.TMP_Text)BeautyCounter).text = mapFacility.Beautiful.ToString("0");
 		}
 		else
@@ -175,18 +175,18 @@ public class OrganizationEnvironmentWidget : ProjectSchoolNs.UINs.DataUIBase<Pro
 		((UnityEngine.UI.Graphic)Clean).color = cleanConfig.backgroundColor;
 		((UnityEngine.UI.Graphic)CleanCounter).color = cleanConfig.textColor;
 		((TMPro.TMP_Text)CleanCounter).text = (mapFacility.Cleanliness * 100f).ToString("0");
-		int num = 0;
+		int activeCellCount = 0;
 		int childCount = ((UnityEngine.Component)GridLayoutGroup).transform.childCount;
 		for (int i = 0; i < childCount; i++)
 		{
 			if (((UnityEngine.Component)((UnityEngine.Component)GridLayoutGroup).transform.GetChild(i)).gameObject.activeSelf)
 			{
-				num++;
+				activeCellCount++;
 			}
 		}
 		// Cell size follows the number of active children: one visible cell gets Max, two or more
 		// get Min. This count must run after every SetActive call above.
-		GridLayoutGroup.cellSize = ((num > 1) ? Min : Max);
+		GridLayoutGroup.cellSize = ((activeCellCount > 1) ? Min : Max);
 	}
 
 	/// <summary>
