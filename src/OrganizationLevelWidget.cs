@@ -268,9 +268,9 @@ public class OrganizationLevelWidget : DataUIBase<Organization>
                         continue;
                     }
                     var cell = scoreScope.TakeOne(true);
-                    var num = furniture.organizationProperty.LevelPoints * count;
+                    var levelPoints = furniture.organizationProperty.LevelPoints * count;
                     var color = ColorPlatteUtil.GlobalTable.KeyColor_good;
-                    cell.SetData(furniture.GetFurnitureName(), scoreText: $"+{num}{(count > 1 ? $"(x{count})" : "")}", color: color);
+                    cell.SetData(furniture.GetFurnitureName(), scoreText: $"+{levelPoints}{(count > 1 ? $"(x{count})" : "")}", color: color);
                 }
             }
         }
