@@ -83,11 +83,11 @@ public class Scaler : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 			}
 			this.target.localScale = Vector3.one * Mathf.Max(this.range.x, this.target.localScale.x + scrollWheel);
 		}
-		float num = this.target.localScale.x;
+		float newScale = this.target.localScale.x;
 		// The drift in local units is multiplied by the new scale to get a world offset, which
 		// moves the cursor's point back under the cursor.
 		Vector3 a = this.target.InverseTransformPoint(mousePosition) - b;
-		Vector3 b2 = a * num;
-		this.target.position += b2;
+		Vector3 worldOffset = a * newScale;
+		this.target.position += worldOffset;
 	}
 }
