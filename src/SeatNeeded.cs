@@ -70,17 +70,17 @@ public class SeatNeeded : FacilityOpenConditions
 
         using var scope = CollectionPool.GetCollectionScope(out List<Map.InteractiveSlot> slots);
         currentFacility.Room.FindInteractiveSlotList(jobSlot.BindInteractiveSlot, false, slots);
-        int num = slots.Count;
+        int seatCount = slots.Count;
         // Passes when there are at least as many seats as members; for example, 3 seats and 5
         // members fails, showing (3, 5).
-        var is_true = num >= jobSlot.GetMembers().Count;
-        var preValue = new Vector2Int(num, jobSlot.MemberCount);
+        var is_true = seatCount >= jobSlot.GetMembers().Count;
+        var preValue = new Vector2Int(seatCount, jobSlot.MemberCount);
         var modify = Framework.ConfigMgr.GetConfig<CommonModuleConfig>().noOrganizationSeatModifier;
-        // The first num members get the no-seat satisfaction penalty removed, and the rest receive
+        // The first seatCount members get the no-seat satisfaction penalty removed, and the rest receive
         // it. With 3 seats and 5 members, members 3 and 4 are penalized.
         for (int i = 0; i < jobSlot.MemberCount; i++)
         {
-            if (i < num)
+            if (i < seatCount)
             {
                 jobSlot.GetMembers()[i].RemoveSatisfactionModifyer(modify);
             }
@@ -108,9 +108,9 @@ public class SeatNeeded : FacilityOpenConditions
 
         using var scope = CollectionPool.GetCollectionScope(out List<Map.InteractiveSlot> slots);
         currentFacility.Room.FindInteractiveSlotList(jobSlot.BindInteractiveSlot, false, slots);
-        int num = slots.Count;
+        int seatCount = slots.Count;
         // Reports how many people lack a seat, e.g. 5 members and 3 seats shows 2.
-        return I18nMgr.GetText("座位不足") + "<color=#CD1616>" + (jobSlot.MemberCount - num) + "</color>" +
+        return I18nMgr.GetText("座位不足") + "<color=#CD1616>" + (jobSlot.MemberCount - seatCount) + "</color>" +
                I18nMgr.GetText("人");
     }
 
