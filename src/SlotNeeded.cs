@@ -55,9 +55,9 @@ public class SlotNeeded : FacilityOpenConditions,
     {
         // The displayed target is maxCount when a limit applies and maxCount is above 0; otherwise
         // it is Count. Passing still depends only on Count.
-        int num = !noLimit && maxCount > 0 ? maxCount : Count;
+        int shownTarget = !noLimit && maxCount > 0 ? maxCount : Count;
         var providerSlotCount = GetProviderSlotCount();
-        Vector2Int preValue = new Vector2Int(providerSlotCount, num);
+        Vector2Int preValue = new Vector2Int(providerSlotCount, shownTarget);
         bool is_true = providerSlotCount >= Count;
         if (!noLimit)
         {
