@@ -99,11 +99,11 @@ public class ServiceCountingElement : DataUIWidgetBase<MapFieldLayer>, I_Tipsabl
     GameObject I_Tipsable.GetTipsData()
     {
         if (!service) return null;
-        var obj = ObjectTable.GetUIDataInstanceComponment<ServiceCountingTips>(ObjectTable.UIDataSerialNumberTable.ServiceCounting_Tipes, UILayer.MiddleUI, transform);
+        var tips = ObjectTable.GetUIDataInstanceComponment<ServiceCountingTips>(ObjectTable.UIDataSerialNumberTable.ServiceCounting_Tipes, UILayer.MiddleUI, transform);
         // CurCount is never assigned and stays 0. HasProvider is always false, which lets the
         // recommendation section show.
-        obj.SetData(service, CurCount, PopulationValue, IsSufficient, false);
-        return obj.gameObject;
+        tips.SetData(service, CurCount, PopulationValue, IsSufficient, false);
+        return tips.gameObject;
     }
 
 
