@@ -130,8 +130,8 @@ public class StarWidget : UIInfoWidget<Organization>, IEventListener, I_Tipsable
     int old = 0;
     Image CreateElement()
     {
-        var obj = ObjectTable.GetUIDataInstance("StarRankElement", UILayer.MiddleUI, null);
-        var image = obj.GetComponent<Image>();
+        var element = ObjectTable.GetUIDataInstance("StarRankElement", UILayer.MiddleUI, null);
+        var image = element.GetComponent<Image>();
         image.transform.SetParent(StarGroup);
         return image;
     }
@@ -141,9 +141,9 @@ public class StarWidget : UIInfoWidget<Organization>, IEventListener, I_Tipsable
     /// </summary>
     GameObject I_Tipsable.GetTipsData()
     {
-        var obj = ObjectTable.GetUIDataInstance("UIOrganizationStarTips", UILayer.MiddleUI, transform);
-        var widget = obj.GetComponent<OrganizationLevelWidget>();
+        var tips = ObjectTable.GetUIDataInstance("UIOrganizationStarTips", UILayer.MiddleUI, transform);
+        var widget = tips.GetComponent<OrganizationLevelWidget>();
         widget.SetData(data);
-        return obj;
+        return tips;
     }
 }
