@@ -77,8 +77,8 @@ public class SpecificFurnitureNeeded : FacilityOpenConditions,
 
     protected override CheckConditionResult CheckCondition()
     {
-        var num1 = 0;
-        int num2 = !noLimit && maxCount > 0 ? maxCount : Count;
+        var matchCount = 0;
+        int shownTarget = !noLimit && maxCount > 0 ? maxCount : Count;
         var levelPrettyCount = GetLevelPrettyCount();        
         // Each named job slot that exists adds its capacity to the recommended minimum; for
         // example, level count 2 plus capacities 3 and 1 gives 6.
@@ -104,14 +104,14 @@ public class SpecificFurnitureNeeded : FacilityOpenConditions,
             // Instances are matched by template id, so different templates never count.
             if (instance.TempleteId == furniture)
             {
-                ++num1;
+                ++matchCount;
             }
         }
 
-        var preValue = new Vector2Int(num1, num2);
+        var preValue = new Vector2Int(matchCount, shownTarget);
         // Passing uses Count only; the recommended values affect only the PrettyMin and PrettyMax
         // display.
-        return new CheckConditionResult(num1 >= Count, preValue);
+        return new CheckConditionResult(matchCount >= Count, preValue);
     }
 
     protected override string OnGetMessage()
