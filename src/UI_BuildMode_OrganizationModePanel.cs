@@ -504,10 +504,10 @@ public class UI_BuildMode_OrganizationModePanel : UI_BuildMode_BasePanel, IEvent
         }
 
         var previous = applyButtonV2.interactable;
-        bool flag = !curOrganization.MapFacility.HaveNecessaryProblem;
-        applyButtonV2.interactable = flag;
+        bool canApply = !curOrganization.MapFacility.HaveNecessaryProblem;
+        applyButtonV2.interactable = canApply;
         // The button tween plays only when interactability actually flips.
-        if (flag != previous)
+        if (canApply != previous)
         { 
             applyButtonV2.GetComponent<TweenPlayer>().SetForwardDirectionAndEnabled();
         }
