@@ -124,8 +124,8 @@ public class UI_CharacterSlot_Mutiply : SerializedMonoBehaviour, IPointerClickHa
                     () => {
                         // The group is copied first because OnRemove may shrink the live list
                         // while it is being walked.
-                        CharacterEntity[] array = CharacterGroup().ToArray();
-                        foreach (var item in array)
+                        CharacterEntity[] characters = CharacterGroup().ToArray();
+                        foreach (var item in characters)
                             OnRemove?.Invoke(item);
                     })
             }, nameof(CommonUIMenu));
@@ -250,13 +250,13 @@ public class UI_CharacterSlot_Mutiply : SerializedMonoBehaviour, IPointerClickHa
         }
     }
 
-    private void OnSelectBoxCharacter(IReadOnlyList<CharacterEntity> obj) {
-        if (obj.Count <= 0)
+    private void OnSelectBoxCharacter(IReadOnlyList<CharacterEntity> selected) {
+        if (selected.Count <= 0)
             return;
         // onAdd stops accepting once MaxCount is reached, so only the characters actually added
         // are collected for the follow effect.
         using (CollectionPool.Scope<List<CharacterEntity>> scope = CollectionPool.GetCollectionScope<List<CharacterEntity>>()) {
-            foreach (var c in obj) {
+            foreach (var c in selected) {
                 if (onAdd(c)) {
                     scope.Collection.Add(c);
                 }
@@ -436,16 +436,16 @@ public class UI_CharacterSlot_Mutiply : SerializedMonoBehaviour, IPointerClickHa
     }
 
     private void OnCharacterBeginDrage(Component ParentPanel, IReadOnlyList<IPutableComponent> dragCharacter) {
-        bool flag = false;
+        bool anyPutable = false;
         foreach (IPutableComponent putableComponent in dragCharacter) {
             // The frame turns positive as soon as any one dragged element could be put here.
             if (table.GetPutable(putableComponent).Item1) {
-                flag = true;
+                anyPutable = true;
                 break;
             }
         }
 
-        dragCallBackFrame.SetState(flag ? 1 : -1);
+        dragCallBackFrame.SetState(anyPutable ? 1 : -1);
     }
 
     private void OnCharacterEndDrage(Component ParentPanel, IReadOnlyList<IPutableComponent> dragCharacter) {
