@@ -257,9 +257,9 @@ public abstract class AreaBuilder : BaseBuilder, IBuilderPlaceObject
             list.Clear();
             sub.GetComponentsInChildren(list);
             plus.GetComponentsInChildren(list);
-            foreach (var meshRenderer2 in list)
+            foreach (var handleRenderer in list)
             {
-                meshRenderer2.SetPropertyBlock(handleMaterialPropertyBlock);
+                handleRenderer.SetPropertyBlock(handleMaterialPropertyBlock);
             }
         }
     }
@@ -310,17 +310,17 @@ public abstract class AreaBuilder : BaseBuilder, IBuilderPlaceObject
     protected virtual void UpdateBuildingAgent()
     {
         var intBound = innerBound;
-        var vector = (Vector3)intBound.size;
-        var vector2 = (Vector3)intBound.pos;
+        var boxSize = (Vector3)intBound.size;
+        var boxPosition = (Vector3)intBound.pos;
         // Cell heights are scaled to world units: 2.5 per level for position and 1.5 for the box
         // height.
-        vector2.y *= 2.5f;
-        vector.y *= 1.5f;
-        selectBox.transform.localPosition = vector2 + new Vector3(-0.5f, 0f, -0.5f);
-        selectBox.transform.localScale = vector;
+        boxPosition.y *= 2.5f;
+        boxSize.y *= 1.5f;
+        selectBox.transform.localPosition = boxPosition + new Vector3(-0.5f, 0f, -0.5f);
+        selectBox.transform.localScale = boxSize;
         selectBox.transform.localRotation = Quaternion.identity;
-        plus.localPosition = vector2 + new Vector3(vector.x / 2f, 0f, vector.z / 2f) + new Vector3(-0.5f, 0f, -0.5f);
-        sub.localPosition = vector2 + new Vector3(vector.x / 2f, 0f, vector.z / 2f) + new Vector3(-0.5f, 0f, -0.5f);
+        plus.localPosition = boxPosition + new Vector3(boxSize.x / 2f, 0f, boxSize.z / 2f) + new Vector3(-0.5f, 0f, -0.5f);
+        sub.localPosition = boxPosition + new Vector3(boxSize.x / 2f, 0f, boxSize.z / 2f) + new Vector3(-0.5f, 0f, -0.5f);
         switch (modifyMode)
         {
             case ModifiMode.Add:
@@ -338,8 +338,8 @@ public abstract class AreaBuilder : BaseBuilder, IBuilderPlaceObject
             Module<MapModule>.Instance.MapRoot.uIRangeBound.gameObject.SetActive(value: true);
             // The range UI works in the rect's own plane, so grid x/z map to rect x/y and grid y
             // to negative depth.
-            Module<MapModule>.Instance.MapRoot.uIRangeBound.rectTransform.localPosition = new Vector3(vector2.x, vector2.z, 0f - vector2.y) + new Vector3(vector.x, vector.z, vector.y) / 2f + new Vector3(-0.5f, -0.5f, -0.5f);
-            Module<MapModule>.Instance.MapRoot.uIRangeBound.rectTransform.sizeDelta = new Vector3(vector.x, vector.z, vector.y);
+            Module<MapModule>.Instance.MapRoot.uIRangeBound.rectTransform.localPosition = new Vector3(boxPosition.x, boxPosition.z, 0f - boxPosition.y) + new Vector3(boxSize.x, boxSize.z, boxSize.y) / 2f + new Vector3(-0.5f, -0.5f, -0.5f);
+            Module<MapModule>.Instance.MapRoot.uIRangeBound.rectTransform.sizeDelta = new Vector3(boxSize.x, boxSize.z, boxSize.y);
         }
         else
         {
@@ -646,9 +646,9 @@ public abstract class AreaBuilder : BaseBuilder, IBuilderPlaceObject
 
                 foreach (var item in list)
                 {
-                    foreach (var item2 in DirToolKit.DiagonalDir)
+                    foreach (var diagonalAxis in DirToolKit.DiagonalDir)
                     {
-                        if (!CheckNeighborPoint(item2 + item, NeighborPointType.Diagonal))
+                        if (!CheckNeighborPoint(diagonalAxis + item, NeighborPointType.Diagonal))
                         {
                             return false;
                         }
@@ -680,9 +680,9 @@ public abstract class AreaBuilder : BaseBuilder, IBuilderPlaceObject
                         }
                         else
                         {
-                            foreach (var fourDirAxis2 in DirToolKit.FourDir)
+                            foreach (var fourDirAxis in DirToolKit.FourDir)
                             {
-                                if (CheckBelongToArea(item + fourDirAxis2))
+                                if (CheckBelongToArea(item + fourDirAxis))
                                 {
                                     checkConnect = true;
                                     break;
