@@ -158,16 +158,16 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
             this.canSnap = buildFurniture.enableSnap;
             if (this.canSnap)
             {
-                foreach (FourDirAxis fourDirAxis2 in DirToolKit.fourDirIndex)
+                foreach (FourDirAxis otherDir in DirToolKit.fourDirIndex)
                 {
-                    if (fourDirAxis2 != fourDirAxis)
+                    if (otherDir != fourDirAxis)
                     {
                         // The log is cleared before each alternative facing so that only the last
                         // failed check's messages are kept.
                         log.Clear();
-                        if (buildFurniture.BuildConditionV2.CheckStateFromMapData(gridSnapPos, fourDirAxis2, log, null, null, -1))
+                        if (buildFurniture.BuildConditionV2.CheckStateFromMapData(gridSnapPos, otherDir, log, null, null, -1))
                         {
-                            return new FurnitureBuilderV2.TempCheckResult(true, gridSnapPos, fourDirAxis2);
+                            return new FurnitureBuilderV2.TempCheckResult(true, gridSnapPos, otherDir);
                         }
                     }
                 }
@@ -244,9 +244,9 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                     }
                 }
             }
-            Vector3 vector;
+            Vector3 hitPoint;
             FourDirAxis fourDirAxis;
-            FurnitureInstance furnitureInstance = Module<MapModule>.Instance.MapCollider.RaycastOctree(Module<MapModule>.Instance.MapInputSubModule.mouseRay, 200f, MapLayer.Furniture | MapLayer.Room | MapLayer.Building, this.CheckAirPoint, out vector, out fourDirAxis) as FurnitureInstance;
+            FurnitureInstance furnitureInstance = Module<MapModule>.Instance.MapCollider.RaycastOctree(Module<MapModule>.Instance.MapInputSubModule.mouseRay, 200f, MapLayer.Furniture | MapLayer.Room | MapLayer.Building, this.CheckAirPoint, out hitPoint, out fourDirAxis) as FurnitureInstance;
             if (furnitureInstance != null)
             {
                 Room currentRoom = UI_BuildMode_OrganizationModePanel.instance.currentRoom;
@@ -361,60 +361,60 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
             this.MouseDownTime = 0f;
             return;
         }
-        int num = 0;
+        int validCount = 0;
         for (int i = 0; i < this.CheckList.Count; i++)
         {
             if (this.CheckList[i])
             {
-                num++;
+                validCount++;
             }
         }
         // Each placed piece is delayed by this step. With the defaults (total 1, single 0.1) and 4
         // valid spots, the step is min(0.1, 0.25) = 0.1, so the spots appear at 0, 0.1, 0.2 and
-        // 0.3 seconds. With 20 spots it is min(0.1, 0.05) = 0.05. When no spot is valid, num is 0,
+        // 0.3 seconds. With 20 spots it is min(0.1, 0.05) = 0.05. When no spot is valid, validCount is 0,
         // the division gives infinity, and Min falls back to maxSingleBuildTime.
-        float num2 = Mathf.Min(this.maxSingleBuildTime, this.maxTotalBuildTime / (float)num);
-        int num3 = 0;
+        float buildStep = Mathf.Min(this.maxSingleBuildTime, this.maxTotalBuildTime / (float)validCount);
+        int scheduleIndex = 0;
         Furniture currentBuildFurniture = this.buildFurniture;
-        int num4 = 0;
-        Vector3 vector = default(Vector3);
+        int totalPrice = 0;
+        Vector3 positionSum = default(Vector3);
         for (int j = 0; j < this.buildPosList.Count; j++)
         {
             if (this.CheckList[j])
             {
                 Vector3Int pos = this.buildPosList[j];
                 FourDirAxis curDir = this.Dir;
-                // The price is negated, so num4 builds up as a negative total that AddMoney then
+                // The price is negated, so totalPrice builds up as a negative total that AddMoney then
                 // subtracts from the balance. With CareMoney off nothing is charged and no money
                 // icon is shown.
                 int value = this.CareMoney ? (-currentBuildFurniture.GetBuyPrice) : 0;
                 if (this.CareMoney)
                 {
-                    num4 += value;
-                    // vector holds the sum of the charged grid positions, not their average. It is
+                    totalPrice += value;
+                    // positionSum holds the sum of the charged grid positions, not their average. It is
                     // passed to GridPosToworldPos as it is, and the spot chosen as the icon anchor
                     // is the one furthest along the camera's flattened up direction.
-                    vector += (Vector3)pos;
+                    positionSum += (Vector3)pos;
                 }
                 // The index is copied into a local so that each delayed closure keeps its own slot
                 // rather than the shared counter, which keeps going up.
-                int tempCount = num3;
+                int tempCount = scheduleIndex;
                 if (currentBuildFurniture.noMultBuildDilay)
                 {
                     this.CreateFurniture(currentBuildFurniture, pos, curDir);
-                    // For pieces placed right away, num keeps growing past the valid count. That
+                    // For pieces placed right away, validCount keeps growing past the valid count. That
                     // changes the later paused test and the empty-log check, both of which read
-                    // num.
-                    num++;
+                    // validCount.
+                    validCount++;
                 }
                 else
                 {
-                    // num is captured by reference. The delayed task that reaches tempCount == num
+                    // validCount is captured by reference. The delayed task that reaches tempCount == validCount
                     // - 1, the last one scheduled, is the one that clears paused, so Update stays
                     // frozen until the stagger has finished.
-                    TaskRunner.Instance.RunDelayTask((float)tempCount * num2, true, delegate()
+                    TaskRunner.Instance.RunDelayTask((float)tempCount * buildStep, true, delegate()
                     {
-                        if (tempCount == num - 1)
+                        if (tempCount == validCount - 1)
                         {
                             this.paused = false;
                         }
@@ -428,33 +428,33 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                         ObjectInspectorPanel.Instance.organizationInspector.SelectPage(3);
                     });
                 }
-                num3++;
+                scheduleIndex++;
             }
         }
         if (!currentBuildFurniture.noMultBuildDilay)
         {
             // While paused, Update returns before drawing or reading input. This stops a second
             // drag from starting while delayed pieces are still being created.
-            this.paused = (num > 0);
+            this.paused = (validCount > 0);
         }
         else
         {
             this.paused = false;
         }
-        if (this.CareMoney && num4 != 0)
+        if (this.CareMoney && totalPrice != 0)
         {
-            Module<SchoolModule>.Instance.AddMoney(num4, MoneyUseType.Furniture, null);
+            Module<SchoolModule>.Instance.AddMoney(totalPrice, MoneyUseType.Furniture, null);
             Vector3 lhs = Extensions.SetY(Module<CameraModule>.Instance.CurrentControl.Camera.transform.up, 0f);
             Vector3 screenUp = lhs.normalized;
-            Vector3 centroid = TiledMapTransfrom.GridPosToworldPos(vector);
+            Vector3 centroid = TiledMapTransfrom.GridPosToworldPos(positionSum);
             // The icon starts at the build position that sits highest on screen, lifted one unit
             // along the screen-up axis. That keeps the floating count above the whole row.
             Vector3Agent screenStart = new Vector3Agent(TiledMapTransfrom.GridPosToworldPos(CollectionUtility.MaxOne<Vector3Int>(this.buildPosList, (Vector3Int v) => Vector3.Dot(TiledMapTransfrom.GridPosToworldPos(v) - centroid, screenUp))) + screenUp);
-            SceneIconElementGroup.CreateIconCount("money", num4, screenStart, "event:/Receiving/MoneyStudents", new Func<float, Color>(ColorPlatteUtil.GetColorByMoneyCount), default(Vector3), 1f, true, true);
+            SceneIconElementGroup.CreateIconCount("money", totalPrice, screenStart, "event:/Receiving/MoneyStudents", new Func<float, Color>(ColorPlatteUtil.GetColorByMoneyCount), default(Vector3), 1f, true, true);
         }
         // Error tips and the wrong-operation sound play only when nothing was placed and a check
         // left a message. Otherwise the build sound plays, even for a click on an empty area.
-        if (this.log.Count > 0 && num == 0)
+        if (this.log.Count > 0 && validCount == 0)
         {
             string text = "";
             HashSet<string>.Enumerator enumerator = this.log.GetEnumerator();
@@ -591,7 +591,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
         }
         this.CheckList = new List<bool>();
         int index = 0;
-        float num = 0f;
+        float rowCost = 0f;
         foreach (Vector3Int vector3Int in this.buildPosList)
         {
             // index counts only the valid spots so far, including this one, because it is stepped
@@ -626,22 +626,22 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
             {
                 list.Add(CheckSchoolBoundary.Instance);
             }
-            bool flag = this.buildFurniture.BuildConditionV2.CheckStateFromMapData(vector3Int, this.Dir, this.log, list, null, this.IgnoreFloor);
-            if (flag && this.CareMoney)
+            bool canBuild = this.buildFurniture.BuildConditionV2.CheckStateFromMapData(vector3Int, this.Dir, this.log, list, null, this.IgnoreFloor);
+            if (canBuild && this.CareMoney)
             {
                 // The cost adds up along the row. With 1000 money and a price of 300, spots 1 to 3
                 // pass and spot 4 fails on a total of 1200. Any later spot also fails because the
                 // total keeps growing.
-                num += (float)this.buildFurniture.GetBuyPrice;
-                if ((float)Module<SchoolModule>.Instance.money < num)
+                rowCost += (float)this.buildFurniture.GetBuyPrice;
+                if ((float)Module<SchoolModule>.Instance.money < rowCost)
                 {
-                    flag = false;
+                    canBuild = false;
                     this.log.Clear();
                     this.log.Add(Framework.I18nMgr.GetText("资金不足", null));
                 }
             }
-            this.CheckList.Add(flag);
-            if (!flag)
+            this.CheckList.Add(canBuild);
+            if (!canBuild)
             {
                 index--;
             }
@@ -667,86 +667,86 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
             this.buildPosList.Add(this.StartPos);
             return;
         }
-        Vector3Int vector3Int = DirToolKit.RotateVector3Int(this.buildFurniture.buildSnapSize, this.Dir);
-        int num = 64;
-        int num2 = 64;
-        if (vector3Int.x == 0)
+        Vector3Int snapStep = DirToolKit.RotateVector3Int(this.buildFurniture.buildSnapSize, this.Dir);
+        int maxStepsX = 64;
+        int maxStepsZ = 64;
+        if (snapStep.x == 0)
         {
-            num = 1;
-            vector3Int.x = 1;
+            maxStepsX = 1;
+            snapStep.x = 1;
         }
-        if (vector3Int.z == 0)
+        if (snapStep.z == 0)
         {
-            num2 = 1;
-            vector3Int.z = 1;
+            maxStepsZ = 1;
+            snapStep.z = 1;
         }
-        Vector3Int a = Vector3Int.Max(this.StartPos, this.DragPos);
-        Vector3Int a2 = Vector3Int.Min(this.StartPos, this.DragPos);
-        int num3 = System.Math.Sign(this.DragPos.x - this.StartPos.x);
-        int num4 = System.Math.Sign(this.DragPos.z - this.StartPos.z);
+        Vector3Int maxPos = Vector3Int.Max(this.StartPos, this.DragPos);
+        Vector3Int minPos = Vector3Int.Min(this.StartPos, this.DragPos);
+        int signX = System.Math.Sign(this.DragPos.x - this.StartPos.x);
+        int signZ = System.Math.Sign(this.DragPos.z - this.StartPos.z);
         // This is the signed drag distance measured in snap steps. A drag of 5 cells with a step
         // of 2 gives 2.5, which rounds up to 3 steps and adds the start, giving 4 spots along that
         // axis.
-        float num5 = (float)(a.x - a2.x) / (float)Mathf.Abs(vector3Int.x) * (float)num3;
-        float num6 = (float)(a.z - a2.z) / (float)Mathf.Abs(vector3Int.z) * (float)num4;
-        int num7 = 0;
-        int num8 = 0;
-        if (num5 > 0f)
+        float stepsX = (float)(maxPos.x - minPos.x) / (float)Mathf.Abs(snapStep.x) * (float)signX;
+        float stepsZ = (float)(maxPos.z - minPos.z) / (float)Mathf.Abs(snapStep.z) * (float)signZ;
+        int countX = 0;
+        int countZ = 0;
+        if (stepsX > 0f)
         {
-            num7 = Mathf.Clamp(Mathf.CeilToInt(num5), 1, num);
+            countX = Mathf.Clamp(Mathf.CeilToInt(stepsX), 1, maxStepsX);
         }
-        else if (num5 < 0f)
+        else if (stepsX < 0f)
         {
-            num7 = Mathf.Clamp(Mathf.FloorToInt(num5), -num, -1);
+            countX = Mathf.Clamp(Mathf.FloorToInt(stepsX), -maxStepsX, -1);
         }
-        if (num6 > 0f)
+        if (stepsZ > 0f)
         {
-            num8 = Mathf.Clamp(Mathf.CeilToInt(num6), 1, num2);
+            countZ = Mathf.Clamp(Mathf.CeilToInt(stepsZ), 1, maxStepsZ);
         }
-        else if (num6 < 0f)
+        else if (stepsZ < 0f)
         {
-            num8 = Mathf.Clamp(Mathf.FloorToInt(num6), -num2, -1);
+            countZ = Mathf.Clamp(Mathf.FloorToInt(stepsZ), -maxStepsZ, -1);
         }
-        if (num3 == 0)
+        if (signX == 0)
         {
-            num3 = 1;
+            signX = 1;
         }
-        if (num4 == 0)
+        if (signZ == 0)
         {
-            num4 = 1;
+            signZ = 1;
         }
         // Adding the sign makes the loop bound exclusive and includes the start spot. The loops
         // run with != and step by the sign, so they go the same way in either direction.
-        int num9 = num7 + num3;
-        int num10 = num8 + num4;
-        int num11 = 0;
-        while (num11 != num9)
+        int endX = countX + signX;
+        int endZ = countZ + signZ;
+        int xStep = 0;
+        while (xStep != endX)
         {
-            int num12 = 0;
-            while (num12 != num10)
+            int zStep = 0;
+            while (zStep != endZ)
             {
-                Vector3Int vector3Int2 = this.StartPos + new Vector3Int(num11 * Mathf.Abs(vector3Int.x), 0, num12 * Mathf.Abs(vector3Int.z));
-                this.buildPosList.Add(vector3Int2);
-                num12 += num4;
+                Vector3Int buildPos = this.StartPos + new Vector3Int(xStep * Mathf.Abs(snapStep.x), 0, zStep * Mathf.Abs(snapStep.z));
+                this.buildPosList.Add(buildPos);
+                zStep += signZ;
             }
-            num11 += num3;
+            xStep += signX;
         }
     }
 
     private void CalculateDragBound()
     {
-        Vector3Int vector3Int = this.DragPos - this.StartPos;
-        int num = vector3Int.x;
-        int num2 = vector3Int.y;
-        int num3 = vector3Int.z;
-        Vector3Int vector3Int2 = Vector3Int.zero;
+        Vector3Int dragDelta = this.DragPos - this.StartPos;
+        int dx = dragDelta.x;
+        int dy = dragDelta.y;
+        int dz = dragDelta.z;
+        Vector3Int startShift = Vector3Int.zero;
         // When the drag runs toward negative coordinates, the start cell is shifted by one so that
         // the bounds still include it.
-        vector3Int2.x = ((num < 0) ? 1 : 0);
-        vector3Int2.y = ((num2 < 0) ? 1 : 0);
-        vector3Int2.z = ((num3 < 0) ? 1 : 0);
-        this.DragPlace.bounds.max = Vector3Int.Max(this.StartPos + vector3Int2, this.DragPos);
-        this.DragPlace.bounds.min = Vector3Int.Min(this.StartPos + vector3Int2, this.DragPos);
+        startShift.x = ((dx < 0) ? 1 : 0);
+        startShift.y = ((dy < 0) ? 1 : 0);
+        startShift.z = ((dz < 0) ? 1 : 0);
+        this.DragPlace.bounds.max = Vector3Int.Max(this.StartPos + startShift, this.DragPos);
+        this.DragPlace.bounds.min = Vector3Int.Min(this.StartPos + startShift, this.DragPos);
         this.DragPlace.bounds.size = Vector3Int.Max(this.DragPlace.bounds.size, Vector3Int.one);
     }
 
@@ -807,17 +807,17 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
     {
         this.ClearData();
         this.buildFurniture.prefab.transform.ResetTRS();
-        MeshFilter[] componentsInChildren = this.buildFurniture.prefab.GetComponentsInChildren<MeshFilter>();
-        Renderer[] componentsInChildren2 = this.buildFurniture.prefab.GetComponentsInChildren<Renderer>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        MeshFilter[] meshFilters = this.buildFurniture.prefab.GetComponentsInChildren<MeshFilter>();
+        Renderer[] renderers = this.buildFurniture.prefab.GetComponentsInChildren<Renderer>();
+        for (int i = 0; i < meshFilters.Length; i++)
         {
-            if (componentsInChildren[i].gameObject.layer != 27)
+            if (meshFilters[i].gameObject.layer != 27)
             {
-                Mesh sharedMesh = componentsInChildren[i].sharedMesh;
+                Mesh sharedMesh = meshFilters[i].sharedMesh;
                 if (sharedMesh)
                 {
-                    Material sharedMaterial = componentsInChildren2[i].sharedMaterial;
-                    if (sharedMaterial && componentsInChildren2[i].enabled)
+                    Material sharedMaterial = renderers[i].sharedMaterial;
+                    if (sharedMaterial && renderers[i].enabled)
                     {
                         FurnitureDrawConfig furnitureDrawConfig = FurnitureDrawConfig.Pool.TakeOne();
                         furnitureDrawConfig.mesh = sharedMesh;
@@ -829,36 +829,36 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                         }
                         furnitureDrawConfig.mat.enableInstancing = true;
                         furnitureDrawConfig.mat.SetBuffer(CustomBufferId, this.dataBuffer);
-                        furnitureDrawConfig.localMatrix = componentsInChildren[i].transform.localToWorldMatrix;
+                        furnitureDrawConfig.localMatrix = meshFilters[i].transform.localToWorldMatrix;
                         this.furnitureDrawConfigs.Add(furnitureDrawConfig);
                     }
                 }
             }
         }
-        componentsInChildren = this.buildFurniture.GetBuildGUI().GetComponentsInChildren<MeshFilter>();
-        componentsInChildren2 = this.buildFurniture.GetBuildGUI().GetComponentsInChildren<Renderer>();
-        for (int j = 0; j < componentsInChildren.Length; j++)
+        meshFilters = this.buildFurniture.GetBuildGUI().GetComponentsInChildren<MeshFilter>();
+        renderers = this.buildFurniture.GetBuildGUI().GetComponentsInChildren<Renderer>();
+        for (int j = 0; j < meshFilters.Length; j++)
         {
-            if (componentsInChildren[j].gameObject.layer != 27)
+            if (meshFilters[j].gameObject.layer != 27)
             {
-                Mesh sharedMesh2 = componentsInChildren[j].sharedMesh;
-                if (sharedMesh2)
+                Mesh sharedMesh = meshFilters[j].sharedMesh;
+                if (sharedMesh)
                 {
-                    Material sharedMaterial2 = componentsInChildren2[j].sharedMaterial;
-                    if (sharedMaterial2 && componentsInChildren2[j].enabled)
+                    Material sharedMaterial = renderers[j].sharedMaterial;
+                    if (sharedMaterial && renderers[j].enabled)
                     {
-                        FurnitureDrawConfig furnitureDrawConfig2 = FurnitureDrawConfig.Pool.TakeOne();
-                        furnitureDrawConfig2.mesh = sharedMesh2;
-                        furnitureDrawConfig2.mat = new Material(sharedMaterial2);
-                        Shader target2;
-                        if (this.replaceShaderConfig.TryReplaceShader(furnitureDrawConfig2.mat.shader, out target2))
+                        FurnitureDrawConfig furnitureDrawConfig = FurnitureDrawConfig.Pool.TakeOne();
+                        furnitureDrawConfig.mesh = sharedMesh;
+                        furnitureDrawConfig.mat = new Material(sharedMaterial);
+                        Shader target;
+                        if (this.replaceShaderConfig.TryReplaceShader(furnitureDrawConfig.mat.shader, out target))
                         {
-                            furnitureDrawConfig2.mat.shader = target2;
+                            furnitureDrawConfig.mat.shader = target;
                         }
-                        furnitureDrawConfig2.mat.enableInstancing = true;
-                        furnitureDrawConfig2.mat.SetBuffer(CustomBufferId, this.dataBuffer);
-                        furnitureDrawConfig2.localMatrix = componentsInChildren[j].transform.localToWorldMatrix;
-                        this.furnitureDrawConfigs.Add(furnitureDrawConfig2);
+                        furnitureDrawConfig.mat.enableInstancing = true;
+                        furnitureDrawConfig.mat.SetBuffer(CustomBufferId, this.dataBuffer);
+                        furnitureDrawConfig.localMatrix = meshFilters[j].transform.localToWorldMatrix;
+                        this.furnitureDrawConfigs.Add(furnitureDrawConfig);
                     }
                 }
             }
@@ -882,7 +882,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
         }
         // The state buffer has one entry per spot and is shared by every material. It is filled
         // only on the first config pass: 0 for a valid spot and 1 for an invalid one.
-        bool flag = true;
+        bool isFirstConfig = true;
         foreach (FurnitureDrawConfig key in this.furnitureDrawConfigs)
         {
             List<Matrix4x4> list;
@@ -890,7 +890,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
             {
                 this.targetMatrix.Clear();
                 this.targetDataList.Clear();
-                int num = 0;
+                int spotIndex = 0;
                 if (this.buildPosList == null)
                 {
                     this.buildPosList = new List<Vector3Int>();
@@ -899,13 +899,13 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                 {
                     Matrix4x4 localToWorld = TiledMapTransfrom.localToWorld;
                     Matrix4x4 rhs = Matrix4x4.TRS(TiledMapTransfrom.GridPosToLocalPos(vector3Int), Quaternion.Euler(DirToolKit.FourDirAxis2Euler(this.Dir)), Vector3.one);
-                    if (flag)
+                    if (isFirstConfig)
                     {
-                        if (num < this.CheckList.Count)
+                        if (spotIndex < this.CheckList.Count)
                         {
-                            this.targetDataList.Add(new Vector4((float)(this.CheckList[num] ? 0 : 1), 0f, 0f, 0f));
+                            this.targetDataList.Add(new Vector4((float)(this.CheckList[spotIndex] ? 0 : 1), 0f, 0f, 0f));
                         }
-                        num++;
+                        spotIndex++;
                     }
                     this.targetMatrix.Add(localToWorld * rhs * key.localMatrix);
                 }
@@ -913,16 +913,16 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                 // New entries start at their targets, and extra entries are dropped from the end.
                 if (this.targetMatrix.Count > list.Count)
                 {
-                    int num2 = this.targetMatrix.Count - list.Count;
-                    for (int i = 0; i < num2; i++)
+                    int addCount = this.targetMatrix.Count - list.Count;
+                    for (int i = 0; i < addCount; i++)
                     {
                         list.Add(this.targetMatrix[i]);
                     }
                 }
                 if (this.targetMatrix.Count < list.Count)
                 {
-                    int num3 = list.Count - this.targetMatrix.Count;
-                    for (int j = 0; j < num3; j++)
+                    int removeCount = list.Count - this.targetMatrix.Count;
+                    for (int j = 0; j < removeCount; j++)
                     {
                         list.Remove(list[list.Count - 1]);
                     }
@@ -941,7 +941,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                 {
                     Graphics.DrawMeshInstanced(key.mesh, 0, key.mat, list, null, UnityEngine.Rendering.ShadowCastingMode.Off, false, 5);
                 }
-                flag = false;
+                isFirstConfig = false;
             }
         }
     }
@@ -952,12 +952,12 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
     public static Matrix4x4 Lerp(Matrix4x4 from, Matrix4x4 to, float Postime, float rotateTime)
     {
         Vector3 position = from.GetPosition();
-        Vector3 position2 = to.GetPosition();
+        Vector3 targetPosition = to.GetPosition();
         Quaternion rotation = from.rotation;
-        Quaternion rotation2 = to.rotation;
+        Quaternion targetRotation = to.rotation;
         Vector3 lossyScale = from.lossyScale;
-        Vector3 s = Vector3.Lerp(position, position2, Postime);
-        Quaternion q = Quaternion.Lerp(rotation, rotation2, rotateTime);
+        Vector3 s = Vector3.Lerp(position, targetPosition, Postime);
+        Quaternion q = Quaternion.Lerp(rotation, targetRotation, rotateTime);
         return Matrix4x4.TRS(s, q, lossyScale);
     }
 
