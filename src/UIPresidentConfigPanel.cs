@@ -182,19 +182,19 @@ public class UIPresidentConfigPanel : UIPanelBase
 		SetAttachment(0);
 		RefreshView();
 		List<Color> list = new List<Color>();
-		foreach (var item3 in currentAppearance.SkinColor)
+		foreach (var skinColorEntry in currentAppearance.SkinColor)
 		{
-			list.Add(item3.Item1);
+			list.Add(skinColorEntry.Item1);
 		}
 		skinColorSelecter.Init(Framework.I18nMgr.GetText("选择肤色"), list[0], list, SetSkinColor);
 		SetSkinColor(list[0]);
-		List<Color> list2 = new List<Color>();
-		foreach (var item4 in currentAppearance.hairColor)
+		List<Color> hairColors = new List<Color>();
+		foreach (var hairColorEntry in currentAppearance.hairColor)
 		{
-			list2.Add(item4.Item1);
+			hairColors.Add(hairColorEntry.Item1);
 		}
-		hairColorSelecter.Init(Framework.I18nMgr.GetText("选择头发颜色"), list2[0], list2, SetHairColor);
-		SetHairColor(list2[0]);
+		hairColorSelecter.Init(Framework.I18nMgr.GetText("选择头发颜色"), hairColors[0], hairColors, SetHairColor);
+		SetHairColor(hairColors[0]);
 
 
 		// Old toggles are unregistered before their objects are destroyed so the group does not
@@ -210,11 +210,11 @@ public class UIPresidentConfigPanel : UIPanelBase
 		hairStyleToggleGroupCtr.toggles.Clear();
 		for (int i = 0; i < currentAppearance.hair.Count; i++)
 		{
-			Toggle componentInChildren = UnityEngine.Object.Instantiate(hairStyleTogglePrefab, hairStyleToggleGroup.transform, false).GetComponent<Toggle>();
-			componentInChildren.gameObject.SetActive(true);
-			componentInChildren.group = hairStyleToggleGroup;
-			hairStyleToggleGroup.RegisterToggle(componentInChildren);
-			componentInChildren.transform.Find("icon").GetComponent<Image>().sprite = currentAppearance.hair[i].Item1.Icon;
+			Toggle hairStyleToggle = UnityEngine.Object.Instantiate(hairStyleTogglePrefab, hairStyleToggleGroup.transform, false).GetComponent<Toggle>();
+			hairStyleToggle.gameObject.SetActive(true);
+			hairStyleToggle.group = hairStyleToggleGroup;
+			hairStyleToggleGroup.RegisterToggle(hairStyleToggle);
+			hairStyleToggle.transform.Find("icon").GetComponent<Image>().sprite = currentAppearance.hair[i].Item1.Icon;
 		}
 		appearance = president.CharacterInfo.Appearance;
 		appearance.HairID = currentAppearance.hair[0].Item1.Id;
@@ -222,32 +222,32 @@ public class UIPresidentConfigPanel : UIPanelBase
 		hairStyleToggleGroupCtr.GetToggles();
 		if (suitToggleGroupCtr.toggles != null)
 		{
-			foreach (Toggle toggle2 in suitToggleGroupCtr.toggles)
+			foreach (Toggle toggle in suitToggleGroupCtr.toggles)
 			{
-				suitToggleGroup.UnregisterToggle(toggle2);
+				suitToggleGroup.UnregisterToggle(toggle);
 			}
 		}
 		CydaLin.Kit.DestoryAllChildImmediate(suitToggleGroup.transform);
 		suitToggleGroupCtr.toggles.Clear();
 		for (int j = 0; j < currentAppearance.suit.Count; j++)
 		{
-			Toggle componentInChildren2 = UnityEngine.Object.Instantiate(suitTogglePrefab, suitToggleGroup.transform, false).GetComponent<Toggle>();
+			Toggle suitToggle = UnityEngine.Object.Instantiate(suitTogglePrefab, suitToggleGroup.transform, false).GetComponent<Toggle>();
 			switch (Singleton<GameSettingManager>.Instance.GameSettings.GenericSettings.UI_Scale.RawValue)
 			{
 				case UIScale.Large:
-					componentInChildren2.rectTransform().sizeDelta = new Vector2(72, 72);
+					suitToggle.rectTransform().sizeDelta = new Vector2(72, 72);
 					break;
 				case UIScale.Middle:
-					componentInChildren2.rectTransform().sizeDelta = new Vector2(110, 110);
+					suitToggle.rectTransform().sizeDelta = new Vector2(110, 110);
 					break;
 				case UIScale.Small:
-					componentInChildren2.rectTransform().sizeDelta = new Vector2(210, 210);
+					suitToggle.rectTransform().sizeDelta = new Vector2(210, 210);
 					break;
 			}
-			componentInChildren2.gameObject.SetActive(true);
-			componentInChildren2.group = suitToggleGroup;
-			suitToggleGroup.RegisterToggle(componentInChildren2);
-			componentInChildren2.transform.Find("icon").GetComponent<Image>().sprite = currentAppearance.suit[j].Item1.Icon;
+			suitToggle.gameObject.SetActive(true);
+			suitToggle.group = suitToggleGroup;
+			suitToggleGroup.RegisterToggle(suitToggle);
+			suitToggle.transform.Find("icon").GetComponent<Image>().sprite = currentAppearance.suit[j].Item1.Icon;
 		}
 		// Pre-order suits are appended after the config suits, so suit toggle index N maps to
 		// config suit N while N is below the config count, and to the reward array after that (see
@@ -284,20 +284,20 @@ public class UIPresidentConfigPanel : UIPanelBase
 		suitToggleGroupCtr.GetToggles();
 		if (attachmentToggleGroupCtr.toggles != null)
 		{
-			foreach (Toggle toggle3 in attachmentToggleGroupCtr.toggles)
+			foreach (Toggle toggle in attachmentToggleGroupCtr.toggles)
 			{
-				attachmentToggleGroup.UnregisterToggle(toggle3);
+				attachmentToggleGroup.UnregisterToggle(toggle);
 			}
 		}
 		CydaLin.Kit.DestoryAllChildImmediate(attachmentToggleGroup.transform);
 		attachmentToggleGroupCtr.toggles.Clear();
 		for (int l = 0; l < currentAppearance.decorate1.Count; l++)
 		{
-			Toggle componentInChildren4 = UnityEngine.Object.Instantiate(attachmentTogglePrefab, attachmentToggleGroup.transform, false).GetComponent<Toggle>();
-			componentInChildren4.gameObject.SetActive(true);
-			componentInChildren4.group = attachmentToggleGroup;
-			attachmentToggleGroup.RegisterToggle(componentInChildren4);
-			componentInChildren4.transform.Find("icon").GetComponent<Image>().sprite = currentAppearance.decorate1[l].Item1.Icon;
+			Toggle attachmentToggle = UnityEngine.Object.Instantiate(attachmentTogglePrefab, attachmentToggleGroup.transform, false).GetComponent<Toggle>();
+			attachmentToggle.gameObject.SetActive(true);
+			attachmentToggle.group = attachmentToggleGroup;
+			attachmentToggleGroup.RegisterToggle(attachmentToggle);
+			attachmentToggle.transform.Find("icon").GetComponent<Image>().sprite = currentAppearance.decorate1[l].Item1.Icon;
 		}
 		attachmentToggleGroupCtr.GetToggles();
 		InitUI();
@@ -358,34 +358,34 @@ public class UIPresidentConfigPanel : UIPanelBase
 	/// </summary>
 	public void Random()
 	{
-		int num = UnityEngine.Random.Range(0, currentAppearance.hair.Count);
+		int hairIndex = UnityEngine.Random.Range(0, currentAppearance.hair.Count);
 		for (int i = 0; i < hairStyleToggleGroupCtr.toggles.Count; i++)
 		{
-			hairStyleToggleGroupCtr.toggles[i].isOn = i == num;
+			hairStyleToggleGroupCtr.toggles[i].isOn = i == hairIndex;
 		}
-		hairStyleToggleGroupCtr.OnSelect?.Invoke(num);
+		hairStyleToggleGroupCtr.OnSelect?.Invoke(hairIndex);
 		// The suit draw covers all toggles, reward suits included, unlike the hair draw, which
 		// uses the config count.
-		int num2 = UnityEngine.Random.Range(0, suitToggleGroupCtr.toggles.Count);
+		int suitIndex = UnityEngine.Random.Range(0, suitToggleGroupCtr.toggles.Count);
 		for (int j = 0; j < suitToggleGroupCtr.toggles.Count; j++)
 		{
-			suitToggleGroupCtr.toggles[j].isOn = j == num2;
+			suitToggleGroupCtr.toggles[j].isOn = j == suitIndex;
 		}
-		suitToggleGroupCtr.OnSelect?.Invoke(num2);
-		int num3 = UnityEngine.Random.Range(0, attachmentToggleGroupCtr.toggles.Count);
+		suitToggleGroupCtr.OnSelect?.Invoke(suitIndex);
+		int attachmentIndex = UnityEngine.Random.Range(0, attachmentToggleGroupCtr.toggles.Count);
 		for (int k = 0; k < attachmentToggleGroupCtr.toggles.Count; k++)
 		{
-			attachmentToggleGroupCtr.toggles[k].isOn = k == num3;
+			attachmentToggleGroupCtr.toggles[k].isOn = k == attachmentIndex;
 		}
-		attachmentToggleGroupCtr.OnSelect?.Invoke(num3);
+		attachmentToggleGroupCtr.OnSelect?.Invoke(attachmentIndex);
 		fat.value = UnityEngine.Random.Range(fat.minValue, fat.maxValue);
 		physique.value = UnityEngine.Random.Range(physique.minValue, physique.maxValue);
 		int index = UnityEngine.Random.Range(0, currentAppearance.hairColor.Count);
 		Color color = currentAppearance.hairColor[index].Item1;
 		hairColorSelecter.SetColor(color, true);
 		index = UnityEngine.Random.Range(0, currentAppearance.SkinColor.Count);
-		Color color2 = currentAppearance.SkinColor[index].Item1;
-		skinColorSelecter.SetColor(color2, true);
+		Color skinColor = currentAppearance.SkinColor[index].Item1;
+		skinColorSelecter.SetColor(skinColor, true);
 	}
 
 	public void NameRandom()
