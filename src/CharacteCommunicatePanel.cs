@@ -91,7 +91,7 @@ public class CharacteCommunicatePanel : SerializedMonoBehaviour
                 {
                     // Each answer button refreshes the panel when pressed, so that the new status
                     // is shown.
-                    var button = CommonButton.NewButton((CommonButton.CommonButtonConfig)item, RefreshData);
+                    var button = CommonButton.NewButton(item, RefreshData);
                     button.transform.SetParent(buttonRoot);
                     button.transform.localScale = Vector3.one;
                 }
