@@ -73,7 +73,7 @@ public class CharacterPreview : SerializedMonoBehaviour
             Vector2Int range = Selecter.part.GeoRange;
             // Packs range start, range end, bone and animation key into a single vector for the
             // shader.
-            Vector4 geoCfg = new Vector4((float)range.x, (float)range.y, (float)holdStyle.bone, (float)animationkey);
+            Vector4 geoCfg = new Vector4(range.x, range.y, (float)holdStyle.bone, animationkey);
             tempPart.ControlID = Selecter.Config.ControlID;
             tempPart.materialID = materialIDOverwride;
             tempPart.GeoCfg = geoCfg;
