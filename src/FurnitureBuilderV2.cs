@@ -373,7 +373,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
         // valid spots, the step is min(0.1, 0.25) = 0.1, so the spots appear at 0, 0.1, 0.2 and
         // 0.3 seconds. With 20 spots it is min(0.1, 0.05) = 0.05. When no spot is valid, validCount is 0,
         // the division gives infinity, and Min falls back to maxSingleBuildTime.
-        float buildStep = Mathf.Min(this.maxSingleBuildTime, this.maxTotalBuildTime / (float)validCount);
+        float buildStep = Mathf.Min(this.maxSingleBuildTime, this.maxTotalBuildTime / validCount);
         int scheduleIndex = 0;
         Furniture currentBuildFurniture = this.buildFurniture;
         int totalPrice = 0;
@@ -412,7 +412,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                     // validCount is captured by reference. The delayed task that reaches tempCount == validCount
                     // - 1, the last one scheduled, is the one that clears paused, so Update stays
                     // frozen until the stagger has finished.
-                    TaskRunner.Instance.RunDelayTask((float)tempCount * buildStep, true, delegate()
+                    TaskRunner.Instance.RunDelayTask(tempCount * buildStep, true, delegate()
                     {
                         if (tempCount == validCount - 1)
                         {
@@ -632,8 +632,8 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                 // The cost adds up along the row. With 1000 money and a price of 300, spots 1 to 3
                 // pass and spot 4 fails on a total of 1200. Any later spot also fails because the
                 // total keeps growing.
-                rowCost += (float)this.buildFurniture.GetBuyPrice;
-                if ((float)Module<SchoolModule>.Instance.money < rowCost)
+                rowCost += this.buildFurniture.GetBuyPrice;
+                if (Module<SchoolModule>.Instance.money < rowCost)
                 {
                     canBuild = false;
                     this.log.Clear();
@@ -687,8 +687,8 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
         // This is the signed drag distance measured in snap steps. A drag of 5 cells with a step
         // of 2 gives 2.5, which rounds up to 3 steps and adds the start, giving 4 spots along that
         // axis.
-        float stepsX = (float)(maxPos.x - minPos.x) / (float)Mathf.Abs(snapStep.x) * (float)signX;
-        float stepsZ = (float)(maxPos.z - minPos.z) / (float)Mathf.Abs(snapStep.z) * (float)signZ;
+        float stepsX = (float)(maxPos.x - minPos.x) / Mathf.Abs(snapStep.x) * signX;
+        float stepsZ = (float)(maxPos.z - minPos.z) / Mathf.Abs(snapStep.z) * signZ;
         int countX = 0;
         int countZ = 0;
         if (stepsX > 0f)
@@ -903,7 +903,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                     {
                         if (spotIndex < this.CheckList.Count)
                         {
-                            this.targetDataList.Add(new Vector4((float)(this.CheckList[spotIndex] ? 0 : 1), 0f, 0f, 0f));
+                            this.targetDataList.Add(new Vector4(this.CheckList[spotIndex] ? 0 : 1, 0f, 0f, 0f));
                         }
                         spotIndex++;
                     }
