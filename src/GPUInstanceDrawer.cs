@@ -411,12 +411,12 @@ public class GPUInstanceDrawer : SerializedMonoBehaviour
 		if (mesh)
 		{
 			// Argument buffer used by DrawMeshInstancedIndirect.
-			args[0] = (uint)mesh.GetIndexCount(0);
+			args[0] = mesh.GetIndexCount(0);
 			// This uses the clamped count, so the draw never asks for more instances than were
 			// uploaded.
 			args[1] = (uint)count;
-			args[2] = (uint)mesh.GetIndexStart(0);
-			args[3] = (uint)mesh.GetBaseVertex(0);
+			args[2] = mesh.GetIndexStart(0);
+			args[3] = mesh.GetBaseVertex(0);
 		}
 		else
 		{
