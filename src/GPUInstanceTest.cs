@@ -46,10 +46,10 @@ public class GPUInstanceTest : MonoBehaviour
 		{
 			// Argument buffer used by DrawMeshInstancedIndirect.
 
-			args[0] = (uint)mash.GetIndexCount(0);
+			args[0] = mash.GetIndexCount(0);
 			args[1] = (uint)instanceCount;
-			args[2] = (uint)mash.GetIndexStart(0);
-			args[3] = (uint)mash.GetBaseVertex(0);
+			args[2] = mash.GetIndexStart(0);
+			args[3] = mash.GetBaseVertex(0);
 		}
 
 
