@@ -26,7 +26,7 @@ public class GradeExamPerformanceBlock : Zennerix.CommonUI.CommonUIElement
       passCount.color = assessColor.Item2;
     
       // Example: 7 of 9 passed shows "7/9(78%）", rounded to a whole percent.
-      passCount.text =  Result.PassedCount.ToString() +"/"+ Result.TotalCount.ToString() +"("+((float)Result.PassedCount/(float)Result.TotalCount*100f).ToString("0") +"%）";
+      passCount.text =  Result.PassedCount.ToString() +"/"+ Result.TotalCount.ToString() +"("+((float)Result.PassedCount/Result.TotalCount*100f).ToString("0") +"%）";
     }
    
   }
