@@ -213,7 +213,7 @@ public class LiveUserBalloon : BalloonBaseComponent, IEventListener
         var viewportPoint = new Vector2(Screen.width / 2f, Screen.height / 2f);
 
         // 屏幕目标点
-        var tagetviewportPoint = (Vector2)RectTransformUtility.WorldToScreenPoint(Module<CameraModule>.Instance.MainControl.Camera, worldPos);
+        var tagetviewportPoint = RectTransformUtility.WorldToScreenPoint(Module<CameraModule>.Instance.MainControl.Camera, worldPos);
 
         // 判断目标点方向，是否在摄像机前面
         var plane = new Plane(Module<CameraModule>.Instance.MainControl.Camera.transform.forward, Module<CameraModule>.Instance.MainControl.Camera.transform.position);
