@@ -198,7 +198,7 @@ public class MapCollider : MonoBehaviour
         simpleAgents.Add(selectable);
         // ChangeBounds is used so adding an agent that is already present moves its box instead of
         // duplicating it.
-        dataOctree.ChangeBounds((I_SelectableOctreeAgent)selectable, bound);
+        dataOctree.ChangeBounds(selectable, bound);
     }
 
     public void RemoveSimple(I_Selecteable selectable)
@@ -206,7 +206,7 @@ public class MapCollider : MonoBehaviour
         if (simpleAgents.Remove(selectable))
         {
             // Only removes from the octree what this set tracked, so removing twice is harmless.
-            dataOctree.Remove((I_SelectableOctreeAgent)selectable, false);
+            dataOctree.Remove(selectable, false);
         }
     }
 
@@ -232,7 +232,7 @@ public class MapCollider : MonoBehaviour
         {
             compoundAgents.Remove(selectable);
             // true removes every box the object owns, not just one.
-            dataOctree.Remove((I_SelectableOctreeAgent)selectable, true);
+            dataOctree.Remove(selectable, true);
         }
     }
 
