@@ -112,7 +112,7 @@ public class NodeContainer : CommonGraphBlock, IPointerEnterHandler, IPointerExi
             currentNode.OnDragCall = OnElementDrag;
             currentNode.OnEndDragCall = OnElementEndDrag;
         }
-        var canHaveChild = (node.organization as Organization).CanHaveChild();
+        var canHaveChild = node.organization.CanHaveChild();
         if (canHaveChild)
         {
             //隐藏子容器
