@@ -614,7 +614,7 @@ public class OrganizationBuilder : AreaBuilder
 		if (immediate)
 		{
 			selectBox.localPosition = targetPos;
-			selectBox.localScale = (Vector3)size;
+			selectBox.localScale = size;
 		}
 		else
 		{
