@@ -134,11 +134,11 @@ public class OrganizationEnvironmentWidget : ProjectSchoolNs.UINs.DataUIBase<Pro
 		ProjectSchoolNs.WorldNs.FacilityNs.BrightnessNeeded brightnessNeeded = mapFacility?.OperatingConditionsInstance?.FirstT<ProjectSchoolNs.WorldNs.FacilityNs.BrightnessNeeded>();
 		if (brightnessNeeded != null)
 		{
-			((UnityEngine.Component)Light).gameObject.SetActive(true);
+			Light.gameObject.SetActive(true);
 			ProjectSchoolNs.UINs.LevelSliderData<int> levelSliderData = brightnessNeeded.GetLevelSliderData();
-			((UnityEngine.UI.Graphic)Light).color = levelSliderData.CurrentItemData.BgColor;
-			((UnityEngine.UI.Graphic)LightCounter).color = levelSliderData.CurrentItemData.ContentColor;
-			((TMPro.TMP_Text)LightCounter).text = (mapFacility.Brightness * 100.0).ToString("0");
+			Light.color = levelSliderData.CurrentItemData.BgColor;
+			LightCounter.color = levelSliderData.CurrentItemData.ContentColor;
+			LightCounter.text = (mapFacility.Brightness * 100.0).ToString("0");
 		}
 		else
 		{
@@ -148,38 +148,38 @@ public class OrganizationEnvironmentWidget : ProjectSchoolNs.UINs.DataUIBase<Pro
 			{
 				return;
 			}
-			((UnityEngine.Component)Light).gameObject.SetActive(false);
+			Light.gameObject.SetActive(false);
 		}
 		CommonMiscTable.EnvironmentModuleElement temperatrueConfig = CommonMiscTable.GetTemperatrueConfig(mapFacility.Temperature);
-		((UnityEngine.UI.Graphic)Temperatrue).color = temperatrueConfig.backgroundColor;
-		((UnityEngine.UI.Graphic)TemperatrueCounter).color = temperatrueConfig.textColor;
-		((TMPro.TMP_Text)TemperatrueCounter).text = mapFacility.Temperature.ToString("0") + "<size=14>℃</size>";
+		Temperatrue.color = temperatrueConfig.backgroundColor;
+		TemperatrueCounter.color = temperatrueConfig.textColor;
+		TemperatrueCounter.text = mapFacility.Temperature.ToString("0") + "<size=14>℃</size>";
 		CommonMiscTable.EnvironmentModuleElement noiseConfig = CommonMiscTable.GetNoiseConfig(mapFacility.Noisiness);
-		((UnityEngine.UI.Graphic)Noise).color = noiseConfig.backgroundColor;
-		((UnityEngine.UI.Graphic)NoiseCounter).color = noiseConfig.textColor;
-		((TMPro.TMP_Text)NoiseCounter).text = (mapFacility.Noisiness * 100f).ToString("0");
+		Noise.color = noiseConfig.backgroundColor;
+		NoiseCounter.color = noiseConfig.textColor;
+		NoiseCounter.text = (mapFacility.Noisiness * 100f).ToString("0");
 		BeautifulNeeded beautifulNeeded = mapFacility?.OperatingConditionsInstance?.FirstT<BeautifulNeeded>();
 		if (beautifulNeeded != null)
 		{
-			((UnityEngine.Component)Beauty).gameObject.SetActive(true);
+			Beauty.gameObject.SetActive(true);
 			ProjectSchoolNs.UINs.LevelSliderData<int> beautySliderData = beautifulNeeded.GetLevelSliderData();
-			((UnityEngine.UI.Graphic)Beauty).color = beautySliderData.CurrentItemData.BgColor;
-			((UnityEngine.UI.Graphic)BeautyCounter).color = beautySliderData.CurrentItemData.ContentColor;
-			((TMPro.TMP_Text)BeautyCounter).text = mapFacility.Beautiful.ToString("0");
+			Beauty.color = beautySliderData.CurrentItemData.BgColor;
+			BeautyCounter.color = beautySliderData.CurrentItemData.ContentColor;
+			BeautyCounter.text = mapFacility.Beautiful.ToString("0");
 		}
 		else
 		{
-			((UnityEngine.Component)Beauty).gameObject.SetActive(false);
+			Beauty.gameObject.SetActive(false);
 		}
 		CommonMiscTable.EnvironmentModuleElement cleanConfig = CommonMiscTable.GetCleanConfig(mapFacility.Cleanliness);
-		((UnityEngine.UI.Graphic)Clean).color = cleanConfig.backgroundColor;
-		((UnityEngine.UI.Graphic)CleanCounter).color = cleanConfig.textColor;
-		((TMPro.TMP_Text)CleanCounter).text = (mapFacility.Cleanliness * 100f).ToString("0");
+		Clean.color = cleanConfig.backgroundColor;
+		CleanCounter.color = cleanConfig.textColor;
+		CleanCounter.text = (mapFacility.Cleanliness * 100f).ToString("0");
 		int activeCellCount = 0;
-		int childCount = ((UnityEngine.Component)GridLayoutGroup).transform.childCount;
+		int childCount = GridLayoutGroup.transform.childCount;
 		for (int i = 0; i < childCount; i++)
 		{
-			if (((UnityEngine.Component)((UnityEngine.Component)GridLayoutGroup).transform.GetChild(i)).gameObject.activeSelf)
+			if (GridLayoutGroup.transform.GetChild(i).gameObject.activeSelf)
 			{
 				activeCellCount++;
 			}
@@ -199,11 +199,11 @@ public class OrganizationEnvironmentWidget : ProjectSchoolNs.UINs.DataUIBase<Pro
 		{
 			fullNames.Add($"Organization.State.{data.Id}.{0}.Env.Brightness");
 			fullNames.Add($"Organization.State.{data.Id}.{0}.Env.Beautiful");
-			if ((bool)Clean && ((UnityEngine.Component)Clean).gameObject.activeSelf)
+			if ((bool)Clean && Clean.gameObject.activeSelf)
 			{
 				fullNames.Add($"Organization.State.{data.Id}.{0}.Env.Cleaness");
 			}
-			if ((bool)Temperatrue && ((UnityEngine.Component)Temperatrue).gameObject.activeSelf)
+			if ((bool)Temperatrue && Temperatrue.gameObject.activeSelf)
 			{
 				fullNames.Add($"Organization.State.{data.Id}.{0}.Env.Temperature.Hot");
 				fullNames.Add($"Organization.State.{data.Id}.{0}.Env.Temperature.Cold");
@@ -220,24 +220,24 @@ public class OrganizationEnvironmentWidget : ProjectSchoolNs.UINs.DataUIBase<Pro
 		// Recomputes the building's environment values before they are read below.
 		builidng.RefreshEnvironment();
 		CommonMiscTable.EnvironmentModuleElement lightConfig = CommonMiscTable.GetLightConfig(builidng.Brightness);
-		((UnityEngine.UI.Graphic)Light).color = lightConfig.backgroundColor;
-		((UnityEngine.UI.Graphic)LightCounter).color = lightConfig.textColor;
-		((TMPro.TMP_Text)LightCounter).text = (builidng.Brightness * 100f).ToString("0");
+		Light.color = lightConfig.backgroundColor;
+		LightCounter.color = lightConfig.textColor;
+		LightCounter.text = (builidng.Brightness * 100f).ToString("0");
 		CommonMiscTable.EnvironmentModuleElement temperatrueConfig = CommonMiscTable.GetTemperatrueConfig(builidng.Temperature);
-		((UnityEngine.UI.Graphic)Temperatrue).color = temperatrueConfig.backgroundColor;
-		((UnityEngine.UI.Graphic)TemperatrueCounter).color = temperatrueConfig.textColor;
-		((TMPro.TMP_Text)TemperatrueCounter).text = builidng.Temperature.ToString("0") + "<size=14>℃</size>";
+		Temperatrue.color = temperatrueConfig.backgroundColor;
+		TemperatrueCounter.color = temperatrueConfig.textColor;
+		TemperatrueCounter.text = builidng.Temperature.ToString("0") + "<size=14>℃</size>";
 		CommonMiscTable.EnvironmentModuleElement noiseConfig = CommonMiscTable.GetNoiseConfig(builidng.Noisiness);
-		((UnityEngine.UI.Graphic)Noise).color = noiseConfig.backgroundColor;
-		((UnityEngine.UI.Graphic)NoiseCounter).color = noiseConfig.textColor;
-		((TMPro.TMP_Text)NoiseCounter).text = (builidng.Noisiness * 100f).ToString("0");
+		Noise.color = noiseConfig.backgroundColor;
+		NoiseCounter.color = noiseConfig.textColor;
+		NoiseCounter.text = (builidng.Noisiness * 100f).ToString("0");
 		CommonMiscTable.EnvironmentModuleElement cleanConfig = CommonMiscTable.GetCleanConfig(builidng.Cleanliness);
-		((UnityEngine.UI.Graphic)Clean).color = cleanConfig.backgroundColor;
-		((UnityEngine.UI.Graphic)CleanCounter).color = cleanConfig.textColor;
-		((TMPro.TMP_Text)CleanCounter).text = (builidng.Cleanliness * 100f).ToString("0");
+		Clean.color = cleanConfig.backgroundColor;
+		CleanCounter.color = cleanConfig.textColor;
+		CleanCounter.text = (builidng.Cleanliness * 100f).ToString("0");
 		CommonMiscTable.EnvironmentModuleElement beautifulConfig = CommonMiscTable.GetBeautifulConfig(builidng.Beautiful);
-		((UnityEngine.UI.Graphic)Beauty).color = beautifulConfig.backgroundColor;
-		((UnityEngine.UI.Graphic)BeautyCounter).color = beautifulConfig.textColor;
-		((TMPro.TMP_Text)BeautyCounter).text = builidng.Beautiful.ToString("0");
+		Beauty.color = beautifulConfig.backgroundColor;
+		BeautyCounter.color = beautifulConfig.textColor;
+		BeautyCounter.text = builidng.Beautiful.ToString("0");
 	}
 }
