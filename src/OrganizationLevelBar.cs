@@ -57,7 +57,7 @@ public class OrganizationLevelBar : UnityEngine.MonoBehaviour, I_Tipsable, Unity
 		// DestoryTipsData destroys it.
 		UIOrganizationScoreTips uIDataInstanceComponment = Zennerix.ObjectTable.GetUIDataInstanceComponment<UIOrganizationScoreTips>("", ProjectSchoolNs.UINs.UILayer.MiddleUI, base.transform);
 		uIDataInstanceComponment.SetData(org, type);
-		return ((UnityEngine.Component)uIDataInstanceComponment).gameObject;
+		return uIDataInstanceComponment.gameObject;
 	}
 
 	public void DestoryTipsData(UnityEngine.GameObject obj)
