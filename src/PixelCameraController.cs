@@ -302,7 +302,7 @@ public class PixelCameraController : MonoBehaviour, IMainCameraControl, IEventSe
             var mousePosition = Module<InputModule>.Instance.MousePosition;
             // The mouse position is mirrored on both axes before the ray cast, so the drag moves
             // the view opposite to the pointer.
-            Vector3 temppos = new Vector3(Screen.width - (float)mousePosition.x, Screen.height - (float)mousePosition.y, 0);
+            Vector3 temppos = new Vector3(Screen.width - mousePosition.x, Screen.height - mousePosition.y, 0);
             cameraRay = DragAgent.ScreenPointToRay(GetRealScreenPos(temppos));
             // Remembers the offset between the camera centre and the ground point under the
             // cursor, so later drag frames keep that point under the mouse.
@@ -327,7 +327,7 @@ public class PixelCameraController : MonoBehaviour, IMainCameraControl, IEventSe
         if (isDraging)
         {
             var mousePosition = Module<InputModule>.Instance.MousePosition;
-            Vector3 temppos = new Vector3(Screen.width - (float)mousePosition.x, Screen.height - (float)mousePosition.y, 0);
+            Vector3 temppos = new Vector3(Screen.width - mousePosition.x, Screen.height - mousePosition.y, 0);
             cameraRay = DragAgent.ScreenPointToRay(GetRealScreenPos(temppos));
             // Ray hit on the ground plane y = 0 plus the stored offset gives the new centre.
             transform.position = cameraRay.origin + (cameraRay.direction * CydaLin.Kit.RayIntersectPlane(cameraRay.origin, cameraRay.direction, Vector3.zero, Vector3.up)) + CameraOffset;
