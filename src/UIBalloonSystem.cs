@@ -61,8 +61,7 @@ public class UIBalloonSystem : Module<UIBalloonSystem>, IUpdatable
         }
 
         var bubble =
-            GameObject.Instantiate(ObjectTable.GetUIData(balloonParameter.Key), parent, false) as
-                GameObject;
+            GameObject.Instantiate(ObjectTable.GetUIData(balloonParameter.Key), parent, false);
         var bubbleComponent = bubble.GetComponent<BalloonBaseComponent>();
         bubbleComponent.SetData(balloonParameter);
         // The scale is reset after SetData, so a prefab scale other than one is not kept.
