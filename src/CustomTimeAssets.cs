@@ -21,9 +21,7 @@ public class CustomTimeAssets : TimelineAsset
     public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
     {
 
-        Playable Playable = base.CreatePlayable(graph, go);
-
-        return Playable;
+        return base.CreatePlayable(graph, go);
     }
 
     /// <summary>
