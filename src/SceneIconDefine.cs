@@ -184,8 +184,7 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
         }
         
         // Keep time -1 makes the bar stay shown until hidden.
-        var group = Create(Guid.Empty, subConfig, -1, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
-        return group;
+        return Create(Guid.Empty, subConfig, -1, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
     }
 
     
@@ -275,9 +274,7 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
         
         // This dictionary indexer throws if iconName is not in the table, unlike
         // SubElementConfig.Create, which logs and returns an empty config.
-        var group = Create((iconLocation == IconLocation.Middle && !string.IsNullOrEmpty(iconName)) ? globalTable.SceneIconElementNameDic[iconName].guid : Guid.Empty, subConfig, -1, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
-
-        return group;
+        return Create((iconLocation == IconLocation.Middle && !string.IsNullOrEmpty(iconName)) ? globalTable.SceneIconElementNameDic[iconName].guid : Guid.Empty, subConfig, -1, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
     }
     
     public static SceneIconElementGroup UpdateProgress(SceneIconElementGroup curGroup, string iconName, float progress, string progressIconName = "CircleProgress", Func<float, Color> getColorByProgress = null, IconLocation iconLocation = IconLocation.Left)
@@ -345,10 +342,7 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
             subConfig = new SubElementConfig[0];
         }
 
-        var config = Create(Guid.Empty, subConfig, keeptime, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
-
-
-        return config;
+        return Create(Guid.Empty, subConfig, keeptime, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
     }
 
     public static void UpdateIconCount(SceneIconElementGroup group, string iconName, int Count, Func<float, Color> getColor = null, bool showSign = true)
@@ -405,10 +399,8 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
                     configList.Add(SubElementConfig.Create(loca.Substring(i - 1, 1), iconColor));
             }
 
-            var config = Create(Guid.Empty, configList.ToArray(), keeptime, Guid.Empty, audioOverWride, string.Empty,
+            return Create(Guid.Empty, configList.ToArray(), keeptime, Guid.Empty, audioOverWride, string.Empty,
                 target, transformOffset, inltAndShow);
-
-            return config;
         }
     }
 
@@ -432,9 +424,7 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
                 configList.Add(SubElementConfig.Create(loca.Substring(i - 1, 1), iconColor));
         }
 
-        var config = Create(Guid.Empty, configList.ToArray(), keeptime, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
-
-        return config;
+        return Create(Guid.Empty, configList.ToArray(), keeptime, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
     }
 
     
@@ -443,10 +433,7 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
         var subConfig = new SubElementConfig[1];
         subConfig[0] = SubElementConfig.Create(iconName, Color.white);
 
-        var config = Create(Guid.Empty, subConfig, keeptime, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
-
-
-        return config;
+        return Create(Guid.Empty, subConfig, keeptime, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
     }
     
     public static SceneIconElementGroup CreateSingleIconAndBG(string bg, string icon, I_FollowableTarget target = null, string audioOverWride = null, Vector3 transformOffset = default, float keeptime = 1, bool inltAndShow = true, Color colorOverwride = default)
@@ -459,10 +446,7 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
         var subConfig = new SubElementConfig[1];
         subConfig[0] = SubElementConfig.Create(icon, colorOverwride);
 
-        var config = Create(globalTable.SceneIconElementNameDic[bg].guid, subConfig, keeptime, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
-        
-        
-        return config;
+        return Create(globalTable.SceneIconElementNameDic[bg].guid, subConfig, keeptime, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
     }
     
     public static SceneIconElementGroup CreateSingleIcon(Guid iconguid, I_FollowableTarget target = null, string audioOverWride = null, Vector3 transformOffset = default, float keeptime = 1,  bool inltAndShow = true)
@@ -470,10 +454,7 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
         var subConfig = new SubElementConfig[1];
         subConfig[0] = SubElementConfig.Create(iconguid, Color.white);
 
-        var config = Create(Guid.Empty, subConfig, keeptime, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
-
-
-        return config;
+        return Create(Guid.Empty, subConfig, keeptime, Guid.Empty, audioOverWride, string.Empty, target, transformOffset, inltAndShow);
     }
     
     /// <summary>
