@@ -811,7 +811,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
         Renderer[] renderers = this.buildFurniture.prefab.GetComponentsInChildren<Renderer>();
         for (int i = 0; i < meshFilters.Length; i++)
         {
-            if (meshFilters[i].gameObject.layer != 27)
+            if (meshFilters[i].gameObject.layer != FurnitureDrawUtility.hideDuringBuilding)
             {
                 Mesh sharedMesh = meshFilters[i].sharedMesh;
                 if (sharedMesh)
@@ -839,7 +839,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
         renderers = this.buildFurniture.GetBuildGUI().GetComponentsInChildren<Renderer>();
         for (int j = 0; j < meshFilters.Length; j++)
         {
-            if (meshFilters[j].gameObject.layer != 27)
+            if (meshFilters[j].gameObject.layer != FurnitureDrawUtility.hideDuringBuilding)
             {
                 Mesh sharedMesh = meshFilters[j].sharedMesh;
                 if (sharedMesh)
