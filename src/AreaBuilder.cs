@@ -314,7 +314,7 @@ public abstract class AreaBuilder : BaseBuilder, IBuilderPlaceObject
         var boxPosition = (Vector3)intBound.pos;
         // Cell heights are scaled to world units: 2.5 per level for position and 1.5 for the box
         // height.
-        boxPosition.y *= 2.5f;
+        boxPosition.y *= TiledMapTransfrom.FloorHeight;
         boxSize.y *= 1.5f;
         selectBox.transform.localPosition = boxPosition + new Vector3(-0.5f, 0f, -0.5f);
         selectBox.transform.localScale = boxSize;
