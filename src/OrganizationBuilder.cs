@@ -605,7 +605,7 @@ public class OrganizationBuilder : AreaBuilder
 
 		// The vertical position and height are scaled up, so one grid level maps to 2.5 units of
 		// height and the box is 1.5 times taller than its cell count.
-		pos.y *= 2.5f;
+		pos.y *= TiledMapTransfrom.FloorHeight;
 
 		size.y *= 1.5f;
 
