@@ -592,7 +592,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
         this.CheckList = new List<bool>();
         int index = 0;
         float rowCost = 0f;
-        foreach (Vector3Int vector3Int in this.buildPosList)
+        foreach (Vector3Int buildPos in this.buildPosList)
         {
             // index counts only the valid spots so far, including this one, because it is stepped
             // back on failure. The facility limit check uses it to count the whole row against the
@@ -626,7 +626,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
             {
                 list.Add(CheckSchoolBoundary.Instance);
             }
-            bool canBuild = this.buildFurniture.BuildConditionV2.CheckStateFromMapData(vector3Int, this.Dir, this.log, list, null, this.IgnoreFloor);
+            bool canBuild = this.buildFurniture.BuildConditionV2.CheckStateFromMapData(buildPos, this.Dir, this.log, list, null, this.IgnoreFloor);
             if (canBuild && this.CareMoney)
             {
                 // The cost adds up along the row. With 1000 money and a price of 300, spots 1 to 3
@@ -895,10 +895,10 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                 {
                     this.buildPosList = new List<Vector3Int>();
                 }
-                foreach (Vector3Int vector3Int in this.buildPosList)
+                foreach (Vector3Int buildPos in this.buildPosList)
                 {
                     Matrix4x4 localToWorld = TiledMapTransfrom.localToWorld;
-                    Matrix4x4 rhs = Matrix4x4.TRS(TiledMapTransfrom.GridPosToLocalPos(vector3Int), Quaternion.Euler(DirToolKit.FourDirAxis2Euler(this.Dir)), Vector3.one);
+                    Matrix4x4 rhs = Matrix4x4.TRS(TiledMapTransfrom.GridPosToLocalPos(buildPos), Quaternion.Euler(DirToolKit.FourDirAxis2Euler(this.Dir)), Vector3.one);
                     if (isFirstConfig)
                     {
                         if (spotIndex < this.CheckList.Count)
