@@ -181,13 +181,13 @@ public class UIPresidentConfigPanel : UIPanelBase
 		// current sex.
 		SetAttachment(0);
 		RefreshView();
-		List<Color> list = new List<Color>();
+		List<Color> skinColors = new List<Color>();
 		foreach (var skinColorEntry in currentAppearance.SkinColor)
 		{
-			list.Add(skinColorEntry.Item1);
+			skinColors.Add(skinColorEntry.Item1);
 		}
-		skinColorSelecter.Init(Framework.I18nMgr.GetText("选择肤色"), list[0], list, SetSkinColor);
-		SetSkinColor(list[0]);
+		skinColorSelecter.Init(Framework.I18nMgr.GetText("选择肤色"), skinColors[0], skinColors, SetSkinColor);
+		SetSkinColor(skinColors[0]);
 		List<Color> hairColors = new List<Color>();
 		foreach (var hairColorEntry in currentAppearance.hairColor)
 		{
