@@ -519,8 +519,8 @@ public class OrganizationBuilder : AreaBuilder
 				// One smoke puff is spawned per five cells, with integer division. For example, 14
 				// cells give 2 puffs, and rooms under 5 cells give none. Positions are random
 				// cells and may repeat.
-				int num = room.Occupy.Count / 5;
-				for (int i = 0; i < num; i++)
+				int smokeCount = room.Occupy.Count / 5;
+				for (int i = 0; i < smokeCount; i++)
 				{
 					GlobalToolsModule.mapObjectDeleter.pool.Spawn("Smoke").transform.position = TiledMapTransfrom.GridPosToworldPos(room.Occupy[UnityEngine.Random.Range(0, room.Occupy.Count)]);
 				}
@@ -605,7 +605,7 @@ public class OrganizationBuilder : AreaBuilder
 
 		// The vertical position and height are scaled up, so one grid level maps to 2.5 units of
 		// height and the box is 1.5 times taller than its cell count.
-		pos.y *= 2.5f;
+		pos.y *= TiledMapTransfrom.FloorHeight;
 
 		size.y *= 1.5f;
 
@@ -614,7 +614,7 @@ public class OrganizationBuilder : AreaBuilder
 		if (immediate)
 		{
 			selectBox.localPosition = targetPos;
-			selectBox.localScale = (Vector3)size;
+			selectBox.localScale = size;
 		}
 		else
 		{
