@@ -32,8 +32,7 @@ namespace ProjectSchoolNs.FocusNs
 
         public static FocusActiveNotify GetOrAdd(Transform transform)
         {
-            var c = transform.GetOrAddComponent<FocusActiveNotify>();
-            return c;
+            return transform.GetOrAddComponent<FocusActiveNotify>();
         }
     }
 }
