@@ -193,9 +193,7 @@ namespace ProjectSchoolNs.UINs
         {
             if (GenericData.Staff == null)
             {
-                GameObject tips;
-                tips = TipsUtility.GetTextTips(Framework.I18nMgr.GetText("未分配"));
-                return tips;
+                return TipsUtility.GetTextTips(Framework.I18nMgr.GetText("未分配"));
             }
             else
             {
