@@ -155,8 +155,7 @@ public abstract class GraphUIBase<TGraphProvider, TGraphElementUI> : DataUIBase<
 
         TGraphElementUI CreateMethod()
         {
-            var instance = GameObject.Instantiate(arg, content).GetComponent<TGraphElementUI>();
-            return instance;
+            return GameObject.Instantiate(arg, content).GetComponent<TGraphElementUI>();
         }
 
         void recycle(TGraphElementUI graphElementUI)
