@@ -61,8 +61,7 @@ namespace ProjectSchoolNs.UINs.InputNs
         {
             var bindingIndex = inputAction.GetBindingIndex(KeyboardMouse);
             var binding = inputAction.bindings[bindingIndex];
-            var path = string.IsNullOrEmpty(binding.overridePath) ? binding.path : binding.overridePath;
-            return path;
+            return string.IsNullOrEmpty(binding.overridePath) ? binding.path : binding.overridePath;
         }
 
         /// <summary>
