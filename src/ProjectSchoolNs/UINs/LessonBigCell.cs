@@ -183,8 +183,7 @@ namespace ProjectSchoolNs.UINs
         {
             if (courseCard.IsCategory)
             {
-                var tipsArg = TipsUtility.GetTextTips(TextTable.CategoryTypeText(courseCard.CategoryType) + " "  + Framework.I18nMgr.GetText("课程"));
-                return tipsArg;
+                return TipsUtility.GetTextTips(TextTable.CategoryTypeText(courseCard.CategoryType) + " "  + Framework.I18nMgr.GetText("课程"));
             }
             else
             {
