@@ -349,13 +349,13 @@ namespace ProjectSchoolNs.FocusNs
 
 		protected override void RemoveElement(FocusElement focusElement)
 		{
-			bool flag = false;
+			bool wasRemoved = false;
 			for (int i = childs.Count - 1; i >= 0; i--)
 			{
 				if (childs[i] == focusElement)
 				{
 					childs.RemoveAt(i);
-					flag = true;
+					wasRemoved = true;
 					// Also marked dirty for destroyed entries, so the sort and refocus check still
 					// run even when focusElement was not found.
 					childDirty = true;
@@ -367,7 +367,7 @@ namespace ProjectSchoolNs.FocusNs
 					childDirty = true;
 				}
 			}
-			if (!flag)
+			if (!wasRemoved)
 			{
 				return;
 			}
