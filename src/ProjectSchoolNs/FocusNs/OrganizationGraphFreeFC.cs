@@ -43,11 +43,11 @@ namespace ProjectSchoolNs.FocusNs
             {
                 // The search goes up from the hovered object, so any child of a node's UI counts
                 // as that node.
-                var obj = go.transform.GetComponentInParent<Zennerix.OrganizationSystem.OrganizationNodeUIBase>();
+                var nodeUI = go.transform.GetComponentInParent<Zennerix.OrganizationSystem.OrganizationNodeUIBase>();
 
-                if (obj != null)
+                if (nodeUI != null)
                 {
-                    if (obj.foldToggle != null)
+                    if (nodeUI.foldToggle != null)
                     {
                         foldExist = true;
                     }
@@ -76,13 +76,13 @@ namespace ProjectSchoolNs.FocusNs
 
             if (go != null)
             {
-                var obj = go.transform.GetComponentInParent<Zennerix.OrganizationSystem.OrganizationNodeUIBase>();
+                var nodeUI = go.transform.GetComponentInParent<Zennerix.OrganizationSystem.OrganizationNodeUIBase>();
 
-                if (obj != null)
+                if (nodeUI != null)
                 {
-                    if (obj.foldToggle != null)
+                    if (nodeUI.foldToggle != null)
                     {
-                        obj.foldToggle.isOn = !obj.foldToggle.isOn;
+                        nodeUI.foldToggle.isOn = !nodeUI.foldToggle.isOn;
                     }
                 }
             }
