@@ -176,32 +176,32 @@ namespace ProjectSchoolNs.UINs
             addToBagBtn.gameObject.SetActive(curFurniture.CanPushBag);
 
             //mouse模式下不同位置有不同提示
-            bool flag = curFurniture.CanDrag_(out string _string);
-            moveBtn.interactable = flag;
+            bool allowed = curFurniture.CanDrag_(out string refusalReason);
+            moveBtn.interactable = allowed;
             if (moveBtn.TryGetComponent(out ButtonEvent buttonEvent))
             {
-                if (flag)
+                if (allowed)
                 {
                     buttonEvent.OverrideTipsText = FrameworkNs.Framework.I18nMgr.GetText("key移动家具", "移动");
                 }
                 else
                 {
-                    buttonEvent.OverrideTipsText = _string;
+                    buttonEvent.OverrideTipsText = refusalReason;
                 }
             }
 
 
-            flag = curFurniture.CanDelete(out _string);
-            sellBtn.interactable = flag;
+            allowed = curFurniture.CanDelete(out refusalReason);
+            sellBtn.interactable = allowed;
             if (sellBtn.TryGetComponent(out buttonEvent))
             {
-                if (flag)
+                if (allowed)
                 {
                     buttonEvent.OverrideTipsText = FrameworkNs.Framework.I18nMgr.GetText("key拆除家具", "拆除");
                 }
                 else
                 {
-                    buttonEvent.OverrideTipsText = _string;
+                    buttonEvent.OverrideTipsText = refusalReason;
                 }
             }
 
