@@ -59,10 +59,10 @@ namespace ProjectSchoolNs.UINs
 			{
 				return;
 			}
-			int num = slots.IndexOf(centerTipsSlot);
-			if (num >= 0)
+			int index = slots.IndexOf(centerTipsSlot);
+			if (index >= 0)
 			{
-				slots.RemoveAt(num);
+				slots.RemoveAt(index);
 				slotPool.Recycle(centerTipsSlot);
 				// Content is read before the next take resets it, freeing that text for a new
 				// notice.
