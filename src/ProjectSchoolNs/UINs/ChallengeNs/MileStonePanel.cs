@@ -304,8 +304,8 @@ namespace ProjectSchoolNs.UINs.ChallengeNs
             // The reward is taken from the snapshot times its pending count, e.g. 30 exp with 2
             // completions gives 60, and the snapshot is then zeroed so it cannot be claimed twice.
             var reward = previewChallengeInfo.ChallengeReward * previewChallengeInfo.CompletedCount;
-            var exp2 = reward.Exp;
-            targetExp2 += exp2;
+            var rewardExp = reward.Exp;
+            targetExp2 += rewardExp;
             previewChallengeInfo.CompletedCount = 0;
             previewChallengeInfo.ChallengeReward = default;
 
@@ -380,10 +380,10 @@ namespace ProjectSchoolNs.UINs.ChallengeNs
 
         void OnExpAnimationCompleted()
         {
-            var array = Module<ChallengeModule>.Instance.ChallengeInfos;
-            for (int i = 0; i < array.Count; i++)
+            var challengeInfos = Module<ChallengeModule>.Instance.ChallengeInfos;
+            for (int i = 0; i < challengeInfos.Count; i++)
             {
-                var challengeInfo = array[i];
+                var challengeInfo = challengeInfos[i];
                 var previewChallengeInfo = previewChallengeInfos[i];
 
                 if (isLevelUp)
@@ -678,9 +678,9 @@ namespace ProjectSchoolNs.UINs.ChallengeNs
                             continue;
                         }
 
-                        var simpleContentUI2 = functionScope.TakeOne();
-                        simpleContentUI2.SetData(null, item.GetIcon());
-                        simpleContentUI2.tips.getTipsObject = () =>
+                        var rewardUI = functionScope.TakeOne();
+                        rewardUI.SetData(null, item.GetIcon());
+                        rewardUI.tips.getTipsObject = () =>
                         {
                             var tips = Zennerix.ObjectTable.GetUIDataInstanceComponment<FacilityDetailTips>("FacilityDetailTips");
                             tips.SetData(new OrganizationBuilder.OrganzationBuildConfig()
@@ -704,9 +704,9 @@ namespace ProjectSchoolNs.UINs.ChallengeNs
                             continue;
                         }
 
-                        var simpleContentUI2 = functionScope.TakeOne();
-                        simpleContentUI2.SetData(null, facility.Icon);
-                        simpleContentUI2.tips.getTipsObject = null;
+                        var rewardUI = functionScope.TakeOne();
+                        rewardUI.SetData(null, facility.Icon);
+                        rewardUI.tips.getTipsObject = null;
 
                         hasRewardUIs = true;
                     }
@@ -728,9 +728,9 @@ namespace ProjectSchoolNs.UINs.ChallengeNs
                         if(curfurniture.uIPanelType == PlaceableBase.UIPanelType.hidden)
                             continue;
 
-                        var simpleContentUI2 = functionScope.TakeOne();
-                        simpleContentUI2.SetData(null, curfurniture.icon);
-                        simpleContentUI2.tips.getTipsObject = () =>
+                        var rewardUI = functionScope.TakeOne();
+                        rewardUI.SetData(null, curfurniture.icon);
+                        rewardUI.tips.getTipsObject = () =>
                         {
                             var tips = Zennerix.ObjectTable.GetUIDataInstanceComponment<FurnitureDetialTips>("FurnitureDetialTips");
                             tips.SetData((Furniture)curfurniture);
