@@ -251,15 +251,15 @@ namespace ProjectSchoolNs.UINs
                         if (character.Job is Student student)
                         {
                             var target = student.TargetMajor;
-                            // A missing key leaves num at 0, so the first student of a major
+                            // A missing key leaves studentCount at 0, so the first student of a major
                             // stores 1.
-                            targetDict.TryGetValue(target, out var num);
-                            targetDict[target] = num + 1;
+                            targetDict.TryGetValue(target, out var studentCount);
+                            targetDict[target] = studentCount + 1;
                         }
                     }
-                    foreach (var (key, num) in targetDict)
+                    foreach (var (key, studentCount) in targetDict)
                     {
-                        list.Add((key, num));
+                        list.Add((key, studentCount));
                     }
                 }
 
@@ -281,10 +281,10 @@ namespace ProjectSchoolNs.UINs
                 }
                 for (int index = list.Count - 1; index >= 0; index--)
                 {
-                    var (majorItem, num) = list[index];
+                    var (majorItem, studentCount) = list[index];
                     var ambitionUIElement = scope.TakeOne(false);
                     // After the ascending sort, index 0 is the major with the fewest students.
-                    ambitionUIElement.SetTargetMajor(majorItem, num, index == 0);
+                    ambitionUIElement.SetTargetMajor(majorItem, studentCount, index == 0);
                     ambitionUIElement.parent = this;
                     ambitionUIElement.gameObject.SetActive(true);
                 }
