@@ -352,23 +352,23 @@ namespace ProjectSchoolNs.UINs
 
                 confirmBtn.interactable = SchoolModule.Instance.money >= needMoney;
 
-                var beforeValue2 = staff.GetEffecitiveCultivationAbility(abilityType);
-                var value2 = staff.GetAbilityValueFromType(abilityType);
+                var roundBeforeValue = staff.GetEffecitiveCultivationAbility(abilityType);
+                var roundValue = staff.GetAbilityValueFromType(abilityType);
                 totaltime = 0f;
                 needTotalMoney = 0;
 
                 // Each round is priced from the value reached by the rounds before it, so later
-                // rounds may cost more: value2 goes 40, 43, 46 for three rounds at +3, while
-                // beforeValue2 stays the same.
+                // rounds may cost more: roundValue goes 40, 43, 46 for three rounds at +3, while
+                // roundBeforeValue stays the same.
                 for (int i = 0; i < count; i++)
                 {
                     upValue = isRecommended ? plan.growUp : 3f;
 
-                    (int m2, float t2) = plan.CalculateCost(beforeValue2, value2, upValue, staff);
+                    (int roundMoney, float roundTime) = plan.CalculateCost(roundBeforeValue, roundValue, upValue, staff);
 
-                    value2 = value2 + upValue;
-                    totaltime += t2;
-                    needTotalMoney += m2;
+                    roundValue = roundValue + upValue;
+                    totaltime += roundTime;
+                    needTotalMoney += roundMoney;
                 }
 
                 totalmoneyTxt.text = string.Format("￥{0}", needTotalMoney);
