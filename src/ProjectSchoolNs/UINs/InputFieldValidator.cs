@@ -52,13 +52,13 @@ namespace ProjectSchoolNs.UINs
 
         int GetTransCharNum(string text)
         {
-            int num = 0;
+            int total = 0;
             char[] all = text.ToCharArray();
             for (int i = 0; i < all.Length; ++i)
             {
-                num += SingleCharTrans(all[i]);
+                total += SingleCharTrans(all[i]);
             }
-            return num;
+            return total;
         }
         int SingleCharTrans(char c)
         {
