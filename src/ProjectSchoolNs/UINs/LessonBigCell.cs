@@ -262,12 +262,12 @@ namespace ProjectSchoolNs.UINs
 
             ClassLessonSlotBlock lessonsSlotBlock = null;
             //射线远离自己的情况下自动给自己返回，反正为空
-            foreach (var obj in ped.hovered)
+            foreach (var hoveredObject in ped.hovered)
             {
                 // Walks every object under the pointer and keeps the first timetable slot block
                 // found in a parent; a match against this card is cleared so the loop goes on to
                 // the next hovered object.
-                lessonsSlotBlock = obj.GetComponentInParent<ClassLessonSlotBlock>();
+                lessonsSlotBlock = hoveredObject.GetComponentInParent<ClassLessonSlotBlock>();
                 if(lessonsSlotBlock == this)
                 {
                     lessonsSlotBlock = null;
