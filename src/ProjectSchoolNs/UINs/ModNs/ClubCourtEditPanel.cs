@@ -227,8 +227,7 @@ namespace ProjectSchoolNs.UINs.ModNs
             }
             using (SimpleElementContainer<PositionDefinitionElementUI>.InitElementScope positionScope = positionDefinitionElements.Container.InitVisibleElementByScope())
             {
-                MemberJobDefinitionProxy[] array = memberJobDefinitionProxies;
-                foreach (MemberJobDefinitionProxy memberJobDefinitionProxy in array)
+                foreach (MemberJobDefinitionProxy memberJobDefinitionProxy in memberJobDefinitionProxies)
                 {
                     positionScope.TakeOne().SetData(this, memberJobDefinitionProxy);
                 }
@@ -413,10 +412,10 @@ namespace ProjectSchoolNs.UINs.ModNs
                 {
                     return;
                 }
-                Vector3 vector = Cam.WorldToScreenPoint(currentDragAgent.transform.position);
+                Vector3 screenPosition = Cam.WorldToScreenPoint(currentDragAgent.transform.position);
                 // Screen offset between cursor and agent keeps the agent from jumping to the
                 // cursor when the drag starts.
-                mouseOffset = vector - Input.mousePosition;
+                mouseOffset = screenPosition - Input.mousePosition;
                 startMousePosition = Input.mousePosition;
                 // Holding left Ctrl when pressing rotates the agent instead of moving it.
                 isMovePos = !Input.GetKey(KeyCode.LeftControl);
@@ -525,8 +524,8 @@ namespace ProjectSchoolNs.UINs.ModNs
             if (Physics.Raycast(Cam.ScreenPointToRay(Input.mousePosition + mouseOffset), out var hitInfo, 100f, ~(int)agentLayerMask))
             {
                 currentDragAgent.transform.position = hitInfo.point;
-                Vector3 vector = Cam.WorldToScreenPoint(currentDragAgent.transform.position);
-                mouseOffset = vector - Input.mousePosition;
+                Vector3 screenPosition = Cam.WorldToScreenPoint(currentDragAgent.transform.position);
+                mouseOffset = screenPosition - Input.mousePosition;
             }
             else
             {
