@@ -41,8 +41,8 @@ namespace ProjectSchoolNs.UINs.ModNs
             Vector3 position = owner.ModelPivot.TransformPoint(data.point);
             // Recomputed every frame so the label follows both camera moves and drags; pivotOffset
             // lifts it above the point in world units.
-            Vector3 vector = owner.Cam.WorldToScreenPoint(position + Vector3.up * pivotOffset);
-            base.transform.position = vector;
+            Vector3 screenPosition = owner.Cam.WorldToScreenPoint(position + Vector3.up * pivotOffset);
+            base.transform.position = screenPosition;
         }
 
         void IPointerClickHandler.OnPointerClick(PointerEventData eventData)
