@@ -78,10 +78,10 @@ namespace ProjectSchoolNs.UINs
 
             if (currentStressCounter && currentStressCounterBG)
             {
-                var flag = bearStress.abilitySurplus >= 0;
-                currentStressCounter.color = flag ? ColorPlatteUtil.GlobalTable.KeyColor_normal : Color.white;
+                var isNormal = bearStress.abilitySurplus >= 0;
+                currentStressCounter.color = isNormal ? ColorPlatteUtil.GlobalTable.KeyColor_normal : Color.white;
                 var colorBlock = currentStressCounterBG.colors;
-                colorBlock.normalColor = flag ? cacheColorBlock.normalColor : ColorPlatteUtil.GlobalTable.KeyColorImage_bad;
+                colorBlock.normalColor = isNormal ? cacheColorBlock.normalColor : ColorPlatteUtil.GlobalTable.KeyColorImage_bad;
                 currentStressCounterBG.colors = colorBlock;
             }
 
@@ -89,10 +89,10 @@ namespace ProjectSchoolNs.UINs
             {
                 // When give stress is hidden the upper counter never shows the warning colour;
                 // otherwise it follows the surplus of borne stress.
-                var flag = !GenericData.DisplayGiveStress || bearStress.abilitySurplus >= 0;
-                upperStressCounter.color = flag ? ColorPlatteUtil.GlobalTable.KeyColor_normal : Color.white;
+                var isNormal = !GenericData.DisplayGiveStress || bearStress.abilitySurplus >= 0;
+                upperStressCounter.color = isNormal ? ColorPlatteUtil.GlobalTable.KeyColor_normal : Color.white;
                 var colorBlock = upperCounterBG.colors;
-                colorBlock.normalColor = flag ? cacheColorBlock.normalColor : ColorPlatteUtil.GlobalTable.KeyColorImage_bad;
+                colorBlock.normalColor = isNormal ? cacheColorBlock.normalColor : ColorPlatteUtil.GlobalTable.KeyColorImage_bad;
                 upperCounterBG.colors = colorBlock;
             }
         }
@@ -146,13 +146,13 @@ namespace ProjectSchoolNs.UINs
             base.SetData(data);
             if (data is Class)
             {
-                var data1 = (Class)data;
-                if (data1.Performance != null)
+                var classData = (Class)data;
+                if (classData.Performance != null)
                 {
-                    science.Value = data1.Performance.Science;
-                    culture.Value = data1.Performance.Culture;
-                    arts.Value = data1.Performance.Arts;
-                    sports.Value = data1.Performance.Sports;
+                    science.Value = classData.Performance.Science;
+                    culture.Value = classData.Performance.Culture;
+                    arts.Value = classData.Performance.Arts;
+                    sports.Value = classData.Performance.Sports;
                 }
                 else
                 {
