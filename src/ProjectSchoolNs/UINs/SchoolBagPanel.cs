@@ -170,7 +170,7 @@ namespace ProjectSchoolNs.UINs
         {
             this.currentItem = inputdata.item;
 
-            var flag = false;
+            var anyFunctionInvoked = false;
             // Only the first bag instance of the clicked template is used.
             var instance = Module<SchoolBagModule>.Instance.SchoolgameItem.FirstOrDefault(a =>
                 a.template == this.currentItem);
@@ -183,13 +183,13 @@ namespace ProjectSchoolNs.UINs
                     {
                         func.Click();
                         func.InvokeFunc(instance);
-                        flag = true;
+                        anyFunctionInvoked = true;
                     }
                 }
             }
 
             // The tip appears only if at least one function actually ran.
-            if (flag)
+            if (anyFunctionInvoked)
             {
                 Singleton<UIManager>.Instance.ShowTips(Framework.I18nMgr.GetFormartText(
                     "使用道具",
