@@ -176,9 +176,9 @@ namespace ProjectSchoolNs.UINs.MusicEditorNs
             muteToggle.onValueChanged.AddListener(OnMuteValueChanged);
         }
 
-        private void OnBPMChanged(int obj)
+        private void OnBPMChanged(int bpm)
         {
-            musicScoreEditor.SetBPM(obj);
+            musicScoreEditor.SetBPM(bpm);
         }
 
         public void OpenMusic(MusicScore music)
@@ -226,9 +226,9 @@ namespace ProjectSchoolNs.UINs.MusicEditorNs
             CheckPageState();
         }
 
-        private void OnMuteValueChanged(bool arg0)
+        private void OnMuteValueChanged(bool isMute)
         {
-            curInstrumentalScoreEditor.IsMute = arg0;
+            curInstrumentalScoreEditor.IsMute = isMute;
             RefreshMap();
         }
 
@@ -410,7 +410,7 @@ namespace ProjectSchoolNs.UINs.MusicEditorNs
         /// 点击事件，进度条
         /// </summary>
         /// <param name="obj"></param>
-        void OnClickTimeBar(PointerEventData obj)
+        void OnClickTimeBar(PointerEventData eventData)
         {
             // In focus mode the position comes from the free focus cursor instead of the mouse.
             if (FrameworkNs.Singleton<ProjectSchoolNs.FocusNs.FocusManager>.Instance.IsFocusMode)
@@ -496,24 +496,24 @@ namespace ProjectSchoolNs.UINs.MusicEditorNs
         /// 点击按钮，修改图像
         /// </summary>
         /// <param name="obj"></param>
-        void OnPointerClick(PointerEventData obj)
+        void OnPointerClick(PointerEventData eventData)
         {
             // 点击鼠标，拉长为一格长度的
-            if (!draging && obj.button == PointerEventData.InputButton.Left)
+            if (!draging && eventData.button == PointerEventData.InputButton.Left)
             {
-                BeginDrag(obj);
-                OnDraging(obj);
-                EndDrag(obj);
+                BeginDrag(eventData);
+                OnDraging(eventData);
+                EndDrag(eventData);
             }
         }
 
-        void RemoveNote(Note obj)
+        void RemoveNote(Note note)
         {
             if (curInstrumentalScoreEditor == null)
             {
                 return;
             }
-            curInstrumentalScoreEditor.RemoveNote(obj);
+            curInstrumentalScoreEditor.RemoveNote(note);
             RefreshMap();
         }
 
@@ -521,19 +521,19 @@ namespace ProjectSchoolNs.UINs.MusicEditorNs
         /// The drag anchor is the cell under the pointer at press time, taken from the gridPos
         /// computed in Update.
         /// </summary>
-        void OnMouseDown(PointerEventData obj)
+        void OnMouseDown(PointerEventData eventData)
         {
             StartDragGridPos = gridPos;
         }
 
-        void BeginDrag(PointerEventData obj)
+        void BeginDrag(PointerEventData eventData)
         {
             if (!mouseIsOnMap)
             {
                 return;
             }
 
-            if (obj.button != PointerEventData.InputButton.Left)
+            if (eventData.button != PointerEventData.InputButton.Left)
             {
                 return;
             }
@@ -576,7 +576,7 @@ namespace ProjectSchoolNs.UINs.MusicEditorNs
         /// Example: from x=5 to x=2 the span is [2,6). It is then trimmed so it does not overlap
         /// notes already on that pitch.
         /// </summary>
-        void OnDraging(PointerEventData obj)
+        void OnDraging(PointerEventData eventData)
         {
             if (!draging)
             {
@@ -643,7 +643,7 @@ namespace ProjectSchoolNs.UINs.MusicEditorNs
             dragMark.rectTransform().sizeDelta = new Vector2((currentEnd - currentStart) * gridSize.x, gridSize.y);
         }
 
-        void EndDrag(PointerEventData obj)
+        void EndDrag(PointerEventData eventData)
         {
             if (dragPlayInstance.hasHandle())
             {
