@@ -72,9 +72,9 @@ namespace ProjectSchoolNs.UINs
         /// The round count changes the final value, the warning threshold and the totals, so all
         /// three views refresh; the ability list snaps to shown without tweening.
         /// </summary>
-        private void CultivationCountChanged(int obj)
+        private void CultivationCountChanged(int newCount)
         {
-            count = obj;
+            count = newCount;
             RefreshInfo();
             RefreshCost();
             RefreshAbilities(true);
@@ -127,11 +127,11 @@ namespace ProjectSchoolNs.UINs
             return staffs;
         }
 
-        void OnCharacterChanged(CharacterEntity obj)
+        void OnCharacterChanged(CharacterEntity characterEntity)
         {
             // A character whose Job is not a Staff yields null, which clears the panel like an
             // empty slot does.
-            staff = obj?.Job as Staff;
+            staff = characterEntity?.Job as Staff;
 
             RefreshAbilities(false);
             RefreshInfo();
