@@ -75,13 +75,13 @@ namespace ProjectSchoolNs.UINs.ModNs
             UpdateSelectCount();
         }
 
-        private void OnSelectItem(SelectCertificateItem obj)
+        private void OnSelectItem(SelectCertificateItem item)
         {
-            var cert = obj.Asset;
+            var cert = item.Asset;
             // Remove returns false when the id was absent, so one call toggles the selection.
             if (!uniqueDatas.Remove(cert.Id))
                 uniqueDatas.Add(cert.Id);
-            obj.SetSelected(uniqueDatas.Contains(cert.Id));
+            item.SetSelected(uniqueDatas.Contains(cert.Id));
            
             UpdateSelectCount();
         }
