@@ -186,35 +186,35 @@ namespace ProjectSchoolNs.UINs
 			var isModCharacter = this.GenericData.RecruitableCharacter.Character.IsModCharacter;
 			// Takes the highest ability, leaving out CultivatingAbility. Example: abilities 40, 65
 			// and 90 with cultivating 90 give 65 when 90 is the cultivating one.
-			var num = staff.abilityDict.Where((pair => pair.Key != StaffAbilityType.CultivatingAbility)).Max((pair => pair.Value.Value));
+			var highestAbility = staff.abilityDict.Where((pair => pair.Key != StaffAbilityType.CultivatingAbility)).Max((pair => pair.Value.Value));
 			// The level is the 1-based position of the first generation level whose maxAbility
-			// covers num; when none does, FirstIndexOf's result plus one is used as it stands.
-			var index = subModule.recruitConfig.GenerationLevels.FirstIndexOf((l => (double) l.maxAbility >= (double) num)) + 1;
+			// covers highestAbility; when none does, FirstIndexOf's result plus one is used as it stands.
+			var index = subModule.recruitConfig.GenerationLevels.FirstIndexOf((l => (double) l.maxAbility >= (double) highestAbility)) + 1;
 			// Mod characters are never blocked by school level.
-			var flag1 = !isModCharacter && index > Module<SchoolModule>.Instance.schoolLv;
-			this.canRecruit &= !flag1;
-			var component =
+			var levelTooLow = !isModCharacter && index > Module<SchoolModule>.Instance.schoolLv;
+			this.canRecruit &= !levelTooLow;
+			var recruitButtonEvent =
 				((Component) this.recruitBtn).GetComponent<ButtonEvent>();
-			var component1 = ((Component)this.schoolLevelNeedGo).gameObject.GetComponent<Button>();
-			var colors = component1.colors;
+			var schoolLevelNeedButton = ((Component)this.schoolLevelNeedGo).gameObject.GetComponent<Button>();
+			var colors = schoolLevelNeedButton.colors;
 			this.schoolLevelIcon.sprite = SpriteTable.GetSprite(ResourcesLoader.schoolLoopConfig.lvTable[index]!.bigIcon);
 			this.schoolLevelNeedGo.OverrideTipsData = Framework.I18nMgr.GetFormartText("需要学校等级X才可招募", "需要学校等级{0}才可招募", index);
-			if (flag1)
+			if (levelTooLow)
 			{
-				component.OverrideTipsText = Framework.I18nMgr.GetFormartText("需要学校等级X才可招募", "需要学校等级{0}才可招募", index);
+				recruitButtonEvent.OverrideTipsText = Framework.I18nMgr.GetFormartText("需要学校等级X才可招募", "需要学校等级{0}才可招募", index);
 				this.schoolLevelPassGo.SetActive(false);
 				colors.normalColor = ColorPlatteUtil.GlobalTable.KeyColorImage_bad;
 			}
 			else
 			{
-				component.OverrideTipsText = null;
+				recruitButtonEvent.OverrideTipsText = null;
 				this.schoolLevelPassGo.SetActive(true);
 				colors.normalColor = ColorPlatteUtil.GlobalTable.ModuleBG;
 			}
 
 			// The ColorBlock is a copy, so it has to be assigned back for the new colour to take
 			// effect.
-			component1.colors = colors;
+			schoolLevelNeedButton.colors = colors;
 		}
 
 		protected override bool CheckCanRecruit()
