@@ -34,12 +34,12 @@ namespace ProjectSchoolNs.FocusNs
       if (!(bool) this.dragGameObject)
         return;
       this.pointerEventData.pointerCurrentRaycast = new RaycastResult();
-      ExecuteEvents.Execute<IEndDragHandler>(this.dragGameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.endDragHandler);
+      ExecuteEvents.Execute<IEndDragHandler>(this.dragGameObject, this.pointerEventData, ExecuteEvents.endDragHandler);
     }
 
     public void StartDrag(GameObject dragGameObject, Component targetComponent)
     {
-      if (!(bool) (UnityEngine.Object) targetComponent)
+      if (!(bool) targetComponent)
         return;
       this.StartDrag(dragGameObject, targetComponent.transform.position);
     }
@@ -57,10 +57,10 @@ namespace ProjectSchoolNs.FocusNs
       if (this.pointerEventData == null)
         this.pointerEventData = new PointerEventData(EventSystem.current);
       this.pointerEventData.position = (Vector2) pos;
-      ExecuteEvents.Execute<IBeginDragHandler>(dragGameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.beginDragHandler);
+      ExecuteEvents.Execute<IBeginDragHandler>(dragGameObject, this.pointerEventData, ExecuteEvents.beginDragHandler);
       // One drag event after begin-drag, so handlers that act on the first move see the start
       // position.
-      ExecuteEvents.Execute<IDragHandler>(dragGameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.dragHandler);
+      ExecuteEvents.Execute<IDragHandler>(dragGameObject, this.pointerEventData, ExecuteEvents.dragHandler);
     }
 
     /// <summary>
@@ -78,7 +78,7 @@ namespace ProjectSchoolNs.FocusNs
       };
       try
       {
-        ExecuteEvents.Execute<IDragHandler>(this.dragGameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.dragHandler);
+        ExecuteEvents.Execute<IDragHandler>(this.dragGameObject, this.pointerEventData, ExecuteEvents.dragHandler);
       }
       catch (Exception ex)
       {
@@ -86,7 +86,7 @@ namespace ProjectSchoolNs.FocusNs
       }
       try
       {
-        ExecuteEvents.Execute<IEndDragHandler>(this.dragGameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.endDragHandler);
+        ExecuteEvents.Execute<IEndDragHandler>(this.dragGameObject, this.pointerEventData, ExecuteEvents.endDragHandler);
       }
       catch (Exception ex)
       {
@@ -94,7 +94,7 @@ namespace ProjectSchoolNs.FocusNs
       }
       try
       {
-        ExecuteEvents.Execute<IBeginDragHandler>(this.dragGameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.beginDragHandler);
+        ExecuteEvents.Execute<IBeginDragHandler>(this.dragGameObject, this.pointerEventData, ExecuteEvents.beginDragHandler);
       }
       catch (Exception ex)
       {
@@ -102,7 +102,7 @@ namespace ProjectSchoolNs.FocusNs
       }
       try
       {
-        ExecuteEvents.Execute<IDragHandler>(this.dragGameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.dragHandler);
+        ExecuteEvents.Execute<IDragHandler>(this.dragGameObject, this.pointerEventData, ExecuteEvents.dragHandler);
       }
       catch (Exception ex)
       {
@@ -113,7 +113,7 @@ namespace ProjectSchoolNs.FocusNs
 
     public void DragTo(Component targetComponent)
     {
-      if ((UnityEngine.Object) targetComponent == (UnityEngine.Object) null)
+      if (targetComponent == null)
         return;
       this.DragTo(targetComponent.gameObject, targetComponent.transform.position);
     }
@@ -130,7 +130,7 @@ namespace ProjectSchoolNs.FocusNs
       };
       try
       {
-        ExecuteEvents.Execute<IDragHandler>(this.dragGameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.dragHandler);
+        ExecuteEvents.Execute<IDragHandler>(this.dragGameObject, this.pointerEventData, ExecuteEvents.dragHandler);
       }
       catch (Exception ex)
       {
@@ -140,7 +140,7 @@ namespace ProjectSchoolNs.FocusNs
 
     public bool DropTo(Component targetComponent)
     {
-      if (!(targetComponent != (UnityEngine.Object) null))
+      if (!(targetComponent != null))
         return false;
       return this.DropTo(targetComponent.gameObject, targetComponent.transform.position);
     }
@@ -161,7 +161,7 @@ namespace ProjectSchoolNs.FocusNs
       };
       try
       {
-        ExecuteEvents.Execute<IDragHandler>(this.dragGameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.dragHandler);
+        ExecuteEvents.Execute<IDragHandler>(this.dragGameObject, this.pointerEventData, ExecuteEvents.dragHandler);
       }
       catch (Exception ex)
       {
@@ -169,7 +169,7 @@ namespace ProjectSchoolNs.FocusNs
       }
       try
       {
-        ExecuteEvents.Execute<IEndDragHandler>(this.dragGameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.endDragHandler);
+        ExecuteEvents.Execute<IEndDragHandler>(this.dragGameObject, this.pointerEventData, ExecuteEvents.endDragHandler);
       }
       catch (Exception ex)
       {
