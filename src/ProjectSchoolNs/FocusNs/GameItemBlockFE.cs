@@ -52,7 +52,7 @@ namespace ProjectSchoolNs.FocusNs
 	  base.OnEnableController();
 
 	  // The contraband bind is set up only for a contraband item whose block handles right clicks.
-	  if ((bool)(UnityEngine.Object)this.component && this.component.OnRightDelectClick != null && this.component.currentItem != (GameItem)null && this.component.currentItem.isContraband)
+	  if ((bool)this.component && this.component.OnRightDelectClick != null && this.component.currentItem != null && this.component.currentItem.isContraband)
 		this.contrabandABH.Setup();
 
 	  // Returns only when useSameKey is set and the contraband bind is enabled. In every other
@@ -66,10 +66,10 @@ namespace ProjectSchoolNs.FocusNs
 	{
 	  base.OnGetActionBinds(actionBinds);
 	  if (this.confirmABH.ActionBind.IsEnabled)
-		actionBinds.Add((ActionBind) this.confirmABH.ActionBind);
+		actionBinds.Add(this.confirmABH.ActionBind);
 	  if (!this.contrabandABH.ActionBind.IsEnabled)
 		return;
-	  actionBinds.Add((ActionBind) this.contrabandABH.ActionBind);
+	  actionBinds.Add(this.contrabandABH.ActionBind);
 	}
 
 	protected override void OnDisableController()
@@ -89,11 +89,11 @@ namespace ProjectSchoolNs.FocusNs
 		this.pointerEventData = new PointerEventData(EventSystem.current);
 	  this.pointerEventData.clickCount = 1;
 	  this.pointerEventData.button = PointerEventData.InputButton.Right;
-	  if (!(bool) (UnityEngine.Object) this.component)
+	  if (!(bool) this.component)
 		return;
-	  ExecuteEvents.Execute<IPointerDownHandler>(this.component.gameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.pointerDownHandler);
-	  ExecuteEvents.Execute<IPointerUpHandler>(this.component.gameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.pointerUpHandler);
-	  ExecuteEvents.Execute<IPointerClickHandler>(this.component.gameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.pointerClickHandler);
+	  ExecuteEvents.Execute<IPointerDownHandler>(this.component.gameObject, this.pointerEventData, ExecuteEvents.pointerDownHandler);
+	  ExecuteEvents.Execute<IPointerUpHandler>(this.component.gameObject, this.pointerEventData, ExecuteEvents.pointerUpHandler);
+	  ExecuteEvents.Execute<IPointerClickHandler>(this.component.gameObject, this.pointerEventData, ExecuteEvents.pointerClickHandler);
 	}
 
 	private void OnClickConfirm()
@@ -102,11 +102,11 @@ namespace ProjectSchoolNs.FocusNs
 		this.pointerEventData = new PointerEventData(EventSystem.current);
 	  this.pointerEventData.clickCount = 1;
 	  this.pointerEventData.button = PointerEventData.InputButton.Left;
-	  if (!(bool) (UnityEngine.Object) this.component)
+	  if (!(bool) this.component)
 		return;
-	  ExecuteEvents.Execute<IPointerDownHandler>(this.component.gameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.pointerDownHandler);
-	  ExecuteEvents.Execute<IPointerUpHandler>(this.component.gameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.pointerUpHandler);
-	  ExecuteEvents.Execute<IPointerClickHandler>(this.component.gameObject, (BaseEventData) this.pointerEventData, ExecuteEvents.pointerClickHandler);
+	  ExecuteEvents.Execute<IPointerDownHandler>(this.component.gameObject, this.pointerEventData, ExecuteEvents.pointerDownHandler);
+	  ExecuteEvents.Execute<IPointerUpHandler>(this.component.gameObject, this.pointerEventData, ExecuteEvents.pointerUpHandler);
+	  ExecuteEvents.Execute<IPointerClickHandler>(this.component.gameObject, this.pointerEventData, ExecuteEvents.pointerClickHandler);
 	}
   }
 }
