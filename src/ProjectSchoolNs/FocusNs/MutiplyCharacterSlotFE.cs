@@ -30,7 +30,7 @@ namespace ProjectSchoolNs.FocusNs
 
     private void OnTriggerSelectCharacter()
     {
-      if (this.component == (UI_CharacterSlot_Mutiply) null)
+      if (this.component == null)
         return;
       this.component.OpenSelectBox();
     }
