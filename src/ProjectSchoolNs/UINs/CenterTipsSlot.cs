@@ -49,7 +49,7 @@ namespace ProjectSchoolNs.UINs
 			{
 				OnRemove += onRemove;
 			}
-			((Component)this).gameObject.SetActive(true);
+			this.gameObject.SetActive(true);
 			tweenPlayer.SetForwardDirectionAndEnabled();
 		}
 
@@ -81,7 +81,7 @@ namespace ProjectSchoolNs.UINs
 		void IPoolObject.OnTake()
 		{
 			removeFlag = false;
-			((Behaviour)tweenPlayer).enabled = false;
+			tweenPlayer.enabled = false;
 			tweenPlayer.normalizedTime = 0f;
 			content = null;
 			OnRemove = null;
@@ -89,7 +89,7 @@ namespace ProjectSchoolNs.UINs
 
 		void IPoolObject.OnRecycle()
 		{
-			((Component)this).gameObject.SetActive(false);
+			this.gameObject.SetActive(false);
 		}
 	}
 }
