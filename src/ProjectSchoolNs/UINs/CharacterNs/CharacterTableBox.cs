@@ -297,7 +297,7 @@ namespace ProjectSchoolNs.UINs.CharacterNs
                     scope.AddGroup(characterEntities, context);
                     context.Name = i.ToString();
                     context.CharacterEntities = characterEntities;
-                    context.Icon = SpriteTable.GetStudentGradeSprite((int)i);
+                    context.Icon = SpriteTable.GetStudentGradeSprite(i);
                 }
 
                 characterVerticalListView.UpdateContents(scope.ApplyChanged());
