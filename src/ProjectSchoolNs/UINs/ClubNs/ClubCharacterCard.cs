@@ -101,7 +101,7 @@ namespace ProjectSchoolNs.UINs.ClubNs
             }
             else
             {
-                scoreTMP.text = Mathf.FloorToInt((float)clubmb.score).ToString();
+                scoreTMP.text = Mathf.FloorToInt(clubmb.score).ToString();
             }
 
             if (scoreTMPAdded)
@@ -191,7 +191,7 @@ namespace ProjectSchoolNs.UINs.ClubNs
                 {
                     // The static field is cleared only if it still points to this member, so a
                     // newer drag that has replaced it is left alone.
-                    if ((object)currentDragging == member)
+                    if (currentDragging == member)
                         currentDragging = null;
                 };
             }
