@@ -79,7 +79,7 @@ namespace ProjectSchoolNs.UINs
 				val.text = placeholder;
 			}
 			inputField.text = defaultText;
-			((UnityEvent<string>)(object)inputField.onValueChanged).AddListener((UnityAction<string>)delegate(string str)
+			((UnityEvent<string>)(object)inputField.onValueChanged).AddListener(delegate(string str)
 			{
 				// Filtered text is written back without notification so the replacement does not
 				// re-enter this listener.
@@ -183,7 +183,7 @@ namespace ProjectSchoolNs.UINs
 				{
 					// The box may already be destroyed when the delay ends, so it is checked
 					// before closing.
-					if ((UnityEngine.Object)(object)curGO != (UnityEngine.Object)null)
+					if ((UnityEngine.Object)(object)curGO != null)
 					{
 						((UIPanelBase)(object)curComponent).ClosePanel();
 					}
@@ -239,9 +239,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				return;
 			}
-			((Component)CloseButton).gameObject.SetActive(canClose);
-			((UnityEvent)CloseButton.onClick).RemoveListener(DestoryPanel);
-			((UnityEvent)CloseButton.onClick).AddListener(DestoryPanel);
+			CloseButton.gameObject.SetActive(canClose);
+			CloseButton.onClick.RemoveListener(DestoryPanel);
+			CloseButton.onClick.AddListener(DestoryPanel);
 		}
 
 		public void InitContent(string title, string infoMessage, Sprite sprite)
@@ -255,7 +255,7 @@ namespace ProjectSchoolNs.UINs
 			if ((bool)Title && title != null)
 			{
 				((TMP_Text)(object)Title).text = title;
-				((Component)((TMP_Text)(object)Title).transform.parent).gameObject.SetActive(((TMP_Text)(object)Title).text.Length > 0);
+				((TMP_Text)(object)Title).transform.parent.gameObject.SetActive(((TMP_Text)(object)Title).text.Length > 0);
 			}
 			if ((bool)sprite && (bool)IconSprite)
 			{
@@ -268,9 +268,9 @@ namespace ProjectSchoolNs.UINs
 			OnProcessButton(buttonConfig);
 			// The button row is shown only when at least one button exists; it is never hidden
 			// here.
-			if ((bool)buttonRoot && ((Transform)buttonRoot).childCount > 0)
+			if ((bool)buttonRoot && buttonRoot.childCount > 0)
 			{
-				((Component)buttonRoot).gameObject.SetActive(true);
+				buttonRoot.gameObject.SetActive(true);
 			}
 		}
 
@@ -304,7 +304,7 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
+			Transform obj = commonButton.transform;
 			obj.SetParent(buttonRoot, false);
 			obj.localScale = Vector3.one;
 			// The destroy handler runs before the caller's callback, since it was combined first.
@@ -318,7 +318,7 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
+			Transform obj = commonButton.transform;
 			obj.SetParent(buttonRoot, false);
 			obj.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
@@ -331,7 +331,7 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
+			Transform obj = commonButton.transform;
 			obj.SetParent(buttonRoot, false);
 			obj.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
@@ -344,7 +344,7 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
+			Transform obj = commonButton.transform;
 			obj.SetParent(buttonRoot, false);
 			obj.localScale = Vector3.one;
 			return commonButton;
@@ -356,7 +356,7 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
+			Transform obj = commonButton.transform;
 			obj.SetParent(buttonRoot, false);
 			obj.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
@@ -369,7 +369,7 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
+			Transform obj = commonButton.transform;
 			obj.SetParent(buttonRoot, false);
 			obj.localScale = Vector3.one;
 			return commonButton;
@@ -381,7 +381,7 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
+			Transform obj = commonButton.transform;
 			obj.SetParent(buttonRoot, false);
 			obj.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
@@ -391,7 +391,7 @@ namespace ProjectSchoolNs.UINs
 		protected CommonButton NewButton(CommonButton.CommonButtonConfig config)
 		{
 			CommonButton commonButton = CommonButton.NewButton(config);
-			Transform obj = ((Component)commonButton).transform;
+			Transform obj = commonButton.transform;
 			obj.SetParent(buttonRoot, false);
 			obj.localScale = Vector3.one;
 			// The config's own click action runs from the config; the button's OnClick only
