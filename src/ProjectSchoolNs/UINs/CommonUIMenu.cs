@@ -191,7 +191,7 @@ namespace ProjectSchoolNs.UINs
 					// that alias is unregistered on destroy.
 					if (item.alias != null)
 					{
-						SceneObjectLibrary.AddAliasEntities(item.alias, ((Component)item2).gameObject);
+						SceneObjectLibrary.AddAliasEntities(item.alias, item2.gameObject);
 						aliasDict[item.alias] = item2;
 					}
 				}
@@ -230,7 +230,7 @@ namespace ProjectSchoolNs.UINs
 				// unregistered.
 				if ((bool)commonUIMenuItem)
 				{
-					SceneObjectLibrary.RemoveAliasEntities(text, ((Component)commonUIMenuItem).gameObject);
+					SceneObjectLibrary.RemoveAliasEntities(text, commonUIMenuItem.gameObject);
 				}
 			}
 		}
