@@ -38,11 +38,11 @@ namespace ProjectSchoolNs.UINs
 			if ((bool)itemIcon)
 			{
 				iconImg.sprite = itemIcon;
-				((Component)iconImg).gameObject.SetActive(true);
+				iconImg.gameObject.SetActive(true);
 			}
 			else
 			{
-				((Component)iconImg).gameObject.SetActive(false);
+				iconImg.gameObject.SetActive(false);
 			}
 			titleTxt.text = itemMenuText;
 			((Selectable)(object)btn).interactable = itemInteractable;
