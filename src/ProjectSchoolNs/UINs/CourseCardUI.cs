@@ -37,7 +37,7 @@ namespace ProjectSchoolNs.UINs
             this.Course = course;
             // Matin courses go into matins slots, activities into club slots, everything else into
             // normal slots.
-            SlotType = (ClassLessonSlotMask)(course.courseType == CourseType.Matin ? ClassLessonSlotMask.Matin : ClassLessonSlotMask.Normal);
+            SlotType = course.courseType == CourseType.Matin ? ClassLessonSlotMask.Matin : ClassLessonSlotMask.Normal;
 
             if (course.courseType == CourseType.Activities)
             {
