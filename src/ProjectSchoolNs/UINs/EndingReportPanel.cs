@@ -157,7 +157,7 @@ namespace ProjectSchoolNs.UINs
 			if (Module<StatisticsModule>.Instance.graduatesCount > 0)
 			{
 				// Example: 45 completions over 50 graduates is 0.9, which takes the top band.
-				achievePercent = (float)(majorAchieveCount)/(float)Module<StatisticsModule>.Instance.graduatesCount;
+				achievePercent = (float)majorAchieveCount/Module<StatisticsModule>.Instance.graduatesCount;
 			}
 			if (achievePercent >= 0.9)
 			{
