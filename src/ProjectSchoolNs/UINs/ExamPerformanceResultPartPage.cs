@@ -94,7 +94,7 @@ namespace ProjectSchoolNs.UINs
                 {
                     // The "0" format rounds, so 7 passed of 9 gives 77.77…, which is shown as
                     // "78%".
-                    passHistoryPersent.text = FrameworkNs.Framework.I18nMgr.GetText("上一次：") + (((float)score.PassedCount / (float)score.TotalCount) * 100).ToString("0") + "%";
+                    passHistoryPersent.text = FrameworkNs.Framework.I18nMgr.GetText("上一次：") + (((float)score.PassedCount / score.TotalCount) * 100).ToString("0") + "%";
                     var assess = TextTable.GetExamAssess(score.ExamAssess);
                     historyLevel.text = FrameworkNs.Framework.I18nMgr.GetText("上一次：") + assess.Item1;
                 }
@@ -124,7 +124,7 @@ namespace ProjectSchoolNs.UINs
             // 及格人数
             passCount.text = schoolExamResult.PassedCount.ToString() + "<size=24>/" + schoolExamResult.TotalCount.ToString() + FrameworkNs.Framework.I18nMgr.GetText("UI人", "人")+ "</size>";
             // 平均超标率
-            passPersent.text = (schoolExamResult.TotalCount <= 0 ? 0f : (float)schoolExamResult.PassedCount / (float)schoolExamResult.TotalCount * 100).ToString("0") + "<size=24>%</size>";
+            passPersent.text = (schoolExamResult.TotalCount <= 0 ? 0f : (float)schoolExamResult.PassedCount / schoolExamResult.TotalCount * 100).ToString("0") + "<size=24>%</size>";
             // 奖励逻辑
             var unreceivedTypes = new System.Collections.Generic.HashSet<CurrencyType>
             {
