@@ -210,7 +210,7 @@ namespace ProjectSchoolNs.UINs
                             {
                                 eData.Name = Framework.I18nMgr.GetText("岗位：") + jobSlot.GetJobSlotName();
                                 eData.NameColor = ColorPlatteUtil.GlobalTable.KeyColor_good;
-                                eData.Score = (int)jobSlot.ScoreProvided;
+                                eData.Score = jobSlot.ScoreProvided;
                             }
                             else
                             {
