@@ -130,9 +130,9 @@ namespace ProjectSchoolNs.UINs
                 var item = ItemDatas[i];
                 if (i == 0)
                 {
-                    counter.Add(getCounterText((double)item.Range.x));
+                    counter.Add(getCounterText(item.Range.x));
                 }
-                counter.Add(getCounterText((double)item.Range.y));
+                counter.Add(getCounterText(item.Range.y));
             }
         }
     }
