@@ -712,7 +712,7 @@ namespace ProjectSchoolNs.UINs.MusicEditorNs
             }
 
             var globalGridPos = (mouseWorldPosition - worldRect.min) / worldRect.size;
-            gridPos = ((Vector2)globalGridPos * rect.size).ToVecter2Int();
+            gridPos = (globalGridPos * rect.size).ToVecter2Int();
             if (rect.Contains(gridPos))
             {
                 BrushIcon.gameObject.SetActive(true);
