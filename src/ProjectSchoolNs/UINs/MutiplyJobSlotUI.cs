@@ -68,7 +68,7 @@ namespace ProjectSchoolNs.UINs
             }
             // Unlike OpenRecruitPanel, "All" maps to student recruitment and "AllStaff" maps to
             // other-staff recruitment.
-            var job = (MutiplyJobSlot)GenericData;
+            var job = GenericData;
             Module<MapModule>.Instance.MapSelecterSubModule.DeSelect();
             switch (job.SuitableGroupType)
             {
@@ -211,7 +211,7 @@ namespace ProjectSchoolNs.UINs
         {
             base.RefreshUI(data);
             if (data == null) return;
-            var job = (MutiplyJobSlot)data;
+            var job = data;
             var rectTransform = transform as RectTransform;
             var size = rectTransform.sizeDelta;
             size.y = data.UIheight;
