@@ -127,8 +127,8 @@ namespace ProjectSchoolNs.UINs
                     {
                         if (cultivationPlan.State == CertificateNs.CultivationPlanState.idle || cultivationPlan.State == CertificateNs.CultivationPlanState.finish)
                         {
-                            UI_CultivationPlanBlock.ShowStartPanel(cultivationPlan, (ProjectSchoolNs.CharacterNs.Staff)(GenericData.CharacterEntity
-                                   .Job as ProjectSchoolNs.CharacterNs.Teacher), ProjectSchoolNs.CharacterNs.StaffAbilityType.ResearchingAbility);
+                            UI_CultivationPlanBlock.ShowStartPanel(cultivationPlan, GenericData.CharacterEntity
+                                   .Job as ProjectSchoolNs.CharacterNs.Teacher, ProjectSchoolNs.CharacterNs.StaffAbilityType.ResearchingAbility);
                             return;
                         }
                     }
