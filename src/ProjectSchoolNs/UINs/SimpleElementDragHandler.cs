@@ -41,9 +41,8 @@ namespace ProjectSchoolNs.UINs
           
             datas.Clear();
             var nUI = dragableUI.CreateDragUI();
-            // The created drag UI has to implement IPutableComponent and be a Behaviour, or these
-            // casts fail.
-            datas.Add((IPutableComponent)nUI);
+            // The created drag UI has to be a Behaviour, or the cast below fails.
+            datas.Add(nUI);
             
             GameObject parent = null;
             {
