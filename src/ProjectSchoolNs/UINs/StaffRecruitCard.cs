@@ -189,13 +189,13 @@ namespace ProjectSchoolNs.UINs
 			var highestAbility = staff.abilityDict.Where((pair => pair.Key != StaffAbilityType.CultivatingAbility)).Max((pair => pair.Value.Value));
 			// The level is the 1-based position of the first generation level whose maxAbility
 			// covers highestAbility; when none does, FirstIndexOf's result plus one is used as it stands.
-			var index = subModule.recruitConfig.GenerationLevels.FirstIndexOf((l => (double) l.maxAbility >= (double) highestAbility)) + 1;
+			var index = subModule.recruitConfig.GenerationLevels.FirstIndexOf((l => l.maxAbility >= (double) highestAbility)) + 1;
 			// Mod characters are never blocked by school level.
 			var levelTooLow = !isModCharacter && index > Module<SchoolModule>.Instance.schoolLv;
 			this.canRecruit &= !levelTooLow;
 			var recruitButtonEvent =
-				((Component) this.recruitBtn).GetComponent<ButtonEvent>();
-			var schoolLevelNeedButton = ((Component)this.schoolLevelNeedGo).gameObject.GetComponent<Button>();
+				this.recruitBtn.GetComponent<ButtonEvent>();
+			var schoolLevelNeedButton = this.schoolLevelNeedGo.gameObject.GetComponent<Button>();
 			var colors = schoolLevelNeedButton.colors;
 			this.schoolLevelIcon.sprite = SpriteTable.GetSprite(ResourcesLoader.schoolLoopConfig.lvTable[index]!.bigIcon);
 			this.schoolLevelNeedGo.OverrideTipsData = Framework.I18nMgr.GetFormartText("需要学校等级X才可招募", "需要学校等级{0}才可招募", index);
