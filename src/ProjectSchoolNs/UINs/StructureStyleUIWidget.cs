@@ -51,7 +51,7 @@ public abstract class StructureStyleUIWidget<T> : DataUIWidgetBase<T>
     {
         var instance = ObjectTable.GetUIDataInstance("StructureDetialTips", UILayer.MiddleUI);
         // GenericData is cast, not type-checked; it must be a StructureStyle.
-        instance.GetComponent<StructureDetialTips>().SetData((StructureStyle)GenericData);
+        instance.GetComponent<StructureDetialTips>().SetData(GenericData);
         return instance;
     }
 }
