@@ -385,7 +385,7 @@ namespace ProjectSchoolNs.UINs.TableBoxNs
         /// </summary>
         public void RefreshTable()
         {
-            var listView = (IListView<IViewData<TData>>)((ITableBox<TData>)this).ListView;
+            var listView = ((ITableBox<TData>)this).ListView;
             if (listView == null)
             {
                 return;
