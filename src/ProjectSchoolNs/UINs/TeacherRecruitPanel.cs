@@ -35,19 +35,19 @@ namespace ProjectSchoolNs.UINs
 		{
 			// Every entry in teacherList is taken to be a Teacher; a different job would make the
 			// cast null.
-			var num1 = Module<CharacterModule>.Instance.TeacherSubModule.teacherList.Count(tmp => (tmp.Job as Teacher).CategoryType == CategoryType.culture);
-			var num2 = Module<CharacterModule>.Instance.TeacherSubModule.teacherList.Count(tmp => (tmp.Job as Teacher).CategoryType == CategoryType.science);
-			var num3 = Module<CharacterModule>.Instance.TeacherSubModule.teacherList.Count(tmp => (tmp.Job as Teacher).CategoryType == CategoryType.arts);
-			var num4 = Module<CharacterModule>.Instance.TeacherSubModule.teacherList.Count(tmp => (tmp.Job as Teacher).CategoryType == CategoryType.sports);
-			teacherCultureCounter.text = num1.ToString();
-			teacherScienceCounter.text = num2.ToString();
-			teacherArtsCounter.text = num3.ToString();
-			teacherSportsCounter.text = num4.ToString();
+			var cultureCount = Module<CharacterModule>.Instance.TeacherSubModule.teacherList.Count(tmp => (tmp.Job as Teacher).CategoryType == CategoryType.culture);
+			var scienceCount = Module<CharacterModule>.Instance.TeacherSubModule.teacherList.Count(tmp => (tmp.Job as Teacher).CategoryType == CategoryType.science);
+			var artsCount = Module<CharacterModule>.Instance.TeacherSubModule.teacherList.Count(tmp => (tmp.Job as Teacher).CategoryType == CategoryType.arts);
+			var sportsCount = Module<CharacterModule>.Instance.TeacherSubModule.teacherList.Count(tmp => (tmp.Job as Teacher).CategoryType == CategoryType.sports);
+			teacherCultureCounter.text = cultureCount.ToString();
+			teacherScienceCounter.text = scienceCount.ToString();
+			teacherArtsCounter.text = artsCount.ToString();
+			teacherSportsCounter.text = sportsCount.ToString();
 			// color0 marks a category with no teachers and color1 one that has at least one.
-			teacherCultureCounter.color = num1 == 0 ? color0 : color1;
-			teacherScienceCounter.color = num2 == 0 ? color0 : color1;
-			teacherArtsCounter.color = num3 == 0 ? color0 : color1;
-			teacherSportsCounter.color = num4 == 0 ? color0 : color1;
+			teacherCultureCounter.color = cultureCount == 0 ? color0 : color1;
+			teacherScienceCounter.color = scienceCount == 0 ? color0 : color1;
+			teacherArtsCounter.color = artsCount == 0 ? color0 : color1;
+			teacherSportsCounter.color = sportsCount == 0 ? color0 : color1;
 		}
 	}
 }
