@@ -104,13 +104,13 @@ namespace ProjectSchoolNs.UINs
 				return;
 			// Non-students are always included; a student is left out only when its condition
 			// exists and fails.
-			var array = this.recruitableCharacters.Convert((rc => rc.RecruitableCharacter)).Where((tmp => tmp.Character.Job is not Student || tmp.Character.condition?.Check() != false)).ToArray();
-			if(array.IsNullOrEmpty())
+			var chosenCharacters = this.recruitableCharacters.Convert((rc => rc.RecruitableCharacter)).Where((tmp => tmp.Character.Job is not Student || tmp.Character.condition?.Check() != false)).ToArray();
+			if(chosenCharacters.IsNullOrEmpty())
 				return;
 			// The price of every chosen character is taken before the recruit call.
-			foreach (var RecruitableCharacter in array)
+			foreach (var RecruitableCharacter in chosenCharacters)
 				Module<SchoolModule>.Instance.ModifyCurrency(RecruitableCharacter.price.Negative(), MoneyUseType.other);
-			Module<CharacterModule>.Instance.StudentRecruitSubModule.RecruitAllStudent(array);
+			Module<CharacterModule>.Instance.StudentRecruitSubModule.RecruitAllStudent(chosenCharacters);
 			FrameworkNs.Singleton<UIManager>.Instance.ShowTips(Framework.I18nMgr.GetText("全部录取完毕", "已录取全部可录取的学生"));
 		}
 
@@ -118,29 +118,29 @@ namespace ProjectSchoolNs.UINs
 		{
 			// The auto-select button turns on only when the selected tab has at least one passing
 			// student and the whole list can be paid for.
-			var flag = false;
+			var canAutoSelect = false;
 			if (tabControl.GetCurrentSelectTab() is StudentSourceTab tab)
 			{
 				// look for a student whose condition passes
 				foreach (var gridViewCell in tab.studentSource.GetRecruitableStudents())
 				{
-					if (flag)
+					if (canAutoSelect)
 						break;
 					if(gridViewCell.Character.Job is not Student)
-						flag = true;
+						canAutoSelect = true;
 					else
-						flag = gridViewCell.Character.condition?.Check() ?? true;
+						canAutoSelect = gridViewCell.Character.condition?.Check() ?? true;
 				}
 				// we check if the amount of the character is within budget
-				if (flag)
+				if (canAutoSelect)
 				{
 					var costCurrency = new CurrencyPacket();
 					foreach (var recruitable in recruitableCharacters)
 						costCurrency += recruitable.RecruitableCharacter.price;
-					flag = Module<SchoolModule>.Instance.CanConsume(costCurrency);
+					canAutoSelect = Module<SchoolModule>.Instance.CanConsume(costCurrency);
 				}
 			}
-			AutoSelect.interactable = flag;
+			AutoSelect.interactable = canAutoSelect;
 		}
 
 		private void Refresh()
@@ -194,10 +194,10 @@ namespace ProjectSchoolNs.UINs
 
 		private void RefreshCountShower()
 		{
-			float num1 = 0.0f;
-			float num2 = 0.0f;
-			float num3 = 0.0f;
-			float num4 = 0.0f;
+			float level0Count = 0.0f;
+			float level1Count = 0.0f;
+			float level2Count = 0.0f;
+			float level3Count = 0.0f;
 			// Counts cover every recruitable student in all sources, not only the current tab.
 			// Level 0 is counted but never shown.
 			foreach (var recruitableCharacter in Module<CharacterModule>.Instance.StudentRecruitSubModule.RecruitableStudentList)
@@ -205,21 +205,21 @@ namespace ProjectSchoolNs.UINs
 				// Every entry is taken to be a Student; a different job would make the cast null.
 				var job = recruitableCharacter.Character.Job as Student;
 				if (job.Level == 0)
-					++num1;
+					++level0Count;
 				if (job.Level == 1)
-					++num2;
+					++level1Count;
 				if (job.Level == 2)
-					++num3;
+					++level2Count;
 				if (job.Level == 3)
-					++num4;
+					++level3Count;
 			}
 			nullObject.SetActive(this.recruitableCharacters.Count <= 0);
-			this.SelectCount1.color = (double) num2 == 0.0 ? this.color0 : this.color1;
-			this.SelectCount2.color = (double) num3 == 0.0 ? this.color0 : this.color1;
-			this.SelectCount3.color = (double) num4 == 0.0 ? this.color0 : this.color1;
-			this.SelectCount1.text = $"{num2}{Framework.I18nMgr.GetText("人")}";
-			this.SelectCount2.text = $"{num3}{Framework.I18nMgr.GetText("人")}";
-			this.SelectCount3.text = $"{num4}{Framework.I18nMgr.GetText("人")}";
+			this.SelectCount1.color = (double) level1Count == 0.0 ? this.color0 : this.color1;
+			this.SelectCount2.color = (double) level2Count == 0.0 ? this.color0 : this.color1;
+			this.SelectCount3.color = (double) level3Count == 0.0 ? this.color0 : this.color1;
+			this.SelectCount1.text = $"{level1Count}{Framework.I18nMgr.GetText("人")}";
+			this.SelectCount2.text = $"{level2Count}{Framework.I18nMgr.GetText("人")}";
+			this.SelectCount3.text = $"{level3Count}{Framework.I18nMgr.GetText("人")}";
 		}
 
 		public void SetTab(StudentSourceInstance studentSource)
