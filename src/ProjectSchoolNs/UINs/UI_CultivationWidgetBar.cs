@@ -47,18 +47,18 @@ namespace ProjectSchoolNs.UINs
         }
         public void RefreshCounter()
         {
-            int num = 0;
+            int cultivatingCount = 0;
             foreach (ProjectSchoolNs.CertificateNs.CultivationPlan cultivationPlan in data.CultivationPlans)
             {
 
                 if (cultivationPlan.State == CertificateNs.CultivationPlanState.cultivating)
                 {
-                    num++;
+                    cultivatingCount++;
                 }
             }
             // Numerator counts only plans in the cultivating state, denominator is
             // CultivationPlansCount, e.g. 2 cultivating of 5 shows "2/5".
-            counter.text = num.ToString() + "/" + data.CultivationPlansCount.ToString();
+            counter.text = cultivatingCount.ToString() + "/" + data.CultivationPlansCount.ToString();
         }
 
     }
