@@ -25,26 +25,26 @@ namespace ProjectSchoolNs.UINs
 
         private GameObject GetTipsObject()
         {
-            GameObject text;
+            GameObject tips;
             // Thresholds are at most 10 for cold and at least 30 for hot, the same as the text
             // colour in UpdateTemperature.
             if (Module<TennkiModule>.Instance.Temperature <= 10)
             {
-                var text1 = Framework.I18nMgr.GetText("寒冷");
-                text = TipsUtility.GetTextTips(text1);
+                var temperatureText = Framework.I18nMgr.GetText("寒冷");
+                tips = TipsUtility.GetTextTips(temperatureText);
             }
             else if (Module<TennkiModule>.Instance.Temperature >= 30)
             {
-                var text1 = Framework.I18nMgr.GetText("炎热");
-                text = TipsUtility.GetTextTips(text1);
+                var temperatureText = Framework.I18nMgr.GetText("炎热");
+                tips = TipsUtility.GetTextTips(temperatureText);
             }
             else
             {
-                var text1 = Framework.I18nMgr.GetText("适宜");
-                text = TipsUtility.GetTextTips(text1);
+                var temperatureText = Framework.I18nMgr.GetText("适宜");
+                tips = TipsUtility.GetTextTips(temperatureText);
             }
 
-            return text;
+            return tips;
         }
 
         private void OnEnable()
