@@ -121,10 +121,10 @@ namespace ProjectSchoolNs.UINs
         private void RefreshUI()
         {
             musics ??= new SimpleElementContainer<MusicElementUI>(musicElement, musicRoot);
-            using var _ = musics.InitVisibleElementByScope();
+            using var musicScope = musics.InitVisibleElementByScope();
             foreach (var musicScore in Module<MusicEditorModule>.Instance.MusicScoreDict.Values)
             {
-                var element = _.TakeOne(true);
+                var element = musicScope.TakeOne(true);
                 // The first callback edits the score, and the second deletes it after
                 // confirmation. Each lambda captures its own musicScore from the loop.
                 element.SetData(musicScore, () =>
