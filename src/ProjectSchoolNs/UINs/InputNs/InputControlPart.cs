@@ -57,7 +57,7 @@ namespace ProjectSchoolNs.UINs.InputNs
         /// </summary>
         private void NewGroup(string title, List<InputActionRebindInfo> inputElements)
         {
-            var pic = Singleton<InputManager>.Instance.PlayerInputControl;
+            var playerInputControl = Singleton<InputManager>.Instance.PlayerInputControl;
             InputBindElementGroup elementGroup = Instantiate(inputBindElementGroupPrefab, groupRoot);
             elementGroup.SetData(title);
             
@@ -67,7 +67,7 @@ namespace ProjectSchoolNs.UINs.InputNs
                 if (config.ActionNames != null && config.ActionNames.Length > 0)
                 {
                     inputActionRebindInfo.RawInputActions = new List<InputAction>(config.ActionNames.Length);
-                    InputUtil.GetInputActions(pic, config.ActionNames, inputActionRebindInfo.RawInputActions);
+                    InputUtil.GetInputActions(playerInputControl, config.ActionNames, inputActionRebindInfo.RawInputActions);
                     
                     // When none of the configured names resolves there is nothing to clone, so the
                     // entry is logged and gets no element and no dictionary slot.
