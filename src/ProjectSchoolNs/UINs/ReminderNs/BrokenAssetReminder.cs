@@ -50,17 +50,17 @@ namespace ProjectSchoolNs.UINs.ReminderNs
 
         public override GameObject GetTipsData()
         {
-            var countF = Module<MapModule>.Instance.brokenAssetSubModule.brokenFurnitures.Count;
-            var countO = Module<MapModule>.Instance.brokenAssetSubModule.brokenOrgs.Count;
-            var countH = Module<MapModule>.Instance.brokenAssetSubModule.holeFurnitures.Count;
+            var brokenFurnitureCount = Module<MapModule>.Instance.brokenAssetSubModule.brokenFurnitures.Count;
+            var brokenOrganizationCount = Module<MapModule>.Instance.brokenAssetSubModule.brokenOrgs.Count;
+            var holeFurnitureCount = Module<MapModule>.Instance.brokenAssetSubModule.holeFurnitures.Count;
 
             // The header always appears, and each category line is added only when its count is
             // above zero.
             var text = I18nMgr.GetText("key损坏监听器tips", "设施及家具被损坏：");
 
-            if (countO > 0) text += I18nMgr.GetFormartText("key损坏监听器设施", "\n有{0}个设施需要修复", countO);
-            if (countF > 0) text += I18nMgr.GetFormartText("key损坏监听器家具", "\n有{0}个家具需要修复", countF);
-            if (countH > 0) text += I18nMgr.GetFormartText("key墙体损坏", "\n有{0}个墙体需要修复", countH);
+            if (brokenOrganizationCount > 0) text += I18nMgr.GetFormartText("key损坏监听器设施", "\n有{0}个设施需要修复", brokenOrganizationCount);
+            if (brokenFurnitureCount > 0) text += I18nMgr.GetFormartText("key损坏监听器家具", "\n有{0}个家具需要修复", brokenFurnitureCount);
+            if (holeFurnitureCount > 0) text += I18nMgr.GetFormartText("key墙体损坏", "\n有{0}个墙体需要修复", holeFurnitureCount);
 
             return TipsUtility.GetTextTips(text);
         }
