@@ -165,7 +165,7 @@ namespace ProjectSchoolNs.UINs.ChallengeNs
             Module<OtherForcesNs.OtherForcesModule>.Instance.OnSchoolRankChange += OnSchoolRankChange;
         }
 
-        private void OnSchoolRankChange(int obj)
+        private void OnSchoolRankChange(int rank)
         {
             UpdateRank();
         }
