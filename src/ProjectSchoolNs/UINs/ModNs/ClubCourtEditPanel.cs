@@ -481,9 +481,9 @@ namespace ProjectSchoolNs.UINs.ModNs
 
         private void UpdateCurrentState()
         {
-            if (tabControl.GetCurrentSelectTab().TryGetComponent<ClubCourtElementUI>(out var component))
+            if (tabControl.GetCurrentSelectTab().TryGetComponent<ClubCourtElementUI>(out var courtElementUI))
             {
-                component.UpdateStatus();
+                courtElementUI.UpdateStatus();
             }
         }
 
