@@ -55,7 +55,7 @@ namespace ProjectSchoolNs.UINs
             if (GenericData.IsEmpty)
             {
                 Module<WorldNs.MapModule>.Instance.MapSelecterSubModule.SelectObject(GenericData.ResearchWidget.organization);
-                ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+                ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
             }
             else
             {
