@@ -304,9 +304,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = commonButton.transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			// The destroy handler runs before the caller's callback, since it was combined first.
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
 			return commonButton;
@@ -318,9 +318,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = commonButton.transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
 			return commonButton;
 		}
@@ -331,9 +331,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = commonButton.transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
 			return commonButton;
 		}
@@ -344,9 +344,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = commonButton.transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			return commonButton;
 		}
 
@@ -356,9 +356,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = commonButton.transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
 			return commonButton;
 		}
@@ -369,9 +369,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = commonButton.transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			return commonButton;
 		}
 
@@ -381,9 +381,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = commonButton.transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
 			return commonButton;
 		}
@@ -391,9 +391,9 @@ namespace ProjectSchoolNs.UINs
 		protected CommonButton NewButton(CommonButton.CommonButtonConfig config)
 		{
 			CommonButton commonButton = CommonButton.NewButton(config);
-			Transform obj = commonButton.transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			// The config's own click action runs from the config; the button's OnClick only
 			// destroys the box.
 			commonButton.OnClick = DestoryPanel;
