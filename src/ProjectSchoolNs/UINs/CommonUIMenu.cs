@@ -177,22 +177,22 @@ namespace ProjectSchoolNs.UINs
 					// Copied into a local per iteration so each lambda captures its own entry
 					// rather than a shared variable.
 					CommonUIMenuElement item = enumerator.Current;
-					CommonUIMenuItem item2 = Instantiate(uIData, ElementRoot, false);
-					item2.SetData(item.menuText, item.icon, delegate
+					CommonUIMenuItem menuItem = Instantiate(uIData, ElementRoot, false);
+					menuItem.SetData(item.menuText, item.icon, delegate
 					{
 						item.onSelectCall?.Invoke();
 						DestoryCurrentMenu();
 					}, item.interactable);
 					if (!item.interactable && !string.IsNullOrEmpty(item.UnInteractableTips))
 					{
-						item2.GetOrAddComponent<TipsProxy>().SetCallback(() => TipsUtility.GetTextTips(item.UnInteractableTips));
+						menuItem.GetOrAddComponent<TipsProxy>().SetCallback(() => TipsUtility.GetTextTips(item.UnInteractableTips));
 					}
 					// A repeated alias overwrites the dictionary slot, so only the last item with
 					// that alias is unregistered on destroy.
 					if (item.alias != null)
 					{
-						SceneObjectLibrary.AddAliasEntities(item.alias, item2.gameObject);
-						aliasDict[item.alias] = item2;
+						SceneObjectLibrary.AddAliasEntities(item.alias, menuItem.gameObject);
+						aliasDict[item.alias] = menuItem;
 					}
 				}
 			}
