@@ -180,14 +180,14 @@ namespace ProjectSchoolNs.UINs.ClubNs
         {
             var card = Zennerix.ObjectTable.GetUIDataInstance("CommonDragRoot",
                 UILayer.MiddleUI);
-            var card3 = Zennerix.ObjectTable.GetUIDataInstanceComponment<CharacterCardV2>("CharacterCardSmall",
+            var dragCard = Zennerix.ObjectTable.GetUIDataInstanceComponment<CharacterCardV2>("CharacterCardSmall",
                 UILayer.MiddleUI);
             var member = (GenericData?.Job as Student)?.clubMember;
             // The member being dragged is stored statically so drop targets can read it.
             currentDragging = member;
             if (member != null)
             {
-                card3.AddComponent<MonoProxy>().OnObjectDestroy += () =>
+                dragCard.AddComponent<MonoProxy>().OnObjectDestroy += () =>
                 {
                     // The static field is cleared only if it still points to this member, so a
                     // newer drag that has replaced it is left alone.
@@ -196,13 +196,13 @@ namespace ProjectSchoolNs.UINs.ClubNs
                 };
             }
 
-            card3.transform.SetParent(card.transform, false);
-            card3.SetData(GenericData);
-            card3.AliasEntities = "";
+            dragCard.transform.SetParent(card.transform, false);
+            dragCard.SetData(GenericData);
+            dragCard.AliasEntities = "";
             // Raycasts are turned off so the dragged card does not block hits on the drop targets
             // under it.
-            card3.AddComponent<CanvasGroup>().blocksRaycasts = false;
-            return card3;
+            dragCard.AddComponent<CanvasGroup>().blocksRaycasts = false;
+            return dragCard;
         }
     }
 }
