@@ -131,14 +131,14 @@ namespace ProjectSchoolNs.UINs
 		/// </summary>
 		public static CommonMessageBox NewBox(string Title, string InfoMessage, Sprite sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall = null, string templateKey = "CommonMessageBox", bool uiPause = false, bool Mask = false, float Priority = 0f)
 		{
-			GameObject val = UnityEngine.Object.Instantiate<GameObject>(Zennerix.ObjectTable.GetUIData(templateKey ?? "CommonMessageBox"), Singleton<UIManager>.Instance.GetLayerTransform(UILayer.TopUI));
-			val.transform.SetAsLastSibling();
-			CommonMessageBox component = val.GetComponent<CommonMessageBox>();
-			component.SetData(Title, InfoMessage, sprite, ButtonConfig, canClose, onCloseCall);
-			component.isTimePause = uiPause;
-			component.needMask = Mask;
-			Singleton<UIManager>.Instance.AddMessageBox(component, Priority);
-			return component;
+			GameObject boxObject = UnityEngine.Object.Instantiate<GameObject>(Zennerix.ObjectTable.GetUIData(templateKey ?? "CommonMessageBox"), Singleton<UIManager>.Instance.GetLayerTransform(UILayer.TopUI));
+			boxObject.transform.SetAsLastSibling();
+			CommonMessageBox messageBox = boxObject.GetComponent<CommonMessageBox>();
+			messageBox.SetData(Title, InfoMessage, sprite, ButtonConfig, canClose, onCloseCall);
+			messageBox.isTimePause = uiPause;
+			messageBox.needMask = Mask;
+			Singleton<UIManager>.Instance.AddMessageBox(messageBox, Priority);
+			return messageBox;
 		}
 
 		public static CommonMessageBox NewBox(string Title, string InfoMessage, string sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall = null, string templateKey = "CommonMessageBox", bool uiPause = false, bool Mask = false, float Priority = 0f)
@@ -157,13 +157,13 @@ namespace ProjectSchoolNs.UINs
 
 		public static CommonMessageBox NewVideoBox(string Title, VideoClip clip, string InfoMessage, Sprite sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall, string templateKey = "CommonVideoBox", bool uiPause = false, bool Mask = false)
 		{
-			GameObject val = UnityEngine.Object.Instantiate<GameObject>(Zennerix.ObjectTable.GetUIData(templateKey), Singleton<UIManager>.Instance.GetLayerTransform(UILayer.TopUI));
-			val.transform.SetAsLastSibling();
-			CommonVideoBox component = val.GetComponent<CommonVideoBox>();
+			GameObject boxObject = UnityEngine.Object.Instantiate<GameObject>(Zennerix.ObjectTable.GetUIData(templateKey), Singleton<UIManager>.Instance.GetLayerTransform(UILayer.TopUI));
+			boxObject.transform.SetAsLastSibling();
+			CommonVideoBox videoBox = boxObject.GetComponent<CommonVideoBox>();
 			// The sprite argument is not passed on; the video box always receives null.
-			component.SetData(Title, clip, InfoMessage, null, ButtonConfig, canClose, onCloseCall);
-			((UIPanelBase)(object)component).OpenPanel();
-			return component;
+			videoBox.SetData(Title, clip, InfoMessage, null, ButtonConfig, canClose, onCloseCall);
+			((UIPanelBase)(object)videoBox).OpenPanel();
+			return videoBox;
 		}
 
 		public static CommonSoftVideoBox NewSoftVideoBox(string Title, VideoClip clip, string InfoMessage, Sprite sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall, string templateKey = "CommonSoftVideoBox", int site = 0, float lifeTime = -1f, bool uiPause = false, bool Mask = false, List<VideoDalogue> VideoDalogues = null)
