@@ -145,7 +145,7 @@ namespace ProjectSchoolNs.UINs
 		private static CommonUIMenu InternalNewMenu(string menuTitle, IList<CommonUIMenuElement> elements, string templete)
 		{
 			GameObject uIDataInstance = ObjectTable.GetUIDataInstance(templete, UILayer.MiddleUI, null);
-			CommonUIMenu component = uIDataInstance.GetComponent<CommonUIMenu>();
+			CommonUIMenu newMenu = uIDataInstance.GetComponent<CommonUIMenu>();
 			if ((bool)UI_Main.Instance)
 			{
 				uIDataInstance.transform.SetParent(UI_Main.Instance.TopGroup);
@@ -155,11 +155,11 @@ namespace ProjectSchoolNs.UINs
 				uIDataInstance.transform.SetParent(Singleton<UIManager>.Instance.StaticUIRoot.PanelRoot);
 			}
 			uIDataInstance.transform.SetAsLastSibling();
-			component.SetData(menuTitle, elements);
+			newMenu.SetData(menuTitle, elements);
 			// Forces layout now so the menu already has its final size when the caller's
 			// AdaptiveRectTransform places it.
-			LayoutRebuilder.ForceRebuildLayoutImmediate(component.transform as RectTransform);
-			return component;
+			LayoutRebuilder.ForceRebuildLayoutImmediate(newMenu.transform as RectTransform);
+			return newMenu;
 		}
 
 		/// <summary>
