@@ -208,10 +208,10 @@ namespace ProjectSchoolNs.UINs
         /// Hides the shared tip object and moves it back under TopGroup, leaving it in place for
         /// reuse.
         /// </summary>
-        void DestoryTips(GameObject obj)
+        void DestoryTips(GameObject tipsObject)
         {
-            obj.gameObject.SetActive(false);
-            obj.transform.SetParent(UI_Main.Instance.TopGroup);
+            tipsObject.gameObject.SetActive(false);
+            tipsObject.transform.SetParent(UI_Main.Instance.TopGroup);
         }
 
         void ShowStartPanel()
