@@ -64,7 +64,7 @@ namespace ProjectSchoolNs.UINs
         {
             storeItemView.SelectIndex(0);
         }
-        private void OnBeforeUpdateContent(IListViewCell obj)
+        private void OnBeforeUpdateContent(IListViewCell cell)
         {
         }
 
@@ -88,7 +88,7 @@ namespace ProjectSchoolNs.UINs
             }
         }
 
-        private void OnInitCell(IListViewCell obj)
+        private void OnInitCell(IListViewCell cell)
         {
         }
 
