@@ -79,7 +79,7 @@ namespace ProjectSchoolNs.UINs
 				val.text = placeholder;
 			}
 			inputField.text = defaultText;
-			((UnityEvent<string>)(object)inputField.onValueChanged).AddListener((UnityAction<string>)delegate(string str)
+			((UnityEvent<string>)(object)inputField.onValueChanged).AddListener(delegate(string str)
 			{
 				// Filtered text is written back without notification so the replacement does not
 				// re-enter this listener.
@@ -131,14 +131,14 @@ namespace ProjectSchoolNs.UINs
 		/// </summary>
 		public static CommonMessageBox NewBox(string Title, string InfoMessage, Sprite sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall = null, string templateKey = "CommonMessageBox", bool uiPause = false, bool Mask = false, float Priority = 0f)
 		{
-			GameObject val = UnityEngine.Object.Instantiate<GameObject>(Zennerix.ObjectTable.GetUIData(templateKey ?? "CommonMessageBox"), Singleton<UIManager>.Instance.GetLayerTransform(UILayer.TopUI));
-			val.transform.SetAsLastSibling();
-			CommonMessageBox component = val.GetComponent<CommonMessageBox>();
-			component.SetData(Title, InfoMessage, sprite, ButtonConfig, canClose, onCloseCall);
-			component.isTimePause = uiPause;
-			component.needMask = Mask;
-			Singleton<UIManager>.Instance.AddMessageBox(component, Priority);
-			return component;
+			GameObject boxObject = UnityEngine.Object.Instantiate<GameObject>(Zennerix.ObjectTable.GetUIData(templateKey ?? "CommonMessageBox"), Singleton<UIManager>.Instance.GetLayerTransform(UILayer.TopUI));
+			boxObject.transform.SetAsLastSibling();
+			CommonMessageBox messageBox = boxObject.GetComponent<CommonMessageBox>();
+			messageBox.SetData(Title, InfoMessage, sprite, ButtonConfig, canClose, onCloseCall);
+			messageBox.isTimePause = uiPause;
+			messageBox.needMask = Mask;
+			Singleton<UIManager>.Instance.AddMessageBox(messageBox, Priority);
+			return messageBox;
 		}
 
 		public static CommonMessageBox NewBox(string Title, string InfoMessage, string sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall = null, string templateKey = "CommonMessageBox", bool uiPause = false, bool Mask = false, float Priority = 0f)
@@ -157,13 +157,13 @@ namespace ProjectSchoolNs.UINs
 
 		public static CommonMessageBox NewVideoBox(string Title, VideoClip clip, string InfoMessage, Sprite sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall, string templateKey = "CommonVideoBox", bool uiPause = false, bool Mask = false)
 		{
-			GameObject val = UnityEngine.Object.Instantiate<GameObject>(Zennerix.ObjectTable.GetUIData(templateKey), Singleton<UIManager>.Instance.GetLayerTransform(UILayer.TopUI));
-			val.transform.SetAsLastSibling();
-			CommonVideoBox component = val.GetComponent<CommonVideoBox>();
+			GameObject boxObject = UnityEngine.Object.Instantiate<GameObject>(Zennerix.ObjectTable.GetUIData(templateKey), Singleton<UIManager>.Instance.GetLayerTransform(UILayer.TopUI));
+			boxObject.transform.SetAsLastSibling();
+			CommonVideoBox videoBox = boxObject.GetComponent<CommonVideoBox>();
 			// The sprite argument is not passed on; the video box always receives null.
-			component.SetData(Title, clip, InfoMessage, null, ButtonConfig, canClose, onCloseCall);
-			((UIPanelBase)(object)component).OpenPanel();
-			return component;
+			videoBox.SetData(Title, clip, InfoMessage, null, ButtonConfig, canClose, onCloseCall);
+			((UIPanelBase)(object)videoBox).OpenPanel();
+			return videoBox;
 		}
 
 		public static CommonSoftVideoBox NewSoftVideoBox(string Title, VideoClip clip, string InfoMessage, Sprite sprite, IList<CommonButton.CommonButtonConfig> ButtonConfig, bool canClose, OnMessageClose onCloseCall, string templateKey = "CommonSoftVideoBox", int site = 0, float lifeTime = -1f, bool uiPause = false, bool Mask = false, List<VideoDalogue> VideoDalogues = null)
@@ -183,7 +183,7 @@ namespace ProjectSchoolNs.UINs
 				{
 					// The box may already be destroyed when the delay ends, so it is checked
 					// before closing.
-					if ((UnityEngine.Object)(object)curGO != (UnityEngine.Object)null)
+					if ((UnityEngine.Object)(object)curGO != null)
 					{
 						((UIPanelBase)(object)curComponent).ClosePanel();
 					}
@@ -239,9 +239,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				return;
 			}
-			((Component)CloseButton).gameObject.SetActive(canClose);
-			((UnityEvent)CloseButton.onClick).RemoveListener(DestoryPanel);
-			((UnityEvent)CloseButton.onClick).AddListener(DestoryPanel);
+			CloseButton.gameObject.SetActive(canClose);
+			CloseButton.onClick.RemoveListener(DestoryPanel);
+			CloseButton.onClick.AddListener(DestoryPanel);
 		}
 
 		public void InitContent(string title, string infoMessage, Sprite sprite)
@@ -255,7 +255,7 @@ namespace ProjectSchoolNs.UINs
 			if ((bool)Title && title != null)
 			{
 				((TMP_Text)(object)Title).text = title;
-				((Component)((TMP_Text)(object)Title).transform.parent).gameObject.SetActive(((TMP_Text)(object)Title).text.Length > 0);
+				((TMP_Text)(object)Title).transform.parent.gameObject.SetActive(((TMP_Text)(object)Title).text.Length > 0);
 			}
 			if ((bool)sprite && (bool)IconSprite)
 			{
@@ -268,9 +268,9 @@ namespace ProjectSchoolNs.UINs
 			OnProcessButton(buttonConfig);
 			// The button row is shown only when at least one button exists; it is never hidden
 			// here.
-			if ((bool)buttonRoot && ((Transform)buttonRoot).childCount > 0)
+			if ((bool)buttonRoot && buttonRoot.childCount > 0)
 			{
-				((Component)buttonRoot).gameObject.SetActive(true);
+				buttonRoot.gameObject.SetActive(true);
 			}
 		}
 
@@ -304,9 +304,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			// The destroy handler runs before the caller's callback, since it was combined first.
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
 			return commonButton;
@@ -318,9 +318,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
 			return commonButton;
 		}
@@ -331,9 +331,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
 			return commonButton;
 		}
@@ -344,9 +344,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			return commonButton;
 		}
 
@@ -356,9 +356,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
 			return commonButton;
 		}
@@ -369,9 +369,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			return commonButton;
 		}
 
@@ -381,9 +381,9 @@ namespace ProjectSchoolNs.UINs
 			{
 				DestoryPanel();
 			});
-			Transform obj = ((Component)commonButton).transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			commonButton.OnClick = (Action)Delegate.Combine(commonButton.OnClick, callback);
 			return commonButton;
 		}
@@ -391,9 +391,9 @@ namespace ProjectSchoolNs.UINs
 		protected CommonButton NewButton(CommonButton.CommonButtonConfig config)
 		{
 			CommonButton commonButton = CommonButton.NewButton(config);
-			Transform obj = ((Component)commonButton).transform;
-			obj.SetParent(buttonRoot, false);
-			obj.localScale = Vector3.one;
+			Transform buttonTransform = commonButton.transform;
+			buttonTransform.SetParent(buttonRoot, false);
+			buttonTransform.localScale = Vector3.one;
 			// The config's own click action runs from the config; the button's OnClick only
 			// destroys the box.
 			commonButton.OnClick = DestoryPanel;

@@ -145,7 +145,7 @@ namespace ProjectSchoolNs.UINs
 		private static CommonUIMenu InternalNewMenu(string menuTitle, IList<CommonUIMenuElement> elements, string templete)
 		{
 			GameObject uIDataInstance = ObjectTable.GetUIDataInstance(templete, UILayer.MiddleUI, null);
-			CommonUIMenu component = uIDataInstance.GetComponent<CommonUIMenu>();
+			CommonUIMenu newMenu = uIDataInstance.GetComponent<CommonUIMenu>();
 			if ((bool)UI_Main.Instance)
 			{
 				uIDataInstance.transform.SetParent(UI_Main.Instance.TopGroup);
@@ -155,11 +155,11 @@ namespace ProjectSchoolNs.UINs
 				uIDataInstance.transform.SetParent(Singleton<UIManager>.Instance.StaticUIRoot.PanelRoot);
 			}
 			uIDataInstance.transform.SetAsLastSibling();
-			component.SetData(menuTitle, elements);
+			newMenu.SetData(menuTitle, elements);
 			// Forces layout now so the menu already has its final size when the caller's
 			// AdaptiveRectTransform places it.
-			LayoutRebuilder.ForceRebuildLayoutImmediate(component.transform as RectTransform);
-			return component;
+			LayoutRebuilder.ForceRebuildLayoutImmediate(newMenu.transform as RectTransform);
+			return newMenu;
 		}
 
 		/// <summary>
@@ -177,22 +177,22 @@ namespace ProjectSchoolNs.UINs
 					// Copied into a local per iteration so each lambda captures its own entry
 					// rather than a shared variable.
 					CommonUIMenuElement item = enumerator.Current;
-					CommonUIMenuItem item2 = Instantiate(uIData, ElementRoot, false);
-					item2.SetData(item.menuText, item.icon, delegate
+					CommonUIMenuItem menuItem = Instantiate(uIData, ElementRoot, false);
+					menuItem.SetData(item.menuText, item.icon, delegate
 					{
 						item.onSelectCall?.Invoke();
 						DestoryCurrentMenu();
 					}, item.interactable);
 					if (!item.interactable && !string.IsNullOrEmpty(item.UnInteractableTips))
 					{
-						item2.GetOrAddComponent<TipsProxy>().SetCallback(() => TipsUtility.GetTextTips(item.UnInteractableTips));
+						menuItem.GetOrAddComponent<TipsProxy>().SetCallback(() => TipsUtility.GetTextTips(item.UnInteractableTips));
 					}
 					// A repeated alias overwrites the dictionary slot, so only the last item with
 					// that alias is unregistered on destroy.
 					if (item.alias != null)
 					{
-						SceneObjectLibrary.AddAliasEntities(item.alias, ((Component)item2).gameObject);
-						aliasDict[item.alias] = item2;
+						SceneObjectLibrary.AddAliasEntities(item.alias, menuItem.gameObject);
+						aliasDict[item.alias] = menuItem;
 					}
 				}
 			}
@@ -230,7 +230,7 @@ namespace ProjectSchoolNs.UINs
 				// unregistered.
 				if ((bool)commonUIMenuItem)
 				{
-					SceneObjectLibrary.RemoveAliasEntities(text, ((Component)commonUIMenuItem).gameObject);
+					SceneObjectLibrary.RemoveAliasEntities(text, commonUIMenuItem.gameObject);
 				}
 			}
 		}

@@ -193,9 +193,7 @@ namespace ProjectSchoolNs.UINs
         {
             if (GenericData.Staff == null)
             {
-                GameObject tips;
-                tips = TipsUtility.GetTextTips(Framework.I18nMgr.GetText("未分配"));
-                return tips;
+                return TipsUtility.GetTextTips(Framework.I18nMgr.GetText("未分配"));
             }
             else
             {
@@ -210,10 +208,10 @@ namespace ProjectSchoolNs.UINs
         /// Hides the shared tip object and moves it back under TopGroup, leaving it in place for
         /// reuse.
         /// </summary>
-        void DestoryTips(GameObject obj)
+        void DestoryTips(GameObject tipsObject)
         {
-            obj.gameObject.SetActive(false);
-            obj.transform.SetParent(UI_Main.Instance.TopGroup);
+            tipsObject.gameObject.SetActive(false);
+            tipsObject.transform.SetParent(UI_Main.Instance.TopGroup);
         }
 
         void ShowStartPanel()

@@ -55,7 +55,7 @@ namespace ProjectSchoolNs.UINs
             if (GenericData.IsEmpty)
             {
                 Module<WorldNs.MapModule>.Instance.MapSelecterSubModule.SelectObject(GenericData.ResearchWidget.organization);
-                ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+                ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
             }
             else
             {
@@ -127,8 +127,8 @@ namespace ProjectSchoolNs.UINs
                     {
                         if (cultivationPlan.State == CertificateNs.CultivationPlanState.idle || cultivationPlan.State == CertificateNs.CultivationPlanState.finish)
                         {
-                            UI_CultivationPlanBlock.ShowStartPanel(cultivationPlan, (ProjectSchoolNs.CharacterNs.Staff)(GenericData.CharacterEntity
-                                   .Job as ProjectSchoolNs.CharacterNs.Teacher), ProjectSchoolNs.CharacterNs.StaffAbilityType.ResearchingAbility);
+                            UI_CultivationPlanBlock.ShowStartPanel(cultivationPlan, GenericData.CharacterEntity
+                                   .Job as ProjectSchoolNs.CharacterNs.Teacher, ProjectSchoolNs.CharacterNs.StaffAbilityType.ResearchingAbility);
                             return;
                         }
                     }
