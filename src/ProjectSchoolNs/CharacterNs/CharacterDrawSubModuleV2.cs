@@ -188,20 +188,20 @@ namespace ProjectSchoolNs.CharacterNs
 
         private void AddEmotePart(CharacterPart part, Vector4 pos, int key, Vector4 customData, Vector4 customData2, Vector4 rotation, int emoteId)
         {
-            var obj = create();
+            var instanceObject = create();
             Vector2Int GeoCounter = part.GeoPartSelecter.part.GeoRange;
             Vector4 GeoCfg = new Vector4(GeoCounter.x, GeoCounter.y, 0, key);
-            obj.ControlID = 0;
-            obj.GeoCfg = GeoCfg;
-            obj.PosCfg = pos;
-            obj.rotCfg = rotation;
+            instanceObject.ControlID = 0;
+            instanceObject.GeoCfg = GeoCfg;
+            instanceObject.PosCfg = pos;
+            instanceObject.rotCfg = rotation;
             // w carries the emote id where other parts carry their texture offset, and the
             // parameter is a copy, so the field is untouched.
             customData.w = emoteId;
 
-            obj.CustomData = customData;
-            obj.CustomData2 = customData2;
-            GPUInstanceDrawerGroupV3.AddInstanceObject(obj, drawer);
+            instanceObject.CustomData = customData;
+            instanceObject.CustomData2 = customData2;
+            GPUInstanceDrawerGroupV3.AddInstanceObject(instanceObject, drawer);
         }
 
 
@@ -209,20 +209,20 @@ namespace ProjectSchoolNs.CharacterNs
         {
             if (group.isContinuous)
             {
-                var obj = create();
+                var instanceObject = create();
                 Vector2Int GeoCounter = group.GeoPartSelecter.part.GeoRange;
 
                 Vector4 GeoCfg = new Vector4(GeoCounter.x, GeoCounter.y, 0, key);
-                obj.ControlID = 0;
-                obj.GeoCfg = GeoCfg;
-                obj.PosCfg = pos;
-                obj.rotCfg = rotation;
+                instanceObject.ControlID = 0;
+                instanceObject.GeoCfg = GeoCfg;
+                instanceObject.PosCfg = pos;
+                instanceObject.rotCfg = rotation;
                 // Continuous groups are drawn as one instance covering the group's geometry range
                 // with the group's own texture offset.
                 customData.w = group.TextureOffset;
-                obj.CustomData = customData;
-                obj.CustomData2 = customData2;
-                GPUInstanceDrawerGroupV3.AddInstanceObject(obj, drawer);
+                instanceObject.CustomData = customData;
+                instanceObject.CustomData2 = customData2;
+                GPUInstanceDrawerGroupV3.AddInstanceObject(instanceObject, drawer);
             }
             else
             {
@@ -237,20 +237,20 @@ namespace ProjectSchoolNs.CharacterNs
 
         public void AddPart(CharacterPart part, Vector4 pos, int key, Vector4 customData, Vector4 customData2, Vector4 rotation)
         {
-            var obj = create();
+            var instanceObject = create();
             Vector2Int GeoCounter = part.GeoPartSelecter.part.GeoRange;
 
             // x and y hold the geometry range and w holds the animation key, for example range
             // (12, 30) with key 5 gives (12, 30, 0, 5).
             Vector4 GeoCfg = new Vector4(GeoCounter.x, GeoCounter.y, 0, key);
-            obj.ControlID = 0;
-            obj.GeoCfg = GeoCfg;
-            obj.PosCfg = pos;
-            obj.rotCfg = rotation;
+            instanceObject.ControlID = 0;
+            instanceObject.GeoCfg = GeoCfg;
+            instanceObject.PosCfg = pos;
+            instanceObject.rotCfg = rotation;
             customData.w = part.TextureOffset;
-            obj.CustomData = customData;
-            obj.CustomData2 = customData2;
-            GPUInstanceDrawerGroupV3.AddInstanceObject(obj, drawer);
+            instanceObject.CustomData = customData;
+            instanceObject.CustomData2 = customData2;
+            GPUInstanceDrawerGroupV3.AddInstanceObject(instanceObject, drawer);
         }
 
         private int CalculateAnimation(CharacterEntity item)
