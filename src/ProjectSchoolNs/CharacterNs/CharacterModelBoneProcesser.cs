@@ -140,15 +140,15 @@ namespace ProjectSchoolNs.CharacterNs
         /// </summary>
         private Transform[] GetBones(SkinnedMeshRenderer[] renderers)
         {
-            List<Transform> list = new List<Transform>();
-            foreach (var item in renderers)
+            List<Transform> bones = new List<Transform>();
+            foreach (var renderer in renderers)
             {
-                foreach (var item2 in item.bones)
+                foreach (var bone in renderer.bones)
                 {
-                    list.Add(item2);
+                    bones.Add(bone);
                 }
             }
-            return list.ToArray();
+            return bones.ToArray();
         }
 
         /// <summary>
@@ -239,15 +239,15 @@ namespace ProjectSchoolNs.CharacterNs
 
             // Only the bone root is kept from the preset prefab: it is moved under root, and the
             // rest of the prefab is destroyed.
-            var obj = GameObject.Instantiate<GameObject>(config.BonePrefab, root.transform, true);
-            obj.transform.localPosition = Vector3.zero;
+            var bonePrefabInstance = GameObject.Instantiate<GameObject>(config.BonePrefab, root.transform, true);
+            bonePrefabInstance.transform.localPosition = Vector3.zero;
 
-            boneRootSource = obj.transform.Find(config.BoneRootPath);//提取目标
+            boneRootSource = bonePrefabInstance.transform.Find(config.BoneRootPath);//提取目标
             if (boneRootSource)
             {
                 boneRootSource.SetParent(root.transform);
             }
-            Object.DestroyImmediate(obj);
+            Object.DestroyImmediate(bonePrefabInstance);
 
 
 
