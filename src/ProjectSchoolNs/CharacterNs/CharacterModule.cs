@@ -440,8 +440,8 @@ namespace ProjectSchoolNs.CharacterNs
             // The cache is non-null only between loading an archive and OnAfterLoadArchive, or
             // after RegisterCharacterJobSlotInfo has been called.
             if (characterJobSlotIdCaches != null &&
-                characterJobSlotIdCaches.TryGetValue(characterEntity.Job, out var list))
-                foreach (var item in list)
+                characterJobSlotIdCaches.TryGetValue(characterEntity.Job, out var slotInfos))
+                foreach (var item in slotInfos)
                 {
                     if (item.JobNumber == jobNumber && item.SlotId != 0)
                         return;
@@ -463,13 +463,13 @@ namespace ProjectSchoolNs.CharacterNs
                 characterJobSlotIdCaches = new Dictionary<CharacterProfession, List<CharacterJobSlotInfo>>();
             }
 
-            if (!characterJobSlotIdCaches.TryGetValue(characterProfession, out var list))
+            if (!characterJobSlotIdCaches.TryGetValue(characterProfession, out var slotInfos))
             {
-                list = new List<CharacterJobSlotInfo>(3);
-                characterJobSlotIdCaches[characterProfession] = list;
+                slotInfos = new List<CharacterJobSlotInfo>(3);
+                characterJobSlotIdCaches[characterProfession] = slotInfos;
             }
 
-            list.Add(characterJobSlotInfo);
+            slotInfos.Add(characterJobSlotInfo);
         }
 
         void IArchiveableModule.OnLoadArchive(ArchiveContext archiveContext)
@@ -880,9 +880,9 @@ namespace ProjectSchoolNs.CharacterNs
                     new List<CharacterTagItem>(characterEntity.CharacterInfo.Tags.Values);
                 // Tags are saved by tag id in the order the dictionary enumerates them.
                 characterItemPO.TagsData = new long[dataTags.Count];
-                for (int num = 0; num < dataTags.Count; num++)
+                for (int i = 0; i < dataTags.Count; i++)
                 {
-                    characterItemPO.TagsData[num] = dataTags[num].Tag.id;
+                    characterItemPO.TagsData[i] = dataTags[i].Tag.id;
                 }
             }
             catch (Exception e)
@@ -895,13 +895,13 @@ namespace ProjectSchoolNs.CharacterNs
         {
             if (characterItemPO.TagsData != null)
             {
-                for (int num = 0; num < characterItemPO.TagsData.Length; num++)
+                for (int i = 0; i < characterItemPO.TagsData.Length; i++)
                 {
-                    long n = characterItemPO.TagsData[num];
+                    long tagId = characterItemPO.TagsData[i];
                     // A tag id of 0 is skipped.
-                    if (n != 0)
+                    if (tagId != 0)
                     {
-                        characterEntity.AddTag(TagAndBuffModule.Instance.GetTag(n));
+                        characterEntity.AddTag(TagAndBuffModule.Instance.GetTag(tagId));
                     }
                 }
             }
