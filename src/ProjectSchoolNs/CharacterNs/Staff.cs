@@ -361,7 +361,7 @@ namespace ProjectSchoolNs.CharacterNs
             scope.Collection.AddRange(certificates.Keys);
             foreach (var certificationId in scope.Collection)
             {
-                var flag = false;
+                var coveredByOther = false;
                 foreach (var (key, value) in certificates)
                 {
                     if (value.State != CertificateState.Unlock) continue;
@@ -370,12 +370,12 @@ namespace ProjectSchoolNs.CharacterNs
                     if (certificationId == key) continue;
                     if (Module<CultivationModule>.Instance.HasCertificateFunction(key, certificationId))
                     {
-                        flag = true;
+                        coveredByOther = true;
                         break;
                     }
                 }
 
-                if (flag)
+                if (coveredByOther)
                 {
                     certificates.Remove(certificationId);
                 }
