@@ -152,16 +152,16 @@ namespace ProjectSchoolNs.CharacterNs
                 if (item.Value.State == CertificateNs.CertificateState.Unlock && Module<CertificateNs.CultivationModule>.Instance.TryGetCertificateData(item.Value.CertificateId, out var data))
                     data.OnAcknowledge(input, course.SubjectType);
             }
-            float num = this.GetAbilityValueFromType(StaffAbilityType.TeachingAbility) * 1;
+            float teachingAbility = this.GetAbilityValueFromType(StaffAbilityType.TeachingAbility) * 1;
             // A matching subject adds the full teaching ability; a mismatch adds half, e.g.
             // ability 40 gives +40 or +20.
             if (CategoryType == Base2SecondPropertyType(Type))
             {
-                input.AppendAdditionTerm(num)?.AddHistory(FrameworkNs.Framework.I18nMgr.GetText("教师教学能力"));
+                input.AppendAdditionTerm(teachingAbility)?.AddHistory(FrameworkNs.Framework.I18nMgr.GetText("教师教学能力"));
             }
             else
             {
-                input.AppendAdditionTerm(num * 0.5f)?.AddHistory(FrameworkNs.Framework.I18nMgr.GetText("专业不对口的教师教学能力"));
+                input.AppendAdditionTerm(teachingAbility * 0.5f)?.AddHistory(FrameworkNs.Framework.I18nMgr.GetText("专业不对口的教师教学能力"));
             }
         }
         #endregion
