@@ -974,7 +974,7 @@ namespace ProjectSchoolNs.CourseNs
             }
         }
 
-        private void OnOrganizationCreate(OrganizationalNs.OrganizationBase obj)
+        private void OnOrganizationCreate(OrganizationalNs.OrganizationBase organization)
         {
             foreach (var (curClass, classLessonPlan) in classLessonPlans)
             {
@@ -1006,9 +1006,9 @@ namespace ProjectSchoolNs.CourseNs
             }
         }
         
-        private void OnOrganizationRemove(OrganizationalNs.OrganizationBase obj)
+        private void OnOrganizationRemove(OrganizationalNs.OrganizationBase organization)
         {
-            if (obj is not OrganizationalNs.Organization curOrg)
+            if (organization is not OrganizationalNs.Organization curOrg)
             {
                 return;
             }
@@ -2681,8 +2681,8 @@ namespace ProjectSchoolNs.CourseNs
                 }
 
                 var courseCategoryType = simpleLessonSlot.CategoryType;
-                int num = targetPoint[courseCategoryType];
-                targetPoint[courseCategoryType] = Mathf.Max(num - 1);
+                int numberRemaining = targetPoint[courseCategoryType];
+                targetPoint[courseCategoryType] = Mathf.Max(numberRemaining - 1);
                 var course = previewClass.GetCategoryCourseByClass(courseCategoryType);
                 if (course == null)
                 {
@@ -2703,7 +2703,7 @@ namespace ProjectSchoolNs.CourseNs
                 {
                     var efficiency = curMapFacility?.Owner?.efficiency ?? 1f;
 
-                    var minTeacherNeeded = GetClassLessonPlanFromClass(curClass).CourseState.GetRequiredAbility(courseCategoryType, curClass.gridLevel + week, num, efficiency);
+                    var minTeacherNeeded = GetClassLessonPlanFromClass(curClass).CourseState.GetRequiredAbility(courseCategoryType, curClass.gridLevel + week, numberRemaining, efficiency);
                     curTeacher = FindBestTeacherByCourseV2(curClass, course, simpleLessonSlot.SlotIndex, minTeacherNeeded, false);
                     // If no free teacher meets the required ability, any free teacher of the
                     // category is taken.
