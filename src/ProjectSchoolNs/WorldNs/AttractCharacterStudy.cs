@@ -38,18 +38,18 @@ namespace ProjectSchoolNs.WorldNs
                     return;
                 }
                 if (character.Job is not Student student) continue;
-                bool flag = false;
+                bool hasUnfinishedCourse = false;
                 foreach (var item in courses)
                 {
                     // A course missing from the student's knowledge counts as unfinished; one
                     // unfinished course is enough.
                     if (!student.Knowledge.TryGetValue(item.CourseId, out var knowledge) || !(knowledge.Progress >= 1f))
                     {
-                        flag = true;
+                        hasUnfinishedCourse = true;
                         break;
                     }
                 }
-                if (flag)
+                if (hasUnfinishedCourse)
                 {
                     if (!distributer)
                     {
