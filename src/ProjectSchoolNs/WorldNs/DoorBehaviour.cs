@@ -142,21 +142,21 @@ namespace ProjectSchoolNs.WorldNs
                 return;
             }
 
-            var flag = false;
+            var characterInDoorway = false;
             foreach (var character in result)
             {
                 if (PointInOABB(character.Position, Collider))
                 {
-                    flag = true;
+                    characterInDoorway = true;
                     onCharacterThrough?.Invoke(character);
                     break;
                 }
             }
 
             // The setter only runs on a change, so the tween is not restarted each tick.
-            if (flag != isOpen)
+            if (characterInDoorway != isOpen)
             {
-                IsOpen = flag;
+                IsOpen = characterInDoorway;
             }
         }
 
