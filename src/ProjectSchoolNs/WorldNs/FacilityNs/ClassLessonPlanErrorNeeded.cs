@@ -25,7 +25,7 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
         /// <summary>
         /// Non-class facilities never subscribe.
         /// </summary>
-        private void OnOpenStateChanged(bool obj)
+        private void OnOpenStateChanged(bool isOpen)
         {
             if (!(currentFacility.organization is Class _cls))
             {
@@ -52,9 +52,9 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
             Module<LessonModule>.Instance.OnClassLessonPlanStateChanged -= OnClassLessonPlanStateChanged;
         }
 
-        private void OnClassLessonPlanStateChanged(Class obj)
+        private void OnClassLessonPlanStateChanged(Class changedClass)
         {
-            if (currentFacility.organization != obj)
+            if (currentFacility.organization != changedClass)
             {
                 return;
             }
