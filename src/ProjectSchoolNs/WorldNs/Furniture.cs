@@ -142,8 +142,8 @@ namespace ProjectSchoolNs.WorldNs
             {
                 // Two pads per wall unit: a 4-pad footprint picks walls[1]. A footprint under two
                 // pads gives index -1 and throws.
-                var num = furniture.PadOccupy.Length / 2;
-                var clone = UnityEngine.Object.Instantiate(config.walls[num-1]);
+                var wallUnits = furniture.PadOccupy.Length / 2;
+                var clone = UnityEngine.Object.Instantiate(config.walls[wallUnits-1]);
                 result.Add(clone,Vector3Int.zero);
                 return result.gameObject;
             }
@@ -189,10 +189,10 @@ namespace ProjectSchoolNs.WorldNs
             foreach (var (pos, _) in furniture.BuildConditionV2.DataList[0].GetData())
             {
                 // 构造Slot的时候回把中心位占用的Pad抹掉, 会导致中心位被抹掉时会将在中心位置生成slot, 需要谨慎判断
-                var temp = furniture.PadOccupy.Any(b => b.Position == pos);
+                var coveredByPad = furniture.PadOccupy.Any(pad => pad.Position == pos);
                 // Skipping positions already covered by a pad keeps a slot from being drawn on top
                 // of the furniture itself.
-                if (temp) continue;
+                if (coveredByPad) continue;
                 var clone = UnityEngine.Object.Instantiate(config.slot1x1);
                 var tempPos = (Vector3) pos;
                 tempPos.y *= 2.5f;
