@@ -586,10 +586,10 @@ namespace ProjectSchoolNs.WorldNs
             if (interactiveSlot.IsNullOrEmpty()) return;
             foreach (var slot in interactiveSlot)
             {
-                var list = Module<MapModule>.Instance.MapFurnitureSubModule.SlotDic
+                var slotsOfType = Module<MapModule>.Instance.MapFurnitureSubModule.SlotDic
                     .GetOrAddNew(slot.Type.InteractiveSlotTypeID);
-                if (register) list.Add(slot);
-                else list.Remove(slot);
+                if (register) slotsOfType.Add(slot);
+                else slotsOfType.Remove(slot);
             }
         }
 
@@ -1664,8 +1664,8 @@ namespace ProjectSchoolNs.WorldNs
                                 var up = Module<CameraModule>.Instance.CurrentControl.Camera.transform.up;
                                 // When a money icon is also shown, the score icons are shifted
                                 // along the camera's flat up vector so the two do not overlap.
-                                Vector3 vector3 = up.SetY(0f);
-                                followableTarget = new Vector3Agent(followableTarget.GetPosition() + vector3.normalized);
+                                Vector3 flatUp = up.SetY(0f);
+                                followableTarget = new Vector3Agent(followableTarget.GetPosition() + flatUp.normalized);
                             }
 
                             SceneIconElementGroup.CreateMutlipleIconCount(keys, values, followableTarget, null, ColorPlatteUtil.GetColorByMoneyCount);
@@ -1707,10 +1707,10 @@ namespace ProjectSchoolNs.WorldNs
             {
                 Vector3 _worldPos = worldPos;
                 bounds = new Bounds(_worldPos, Vector3.zero);
-                foreach (Bounds b in boundsList)
+                foreach (Bounds childBounds in boundsList)
                 {
                     // The child bounds are already in world space and are merged as they are.
-                    bounds.Encapsulate(b);
+                    bounds.Encapsulate(childBounds);
                 }
             }
             else
