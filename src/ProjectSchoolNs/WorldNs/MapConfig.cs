@@ -114,14 +114,14 @@ namespace ProjectSchoolNs.WorldNs
             
             LandIDMap = new int[landLayout.width * landLayout.height];
             Lands = new List<LandData>();
-            int num = 0;
+            int landIndex = 0;
             // Each land's index follows dictionary enumeration order, and gates and LandIDMap use
             // these indices.
             foreach (var pair in dictionary)
             {
-                pair.Value.index = num;
+                pair.Value.index = landIndex;
                 Lands.Add(pair.Value);
-                num++;
+                landIndex++;
             }
             
             for (var x = 0; x < landLayout.width; x++)
@@ -153,21 +153,21 @@ namespace ProjectSchoolNs.WorldNs
                         var find = false;
                         // The search covers a 5×5 area around the gate, column by column, and
                         // stops at the first land colour. If none is found, dependLand stays 0.
-                        for (int x2 = -2; x2 < 3; x2++)
+                        for (int offsetX = -2; offsetX < 3; offsetX++)
                         {
                             if(find)
                                 break;
-                            for (int z2 = -2; z2 < 3; z2++)
+                            for (int offsetZ = -2; offsetZ < 3; offsetZ++)
                             {
                                 if(find)
                                     break;
-                                var loc = new Vector3Int(x2,0,z2) + location;
+                                var loc = new Vector3Int(offsetX,0,offsetZ) + location;
                                 if (!OutOfRange(loc, new Vector3Int(landLayout.width, 1, landLayout.height)))
                                 {
-                                    var color2 = landLayout.GetPixel(loc.x, loc.z);
+                                    var nearbyColor = landLayout.GetPixel(loc.x, loc.z);
                                     foreach (var land in Lands)
                                     {
-                                        if (land.markColor == color2)
+                                        if (land.markColor == nearbyColor)
                                         {
                                             gateConfig.dependLand = land.index;
                                             find                  = true;
