@@ -183,11 +183,11 @@ namespace ProjectSchoolNs.WorldNs
             // Without a cut-scene object nothing happens: no charge, no cooldown reset, no effect.
             if(config.CutSceneObject != null)
             {
-                var obj = UnityEngine.Object.Instantiate(config.CutSceneObject);
-                obj.gameObject.SetActive(true);
+                var cutScene = UnityEngine.Object.Instantiate(config.CutSceneObject);
+                cutScene.gameObject.SetActive(true);
                 // The effect, the message box and the background change all wait for the cut-scene
                 // to end or be skipped.
-                obj.OnEndOrSkipCutScene += OnEndActivity;
+                cutScene.OnEndOrSkipCutScene += OnEndActivity;
                 activityCoolDownProgress = activityCoolDownTime;
                 isActivity = true;
                 Module<SchoolModule>.Instance.ModifyCurrency(config.wonderActivityCost.Negative(), MoneyUseType.Event);
