@@ -484,7 +484,7 @@ namespace ProjectSchoolNs.CharacterNs
                         new Vector2(0.5f, 0.5f));
                     // Both the texture and the sprite are registered with the character module so
                     // they can be released together.
-                    Module<CharacterModule>.Instance?.CharacterIconDAP?.Register((Texture2D)texture);
+                    Module<CharacterModule>.Instance?.CharacterIconDAP?.Register(texture);
                     Module<CharacterModule>.Instance?.CharacterIconDAP?.Register(icon);
                 }
 
@@ -503,7 +503,7 @@ namespace ProjectSchoolNs.CharacterNs
                 icon = Sprite.Create(texture,
                     new Rect(0, 0, 128, 128),
                     new Vector2(0.5f, 0.5f));
-                Module<CharacterModule>.Instance?.CharacterIconDAP?.Register((Texture2D)texture);
+                Module<CharacterModule>.Instance?.CharacterIconDAP?.Register(texture);
                 Module<CharacterModule>.Instance?.CharacterIconDAP?.Register(icon);
             }
         }
