@@ -367,7 +367,7 @@ namespace ProjectSchoolNs.CharacterNs
             archiveItem.MoralityType = character.MoralityType;
             archiveItem.FamilyCircumstancesType = character.FamilyCircumstancesType;
             archiveItem.Age = character.Age;
-            archiveItem.Sex = (Sex)character.Sex;
+            archiveItem.Sex = character.Sex;
             archiveItem.Appearance = character.Appearance;
             archiveItem.ManagementDifficulty = character.ManagementDifficulty.RawValue;
             archiveItem.TagsConfig = character.Tags.Keys.Select(tmp => tmp).ToArray();
@@ -408,7 +408,7 @@ namespace ProjectSchoolNs.CharacterNs
             character.SetMoralityType(recruitableCharacterItem.MoralityType);
             character.FamilyCircumstancesType = recruitableCharacterItem.FamilyCircumstancesType;
             character.Age = recruitableCharacterItem.Age;
-            character.Sex = (Sex)recruitableCharacterItem.Sex;
+            character.Sex = recruitableCharacterItem.Sex;
             character.Appearance = recruitableCharacterItem.Appearance;
             character.ManagementDifficulty.RawValue = recruitableCharacterItem.ManagementDifficulty;
             character.LoadOtherProperty(recruitableCharacterItem.otherProperty);
