@@ -426,13 +426,13 @@ namespace ProjectSchoolNs.CharacterNs.GenerateNs
             switch (categoryType)
             {
                 case CategoryType.science:
-                    return this.SVBSL_SBP_Intelligence.Evaluate((float) level);
+                    return this.SVBSL_SBP_Intelligence.Evaluate(level);
                 case CategoryType.culture:
-                    return this.SVBSL_SBP_Memony.Evaluate((float) level);
+                    return this.SVBSL_SBP_Memony.Evaluate(level);
                 case CategoryType.sports:
-                    return this.SVBSL_SBP_Corporeity.Evaluate((float) level);
+                    return this.SVBSL_SBP_Corporeity.Evaluate(level);
                 case CategoryType.arts:
-                    return this.SVBSL_SBP_Perceptivity.Evaluate((float) level);
+                    return this.SVBSL_SBP_Perceptivity.Evaluate(level);
                 default:
                     return 0.0f;
             }
