@@ -40,7 +40,7 @@ namespace ProjectSchoolNs.CharacterNs
             }
         }
 
-        public FacilityService mainService => (FacilityService)this.servicesToFind[0];
+        public FacilityService mainService => this.servicesToFind[0];
         protected override void UpdateValue(float deltaTime)
         {
             // Without a main service, hunger does not drain at all.

@@ -47,7 +47,7 @@ namespace ProjectSchoolNs.CharacterNs
         /// <summary>
         /// Assumes servicesToFind has at least one element that is a FacilityService.
         /// </summary>
-        public FacilityService mainService => (FacilityService)this.servicesToFind[0];
+        public FacilityService mainService => this.servicesToFind[0];
         protected override void UpdateValue(float deltaTime)
         {
             float prevValue = this.value;
