@@ -73,7 +73,7 @@ namespace ProjectSchoolNs.CharacterNs
                 // Maps the expected/actual ratio from 1.2..2 onto 0..1; zero salary uses ratio 1,
                 // which gives a negative input that Lerp clamps to 0. E.g. a ratio of 1.6 gives
                 // 0.5, so Lerp gives 2× speed.
-                float startPercentage = (((float)staff.Salary == 0 ? 1f : (float)staff.expectSalary / (float)staff.Salary) - 1.2f) / (2f - 1.2f);
+                float startPercentage = (((float)staff.Salary == 0 ? 1f : (float)staff.expectSalary / staff.Salary) - 1.2f) / (2f - 1.2f);
                 this.value += FinalValueRate * Mathf.Lerp(1, 3, startPercentage) * deltaTime;
             }
 
