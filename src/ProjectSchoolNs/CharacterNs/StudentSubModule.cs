@@ -574,7 +574,7 @@ namespace ProjectSchoolNs.CharacterNs
             {
                 var characterInfo = new Character(Utilities.NewUniqueLongId());
                 characterInfo.SetJob(new Student(){Level = 4});
-                var characterEntity = (CharacterEntity)Owner.AddCharacterInstance(characterInfo);
+                var characterEntity = Owner.AddCharacterInstance(characterInfo);
                 graduateList.Add(characterEntity);
                 characterInfo.Appearance = appearance;
                 characterInfo.GenerateIcon();
