@@ -2798,7 +2798,7 @@ namespace ProjectSchoolNs.CourseNs
                 // score (share*0.5 + 10000). For example, science 3 and art 1 give shares 0.75 and
                 // 0.25, starting scores 10000.375 and 10000.125, and drops of 0.25 and 0.75 per
                 // pick.
-                float percentage = (float)value / (float)sumPoint;
+                float percentage = (float)value / sumPoint;
                 pointPercentage[categoryType] = 1f - percentage;
                 s3[categoryType] = percentage * 0.5f + 10000;
             }
@@ -2836,7 +2836,7 @@ namespace ProjectSchoolNs.CourseNs
                     // classes it is 1. Because the base scores sit near 10000, this factor
                     // outweighs the small share-based differences, so categories that are less
                     // crowded at this slot win.
-                    floats[index2] = checkList.Count > 0 ? 2f - (float)value / (float)checkList.Count : 1f;
+                    floats[index2] = checkList.Count > 0 ? 2f - (float)value / checkList.Count : 1f;
                 }
 
                 // When only one category has points left, it fills every remaining pick without
