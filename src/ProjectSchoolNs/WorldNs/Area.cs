@@ -447,26 +447,26 @@ namespace ProjectSchoolNs.WorldNs
                                 gameObject.transform.localPosition = start;
                                 gameObject.transform.localPosition += edgerPovitOffset[0];
                                 gameObject.transform.localPosition += edgeExtureDir[0] * (scale - 1f);
-                                gameObject.transform.localPosition += edgerCenterDir[0] * ((float)wallline.length / 2f);
+                                gameObject.transform.localPosition += edgerCenterDir[0] * (wallline.length / 2f);
 
                                 break;
                             case Zennerix.FourDirAxis.PositiveX:
                                 gameObject.transform.localPosition = start;
                                 gameObject.transform.localPosition += edgerPovitOffset[1];
                                 gameObject.transform.localPosition += edgeExtureDir[1] * (scale - 1f);
-                                gameObject.transform.localPosition += edgerCenterDir[1] * ((float)wallline.length / 2f);
+                                gameObject.transform.localPosition += edgerCenterDir[1] * (wallline.length / 2f);
                                 break;
                             case Zennerix.FourDirAxis.NegativeZ:
                                 gameObject.transform.localPosition = start;
                                 gameObject.transform.localPosition += edgerPovitOffset[2];
                                 gameObject.transform.localPosition += edgeExtureDir[2] * (scale - 1f);
-                                gameObject.transform.localPosition += edgerCenterDir[2] * ((float)wallline.length / 2f);
+                                gameObject.transform.localPosition += edgerCenterDir[2] * (wallline.length / 2f);
                                 break;
                             case Zennerix.FourDirAxis.NegativeX:
                                 gameObject.transform.localPosition = start;
                                 gameObject.transform.localPosition += edgerPovitOffset[3];
                                 gameObject.transform.localPosition += edgeExtureDir[3] * (scale - 1f);
-                                gameObject.transform.localPosition += edgerCenterDir[3] * ((float)wallline.length / 2f);
+                                gameObject.transform.localPosition += edgerCenterDir[3] * (wallline.length / 2f);
                                 break;
                         }
 
