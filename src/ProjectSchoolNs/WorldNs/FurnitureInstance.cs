@@ -1142,7 +1142,7 @@ namespace ProjectSchoolNs.WorldNs
             }
             if (service && Module<MapModule>.Instance.mapFieldModule.currentDisplayLayer == service)
             {
-                Module<MapModule>.Instance.mapFieldModule.Show((I_MapFieldSource)this);
+                Module<MapModule>.Instance.mapFieldModule.Show(this);
             }
         }
 
