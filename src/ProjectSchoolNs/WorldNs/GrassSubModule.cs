@@ -122,11 +122,11 @@ namespace ProjectSchoolNs.WorldNs
             argsBuffer = new ComputeBuffer(5, sizeof(uint), ComputeBufferType.IndirectArguments);
             if (mesh != null)
             {
-                args[0] = (uint)mesh.GetIndexCount(0);
+                args[0] = mesh.GetIndexCount(0);
                 // Instance count starts at 0; UpdateBuffers sets it.
-                args[1] = (uint)0;
-                args[2] = (uint)mesh.GetIndexStart(0);
-                args[3] = (uint)mesh.GetBaseVertex(0);
+                args[1] = 0;
+                args[2] = mesh.GetIndexStart(0);
+                args[3] = mesh.GetBaseVertex(0);
             }
             else
             {
