@@ -25,8 +25,7 @@ namespace ProjectSchoolNs.CharacterNs
 
         public CharacterProfession CreateProfession()
         {
-            var job = InternalCreateProfession();
-            return job;
+            return InternalCreateProfession();
         }
     }
 
