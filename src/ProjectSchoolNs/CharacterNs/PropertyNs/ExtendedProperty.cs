@@ -130,12 +130,10 @@ namespace ProjectSchoolNs.CharacterNs.PropertyNs
 
         public ExtendedProperty_PO Save()
         {
-            var po = new ExtendedProperty_PO
+            return new ExtendedProperty_PO
             {
                 Items = items.Select(t => new ExtendedPropertyItem_PO { Id = t.Key, Value = t.Value.Value }).ToArray()
             };
-
-            return po;
         }
 
         public void Load(ExtendedProperty_PO po)
