@@ -186,12 +186,11 @@ namespace ProjectSchoolNs.CourseNs
             {
                 archiveData.Courses = courseCountDict.Select(t =>
                 {
-                    var coursePO = new Course_PO()
+                    return new Course_PO()
                     {
                         CourseId = t.Key,
                         Count = t.Value,
                     };
-                    return coursePO;
                 }).ToArray();
             }
 
@@ -3159,8 +3158,7 @@ namespace ProjectSchoolNs.CourseNs
         {
             if (course.Certificate != null)
             {
-                bool valid = ((Teacher)teacher.Job).HasCertificateFunctions(course.Certificate);
-                return valid;
+                return ((Teacher)teacher.Job).HasCertificateFunctions(course.Certificate);
             }
 
             return true;
