@@ -276,9 +276,9 @@ namespace ProjectSchoolNs.CourseNs
                 // Plans whose class no longer exists are dropped silently.
                 if (Module<OrganizationModule>.Instance.TryGetOrgainzation(orgId, out OrganizationalNs.Class curClass))
                 {
-                    var curClass1 = GetClassLessonPlanFromClass(curClass);
-                    ReadLessonSlotLayer(curClass1, lessonPlanPo.LessonSlots, 0);
-                    ReadLessonSlotLayer(curClass1, lessonPlanPo.LessonSlots1, 1);
+                    var classLessonPlan = GetClassLessonPlanFromClass(curClass);
+                    ReadLessonSlotLayer(classLessonPlan, lessonPlanPo.LessonSlots, 0);
+                    ReadLessonSlotLayer(classLessonPlan, lessonPlanPo.LessonSlots1, 1);
                 }
             }
         }
@@ -2769,7 +2769,7 @@ namespace ProjectSchoolNs.CourseNs
         public void CreateCategoryList(List<OrganizationalNs.Class> checkList, CourseCategoryPoint courseCategoryPoint, List<CategoryType> res)
         {
             Dictionary<CategoryType, int> subjectPointMap = new Dictionary<CategoryType, int>();
-            Dictionary<CategoryType, float> s3 = new Dictionary<CategoryType, float>();
+            Dictionary<CategoryType, float> categoryScores = new Dictionary<CategoryType, float>();
             int sumPoint = courseCategoryPoint.TotalPoint;
 
             // Only the first four CategoryType values are considered, matching the four-entry
@@ -2799,7 +2799,7 @@ namespace ProjectSchoolNs.CourseNs
                 // pick.
                 float percentage = (float)value / sumPoint;
                 pointPercentage[categoryType] = 1f - percentage;
-                s3[categoryType] = percentage * 0.5f + 10000;
+                categoryScores[categoryType] = percentage * 0.5f + 10000;
             }
 
 
@@ -2810,7 +2810,7 @@ namespace ProjectSchoolNs.CourseNs
             while (subjectPointMap.Count > 0)
             {
                 float maxValue = float.MinValue;
-                CategoryType maxValue1 = CategoryType.science;
+                CategoryType bestCategory = CategoryType.science;
                 int index = NormalCategoryIndex2SlotIndex(res.Count);
                 Array.Clear(ints, 0, ints.Length);
                 foreach (var curClass in checkList)
@@ -2827,50 +2827,50 @@ namespace ProjectSchoolNs.CourseNs
                     }
                 }
 
-                for (int index2 = 0; index2 < ints.Length; index2++)
+                for (int categoryIndex = 0; categoryIndex < ints.Length; categoryIndex++)
                 {
-                    var value = ints[index2];
+                    var value = ints[categoryIndex];
                     // The factor is 2 minus the fraction of the other classes that already hold
                     // this category in the same slot, so it ranges from 1 to 2. With no other
                     // classes it is 1. Because the base scores sit near 10000, this factor
                     // outweighs the small share-based differences, so categories that are less
                     // crowded at this slot win.
-                    floats[index2] = checkList.Count > 0 ? 2f - (float)value / checkList.Count : 1f;
+                    floats[categoryIndex] = checkList.Count > 0 ? 2f - (float)value / checkList.Count : 1f;
                 }
 
                 // When only one category has points left, it fills every remaining pick without
                 // scoring.
-                if (s3.Count == 1)
+                if (categoryScores.Count == 1)
                 {
-                    maxValue1 = s3.First().Key;
+                    bestCategory = categoryScores.First().Key;
                 }
                 else
                 {
-                    foreach (var (categoryType, slotPercentage) in s3)
+                    foreach (var (categoryType, slotPercentage) in categoryScores)
                     {
                         float profit = floats[(int)categoryType] * slotPercentage;
                         if (profit > maxValue)
                         {
                             maxValue = profit;
-                            maxValue1 = categoryType;
+                            bestCategory = categoryType;
                         }
                     }
                 }
 
 
-                res.Add(maxValue1);
-                if (subjectPointMap.TryGetValue(maxValue1, out int count))
+                res.Add(bestCategory);
+                if (subjectPointMap.TryGetValue(bestCategory, out int count))
                 {
                     count--;
                     if (count <= 0)
                     {
-                        subjectPointMap.Remove(maxValue1);
-                        s3.Remove(maxValue1);
+                        subjectPointMap.Remove(bestCategory);
+                        categoryScores.Remove(bestCategory);
                     }
                     else
                     {
-                        subjectPointMap[maxValue1] = count;
-                        s3[maxValue1] -= pointPercentage[maxValue1];
+                        subjectPointMap[bestCategory] = count;
+                        categoryScores[bestCategory] -= pointPercentage[bestCategory];
                     }
                 }
             }
@@ -3392,10 +3392,10 @@ namespace ProjectSchoolNs.CourseNs
                 var layers = lessonSlot.Layers;
                 for (int i = 0; i < layers.Length; i++)
                 {
-                    var layer1 = layers[i];
-                    if (layer1.DesignatedTeacher == headmaster)
+                    var otherLayer = layers[i];
+                    if (otherLayer.DesignatedTeacher == headmaster)
                     {
-                        layer1.SetTeacher(null, true);
+                        otherLayer.SetTeacher(null, true);
                     }
                 }
             }
