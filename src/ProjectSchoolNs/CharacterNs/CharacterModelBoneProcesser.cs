@@ -347,10 +347,10 @@ namespace ProjectSchoolNs.CharacterNs
 
 
         {
-            var m = new Mesh();
+            var bakedMesh = new Mesh();
             // Baking without scale keeps the vertices in the renderer's local space, in the
             // same space as the bind pose computed below.
-            rendere.BakeMesh(m, false);
+            rendere.BakeMesh(bakedMesh, false);
 
             var originalBoneWeights = rendere.sharedMesh.boneWeights;
             var newBoneWeights = new BoneWeight[originalBoneWeights.Length];
@@ -367,7 +367,7 @@ namespace ProjectSchoolNs.CharacterNs
 
             for (int i = 0; i < originalBoneWeights.Length; i++)
             {
-                var arr = new[]
+                var influences = new[]
                     {
                         (originalBoneWeights[i].weight0, originalBoneWeights[i].boneIndex0),
                         (originalBoneWeights[i].weight1, originalBoneWeights[i].boneIndex1),
@@ -377,21 +377,21 @@ namespace ProjectSchoolNs.CharacterNs
 
 
                 //寻找权重最大的骨骼
-                int ids = -1;
+                int heaviestBoneIndex = -1;
                 // A start value below any real weight makes sure the first influence is always
-                // taken, so ids is never left at -1.
+                // taken, so heaviestBoneIndex is never left at -1.
                 float maxWeight = -1000;
 
-                for (int x = 0; x < arr.Length; x++)
+                for (int x = 0; x < influences.Length; x++)
                 {
-                    if (arr[x].Item1 > maxWeight)
+                    if (influences[x].Item1 > maxWeight)
                     {
-                        ids = arr[x].Item2;
-                        maxWeight = arr[x].Item1;
+                        heaviestBoneIndex = influences[x].Item2;
+                        maxWeight = influences[x].Item1;
                     }
 
                 }
-                var sourceBone = oldBones[ids];
+                var sourceBone = oldBones[heaviestBoneIndex];
                 Transform item = null;
 
                 // Walks up from the heaviest bone to the nearest ancestor that was reparented onto
@@ -447,11 +447,11 @@ namespace ProjectSchoolNs.CharacterNs
             }
 
 
-            m.bindposes = newBindPoses;
-            m.boneWeights = newBoneWeights;
+            bakedMesh.bindposes = newBindPoses;
+            bakedMesh.boneWeights = newBoneWeights;
             rendere.bones = newBones;
             rendere.rootBone = newBones[0];
-            rendere.sharedMesh = m;
+            rendere.sharedMesh = bakedMesh;
 
         }
 
