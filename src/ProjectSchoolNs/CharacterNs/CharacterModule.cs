@@ -1494,13 +1494,13 @@ namespace ProjectSchoolNs.CharacterNs
             var weight = characterAnimationStateWeights[0].Weight;
             for (int i = 1; i < count; i++)
             {
-                var c = characterAnimationStateWeights[i];
+                var stateWeight = characterAnimationStateWeights[i];
                 // A strict greater-than means that on a tie the earliest entry in the list wins.
                 // This is a linear scan for the maximum and does not sort the shared list.
-                if (c.Weight > weight)
+                if (stateWeight.Weight > weight)
                 {
-                    animationState = c.State;
-                    weight = c.Weight;
+                    animationState = stateWeight.State;
+                    weight = stateWeight.Weight;
                 }
             }
 
