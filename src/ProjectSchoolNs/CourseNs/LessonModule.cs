@@ -422,43 +422,43 @@ namespace ProjectSchoolNs.CourseNs
                 // Absolute slot number of the next lesson in the 30-slot week (5 days times 6
                 // slots). For example, Day 2 with scheduleIndex 4 gives 12 + 3 = 15. Day 4 with
                 // scheduleIndex 10 gives 24 + 6 = 30, which is past the week, so it returns -1.
-                int rt = Module<TimeModule>.Instance.Day * 6;
+                int nextSlotIndex = Module<TimeModule>.Instance.Day * 6;
                 switch (Module<SchoolTimeIntervalModule>.Instance.scheduleIndex)
                 {
                     case -1:
                     case 0:
                         break;
                     case 1:
-                        rt += 1;
+                        nextSlotIndex += 1;
                         break;
                     case 2:
                     case 3:
-                        rt += 2;
+                        nextSlotIndex += 2;
                         break;
                     case 4:
                     case 5:
-                        rt += 3;
+                        nextSlotIndex += 3;
                         break;
                     case 6:
                     case 7:
-                        rt += 4;
+                        nextSlotIndex += 4;
                         break;
                     case 8:
                     case 9:
-                        rt += 5;
+                        nextSlotIndex += 5;
                         break;
                     case 10:
                     case 11:
                     case 12:
-                        rt += 6;
+                        nextSlotIndex += 6;
                         break;
                 }
 
                 // -1 means no lesson remains this week. Callers treat it as starting at the end of
                 // the plan.
-                if (rt >= 30)
-                    rt = -1;
-                return rt;
+                if (nextSlotIndex >= 30)
+                    nextSlotIndex = -1;
+                return nextSlotIndex;
             }
         }
 
@@ -609,7 +609,7 @@ namespace ProjectSchoolNs.CourseNs
         private void RefreshLessonTime()
         {
             var tracks = courseConfig.classSchedule.GetOutputTracks();
-            var temp = new List<Vector2Int>();
+            var startCourseTimes = new List<Vector2Int>();
             foreach (TrackAsset track in tracks!)
             {
                 var clips = track.GetClips();
@@ -624,7 +624,7 @@ namespace ProjectSchoolNs.CourseNs
                             // Keeps only the StartCourse blocks of the first ScheduleEventTrack
                             // and scales clip start and end by 60, rounding to ints. Only that
                             // first track is read, because of the break below.
-                            temp.Add(new Vector2Int(Mathf.RoundToInt((float)clip.start * 60), Mathf.RoundToInt((float)clip.end * 60)));
+                            startCourseTimes.Add(new Vector2Int(Mathf.RoundToInt((float)clip.start * 60), Mathf.RoundToInt((float)clip.end * 60)));
                         }
                     }
                     break;
@@ -632,7 +632,7 @@ namespace ProjectSchoolNs.CourseNs
             }
 
             // Sorted by start so that an index into lessonTime follows the order of the day.
-            lessonTime = temp.OrderBy(c => c.x).ToArray();
+            lessonTime = startCourseTimes.OrderBy(c => c.x).ToArray();
         }
 
         private void RefreshFurnitureCourseMap()
