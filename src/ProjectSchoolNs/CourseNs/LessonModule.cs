@@ -72,8 +72,8 @@ namespace ProjectSchoolNs.CourseNs
             [Obsolete("Use ClassOrgId")]
             public string? ClassId;
             public long ClassOrgId;
-            public LessonSlot_PO[] LessonSlots = new LessonSlot_PO[30];
-            public LessonSlot_PO[] LessonSlots1 = new LessonSlot_PO[30];
+            public LessonSlot_PO[] LessonSlots = new LessonSlot_PO[ClassLessonPlan.MaxSlotCount];
+            public LessonSlot_PO[] LessonSlots1 = new LessonSlot_PO[ClassLessonPlan.MaxSlotCount];
         }
         
         private class LessonModuleArchiveVersionHolder : IArchiveVersionHolder
@@ -422,7 +422,7 @@ namespace ProjectSchoolNs.CourseNs
                 // Absolute slot number of the next lesson in the 30-slot week (5 days times 6
                 // slots). For example, Day 2 with scheduleIndex 4 gives 12 + 3 = 15. Day 4 with
                 // scheduleIndex 10 gives 24 + 6 = 30, which is past the week, so it returns -1.
-                int nextSlotIndex = Module<TimeModule>.Instance.Day * 6;
+                int nextSlotIndex = Module<TimeModule>.Instance.Day * ClassLessonPlan.LessonSlotCountInOneDay;
                 switch (Module<SchoolTimeIntervalModule>.Instance.scheduleIndex)
                 {
                     case -1:
@@ -456,7 +456,7 @@ namespace ProjectSchoolNs.CourseNs
 
                 // -1 means no lesson remains this week. Callers treat it as starting at the end of
                 // the plan.
-                if (nextSlotIndex >= 30)
+                if (nextSlotIndex >= ClassLessonPlan.MaxSlotCount)
                     nextSlotIndex = -1;
                 return nextSlotIndex;
             }
@@ -515,8 +515,8 @@ namespace ProjectSchoolNs.CourseNs
             }
         }
 
-        public int CurLessonSlotNumber => Module<TimeModule>.Instance.Day * 6 + CurLessonSlotIndexToday;
-        public int CurLessonSlotNumberInWeekWithoutRecess => Module<TimeModule>.Instance.Day * 6 + CurLessonSlotIndexWithoutRecess;
+        public int CurLessonSlotNumber => Module<TimeModule>.Instance.Day * ClassLessonPlan.LessonSlotCountInOneDay + CurLessonSlotIndexToday;
+        public int CurLessonSlotNumberInWeekWithoutRecess => Module<TimeModule>.Instance.Day * ClassLessonPlan.LessonSlotCountInOneDay + CurLessonSlotIndexWithoutRecess;
 
         /// <summary>
         /// Number of normal lessons already reached today, capped at the 4 normal slots per day.
@@ -2754,7 +2754,7 @@ namespace ProjectSchoolNs.CourseNs
                     simpleLessonSlot.Day = i;
                     simpleLessonSlot.Index = j;
                     // Six slots per day, matching LessonSlots indexing.
-                    simpleLessonSlot.SlotIndex = i * 6 + j;
+                    simpleLessonSlot.SlotIndex = i * ClassLessonPlan.LessonSlotCountInOneDay + j;
                     slotsByDay[j] = simpleLessonSlot;
                 }
             }
@@ -2882,7 +2882,7 @@ namespace ProjectSchoolNs.CourseNs
             // only slots 1 to 4 are normal, so slot 0 and slot 5 are skipped. For example,
             // categoryIndex 5 gives 5/4*6 + 1 + 5%4 = 6 + 1 + 1 = 8, which is the second normal
             // slot of day 1.
-            return categoryIndex / 4 * 6 + 1 + categoryIndex % 4;
+            return categoryIndex / ClassLessonPlan.NomalLessonSlotCountInOneDay * ClassLessonPlan.LessonSlotCountInOneDay + 1 + categoryIndex % ClassLessonPlan.NomalLessonSlotCountInOneDay;
         }
 
         public void FindCourseMapFacilities(Course course, List<MapFacility> mapFacilities)
