@@ -595,9 +595,9 @@ namespace ProjectSchoolNs.WorldNs
 
         public void ResetInstanceTransform()
         {
-            Vector3 _pos = pos;
-            _pos.y = 0;
-            Furnitureinstance.transform.localPosition = _pos;
+            Vector3 localPos = pos;
+            localPos.y = 0;
+            Furnitureinstance.transform.localPosition = localPos;
             Furnitureinstance.transform.localRotation = Quaternion.Euler(0, DirToolKit.FourDirAxistoEulerY(dir), 0);
             Furnitureinstance.transform.localScale = Vector3.one;
         }
@@ -1695,8 +1695,8 @@ namespace ProjectSchoolNs.WorldNs
             WorldPosWithCollider.Enable = false;
             if (collider != null)
             {
-                Transform t = collider.transform;
-                bounds = new Bounds(t.TransformPoint(collider.center), t.TransformVector(collider.size));
+                Transform colliderTransform = collider.transform;
+                bounds = new Bounds(colliderTransform.TransformPoint(collider.center), colliderTransform.TransformVector(collider.size));
 
                 WorldPosWithCollider.Enable = true;
                 // The height is pinned to the grid floor height so that followers stay on the
