@@ -486,8 +486,8 @@ namespace ProjectSchoolNs.CharacterNs
 
             // These hold the Spine2 offsets from each arm before the reset, so Spine2 can be
             // placed between the arms again afterwards.
-            Vector3 tempPos1 = Vector3.zero;
-            Vector3 tempPos2 = Vector3.zero;
+            Vector3 leftArmToSpine2 = Vector3.zero;
+            Vector3 rightArmToSpine2 = Vector3.zero;
 
 
             var specialBonesAfter = new Dictionary<string, Action<Transform>>
@@ -495,14 +495,14 @@ namespace ProjectSchoolNs.CharacterNs
            { "Neck", child => { } },
            { "Spine1", child => {  } },
            { "Spine2", child => {
-               if (processBoneMap.TryGetValue("LeftArm", out var parent))
+               if (processBoneMap.TryGetValue("LeftArm", out var leftArm))
                {
-                 tempPos1 = child.position-parent.position;
+                 leftArmToSpine2 = child.position-leftArm.position;
                }
 
-               if(processBoneMap.TryGetValue("RightArm",out  var parent2))
+               if(processBoneMap.TryGetValue("RightArm",out  var rightArm))
                {
-                    tempPos2 = child.position-parent2.position;
+                    rightArmToSpine2 = child.position-rightArm.position;
                }
            } }
        };
@@ -510,19 +510,19 @@ namespace ProjectSchoolNs.CharacterNs
             var specialBonesLast = new Dictionary<string, Action<Transform>>
           {
               { "Spine2", child => {
-                    Vector3 pos1 = Vector3.zero, pos2 = Vector3.zero;
-                  if (processBoneMap.TryGetValue("LeftArm", out var parent))
+                    Vector3 leftArmPoint = Vector3.zero, rightArmPoint = Vector3.zero;
+                  if (processBoneMap.TryGetValue("LeftArm", out var leftArm))
                   {
-                      pos1 = parent.position + tempPos1;
+                      leftArmPoint = leftArm.position + leftArmToSpine2;
                   }
 
-                  if(processBoneMap.TryGetValue("RightArm",out  var parent2))
+                  if(processBoneMap.TryGetValue("RightArm",out  var rightArm))
                   {
-                      pos2=parent2.position +tempPos2;
+                      rightArmPoint=rightArm.position +rightArmToSpine2;
                   }
                   // Puts Spine2 at the midpoint of the two arm-based points; if one arm is
                   // missing, that point stays at the world origin.
-                  child.position = Vector3.Lerp(pos1, pos2, 0.5f);
+                  child.position = Vector3.Lerp(leftArmPoint, rightArmPoint, 0.5f);
               } }
           };
 
