@@ -140,15 +140,15 @@ namespace ProjectSchoolNs.CharacterNs
         /// </summary>
         private Transform[] GetBones(SkinnedMeshRenderer[] renderers)
         {
-            List<Transform> list = new List<Transform>();
-            foreach (var item in renderers)
+            List<Transform> bones = new List<Transform>();
+            foreach (var renderer in renderers)
             {
-                foreach (var item2 in item.bones)
+                foreach (var bone in renderer.bones)
                 {
-                    list.Add(item2);
+                    bones.Add(bone);
                 }
             }
-            return list.ToArray();
+            return bones.ToArray();
         }
 
         /// <summary>
@@ -239,15 +239,15 @@ namespace ProjectSchoolNs.CharacterNs
 
             // Only the bone root is kept from the preset prefab: it is moved under root, and the
             // rest of the prefab is destroyed.
-            var obj = GameObject.Instantiate<GameObject>(config.BonePrefab, root.transform, true);
-            obj.transform.localPosition = Vector3.zero;
+            var bonePrefabInstance = GameObject.Instantiate<GameObject>(config.BonePrefab, root.transform, true);
+            bonePrefabInstance.transform.localPosition = Vector3.zero;
 
-            boneRootSource = obj.transform.Find(config.BoneRootPath);//提取目标
+            boneRootSource = bonePrefabInstance.transform.Find(config.BoneRootPath);//提取目标
             if (boneRootSource)
             {
                 boneRootSource.SetParent(root.transform);
             }
-            Object.DestroyImmediate(obj);
+            Object.DestroyImmediate(bonePrefabInstance);
 
 
 
@@ -347,10 +347,10 @@ namespace ProjectSchoolNs.CharacterNs
 
 
         {
-            var m = new Mesh();
+            var bakedMesh = new Mesh();
             // Baking without scale keeps the vertices in the renderer's local space, in the
             // same space as the bind pose computed below.
-            rendere.BakeMesh(m, false);
+            rendere.BakeMesh(bakedMesh, false);
 
             var originalBoneWeights = rendere.sharedMesh.boneWeights;
             var newBoneWeights = new BoneWeight[originalBoneWeights.Length];
@@ -367,7 +367,7 @@ namespace ProjectSchoolNs.CharacterNs
 
             for (int i = 0; i < originalBoneWeights.Length; i++)
             {
-                var arr = new[]
+                var influences = new[]
                     {
                         (originalBoneWeights[i].weight0, originalBoneWeights[i].boneIndex0),
                         (originalBoneWeights[i].weight1, originalBoneWeights[i].boneIndex1),
@@ -377,21 +377,21 @@ namespace ProjectSchoolNs.CharacterNs
 
 
                 //寻找权重最大的骨骼
-                int ids = -1;
+                int heaviestBoneIndex = -1;
                 // A start value below any real weight makes sure the first influence is always
-                // taken, so ids is never left at -1.
+                // taken, so heaviestBoneIndex is never left at -1.
                 float maxWeight = -1000;
 
-                for (int x = 0; x < arr.Length; x++)
+                for (int x = 0; x < influences.Length; x++)
                 {
-                    if (arr[x].Item1 > maxWeight)
+                    if (influences[x].Item1 > maxWeight)
                     {
-                        ids = arr[x].Item2;
-                        maxWeight = arr[x].Item1;
+                        heaviestBoneIndex = influences[x].Item2;
+                        maxWeight = influences[x].Item1;
                     }
 
                 }
-                var sourceBone = oldBones[ids];
+                var sourceBone = oldBones[heaviestBoneIndex];
                 Transform item = null;
 
                 // Walks up from the heaviest bone to the nearest ancestor that was reparented onto
@@ -447,11 +447,11 @@ namespace ProjectSchoolNs.CharacterNs
             }
 
 
-            m.bindposes = newBindPoses;
-            m.boneWeights = newBoneWeights;
+            bakedMesh.bindposes = newBindPoses;
+            bakedMesh.boneWeights = newBoneWeights;
             rendere.bones = newBones;
             rendere.rootBone = newBones[0];
-            rendere.sharedMesh = m;
+            rendere.sharedMesh = bakedMesh;
 
         }
 
@@ -486,8 +486,8 @@ namespace ProjectSchoolNs.CharacterNs
 
             // These hold the Spine2 offsets from each arm before the reset, so Spine2 can be
             // placed between the arms again afterwards.
-            Vector3 tempPos1 = Vector3.zero;
-            Vector3 tempPos2 = Vector3.zero;
+            Vector3 leftArmToSpine2 = Vector3.zero;
+            Vector3 rightArmToSpine2 = Vector3.zero;
 
 
             var specialBonesAfter = new Dictionary<string, Action<Transform>>
@@ -495,14 +495,14 @@ namespace ProjectSchoolNs.CharacterNs
            { "Neck", child => { } },
            { "Spine1", child => {  } },
            { "Spine2", child => {
-               if (processBoneMap.TryGetValue("LeftArm", out var parent))
+               if (processBoneMap.TryGetValue("LeftArm", out var leftArm))
                {
-                 tempPos1 = child.position-parent.position;
+                 leftArmToSpine2 = child.position-leftArm.position;
                }
 
-               if(processBoneMap.TryGetValue("RightArm",out  var parent2))
+               if(processBoneMap.TryGetValue("RightArm",out  var rightArm))
                {
-                    tempPos2 = child.position-parent2.position;
+                    rightArmToSpine2 = child.position-rightArm.position;
                }
            } }
        };
@@ -510,19 +510,19 @@ namespace ProjectSchoolNs.CharacterNs
             var specialBonesLast = new Dictionary<string, Action<Transform>>
           {
               { "Spine2", child => {
-                    Vector3 pos1 = Vector3.zero, pos2 = Vector3.zero;
-                  if (processBoneMap.TryGetValue("LeftArm", out var parent))
+                    Vector3 leftArmPoint = Vector3.zero, rightArmPoint = Vector3.zero;
+                  if (processBoneMap.TryGetValue("LeftArm", out var leftArm))
                   {
-                      pos1 = parent.position + tempPos1;
+                      leftArmPoint = leftArm.position + leftArmToSpine2;
                   }
 
-                  if(processBoneMap.TryGetValue("RightArm",out  var parent2))
+                  if(processBoneMap.TryGetValue("RightArm",out  var rightArm))
                   {
-                      pos2=parent2.position +tempPos2;
+                      rightArmPoint=rightArm.position +rightArmToSpine2;
                   }
                   // Puts Spine2 at the midpoint of the two arm-based points; if one arm is
                   // missing, that point stays at the world origin.
-                  child.position = Vector3.Lerp(pos1, pos2, 0.5f);
+                  child.position = Vector3.Lerp(leftArmPoint, rightArmPoint, 0.5f);
               } }
           };
 

@@ -72,8 +72,8 @@ namespace ProjectSchoolNs.CourseNs
             [Obsolete("Use ClassOrgId")]
             public string? ClassId;
             public long ClassOrgId;
-            public LessonSlot_PO[] LessonSlots = new LessonSlot_PO[30];
-            public LessonSlot_PO[] LessonSlots1 = new LessonSlot_PO[30];
+            public LessonSlot_PO[] LessonSlots = new LessonSlot_PO[ClassLessonPlan.MaxSlotCount];
+            public LessonSlot_PO[] LessonSlots1 = new LessonSlot_PO[ClassLessonPlan.MaxSlotCount];
         }
         
         private class LessonModuleArchiveVersionHolder : IArchiveVersionHolder
@@ -186,12 +186,11 @@ namespace ProjectSchoolNs.CourseNs
             {
                 archiveData.Courses = courseCountDict.Select(t =>
                 {
-                    var coursePO = new Course_PO()
+                    return new Course_PO()
                     {
                         CourseId = t.Key,
                         Count = t.Value,
                     };
-                    return coursePO;
                 }).ToArray();
             }
 
@@ -277,9 +276,9 @@ namespace ProjectSchoolNs.CourseNs
                 // Plans whose class no longer exists are dropped silently.
                 if (Module<OrganizationModule>.Instance.TryGetOrgainzation(orgId, out OrganizationalNs.Class curClass))
                 {
-                    var curClass1 = GetClassLessonPlanFromClass(curClass);
-                    ReadLessonSlotLayer(curClass1, lessonPlanPo.LessonSlots, 0);
-                    ReadLessonSlotLayer(curClass1, lessonPlanPo.LessonSlots1, 1);
+                    var classLessonPlan = GetClassLessonPlanFromClass(curClass);
+                    ReadLessonSlotLayer(classLessonPlan, lessonPlanPo.LessonSlots, 0);
+                    ReadLessonSlotLayer(classLessonPlan, lessonPlanPo.LessonSlots1, 1);
                 }
             }
         }
@@ -423,43 +422,43 @@ namespace ProjectSchoolNs.CourseNs
                 // Absolute slot number of the next lesson in the 30-slot week (5 days times 6
                 // slots). For example, Day 2 with scheduleIndex 4 gives 12 + 3 = 15. Day 4 with
                 // scheduleIndex 10 gives 24 + 6 = 30, which is past the week, so it returns -1.
-                int rt = Module<TimeModule>.Instance.Day * 6;
+                int nextSlotIndex = Module<TimeModule>.Instance.Day * ClassLessonPlan.LessonSlotCountInOneDay;
                 switch (Module<SchoolTimeIntervalModule>.Instance.scheduleIndex)
                 {
                     case -1:
                     case 0:
                         break;
                     case 1:
-                        rt += 1;
+                        nextSlotIndex += 1;
                         break;
                     case 2:
                     case 3:
-                        rt += 2;
+                        nextSlotIndex += 2;
                         break;
                     case 4:
                     case 5:
-                        rt += 3;
+                        nextSlotIndex += 3;
                         break;
                     case 6:
                     case 7:
-                        rt += 4;
+                        nextSlotIndex += 4;
                         break;
                     case 8:
                     case 9:
-                        rt += 5;
+                        nextSlotIndex += 5;
                         break;
                     case 10:
                     case 11:
                     case 12:
-                        rt += 6;
+                        nextSlotIndex += 6;
                         break;
                 }
 
                 // -1 means no lesson remains this week. Callers treat it as starting at the end of
                 // the plan.
-                if (rt >= 30)
-                    rt = -1;
-                return rt;
+                if (nextSlotIndex >= ClassLessonPlan.MaxSlotCount)
+                    nextSlotIndex = -1;
+                return nextSlotIndex;
             }
         }
 
@@ -516,8 +515,8 @@ namespace ProjectSchoolNs.CourseNs
             }
         }
 
-        public int CurLessonSlotNumber => Module<TimeModule>.Instance.Day * 6 + CurLessonSlotIndexToday;
-        public int CurLessonSlotNumberInWeekWithoutRecess => Module<TimeModule>.Instance.Day * 6 + CurLessonSlotIndexWithoutRecess;
+        public int CurLessonSlotNumber => Module<TimeModule>.Instance.Day * ClassLessonPlan.LessonSlotCountInOneDay + CurLessonSlotIndexToday;
+        public int CurLessonSlotNumberInWeekWithoutRecess => Module<TimeModule>.Instance.Day * ClassLessonPlan.LessonSlotCountInOneDay + CurLessonSlotIndexWithoutRecess;
 
         /// <summary>
         /// Number of normal lessons already reached today, capped at the 4 normal slots per day.
@@ -610,7 +609,7 @@ namespace ProjectSchoolNs.CourseNs
         private void RefreshLessonTime()
         {
             var tracks = courseConfig.classSchedule.GetOutputTracks();
-            var temp = new List<Vector2Int>();
+            var startCourseTimes = new List<Vector2Int>();
             foreach (TrackAsset track in tracks!)
             {
                 var clips = track.GetClips();
@@ -625,7 +624,7 @@ namespace ProjectSchoolNs.CourseNs
                             // Keeps only the StartCourse blocks of the first ScheduleEventTrack
                             // and scales clip start and end by 60, rounding to ints. Only that
                             // first track is read, because of the break below.
-                            temp.Add(new Vector2Int(Mathf.RoundToInt((float)clip.start * 60), Mathf.RoundToInt((float)clip.end * 60)));
+                            startCourseTimes.Add(new Vector2Int(Mathf.RoundToInt((float)clip.start * 60), Mathf.RoundToInt((float)clip.end * 60)));
                         }
                     }
                     break;
@@ -633,7 +632,7 @@ namespace ProjectSchoolNs.CourseNs
             }
 
             // Sorted by start so that an index into lessonTime follows the order of the day.
-            lessonTime = temp.OrderBy(c => c.x).ToArray();
+            lessonTime = startCourseTimes.OrderBy(c => c.x).ToArray();
         }
 
         private void RefreshFurnitureCourseMap()
@@ -974,7 +973,7 @@ namespace ProjectSchoolNs.CourseNs
             }
         }
 
-        private void OnOrganizationCreate(OrganizationalNs.OrganizationBase obj)
+        private void OnOrganizationCreate(OrganizationalNs.OrganizationBase organization)
         {
             foreach (var (curClass, classLessonPlan) in classLessonPlans)
             {
@@ -1006,9 +1005,9 @@ namespace ProjectSchoolNs.CourseNs
             }
         }
         
-        private void OnOrganizationRemove(OrganizationalNs.OrganizationBase obj)
+        private void OnOrganizationRemove(OrganizationalNs.OrganizationBase organization)
         {
-            if (obj is not OrganizationalNs.Organization curOrg)
+            if (organization is not OrganizationalNs.Organization curOrg)
             {
                 return;
             }
@@ -2681,8 +2680,8 @@ namespace ProjectSchoolNs.CourseNs
                 }
 
                 var courseCategoryType = simpleLessonSlot.CategoryType;
-                int num = targetPoint[courseCategoryType];
-                targetPoint[courseCategoryType] = Mathf.Max(num - 1);
+                int numberRemaining = targetPoint[courseCategoryType];
+                targetPoint[courseCategoryType] = Mathf.Max(numberRemaining - 1);
                 var course = previewClass.GetCategoryCourseByClass(courseCategoryType);
                 if (course == null)
                 {
@@ -2703,7 +2702,7 @@ namespace ProjectSchoolNs.CourseNs
                 {
                     var efficiency = curMapFacility?.Owner?.efficiency ?? 1f;
 
-                    var minTeacherNeeded = GetClassLessonPlanFromClass(curClass).CourseState.GetRequiredAbility(courseCategoryType, curClass.gridLevel + week, num, efficiency);
+                    var minTeacherNeeded = GetClassLessonPlanFromClass(curClass).CourseState.GetRequiredAbility(courseCategoryType, curClass.gridLevel + week, numberRemaining, efficiency);
                     curTeacher = FindBestTeacherByCourseV2(curClass, course, simpleLessonSlot.SlotIndex, minTeacherNeeded, false);
                     // If no free teacher meets the required ability, any free teacher of the
                     // category is taken.
@@ -2755,7 +2754,7 @@ namespace ProjectSchoolNs.CourseNs
                     simpleLessonSlot.Day = i;
                     simpleLessonSlot.Index = j;
                     // Six slots per day, matching LessonSlots indexing.
-                    simpleLessonSlot.SlotIndex = i * 6 + j;
+                    simpleLessonSlot.SlotIndex = i * ClassLessonPlan.LessonSlotCountInOneDay + j;
                     slotsByDay[j] = simpleLessonSlot;
                 }
             }
@@ -2770,7 +2769,7 @@ namespace ProjectSchoolNs.CourseNs
         public void CreateCategoryList(List<OrganizationalNs.Class> checkList, CourseCategoryPoint courseCategoryPoint, List<CategoryType> res)
         {
             Dictionary<CategoryType, int> subjectPointMap = new Dictionary<CategoryType, int>();
-            Dictionary<CategoryType, float> s3 = new Dictionary<CategoryType, float>();
+            Dictionary<CategoryType, float> categoryScores = new Dictionary<CategoryType, float>();
             int sumPoint = courseCategoryPoint.TotalPoint;
 
             // Only the first four CategoryType values are considered, matching the four-entry
@@ -2798,9 +2797,9 @@ namespace ProjectSchoolNs.CourseNs
                 // score (share*0.5 + 10000). For example, science 3 and art 1 give shares 0.75 and
                 // 0.25, starting scores 10000.375 and 10000.125, and drops of 0.25 and 0.75 per
                 // pick.
-                float percentage = (float)value / (float)sumPoint;
+                float percentage = (float)value / sumPoint;
                 pointPercentage[categoryType] = 1f - percentage;
-                s3[categoryType] = percentage * 0.5f + 10000;
+                categoryScores[categoryType] = percentage * 0.5f + 10000;
             }
 
 
@@ -2811,7 +2810,7 @@ namespace ProjectSchoolNs.CourseNs
             while (subjectPointMap.Count > 0)
             {
                 float maxValue = float.MinValue;
-                CategoryType maxValue1 = CategoryType.science;
+                CategoryType bestCategory = CategoryType.science;
                 int index = NormalCategoryIndex2SlotIndex(res.Count);
                 Array.Clear(ints, 0, ints.Length);
                 foreach (var curClass in checkList)
@@ -2828,50 +2827,50 @@ namespace ProjectSchoolNs.CourseNs
                     }
                 }
 
-                for (int index2 = 0; index2 < ints.Length; index2++)
+                for (int categoryIndex = 0; categoryIndex < ints.Length; categoryIndex++)
                 {
-                    var value = ints[index2];
+                    var value = ints[categoryIndex];
                     // The factor is 2 minus the fraction of the other classes that already hold
                     // this category in the same slot, so it ranges from 1 to 2. With no other
                     // classes it is 1. Because the base scores sit near 10000, this factor
                     // outweighs the small share-based differences, so categories that are less
                     // crowded at this slot win.
-                    floats[index2] = checkList.Count > 0 ? 2f - (float)value / (float)checkList.Count : 1f;
+                    floats[categoryIndex] = checkList.Count > 0 ? 2f - (float)value / checkList.Count : 1f;
                 }
 
                 // When only one category has points left, it fills every remaining pick without
                 // scoring.
-                if (s3.Count == 1)
+                if (categoryScores.Count == 1)
                 {
-                    maxValue1 = s3.First().Key;
+                    bestCategory = categoryScores.First().Key;
                 }
                 else
                 {
-                    foreach (var (categoryType, slotPercentage) in s3)
+                    foreach (var (categoryType, slotPercentage) in categoryScores)
                     {
                         float profit = floats[(int)categoryType] * slotPercentage;
                         if (profit > maxValue)
                         {
                             maxValue = profit;
-                            maxValue1 = categoryType;
+                            bestCategory = categoryType;
                         }
                     }
                 }
 
 
-                res.Add(maxValue1);
-                if (subjectPointMap.TryGetValue(maxValue1, out int count))
+                res.Add(bestCategory);
+                if (subjectPointMap.TryGetValue(bestCategory, out int count))
                 {
                     count--;
                     if (count <= 0)
                     {
-                        subjectPointMap.Remove(maxValue1);
-                        s3.Remove(maxValue1);
+                        subjectPointMap.Remove(bestCategory);
+                        categoryScores.Remove(bestCategory);
                     }
                     else
                     {
-                        subjectPointMap[maxValue1] = count;
-                        s3[maxValue1] -= pointPercentage[maxValue1];
+                        subjectPointMap[bestCategory] = count;
+                        categoryScores[bestCategory] -= pointPercentage[bestCategory];
                     }
                 }
             }
@@ -2883,7 +2882,7 @@ namespace ProjectSchoolNs.CourseNs
             // only slots 1 to 4 are normal, so slot 0 and slot 5 are skipped. For example,
             // categoryIndex 5 gives 5/4*6 + 1 + 5%4 = 6 + 1 + 1 = 8, which is the second normal
             // slot of day 1.
-            return categoryIndex / 4 * 6 + 1 + categoryIndex % 4;
+            return categoryIndex / ClassLessonPlan.NomalLessonSlotCountInOneDay * ClassLessonPlan.LessonSlotCountInOneDay + 1 + categoryIndex % ClassLessonPlan.NomalLessonSlotCountInOneDay;
         }
 
         public void FindCourseMapFacilities(Course course, List<MapFacility> mapFacilities)
@@ -3159,8 +3158,7 @@ namespace ProjectSchoolNs.CourseNs
         {
             if (course.Certificate != null)
             {
-                bool valid = ((Teacher)teacher.Job).HasCertificateFunctions(course.Certificate);
-                return valid;
+                return ((Teacher)teacher.Job).HasCertificateFunctions(course.Certificate);
             }
 
             return true;
@@ -3394,10 +3392,10 @@ namespace ProjectSchoolNs.CourseNs
                 var layers = lessonSlot.Layers;
                 for (int i = 0; i < layers.Length; i++)
                 {
-                    var layer1 = layers[i];
-                    if (layer1.DesignatedTeacher == headmaster)
+                    var otherLayer = layers[i];
+                    if (otherLayer.DesignatedTeacher == headmaster)
                     {
-                        layer1.SetTeacher(null, true);
+                        otherLayer.SetTeacher(null, true);
                     }
                 }
             }
