@@ -108,7 +108,7 @@ namespace ProjectSchool.GameTests
         static void SchoolDays()
         {
             Play.NewGame();
-            // a classroom with two students in its class, as CourseTests sets it up (the player's way is issue 32's)
+            // a classroom with two students in its class, as CourseTests sets it up (OrganizationPlayTests plays the player's way)
             var cls = (ProjectSchoolNs.OrganizationalNs.Class)Play.BuildOrganization(6, 2, 2, 3, 3);
             Module<MapModule>.Instance.MapFurnitureSubModule.CreateNewFurniture(2, new Vector3Int(3, 0, 3), default, Vector3.one);
             var students = new[] { Play.RecruitStudent(), Play.RecruitStudent() };
