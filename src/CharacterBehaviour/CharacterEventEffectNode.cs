@@ -82,7 +82,7 @@ namespace CharacterBehaviour
                                     if (Node.range>0)
                                     {
 								        if(characterEventEffect!=null)
-								        ((Zennerix.MissionSystem.PositionEventEffect)characterEventEffect).Invoke(CharacterEntity.Position, Node.range);
+								        characterEventEffect.Invoke(CharacterEntity.Position, Node.range);
                                     }
                                     else
                                     {
