@@ -390,7 +390,7 @@ public class FakeRandomRecord
     /// <summary>
     /// When total is 0 this float division yields NaN rather than throwing.
     /// </summary>
-    public float frequency => (float)positive / (float)total;//注意这里除法, 必须先强制转换为float相除
+    public float frequency => (float)positive / total;//注意这里除法, 必须先强制转换为float相除
     public int total;
     public int positive;
 }
