@@ -33,7 +33,7 @@ namespace MathfGraph
         {
             // Prefers the first input's connected value; only when that is null does it fall back
             // to the second input.
-            return GetPort("input1").GetInputValue() ?? (object)GetPort("input2").GetInputValue();
+            return GetPort("input1").GetInputValue() ?? GetPort("input2").GetInputValue();
         }
     }
     
