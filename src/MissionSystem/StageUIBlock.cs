@@ -71,7 +71,7 @@ namespace MissionSystem
                 var hours = timeSpan.Hours;
                 // Uses the remaining hours of the span, as seconds, against the maximum simulated
                 // seconds, clamped to [0, 1], so the clock empties as the last day runs out.
-                var fillValue = Mathf.Clamp01((float)(timeSpan.Hours * 3600 + timeSpan.Seconds) / (float)Module<TimeModule>.Instance.SimulationSecondRange.y);
+                var fillValue = Mathf.Clamp01((float)(timeSpan.Hours * 3600 + timeSpan.Seconds) / Module<TimeModule>.Instance.SimulationSecondRange.y);
                 countDownCounter.text = string.Format("{0}<size=8>小时</size>", hours);
                 TimeFill.fillAmount = fillValue;
                 // The tip is hidden again only once the countdown returns to days.
