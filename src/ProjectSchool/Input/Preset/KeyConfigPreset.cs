@@ -27,6 +27,6 @@ namespace ProjectSchoolNs.InputNs.PresetNs
         /// <summary>
         /// Boxes the value when TKeyConfig is a struct.
         /// </summary>
-        IKeyConfig IKeyConfigPreset.KeyConfig => (IKeyConfig)keyConfig;
+        IKeyConfig IKeyConfigPreset.KeyConfig => keyConfig;
     }
 }
