@@ -139,11 +139,11 @@ namespace Zennerix.GameItemSystem
             UIManager.Instance.UnregisterPriorityReason("AOE");
             // Deferred so that the click that ended the tool is not also taken as a map selection
             // in the same frame.
-            TimerManager.Instance.AddNextFrameCall((Action)(() =>
+            TimerManager.Instance.AddNextFrameCall(() =>
             {
                 MapModule.Instance.MapSelecterSubModule.CanSelect = true;
                 MapModule.Instance.MapSelecterSubModule.CanOver = true;
-            }), TimerScope.Proper);
+            }, TimerScope.Proper);
         }
         
 
