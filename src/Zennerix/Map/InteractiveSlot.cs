@@ -645,7 +645,7 @@ namespace Zennerix.Map
 		        {
 			        sb.AppendLine("满了");
 			        sb.AppendLine($"交互者: {entity.CharacterEntity?.Id} {entity.CharacterEntity?.Name}");
-					if (entity.CharacterEntity != null && CurrentCharacter.FindIndex(t => t.character == (CharacterEntity)entity.CharacterEntity) >= 0)
+					if (entity.CharacterEntity != null && CurrentCharacter.FindIndex(t => t.character == entity.CharacterEntity) >= 0)
 					{
 						sb.AppendLine($"自身存在于交互点中");
 					}
