@@ -39,11 +39,11 @@ namespace Zennerix.Map.Object
 			// up cleaners.
 			if (this.lastCharacter?.currentBehaviour != null)
 			{
-				if ((object)this.lastCharacter.currentBehaviour.Memory.TryGet<FurnitureInstance>("InteractiveTarget", null) == (object)target)
+				if (this.lastCharacter.currentBehaviour.Memory.TryGet<FurnitureInstance>("InteractiveTarget", null) == target)
 				{
 					return;
 				}
-				if ((object)this.lastCharacter.currentBehaviour.Memory.TryGet<InteractiveSlot>("StartPoint", null)?.OwnerFurniture == (object)target)
+				if (this.lastCharacter.currentBehaviour.Memory.TryGet<InteractiveSlot>("StartPoint", null)?.OwnerFurniture == target)
 				{
 					return;
 				}
