@@ -724,7 +724,7 @@ namespace Zennerix.MissionSystem
             {
                 new CharacterBehaviour.MemoryLink(useItem,"CurrentGameItem")
             };
-            ((PositionEventEffect)this).Invoke(position, range);
+            Invoke(position, range);
         }
 
         public override void InvokeFromItem(ProjectSchoolNs.I_FollowableTarget target, ProjectSchoolNs.GameItemInstance useItem)
