@@ -74,7 +74,7 @@ namespace Zennerix.OrganizationSystem
                 // be distinct.
                 blocks.Add(curItem, block);
                 block.transform.SetParent(ElementRoot, false);
-                var rectTransform = (RectTransform)block.rectTransform();
+                var rectTransform = block.rectTransform();
                 rectTransform.sizeDelta = Size;
             }
 
