@@ -262,7 +262,7 @@ namespace UnityEngine.InputSystem
 
         public void RemoveAllBindingOverrides()
         {
-            for (int i = 0; i < m_Bindings.Count; i++) ApplyBindingOverride(i, (string)null);
+            for (int i = 0; i < m_Bindings.Count; i++) ApplyBindingOverride(i, null);
         }
 
         public InputActionRebindingExtensions.RebindingOperation PerformInteractiveRebinding(int bindingIndex = -1)
