@@ -81,7 +81,7 @@ namespace ProjectSchool.GameTests
             Play.Frames(1);
             Assert.True(soft == null);
 
-            var box = CommonMessageBox.NewBox("Title", "Info", (string)null);
+            var box = CommonMessageBox.NewBox("Title", "Info", null);
             Play.Frames(1);
             Assert.True(box.isOpen && UIManager.Instance.IsDisplayingMessageBox());
             box.CloseButton.onClick.Invoke();
