@@ -126,8 +126,7 @@ namespace CharacterBehaviour
 		{
 			get
 			{
-				var result  =nodes.TryGet<Node>(rootNodeID);
-				return result;
+				return nodes.TryGet<Node>(rootNodeID);
 			}
 		}
 
