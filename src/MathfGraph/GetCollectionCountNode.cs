@@ -18,9 +18,7 @@ namespace MathfGraph
         protected override object OnGetValue(NodePort port)
         {
             // Anything that is not an ICollection, or nothing wired, counts as 0.
-            int resultCount = base.GetInputValue<ICollection>("collection", null)?.Count ?? 0;
-                
-            return resultCount;
+            return base.GetInputValue<ICollection>("collection", null)?.Count ?? 0;
         }
         
     }
