@@ -42,8 +42,7 @@ namespace MathfGraph
                     {
                         // Uniform pick; the integer Range excludes its upper bound, so every index
                         // is valid.
-                        var item = gameItemGroup.itemGroup[UnityEngine.Random.Range(0, gameItemGroup.itemGroup.Count)];
-                        return item;
+                        return gameItemGroup.itemGroup[UnityEngine.Random.Range(0, gameItemGroup.itemGroup.Count)];
                     }
 
                     break;
