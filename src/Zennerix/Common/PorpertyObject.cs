@@ -217,8 +217,7 @@ namespace Zennerix.Common {
         public System.Type GetType() {
             foreach (var item in PorpertyTypeLink) {
                 if (item.Value == this.type) {
-                    Type type = item.Key;
-                    return type;
+                    return item.Key;
                 }
             }
             return null;
