@@ -17,57 +17,57 @@ namespace Zennerix.Map.Object
 			{
 				return;
 			}
-			EventCircleInstanceV2 eventCircleInstanceV;
-			if (!Module<EventCircleModule>.Instance.TryGetBehaviourTemplate(this.EventCircleId, out eventCircleInstanceV))
+			EventCircleInstanceV2 template;
+			if (!Module<EventCircleModule>.Instance.TryGetBehaviourTemplate(this.EventCircleId, out template))
 			{
 				return;
 			}
 			CommonModuleConfig config = Framework.ConfigMgr.GetConfig<CommonModuleConfig>();
-			bool flag = false;
-			float num = 0f;
-			EventCircleType eventCircleType = eventCircleInstanceV.eventCircleType;
+			bool hasCoolDown = false;
+			float coolDown = 0f;
+			EventCircleType eventCircleType = template.eventCircleType;
 			// Only these four types have a cooldown, taken from the common config; any other type
 			// always starts.
 			if (eventCircleType == EventCircleType.worried || eventCircleType == EventCircleType.bully || eventCircleType == EventCircleType.emergency || eventCircleType == EventCircleType.festival)
 			{
-				flag = true;
-				float num2;
-				switch (eventCircleInstanceV.eventCircleType)
+				hasCoolDown = true;
+				float typeCoolDown;
+				switch (template.eventCircleType)
 				{
 				case EventCircleType.worried:
-					num2 = config.worriedCoolDown;
+					typeCoolDown = config.worriedCoolDown;
 					break;
 				case EventCircleType.bully:
-					num2 = config.bullyCoolDown;
+					typeCoolDown = config.bullyCoolDown;
 					break;
 				case EventCircleType.emergency:
-					num2 = config.emergencyCoolDown;
+					typeCoolDown = config.emergencyCoolDown;
 					break;
 				case EventCircleType.festival:
-					num2 = config.festivalCoolDown;
+					typeCoolDown = config.festivalCoolDown;
 					break;
 				default:
-					num2 = 0f;
+					typeCoolDown = 0f;
 					break;
 				}
-				num = num2;
+				coolDown = typeCoolDown;
 			}
-			float num3;
+			float lastTriggered;
 			// Blocks a start while less than the cooldown has passed since this type last fired. A
 			// type with no recorded trigger is never blocked.
-			if (flag && Module<EventCircleModule>.Instance.lastTriggerTime.TryGetValue(eventCircleInstanceV.eventCircleType, out num3) && Module<TimeModule>.Instance.totalTime - num3 < num)
+			if (hasCoolDown && Module<EventCircleModule>.Instance.lastTriggerTime.TryGetValue(template.eventCircleType, out lastTriggered) && Module<TimeModule>.Instance.totalTime - lastTriggered < coolDown)
 			{
 				return;
 			}
-			EventCircleInstanceV2 eventCircleInstanceV2 = Module<EventCircleModule>.Instance.CreateEventCircle(this.EventCircleId);
+			EventCircleInstanceV2 eventCircle = Module<EventCircleModule>.Instance.CreateEventCircle(this.EventCircleId);
 			// -1 keeps the template's priority.
 			if (this.OverwridePriority != -1)
 			{
-				eventCircleInstanceV2.priority = this.OverwridePriority;
+				eventCircle.priority = this.OverwridePriority;
 			}
-			eventCircleInstanceV2.SetData(null, null, null);
-			eventCircleInstanceV2.transform.position = target.GetPosition();
-			eventCircleInstanceV2.gameObject.SetActive(true);
+			eventCircle.SetData(null, null, null);
+			eventCircle.transform.position = target.GetPosition();
+			eventCircle.gameObject.SetActive(true);
 		}
 
 		[EventCircleSelector]
