@@ -48,38 +48,38 @@ namespace Zennerix.Map.Object
 					return;
 				}
 			}
-			bool flag = false;
+			bool hasDirtyPoint = false;
 			// Stops at the first in-map grid point within spreadRadius whose cleanliness is below
 			// maxCleanliness; if none is found, no one is called.
 			foreach (Unity.Mathematics.int3 point in PlaceFinderTools.PlaceFinder.PointSearchNoGC(TiledMapTransfrom.WorldPosToGridPosToInt3(target.GetPosition()), this.spreadRadius))
 			{
 				if (Module<MapModule>.Instance.CheckPointInMap(point) && Module<MapModule>.Instance.GetBlock(point).Cleanliness < this.maxCleanliness)
 				{
-					flag = true;
+					hasDirtyPoint = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!hasDirtyPoint)
 			{
 				return;
 			}
-			CharacterBehaviour.MemoryLink[] array2 = null;
+			CharacterBehaviour.MemoryLink[] memoryLinks = null;
 			FurnitureInstance furnitureInstance = target as FurnitureInstance;
 			if (furnitureInstance != null)
 			{
 				if (this.memory == null)
 				{
-					array2 = new CharacterBehaviour.MemoryLink[1];
-					array2[0] = new CharacterBehaviour.MemoryLink(furnitureInstance, "InteractiveTarget");
+					memoryLinks = new CharacterBehaviour.MemoryLink[1];
+					memoryLinks[0] = new CharacterBehaviour.MemoryLink(furnitureInstance, "InteractiveTarget");
 				}
 				else
 				{
-					array2 = new CharacterBehaviour.MemoryLink[this.memory.Length + 1];
+					memoryLinks = new CharacterBehaviour.MemoryLink[this.memory.Length + 1];
 					for (int j = 0; j < this.memory.Length; j++)
 					{
-						array2[j] = this.memory[j];
+						memoryLinks[j] = this.memory[j];
 					}
-					array2[array2.Length - 1] = new CharacterBehaviour.MemoryLink(furnitureInstance, "InteractiveTarget");
+					memoryLinks[memoryLinks.Length - 1] = new CharacterBehaviour.MemoryLink(furnitureInstance, "InteractiveTarget");
 				}
 			}
 			CollectionPool.Scope<List<CharacterEntity>> collectionScope = CollectionPool.GetCollectionScope<List<CharacterEntity>>();
@@ -91,9 +91,9 @@ namespace Zennerix.Map.Object
 				// becomes this one, so at most one character is claimed.
 				foreach (CharacterEntity character in collectionScope.Collection.OrderBy((CharacterEntity c) => c.currentBehaviour?.Priority ?? 0f))
 				{
-					character.AddBehaviourGroupById(this.BehaviourId, array2, -1f, -1f);
-					long? num = character.currentBehaviour?.Id;
-					if (num == this.BehaviourId)
+					character.AddBehaviourGroupById(this.BehaviourId, memoryLinks, -1f, -1f);
+					long? currentBehaviourId = character.currentBehaviour?.Id;
+					if (currentBehaviourId == this.BehaviourId)
 					{
 						this.lastCharacter = character;
 						break;
