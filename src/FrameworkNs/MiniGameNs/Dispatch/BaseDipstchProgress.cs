@@ -129,15 +129,15 @@ namespace FrameworkNs.MiniGameNs.Dispatch
             }
             // Treated as stopped while the game rests or the frame delta is zero; nothing advances
             // then.
-            bool flag = TimeModule.Instance.IsRest || dt == 0;
-            var shouldPause = flag || !UI_Main.Instance.dispatchPanel.isOpen;
+            bool isStopped = TimeModule.Instance.IsRest || dt == 0;
+            var shouldPause = isStopped || !UI_Main.Instance.dispatchPanel.isOpen;
             // setPaused is sent only when the state flips, not every frame.
             if (this.audioPaused != shouldPause) {
                 this.audioPaused = shouldPause;
                 this.CurrentTask.movingAudio.setPaused(this.audioPaused);
             }
             
-            if (!flag)
+            if (!isStopped)
             {
                 // A disaster freezes progress but OnUpdate and progress notifications still run.
                 if (!DisasterModule.Instance.isInDisaster)
