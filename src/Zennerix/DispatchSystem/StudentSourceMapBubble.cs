@@ -84,12 +84,12 @@ namespace Zennerix.DispatchSystem
                 // Only the three largest stakes get a name block. The pie still shows every stake.
                 if (index < 3)
                 {
-                    var obj = ObjectTable.GetUIDataInstanceComponment<StudentSourceInvestorBlock>("",
+                    var investorBlock = ObjectTable.GetUIDataInstanceComponment<StudentSourceInvestorBlock>("",
                         ProjectSchoolNs.UINs.UILayer.MiddleUI,
                         emelentRoot);
-                    obj.schoolNameText.text = invest.school.config.GetforceName;
-                    obj.stakeText.text = ProjectSchoolNs.UtilitiesNs.TextUtil.Percent(invest.stake);
-                    obj.head.color = color;
+                    investorBlock.schoolNameText.text = invest.school.config.GetforceName;
+                    investorBlock.stakeText.text = ProjectSchoolNs.UtilitiesNs.TextUtil.Percent(invest.stake);
+                    investorBlock.head.color = color;
                 }
 
                 index++;
