@@ -94,12 +94,12 @@ namespace Zennerix.OrganizationSystem
         GameObject I_Tipsable.GetTipsData()
         {
             // A new tooltip is built per hover and destroyed in DestoryTipsData.
-            var obj = ObjectTable.GetUIDataInstanceComponment<ProductTips>(product.config.tipsKey, UILayer.MiddleUI, transform);
-            obj.SetData(widget.module, product.config);
+            var tooltip = ObjectTable.GetUIDataInstanceComponment<ProductTips>(product.config.tipsKey, UILayer.MiddleUI, transform);
+            tooltip.SetData(widget.module, product.config);
             // true forces the cost text red for queued items.
-            obj.CheckCondition(true);
+            tooltip.CheckCondition(true);
 
-            return obj.gameObject;
+            return tooltip.gameObject;
         }
 
         void I_Tipsable.DestoryTipsData(GameObject destoryObject)
