@@ -361,10 +361,10 @@ namespace Zennerix.OrganizationSystem
 				return 0f;
 			}
 			float abilityValueFromType = staff.GetAbilityValueFromType(this.abilityType);
-			float num = this.minAbility - abilityValueFromType;
-			if (num > 0f)
+			float abilityShortfall = this.minAbility - abilityValueFromType;
+			if (abilityShortfall > 0f)
 			{
-				return num / this.minAbility;
+				return abilityShortfall / this.minAbility;
 			}
 			return 0f;
 		}
