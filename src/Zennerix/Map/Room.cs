@@ -426,7 +426,7 @@ namespace Zennerix.Map
         /// </summary>
         public override int AddAreaPoints(IList<Vector3Int> points)
         {
-            int num = 0;
+            int addedCount = 0;
             foreach (Vector3Int point in points)
             {
                 if (occupy.IndexOf(point) >= 0)
@@ -441,7 +441,7 @@ namespace Zennerix.Map
                     ParientBuilding = Module<MapModule>.Instance.GetBuilding(point);
                 }
 
-                num++;
+                addedCount++;
                 Module<MapModule>.Instance.CleanlinessSubModule.SetCleanliness(point, 1f);
 
                 int groundID;
@@ -478,13 +478,13 @@ namespace Zennerix.Map
                 Module<MapModule>.Instance.AddAllFurniture(point, AddFurniture);
             }
 
-            if (num > 0)
+            if (addedCount > 0)
             {
                 CalculationBoundAndCenter();
                 OnOccupyChanged?.Invoke();
             }
 
-            return num;
+            return addedCount;
         }
 
         /// <summary>
@@ -493,18 +493,18 @@ namespace Zennerix.Map
         /// </summary>
         public override int RemoveAreaPoints(IList<Vector3Int> points)
         {
-            HashSet<FurnitureInstance> hashSet = CollectionPool.GetHashSet<FurnitureInstance>();
-            int num = 0;
+            HashSet<FurnitureInstance> removedFurniture = CollectionPool.GetHashSet<FurnitureInstance>();
+            int removedCount = 0;
             for (int i = 0; i < points.Count; i++)
             {
                 Vector3Int point = points[i];
-                int num2 = occupy.IndexOf(point);
-                if (num2 >= 0)
+                int pointIndex = occupy.IndexOf(point);
+                if (pointIndex >= 0)
                 {
-                    occupy.RemoveAt(num2);
-                    num++;
+                    occupy.RemoveAt(pointIndex);
+                    removedCount++;
                     Module<MapModule>.Instance.SetArea(point, null, true, true);
-                    Module<MapModule>.Instance.AddAllFurniture(point, hashSet);
+                    Module<MapModule>.Instance.AddAllFurniture(point, removedFurniture);
 
                     airPoint.Remove(point);
                     // Outside rooms give the cell back its base ground. Ground level uses ID 1.
@@ -529,22 +529,22 @@ namespace Zennerix.Map
                 }
             }
 
-            if (hashSet.Count > 0)
+            if (removedFurniture.Count > 0)
             {
-                foreach (var furnitureInstance in hashSet)
+                foreach (var furnitureInstance in removedFurniture)
                 {
                     furnitureInstances.Remove(furnitureInstance);
                 }
             }
 
-            CollectionPool.Recycle(hashSet);
+            CollectionPool.Recycle(removedFurniture);
 
-            if (num > 0)
+            if (removedCount > 0)
             {
                 OnOccupyChanged?.Invoke();
             }
 
-            return num;
+            return removedCount;
         }
 
         //重置房间内数据
@@ -656,16 +656,16 @@ namespace Zennerix.Map
         {
             ClearRoomGround();
             using CollectionPool.Scope<List<(Mesh, int)>> scope =
-                CollectionPool.GetCollectionScope(out List<(Mesh, int)> list);
-            BuildingGenV2.GenFloor(occupy, list);
-            if (list.Count > 0 && groundDynamicAssetProvider == null)
+                CollectionPool.GetCollectionScope(out List<(Mesh, int)> floorMeshes);
+            BuildingGenV2.GenFloor(occupy, floorMeshes);
+            if (floorMeshes.Count > 0 && groundDynamicAssetProvider == null)
             {
-                groundDynamicAssetProvider = Singleton<DynamicAssetManager>.Instance.TakeDynamicAssetProvider(list.Count);
+                groundDynamicAssetProvider = Singleton<DynamicAssetManager>.Instance.TakeDynamicAssetProvider(floorMeshes.Count);
             }
 
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < floorMeshes.Count; i++)
             {
-                var (mesh, floor) = list[i];
+                var (mesh, floor) = floorMeshes[i];
                 groundDynamicAssetProvider.Register(mesh);
                 if (roomtype == roomType.outside && floor > this.floor)
                 {
