@@ -173,10 +173,8 @@ namespace Zennerix.MissionSystem
 		private void CheckItem(ProjectSchoolNs.GameItemNs.GameItem item)
 		{
 			// A null item never matches, even if itemID is zero, because HasValue is tested too.
-			long? num = ((item != null) ? new long?(item.Id) : ((long?)null));
-			long? num2 = num;
-			long num3 = itemID;
-			if (num2.GetValueOrDefault() == num3 && num2.HasValue)
+			long? id = ((item != null) ? new long?(item.Id) : null);
+			if (id.GetValueOrDefault() == itemID && id.HasValue)
 			{
 				AddOne();
 			}
@@ -185,10 +183,8 @@ namespace Zennerix.MissionSystem
 		private void OnBuildFurniture(FurnitureInstance item)
 		{
 			// Same rule as CheckItem: a null instance never counts, whatever furnitureId holds.
-			long? num = item?.TempleteId;
-			long? num2 = num;
-			long num3 = furnitureId;
-			if (num2.GetValueOrDefault() == num3 && num2.HasValue)
+			long? templateId = item?.TempleteId;
+			if (templateId.GetValueOrDefault() == furnitureId && templateId.HasValue)
 			{
 				AddOne();
 			}
@@ -197,8 +193,8 @@ namespace Zennerix.MissionSystem
 		private void OnEndEvent(EventCircleInstanceV2 eventCircle, bool isCompleted)
 		{
 			// A null event becomes id 0, so it would match only when EventCircleId is 0.
-			long num = eventCircle?.Id ?? 0;
-			if (EventCircleId == num && IsCompleted == isCompleted)
+			long endedId = eventCircle?.Id ?? 0;
+			if (EventCircleId == endedId && IsCompleted == isCompleted)
 			{
 				AddOne();
 			}
@@ -210,9 +206,9 @@ namespace Zennerix.MissionSystem
 		/// </summary>
 		private HashSet<CharacterSystem.CharacterEntity> characterSet = new HashSet<CharacterSystem.CharacterEntity>();
 
-		private void OnAddItemToCharacter(GameItem arg1, CharacterSystem.CharacterEntity arg2)
+		private void OnAddItemToCharacter(GameItem item, CharacterSystem.CharacterEntity character)
 		{
-			if (!(arg1.Id != itemID) && characterSet.Add(arg2))
+			if (!(item.Id != itemID) && characterSet.Add(character))
 			{
 				AddOne();
 			}
@@ -230,8 +226,8 @@ namespace Zennerix.MissionSystem
 				return FrameworkNs.Framework.I18nMgr.GetFormartText("任务：看学科雕像", "学生观摩学科雕像{0}次", TargetValue);
 			case MissionCondition_EventCount.EventType.SellCertainItem:
 			{
-				FrameworkNs.Module<ProjectSchoolNs.GameItemNs.GameItemModule>.Instance.TryGetGameItemById(itemID, out var item2);
-				return FrameworkNs.Framework.I18nMgr.GetFormartText("任务：售出X个商品", "售出{0}个{1}", TargetValue, item2.GetName());
+				FrameworkNs.Module<ProjectSchoolNs.GameItemNs.GameItemModule>.Instance.TryGetGameItemById(itemID, out var soldItem);
+				return FrameworkNs.Framework.I18nMgr.GetFormartText("任务：售出X个商品", "售出{0}个{1}", TargetValue, soldItem.GetName());
 			}
 			case MissionCondition_EventCount.EventType.AddItemToCharacter:
 			{
@@ -240,8 +236,8 @@ namespace Zennerix.MissionSystem
 			}
 			case MissionCondition_EventCount.EventType.PlayerUserItem:
 			{
-				FrameworkNs.Module<ProjectSchoolNs.GameItemNs.GameItemModule>.Instance.TryGetGameItemById(itemID, out var item3);
-				return FrameworkNs.Framework.I18nMgr.GetFormartText("任务：使用背包道具", "使用{0}个{1}", TargetValue, item3.GetName());
+				FrameworkNs.Module<ProjectSchoolNs.GameItemNs.GameItemModule>.Instance.TryGetGameItemById(itemID, out var usedItem);
+				return FrameworkNs.Framework.I18nMgr.GetFormartText("任务：使用背包道具", "使用{0}个{1}", TargetValue, usedItem.GetName());
 			}
 			case MissionCondition_EventCount.EventType.BuildFurniture:
 			{
