@@ -34,7 +34,7 @@ namespace Zennerix.MissionSystem
             var cs = new List<CharacterEntity>();
             Module<CharacterModule>.Instance.GetNearbyCharacter(position, new Vector3(range, 1, range), cs);//先获取范围内的所有角色
 
-            var num = 0;
+            var affectedCount = 0;
             if (isGroupEffect)
             {
                 var cnd = condition.Condition;
@@ -66,11 +66,11 @@ namespace Zennerix.MissionSystem
                         //////下面的是作用单个角色的效果
                     {
                         Invoke(item);
-                        num++;
+                        affectedCount++;
                         // maxCount limits how many characters receive the effect. A maxCount of 0
                         // still affects one character, because the check runs after the first
                         // Invoke.
-                        if (num >= maxCount) //只能作用指定的次数
+                        if (affectedCount >= maxCount) //只能作用指定的次数
                             break;
                     }
                 }
