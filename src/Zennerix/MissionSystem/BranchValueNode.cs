@@ -32,10 +32,10 @@ namespace Zennerix.MissionSystem
 
             // Ranges are half open [x, y). With ranges 0-3 and 3-6, an input of 3 goes only to the
             // second. Overlapping ranges fire all of their ports.
-            foreach (var vector in valueStep)
+            foreach (var range in valueStep)
             {
                 //遍历所有分支，符合要求的都激活
-                if (value >= vector.x && value < vector.y) //这里写左闭右开，因为基本上都是用int，拿0-3比方，输入3就会连不到任何一个区间里
+                if (value >= range.x && value < range.y) //这里写左闭右开，因为基本上都是用int，拿0-3比方，输入3就会连不到任何一个区间里
                 {
                     TryActionConnectNode($"{nameof(OutPort)} {index}");
                     hasConnect = true;
