@@ -43,24 +43,24 @@ namespace Zennerix.MissionSystem
 					pos = slotPos;
 					// Candidates are the cells occupied by the slot's owner furniture, weighted by
 					// closeness: a cell at distance 0 gets weight 1, at distance 3 gets 0.25.
-					var list = new System.Collections.Generic.List<(Vector3Int pos, float weight)>();
+					var candidates = new System.Collections.Generic.List<(Vector3Int pos, float weight)>();
 					foreach (var local in interactiveSlot.OwnerFurniture.Owner.Occupy)
 					{
-						list.Add((local, 1f / (1 + (local - slotPos).magnitude)));
+						candidates.Add((local, 1f / (1 + (local - slotPos).magnitude)));
 					}
 					// Starts at the slot cell and draws weighted candidates until a cell has no
 					// ground furniture; each drawn cell is removed so none is tried twice.
 					while (Module<MapModule>.Instance.GetFurniture(pos, Zennerix.Map.Block.FurnitureSlot.ground) != null)
 					{
 						// Every candidate is taken, so nothing is created.
-						if (list.Count == 0)
+						if (candidates.Count == 0)
 						{
 							return;
 						}
 
-						var index = ProbabilityTool.GetCurOneIndex(list, p => p.weight);
-						pos = list[index].pos;
-						list.RemoveAt(index);
+						var index = ProbabilityTool.GetCurOneIndex(candidates, p => p.weight);
+						pos = candidates[index].pos;
+						candidates.RemoveAt(index);
 					}
 					break;
 				case PlaceType.EventCircle:
@@ -78,9 +78,9 @@ namespace Zennerix.MissionSystem
 			CurrentMission.porperty.SetPorperty("furniture rank", TextTable.QualityLevelRankText(GameMathTools.GetLevelRank(quality)));
 			if (CreatEffect)
 			{
-				var obj = Object.Instantiate(CreatEffect);
-				obj.transform.position = pos;
-				obj.transform.localScale = new Vector3(1, 1, 1);
+				var effect = Object.Instantiate(CreatEffect);
+				effect.transform.position = pos;
+				effect.transform.localScale = new Vector3(1, 1, 1);
 			}
 		}
 	}
