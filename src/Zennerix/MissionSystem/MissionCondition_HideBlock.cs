@@ -149,7 +149,7 @@ namespace Zennerix.MissionSystem
         /// <summary>
         /// Every newly built organization counts as one facility, whatever its kind.
         /// </summary>
-        void OnBuildNewOrganization(ProjectSchoolNs.OrganizationalNs.Organization obj)
+        void OnBuildNewOrganization(ProjectSchoolNs.OrganizationalNs.Organization organization)
         {
             IncrementAndCheck();
         }
@@ -184,9 +184,9 @@ namespace Zennerix.MissionSystem
         /// The event carries the number of students graduating at once, so progress grows by that
         /// amount rather than by one.
         /// </summary>
-        private void OnAddGraduate(int obj)
+        private void OnAddGraduate(int graduates)
         {
-            this.CurrentValue += obj;
+            this.CurrentValue += graduates;
             CheckCondition();
         }
 
