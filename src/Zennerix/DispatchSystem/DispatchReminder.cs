@@ -44,9 +44,9 @@ namespace Zennerix.DispatchSystem {
 
 
 
-        private void UpdateProgress(float obj)
+        private void UpdateProgress(float stepProgress)
         {
-            progress.fillAmount = obj;
+            progress.fillAmount = stepProgress;
             progress.SetAllDirty();
             // Tips text is refreshed on every progress change, since Check may have changed
             // StateTips.
