@@ -71,8 +71,8 @@ namespace ProjectSchool.GameTests
             Assert.True(high - low > 1, $"{low} {high}");
             // the widget shows the temperature in its band's colour and the weather's icon
             Play.Frames(2);
-            var t = tennki.Temperature;
-            Assert.Equal(t <= 10 ? Band("lowColor") : t >= 30 ? Band("highColor") : Band("middleColor"), text.color);
+            var temperature = tennki.Temperature;
+            Assert.Equal(temperature <= 10 ? Band("lowColor") : temperature >= 30 ? Band("highColor") : Band("middleColor"), text.color);
             Assert.Equal(1f, text.color.a);
             Assert.NotNull(icon.sprite);
             Assert.Contains(icon.sprite, new[] { tennki.Weater.dayIcon, tennki.Weater.nightIcon });
