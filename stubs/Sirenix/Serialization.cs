@@ -258,8 +258,8 @@ namespace Sirenix.Serialization
                 var type = objectType.IsInterface ? typeof(Dictionary<,>).MakeGenericType(KeyValue(objectType)) : objectType;
                 var kv = KeyValue(type);
                 var dict = (IDictionary)Activator.CreateInstance(type, true);
-                var array = JArray.Load(reader);
-                foreach (JArray pair in array)
+                var pairs = JArray.Load(reader);
+                foreach (JArray pair in pairs)
                 {
                     object k = pair[0].ToObject(kv[0], serializer);
                     if (k != null) dict[k] = pair[1].ToObject(kv[1], serializer);
