@@ -201,7 +201,7 @@ namespace ProjectSchoolNs.AchievementNs
                         var condition = activeAchievement.Conditions[j];
                         // Both sides are compared as float, so large statistic values lose
                         // precision.
-                        if(ConditionUtil.Compare((float)Module<StatisticsModule>.Instance.GetValue(condition.StatisticsId), (float)condition.Value, condition.CompareType))
+                        if(ConditionUtil.Compare(Module<StatisticsModule>.Instance.GetValue(condition.StatisticsId), condition.Value, condition.CompareType))
                         {
                             successNumber++;
                         }
