@@ -115,7 +115,7 @@ namespace ProjectSchoolNs
 
             // The end of the state is Sequence.Count divided by frame seconds. The end event fires
             // once each time this point is passed.
-            if (currentTime > stateConfig.Sequence.Count / (float)stateConfig.frame)
+            if (currentTime > stateConfig.Sequence.Count / stateConfig.frame)
             {
                 if (stateConfig.EventOnEndPlay != null)
                 {
