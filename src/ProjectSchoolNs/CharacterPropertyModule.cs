@@ -92,7 +92,7 @@ namespace ProjectSchoolNs
                     {
                         // When names are duplicated the later block wins, and ConfigBlocks2
                         // entries override ConfigBlocks1 entries with the same name.
-                        CustomPropertyConfigDic[item.ConfigName] = item as ICustomPropertyConfigBlock;
+                        CustomPropertyConfigDic[item.ConfigName] = item;
                     }
                 }
                 
@@ -100,7 +100,7 @@ namespace ProjectSchoolNs
                 {
                     if (!string.IsNullOrEmpty(item.ConfigName))
                     {
-                        CustomPropertyConfigDic[item.ConfigName] = item as ICustomPropertyConfigBlock;
+                        CustomPropertyConfigDic[item.ConfigName] = item;
                     }
                 }
                 
