@@ -59,7 +59,7 @@ namespace ProjectSchoolNs
                 // Read before ResetIndex renumbers the entry.
                 int raw = data.index - 2;
                 ResetIndex(gridLevel);
-                LastSortClass = new Vector2Int((int)gridLevel, raw);
+                LastSortClass = new Vector2Int(gridLevel, raw);
                 RefreshGrid(gridLevel);
             }
         }
@@ -74,7 +74,7 @@ namespace ProjectSchoolNs
                 grideList[gridLevel].Insert(data.index, data);
                 int raw = data.index;
                 ResetIndex(gridLevel);
-                LastSortClass = new Vector2Int((int)gridLevel, raw);
+                LastSortClass = new Vector2Int(gridLevel, raw);
                 RefreshGrid(gridLevel);
             }
         }
