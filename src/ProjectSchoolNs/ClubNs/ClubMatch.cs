@@ -103,7 +103,7 @@ namespace ProjectSchoolNs.ClubNs
             if (rival == null)
                 return;
             var powerP = (float)rival.score;
-            var powerC = (int)(Court.Teams[0].GetScore());
+            var powerC = Court.Teams[0].GetScore();
             // A team scoring zero gets no chance at all, whatever the rival's score.
             if (powerC == 0)
             {
