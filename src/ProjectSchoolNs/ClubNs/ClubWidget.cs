@@ -174,7 +174,7 @@ namespace ProjectSchoolNs.ClubNs
             {
                 Module<ClubModule>.Instance.UnregisterClubWidget(this);
                 // The Unity object comparison also treats a destroyed organization as absent.
-                if ((UnityEngine.Object) this.organization != (UnityEngine.Object) null)
+                if (this.organization != null)
                 {
                     var room = this.organization?.MapFacility?.Room;
                     if (room != null)
