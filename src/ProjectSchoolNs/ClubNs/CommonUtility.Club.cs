@@ -720,7 +720,7 @@ namespace ProjectSchoolNs.ClubNs
                 }
                 if (runtime != null)
                 {
-                    var school = new ClubMatchSchool(runtime, (Int32)schoolInfo.Score, schoolInfo.SchoolID);
+                    var school = new ClubMatchSchool(runtime, schoolInfo.Score, schoolInfo.SchoolID);
                     spot.AddSchool(school);
                 }
             }
