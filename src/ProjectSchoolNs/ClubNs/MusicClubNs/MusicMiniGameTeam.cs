@@ -94,7 +94,7 @@ namespace ProjectSchoolNs.ClubNs.MusicClubNs
                 float duration = Mathf.Max(game.Club.ClubConfig.matchDuration - 5f, 5f);
                 // Unscaled delta is used so game speed changes do not alter how fast the score
                 // climbs.
-                scoref = Mathf.MoveTowards(scoref, (float)targetScore, 100f / duration * Time.unscaledDeltaTime);
+                scoref = Mathf.MoveTowards(scoref, targetScore, 100f / duration * Time.unscaledDeltaTime);
                 score = Mathf.RoundToInt(scoref);
             }
         }
