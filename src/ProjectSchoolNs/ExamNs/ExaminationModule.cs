@@ -73,7 +73,7 @@ namespace ProjectSchoolNs.ExamNs
             {
                 if (ExamResultRecords.Count <= 0)
                 {
-                    return null as ExamResultRecord;
+                    return null;
                 }
 
                 var list = ExamResultRecords;
@@ -88,7 +88,7 @@ namespace ProjectSchoolNs.ExamNs
             {
                 if (ExamResultRecords.Count <= 1)
                 {
-                    return null as ExamResultRecord;
+                    return null;
                 }
 
                 var list = ExamResultRecords;
