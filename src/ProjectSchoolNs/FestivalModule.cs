@@ -211,7 +211,7 @@ namespace ProjectSchoolNs {
 			foreach (var character in characters) {
 				// Sex 0 draws from the male list; an empty list depends on what Random() does with
 				// no elements.
-				var v = (int)character.CharacterInfo.Sex == 0 ? male.Random() : female.Random();
+				var v = character.CharacterInfo.Sex == Sex.male ? male.Random() : female.Random();
 				character.CharacterInfo.SetSuit(v);
 			}
 		}
