@@ -91,7 +91,7 @@ namespace ProjectSchoolNs
                                 float p = persent[Mathf.Min(eEffectEnum, persent.Length - 1)];
                                 // Child i is kept when i / count < p, e.g. 10 children with p =
                                 // 0.35 keep indices 0 to 3, so the kept share rounds up.
-                                bool t = ((float)i / (float)transforms.Count) < p;//这个分母是动态的
+                                bool t = ((float)i / transforms.Count) < p;//这个分母是动态的
                                 transforms[i].gameObject.SetActive(t);
                             }
 
