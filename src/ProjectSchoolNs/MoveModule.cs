@@ -218,7 +218,7 @@ namespace ProjectSchoolNs
             {
                 var world_room = MapModule.Instance.GetArea(characterEntity.Position.WorldPosToGridPosToInt3());
                 if (world_room != null)
-                    if (path.targetRoom != null && (object)world_room == path.targetRoom)
+                    if (path.targetRoom != null && world_room == path.targetRoom)
                     {
                         RemoveQuest(owner);
                         return MoveQuestState.succeed;
