@@ -210,7 +210,7 @@ namespace ProjectSchoolNs.OrganizationalNs
 			{
 				var ui = ObjectTable.GetUIDataInstanceComponment<UI_ManagerWidgetBar>("UI_ManagerWidgetBar", UILayer.MiddleUI);
 				ui.SetData(this);
-				return ((Component)ui).gameObject;
+				return ui.gameObject;
 			}));
 		}
 
