@@ -1237,7 +1237,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             ClearRedPoints();
             if (isBroken)
             {
-                ((IBreakable)this).ClearBrokenData();
+                this.ClearBrokenData();
             }
         }
         
@@ -1811,7 +1811,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             if((1.0f - (float)damage / mapFacility.Room.Occupy.Count) < Module<DisasterModule>.Instance.Config.FacilityBrokenThreashold
                 && Module<MapModule>.Instance.brokenAssetSubModule.CanBreakSimpleFacility())
             {
-                ((IBreakable)this).Break();
+                this.Break();
                 Module<DisasterModule>.Instance.CurrentBrokenFacilityNumber++;
             }
         }
