@@ -64,7 +64,7 @@ namespace ProjectSchoolNs.OtherForcesNs
             this.instance = instance;
             // Score is rounded to the nearest whole number for display, so 12.5f shows as 12 and
             // 13.5f as 14 (Mathf.RoundToInt rounds halves to even).
-            influence.text = Mathf.RoundToInt((float)instance.Score).ToString();
+            influence.text = Mathf.RoundToInt(instance.Score).ToString();
             studentCount.text = Mathf.RoundToInt(instance.studentCount).ToString();
 
             // SetData can run many times on the same panel, so listeners are cleared before they
