@@ -251,7 +251,7 @@ namespace ProjectSchoolNs.SchoolNs
         {
             foreach (var values in EnumUtil<CurrencyType>.values)
             {
-                currency.Set(values, (int)((float)currency.Get(values) - (float)k.Get(values)), false);
+                currency.Set(values, (int)(currency.Get(values) - (float)k.Get(values)), false);
             }
 
             return currency;
@@ -289,7 +289,7 @@ namespace ProjectSchoolNs.SchoolNs
         {
             foreach (var values in EnumUtil<CurrencyType>.values)
             {
-                currency.Set(values, (int)((float)currency.Get(values) * (float)k.Get(values)), false);
+                currency.Set(values, (int)(currency.Get(values) * (float)k.Get(values)), false);
             }
             return currency;
         }
@@ -301,12 +301,12 @@ namespace ProjectSchoolNs.SchoolNs
         {
             return new CurrencyPacketFloat
             {
-                MemoryContribution = Mathf.FloorToInt((float)f.MemoryContribution),
-                PerceptivityContribution = Mathf.FloorToInt((float)f.PerceptivityContribution),
-                IntelligenceContribution = Mathf.FloorToInt((float)f.IntelligenceContribution),
-                CorporeityContribution = Mathf.FloorToInt((float)f.CorporeityContribution),
-                PTAPoint = Mathf.FloorToInt((float)f.PTAPoint),
-                Gold = Mathf.FloorToInt((float)f.Gold),
+                MemoryContribution = Mathf.FloorToInt(f.MemoryContribution),
+                PerceptivityContribution = Mathf.FloorToInt(f.PerceptivityContribution),
+                IntelligenceContribution = Mathf.FloorToInt(f.IntelligenceContribution),
+                CorporeityContribution = Mathf.FloorToInt(f.CorporeityContribution),
+                PTAPoint = Mathf.FloorToInt(f.PTAPoint),
+                Gold = Mathf.FloorToInt(f.Gold),
             };
         }
     }
