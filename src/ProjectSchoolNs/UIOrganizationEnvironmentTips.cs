@@ -158,7 +158,7 @@ namespace ProjectSchoolNs
                     // Size is the number of occupied cells in the room.
                     var size = data.MapFacility.Room.Occupy.Count;
 
-                    this.statusText.text = sizeLevelSliderData.CurrentItemData.Content + "(" + ((int)(size)).ToString() + ")";
+                    this.statusText.text = sizeLevelSliderData.CurrentItemData.Content + "(" + size.ToString() + ")";
                     this.statusText.color = sizeLevelSliderData.CurrentItemData.ContentColor;
                     sizeLevelSliderData.SetConvertCounterFunc(v => v.ToString("0"));
                     this.LevelSlider.RefreshByData(sizeLevelSliderData);
