@@ -30,10 +30,10 @@ namespace ProjectSchoolNs
                 rectTransform = transform.GetComponent<RectTransform>();
             // North and south labels use the rect's width, and east and west use its height.
             // Each opposite pair of edges shows one dimension.
-            Nt.text = ((float)rectTransform.sizeDelta.x).ToString("0");
-            St.text = ((float)rectTransform.sizeDelta.x).ToString("0");
-            Et.text = ((float)rectTransform.sizeDelta.y).ToString("0");
-            Wt.text = ((float)rectTransform.sizeDelta.y).ToString("0");
+            Nt.text = rectTransform.sizeDelta.x.ToString("0");
+            St.text = rectTransform.sizeDelta.x.ToString("0");
+            Et.text = rectTransform.sizeDelta.y.ToString("0");
+            Wt.text = rectTransform.sizeDelta.y.ToString("0");
             Vector3 facedir = Vector3.zero;
             if (Module<CameraModule>.Instance != null)
             {
