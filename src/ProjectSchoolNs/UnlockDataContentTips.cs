@@ -55,7 +55,7 @@ namespace ProjectSchoolNs
                     // Id 0 is skipped as an empty slot.
                     if(id == 0) continue;
                     if(elementCountLimit > 15) break;
-                    Module<MapModule>.Instance.MapFurnitureSubModule.TryGetFurnitureTemplate((long)id,
+                    Module<MapModule>.Instance.MapFurnitureSubModule.TryGetFurnitureTemplate(id,
                         out var furnitureTemplate);
                     if (furnitureTemplate != null)
                     {
