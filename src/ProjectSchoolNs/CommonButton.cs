@@ -43,8 +43,7 @@ namespace ProjectSchoolNs
                 // With no key, the serialized text itself is used as the lookup key, and it is
                 // also passed as the fallback value.
                 var key = string.IsNullOrEmpty(textI18nKey) ? text : textI18nKey;
-                var ret = Framework.I18nMgr.GetText(key, text);
-                return ret;
+                return Framework.I18nMgr.GetText(key, text);
             }
 
             [SpriteAsset(30, 30)]
@@ -197,8 +196,7 @@ namespace ProjectSchoolNs
         }
         public static CommonButtonConfig NewConfirmConfig()
         {
-            var config = new CommonButtonConfig(Framework.I18nMgr.GetText("确定"), "", null);
-            return config;
+            return new CommonButtonConfig(Framework.I18nMgr.GetText("确定"), "", null);
         }
         public static CommonButtonConfig NewConfirmConfigPositive(Action callback = null)
         {
@@ -229,23 +227,19 @@ namespace ProjectSchoolNs
 
         public static CommonButtonConfig NewCancelConfig()
         {
-            var config = new CommonButtonConfig(Framework.I18nMgr.GetText("取消"), "", null);
-            return config;
+            return new CommonButtonConfig(Framework.I18nMgr.GetText("取消"), "", null);
         }
         public static CommonButtonConfig NewCancelConfig(Action callback)
         {
-            var config = new CommonButtonConfig(Framework.I18nMgr.GetText("取消"), "", callback);
-            return config;
+            return new CommonButtonConfig(Framework.I18nMgr.GetText("取消"), "", callback);
         }
         public static CommonButtonConfig NewCloseConfig()
         {
-            var config = new CommonButtonConfig(Framework.I18nMgr.GetText("关闭"), "", null);
-            return config;
+            return new CommonButtonConfig(Framework.I18nMgr.GetText("关闭"), "", null);
         }
         public static CommonButtonConfig NewCloseConfig(Action callback)
         {
-            var config = new CommonButtonConfig(Framework.I18nMgr.GetText("关闭"), "", callback);
-            return config;
+            return new CommonButtonConfig(Framework.I18nMgr.GetText("关闭"), "", callback);
         }
 
 
