@@ -42,8 +42,7 @@ namespace ProjectSchoolNs.Core.CharacterSystem
 
         public override Sprite GetIcon()
         {
-            var icon = SpriteTable.GetBasePropertyIcon(type, SpriteTable.Size.small);
-            return icon;
+            return SpriteTable.GetBasePropertyIcon(type, SpriteTable.Size.small);
         }
         
         public override string GetValueText()
