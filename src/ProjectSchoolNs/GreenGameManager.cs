@@ -74,8 +74,7 @@ namespace ProjectSchoolNs
             if (string.IsNullOrEmpty(text))
                 return false;
             var search = ac.Search(text);
-            var any = search.Any();
-            return any;
+            return search.Any();
         }
 
         public string ReplaceDirtyWord(string text, char replaceChar = '*')
