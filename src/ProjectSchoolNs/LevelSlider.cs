@@ -330,8 +330,7 @@ namespace ProjectSchoolNs
 
         TMP_Text OnCreateCounterText()
         {
-            var result = Instantiate(counterTextPrefab, counterTextPrefab.transform.parent);
-            return result;
+            return Instantiate(counterTextPrefab, counterTextPrefab.transform.parent);
         }
 
         LevelSliderElement CreateLevelSliderElement()
