@@ -456,8 +456,7 @@ namespace ProjectSchoolNs.LiveNs
             {
                 return false;
             }
-            bool hasMessage = TryDoCommand(chat, null, joinCommandDict, out _);
-            return hasMessage;
+            return TryDoCommand(chat, null, joinCommandDict, out _);
         }
 
         private void ShowTalkBalloon(LiveUser liveUser, string msg)
