@@ -330,8 +330,7 @@ namespace ProjectSchoolNs.OrganizationalNs
             t.InitIcon = () =>
             {
                 var path = TextureUtility.GetExistSpritePathOrEmpty(this, t.IconName);
-                var icon = RegisterObject(TextureUtility.LoadSpriteWithFolder(path, Folder, out var lateInit), !lateInit);
-                return icon;
+                return RegisterObject(TextureUtility.LoadSpriteWithFolder(path, Folder, out var lateInit), !lateInit);
             };
             // Spot is cast directly to MatchSpotEnum, so stored values must match the enum's
             // numbering.
