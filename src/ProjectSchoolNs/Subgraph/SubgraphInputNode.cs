@@ -50,8 +50,7 @@ namespace ProjectSchoolNs.Subgraph
 			}
 			protected override object OnGetValue(NodePort nodePort)
 			{
-				var value = properties?.TryGet(nodePort.fieldName);
-				return value;
+				return properties?.TryGet(nodePort.fieldName);
 			}
 
 			private Dictionary<string, object> properties = new Dictionary<string, object>();
@@ -78,8 +77,7 @@ namespace ProjectSchoolNs.Subgraph
 		}
 		protected override object OnGetValue(NodePort port)
 		{
-			var value = properties?.TryGet(port.fieldName);
-			return value;
+			return properties?.TryGet(port.fieldName);
 		}
 		protected override INodeBehaviour OnCreateBehaviour(IGraphBehaviour graphBehaviour)
 		{
