@@ -165,9 +165,9 @@ namespace ProjectSchoolNs.AlbumNs
             // index 124 is left out of the scene.
             for (int i = 0; i < graduateCharacterEntities.Count; i++)
             {
-                int num = i / 25;
-                if (num > 4) break;
-                string id = $"毕业人员排" + num.ToString();
+                int row = i / 25;
+                if (row > 4) break;
+                string id = $"毕业人员排" + row.ToString();
                 if (!currentCS.bindingCharacterData.TryGetValue(id, out List<CharacterEntity> list))
                 {
                     list = new List<CharacterEntity>();
@@ -316,9 +316,9 @@ namespace ProjectSchoolNs.AlbumNs
             for (var i = 0; i < graduateCharacterEntities.Count; i++)
             {
 
-                int num = i / 25;
-                if (num > 4) break;
-                string id = $"毕业人员排" + num.ToString();
+                int row = i / 25;
+                if (row > 4) break;
+                string id = $"毕业人员排" + row.ToString();
                 if (!m_EventCircleInstance2.bindingCharacterData.TryGetValue(id, out var list))
                 {
                     list = new List<CharacterEntity>();
