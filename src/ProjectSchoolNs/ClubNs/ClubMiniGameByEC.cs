@@ -296,8 +296,8 @@ namespace ProjectSchoolNs.ClubNs
                 {
                     for (int i = 0; i < info.Entities.Length; i++)
                     {
-                        var num = Module<CharacterModule>.Instance.MassesSubModule.GenerateMasses(info.MassesConfig);
-                        var entity = Module<CharacterModule>.Instance.AddCharacterInstance(num);
+                        var character = Module<CharacterModule>.Instance.MassesSubModule.GenerateMasses(info.MassesConfig);
+                        var entity = Module<CharacterModule>.Instance.AddCharacterInstance(character);
                         info.Entities[i] = entity;
                         tempCharacterEntity.Add(entity);
                     }
