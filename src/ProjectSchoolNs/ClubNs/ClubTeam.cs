@@ -139,13 +139,13 @@ namespace ProjectSchoolNs.ClubNs
             {
                 return 0;
             }
-            float num = 0f;
+            float totalScore = 0f;
             foreach (var item in students)
             {
-                num += item?.clubMember?.scoreFloat ?? 0;
+                totalScore += item?.clubMember?.scoreFloat ?? 0;
             }
 
-            return num;
+            return totalScore;
         }
 
         /// <summary>
