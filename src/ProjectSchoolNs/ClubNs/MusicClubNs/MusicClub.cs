@@ -148,16 +148,16 @@ namespace ProjectSchoolNs.ClubNs.MusicClubNs
                 if (instrument == null)
                     continue;
 
-                dictionary.TryGetValue(instrument.type, out int num);
-                num++;
-                dictionary[instrument.type] = num;
+                dictionary.TryGetValue(instrument.type, out int count);
+                count++;
+                dictionary[instrument.type] = count;
             }
 
             if (dictionary.Count > 0)
             {
                 // Falls through to less-used instruments when the top type has no unlocked
                 // mapping.
-                foreach (var (instrumentalTypes, num) in dictionary.OrderByDescending(t => t.Value))
+                foreach (var (instrumentalTypes, count) in dictionary.OrderByDescending(t => t.Value))
                 {
                     foreach (var strategyInstrumentalTypeMap in musicGameConfig.StrategyInstrumentalTypeMap)
                     {
