@@ -23,18 +23,18 @@ namespace ProjectSchoolNs
             // own prompt box.
             if (SceneObjectLibrary.ChackHaveAliasEntities(AliasEntities))
             {
-                var objs = SceneObjectLibrary.GetAliasEntities(AliasEntities);
+                var entities = SceneObjectLibrary.GetAliasEntities(AliasEntities);
                 GameObject temp = null;
-                foreach (var obj in objs)
+                foreach (var entity in entities)
                 {
-                    if (obj != null)
+                    if (entity != null)
                     {
-                        var promptBox = NewPromptBox(obj);
+                        var promptBox = NewPromptBox(entity);
                         // Zero offsets stretch the box over the target, assuming the prefab's
                         // anchors span the whole parent.
                         promptBox.GetComponent<RectTransform>().offsetMin = Vector2.zero;
                         promptBox.GetComponent<RectTransform>().offsetMax = Vector2.zero;
-                        temp = obj;
+                        temp = entity;
                     }
                 }
                 // Only the last matched object is focused, and only while focus mode is on.
@@ -51,10 +51,10 @@ namespace ProjectSchoolNs
             if (string.IsNullOrEmpty(AliasEntities) || !SceneObjectLibrary.ChackHaveAliasEntities(AliasEntities))
                 return null;
             GameObject target = null;
-            foreach (var obj in SceneObjectLibrary.GetAliasEntities(AliasEntities))
+            foreach (var entity in SceneObjectLibrary.GetAliasEntities(AliasEntities))
             {
-                if (obj != null)
-                    target = obj;
+                if (entity != null)
+                    target = entity;
             }
             if (!target)
                 return null;
