@@ -481,8 +481,8 @@ namespace ProjectSchoolNs.ExamNs
                 return;
             if (result.GraduateStudents.Count <= 0)
                 return;
-            int num = Mathf.FloorToInt(examinationModuleConfig.BaseBonusByLevel.Evaluate(Module<SchoolModule>.Instance.SmoothLv) * result.GraduateStudents.Count * 0.36f);
-            Module<SchoolModule>.Instance.AddMoney(num, MoneyUseType.bonus);
+            int bonus = Mathf.FloorToInt(examinationModuleConfig.BaseBonusByLevel.Evaluate(Module<SchoolModule>.Instance.SmoothLv) * result.GraduateStudents.Count * 0.36f);
+            Module<SchoolModule>.Instance.AddMoney(bonus, MoneyUseType.bonus);
             var config = new CommonButton.CommonButtonConfig[] { CommonButton.NewConfirmConfig() };
             CommonMessageBox.NewBox(
                 Framework.I18nMgr.GetText("毕业奖金"),
@@ -679,8 +679,8 @@ namespace ProjectSchoolNs.ExamNs
                     {
                         var currencyType = value.Item1;
                         var amount = value.Item2;
-                        rewards.TryGetValue(currencyType, out var value2);
-                        rewards[currencyType] = value2 + amount;
+                        rewards.TryGetValue(currencyType, out var currentAmount);
+                        rewards[currencyType] = currentAmount + amount;
                     }
                 }
             }
@@ -706,8 +706,8 @@ namespace ProjectSchoolNs.ExamNs
                         {
                             var currencyType = value.Item1;
                             var amount = value.Item2;
-                            rewards.TryGetValue(currencyType, out var value2);
-                            rewards[currencyType] = value2 + amount;
+                            rewards.TryGetValue(currencyType, out var currentAmount);
+                            rewards[currencyType] = currentAmount + amount;
                         }
                     }
                 }
