@@ -14,9 +14,9 @@ namespace ProjectSchoolNs.FrameworkExNs
         {
             void LoadObject(string path)
             {
-                foreach (var obj in Resources.LoadAll<ScriptableObject>(path)) {
-                    if (obj is IConfig o) {
-                        onLoadConfigCallback?.Invoke(o);
+                foreach (var asset in Resources.LoadAll<ScriptableObject>(path)) {
+                    if (asset is IConfig config) {
+                        onLoadConfigCallback?.Invoke(config);
                     }
                 }
             }
