@@ -229,9 +229,9 @@ namespace ProjectSchoolNs.GameItemNs
 				}
 
 			}
-			catch (Exception exception2)
+			catch (Exception exception)
 			{
-				Debug.LogException(exception2);
+				Debug.LogException(exception);
 			}
 		}
 
@@ -239,11 +239,11 @@ namespace ProjectSchoolNs.GameItemNs
 		{
 			// Every behaviour is destroyed before the collections are cleared. ShopItemIds,
 			// StackDic, the unlock sets and the day-end subscription stay untouched.
-			foreach (var (_, item2) in ItemList)
+			foreach (var (_, instance) in ItemList)
 			{
-				if (!item2.behaviourList.IsNullOrEmpty())
+				if (!instance.behaviourList.IsNullOrEmpty())
 				{
-					foreach (GameItemBehaviour behaviour in item2.behaviourList)
+					foreach (GameItemBehaviour behaviour in instance.behaviourList)
 					{
 						behaviour?.OnDestory();
 					}
@@ -265,16 +265,16 @@ namespace ProjectSchoolNs.GameItemNs
 				return true;
 			}
 
-			if (gameItemPaths.TryGetValue(id, out var value))
+			if (gameItemPaths.TryGetValue(id, out var path))
 			{
 				// Templates load lazily on the first lookup and are then cached under both the id
 				// and the file name. A failed load caches nothing and is retried next time.
-				GameItem gameItem2 = Framework.AssetMgr.LoadAsset<GameItem>(value);
-				if ((bool)gameItem2)
+				GameItem loadedItem = Framework.AssetMgr.LoadAsset<GameItem>(path);
+				if ((bool)loadedItem)
 				{
-					gameItem = gameItem2;
+					gameItem = loadedItem;
 					loadedGameItems[id] = gameItem;
-					loadedNamrGameItems[Path.GetFileNameWithoutExtension(value)] = gameItem;
+					loadedNamrGameItems[Path.GetFileNameWithoutExtension(path)] = gameItem;
 					return true;
 				}
 			}
@@ -290,16 +290,16 @@ namespace ProjectSchoolNs.GameItemNs
 				return true;
 			}
 
-			if (gameItemName.TryGetValue(name, out var value))
+			if (gameItemName.TryGetValue(name, out var path))
 			{
-				GameItem gameItem2 = Framework.AssetMgr.LoadAsset<GameItem>(value);
-				if ((bool)gameItem2)
+				GameItem loadedItem = Framework.AssetMgr.LoadAsset<GameItem>(path);
+				if ((bool)loadedItem)
 				{
-					gameItem = gameItem2;
+					gameItem = loadedItem;
 					// A template loaded by name is cached under its own Id field, which may differ
 					// from the id listed in the config.
 					loadedGameItems[gameItem.Id] = gameItem;
-					loadedNamrGameItems[Path.GetFileNameWithoutExtension(value)] = gameItem;
+					loadedNamrGameItems[Path.GetFileNameWithoutExtension(path)] = gameItem;
 					return true;
 				}
 			}
@@ -516,12 +516,12 @@ namespace ProjectSchoolNs.GameItemNs
 				{
 					if (item.TryGetAttachFurniture(out FurnitureInstance fi) && (bool)fi.Furnitureinstance)
 					{
-						Transform transform3 = fi.Furnitureinstance.transform;
-						Vector4 overwridePos3 = transform3.position;
-						overwridePos3.w = item.scaleMul;
-						Vector3 eulerAngles3 = transform3.rotation.eulerAngles;
-						int overwrideKey3 = 0;
-						DrawItemOverwrideData(ref geoPart, geoGroupConfig, overwridePos3, eulerAngles3, overwrideKey3,
+						Transform furnitureTransform = fi.Furnitureinstance.transform;
+						Vector4 overwridePos = furnitureTransform.position;
+						overwridePos.w = item.scaleMul;
+						Vector3 eulerAngles = furnitureTransform.rotation.eulerAngles;
+						int overwrideKey = 0;
+						DrawItemOverwrideData(ref geoPart, geoGroupConfig, overwridePos, eulerAngles, overwrideKey,
 						                      item.currentHoldStyle);
 					}
 				}
@@ -530,25 +530,25 @@ namespace ProjectSchoolNs.GameItemNs
 				{
 					if (item.TryGetAttachSlot(out InteractiveSlot s))
 					{
-						Transform transform4 = s.transform;
-						Vector4 overwridePos4 = transform4.position;
-						overwridePos4.w = item.scaleMul;
-						Vector3 eulerAngles4 = transform4.rotation.eulerAngles;
-						int overwrideKey4 = 0;
-						DrawItemOverwrideData(ref geoPart, geoGroupConfig, overwridePos4, eulerAngles4, overwrideKey4,
+						Transform slotTransform = s.transform;
+						Vector4 overwridePos = slotTransform.position;
+						overwridePos.w = item.scaleMul;
+						Vector3 eulerAngles = slotTransform.rotation.eulerAngles;
+						int overwrideKey = 0;
+						DrawItemOverwrideData(ref geoPart, geoGroupConfig, overwridePos, eulerAngles, overwrideKey,
 						                      item.currentHoldStyle);
 					}
 				}
 					break;
 				case ItemDrawType.AttachStack:
 				{
-					Vector4 overwridePos4 = item.attachStack.GetCurItemPosition(item);
+					Vector4 overwridePos = item.attachStack.GetCurItemPosition(item);
 					// Stacks scale uniformly by the stack's x scale times the item's own
 					// multiplier.
-					overwridePos4.w = item.scaleMul * item.attachStack.GetCurItemScale(item).x;
-					Vector3 eulerAngles4 = item.attachStack.GetCurItemRotation(item).eulerAngles;
-					int overwrideKey4 = 0;
-                    DrawItemOverwrideData(ref geoPart, geoGroupConfig, overwridePos4, eulerAngles4, overwrideKey4, item.currentHoldStyle);
+					overwridePos.w = item.scaleMul * item.attachStack.GetCurItemScale(item).x;
+					Vector3 eulerAngles = item.attachStack.GetCurItemRotation(item).eulerAngles;
+					int overwrideKey = 0;
+                    DrawItemOverwrideData(ref geoPart, geoGroupConfig, overwridePos, eulerAngles, overwrideKey, item.currentHoldStyle);
 				}
 					break;
 			}
@@ -709,9 +709,9 @@ namespace ProjectSchoolNs.GameItemNs
 		public void RefreshItemStacks(IList<GameItemInstance> bag, List<ItemStack> itemStacks,
 		                              Func<GameItemInstance, bool> canShow = null)
 		{
-			foreach (var (_, list2) in gameItemInstances)
+			foreach (var (_, stacks) in gameItemInstances)
 			{
-				list2.Clear();
+				stacks.Clear();
 			}
 
 			for (int i = 0; i < bag.Count; i++)
@@ -722,31 +722,31 @@ namespace ProjectSchoolNs.GameItemNs
 					continue;
 				}
 
-				if (!gameItemInstances.TryGetValue(gameItemInstance.template.Id, out List<ItemStack> value))
+				if (!gameItemInstances.TryGetValue(gameItemInstance.template.Id, out List<ItemStack> templateStacks))
 				{
-					value = new List<ItemStack>();
-					gameItemInstances[gameItemInstance.template.Id] = value;
+					templateStacks = new List<ItemStack>();
+					gameItemInstances[gameItemInstance.template.Id] = templateStacks;
 				}
 
-				bool flag = false;
+				bool foundRoom = false;
 				int maxStack = gameItemInstance.template.MaxStack;
 				// This loop does not break after it finds room, so one item raises the count of
 				// every non-full stack of the template. The result is the number of stacks, not
 				// the total.
-				for (int j = 0; j < value.Count; j++)
+				for (int j = 0; j < templateStacks.Count; j++)
 				{
-					ItemStack value2 = value[j];
-					if (value2.Count < maxStack)
+					ItemStack itemStack = templateStacks[j];
+					if (itemStack.Count < maxStack)
 					{
-						value2.Count++;
-						value[j] = value2;
-						flag = true;
+						itemStack.Count++;
+						templateStacks[j] = itemStack;
+						foundRoom = true;
 					}
 				}
 
-				if (!flag)
+				if (!foundRoom)
 				{
-					value.Add(new ItemStack(gameItemInstance.template, 1));
+					templateStacks.Add(new ItemStack(gameItemInstance.template, 1));
 				}
 			}
 
@@ -936,16 +936,16 @@ namespace ProjectSchoolNs.GameItemNs
 				if (gameItem.behaviour!=null && !instanceIdsSet.Contains(item.InstanceId))
 				{
 					if(!item.IsMissionItem){
-						bool flag = false;
+						bool hasSelectableOrCleanRobot = false;
 						foreach (var behaviour in gameItem.behaviour)
 						{
 							if(behaviour is SelectableGameItem || behaviour is CleanRobot)
 							{
-								flag = true;
+								hasSelectableOrCleanRobot = true;
 								break;
 							}
 						}
-						if(flag)
+						if(hasSelectableOrCleanRobot)
 							continue;
 					}
     			}
