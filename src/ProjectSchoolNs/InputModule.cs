@@ -168,12 +168,12 @@ namespace ProjectSchoolNs
                 // pans every frame it is held.
                 if (staticBind.Move.WasPressedThisFrame())
                 {
-                    var vector = staticBind.Move.ReadValue<Vector2>();
+                    var moveInput = staticBind.Move.ReadValue<Vector2>();
                     // Only a mainly vertical input over 0.5 zooms; sideways input with Control
                     // does nothing.
-                    if (Mathf.Abs(vector.y) > 0.5f)
+                    if (Mathf.Abs(moveInput.y) > 0.5f)
                     {
-                        if (vector.y > 0)
+                        if (moveInput.y > 0)
                             OnZoomView?.Invoke(1);
                         else
                             OnZoomView?.Invoke(-1);
@@ -182,8 +182,8 @@ namespace ProjectSchoolNs
             }
             else if (staticBind.Move.IsPressed())
             {
-                var vector = staticBind.Move.ReadValue<Vector2>();
-                OnMoveView?.Invoke(vector);
+                var moveInput = staticBind.Move.ReadValue<Vector2>();
+                OnMoveView?.Invoke(moveInput);
             }
         }
         
@@ -229,7 +229,7 @@ namespace ProjectSchoolNs
 
         // Lets other code, such as on-screen controls, raise the same camera events as the
         // keyboard.
-        public void NotifyMoveView(Vector2 vector2) => OnMoveView?.Invoke(vector2);
+        public void NotifyMoveView(Vector2 moveInput) => OnMoveView?.Invoke(moveInput);
         public void NotifyRotateHView(bool isRight, float modify) => OnRotateHView?.Invoke(isRight, modify);
         public void NotifyRotateVView(bool isUp, float modify) => OnRotateVView?.Invoke(isUp, modify);
         public void NotifyZoomView(bool isZoomIn) => OnZoomView?.Invoke(isZoomIn ? 1 : -1);
