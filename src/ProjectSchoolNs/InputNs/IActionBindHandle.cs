@@ -66,7 +66,7 @@ namespace ProjectSchoolNs.InputNs
         /// <returns>处理状态是否发生变化</returns>
         public static bool SetupOrShutdown(this IActionBindHandle actionBindHandle, bool isSetup)
         {
-            var flag = actionBindHandle.ActionBind.IsEnabled;
+            var wasEnabled = actionBindHandle.ActionBind.IsEnabled;
             
             if (isSetup)
             {
@@ -77,7 +77,7 @@ namespace ProjectSchoolNs.InputNs
                 actionBindHandle.Shutdown();
             }
 
-            return actionBindHandle.ActionBind.IsEnabled != flag;
+            return actionBindHandle.ActionBind.IsEnabled != wasEnabled;
         }
     }
 }
