@@ -322,18 +322,18 @@ namespace ProjectSchoolNs.MissionNs
             // Otherwise at least one enabled entry must match the current platform.
             if (missionGrph.LitmitPlatforms is { Length: > 0 })
             {
-                bool flag = false;
+                bool platformAllowed = false;
                 for (int i = 0; i < missionGrph.LitmitPlatforms.Length; i++)
                 {
                     var item = missionGrph.LitmitPlatforms[i];
                     if (item.Enable && PlatformUtil.IsPlatform(item.Value))
                     {
-                        flag = true;
+                        platformAllowed = true;
                         break;
                     }
                 }
 
-                if (!flag)
+                if (!platformAllowed)
                 {
                     return null;
                 }
@@ -382,18 +382,18 @@ namespace ProjectSchoolNs.MissionNs
             }
             if (missionGrph.LitmitPlatforms is { Length: > 0 })
             {
-                bool flag = false;
+                bool platformAllowed = false;
                 for (int i = 0; i < missionGrph.LitmitPlatforms.Length; i++)
                 {
                     var item = missionGrph.LitmitPlatforms[i];
                     if (item.Enable && PlatformUtil.IsPlatform(item.Value))
                     {
-                        flag = true;
+                        platformAllowed = true;
                         break;
                     }
                 }
 
-                if (!flag)
+                if (!platformAllowed)
                 {
                     return null;
                 }
