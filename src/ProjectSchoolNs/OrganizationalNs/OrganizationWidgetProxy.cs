@@ -36,8 +36,8 @@ namespace ProjectSchoolNs.OrganizationalNs
         public override OrganizationWidget CopyToWidget()
         {
             using var ms = new MemoryStream(Encoding.UTF8.GetBytes(json));
-            var obj = SerializationUtility.DeserializeValueWeak(ms, DataFormat.JSON, unityObjects, null);
-            if (obj is OrganizationWidget widget)
+            var deserialized = SerializationUtility.DeserializeValueWeak(ms, DataFormat.JSON, unityObjects, null);
+            if (deserialized is OrganizationWidget widget)
             {
                 return widget;
             }
