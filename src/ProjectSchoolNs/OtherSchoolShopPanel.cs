@@ -102,17 +102,17 @@ namespace ProjectSchoolNs
         /// </summary>
         private void Deal()
         {
-            var flag = false;
+            var offersStudent = false;
             foreach (Tradable tradable in ourTradableItemList)
             {
                 if (tradable is TradableStudent)
                 {
-                    flag = true;
+                    offersStudent = true;
                     break;
                 }
             }
             var text = Framework.I18nMgr.GetText("确定与对方学校进行交换吗？", null);
-            if (flag)
+            if (offersStudent)
                 text = text + "\n" + TextTable.SetRichTextColor(ColorPlatteUtil.GlobalTable.KeyColor_bad, Framework.I18nMgr.GetText("注意：交换学生给其他学校将使你失去该学生并且影响您与相关生源地的关系。", null));
             CommonMessageBox.NewBox(
                 Framework.I18nMgr.GetText("交换确认", null),
