@@ -23,9 +23,9 @@ namespace ProjectSchoolNs
             base.OnFurnitureDestory();
         }
 
-        void FindAndSetOwner(int obj)
+        void FindAndSetOwner(int floor)
         {
-            if (CurrentFurniture.floor == obj)
+            if (CurrentFurniture.floor == floor)
             {
                 FindAndSetOwner();
             }
