@@ -82,7 +82,7 @@ namespace ProjectSchoolNs
         Color GetGroundAgency(Ground ground, Vector3Int Pos)
         {
             int spriteID = GroundGenerativeRule.GetSpriteID(ground, Pos);
-            var vector  = Vector2Int.zero;
+            var spriteCell  = Vector2Int.zero;
             // Tile grounds, grounds without seasons, and the case where no map module exists all
             // use the plain sprite table.
             if (ground.rule != GroundGenRuleEnum.Tile && ground.useSeason && Module<MapModule>.Instance != null)
@@ -90,26 +90,26 @@ namespace ProjectSchoolNs
                 switch (Module<MapModule>.Instance.SeasonModule.CurrentSeason)
                 {
                     case Season.Spring:
-                        vector = ground.Season1[spriteID];
+                        spriteCell = ground.Season1[spriteID];
                         break;
                     case Season.Summer:
-                        vector = ground.Season2[spriteID];
+                        spriteCell = ground.Season2[spriteID];
                         break;
                     case Season.Autumn:
-                        vector = ground.Season3[spriteID];
+                        spriteCell = ground.Season3[spriteID];
                         break;
                     case Season.Winter:
-                        vector = ground.Season4[spriteID];
+                        spriteCell = ground.Season4[spriteID];
                         break;
                 }
             }
             else
             {
-                vector = ground.sprite[spriteID];
+                spriteCell = ground.sprite[spriteID];
             }
             
 
-            return new Color(vector.x, ground.Blend, vector.y,(int)Time.unscaledTime);
+            return new Color(spriteCell.x, ground.Blend, spriteCell.y,(int)Time.unscaledTime);
         }
 
         /// <summary>
