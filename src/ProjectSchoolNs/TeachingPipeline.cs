@@ -165,8 +165,8 @@ namespace ProjectSchoolNs {
 				var capacity = c.ClassMember.Capacity;
 				var count = c.ClassMember.MemberCount;
 				if(capacity - count > 0) {
-					var b = false;
-					var num = 0;
+					var recruitedAny = false;
+					var recruitedCount = 0;
 					// Takes recruits from the end and stops once the class is full; leftovers go
 					// to the next first-year class.
 					for(int i = tempList.Count - 1;i >= 0;--i) {
@@ -174,18 +174,18 @@ namespace ProjectSchoolNs {
 						Module<CharacterModule>.Instance.StudentRecruitSubModule.RecruitStudent(r);
 						
 						c.AddStudent(r.Character.Job.CharacterEntity);
-						num++;
-						b = true;
-						var r2 = c.ClassMember.Capacity - c.ClassMember.MemberCount;
+						recruitedCount++;
+						recruitedAny = true;
+						var freeSeats = c.ClassMember.Capacity - c.ClassMember.MemberCount;
 						tempList.Remove(r);
-						if(r2 <= 0) {
+						if(freeSeats <= 0) {
 							break;
 						}
 					}
-					if(b) {
+					if(recruitedAny) {
 						CommonMessageBox.NewSoftMessageBoxV2(
 							Framework.I18nMgr.GetText("自动招募"), 
-							Framework.I18nMgr.GetFormartText("自动招募x名学生", "{0}自动招募来自{1}的{2}名学生", c.GetName(), studentSource.config.siteNameI18n.GetText(),num),
+							Framework.I18nMgr.GetFormartText("自动招募x名学生", "{0}自动招募来自{1}的{2}名学生", c.GetName(), studentSource.config.siteNameI18n.GetText(),recruitedCount),
 							studentSource.config.characterPost,
 							null,null, 5);
 					}
