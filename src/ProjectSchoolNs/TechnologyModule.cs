@@ -366,9 +366,9 @@ namespace ProjectSchoolNs
         {
             if (technologyGraph == null)
                 return;
-            foreach (Node node1 in technologyGraph.nodes)
+            foreach (Node graphNode in technologyGraph.nodes)
             {
-                if (node1 is TechnologyNode node)
+                if (graphNode is TechnologyNode node)
                 {
                     // Duplicate ids across all graphs are logged and skipped, so the first
                     // registered node wins.
@@ -856,7 +856,7 @@ namespace ProjectSchoolNs
 
         private float GetTotalResearchAbility()
         {
-            float num1 = 0.0f;
+            float totalAbility = 0.0f;
             foreach (var pair in researchWidgets)
             {
                 (_, ResearchWidget researchWidget) = pair;
@@ -865,29 +865,29 @@ namespace ProjectSchoolNs
                     foreach (CharacterEntity member in jobSlot.GetMembers())
                     {
                         if (member.Job is Teacher teacher)
-                            num1 += teacher.ResearchingAbility.Value;
+                            totalAbility += teacher.ResearchingAbility.Value;
                     }
                 }
             }
 
-            return num1;
+            return totalAbility;
         }
 
         private float GetTotalResearchAbility(Organization organization)
         {
-            float num1 = 0.0f;
+            float totalAbility = 0.0f;
             foreach (JobSlot jobSlot in organization.JobSlotDict.Values)
             {
                 foreach (CharacterEntity member in jobSlot.GetMembers())
                 {
                     if (member.Job is Teacher teacher)
-                        num1 += teacher.ResearchingAbility.Value;
+                        totalAbility += teacher.ResearchingAbility.Value;
                 }
             }
 
             // Organization efficiency scales the summed teacher research ability. For example,
             // abilities 10 and 20 with efficiency 0.5 give 15.
-            return num1 * organization.efficiency;
+            return totalAbility * organization.efficiency;
         }
 
         public bool IsUnlocked(TechnologyNode technologyNode)
@@ -976,9 +976,9 @@ namespace ProjectSchoolNs
                 long organizationId = technologyNode.unlockContent.UnlockOrganizationIds[0];
                 if (Module<OrganizationModule>.Instance.TryGetOrganizationTemplete(organizationId, out OrganizationBase organizationBase))
                 {
-                    if (organizationBase is Organization organization1)
+                    if (organizationBase is Organization organization)
                     {
-                        return organization1.GetIcon();
+                        return organization.GetIcon();
                     }
                 }
             }
