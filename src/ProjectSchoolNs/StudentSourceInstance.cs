@@ -682,8 +682,8 @@ namespace ProjectSchoolNs
                 investmentOptionsBuffer.Set(CurrencyType.Gold, GetInvestmentItem(CurrencyType.Gold, StudentSourceGlobalConfig.instance.developmentStartStake));
                 // Non-gold options are all priced from the cheapest accepted non-gold currency, so
                 // each offers at least the start stake.
-                var level1 = investmentPreference.GetAllItems().Where((pair) => pair.Item2 > 0 && pair.Item1 != CurrencyType.Gold).MinOneWithGC(pair => pair.Item2).Item1;
-                int develIncrement = GetInvestmentItem(level1, StudentSourceGlobalConfig.instance.developmentStartStake);
+                var cheapestCurrency = investmentPreference.GetAllItems().Where((pair) => pair.Item2 > 0 && pair.Item1 != CurrencyType.Gold).MinOneWithGC(pair => pair.Item2).Item1;
+                int develIncrement = GetInvestmentItem(cheapestCurrency, StudentSourceGlobalConfig.instance.developmentStartStake);
                 foreach (var type in EnumUtil<CurrencyType>.values)
                 {
                     if (type == CurrencyType.Gold) continue;
