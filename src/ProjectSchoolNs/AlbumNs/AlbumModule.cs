@@ -300,13 +300,13 @@ namespace ProjectSchoolNs.AlbumNs
 
 
 
-            EventCircleInstanceV2 m_EventCircleInstance2 = currentGO.GetComponent<EventCircleInstanceV2>();
+            EventCircleInstanceV2 circleInstance = currentGO.GetComponent<EventCircleInstanceV2>();
 
-            m_EventCircleInstance2.mission = null;
+            circleInstance.mission = null;
 
-            m_EventCircleInstance2.bindingCharacterData = new Dictionary<string, List<CharacterEntity>>();
+            circleInstance.bindingCharacterData = new Dictionary<string, List<CharacterEntity>>();
 
-            m_EventCircleInstance2.bindingCharacterData.Add("校长", new List<CharacterEntity> { presidentEntity });
+            circleInstance.bindingCharacterData.Add("校长", new List<CharacterEntity> { presidentEntity });
 
             // Students go into rows of 25 under keys suffixed 0 to 4. The 126th student and any
             // after are dropped. For example, 60 students fill rows 0 and 1 with 25 each and row 2
@@ -319,36 +319,36 @@ namespace ProjectSchoolNs.AlbumNs
                 int row = i / 25;
                 if (row > 4) break;
                 string id = $"毕业人员排" + row.ToString();
-                if (!m_EventCircleInstance2.bindingCharacterData.TryGetValue(id, out var list))
+                if (!circleInstance.bindingCharacterData.TryGetValue(id, out var list))
                 {
                     list = new List<CharacterEntity>();
-                    m_EventCircleInstance2.bindingCharacterData[id] = list;
+                    circleInstance.bindingCharacterData[id] = list;
                 }
                 list.Add(graduateCharacterEntities[i]);
             }
 
-            m_EventCircleInstance2.Awake();
-            m_EventCircleInstance2.Play();
+            circleInstance.Awake();
+            circleInstance.Play();
             // Update runs once before the director time is set, so the actors listed in ActorsDic
             // already exist when SetPose and the emote assignment below read them.
-            m_EventCircleInstance2.Update();
+            circleInstance.Update();
             // Jump the timeline to the saved shot time. The following Evaluate applies that frame,
             // so the photo shows the moment that was saved and not the start of the cutscene.
-            m_EventCircleInstance2.director.time = graduationPhotoData.ShotTime;
+            circleInstance.director.time = graduationPhotoData.ShotTime;
 
-            m_EventCircleInstance2.director.Evaluate();
+            circleInstance.director.Evaluate();
 
             SetPose(graduationPhotoData);
 
 
-            m_EventCircleInstance2.ActorsDic["校长"].agentList[0].emote = graduationPhotoData.Emote;
+            circleInstance.ActorsDic["校长"].agentList[0].emote = graduationPhotoData.Emote;
 
-            var graduationPhotoCutsceneRef = m_EventCircleInstance2.GetComponent<GraduationPhotoCutsceneRef>();
+            var graduationPhotoCutsceneRef = circleInstance.GetComponent<GraduationPhotoCutsceneRef>();
             Camera camera = graduationPhotoCutsceneRef.ShotCamera;
 
             // Evaluate a second time after SetPose and the emote change so the new pose and emote
             // are applied before the camera renders.
-            m_EventCircleInstance2.director.Evaluate();
+            circleInstance.director.Evaluate();
 
 
             Singleton<CoroutineManager>.Instance.StartCoroutine(iTakePhoto());
@@ -378,7 +378,7 @@ namespace ProjectSchoolNs.AlbumNs
                     return;
                 }
 
-                if (!m_EventCircleInstance2.ActorsDic.TryGetValue("校长", out var presidentActor) ||
+                if (!circleInstance.ActorsDic.TryGetValue("校长", out var presidentActor) ||
                     presidentActor?.agentList == null ||
                     presidentActor.agentList.Count <= 0
                     )
@@ -386,7 +386,7 @@ namespace ProjectSchoolNs.AlbumNs
                     return;
                 }
 
-                if (!m_EventCircleInstance2.porperty.TryGetPorpertyValue<CharacterPlayAnimationBehaviourV2>("PresidentAnimation", out var clip))
+                if (!circleInstance.porperty.TryGetPorpertyValue<CharacterPlayAnimationBehaviourV2>("PresidentAnimation", out var clip))
                 {
                     return;
                 }
@@ -484,9 +484,9 @@ namespace ProjectSchoolNs.AlbumNs
                 // steps after it or the callback.
                 try
                 {
-                    if (m_EventCircleInstance2)
+                    if (circleInstance)
                     {
-                        m_EventCircleInstance2.Stop();
+                        circleInstance.Stop();
                     }
                 }
                 catch (Exception e)
