@@ -738,10 +738,10 @@ namespace ProjectSchoolNs.ExamNs
                     var sc = Module<CharacterModule>.Instance.SpecifiedCharacterSubModule.GetCharacterByAssetID(student.Id);
                     if (sc)
                     {
-                        var x1 = sc.CharacterConfig.Profession as StudentConfig;
-                        if (x1 != null)
+                        var studentConfig = sc.CharacterConfig.Profession as StudentConfig;
+                        if (studentConfig != null)
                         {
-                            Module<MissionModule>.Instance.OpenGraphMission(x1.GraduateMissionID);
+                            Module<MissionModule>.Instance.OpenGraphMission(studentConfig.GraduateMissionID);
                         }
                     }
                 }
