@@ -112,7 +112,7 @@ namespace ProjectSchoolNs.ClubNs.MusicClubNs
             }
             strategyCategoryRuntimes.Clear();
 
-            using var table2 = CollectionPool.GetCollectionScope(out List<IClubStrategyCategoryRuntime> list);
+            using var listScope = CollectionPool.GetCollectionScope(out List<IClubStrategyCategoryRuntime> list);
             // Runtimes already in StrategyCategoryRuntimes are kept unless they are score runtimes
             // no longer current, and new ones are added only when their Id is not there yet.
             if (StrategyCategoryRuntimes != null)
