@@ -22,13 +22,13 @@ namespace ProjectSchoolNs.RedPointNs
             UpdateState(redPointHolder.GetRedPointCount(0));
         }
 
-        public void UpdateState(int num)
+        public void UpdateState(int count)
         {
             if (!target) {
                 return;
             }
             // Only shows or hides the target; the count itself is never displayed.
-            target.SetActive(num > 0);
+            target.SetActive(count > 0);
         }
     }
 }

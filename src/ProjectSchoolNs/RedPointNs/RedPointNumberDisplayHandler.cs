@@ -25,26 +25,26 @@ namespace ProjectSchoolNs.RedPointNs
         /// <summary>
         /// Positive counts show the badge; zero or negative hide both target and text.
         /// </summary>
-        public void UpdateState(int num)
+        public void UpdateState(int count)
         {
-            if (num > 0) {
+            if (count > 0) {
                 if (target) target.SetActive(true);
                 // Without a text component the target is still shown, only the number is skipped.
                 if (!numText) return;
                 numText.gameObject.SetActive(true);
                 if (showSpecificValue) {
-                    numText.text = num.ToString();
+                    numText.text = count.ToString();
                 }
                 else {
                     // A clampCount of zero or less falls back to 99. Example: with clampCount 0, a
                     // count of 150 shows "99+".
                     int max = clampCount <= 0 ? 99 : clampCount;
-                    if (num > max) {
-                        num = max;
-                        numText.text = num + "+";
+                    if (count > max) {
+                        count = max;
+                        numText.text = count + "+";
                     }
                     else {
-                        numText.text = num.ToString();
+                        numText.text = count.ToString();
                     }
 
                 }

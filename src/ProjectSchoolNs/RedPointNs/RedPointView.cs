@@ -35,26 +35,26 @@ namespace ProjectSchoolNs.RedPointNs
             UpdateState(triggerd ? 1 : 0);
         }
 
-        public void UpdateState(int num)
+        public void UpdateState(int count)
         {
             // Counts of zero or less hide both the target and the text.
-            if (num > 0) {
+            if (count > 0) {
                 if (target) target.SetActive(true);
                 if (!numText) return;
                 numText.gameObject.SetActive(true);
                 if (ShowSpecificValue) {
-                    numText.text = num.ToString();
+                    numText.text = count.ToString();
                 }
                 else {
                     // A ClampCount of zero or less means 99. Example: ClampCount 9 with 12 shows
                     // "9+".
                     int max = ClampCount <= 0 ? 99 : ClampCount;
-                    if (num > max) {
-                        num = max;
-                        numText.text = num + "+";
+                    if (count > max) {
+                        count = max;
+                        numText.text = count + "+";
                     }
                     else {
-                        numText.text = num.ToString();
+                        numText.text = count.ToString();
                     }
                 }
 
