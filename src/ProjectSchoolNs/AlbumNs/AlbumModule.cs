@@ -579,21 +579,21 @@ namespace ProjectSchoolNs.AlbumNs
             // when loading.
             for (var i = 0; i < GraduationPhoto.Count; i++)
             {
-                var g = GraduationPhoto[i];
-                if (usedTerms.Add(g.Term))
+                var albumPhoto = GraduationPhoto[i];
+                if (usedTerms.Add(albumPhoto.Term))
                 {
-                    if (g is DataPhoto dataPhoto)
+                    if (albumPhoto is DataPhoto dataPhoto)
                     {
                         data.GraduationPhotos.Add(dataPhoto.GraduationPhotoData);
                     }
-                    else if (g is FilePhoto filePhoto)
+                    else if (albumPhoto is FilePhoto filePhoto)
                     {
                         Photo_PO photo = new Photo_PO();
-                        photo.time = g.Time;
-                        photo.term = g.Term;
+                        photo.time = albumPhoto.Time;
+                        photo.term = albumPhoto.Term;
                         // For file photos the id is what is saved in photoPath, because the PNG
                         // file is named after that id.
-                        photo.photoPath = g.Id;
+                        photo.photoPath = albumPhoto.Id;
 
                         data.photoItem.Add(photo);
                     }
