@@ -326,11 +326,11 @@ namespace ProjectSchoolNs.ClubNs
             for (int teamIndex = 0; teamIndex < teamConfigs.Length; teamIndex++)
             {
                 var teamName = teamIndex == 0 ? TeamAName : TeamBName;
-                if (ec.ActorsDic.TryGetValue(teamName, out var a))
+                if (ec.ActorsDic.TryGetValue(teamName, out var actor))
                 {
-                    for (int i = 0; i < a.agentList.Count; i++)
+                    for (int i = 0; i < actor.agentList.Count; i++)
                     {
-                        var agent = a.agentList[i];
+                        var agent = actor.agentList[i];
                         if (agent.Character != null)
                         {
                             // Freezes each bound agent where it stands until the strategy
@@ -379,15 +379,15 @@ namespace ProjectSchoolNs.ClubNs
         {
             if (team == null) return;
 
-            if (!ec.ActorsDic.TryGetValue(team.TeamName, out var a)) return;
+            if (!ec.ActorsDic.TryGetValue(team.TeamName, out var actor)) return;
 
             // Limits the loop to whichever is smaller, the agents or the strategy positions, so
             // neither index runs out of range.
-            var count = Mathf.Min(a.agentList.Count, team.StrategyRuntime.Positions.Length);
+            var count = Mathf.Min(actor.agentList.Count, team.StrategyRuntime.Positions.Length);
 
             for (int i = 0; i < count; i++)
             {
-                var agent = a.agentList[i];
+                var agent = actor.agentList[i];
                 agent.StaticPosition =
                     team.StrategyRuntime.GetPositionPoint(i, clubCourt, team.Pivot.localToWorldMatrix, false);
 
