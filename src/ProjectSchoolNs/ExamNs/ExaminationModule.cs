@@ -462,9 +462,9 @@ namespace ProjectSchoolNs.ExamNs
             Module<CharacterModule>.Instance.StudentSubModule.StudentUpgrade(result.PassedResults, true);
             Module<CharacterModule>.Instance.StudentSubModule.StudentUpgrade(result.FailResults, true);
             Module<OrganizationModule>.Instance.ClassSubModule.UpgradeAllClasses();
-            foreach (var p in Module<TeachingPipelineModule>.Instance.pipelines)
+            foreach (var pipeline in Module<TeachingPipelineModule>.Instance.pipelines)
             {
-                p.RefreshAfterExam();
+                pipeline.RefreshAfterExam();
             }
 
             if (Module<SchoolModule>.Instance.Term != 0 || result.GraduateStudents.Count > 0)
