@@ -386,13 +386,13 @@ namespace ProjectSchoolNs
         /// </summary>
         private void CollectTradableTeacher(bool isSelf, HashSet<Tradable> rescourcelist, HashSet<Tradable> tradableList, List<SecificCharacterAsset> targetschoolTeachers)
         {
-            foreach (var k in targetschoolTeachers)
+            foreach (var teacher in targetschoolTeachers)
             {
-                if (k != null && Module<CharacterModule>.Instance.teacherRecruitSubModule.CanRecruitElite(k.Id))
+                if (teacher != null && Module<CharacterModule>.Instance.teacherRecruitSubModule.CanRecruitElite(teacher.Id))
                 {
                     var tracherBlock = new TradableTeacher(isSelf, targetschool);
                     tracherBlock.isTradItem = false;
-                    tracherBlock.teacher = k;
+                    tracherBlock.teacher = teacher;
                     tracherBlock.onLiftClick = () =>
                     {
                         TransferTeacher(rescourcelist, tradableList, tracherBlock);
