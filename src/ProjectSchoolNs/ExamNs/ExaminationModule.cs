@@ -73,7 +73,7 @@ namespace ProjectSchoolNs.ExamNs
             {
                 if (ExamResultRecords.Count <= 0)
                 {
-                    return null as ExamResultRecord;
+                    return null;
                 }
 
                 var list = ExamResultRecords;
@@ -88,7 +88,7 @@ namespace ProjectSchoolNs.ExamNs
             {
                 if (ExamResultRecords.Count <= 1)
                 {
-                    return null as ExamResultRecord;
+                    return null;
                 }
 
                 var list = ExamResultRecords;
@@ -462,9 +462,9 @@ namespace ProjectSchoolNs.ExamNs
             Module<CharacterModule>.Instance.StudentSubModule.StudentUpgrade(result.PassedResults, true);
             Module<CharacterModule>.Instance.StudentSubModule.StudentUpgrade(result.FailResults, true);
             Module<OrganizationModule>.Instance.ClassSubModule.UpgradeAllClasses();
-            foreach (var p in Module<TeachingPipelineModule>.Instance.pipelines)
+            foreach (var pipeline in Module<TeachingPipelineModule>.Instance.pipelines)
             {
-                p.RefreshAfterExam();
+                pipeline.RefreshAfterExam();
             }
 
             if (Module<SchoolModule>.Instance.Term != 0 || result.GraduateStudents.Count > 0)
@@ -481,8 +481,8 @@ namespace ProjectSchoolNs.ExamNs
                 return;
             if (result.GraduateStudents.Count <= 0)
                 return;
-            int num = Mathf.FloorToInt(examinationModuleConfig.BaseBonusByLevel.Evaluate(Module<SchoolModule>.Instance.SmoothLv) * result.GraduateStudents.Count * 0.36f);
-            Module<SchoolModule>.Instance.AddMoney(num, MoneyUseType.bonus);
+            int bonus = Mathf.FloorToInt(examinationModuleConfig.BaseBonusByLevel.Evaluate(Module<SchoolModule>.Instance.SmoothLv) * result.GraduateStudents.Count * 0.36f);
+            Module<SchoolModule>.Instance.AddMoney(bonus, MoneyUseType.bonus);
             var config = new CommonButton.CommonButtonConfig[] { CommonButton.NewConfirmConfig() };
             CommonMessageBox.NewBox(
                 Framework.I18nMgr.GetText("毕业奖金"),
@@ -679,8 +679,8 @@ namespace ProjectSchoolNs.ExamNs
                     {
                         var currencyType = value.Item1;
                         var amount = value.Item2;
-                        rewards.TryGetValue(currencyType, out var value2);
-                        rewards[currencyType] = value2 + amount;
+                        rewards.TryGetValue(currencyType, out var currentAmount);
+                        rewards[currencyType] = currentAmount + amount;
                     }
                 }
             }
@@ -706,8 +706,8 @@ namespace ProjectSchoolNs.ExamNs
                         {
                             var currencyType = value.Item1;
                             var amount = value.Item2;
-                            rewards.TryGetValue(currencyType, out var value2);
-                            rewards[currencyType] = value2 + amount;
+                            rewards.TryGetValue(currencyType, out var currentAmount);
+                            rewards[currencyType] = currentAmount + amount;
                         }
                     }
                 }
@@ -738,10 +738,10 @@ namespace ProjectSchoolNs.ExamNs
                     var sc = Module<CharacterModule>.Instance.SpecifiedCharacterSubModule.GetCharacterByAssetID(student.Id);
                     if (sc)
                     {
-                        var x1 = sc.CharacterConfig.Profession as StudentConfig;
-                        if (x1 != null)
+                        var studentConfig = sc.CharacterConfig.Profession as StudentConfig;
+                        if (studentConfig != null)
                         {
-                            Module<MissionModule>.Instance.OpenGraphMission(x1.GraduateMissionID);
+                            Module<MissionModule>.Instance.OpenGraphMission(studentConfig.GraduateMissionID);
                         }
                     }
                 }

@@ -112,7 +112,7 @@ namespace ProjectSchoolNs.ClubNs.MusicClubNs
             }
             strategyCategoryRuntimes.Clear();
 
-            using var table2 = CollectionPool.GetCollectionScope(out List<IClubStrategyCategoryRuntime> list);
+            using var listScope = CollectionPool.GetCollectionScope(out List<IClubStrategyCategoryRuntime> list);
             // Runtimes already in StrategyCategoryRuntimes are kept unless they are score runtimes
             // no longer current, and new ones are added only when their Id is not there yet.
             if (StrategyCategoryRuntimes != null)
@@ -148,16 +148,16 @@ namespace ProjectSchoolNs.ClubNs.MusicClubNs
                 if (instrument == null)
                     continue;
 
-                dictionary.TryGetValue(instrument.type, out int num);
-                num++;
-                dictionary[instrument.type] = num;
+                dictionary.TryGetValue(instrument.type, out int count);
+                count++;
+                dictionary[instrument.type] = count;
             }
 
             if (dictionary.Count > 0)
             {
                 // Falls through to less-used instruments when the top type has no unlocked
                 // mapping.
-                foreach (var (instrumentalTypes, num) in dictionary.OrderByDescending(t => t.Value))
+                foreach (var (instrumentalTypes, count) in dictionary.OrderByDescending(t => t.Value))
                 {
                     foreach (var strategyInstrumentalTypeMap in musicGameConfig.StrategyInstrumentalTypeMap)
                     {
