@@ -77,8 +77,7 @@ namespace CharacterBehaviour
 								try
 								{
                                     // A positive range treats every effect as a position effect
-                                    // centred on the character; an effect of any other type throws
-                                    // here and is only logged.
+                                    // centred on the character.
                                     if (Node.range>0)
                                     {
 								        if(characterEventEffect!=null)
