@@ -82,7 +82,7 @@ public class ClassLessonPlanNoStudentReminder : ReminderUIBase
 			// selectIndex 5 it becomes 2.
 			selectIndex = Mathf.Clamp(selectIndex, 0, noCourseClassList.Count - 1);
 			Module<global::ProjectSchoolNs.WorldNs.MapModule>.Instance.MapSelecterSubModule.SelectObject(noCourseClassList[selectIndex]);
-			global::ProjectSchoolNs.UINs.ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+			global::ProjectSchoolNs.UINs.ObjectInspectorPanel.Instance.organizationInspector.SelectPage(global::ProjectSchoolNs.UINs.OrganizationInspector.CrewPageIndex);
 			// Advance and wrap so each click selects the next class, 0, 1, 2, 0 for three entries.
 			selectIndex++;
 			if (selectIndex >= noCourseClassList.Count)

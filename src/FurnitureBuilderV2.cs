@@ -425,7 +425,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                 {
                     TaskRunner.Instance.RunDelayTask(0.01f, true, delegate()
                     {
-                        ObjectInspectorPanel.Instance.organizationInspector.SelectPage(3);
+                        ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.FurniturePageIndex);
                     });
                 }
                 scheduleIndex++;
@@ -496,7 +496,7 @@ public class FurnitureBuilderV2 : FurniturePlacer, IBuilderRotateObject, IBuilde
                 Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(mapFacility.Owner);
                 TaskRunner.Instance.RunDelayTask(0.01f, true, delegate()
                 {
-                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(3);
+                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.FurniturePageIndex);
                 });
             }
         }

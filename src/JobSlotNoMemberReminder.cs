@@ -131,7 +131,7 @@ public class JobSlotNoMemberReminder : ReminderUIBase
 		Module<MapModule>.Instance.MapSelecterSubModule.selectTarget.Focus(0.1f);
 		if ((bool)ObjectInspectorPanel.Instance)
 		{
-			ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+			ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
 		}
 		CommonUIToolKit.AddPromptBox("人员分配页");
 		// Index may step past the end; the wrap at the top of the next click handles it.

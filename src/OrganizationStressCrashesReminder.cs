@@ -83,7 +83,7 @@ public class OrganizationStressCrashesReminder : ReminderUIBase
 			Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(organizations[i]);
 			if ((bool)ObjectInspectorPanel.Instance)
 			{
-				ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+				ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
 			}
 			CommonUIToolKit.AddPromptBox("人员分配页");
 			UI_Main.Instance.OrganizationGraph.OpenAndFocus(organizations[i]);

@@ -105,7 +105,7 @@ public class OrganizationStressHeighReminder : ReminderUIBase
 		UI_Main.Instance.OrganizationGraph.OpenAndFocus(organizations[index]);
 		if ((bool)ObjectInspectorPanel.Instance)
 		{
-			ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+			ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
 		}
 		CommonUIToolKit.AddPromptBox("人员分配页");
 		index++;

@@ -90,7 +90,7 @@ namespace ProjectSchoolNs.OrganizationalNs
                     c.ChangeGrade(newGrade + 1);
                     dropdown.SetValueWithoutNotify(newGrade);
 
-                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
 
                     return;
                 });

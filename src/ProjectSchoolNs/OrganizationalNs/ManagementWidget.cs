@@ -405,7 +405,7 @@ namespace ProjectSchoolNs.OrganizationalNs
 			Module<MapModule>.Instance.MapSelecterSubModule
 				.SetSelectObject(organization);
 			
-			ObjectInspectorPanel.Instance.organizationInspector.SelectPage(0);
+			ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.InfoPageIndex);
 			OnHightLightItem?.Invoke(index);
 		}
 

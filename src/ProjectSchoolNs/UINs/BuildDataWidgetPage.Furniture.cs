@@ -157,7 +157,7 @@ namespace ProjectSchoolNs.UINs
             {
                 Singleton<TimerManager>.Instance.AddNextFrameCall(() =>
                 {
-                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(3);
+                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.FurniturePageIndex);
                 });
             }
         }

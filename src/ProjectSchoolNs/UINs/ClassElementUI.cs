@@ -46,7 +46,7 @@ namespace ProjectSchoolNs.UINs
 				// map shows page 1 of the organization inspector instead.
 				PushObjectInspectorFC.DisableOnceAutoPush();
 				Module<MapModule>.Instance.MapSelecterSubModule.SelectObject(data);
-				ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+				ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
 			});
 		}
 	}

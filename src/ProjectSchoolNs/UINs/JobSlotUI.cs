@@ -385,7 +385,7 @@ namespace ProjectSchoolNs.UINs
                 if (this.gameObject && GenericData != null && GenericData.Organization != null)
                 {
                     Module<MapModule>.Instance.MapSelecterSubModule.SelectObject(GenericData.Organization);
-                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
                     OpenSelectBox();
                 }
             });

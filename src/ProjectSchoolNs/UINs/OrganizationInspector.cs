@@ -137,7 +137,7 @@ namespace ProjectSchoolNs.UINs
                 // which is then left set for a later refresh.
                 if (isJobSlotConditionFalse is { IsTrue: false })
                 {
-                    SelectPage(1);
+                    SelectPage(CrewPageIndex);
                     return;
                 }
             }

@@ -35,7 +35,7 @@ namespace Zennerix.MissionSystem
 				Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(Module<OrganizationModule>.Instance.ClassSubModule.ClassList[0]);
 				if ((bool)ProjectSchoolNs.UINs.ObjectInspectorPanel.Instance)
 				{
-					ProjectSchoolNs.UINs.ObjectInspectorPanel.Instance.organizationInspector.SelectPage(3);
+					ProjectSchoolNs.UINs.ObjectInspectorPanel.Instance.organizationInspector.SelectPage(ProjectSchoolNs.UINs.OrganizationInspector.FurniturePageIndex);
 				}
 				CommonUIToolKit.AddPromptBox("04_FurniturePage");
 			}

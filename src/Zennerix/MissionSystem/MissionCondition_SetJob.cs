@@ -56,7 +56,7 @@ namespace Zennerix.MissionSystem
                 {
 
                     // Page 1 of the organization inspector is assumed to be the job page.
-                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
                 }
             }
         }

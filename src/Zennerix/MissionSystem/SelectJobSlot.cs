@@ -15,7 +15,7 @@ namespace Zennerix.MissionSystem
             // Job slots live on page 1 of the organization inspector.
             if (ObjectInspectorPanel.Instance.organizationInspector.GetCurrentPageIndex() != 1)
             {
-                ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+                ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
             }
 
             var page = ObjectInspectorPanel.Instance.organizationInspector.GetCurrentPage();

@@ -523,7 +523,7 @@ namespace Zennerix.OrganizationSystem
                 return;
             }
             UI_Main.Instance.OrganizationGraph.OpenAndFocus(organization);
-            ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+            ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
         }
 
         /// <summary>

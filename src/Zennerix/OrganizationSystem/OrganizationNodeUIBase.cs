@@ -571,7 +571,7 @@ namespace Zennerix.OrganizationSystem
                 Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(organization);
                 if (ObjectInspectorPanel.Instance)
                 {
-                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+                    ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
                 }
             }
             HighlightUtility.CleanHeightLightFrame(this);

@@ -140,7 +140,7 @@ namespace ProjectSchoolNs.UINs.ReminderNs
             if (ObjectInspectorPanel.Instance)
             {
                 // Switches the inspector to its staffing page, page index 1.
-                ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+                ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
             }
 
             CommonUIToolKit.AddPromptBox("人员分配页");

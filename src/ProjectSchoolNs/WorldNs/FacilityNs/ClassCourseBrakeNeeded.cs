@@ -235,7 +235,7 @@ namespace ProjectSchoolNs.WorldNs.FacilityNs
         {
             // Selects the owner and opens page 2 of the organization inspector.
             Module<WorldNs.MapModule>.Instance.MapSelecterSubModule.SetSelectObject(currentFacility.Owner);
-            UINs.ObjectInspectorPanel.Instance.organizationInspector.SelectPage(2);
+            UINs.ObjectInspectorPanel.Instance.organizationInspector.SelectPage(UINs.OrganizationInspector.DataPageIndex);
         }
     }
 }

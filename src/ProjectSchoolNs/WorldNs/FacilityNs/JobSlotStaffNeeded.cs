@@ -119,7 +119,7 @@ public class JobSlotStaffNeeded : FacilityOpenConditions
         if (!UI_BuildMode_OrganizationModePanel.instance.isEditing)
         {
             Module<MapModule>.Instance.MapSelecterSubModule.SetSelectObject(this.currentFacility.Owner);
-            ObjectInspectorPanel.Instance.organizationInspector.SelectPage(1);
+            ObjectInspectorPanel.Instance.organizationInspector.SelectPage(OrganizationInspector.CrewPageIndex);
         }
 
         foreach (var jobslot in this.currentFacility.Owner.JobSlotDict)
