@@ -45,22 +45,15 @@ public class SceneIconElementGroup : SceneIconElementGroupBase
             return;
         base.Inlt();
 
-        totalContentWidth = 0;
-        // The width is summed from each element's own data.z, not from any RepData override, so a
-        // replaced element that changes width is not reflected here.
-        foreach (var pic in Contents)
-        {
-            var page = (SceneIconElement)pic.elementGuid;
-            if (page == null)
-                continue;
-            totalContentWidth += page.data.z;
-        }
+        RecalcContentWidth();
 
     }
 
     private void RecalcContentWidth()
     {
         totalContentWidth = 0;
+        // The width is summed from each element's own data.z, not from any RepData override, so a
+        // replaced element that changes width is not reflected here.
         foreach (var pic in Contents)
         {
             var page = (SceneIconElement)pic.elementGuid;
