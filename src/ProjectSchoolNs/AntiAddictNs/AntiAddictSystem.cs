@@ -153,7 +153,7 @@ namespace ProjectSchoolNs.AntiAddictNs
                     this.CouldPlay = true;
                     this.IsLogin = true;
                     PlayerPrefs.SetString("UserName", Account);
-                    PlayerPrefs.SetString("Password", Password);
+                    PlayerPrefs.DeleteKey("Password");
 
                     #region 是否为未成年
                     if (d.TryGetValue("age", out var ageStr) && int.TryParse(ageStr, out var age))

@@ -87,8 +87,8 @@ namespace ProjectSchoolNs.UINs
         {
             base.OnEnable();
 
-            // Init runs on every enable, before the saved account and password are read into the
-            // fields.
+            // Init runs on every enable, before the saved account is read into its field; no password
+            // is saved, so the password field is empty unless an older save still holds one.
             AntiAddictSystem.Instance.Init();
             // The Without-Notify setter is used so that filling the fields in code does not fire
             // their change listeners.
