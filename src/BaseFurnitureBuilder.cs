@@ -84,9 +84,9 @@ public abstract class BaseFurnitureBuilder : BaseBuilder
         if (!isBuilding)
             return;
 
-        // Restores only when this item changed the mode and an original was recorded; resetting to
-        // none lets the next build record afresh.
-        if(buildFurniture.buildingWallShowType!=Furniture.BuildingWallShowType.None && originalWallShowType!=WallShowType.none)
+        // Restores whenever an item of this build changed the mode and recorded the original, even
+        // if the current item did not; resetting to none lets the next build record afresh.
+        if(originalWallShowType!=WallShowType.none)
         {
             FrameworkNs.Module<MapModule>.Instance.WallSubModule.SetWallDisplayMode(originalWallShowType);
             originalWallShowType = WallShowType.none;
