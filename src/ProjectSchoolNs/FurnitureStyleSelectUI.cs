@@ -32,9 +32,9 @@ namespace ProjectSchoolNs
 
             if (data.defualtSelection != null && data.defualtSelection.Length >= data.elements.Length)
             {
-                // A complete default replaces tempSelection with the same array, so picks made
-                // afterwards write into defualtSelection as well.
-                data.tempSelection = data.defualtSelection;
+                // A complete default replaces tempSelection with a copy of it, so picks made
+                // afterwards leave defualtSelection as it is.
+                data.tempSelection = (int[])data.defualtSelection.Clone();
             }
 
             // Old selectors are destroyed before rebuilding, so handlers are not duplicated.
