@@ -194,9 +194,9 @@ namespace ProjectSchoolNs
                 {
                     var item = furniture.Furnitureinstance;
 
-                    // The two 1/sqrt(2) factors multiply to 0.5, so the hold offset is halved in
-                    // the furniture's space; an offset of (2,0,0) lands at local (1,0,0).
-                    return item.transform.localToWorldMatrix.MultiplyPoint(this.currentHoldStyle.positionOffset * (1/Mathf.Sqrt(2)) * (1/Mathf.Sqrt(2)));
+                    // The hold offset is taken in the furniture's space, whose sqrt(2) map scale
+                    // matches the sqrt(2) that the draw applies to the offset at the furniture.
+                    return item.transform.localToWorldMatrix.MultiplyPoint(this.currentHoldStyle.positionOffset);
                 }
             }
             return position;
