@@ -90,16 +90,14 @@ namespace ProjectSchoolNs
 
             float rot = 0;
             Vector3 Pos = Vector3.zero;
-            // The flag names are crossed in the code: randomRotation controls the position offset,
-            // and randomPosition controls the yaw.
-            if (randomRotation)
+            if (randomPosition)
             {
                 Pos = new Vector3(Random.Range(-randomPositionRange.x, randomPositionRange.x),
                     Random.Range(-randomPositionRange.y, randomPositionRange.y),
                     Random.Range(-randomPositionRange.z, randomPositionRange.z));
             }
 
-            if (randomPosition)
+            if (randomRotation)
             {
                 rot = Random.Range(0f, 360f);
             }
