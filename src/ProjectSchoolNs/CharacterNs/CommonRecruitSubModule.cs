@@ -131,7 +131,7 @@ namespace ProjectSchoolNs.CharacterNs
                         var current = (Student) recruitableCharacter.Character.Job;
                         var currentRace = current.Race;
                         var raceConfig = current.studentSource.race;
-                        var Corporeity = raceConfig.CorporeityAbilityRange - currentRace.CorporeityAbilityRange;
+                        var Corporeity = raceConfig.MemoryAbilityRange - currentRace.MemoryAbilityRange;
                         var ammount = (Corporeity.x + Corporeity.y) / 2;
                         recruitableCharacter.Character.ModifyBaseProperty(ammount, BasePropertyType.Memory, ref bonus1, ref bonus2);
                         var Perceptivity = raceConfig.PerceptivityAbilityRange - currentRace.PerceptivityAbilityRange;
@@ -141,8 +141,7 @@ namespace ProjectSchoolNs.CharacterNs
                         ammount = (Intelligence.x + Intelligence.y) / 2;
                         recruitableCharacter.Character.ModifyBaseProperty(ammount, BasePropertyType.Intelligence, ref bonus1, ref bonus2);
                         // Reaction is computed from the Corporeity ranges and applied to
-                        // Corporeity, the same as the first step, whose result is applied to
-                        // Memory.
+                        // Corporeity.
                         var Reaction = raceConfig.CorporeityAbilityRange - currentRace.CorporeityAbilityRange;
                         ammount = (Reaction.x + Reaction.y) / 2;
                         recruitableCharacter.Character.ModifyBaseProperty(ammount, BasePropertyType.Corporeity, ref bonus1, ref bonus2);
