@@ -21,6 +21,10 @@ namespace ProjectSchoolNs
         public override void OnFurnitureDestory()
         {
             base.OnFurnitureDestory();
+            if (tempOwner != null)
+            {
+                tempOwner.OnOccupyChanged -= FindAndSetOwner;
+            }
         }
 
         void FindAndSetOwner(int floor)
@@ -72,7 +76,7 @@ namespace ProjectSchoolNs
                     }
                 }
 
-                var room = tempOwner;
+                var room = Module<MapModule>.Instance.GetRoom(CurrentFurniture.pos);
                 if (room != null)
                 {
                     this.tempOwner = room;
