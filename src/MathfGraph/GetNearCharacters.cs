@@ -81,20 +81,17 @@ namespace MathfGraph
                 infos.RemoveAll(c => c.CharacterInfo.Sex == 
                 currentCharacter.CharacterInfo.Sex);
             }
-            // The exclusion list is applied only when excluedeSelf is off; with it on, only the
-            // target itself is removed.
+            // Each exclusion applies on its own: the target with excluedeSelf, the characters on the
+            // exclusion port with excluedeCharacters.
             if (node.excluedeSelf)
             {
                 infos.Remove(currentCharacter);
             }
-            else
+            if (node.excluedeCharacters)
             {
-                if (node.excluedeCharacters)
+                foreach (var item in dataList)
                 {
-                    foreach (var item in dataList)
-                    {
-                        infos.Remove(item);
-                    }
+                    infos.Remove(item);
                 }
             }
 
