@@ -22,6 +22,7 @@ namespace ProjectSchoolNs.SchoolScoreNs
         /// Last computed total, refreshed whenever the root is dirty.
         /// </summary>
         public int ScoreCache = 0;
+        private int notifiedScore = 0;
         protected override void OnCreate()
         {
             base.OnCreate();
@@ -95,13 +96,14 @@ namespace ProjectSchoolNs.SchoolScoreNs
             return ScoreCache;
         }
         /// <summary>
-        /// Recomputes at most once per frame, and only after something changed.
+        /// Recomputes at most once per frame, and only after something changed; a change whose
+        /// total another caller of GetTotalScore already read still counts.
         /// </summary>
         public void OnUpdate(float dt)
         {
-            if (sn_root.IsDirty)
+            if (sn_root.IsDirty || ScoreCache != notifiedScore)
             {
-                GetTotalScore();
+                notifiedScore = GetTotalScore();
                 NotifyScoreChanged();
             }
         }
