@@ -57,16 +57,16 @@ namespace ProjectSchoolNs.ClubNs
                                 Module<TimeModule>.Instance.TotalDay;
                         }
 
-                        // Only the counter stops growing at the cap; the effect below is applied
-                        // on every call, whether or not the cap was reached.
+                        // Once the day's total would reach the cap, free practice gains nothing
+                        // more that day.
                         if (student.clubMember.todayFreeTrainValue + tempEffect.value <
                             club.ClubConfig.freeTrainMaxValuePerDay[
                                 slot.OwnerFurniture.furniture.Level])
                         {
                             student.clubMember.todayFreeTrainValue +=
                                 tempEffect.value;
+                            tempEffect.Invoke(character);                        
                         }
-                        tempEffect.Invoke(character);                        
                     }
                     else
                     {
