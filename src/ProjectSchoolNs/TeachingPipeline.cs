@@ -130,7 +130,7 @@ namespace ProjectSchoolNs {
 
 		public void Destroy() {
 			for (int c = 0; c < classes.Length; c++) {
-				for (int i = 0; i < classes[c].Count; i++) {
+				for (int i = classes[c].Count - 1; i >= 0; i--) {
 					RemoveClass(classes[c][i]);
 				}
 			}
