@@ -48,10 +48,8 @@ namespace ProjectSchoolNs.UINs
         void OnEnable()
         {
             Module<SchoolTimeIntervalModule>.Instance.OnScheduleIndexChanged += Instance_OnScheduleIndexChanged;
-            // Places the flags right away so they do not wait for the next schedule change.
-            Instance_OnScheduleIndexChanged();
             // The last title and the last slot of each day appear only when a club exists.
-            // lastLesson is set here before the flags are next placed.
+            // lastLesson is set here before the flags are placed below.
             if (Module<LessonModule>.Instance.DefaultClub != null)
             {
                 lastLesson = 6;
@@ -71,6 +69,8 @@ namespace ProjectSchoolNs.UINs
                     item.ClassLessonSlotBlocks[item.ClassLessonSlotBlocks.Length - 1].gameObject.SetActive(false);
                 }
             }
+            // Places the flags right away so they do not wait for the next schedule change.
+            Instance_OnScheduleIndexChanged();
             Module<LessonModule>.Instance.OnEndLesson += OnEndLesson;
             Module<LessonModule>.Instance.OnClassLessonPlanStateChanged += OnClassScheduleErrorChanged;
             Module<LessonModule>.Instance.OnClassLessonPreviewChanged += OnClassLessonCountChanged;
