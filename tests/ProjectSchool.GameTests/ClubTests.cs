@@ -91,6 +91,15 @@ namespace ProjectSchool.GameTests
             Assert.True(Module<ClubModule>.Instance.isClubLesson);
             // the member left off the court's single position is not trained
             Assert.Equal(otherPower, other.ability.power);
+            // the course panel opened in the club hour puts the schedule's flag at today's club column, not past the lessons
+            Play.Click(timeControl, "Pause");
+            UI_Main.Instance.MainButtonPanel.transform.Find("Course").GetComponent<FrameworkNs.UINs.TabTitle>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            Play.Frames(2);
+            var plan = UI_Main.Instance.CoursePanel.transform.Find("Pages/Schedule").GetComponent<ClassScheduleUI>().ClassLessonPlanUI;
+            var flag = plan.transform.Find("TransitionFlag");
+            var columns = plan.GetLessonSlotBlocksByDay(time.Day);
+            Assert.True(flag.gameObject.activeSelf);
+            Assert.True(flag.position.x < columns[5].transform.position.x);
         }
     
         [Fact]
