@@ -237,6 +237,20 @@ namespace ProjectSchool.GameTests
             Assert.Equal(2 + applicants.Count, cls.ClassMember.MemberCount);
             Assert.All(applicants, a => Assert.Contains(Characters.GetCharacterEntity(a.Character.Id), cls.ClassMember.GetMembers()));
             Assert.False(pipeline.IsError(out _, out _));
+
+            // a second first-year class joins the plan through the grade's list button; the plan's delete button then lets both go
+            var second = (Class)Play.BuildOrganization(6, 6, 2, 3, 3);
+            Play.Frames(10);
+            Play.Click(page, "Main/Classes/Grade1/List/Add");
+            Play.Frames(1);
+            System.Array.Find(Object.FindObjectsOfType<TeachingPipelineClassCandidateBlock>(), b => b.curClass == second).toggle.isOn = true;
+            Confirm("选择班级");
+            Assert.Equal(2, pipeline.classes[0].Count);
+            page.Find("Tabs").GetComponentInChildren<TeachingPipelineTab>().deleteButton.onClick.Invoke();
+            Confirm("删除计划");
+            Assert.Empty(pipelines.pipelines);
+            Assert.Empty(pipeline.classes[0]);
+            Assert.Empty(pipelines.classDict);
         }
 
         // the confirm button of the message box with that title
