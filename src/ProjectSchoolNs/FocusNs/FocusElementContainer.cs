@@ -252,7 +252,7 @@ namespace ProjectSchoolNs.FocusNs
                 return false;
             }
 
-            if (!targetContainer || !this == targetContainer)
+            if (!targetContainer || this == targetContainer)
             {
                 return false;
             }
