@@ -240,7 +240,7 @@ namespace ProjectSchoolNs.FocusNs
                 }
                 if (focusPanel.FocusSubContainerContext.FocusControllers.Add(buttonVFC))
                 {
-                    buttonVFC.Init(focusContainer, InputDeviceMask.All);
+                    buttonVFC.Init(focusContainer ??= FocusUtil.GetFocusContainer(transform), InputDeviceMask.All);
                 }
                 if (focusContainer == null)
                 {
