@@ -152,11 +152,10 @@ namespace ProjectSchoolNs.UINs.ListViewNs
             bool isSelectChanged = false;
             switch (SelectMode)
             {
-                // Select mode reports a change only if something valid was added, even when the
-                // previous selection was cleared.
+                // Select mode replaces the selection, and clearing it alone counts as a change.
                 case SelectMode.Select:
                     {
-                        ClearSelect();
+                        isSelectChanged = ClearSelect();
                         for (int i = 0; i < indexs.Count; i++)
                         {
                             var index = indexs[i];
