@@ -351,8 +351,8 @@ namespace ProjectSchoolNs
             });
             for (int i = 0; i < aucitionRank.Count; i++)
             {
-                // Ranks are 0-based here, with the winner at 0.
-                aucitionRank[i].rank = i;
+                // Ranks are 1-based here, with the winner at 1.
+                aucitionRank[i].rank = i + 1;
             }
 
             // This assumes AucitionData is never empty. The player entry is always present, so

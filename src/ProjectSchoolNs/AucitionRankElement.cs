@@ -39,8 +39,7 @@ namespace ProjectSchoolNs
             forceName.text = data.element.owner.GetforceName;
             rankText.text = data.rank.ToString();
             icon.sprite = data.element.owner.ForceIcon;
-            // Ranks 1 to 3 get an icon whose sprite index is rank-1. The rank assigned by the
-            // panel starts at 0, so at rank 0 the index becomes -1.
+            // Ranks 1 to 3 get an icon whose sprite index is rank-1.
             if (data.rank <= 3)
             {
                 rankIcon.gameObject.SetActive(true);
