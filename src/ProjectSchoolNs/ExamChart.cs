@@ -106,7 +106,7 @@ namespace ProjectSchoolNs
                 lineChart.series.GetSerie(0).AddYData(record.TotalCount);
                 lineChart.series.GetSerie(1).AddYData(record.PassedCount);
                 lineChart.series.GetSerie(2).AddYData(record.FailCount);
-                lineChart.series.GetSerie(3).AddYData(record.PassedCount);
+                lineChart.series.GetSerie(3).AddYData(record.NormalGraduateCount);
             }
 
             var record_ = Module<ExaminationModule>.Instance.ExamResultRecord;
@@ -115,7 +115,7 @@ namespace ProjectSchoolNs
                 texts[0].text = record_.TotalCount.ToString() + "人";
                 texts[1].text = record_.PassedCount.ToString() + "人";
                 texts[2].text = record_.FailCount.ToString() + "人";
-                texts[3].text = record_.PassedCount.ToString() + "人";
+                texts[3].text = record_.NormalGraduateCount.ToString() + "人";
             }
         }
     }
