@@ -94,6 +94,10 @@ namespace ProjectSchoolNs
 
             var list = CollectionPool.GetCollection<List<OrganizationPorpertyType>>();
             var dict = CollectionPool.GetCollection<Dictionary<OrganizationPorpertyType, float>>();
+            foreach (var portion in data.organizationPorperty)
+            {
+                dict[portion.Type] = portion.Value;
+            }
 
             // With an empty dictionary the scope is never opened, so the blocks from the previous
             // refresh stay as they were.
