@@ -56,11 +56,9 @@ namespace ProjectSchoolNs
             // minMaxRange must be set before a click, because it is invoked here without a null
             // check.
             Vector2Int minMax = minMaxRange();
-            // The intermediate unclamped value goes through the setter and may notify. A listener
-            // can therefore see a value outside the range before the clamp and the explicit Invoke
-            // below.
-            Count += valueSnap;
-            Count = Mathf.Clamp(Count, minMax.x, minMax.y);
+            // The value is clamped before it goes through the setter, so a listener never sees a
+            // value outside the range.
+            Count = Mathf.Clamp(Count + valueSnap, minMax.x, minMax.y);
             RefreshButtonState();
             OnValueChanged?.Invoke(Count);
         }
@@ -68,8 +66,7 @@ namespace ProjectSchoolNs
         void OnDecrease()
         {
             Vector2Int minMax = minMaxRange();
-            Count -= valueSnap;
-            Count = Mathf.Clamp(Count, minMax.x, minMax.y);
+            Count = Mathf.Clamp(Count - valueSnap, minMax.x, minMax.y);
             RefreshButtonState();
             OnValueChanged?.Invoke(Count);
         }
