@@ -97,6 +97,7 @@ namespace ProjectSchoolNs.UINs
             }
 
             if (!data) return;
+            facilityInstanceId = data.MapFacility?.InstanceId ?? 0;
 
             var isBroken = data.isBroken;
 
