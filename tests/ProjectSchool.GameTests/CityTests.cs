@@ -64,6 +64,8 @@ namespace ProjectSchool.GameTests
                 Play.Click(panel, "RoundPage/Buttons/Apply");
                 // the round's bids are listed, the rival's and the school's, and the next step is offered
                 Assert.Equal(2, panel.Find("RoundPage/PriceList").childCount);
+                // ranked from 1, the highest bid first
+                Assert.Equal(new[] { "1", "2" }, panel.Find("RoundPage/PriceList").GetComponentsInChildren<AucitionRankElement>().Select(r => r.transform.Find("Rank").GetComponent<TMPro.TextMeshProUGUI>().text));
                 Assert.True(panel.Find("RoundPage/Next").gameObject.activeSelf);
                 Play.Click(panel, "RoundPage/Next/NextStep");
             }
