@@ -203,6 +203,14 @@ namespace ProjectSchool.GameTests
             var start = Assert.IsType<CultivationStartPanel>(hud.currentState);
             var staff = (Staff)teacher.Job;
             var ability = staff.GetAbilityValueFromType(StaffAbilityType.ResearchingAbility);
+            // typed up to its most rounds, a press on add keeps 10 and tells it once; then typed back to 1
+            var count = start.transform.Find("Count").GetComponent<QuantityBar>();
+            count.inputer.text = "10";
+            var told = new System.Collections.Generic.List<int>();
+            count.OnValueChanged += told.Add;
+            start.transform.Find("Count/Add").GetComponent<ButtonOnLongPress>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            Assert.Equal(new[] { 10 }, told);
+            count.inputer.text = "1";
             start.transform.Find("Count/Add").GetComponent<ButtonOnLongPress>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
             Play.Click(start.transform, "Confirm");
             var cultivation = Module<CultivationModule>.Instance;
