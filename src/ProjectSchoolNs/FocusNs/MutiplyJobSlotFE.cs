@@ -224,8 +224,8 @@ namespace ProjectSchoolNs.FocusNs
         /// Waits two frames so the select box and its panel can finish initialising before being
         /// pushed. The panel may already be gone by then, so it is checked again. The D-pad-right
         /// control back to the job slot is created once and added to the panel only if not already
-        /// there, since Add returns false for a duplicate. The container is looked up lazily if
-        /// still unset.
+        /// there, since Add returns false for a duplicate. The container is looked up, if still unset,
+        /// before the control is initialised with it.
         /// </summary>
         private IEnumerator DelayPush(bool pushSubContainer)
         {
@@ -238,13 +238,13 @@ namespace ProjectSchoolNs.FocusNs
                     buttonVFC = new ButtonVFC(toJobSlotKeyConfig);
                     buttonVFC.OnConfirm += OnTriggerJobSlot;
                 }
-                if (focusPanel.FocusSubContainerContext.FocusControllers.Add(buttonVFC))
-                {
-                    buttonVFC.Init(focusContainer ??= FocusUtil.GetFocusContainer(transform), InputDeviceMask.All);
-                }
                 if (focusContainer == null)
                 {
                     focusContainer = FocusUtil.GetFocusContainer(transform);
+                }
+                if (focusPanel.FocusSubContainerContext.FocusControllers.Add(buttonVFC))
+                {
+                    buttonVFC.Init(focusContainer, InputDeviceMask.All);
                 }
                 focusContainer?.PushFocusSubContainer(focusPanel);
             }
