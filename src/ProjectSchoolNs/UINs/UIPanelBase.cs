@@ -333,10 +333,6 @@ namespace ProjectSchoolNs.UINs {
         protected virtual void OnInternalClose() {
             if (!isOpen)
                 return;
-            // A panel that cannot pop also cannot close here; isOpen stays true and no close
-            // effects run.
-            if (!CanPop)
-                return;
 
             isOpen = false;
             OnClose?.Invoke();
