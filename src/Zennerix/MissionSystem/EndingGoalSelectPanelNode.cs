@@ -11,12 +11,12 @@ namespace Zennerix.MissionSystem
 		{
 			var panel = ObjectTable.GetUIDataInstanceComponment<EndingGoalSelectPanel>("", UILayer.TopUI);
 			UI_Main.Instance.PushState(panel);
-			// The choice is stored under memoryKey after onClosePanel is activated, so nodes run
-			// at once by that link cannot see it yet.
+			// The choice is stored under memoryKey before onClosePanel is activated, so nodes run
+			// at once by that link can read it.
 			panel.onSelectGoal += (index) =>
 			{
-				Activate(nameof(onClosePanel));
 				CurrentMission.porperty.SetPorperty(memoryKey, index);
+				Activate(nameof(onClosePanel));
 			};
 		}
 	}
