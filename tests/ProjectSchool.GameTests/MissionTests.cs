@@ -114,11 +114,15 @@ namespace ProjectSchool.GameTests
             Assert.True(Play.Until(() => UI_Main.Instance.currentState is EndingGoalSelectPanel, 900));
             var select = (EndingGoalSelectPanel)UI_Main.Instance.currentState;
             Assert.Equal("美丽校园", select.goalBlocks[1].titleText.text);
+            // the chosen index is stored before the close link closes the mission
+            object chosen = null;
+            Module<MissionModule>.Instance.OnMissionClose += m => { if (m.Id == 1003) chosen = ((Zennerix.MissionSystem.MissionGrph)m).porperty.GetPorpertyValue("结局目标"); };
             select.goalBlocks[0].toggle.isOn = true;
             var ending = Module<EndingModule>.Instance;
             var goal = ending.goals[0];
             Assert.Same(goal, ending.currentTrace);
             Assert.True(Play.Until(() => Module<MissionModule>.Instance.IsCompletedMission(1003), 60));
+            Assert.Equal(0, chosen);
             Assert.Equal("桃李满园：阶段1", goal.missionBlock.missionTitle.text);
 
             // A student recruited moves the goal's task on.
