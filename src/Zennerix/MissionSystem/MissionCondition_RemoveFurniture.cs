@@ -158,7 +158,8 @@ namespace Zennerix.MissionSystem
         {
             if (furnitureInstance != null)
             {
-                if (furnitureInstance.TempleteId == furnitureId)
+                if (useType ? furnitureInstance.PlaceableBase.FurnitureType == furnitureType
+                    : furnitureInstance.TempleteId == furnitureId)
                 {
                     IncrementAndCheck();
                 }
