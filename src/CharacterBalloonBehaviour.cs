@@ -85,8 +85,11 @@ public class CharacterBalloonBehaviour : CustomBehaviour
                     p.Data3 = data3;
                     p.UseUnscaleMode = clipAsset.UseUnscaleTime;
                     p.UIlayer = clipAsset.layer;
-                    // Overrides the localised Data2 with the character id.
-                    p.Data2 = v.Character.Id.ToString();
+                    // Overrides the localised Data2 with the character id when the clip asks for it.
+                    if (clipAsset.UseCharacterGUIDtoData2)
+                    {
+                        p.Data2 = v.Character.Id.ToString();
+                    }
                     p.checkFloor = true;
                     var c = FrameworkNs.Module<UIBalloonSystem>.Instance.CreateUIBalloon(p);
                     if (c)
