@@ -104,8 +104,12 @@ namespace MissionSystem
 
             Vector2Int minMaxValue = conditionNode.GetMinMaxProgress();
             ProgressText.text = minMaxValue.x + "/" + minMaxValue.y;
-            // Resets the bar to empty on each rebuild, so the lerp in Update animates it back up.
-            ConditionProgress.value = 0;
+            // Resets the bar to empty on each rebuild, so the lerp in Update animates it back up;
+            // with KeepUpdate the rebuild runs every frame, so the bar is left to the lerp.
+            if (!conditionNode.KeepUpdate)
+            {
+                ConditionProgress.value = 0;
+            }
         }
 
         public override void OnValueChanged()
