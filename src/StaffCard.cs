@@ -52,7 +52,8 @@ public abstract class StaffCard : CharacterCardV2
         }
 
         SetCertificateState(true);
-        certificateStatus.gameObject.SetActive(true);
+        if (certificateStatus)
+            certificateStatus.gameObject.SetActive(true);
     }
 
     void SetCertificateState(bool meet)
