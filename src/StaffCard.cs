@@ -44,6 +44,8 @@ public abstract class StaffCard : CharacterCardV2
         this.certificates = certificates;
         // Assumes the character's job is Staff whenever certificates are checked.
         var staffJob = curCharacter.Job as Staff;
+        if (certificateStatus)
+            certificateStatus.gameObject.SetActive(true);
         // Any one missing certificate fails the whole requirement.
         if (certificates.Any(c => !staffJob.HasCertificateFunction(c)))
         {
@@ -52,8 +54,6 @@ public abstract class StaffCard : CharacterCardV2
         }
 
         SetCertificateState(true);
-        if (certificateStatus)
-            certificateStatus.gameObject.SetActive(true);
     }
 
     void SetCertificateState(bool meet)
