@@ -65,11 +65,11 @@ public class StarWidget : UIInfoWidget<Organization>, IEventListener, I_Tipsable
         if (data.MapFacility != null)
         {
             facilityInstanceId = data.MapFacility.InstanceId;
-            dirtyFlag.SetDirty();
-            // Called directly so the stars are correct right away instead of waiting for the next
-            // frame.
-            Update();
         }
+        dirtyFlag.SetDirty();
+        // Called directly so the stars are correct right away instead of waiting for the next
+        // frame.
+        Update();
     }
 
     private void Update()
