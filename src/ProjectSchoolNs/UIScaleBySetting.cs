@@ -28,12 +28,12 @@ namespace ProjectSchoolNs
         public void Awake()
         {
 
+            // The scaler is fetched before the callback is added, so the invoke-once call finds it
+            // set.
+            scaler = GetComponent<CanvasScaler>();
             var settings = Singleton<GameSettingManager>.Instance.GameSettings.GenericSettings;
             settings.UI_Scale.AddModifyValueChangedCallbackAndInvokeOnce(
                 Referesh);
-            // The scaler is fetched after the callback is added, so the invoke-once call may run
-            // before it is set.
-            scaler = GetComponent<CanvasScaler>();
             // Applies the current value again once the scaler is known.
             Referesh(settings.UI_Scale.RawValue);
         }
