@@ -47,7 +47,7 @@ namespace ProjectSchoolNs
             btnOnLongPressSub.onClick.AddListener(OnDecrease);
             btnOnLongPressSub.onLongPress.AddListener(OnDecrease);
             
-            inputer.onValueChanged.AddListener(SetValue);
+            inputer.onEndEdit.AddListener(SetValue);
             inputer.contentType = TMP_InputField.ContentType.IntegerNumber;
         }
 
