@@ -203,14 +203,19 @@ namespace ProjectSchool.GameTests
             var start = Assert.IsType<CultivationStartPanel>(hud.currentState);
             var staff = (Staff)teacher.Job;
             var ability = staff.GetAbilityValueFromType(StaffAbilityType.ResearchingAbility);
-            // typed up to its most rounds, a press on add keeps 10 and tells it once; then typed back to 1
+            // typed up to its most rounds, a press on add keeps 10 and tells it once; then cleared and typed back to 1
+            // key by key, the field kept as typed until the edit ends
             var count = start.transform.Find("Count").GetComponent<QuantityBar>();
             count.inputer.text = "10";
+            count.inputer.onEndEdit.Invoke(count.inputer.text);
             var told = new System.Collections.Generic.List<int>();
             count.OnValueChanged += told.Add;
             start.transform.Find("Count/Add").GetComponent<ButtonOnLongPress>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
             Assert.Equal(new[] { 10 }, told);
-            count.inputer.text = "1";
+            count.inputer.text = "";
+            count.inputer.text += "1";
+            count.inputer.onEndEdit.Invoke(count.inputer.text);
+            Assert.Equal(1, count.Count);
             start.transform.Find("Count/Add").GetComponent<ButtonOnLongPress>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
             Play.Click(start.transform, "Confirm");
             var cultivation = Module<CultivationModule>.Instance;
