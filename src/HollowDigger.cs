@@ -34,7 +34,8 @@ public class HollowDigger : AreaBuilder
     protected override float sellPrice => style.GetSellPrice();
 
     /// <summary>
-    /// The style sets the price charged per hole; StartRemove keeps whatever style was set before.
+    /// The style sets the price charged per hole; StartRemove keeps whatever style was set before,
+    /// or takes the table's first style when none was set yet.
     /// </summary>
     public void StartAdd(HollowStyle style)
     {
@@ -46,6 +47,7 @@ public class HollowDigger : AreaBuilder
 
     public void StartRemove()
     {
+        style ??= StructureStyleTable.instance.hollowStyles[0];
         modifyMode = ModifiMode.Remove;
         StartBuild();
         OnModifyModeChanged?.Invoke();
