@@ -142,8 +142,8 @@ namespace ProjectSchoolNs.ClubNs.BasketballNs
             }
         }
         /// <summary>
-        /// The first loop drops players whose character is gone, then updates the rest, so a
-        /// surviving player gets Update called twice per frame.
+        /// The first loop drops players whose character is gone, then the second updates the rest
+        /// once per frame.
         /// </summary>
         public void Update(float dt)
         {
@@ -155,7 +155,6 @@ namespace ProjectSchoolNs.ClubNs.BasketballNs
                     players.RemoveAt(i);
                     i--;
                 }
-                player.Update(dt);
             }
 
             foreach (var p in players)
