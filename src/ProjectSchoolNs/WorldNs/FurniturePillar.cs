@@ -61,10 +61,12 @@ namespace ProjectSchoolNs.WorldNs
             {
                 if (Module<MapModule>.Instance.TryGetBlock(item + Vector3Int.up, out var block))
                 {
-                    // Only blocks that already exist above are marked. On removal haveGround is
-                    // cleared even if the ground was there before.
+                    // Only blocks that already exist above are marked. On removal the cell's area is
+                    // set again, which gives it back the ground it has without the pillar.
                     block.abovePillar = add;
                     block.haveGround = add;
+                    if (!add)
+                        Module<MapModule>.Instance.SetArea(item + Vector3Int.up, Module<MapModule>.Instance.GetArea(item + Vector3Int.up), true, false);
                 }
             }
         }
