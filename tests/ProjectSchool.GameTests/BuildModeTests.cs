@@ -153,6 +153,23 @@ namespace ProjectSchool.GameTests
             OpenBuildTab("StructureTitle");
             Play.ClickTab(panel, "Tabs/StructureTab/Tabs/HollowTitle");
             Play.Frames(2);
+            // the remove button before any hole was cut, then the panel's add mode: a click cuts a hole at the first style's
+            // price, in the remove mode a click fills it again for its sell price, then the add mode is taken again
+            Play.Click(panel, "Tabs/StructureTab/Pages/HollowPage/Remove");
+            Assert.Equal(GlobalToolsModule.BuilderType.HollowDigger, GlobalToolsModule.instance.currentBuilderType);
+            var hollowPanel = UI_Main.Instance.UITopSSM.HollowBuildPanel.transform;
+            Play.PointAt(Above);
+            hollowPanel.Find("Modes/Add").GetComponent<Toggle>().isOn = true;
+            money = school.money;
+            Play.LeftClick();
+            Assert.True(building.IsManualHole(Above));
+            Assert.Equal(money - StructureStyleTable.instance.hollowStyles[0].GetBuyPrice, school.money);
+            hollowPanel.Find("Modes/Remove").GetComponent<Toggle>().isOn = true;
+            money = school.money;
+            Play.LeftClick();
+            Assert.False(building.IsManualHole(Above));
+            Assert.Equal(money + StructureStyleTable.instance.hollowStyles[0].GetSellPrice(), school.money);
+            hollowPanel.Find("Modes/Add").GetComponent<Toggle>().isOn = true;
             Play.Click(panel, "Tabs/StructureTab/Pages/HollowPage/Add");
             Assert.Equal(GlobalToolsModule.BuilderType.HollowDigger, GlobalToolsModule.instance.currentBuilderType);
             Assert.True(UI_Main.Instance.UITopSSM.HollowBuildPanel.isOpen);
