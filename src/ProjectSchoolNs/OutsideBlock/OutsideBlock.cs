@@ -223,7 +223,10 @@ namespace ProjectSchoolNs.OutsideBlock
             if (currentContent.duration == 0)
             {
                 OutsideBlockContent variable = currentContent.GenNext();
-                SetContent(variable, variable.duration, false);
+                if (variable)
+                {
+                    SetContent(variable, variable.duration, false);
+                }
             }
             else
             {
