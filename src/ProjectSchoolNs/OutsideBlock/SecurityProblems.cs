@@ -310,9 +310,9 @@ namespace ProjectSchoolNs.OutsideBlock
             InformCircleInstance.porperty.SetPorperty("OnFinish", onFinishInform);
         }
         /// <summary>
-        /// Succeeds when progress is at least a random 0.5–1 plus the police relation. For example,
-        /// with progress 0.7 and relation 0.1, the threshold is 0.6–1.1. A high relation raises the
-        /// bar because the bonus is added to it.
+        /// Succeeds when progress is at least a random 0.5–1 minus the police relation. For example,
+        /// with progress 0.7 and relation 0.1, the threshold is 0.4–0.9. A high relation lowers the
+        /// bar because the bonus is taken from it.
         /// </summary>
         public void CalculateInformResualt()
         {
@@ -322,7 +322,7 @@ namespace ProjectSchoolNs.OutsideBlock
             {
                 relationBonus += force.Relation;
             }
-            var value = UnityEngine.Random.Range(0.5f, 1f) + relationBonus;
+            var value = UnityEngine.Random.Range(0.5f, 1f) - relationBonus;
             if (evidenceProgress >= value)
             {
                 InformSucceed();
