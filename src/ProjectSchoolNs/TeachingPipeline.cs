@@ -264,7 +264,7 @@ namespace ProjectSchoolNs {
 			// Removal then re-add places the class in the list matching its new grade.
 			RemoveClass(c);
 			var gridLevel = c.gridLevel - 1;
-			if(classes[gridLevel].Contains(c)) {
+			if(gridLevel >= classes.Length) {
 				CommonMessageBox.NewSoftMessageBoxV2(
 					Framework.I18nMgr.GetText("教学计划"), 
 					Framework.I18nMgr.GetFormartText("班级从教学计划移除", "{0}从{1}的教学计划移除", c.GetName(),studentSource.config.siteNameI18n.GetText()),
