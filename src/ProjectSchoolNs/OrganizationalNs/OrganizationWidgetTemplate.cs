@@ -23,9 +23,9 @@ namespace ProjectSchoolNs.OrganizationalNs
 		}
 
 		/// <summary>
-		/// This reads JSON on write and writes on read; the parsed po goes unused.
+		/// Reads the saved JSON into a po; the template has no state to restore from it.
 		/// </summary>
-		public override void OnWriteWidgetData(ref WidgetData widgetData)
+		public override void OnReadWidgetData(WidgetData widgetData)
 		{
 			if (string.IsNullOrEmpty(widgetData.Json))
 			{
@@ -35,9 +35,8 @@ namespace ProjectSchoolNs.OrganizationalNs
 			var po = JsonUtility.FromJson<TemplatePO>(widgetData.Json);
 		}
 
-		public override void OnReadWidgetData(WidgetData widgetData)
+		public override void OnWriteWidgetData(ref WidgetData widgetData)
 		{
-			// Assigns to a by-value copy, so the result does not reach the caller.
 			widgetData.Json = JsonUtility.ToJson(new TemplatePO());
 		}
 
