@@ -343,11 +343,13 @@ namespace ProjectSchool.GameTests
             // the day runs into the afternoon, a student in the classroom
             var time = Module<TimeModule>.Instance;
             CharacterEntity student = null;
+            // the student nearest the camera, once he is in the classroom: the other, walking in line with him, would hide his feet
+            var view = Module<ProjectSchoolNs.CameraNs.CameraModule>.Instance.ScreenPointToRay(new Vector3(Screen.width / 2f, Screen.height / 2f)).direction;
             Assert.True(Play.Until(() =>
             {
                 if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
                     Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
-                student = time.DayTime < 13 * 60 + 40 ? null : students.FirstOrDefault(s => s.IsVisible && cls.MapFacility.Room.Occupy.Contains(s.GridPosition));
+                student = time.DayTime < 13 * 60 + 40 ? null : students.Where(s => s.IsVisible).OrderBy(s => Vector3.Dot(s.Position, view)).Take(1).FirstOrDefault(s => cls.MapFacility.Room.Occupy.Contains(s.GridPosition));
                 return student != null;
             }, 20000));
             // the full walls hide his feet behind the room's wall: the wall key half-hides them, and a click at his feet opens his inspector
