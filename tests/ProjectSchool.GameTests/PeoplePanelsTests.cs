@@ -345,10 +345,8 @@ namespace ProjectSchool.GameTests
             CharacterEntity student = null;
             // the student nearest the camera, once he is in the classroom: the other, walking in line with him, would hide his feet
             var view = Module<ProjectSchoolNs.CameraNs.CameraModule>.Instance.ScreenPointToRay(new Vector3(Screen.width / 2f, Screen.height / 2f)).direction;
-            Assert.True(Play.Until(() =>
+            Assert.True(Run(() =>
             {
-                if (time.SimulationSpeed.Type != SimulationSpeedType.Quadruple)
-                    Play.Click(UI_Main.Instance.uiMainPanel.transform, "TimeControl/Speed4");
                 student = time.DayTime < 13 * 60 + 40 ? null : students.Where(s => s.IsVisible).OrderBy(s => Vector3.Dot(s.Position, view)).Take(1).FirstOrDefault(s => cls.MapFacility.Room.Occupy.Contains(s.GridPosition));
                 return student != null;
             }, 20000));
