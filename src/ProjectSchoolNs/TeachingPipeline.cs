@@ -229,7 +229,11 @@ namespace ProjectSchoolNs {
 			for(var i = 0; i < classes.Length; i++) {
 				if(classes[i].Contains(c)) {
 					classes[i].Remove(c);
-					Module<TeachingPipelineModule>.Instance.classDict.Remove(c);
+					var pipelines = Module<TeachingPipelineModule>.Instance.classDict[c];
+					pipelines.Remove(this);
+					if(pipelines.Count == 0) {
+						Module<TeachingPipelineModule>.Instance.classDict.Remove(c);
+					}
 				}
 			}
 		}
