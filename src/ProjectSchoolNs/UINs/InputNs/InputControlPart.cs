@@ -295,7 +295,7 @@ namespace ProjectSchoolNs.UINs.InputNs
         }
 
         /// <summary>
-        /// Copies each modified clone onto its live action, then saves the overrides of the whole
+        /// Copies each modified clone onto its live actions, then saves the overrides of the whole
         /// PlayerInputControl as JSON into the modify value. An empty modifyList skips the save.
         /// </summary>
         public void OnApply()
@@ -307,9 +307,10 @@ namespace ProjectSchoolNs.UINs.InputNs
             {
                 if (inputActionDict.TryGetValue(actionType, out var rebindInfo))
                 {
-                    // The override goes only to RawInputActions[0], the action the clone was taken
-                    // from.
-                    InputUIUtil.ApplyBindingOverride(rebindInfo.RawInputActions[0],rebindInfo.InputActionInstance);
+                    // The override goes to every action the config names, not only RawInputActions[0],
+                    // the one the clone was taken from.
+                    foreach (InputAction rawInputAction in rebindInfo.RawInputActions)
+                        InputUIUtil.ApplyBindingOverride(rawInputAction,rebindInfo.InputActionInstance);
                 }
             }
             modifyList.Clear();
