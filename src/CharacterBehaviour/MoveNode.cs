@@ -94,9 +94,10 @@ namespace CharacterBehaviour
                 // Stays at negative infinity when a type finds no target, as with a furniture
                 // whose instance is missing.
                 targetPos = Vector3.negativeInfinity;
-                // Every type except a static point needs the key in memory, so a missing key ends
-                // the move and reports not arrived.
-                if (destnationType != DestinationType.StaticPosition && !CharacterBehaviourGraphBehaviour.Memory.ContainPorperty(destnationKey))
+                // Every type except a static point, or a character given by the connected
+                // targetCharacter port, needs the key in memory, so a missing key ends the move and
+                // reports not arrived.
+                if (destnationType != DestinationType.StaticPosition && !(destnationType == DestinationType.Character && this.GetInputValue<CharacterEntity>("targetCharacter", null) != null) && !CharacterBehaviourGraphBehaviour.Memory.ContainPorperty(destnationKey))
                 {
                     isArrive = false;
                     End();
