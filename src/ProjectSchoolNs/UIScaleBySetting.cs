@@ -53,5 +53,14 @@ namespace ProjectSchoolNs
                     break;
             }
         }
+
+        /// <summary>
+        /// Unregisters the callback so the settings object holds no reference to a destroyed
+        /// canvas.
+        /// </summary>
+        void OnDestroy()
+        {
+            Singleton<GameSettingManager>.Instance.GameSettings.GenericSettings.UI_Scale.RemoveModifyValueChangedCallbackAndInvokeOnce(Referesh);
+        }
     }
 }
