@@ -79,6 +79,23 @@ namespace ProjectSchool.GameTests
             Play.Click(window, "Pages/Game/UIScale/Switch/Left");
             Play.Click(window, "Confirm");
             AssertUIRootsReferenceResolution(new Vector2(2560, 1440));
+
+            // Back in the main menu the game's dynamic root is destroyed: a scale changed there reaches the static root alone
+            var gameScaler = UIManager.Instance.DynamicUIRoot.GetComponent<CanvasScaler>();
+            Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "MainMenu");
+            Play.Frames(1);
+            Object.FindObjectsOfType<CommonMessageBox>().SelectMany(box => box.GetComponentsInChildren<Button>())
+                .First(b => b.GetComponentInChildren<TMP_Text>()?.text == "返回").onClick.Invoke();
+            Assert.True(Play.Until(ProjectSchoolHost.Program.MainMenuOpen));
+            Assert.False(gameScaler);
+            Play.Click(Object.FindObjectOfType<StartMainPanel>().transform, "MainMenu/Option");
+            Play.Frames(1);
+            window = Object.FindObjectOfType<SettingWindow>().transform;
+            SelectTab(window, "Game");
+            Play.Click(window, "Pages/Game/UIScale/Switch/Right");
+            Play.Click(window, "Confirm");
+            Assert.Equal(new Vector2(1920, 1080), UIManager.Instance.StaticUIRoot.GetComponent<CanvasScaler>().referenceResolution);
+            Assert.Equal(new Vector2(2560, 1440), gameScaler.referenceResolution);
         }
 
         [Fact]
