@@ -296,14 +296,20 @@ namespace ProjectSchool.GameTests
         /// <summary>A new save from the pause menu, loaded from the main menu (SaveLoadTests plays each step).</summary>
         public static void SaveAndLoad()
         {
-            var pause = SaveFromThePauseMenu();
+            SaveFromThePauseMenu();
             Click(UnityEngine.Object.FindObjectOfType<ArchiveUIPanel>().transform, "Close");
-            Click(pause, "MainMenu");
+            BackToMainMenu();
+            LoadTheFirstSave();
+        }
+
+        /// <summary>The open pause menu's main menu button, its box answered 返回, until the main menu is open.</summary>
+        public static void BackToMainMenu()
+        {
+            Click(UnityEngine.Object.FindObjectOfType<PauseUIPanel>().transform, "MainMenu");
             Frames(1);
             System.Linq.Enumerable.First(System.Linq.Enumerable.SelectMany(UnityEngine.Object.FindObjectsOfType<CommonMessageBox>(), box => box.GetComponentsInChildren<Button>()),
                 b => b.GetComponentInChildren<TMPro.TMP_Text>()?.text == FrameworkNs.Framework.I18nMgr.GetText("返回")).onClick.Invoke();
             Assert.True(Until(Program.MainMenuOpen));
-            LoadTheFirstSave();
         }
 
         /// <summary>The pause menu's save list saves the game as a new save under the name its dialog offers; the list and the pause menu stay open.</summary>

@@ -39,11 +39,7 @@ namespace ProjectSchool.GameTests
 
             Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
             Assert.Equal("返回主菜单", Text(Object.FindObjectOfType<PauseUIPanel>().transform, "MainMenu/Text"));
-            Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "MainMenu");
-            Play.Frames(1);
-            Object.FindObjectsOfType<CommonMessageBox>().SelectMany(box => box.GetComponentsInChildren<UnityEngine.UI.Button>())
-                .First(b => b.GetComponentInChildren<TMP_Text>()?.text == "返回").onClick.Invoke();
-            Assert.True(Play.Until(ProjectSchoolHost.Program.MainMenuOpen));
+            Play.BackToMainMenu();
             Assert.Equal(20000, NewGameAt(Object.FindObjectOfType<StartMainPanel>().transform, "Left", "充裕"));
         }
 

@@ -75,10 +75,7 @@ namespace ProjectSchool.GameTests
             Play.LeftClick();
             Assert.True(ObjectInspectorPanel.Instance.organizationInspector.gameObject.activeInHierarchy);
             Play.Click(UI_Main.Instance.transform, "RightBottomPanel/Setting");
-            Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "MainMenu");
-            Play.Frames(1);
-            ClickMessageBox(Framework.I18nMgr.GetText("返回"));
-            Assert.True(Play.Until(ProjectSchoolHost.Program.MainMenuOpen));
+            Play.BackToMainMenu();
 
             var menu = Object.FindObjectOfType<StartMainPanel>().transform;
             Play.Click(menu, "MainMenu/LoadGame");
@@ -167,9 +164,5 @@ namespace ProjectSchool.GameTests
             Assert.Equal(money + int.Parse(panel.moneyCounter.text), Module<SchoolModule>.Instance.money);
             Assert.False(missions.IsOpenedOrActivedMissionById(1));
         }
-
-        /// <summary>Clicks the open message boxes' button whose text is the given one.</summary>
-        static void ClickMessageBox(string text) => Object.FindObjectsOfType<CommonMessageBox>().SelectMany(box => box.GetComponentsInChildren<UnityEngine.UI.Button>())
-            .First(b => b.GetComponentInChildren<TMP_Text>()?.text == text).onClick.Invoke();
     }
 }

@@ -82,11 +82,7 @@ namespace ProjectSchool.GameTests
 
             // Back in the main menu the game's dynamic root is destroyed: a scale changed there reaches the static root alone
             var gameScaler = UIManager.Instance.DynamicUIRoot.GetComponent<CanvasScaler>();
-            Play.Click(Object.FindObjectOfType<PauseUIPanel>().transform, "MainMenu");
-            Play.Frames(1);
-            Object.FindObjectsOfType<CommonMessageBox>().SelectMany(box => box.GetComponentsInChildren<Button>())
-                .First(b => b.GetComponentInChildren<TMP_Text>()?.text == "返回").onClick.Invoke();
-            Assert.True(Play.Until(ProjectSchoolHost.Program.MainMenuOpen));
+            Play.BackToMainMenu();
             Assert.False(gameScaler);
             Play.Click(Object.FindObjectOfType<StartMainPanel>().transform, "MainMenu/Option");
             Play.Frames(1);
