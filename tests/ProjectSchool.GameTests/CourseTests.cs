@@ -253,25 +253,22 @@ namespace ProjectSchool.GameTests
             Assert.Empty(pipelines.classDict);
 
             // one class in two plans: a plan takes the class and gives up the town to a second plan that takes it too; the second plan's delete button on the class leaves the first plan's link
-            Play.Click(page, "Empty/Create");
-            Play.Frames(1);
-            System.Array.Find(Object.FindObjectsOfType<StudentSourceCandidateBlock>(), b => b.nameText.text == town.config.siteNameI18n.GetText()).toggle.isOn = true;
-            Confirm("选择生源点");
+            void PlanFromTheTownWithTheClass(string create)
+            {
+                Play.Click(page, create);
+                Play.Frames(1);
+                System.Array.Find(Object.FindObjectsOfType<StudentSourceCandidateBlock>(), b => b.nameText.text == town.config.siteNameI18n.GetText()).toggle.isOn = true;
+                Confirm("选择生源点");
+                Play.Click(page, "Main/Classes/Grade1/Empty/Add");
+                Play.Frames(1);
+                System.Array.Find(Object.FindObjectsOfType<TeachingPipelineClassCandidateBlock>(), b => b.curClass == cls).toggle.isOn = true;
+                Confirm("选择班级");
+            }
+            PlanFromTheTownWithTheClass("Empty/Create");
             var first = Assert.Single(pipelines.pipelines);
-            Play.Click(page, "Main/Classes/Grade1/Empty/Add");
-            Play.Frames(1);
-            System.Array.Find(Object.FindObjectsOfType<TeachingPipelineClassCandidateBlock>(), b => b.curClass == cls).toggle.isOn = true;
-            Confirm("选择班级");
             Play.Click(page, "Main/Source/Remove");
-            Play.Click(page, "Tabs/Create");
-            Play.Frames(1);
-            System.Array.Find(Object.FindObjectsOfType<StudentSourceCandidateBlock>(), b => b.nameText.text == town.config.siteNameI18n.GetText()).toggle.isOn = true;
-            Confirm("选择生源点");
+            PlanFromTheTownWithTheClass("Tabs/Create");
             var other = Assert.Single(pipelines.pipelines, p => p != first);
-            Play.Click(page, "Main/Classes/Grade1/Empty/Add");
-            Play.Frames(1);
-            System.Array.Find(Object.FindObjectsOfType<TeachingPipelineClassCandidateBlock>(), b => b.curClass == cls).toggle.isOn = true;
-            Confirm("选择班级");
             Assert.Equal(new[] { first, other }, pipelines.classDict[cls]);
             Play.Click(page.Find("Main/Classes/Grade1/List/Classes").GetComponentInChildren<ClassElementUI>().transform, "Delete");
             Assert.Empty(other.classes[0]);
